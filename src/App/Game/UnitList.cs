@@ -1,0 +1,16 @@
+using App.Unit;
+using System.Collections.Generic;
+
+using UnityEngine;
+using Debug = App.Util.DebugUtil;
+
+namespace App.Game
+{
+    /// <summary>
+    /// List of units in one group, with an EnableCount kept alongside.
+    /// </summary>
+    public class UnitList : List<GameUnit>
+    {
+        public int EnableCount = 0;
+    }
+}

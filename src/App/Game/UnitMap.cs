@@ -1,0 +1,14 @@
+using App.Enum;
+using App.Unit;
+using System.Collections.Generic;
+
+using UnityEngine;
+using Debug = App.Util.DebugUtil;
+
+namespace App.Game
+{
+    // 유닛 타입별 캐쉬테이블
+    public class UnitMap : Dictionary<UNIT_GROUP, UnitList>
+	{
+	}
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace App.UI
+{
+	/// <summary>
+	/// Inspector-filled colour lists for UI elements; this class holds data only.
+	/// </summary>
+	public class UIDatabase : MonoBehaviour
+	{
+		public List<Color> holySeasonColor = new List<Color>();
+		public List<Color> CharEffectColor = new List<Color>();
+	}
+}

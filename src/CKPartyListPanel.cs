@@ -1,0 +1,383 @@
+using System.Collections.Generic;
+using System.Linq;
+using App.Enum;
+using Core.Utils;
+using DG.Tweening;
+using Table;
+using TBL.Data;
+using UnityEngine;
+using App.Net.Kingdom;
+
+/// <summary>
+/// Kingdom party screen. joinTemp holds the working party and is copied into KingdomInfo.joins only
+/// when the player confirms, so closing the panel discards the edits.
+/// </summary>
+public class CKPartyListPanel : TSBasePanel
+{
+	[SerializeField] private UILabel labelTitle;
+	[SerializeField] private UIButton buttonRecoverMode;
+	[SerializeField] private UIButton buttonEditMode;
+	[SerializeField] private GameObject[] uiSetUITypeObjs;
+	[SerializeField] private UISprite iconButtonRecoverMode;
+	private UIGrid partyGrid;
+	private UIGrid charListGrid;
+	public List<DgPartyItem> partyCharObjList;
+	public List<CKPartyListItem> invenCharObjList;
+	private Dictionary<string, App.UI.UnityNode> nodes;
+	private List<int> joinTemp;
+	private readonly Color iconButtonRecoverModeActiveColor = new Color(0f, 1f, 0.047058824f, 1f);
+	private TBL.Data.CCapsuleKingdom ckTableInfo;
+	public enum UIType
+	{
+		PartyEdit,
+		Recover
+	}
+	private CKPartyListPanel.UIType curUIType;
+	private App.Enum.CapsuleKingdomDifficulty curDifficulty;
+	public override void Init(UI_PANEL panel, params object[] data)
+	{
+		base.Init(panel, data);
+		// Reads KingdomInfo.idx without a null check, so KingdomInfo must be set before this panel
+		// opens.
+		ckTableInfo = Singleton<Table.Manager>.Inst.Reader.CapsuleKingdom[Global.Data.User.KingdomInfo.idx];
+		this.CreateJoinTemp();
+		// nodes is null only on the first Init. Grids, lists and button handlers are set up once,
+		// and later opens reuse the pooled list items.
+		if (this.nodes == null)
+		{
+			this.partyCharObjList = new List<DgPartyItem>();
+			this.invenCharObjList = new List<CKPartyListItem>();
+			this.nodes = Global.Manager.UI.Util.GetAllChild(base.transform);
+			this.partyGrid = this.nodes["GOPartyItemGrid"].GameObject.GetComponent<UIGrid>();
+			this.charListGrid = this.nodes["GOCharGrid"].GameObject.GetComponent<UIGrid>();
+			this.SetClickEvent();
+		}
+		else
+		{
+			this.ResetCharList();
+		}
+		this.DisplayUIType();
+		this.SetCharList();
+		this.SetPartyCount();
+		this.SetPartyList();
+	}
+	private void SetUIType(CKPartyListPanel.UIType type)
+	{
+		if (this.curUIType == type)
+		{
+			return;
+		}
+		this.curUIType = type;
+	}
+	private void DisplayUIType()
+	{
+		// Difficulty is set to Normal only from the configured stage on. Below it curDifficulty
+		// keeps its earlier value, and both mode buttons stay hidden unless it is Normal.
+		if (Global.Data.User.KingdomInfo != null && Global.Data.User.KingdomInfo.idx >= (int)Singleton<Table.Manager>.Inst.Reader.CONST["Kingdom_Difficulty_Change_Stage"].Value)
+		{
+			this.curDifficulty = App.Enum.CapsuleKingdomDifficulty.Normal;
+		}
+		this.buttonEditMode.gameObject.SetActive(this.curUIType == CKPartyListPanel.UIType.Recover && this.curDifficulty == App.Enum.CapsuleKingdomDifficulty.Normal);
+		this.buttonRecoverMode.gameObject.SetActive(this.curUIType == CKPartyListPanel.UIType.PartyEdit && this.curDifficulty == App.Enum.CapsuleKingdomDifficulty.Normal);
+		// The recover-mode icon is tinted and animated only when at least one kingdom character
+		// has an HP ratio of zero or less.
+		if (this.buttonRecoverMode.gameObject.activeSelf)
+		{
+			bool flag = false;
+			List<Character> kingdomCharacters = Global.Data.User.KingdomCharacters;
+			if (kingdomCharacters != null)
+			{
+				for (int i = 0; i < kingdomCharacters.Count; i++)
+				{
+					if (kingdomCharacters[i].hpRatio <= 0f)
+					{
+						flag = true;
+						break;
+					}
+				}
+			}
+			this.iconButtonRecoverMode.color = ((!flag) ? UnityEngine.Color.white : this.iconButtonRecoverModeActiveColor);
+			UITweener component = this.iconButtonRecoverMode.GetComponent<UITweener>();
+			if (null != component)
+			{
+				if (flag)
+				{
+					component.enabled = true;
+					component.ResetToBeginning();
+					component.PlayForward();
+				}
+				else
+				{
+					component.enabled = false;
+				}
+			}
+		}
+		for (int j = 0; j < this.uiSetUITypeObjs.Length; j++)
+		{
+			// uiSetUITypeObjs is indexed by UIType value: element 0 is shown for PartyEdit and
+			// element 1 for Recover.
+			this.uiSetUITypeObjs[j].SetActive(j == (int)this.curUIType);
+		}
+		this.ResetCharList();
+	}
+	private void SetClickEvent()
+	{
+		this.nodes["GOCloseBtn"].GameObject.GetComponent<UIButton>().onClick.Clear();
+		EventDelegate.Add(this.nodes["GOCloseBtn"].GameObject.GetComponent<UIButton>().onClick, new EventDelegate.Callback(this.OnClickCloseBtn));
+		this.nodes["GOBtnConfirm"].GameObject.GetComponent<UIButton>().onClick.Clear();
+		EventDelegate.Add(this.nodes["GOBtnConfirm"].GameObject.GetComponent<UIButton>().onClick, new EventDelegate.Callback(this.OnClickConfirmBtn));
+		// These two handlers are added only on the first Init, which is the only time
+		// SetClickEvent runs.
+		EventDelegate.Add(this.buttonRecoverMode.onClick, new EventDelegate.Callback(this.OnClickButtonGoRight));
+		EventDelegate.Add(this.buttonEditMode.onClick, new EventDelegate.Callback(this.OnClickButtonGoLeft));
+	}
+	private void CreateJoinTemp()
+	{
+		if (this.joinTemp == null)
+		{
+			this.joinTemp = new List<int>();
+		}
+		else
+		{
+			this.joinTemp.Clear();
+		}
+		if (Global.Data.User.KingdomInfo.joins == null)
+		{
+			return;
+		}
+		for (int i = 0; i < Global.Data.User.KingdomInfo.joins.Count; i++)
+		{
+			this.joinTemp.Add(Global.Data.User.KingdomInfo.joins[i]);
+		}
+	}
+	public void ResetCharList()
+	{
+		int count = this.invenCharObjList.Count;
+		for (int i = 0; i < count; i++)
+		{
+			if (this.curUIType == CKPartyListPanel.UIType.Recover)
+			{
+				this.invenCharObjList[i].ResetListItem(CKPartyListItem.UIType.Recover);
+			}
+			else
+			{
+				this.invenCharObjList[i].ResetListItem(CKPartyListItem.UIType.PartyEdit);
+			}
+		}
+	}
+	private void SetPartyCount()
+	{
+		int num = (int)Singleton<Table.Manager>.Inst.Reader.CONST["Char_Slot_Kingdom"].Value;
+		int count = this.joinTemp.Count;
+		string str = count.ToString() + " / " + num.ToString();
+		string text = Global.Manager.UI.Util.UIText("UI_ETC_146") + " : " + str;
+		this.nodes["LBPartyCapacity"].Label.text = text;
+	}
+	/// <summary>
+	/// Slot objects are built once, sized to the Char_Slot_Kingdom constant; later calls reuse them
+	/// through ResetParty.
+	/// </summary>
+	private void SetPartyList()
+	{
+		if (this.partyCharObjList.Count > 0)
+		{
+			this.ResetParty();
+			return;
+		}
+		int count = (int)Singleton<Table.Manager>.Inst.Reader.CONST["Char_Slot_Kingdom"].Value;
+		for (int i = 0; i < count; i++)
+		{
+			UnityEngine.GameObject gameObject = Global.Manager.Resource.LoadUiResource("UI/Dungeon/DgPartyItem", true);
+			this.partyGrid.AddChild(gameObject.transform);
+			gameObject.transform.localPosition = UnityEngine.Vector3.zero;
+			gameObject.transform.localRotation = UnityEngine.Quaternion.identity;
+			gameObject.transform.localScale = UnityEngine.Vector3.one;
+			DgPartyItem dgPartyItem = new DgPartyItem();
+			dgPartyItem.Init(0, gameObject.transform);
+			this.partyCharObjList.Add(dgPartyItem);
+		}
+		int num2 = 0;
+		// Members are placed in SortedCharInven order but filled from the last used slot backward.
+		// Example: with 3 joins, the first sorted member goes to slot 2 and the last to slot 0.
+		// Slots at or above the join count stay empty.
+		int num3 = this.joinTemp.Count - 1;
+		foreach (int current in Global.Manager.UI.Data.SortedCharInven)
+		{
+			if (num2 >= this.joinTemp.Count)
+			{
+				break;
+			}
+			if (this.joinTemp.Contains(current))
+			{
+				// Indexing assumes joinTemp holds no more entries than there are slots.
+				// AddJoinList enforces this, but the saved joins are copied in unchecked.
+				DgPartyItem dgPartyItem2 = this.partyCharObjList[num3 - num2];
+				dgPartyItem2.Init(current, null);
+				num2++;
+			}
+		}
+		this.partyGrid.Reposition();
+	}
+	public void ResetParty()
+	{
+		this.SetPartyCount();
+		for (int i = 0; i < this.partyCharObjList.Count; i++)
+		{
+			DgPartyItem dgPartyItem = this.partyCharObjList[i];
+			dgPartyItem.Init(0, null);
+		}
+		int num = 0;
+		int num2 = this.joinTemp.Count - 1;
+		foreach (int current in Global.Manager.UI.Data.SortedCharInven)
+		{
+			if (num >= this.joinTemp.Count)
+			{
+				break;
+			}
+			if (this.joinTemp.Contains(current))
+			{
+				DgPartyItem dgPartyItem2 = this.partyCharObjList[num2 - num];
+				dgPartyItem2.Init(current, null);
+				num++;
+			}
+		}
+		this.partyGrid.Reposition();
+	}
+	private void SetCharList()
+	{
+		for (int i = 0; i < this.invenCharObjList.Count; i++)
+		{
+			this.invenCharObjList[i].gameObject.SetActive(false);
+		}
+		// The list follows the character table's order. Rows with ID 0 are skipped and create no
+		// item, so the row counter only advances for real characters.
+		Dictionary<int, TBL.Data.CCharacter>.Enumerator enumerator = Singleton<Table.Manager>.Inst.Reader.Character.GetEnumerator();
+		int num = 0;
+		while (enumerator.MoveNext())
+		{
+			bool isBanned = false;
+			for (int j = 0; j < this.ckTableInfo.BanCharLength; j++)
+			{
+				// A ban entry of 0 is treated as an empty slot.
+				if (this.ckTableInfo.BanChar(j) != 0L)
+				{
+					if (this.ckTableInfo.BanChar(j) == (long)enumerator.Current.Value.ID)
+					{
+						isBanned = true;
+						break;
+					}
+				}
+			}
+			TBL.Data.CCharacter value = enumerator.Current.Value;
+			if (value.ID != 0)
+			{
+				// List items are pooled. New ones are created only beyond the pool size, and
+				// leftover items stay hidden by the loop above.
+				if (this.invenCharObjList.Count <= num)
+				{
+					UnityEngine.GameObject gameObject = Global.Manager.Resource.LoadUiResource("UI/CapsuleKingdom/NMCKPartyListItem", true);
+					this.charListGrid.AddChild(gameObject.transform);
+					gameObject.transform.localPosition = UnityEngine.Vector3.zero;
+					gameObject.transform.localRotation = UnityEngine.Quaternion.identity;
+					gameObject.transform.localScale = UnityEngine.Vector3.one;
+					CKPartyListItem component = gameObject.GetComponent<CKPartyListItem>();
+					component.isSelectItem = new CKPartyListItem.IsSelectItem(this.IsSelectItem);
+					component.AddPartyList = new CKPartyListItem.EditPartyList(this.AddJoinList);
+					component.RemovePartyList = new CKPartyListItem.EditPartyList(this.RemoveJoinList);
+					component.RecoverCharacter = new CKPartyListItem.EditPartyList(this.RecoverCharacter);
+					component.OnClickPartyItem = new CKPartyListItem.ClickItem(this.ClickPartyItem);
+					component.Init(value.ID, this.curUIType, isBanned);
+					this.invenCharObjList.Add(component);
+				}
+				else
+				{
+					this.invenCharObjList[num].gameObject.SetActive(true);
+					this.invenCharObjList[num].Init(value.ID, this.curUIType, isBanned);
+				}
+				num++;
+			}
+		}
+		this.charListGrid.Reposition();
+	}
+	private bool IsSelectItem(int idx)
+	{
+		int num = this.joinTemp.Find((int x) => x == idx);
+		// Find returns 0 when nothing matches, so this only works because 0 is never a valid
+		// character index here.
+		return num != 0;
+	}
+	private void AddJoinList(int idx)
+	{
+		// The party cannot grow beyond Char_Slot_Kingdom members.
+		if (this.joinTemp.Count >= Singleton<Table.Manager>.Inst.Reader.CONST["Char_Slot_Kingdom"].Value)
+		{
+			return;
+		}
+		this.joinTemp.Add(idx);
+	}
+	private void RemoveJoinList(int idx)
+	{
+		// The last member cannot be removed, so the party always keeps at least one member once it
+		// has one.
+		if (this.joinTemp.Count == 1)
+		{
+			return;
+		}
+		this.joinTemp.Remove(idx);
+	}
+	private void RecoverCharacter(int idx)
+	{
+		if (this.curUIType == CKPartyListPanel.UIType.Recover)
+		{
+			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.CK_RECOVER_CHARACTER_PANEL, new object[]
+			{
+				idx
+			});
+		}
+	}
+	private void ClickPartyItem(bool isParty)
+	{
+		if (this.curUIType == CKPartyListPanel.UIType.PartyEdit)
+		{
+			this.ResetParty();
+		}
+	}
+	private void OnClickCloseBtn()
+	{
+		base.EndPanel();
+	}
+	public void OnClickConfirmBtn()
+	{
+		// KingdomInfo.joins is cleared and refilled, so it must already exist; only here does the
+		// edited party replace the saved one.
+		Global.Data.User.KingdomInfo.joins.Clear();
+		for (int i = 0; i < this.joinTemp.Count; i++)
+		{
+			Global.Data.User.KingdomInfo.joins.Add(this.joinTemp[i]);
+		}
+		UnityEngine.GameObject gameObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.CK_PANEL);
+		if (gameObject)
+		{
+			gameObject.GetComponent<CKPanel>().SetStartBtn();
+		}
+		base.EndPanel();
+	}
+	private void OnClickButtonGoRight()
+	{
+		if (this.curUIType == CKPartyListPanel.UIType.Recover)
+		{
+			return;
+		}
+		this.SetUIType(CKPartyListPanel.UIType.Recover);
+		this.DisplayUIType();
+	}
+	private void OnClickButtonGoLeft()
+	{
+		if (this.curUIType == CKPartyListPanel.UIType.PartyEdit)
+		{
+			return;
+		}
+		this.SetUIType(CKPartyListPanel.UIType.PartyEdit);
+		this.DisplayUIType();
+	}
+}
