@@ -3,7 +3,7 @@ using App.Enum;
 using App.UI;
 using App.Game;
 using Core.Utils;
-using Global;
+using static Global;
 using Table;
 using System.Collections.Generic;
 using TBL.Data;

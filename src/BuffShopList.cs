@@ -6,7 +6,7 @@ using App.UI;
 using Core.ArchiveNode;
 using Core.BigInt;
 using Core.Utils;
-using Global;
+using static Global;
 using Global.Manager.UI;
 using NodeData;
 using Table;

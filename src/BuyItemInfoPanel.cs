@@ -5,7 +5,7 @@ using App.Net;
 using App.UI.UIApiList;
 using Core.BigInt;
 using Core.Utils;
-using Global;
+using static Global;
 using Global.Manager.UI;
 using Global.Manager.UI.Data;
 using Firebase.Analytics;

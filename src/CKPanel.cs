@@ -8,7 +8,7 @@ using UnityEngine;
 using TBL.Data;
 using Table;
 using App.Enum;
-using Global;
+using static Global;
 using Platform;
 using App.Battle;
 using Core.BigInt;

@@ -3,7 +3,7 @@ using UnityEngine;
 using App.UI;
 using Core.Utils;
 using Table;
-using Global;
+using static Global;
 using DG.Tweening;
 using TBL.Data;
 using System;

@@ -7,7 +7,7 @@ using TBL.Data;
 using App.Enum;
 using UnityEngine;
 using System.Collections.Generic;
-using Global;
+using static Global;
 
 /// <summary>
 /// Controller for the character shop page. It is a plain class, not a component, and drives the

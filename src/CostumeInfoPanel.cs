@@ -7,7 +7,7 @@ using Core.BigInt;
 using Core.Utils;
 using Firebase;
 using Firebase.Analytics;
-using Global;
+using static Global;
 using Global.Manager;
 using Platform;
 using Table;

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Global;
+using static Global;
 using Core;
 using Core.Utils;
 using TBL;

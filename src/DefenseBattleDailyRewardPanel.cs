@@ -1,6 +1,6 @@
 using Core;
 using Core.Utils;
-using Global;
+using static Global;
 using System;
 using System.Collections.Generic;
 using TBL;

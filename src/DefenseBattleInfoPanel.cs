@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Global;
+using static Global;
 using UnityEngine;
 
 /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Global;
+using static Global;
 using App.UI;
 using Core;
 using Core.Utils;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-using Global;
+using static Global;
 using App;
 using App.Net;
 using App.UI;

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-using Global;
+using static Global;
 using App;
 using App.UI;
 using App.Net;

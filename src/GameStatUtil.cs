@@ -1,7 +1,7 @@
 using System;
 using App.Game;
 using App.Utils;
-using FlatBuffers;
+using Google.FlatBuffers;
 using TBL.Data;
 
 public static class GameStatUtil

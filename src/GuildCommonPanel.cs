@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using App.UI;
 using Core.Utils;
-using Global;
+using static Global;
 using Table;
 
 /// <summary>

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using App.UI;
 using Core.BigInt;
 using Core.Utils;
-using Global;
+using static Global;
 using Table;
 using UnityEngine;
 

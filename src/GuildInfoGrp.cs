@@ -8,7 +8,7 @@ using UnityEngine;
 using App.Net;
 using Core.BigInt;
 using Core.Utils;
-using Global;
+using static Global;
 using TBL;
 using TBL.Data;
 using UGUI;

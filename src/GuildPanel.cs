@@ -5,7 +5,7 @@ using App.UI;
 using Core.Utils;
 using Core.BigInt;
 using Facebook.MiniJSON;
-using Global;
+using static Global;
 using JsonFx.Json;
 using System;
 using System.Collections.Generic;

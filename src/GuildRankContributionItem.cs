@@ -6,7 +6,7 @@ using Core.BigInt;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Global;
+using static Global;
 
 
 public class GuildRankContributionItem : MonoBehaviour

@@ -11,7 +11,7 @@ using App.Net.Guild;
 using App.Enum;
 using App.GameBoard;
 using App.Define;
-using Global;
+using static Global;
 
 /// <summary>
 /// Guild reward info panel with three tabs: candy find info, the treasure-box mascot explanation

@@ -1,4 +1,4 @@
-using Global;
+using static Global;
 using UnityEngine;
 using System.Collections.Generic;
 using App.Enum;

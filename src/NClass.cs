@@ -15,7 +15,7 @@ using App.Guild;
 using NBattle;
 using System.Linq;
 using NGUI.FixTween.Asset;
-using Global;
+using static Global;
 
 #pragma warning restore 0219 // recover the warning: The variable is assigned but its value is never used
 

@@ -6,7 +6,7 @@ using TBL.Data;
 using Enum = App.Enum;
 using Net = App.Net;
 using CS.Common;
-using Global;
+using static Global;
 using GAME;
 using App;
 

@@ -16,7 +16,7 @@ using App.UI;
 using App.Enum;
 using App.Net;
 
-using Global;
+using static Global;
 using Google.Protobuf.Collections;
 using Model;
 using static Model.ModelLet;

@@ -1,5 +1,5 @@
 using App;
-using Global;
+using static Global;
 using Core.Extension;
 using Core.BigInt;
 using UnityEngine;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Table;
 using Data;
-using Global;
+using static Global;
 
 using UnityEngine;
 

@@ -5,7 +5,7 @@ using System.Text;
 
 using UnityEngine;
 
-using Global;
+using static Global;
 using App.Enum;
 using App.Net;
 using Core;

@@ -11,7 +11,7 @@ using Global.GameLog;
 using Table;
 using TBL.Data;
 using UnityEngine;
-using Global;
+using static Global;
 
 /// <summary>
 /// One inbox row: fills its labels from an InBox entry and shows the matching reward state (none,

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using Global;
+using static Global;
 using Global.UI;
 using App.Game;
 

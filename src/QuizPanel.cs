@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using App.Net;
 using Core.Utils;
 using App.Enum;
-using Global;
+using static Global;
 using Table;
 using UnityEngine;
 using TBL.Data;

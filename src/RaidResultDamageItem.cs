@@ -4,7 +4,7 @@ using UnityEngine;
 using Core;
 using Core.Utils;
 using Core.BigInt;
-using Global;
+using static Global;
 using App.UI;
 using GameObjectUtil;
 using App.Game;

@@ -5,7 +5,7 @@ using App.Net;
 using Core.BigInt;
 using Core.UI;
 using Core.Utils;
-using Global;
+using static Global;
 using TBL.Data;
 using UnityEngine;
 using Table;

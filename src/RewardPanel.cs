@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using App.Enum;
 using App.Net;
 
-using Global;
+using static Global;
 using App.UI;
 
 public class RewardPanel : TSBasePanel

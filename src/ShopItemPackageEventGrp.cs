@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using App.UI;
-using Global;
+using static Global;
 using Global.Data;
 using App.Enum;
 using Table;

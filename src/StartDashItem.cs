@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using Spine;
 using DG.Tweening;
-using Global;
+using static Global;
 using TBL.Data;
 using Core.Utils;
 using App.Enum;

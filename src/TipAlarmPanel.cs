@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Global;
+using static Global;
 using Table;
 using TBL;
 

@@ -1,6 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
-using Global;
+using static Global;
 using Global.Manager;
 using UnityEngine;
 

@@ -5,7 +5,7 @@ using App.UI;
 using Core;
 using Core.BigInt;
 using Core.Utils;
-using Global;
+using static Global;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,7 @@ using App;
 using App.Enum;
 using Table;
 using TBL;
-using Global;
+using static Global;
 using TBL.Data;
 using App.UI;
 using App.Net;

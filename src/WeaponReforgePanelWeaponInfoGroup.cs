@@ -3,7 +3,7 @@ using Core.BigInt;
 using Core.Utils;
 using App.UI;
 using App.UI.Data;
-using Global;
+using static Global;
 using System;
 using System.Collections.Generic;
 using TBL;

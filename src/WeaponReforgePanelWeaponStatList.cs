@@ -4,7 +4,7 @@ using Core.Utils;
 using App;
 using App.UI;
 using App.UI.Data;
-using Global;
+using static Global;
 using System;
 using System.Collections.Generic;
 using TBL;

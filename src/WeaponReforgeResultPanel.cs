@@ -3,7 +3,7 @@ using App.UI;
 using App.UI.Data;
 using Core.BigInt;
 using Core.Utils;
-using Global;
+using static Global;
 using System;
 using System.Collections.Generic;
 using TBL;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Global;
+using static Global;
 using App.UI;
 using App.Enum;
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using Global;
+using static Global;
 using String = App.String;
 using Enum = App.Enum;
 using Core.Utils;

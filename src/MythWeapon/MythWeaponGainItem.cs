@@ -2,7 +2,7 @@ using App.Enum;
 using App.Net;
 using App.UI;
 using Core.BigInt;
-using Global;
+using static Global;
 using TBL.Data;
 using UnityEngine;
 using WeaponItem = App.Net.WeaponItem;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Core.Utils;
-using Global;
+using static Global;
 using Global.Manager;
 using TBL.Data;
 using UnityEngine;

@@ -11,7 +11,7 @@ using System.Security.Cryptography;
 
 using System.Linq;
 
-using FlatBuffers;
+using Google.FlatBuffers;
 using TBL;
 using Core.Utils;
 

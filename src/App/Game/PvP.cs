@@ -5,7 +5,7 @@ using App.Enum;
 using App.Unit;
 using App.Data;
 using App.Net;
-using Global;
+using static Global;
 using Object = UnityEngine.Object;
 using StringMap = App.Net.StringMap<string>;
 

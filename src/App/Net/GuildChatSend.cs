@@ -1,4 +1,4 @@
-using Global;
+using static Global;
 
 namespace App.Net
 {

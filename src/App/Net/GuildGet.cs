@@ -1,5 +1,5 @@
 using System;
-using Global;
+using static Global;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

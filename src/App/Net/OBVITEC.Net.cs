@@ -5,7 +5,7 @@ using App.Enum;
 using Core.Utils;
 using TBL.Data;
 using UnityEngine;
-using Global;
+using static Global;
 using UnityEngine.UI;
 using System.Linq;
 using Common;

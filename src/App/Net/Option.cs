@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using Core.Utils;
 using Core.BigInt;
 using Base;
-using Global;
+using static Global;
 using App.UI;
 using App.Net;
 using App.Enum;

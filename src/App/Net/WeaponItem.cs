@@ -6,7 +6,7 @@ using LitJson;
 using UnityEngine.SceneManagement;
 using Core.Utils;
 using Base;
-using Global;
+using static Global;
 using App.UI;
 using App.Net;
 using App.Enum;

@@ -6,7 +6,7 @@ using Core.Utils;
 using Core.BigInt;
 using Core;
 using Table;
-using Global;
+using static Global;
 using App.Data;
 using Spine.Unity.Modules;
 using App.Game;

@@ -4,7 +4,7 @@ using UnityEngine;
 using Core.Utils;
 using Core;
 using Table;
-using Global;
+using static Global;
 using App.Data;
 using App.Enum;
 using App.Game;
