@@ -9,7 +9,6 @@ using App.Net;
 using App.Enum;
 using App.Data;
 using TBL.Data;
-using App.Json;
 using Firebase.Analytics;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using EF;
 using System;
 using Table;
 using DG.Tweening;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using App.Model;
 using App.Enum;
 using Core.Utils;
 using Table;

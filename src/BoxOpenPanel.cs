@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using App.Enum;
 using App.Net;
 using App.UI;
-using App.UI.UIApiList;
+using static App.UI.UIApiList;
 using Core.Utils;
 using Firebase.Analytics;
 using Table;

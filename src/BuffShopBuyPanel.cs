@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using App.Enum;
-using App.UI.UIApiList;
+using static App.UI.UIApiList;
 using Core.Utils;
 using Table;
 using TBL.Data;
 using UnityEngine;
 using App.UI;
-using UIExtenstion;
 
 /// <summary>
 /// Popup for one shop buff, showing its level, description, price and event badge. It closes itself

@@ -8,7 +8,6 @@ using Table;
 using System.Collections.Generic;
 using TBL.Data;
 using UnityEngine;
-using Global.Manager.UI;
 using System;
 using System.Text.RegularExpressions;
 

@@ -2,12 +2,10 @@ using System.Collections.Generic;
 
 using App.Enum;
 using App.Net;
-using App.UI.UIApiList;
+using static App.UI.UIApiList;
 using Core.BigInt;
 using Core.Utils;
 using static Global;
-using Global.Manager.UI;
-using Global.Manager.UI.Data;
 using Firebase.Analytics;
 
 using TBL;

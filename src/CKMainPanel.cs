@@ -1,10 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using Core.BigInt;
 using Core.Utils;
-using Game;
 
 /// <summary>
 /// Raid battle HUD: party portraits, shared rage pips, boss name, icon, health and difficulty

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Core.Utils;
 using System;
-using Core.DateTimeUtil;
 using System.Collections.Generic;
 using UnityEngine;
 using TBL.Data;
@@ -10,7 +9,6 @@ using Table;
 using App.Enum;
 using static Global;
 using Platform;
-using App.Battle;
 using Core.BigInt;
 
 /// <summary>
@@ -110,7 +108,7 @@ public class CKPanel : TSBasePanel
 		// Nodes and click handlers are built only on the first Init, so a reopened panel does not
 		// add duplicate handlers.
 		if (nodes == null) {
-			this.nodes = Manager.UI.Util.GetAllChild(this.transform);
+			this.nodes = Global.Manager.UI.Util.GetAllChild(this.transform);
 			SetClickEvnet();
 		}
 		// The delegate clears onFinshed after it runs, so each Init adds exactly one pending close
@@ -155,10 +153,10 @@ public class CKPanel : TSBasePanel
 	private void ReqKingdomGet()
 	{
 		VisibleObject(false);
-		Manager.UI.Panel.ShowPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
+		Global.Manager.UI.Panel.ShowPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
 		Singleton<App.Net.ApiTrans>.Inst.Push(new App.Net.KingdomGet.Req(), (result, reply, reqBase) =>
 			{
-				var conector = Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
+				var conector = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
 				conector.GetComponent<SubBasePanel>().EndPanel();
 				if (result == "success")
 				{
@@ -174,10 +172,10 @@ public class CKPanel : TSBasePanel
 				}
 				else
 				{
-					Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL, new object[]
+					Global.Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL, new object[]
 					{
-						Manager.UI.Util.UIText("UI_ETC_140"),
-						Manager.UI.Util.UIText(result)
+						Global.Manager.UI.Util.UIText("UI_ETC_140"),
+						Global.Manager.UI.Util.UIText(result)
 					});
 				}
 			});
@@ -485,7 +483,7 @@ public class CKPanel : TSBasePanel
 				notUseChars[i].SetActive(true);
 				GameObject faceObj = notUseChars[i].transform.Find("SPFace").gameObject;
 				UISprite faceSprite = faceObj.GetComponent<UISprite>();
-				faceSprite.spriteName = Manager.UI.Util.GetCharcterIcon(ckTableInfo.BanChar(i), false);
+				faceSprite.spriteName = Global.Manager.UI.Util.GetCharcterIcon(ckTableInfo.BanChar(i), false);
 			}
 		}
 
@@ -522,7 +520,7 @@ public class CKPanel : TSBasePanel
 		if (Data.User.KingdomInfo.joins != null && Data.User.KingdomInfo.joins.Count <= 0)
 		{
 			this.nodes["GOmessageGrp"].GameObject.SetActive(true);
-			this.nodes["LBMessage"].Label.text = Manager.UI.Util.UIText("UI_RAID_39");
+			this.nodes["LBMessage"].Label.text = Global.Manager.UI.Util.UIText("UI_RAID_39");
 			return false;
 		}
 
@@ -595,7 +593,7 @@ public class CKPanel : TSBasePanel
 		req.useAds = isWachingVideo;
 		// The connecting panel stays open on success and is closed by FinishSlotAni after the last
 		// slot stops.
-		Manager.UI.Panel.ShowPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
+		Global.Manager.UI.Panel.ShowPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
 		Singleton<App.Net.ApiTrans>.Inst.Push(req, (result, reply, reqBase) =>
 		{
 			if (result == "success")
@@ -623,13 +621,13 @@ public class CKPanel : TSBasePanel
 			}
 			else
 			{
-				var conector = Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
+				var conector = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
 				conector.GetComponent<SubBasePanel>().EndPanel();
 
-				Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL, new object[]
+				Global.Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL, new object[]
 				{
-					Manager.UI.Util.UIText("UI_ETC_140"),
-					Manager.UI.Util.UIText(result)
+					Global.Manager.UI.Util.UIText("UI_ETC_140"),
+					Global.Manager.UI.Util.UIText(result)
 				});
 			}
 		});
@@ -648,8 +646,8 @@ public class CKPanel : TSBasePanel
 
 	private void OnClickDiaPlusBtn()
 	{
-		Manager.UI.Panel.CloseAllSubPanel();
-		Manager.UI.Panel.ShowPanel(UI_PANEL.SHOP_PANEL, new object[] { 2 });
+		Global.Manager.UI.Panel.CloseAllSubPanel();
+		Global.Manager.UI.Panel.ShowPanel(UI_PANEL.SHOP_PANEL, new object[] { 2 });
 	}
 
 	private void OnClickRewardResetBtn()
@@ -664,19 +662,19 @@ public class CKPanel : TSBasePanel
 
 	private void OnClickRankBtn()
 	{
-		Manager.UI.Panel.ShowPanel(UI_PANEL.RANK_PANEL, new object[] { 3 });
+		Global.Manager.UI.Panel.ShowPanel(UI_PANEL.RANK_PANEL, new object[] { 3 });
 	}
 
 	private void OnClickInfoBtn()
 	{
 		// Help page 33 is for Bug and 32 for Normal.
 		int index = (difficulty == CapsuleKingdomDifficulty.Bug) ? 33 : 32;
-		Manager.UI.Panel.ShowPanel(UI_PANEL.COMMON_HELP_PANEL, index);
+		Global.Manager.UI.Panel.ShowPanel(UI_PANEL.COMMON_HELP_PANEL, index);
 	}
 
 	private void OnClickPartyBtn()
 	{
-		Manager.UI.Panel.ShowPanel(UI_PANEL.CK_PARTY_PANEL);
+		Global.Manager.UI.Panel.ShowPanel(UI_PANEL.CK_PARTY_PANEL);
 	}
 
 	private void OnClickCharacter()
@@ -694,7 +692,7 @@ public class CKPanel : TSBasePanel
 			return;
 		}
 
-		Manager.UI.Panel.ShowPanel(UI_PANEL.CK_REWARD_CONFIRM_PANEL);
+		Global.Manager.UI.Panel.ShowPanel(UI_PANEL.CK_REWARD_CONFIRM_PANEL);
 	}
 
 	//애니메이션 끝나면 연출
@@ -710,7 +708,7 @@ public class CKPanel : TSBasePanel
 				AudioSource aud = this.nodes["GOSlotGrid"].GameObject.GetComponent<AudioSource>();
 				aud.Stop();
 			}
-			var conector = Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
+			var conector = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
 			conector.GetComponent<SubBasePanel>().EndPanel();
 		}
 	}
@@ -727,7 +725,7 @@ public class CKPanel : TSBasePanel
 			{
 				nowCharBubble = 0;
 			}
-			this.nodes["LBCharBubble"].Label.text = Manager.UI.Util.UIText(charBubble[nowCharBubble]);
+			this.nodes["LBCharBubble"].Label.text = Global.Manager.UI.Util.UIText(charBubble[nowCharBubble]);
 		}	
 		else
 		{
@@ -735,7 +733,7 @@ public class CKPanel : TSBasePanel
 			{
 				nowCharBubble = 0;
 			}
-			this.nodes["LBCharBubble"].Label.text = Manager.UI.Util.UIText(charBubble2[nowCharBubble]);
+			this.nodes["LBCharBubble"].Label.text = Global.Manager.UI.Util.UIText(charBubble2[nowCharBubble]);
 		}
 		nowCharBubble++;
 	}
@@ -835,7 +833,7 @@ public class CKPanel : TSBasePanel
 		}else if(result == App.Enum.ADS_RESULT.SKIPPED)
 		{
 			//광고 시청을 마치기 전에 미리 창을 닫았음.
-			Manager.UI.Panel.ShowPanel(UI_PANEL.SHORT_TIME_PANEL, new object[] { Global.Manager.UI.Util.UIText("UI_ETC_306")});
+			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.SHORT_TIME_PANEL, new object[] { Global.Manager.UI.Util.UIText("UI_ETC_306")});
 		} else if( result == App.Enum.ADS_RESULT.SUCCESS )
 		{
 			if( callbackWatchingVideo != null )

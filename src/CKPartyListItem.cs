@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using App.Net.Kingdom;
+using static App.Net.Kingdom;
 using Core.Utils;
 
 /// <summary>

@@ -6,7 +6,7 @@ using DG.Tweening;
 using Table;
 using TBL.Data;
 using UnityEngine;
-using App.Net.Kingdom;
+using static App.Net.Kingdom;
 
 /// <summary>
 /// Kingdom party screen. joinTemp holds the working party and is copied into KingdomInfo.joins only

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using App.Enum;
-using App.Net.Kingdom;
+using static App.Net.Kingdom;
 using App.UI;
 using Core.BigInt;
 using Core.Utils;

@@ -2,8 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Global.Manager.UI;
-using Global.Manager;
+using static Global;
 using Core.BigInt;
 using Core.Utils;
 using App.Net;
@@ -144,7 +143,7 @@ public class CKResultPanel : TSBasePanel {
         }
 
         // Casts the running battle to CapsuleKingdom; throws if a different battle is current.
-        CapsuleKingdom ck = (CapsuleKingdom)Global.Manager.Battle.Now;
+        App.Game.CapsuleKingdom ck = (App.Game.CapsuleKingdom)Global.Manager.Battle.Now;
         Core.BigInt.BigInteger currHp = ck.GetBossHp();
         double hpRate                           = MonsterUtil.GetMonsterHPRate(currHp, ck.GetBossMaxHp(), capsuleKingdomInfo.MonsterLevelInc);
 
@@ -163,7 +162,7 @@ public class CKResultPanel : TSBasePanel {
         CCapsuleKingdom capsuleKingdomInfo = Singleton<Manager>.Inst.Reader.CapsuleKingdom[this.kingdomIdx];
         this.totalDamage = new Core.BigInt.BigInteger();
         this.damageMap = new Dictionary<int, Core.BigInt.BigInteger>();
-        CapsuleKingdom ck = (CapsuleKingdom)Global.Manager.Battle.Now;
+        App.Game.CapsuleKingdom ck = (App.Game.CapsuleKingdom)Global.Manager.Battle.Now;
         // Keys are converted to int user ids; a repeat id keeps the first value and is left out of
         // the total.
         foreach(var item in ck.GetDamage()) {

@@ -9,8 +9,6 @@ using TBL.Data;
 using System;
 using App.Enum;
 using App.Net;
-using UnityEngine.UI.ProceduralImage;
-using Facebook.Unity;
 
 /// <summary>
 /// Shows one reward entry inside an existing prefab, whose child nodes are looked up by name once

@@ -5,7 +5,6 @@ using Platform;
 using System;
 using System.Collections.Generic;
 using Table;
-using JsonFx.Json;
 using App.UI;
 using TBL.Data;
 

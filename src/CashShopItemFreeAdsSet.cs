@@ -1,4 +1,4 @@
-using Global.Manager.UI;
+using static Global;
 using System;
 using UnityEngine;
 

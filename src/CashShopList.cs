@@ -1,7 +1,7 @@
 using App.Enum;
 using App.UI;
 using Core.Utils;
-using Global.Manager.UI;
+using static Global;
 using System;
 using System.Collections.Generic;
 using System.Linq;

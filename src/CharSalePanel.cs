@@ -1,7 +1,7 @@
 using App.UI;
 using Core.BigInt;
 using Core.Utils;
-using Global.Manager.UI;
+using static Global;
 using System.Collections.Generic;
 using TBL.Data;
 using UnityEngine;

@@ -1,4 +1,4 @@
-using Global.Manager.UI;
+using static Global;
 using System.Collections.Generic;
 using TBL.Data;
 using UnityEngine;

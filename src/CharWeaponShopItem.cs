@@ -5,7 +5,6 @@ using TBL;
 using App.Enum;
 using Core.Utils;
 using Core.BigInt;
-using GPGS;
 
 /// <summary>
 /// One shop tile. It switches between a character offer, a weapon box, a cash package and a

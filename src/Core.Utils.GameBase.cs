@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using App.Enum;
 using DG.Tweening;
-using App.Json;
 using Core.Utils;
 
 public class GameBase : MonoBehaviour

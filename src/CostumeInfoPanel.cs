@@ -8,7 +8,6 @@ using Core.Utils;
 using Firebase;
 using Firebase.Analytics;
 using static Global;
-using Global.Manager;
 using Platform;
 using Table;
 using TBL;
@@ -54,7 +53,7 @@ public class CostumeInfoPanel : TSBasePanel
 
         costumeInfo = Singleton<Manager>.Inst.Reader.Costume[costumeIdx];
         costumeAbilityInfos = Global.Manager.UI.Data.GetCostumeAbilitys(costumeInfo.CostumeGID);
-        isHelper = Manager.UI.Data.Unit[costumeInfo.Character].isHelper;
+        isHelper = Global.Manager.UI.Data.Unit[costumeInfo.Character].isHelper;
 
         // The panel is reused, so node lookup, click handlers and static texts are wired only on
         // the first Init. Running SetClickEvent again would add the same handlers a second time
@@ -85,7 +84,7 @@ public class CostumeInfoPanel : TSBasePanel
         }
         if (costumeImage)
         {
-            costumeImage.atlas = Manager.UI.Data.AtlasPool.Get(costumeInfo.SaleImgPath);
+            costumeImage.atlas = Global.Manager.UI.Data.AtlasPool.Get(costumeInfo.SaleImgPath);
             costumeImage.spriteName = costumeInfo.SaleImg;
         }
         if (costumeEffectBg)
@@ -136,7 +135,7 @@ public class CostumeInfoPanel : TSBasePanel
                 }
                 talkEffectString += overlapCostumes[i];
             }
-            nodesGrp["LBSubInfo"].Label.text = string.Format(Manager.UI.Util.UIText("UI_ETC_217"), talkEffectString);
+            nodesGrp["LBSubInfo"].Label.text = string.Format(Global.Manager.UI.Util.UIText("UI_ETC_217"), talkEffectString);
         }
         else
         {
@@ -154,7 +153,7 @@ public class CostumeInfoPanel : TSBasePanel
         string useTimeString = string.Empty;
         // Owned costumes show their remaining use time; unowned ones show their use period and
         // also when their sale ends.
-        if(Data.User.CostumeMap.IsValiate(costumeIdx))
+        if(Global.Data.User.CostumeMap.IsValiate(costumeIdx))
         {
             // UseperiodType 0 is unlimited, 1 counts days, and 2 has a fixed end date in
             // UseperiodOpt. Other values leave the text empty.
@@ -164,7 +163,7 @@ public class CostumeInfoPanel : TSBasePanel
                     useTimeString = Singleton<Manager>.Inst.Reader.UIText["UI_Costume_06"].Text;
                     break;
                 case 1:
-                    useTimeString = Singleton<Manager>.Inst.Reader.UIText["UI_Costume_02"].Text + " : " + Data.User.CostumeMap.GetRemainDay(costumeIdx);
+                    useTimeString = Singleton<Manager>.Inst.Reader.UIText["UI_Costume_02"].Text + " : " + Global.Data.User.CostumeMap.GetRemainDay(costumeIdx);
                     break;
                 case 2:
                     DateTime useTime;
@@ -183,7 +182,7 @@ public class CostumeInfoPanel : TSBasePanel
                     useTimeString += Singleton<Manager>.Inst.Reader.UIText["UI_Costume_06"].Text + "\n";
                     break;
                 case 1:
-                    useTimeString += Singleton<Manager>.Inst.Reader.UIText["UI_Costume_02"].Text + " : " + costumeInfo.UseperiodOpt + Manager.UI.Util.UIText("UI_ETC_121") + "\n";
+                    useTimeString += Singleton<Manager>.Inst.Reader.UIText["UI_Costume_02"].Text + " : " + costumeInfo.UseperiodOpt + Global.Manager.UI.Util.UIText("UI_ETC_121") + "\n";
                     break;
                 case 2:
                     DateTime useTime;
@@ -220,11 +219,11 @@ public class CostumeInfoPanel : TSBasePanel
         else
         {
             // Throws if the target and type pair is missing from StatsName.
-            statTypeString = Manager.UI.Data.StatsName[(STAT_TARGET)target][(STATS)type];
-            statValueString = Manager.UI.Data.GetStatsString((STAT_TARGET)target, (STATS)type, Data.STATS_UNIT_TYPE.WEAPON, statValue, false);
+            statTypeString = Global.Manager.UI.Data.StatsName[(STAT_TARGET)target][(STATS)type];
+            statValueString = Global.Manager.UI.Data.GetStatsString((STAT_TARGET)target, (STATS)type, Global.Data.STATS_UNIT_TYPE.WEAPON, statValue, false);
         }
 
-        go.transform.Find("title").GetComponent<UILabel>().text = Manager.UI.Util.UIText(statTypeString);
+        go.transform.Find("title").GetComponent<UILabel>().text = Global.Manager.UI.Util.UIText(statTypeString);
         go.transform.Find("statValue").GetComponent<UILabel>().text = statValueString;
     }
     #endregion
@@ -246,8 +245,8 @@ public class CostumeInfoPanel : TSBasePanel
 
     public void onClickDiaPlusBtn()
     {
-        Manager.UI.Panel.CloseAllSubPanel();
-        Manager.UI.Panel.ShowPanel(UI_PANEL.SHOP_PANEL, 2);
+        Global.Manager.UI.Panel.CloseAllSubPanel();
+        Global.Manager.UI.Panel.ShowPanel(UI_PANEL.SHOP_PANEL, 2);
     }
 
     public void OnClickCashBuyBtn()
@@ -258,16 +257,16 @@ public class CostumeInfoPanel : TSBasePanel
             // time, and the panel is refreshed so the cash button goes away.
             if (!CheckSalePeriod(Singleton<Manager>.Inst.Reader.Billing[costumeInfo.BillingID]))
             {
-                Manager.UI.Panel.RefreshCostumePanelInfo();
+                Global.Manager.UI.Panel.RefreshCostumePanelInfo();
                 return;
             }
 
             // The connecting panel opened here is always closed in IAPResp's finally block, on
             // success, failure or exception.
-            Manager.UI.Panel.ShowPanel(UI_PANEL.CONNECTING_PANEL);
+            Global.Manager.UI.Panel.ShowPanel(UI_PANEL.CONNECTING_PANEL);
 
             // The purchase result is handled asynchronously in IAPResp.
-            Data.User.Purchase(costumeInfo.BillingID, IAPResp);
+            Global.Data.User.Purchase(costumeInfo.BillingID, IAPResp);
         }
         catch (Exception ex)
         {
@@ -284,12 +283,12 @@ public class CostumeInfoPanel : TSBasePanel
                 CostumeBuy.Ack ack = NJson.Decode<CostumeBuy.Ack>(reply);
                 // Ownership is stored before the refresh so the refreshed costume list shows the
                 // new costume as owned.
-                Data.User.CostumeMap.Set(ack.costume);
+                Global.Data.User.CostumeMap.Set(ack.costume);
                 // ack.remain is dereferenced here before the null check further down, so the later
                 // check only guards the analytics call.
-                Data.User.Assets[(ASSET)ack.remain.idx].SetCost(ack.remain.value);
-                Manager.UI.Panel.RefreshCostumePanelInfo();
-                Manager.UI.Panel.PartyFlags = true;
+                Global.Data.User.Assets[(ASSET)ack.remain.idx].SetCost(ack.remain.value);
+                Global.Manager.UI.Panel.RefreshCostumePanelInfo();
+                Global.Manager.UI.Panel.PartyFlags = true;
                 ClosePanel();
                 // Logging happens after ClosePanel, so it must not touch panel state.
                 if(ack.remain != null)
@@ -302,9 +301,9 @@ public class CostumeInfoPanel : TSBasePanel
                 // Failures also refresh and set PartyFlags, because the server state may differ
                 // from what the client shows.
                 ClosePanel();
-                Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL, Manager.UI.Util.UIText("UI_ETC_140"), Manager.UI.Util.UIText(result));
-                Manager.UI.Panel.RefreshCostumePanelInfo();
-                Manager.UI.Panel.PartyFlags = true;
+                Global.Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL, Global.Manager.UI.Util.UIText("UI_ETC_140"), Global.Manager.UI.Util.UIText(result));
+                Global.Manager.UI.Panel.RefreshCostumePanelInfo();
+                Global.Manager.UI.Panel.PartyFlags = true;
                 return;
             }
         });
@@ -319,7 +318,7 @@ public class CostumeInfoPanel : TSBasePanel
             // logs the exception and finally still closes the connecting panel.
             if (result != "success")   // server or gpgs error
             {
-                Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL, Manager.UI.Util.UIText("UI_ETC_140"), Manager.UI.Util.UIText(result));
+                Global.Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL, Global.Manager.UI.Util.UIText("UI_ETC_140"), Global.Manager.UI.Util.UIText(result));
                 Singleton<ApiTrans>.Inst.IfErrorThrowException(result);
                 EndPanel();
                 return;
@@ -330,12 +329,12 @@ public class CostumeInfoPanel : TSBasePanel
             // iap can be absent in the reply; the history is only updated when it is present.
             if (ack.iap != null)
             {
-                Data.User.IAPHistory[ack.iap.ProuctId] = ack.iap;
+                Global.Data.User.IAPHistory[ack.iap.ProuctId] = ack.iap;
             }
 
             Box.Arms.ApplyRewardList(pkgReward);
-            Manager.UI.Panel.RefreshCostumePanelInfo();
-            Manager.UI.Panel.PartyFlags = true;
+            Global.Manager.UI.Panel.RefreshCostumePanelInfo();
+            Global.Manager.UI.Panel.PartyFlags = true;
             ClosePanel();
         }
         catch (Exception ex)
@@ -344,7 +343,7 @@ public class CostumeInfoPanel : TSBasePanel
         }
         finally
         {
-            GameObject panelGo = Manager.UI.Panel.LoadPanel(UI_PANEL.CONNECTING_PANEL);
+            GameObject panelGo = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.CONNECTING_PANEL);
             SubBasePanel subBasePanel = panelGo.GetComponent<SubBasePanel>();
             subBasePanel.EndPanel();   //메시지 박스의 닫힘 처리
         }
@@ -361,30 +360,30 @@ public class CostumeInfoPanel : TSBasePanel
             if (result == "success")
             {
                 // The stats are recomputed before the wear index changes below.
-                Data.User.ModifyStats();
+                Global.Data.User.ModifyStats();
 
                 var ack = NJson.Decode<CostumeSet.Ack>(reply);
                 // Helpers keep one costume slot on Data.User.Helper instead of a CharacterInven
                 // entry. A character missing from both is left unchanged locally.
                 if (isHelper)
                 {
-                    Data.User.Helper.Costume = req.idx;
+                    Global.Data.User.Helper.Costume = req.idx;
                 }
-                else if (Data.User.CharacterInven.ContainsKey(req.charIdx))
+                else if (Global.Data.User.CharacterInven.ContainsKey(req.charIdx))
                 {
-                    Data.User.CharacterInven[req.charIdx].costume = req.idx;
+                    Global.Data.User.CharacterInven[req.charIdx].costume = req.idx;
                 }
 
-                Manager.UI.Panel.RefreshCostumePanelInfo();
-                Manager.UI.Panel.PartyFlags = true;
+                Global.Manager.UI.Panel.RefreshCostumePanelInfo();
+                Global.Manager.UI.Panel.PartyFlags = true;
                 ClosePanel();
             }
             else
             {
                 ClosePanel();
-                Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL, Manager.UI.Util.UIText("UI_ETC_140"), Manager.UI.Util.UIText(result));
-                Manager.UI.Panel.RefreshCostumePanelInfo();
-                Manager.UI.Panel.PartyFlags = true;
+                Global.Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL, Global.Manager.UI.Util.UIText("UI_ETC_140"), Global.Manager.UI.Util.UIText(result));
+                Global.Manager.UI.Panel.RefreshCostumePanelInfo();
+                Global.Manager.UI.Panel.PartyFlags = true;
                 return;
             }
         }
@@ -402,29 +401,29 @@ public class CostumeInfoPanel : TSBasePanel
         {
             if (result == "success")
             {
-                Data.User.ModifyStats();
+                Global.Data.User.ModifyStats();
 
                 var ack = NJson.Decode<CostumeSet.Ack>(reply);
 
                 if (isHelper)
                 {
-                    Data.User.Helper.Costume = req.idx;
+                    Global.Data.User.Helper.Costume = req.idx;
                 }
-                else if (Data.User.CharacterInven.ContainsKey(req.charIdx))
+                else if (Global.Data.User.CharacterInven.ContainsKey(req.charIdx))
                 {
-                    Data.User.CharacterInven[req.charIdx].costume = req.idx;
+                    Global.Data.User.CharacterInven[req.charIdx].costume = req.idx;
                 }
 
-                Manager.UI.Panel.RefreshCostumePanelInfo();
-                Manager.UI.Panel.PartyFlags = true;
+                Global.Manager.UI.Panel.RefreshCostumePanelInfo();
+                Global.Manager.UI.Panel.PartyFlags = true;
                 ClosePanel();
             }
             else
             {
                 ClosePanel();
-                Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL, Manager.UI.Util.UIText("UI_ETC_140"), Manager.UI.Util.UIText(result));
-                Manager.UI.Panel.RefreshCostumePanelInfo();
-                Manager.UI.Panel.PartyFlags = true;
+                Global.Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL, Global.Manager.UI.Util.UIText("UI_ETC_140"), Global.Manager.UI.Util.UIText(result));
+                Global.Manager.UI.Panel.RefreshCostumePanelInfo();
+                Global.Manager.UI.Panel.PartyFlags = true;
                 return;
             }
         });
@@ -453,11 +452,11 @@ public class CostumeInfoPanel : TSBasePanel
                 nodesGrp["SPCostGrpIcon"].Sprite.spriteName = "icon_dia_01";
                 // Diamonds are shown with group separators, for example 12345 becomes "12,345" in
                 // an en-US culture. PVP coins use the BigInteger display format.
-                nodesGrp["LBCostGrpcost"].Label.text = Data.User.Assets[ASSET.DIAMOND].Value.ToString("n0");
+                nodesGrp["LBCostGrpcost"].Label.text = Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString("n0");
                 break;
             case ASSET.PVP_COIN:
                 nodesGrp["SPCostGrpIcon"].Sprite.spriteName = "icon_pcoin02";
-                nodesGrp["LBCostGrpcost"].Label.text = Data.User.Assets[ASSET.PVP_COIN].Value.ToDisplay();
+                nodesGrp["LBCostGrpcost"].Label.text = Global.Data.User.Assets[ASSET.PVP_COIN].Value.ToDisplay();
                 break;
         }
     }
@@ -488,7 +487,7 @@ public class CostumeInfoPanel : TSBasePanel
         // A costume can only be used by a character the player has, either in the character
         // inventory or the helper inventory. Otherwise the buy covers stay on and the costume is
         // treated as not owned, even if CostumeMap holds it.
-        if(!Data.User.CharacterInven.ContainsKey(costumeInfo.Character) && !Data.User.HelperInven.ContainsKey(costumeInfo.Character))
+        if(!Global.Data.User.CharacterInven.ContainsKey(costumeInfo.Character) && !Global.Data.User.HelperInven.ContainsKey(costumeInfo.Character))
         {
             buyUnableBtnCover.SetActive(true);
             nodesGrp["GOCashUnableBtn"].GameObject.SetActive(true);
@@ -496,11 +495,11 @@ public class CostumeInfoPanel : TSBasePanel
         }
 
         // check validiate
-        if (isOwn && Data.User.CostumeMap.IsValiate(costumeIdx))
+        if (isOwn && Global.Data.User.CostumeMap.IsValiate(costumeIdx))
         {
             if (isHelper)
             {
-                if (Data.User.Helper.Costume == costumeIdx) { wearingBtn.SetActive(true); }
+                if (Global.Data.User.Helper.Costume == costumeIdx) { wearingBtn.SetActive(true); }
                 else { wearBtn.SetActive(true); }
             }
             else
@@ -508,7 +507,7 @@ public class CostumeInfoPanel : TSBasePanel
                 // Only reached when the character is owned and is not a helper, yet the lookup
                 // uses CharacterInven directly and would throw for a character kept only in
                 // HelperInven.
-                if (Data.User.CharacterInven[costumeInfo.Character].costume == costumeIdx) { wearingBtn.SetActive(true); }
+                if (Global.Data.User.CharacterInven[costumeInfo.Character].costume == costumeIdx) { wearingBtn.SetActive(true); }
                 else { wearBtn.SetActive(true); }
             }
         }
@@ -534,7 +533,7 @@ public class CostumeInfoPanel : TSBasePanel
             SetCostIcon();
             // The cover only blocks the buy; the price is still shown. A player with exactly the
             // price can buy.
-            if (Data.User.Assets[(ASSET)costumeInfo.PriceType].Value < costumeInfo.Price)
+            if (Global.Data.User.Assets[(ASSET)costumeInfo.PriceType].Value < costumeInfo.Price)
             {
                 buyUnableBtnCover.SetActive(true);
             }
@@ -588,13 +587,13 @@ public class CostumeInfoPanel : TSBasePanel
         }
         else
         {
-            nodesGrp["LBCashBuyCost"].Label.text = Manager.UI.Util.GetGoodsCountryPrice(item.ProductID);
+            nodesGrp["LBCashBuyCost"].Label.text = Global.Manager.UI.Util.GetGoodsCountryPrice(item.ProductID);
         }
     }
 
     void SetObject()
     {
-        nodesGrp = Manager.UI.Util.GetAllChild(transform);
+        nodesGrp = Global.Manager.UI.Util.GetAllChild(transform);
         titleLabel = nodesGrp["LBTitle"].Label;
         closeBtn = nodesGrp["GOCloseBtn"].GameObject;
         costumeImage = nodesGrp["SPIcon_Costume"].Sprite;

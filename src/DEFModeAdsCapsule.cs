@@ -23,7 +23,7 @@ public class DEFModeAdsCapsule : MonoBehaviour
     }
 
 
-    DefenseBattle battle;
+    App.Game.DefenseBattle battle;
     CMineADCapsule data;
 
 

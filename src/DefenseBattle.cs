@@ -1,10 +1,9 @@
 using UnityEngine;
 using System;
-using TBL = App.Table;
+using static Global;
 using App.Net;
 using App.Unit;
 using App.Data;
-using Bat = App.Battle;
 using Game = App.Game;
 using App.Enum;
 using Core.Utils;

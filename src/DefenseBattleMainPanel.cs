@@ -8,7 +8,6 @@ using Core.Utils;
 using App.Unit;
 using TBL;
 using TBL.Data;
-using Core.Extensions;
 
 public class DefenseBattleMainPanel : BasePanel
 {

@@ -4,8 +4,7 @@ using App.Net;
 using App.UI;
 using Core.BigInt;
 using Core.Utils;
-using Global.Data;
-using Global.Manager;
+using static Global;
 using System;
 using TBL;
 using TBL.Data;
@@ -79,14 +78,14 @@ public class DefenseBattleRevivalPanel : TSBasePanel
         // Remaining revivals equal the table limit minus those already used. For example, a limit
         // of 3 with 1 used shows "2/3".
         labelRevivals.text = string.Format(Manager.UI.Util.UIText("UI_DefMod_065"),
-                                          (int)Table.Reader.CONST["Mine_MemRevivalCount"].Value - revivalCount,
-                                          (int)Table.Reader.CONST["Mine_MemRevivalCount"].Value);
+                                          (int)Table.Manager.Inst.Reader.CONST["Mine_MemRevivalCount"].Value - revivalCount,
+                                          (int)Table.Manager.Inst.Reader.CONST["Mine_MemRevivalCount"].Value);
         labelDesc.text = string.Format(Manager.UI.Util.UIText("UI_DefMod_064"), getGold.ToDisplay());
 
         // The cover grays out revive when no ticket is left or the per-battle revival limit is
         // reached. The click handler reads this same flag as its only guard.
         buttonReviveCoverObj.SetActive(User.MineRevivalTicket.Count <= 0 ||
-                                       !((int)Table.Reader.CONST["Mine_MemRevivalCount"].Value - revivalCount > 0));
+                                       !((int)Table.Manager.Inst.Reader.CONST["Mine_MemRevivalCount"].Value - revivalCount > 0));
     }
 
     private void SetEvents()
@@ -147,7 +146,7 @@ public class DefenseBattleRevivalPanel : TSBasePanel
                 User.DefenseBattleRevivalCount = ack.revivalCount;
 
                 //revive.
-                DefenseBattle battle = Manager.Battle.DefenseBattle;
+                App.Game.DefenseBattle battle = Manager.Battle.DefenseBattle;
                 // The battle may already be gone when the reply arrives, so the revive is skipped
                 // while the server-side count and tickets are still stored.
                 if (battle != null)

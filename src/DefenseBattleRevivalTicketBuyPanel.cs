@@ -4,8 +4,7 @@ using App.Net;
 using App.UI;
 using Core.BigInt;
 using Core.Utils;
-using Global.Data;
-using Global.Manager;
+using static Global;
 using System;
 using TBL;
 using UnityEngine;
@@ -96,18 +95,18 @@ public class DefenseBattleRevivalTicketBuyPanel : TSBasePanel
 
     private void SetData()
     {
-        buyChancesLabel.text = string.Format(Manager.UI.Util.UIText("UI_Buy_Fuel"), User.MineRevivalTicket.BuyCount, Table.Reader.ContentPrice[12].BuyMax);
+        buyChancesLabel.text = string.Format(Manager.UI.Util.UIText("UI_Buy_Fuel"), User.MineRevivalTicket.BuyCount, Table.Manager.Inst.Reader.ContentPrice[12].BuyMax);
 
         // The complete marker replaces the buy button once the daily buy count reaches BuyMax for
         // price entry 12.
-        buyButtonCompleteObj.SetActive(User.MineRevivalTicket.BuyCount >= Table.Reader.ContentPrice[12].BuyMax);
+        buyButtonCompleteObj.SetActive(User.MineRevivalTicket.BuyCount >= Table.Manager.Inst.Reader.ContentPrice[12].BuyMax);
 
         int cost = CalculatePurchasingCostMineRevivalTicket();
         buyButtonCostLabel.text = cost.ToString();
 
         // The cover blocks buying when diamonds fall short of the next price or the limit is
         // reached. OnClickBuyButton checks both again before sending.
-        buyButtonCoverObj.SetActive(User.Assets[ASSET.DIAMOND].Value < cost || !(User.MineRevivalTicket.BuyCount < Table.Reader.ContentPrice[12].BuyMax));
+        buyButtonCoverObj.SetActive(User.Assets[ASSET.DIAMOND].Value < cost || !(User.MineRevivalTicket.BuyCount < Table.Manager.Inst.Reader.ContentPrice[12].BuyMax));
         buyButton.gameObject.SetActive(!buyButtonCompleteObj.activeSelf);
     }
 
@@ -217,7 +216,7 @@ public class DefenseBattleRevivalTicketBuyPanel : TSBasePanel
     /// </summary>
     private int CalculatePurchasingCostMineRevivalTicket(int count = 1)
     {
-        var contPrice = Table.Reader.ContentPrice[12];
+        var contPrice = Table.Manager.Inst.Reader.ContentPrice[12];
 
         int buyCount = User.MineRevivalTicket.BuyCount;
         float cost = 0;

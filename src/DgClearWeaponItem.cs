@@ -6,7 +6,6 @@ using static Global;
 using App.UI;
 using Core;
 using Core.Utils;
-using Global.Manager;
 using TBL;
 using TBL.Data;
 

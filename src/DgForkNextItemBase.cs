@@ -5,11 +5,9 @@ using static Global;
 using App.UI;
 using Core;
 using Core.Utils;
-using Global.Manager;
 using App.Enum;
 using TBL;
 using TBL.Data;
-using TDefine;
 
 /// <summary>
 /// Base for fork-screen items that count down and then load the Dungeon scene by themselves.

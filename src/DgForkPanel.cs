@@ -9,11 +9,9 @@ using App.Net;
 using App.UI;
 using Core;
 using Core.Utils;
-using Global.Manager;
 using App.Enum;
 using TBL;
 using TBL.Data;
-using TDefine;
 
 /// <summary>
 /// After a stage: a fork stage offers up to three route rewards plus a reroll button, and any other
@@ -68,7 +66,7 @@ public class DgForkPanel : BasePanel
 		}
 
 		int dungeon = Global.Data.User.CurrentDungeon;
-		Dungeon now = Global.Data.User.Dungeons[dungeon];
+		App.Net.Dungeon now = Global.Data.User.Dungeons[dungeon];
 		int stage = now.LastStage;
 
 		bool isForkStage = Singleton<Table.Manager>.Inst.Reader.DungeonLevelData[stage].Fork == 1;

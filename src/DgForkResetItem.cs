@@ -9,10 +9,8 @@ using App.Enum;
 using Core;
 using Core.BigInt;
 using Core.Utils;
-using Global.Manager;
 using TBL;
 using TBL.Data;
-using TDefine;
 using AssetType = App.Enum.ASSET;
 
 /// <summary>

@@ -6,10 +6,8 @@ using App.UI;
 using App.Enum;
 using Core;
 using Core.Utils;
-using Global.Manager;
 using TBL;
 using TBL.Data;
-using TDefine;
 
 /// <summary>
 /// One route reward slot on the fork screen, showing the weapon's icon, grade and count.

@@ -3,15 +3,13 @@ using System;
 using System.Collections;
 using App.Enum;
 using App.UI;
-using Global.Manager;
+using static Global;
 using System.Collections.Generic;
 using UnityEngine;
 using Table;
 using TBL;
 using TBL.Data;
 
-using Manager = Global.Manager.Manager;
-using Global.Data;
 
 /// <summary>
 /// This is the dungeon list. The golden dungeon is shown apart from the list once party level
@@ -60,26 +58,26 @@ public class DgPanel : TSBasePanel
                                     StringBuilderManager.Add(
                                         StringBuilderManager.Str(Global.Data.User.GoldDungeonTicket.Count.ToString("n0"))
                                         , "/")
-                                    , Table.Reader.ContentPrice[14].Max.ToString("n0")));
+                                    , Table.Manager.Inst.Reader.ContentPrice[14].Max.ToString("n0")));
 
             // The button shows "continue" only while a recorded run is focused or battling.
             // Otherwise it shows the plain enter text.
             if (!Global.Data.User.Dungeons.ContainsKey(item.DungeonID))
             {
-                labelButtonEnter.text = Table.Reader.UIText["UI_Dungeon_018"].Text;
+                labelButtonEnter.text = Table.Manager.Inst.Reader.UIText["UI_Dungeon_018"].Text;
                 btnEnterBgObj.SetActive(true);
                 btnEnterContinueBgObj.SetActive(false);
             }
             else if (Global.Data.User.Dungeons[item.DungeonID].State == (int)DUNGEON_STATE.FOCUS_ON ||
                 Global.Data.User.Dungeons[item.DungeonID].State == (int)DUNGEON_STATE.BATTLING)
             {
-                labelButtonEnter.text = Table.Reader.UIText["UI_Dungeon_019"].Text;
+                labelButtonEnter.text = Table.Manager.Inst.Reader.UIText["UI_Dungeon_019"].Text;
                 btnEnterBgObj.SetActive(false);
                 btnEnterContinueBgObj.SetActive(true);
             }
             else
             {
-                labelButtonEnter.text = Table.Reader.UIText["UI_Dungeon_018"].Text;
+                labelButtonEnter.text = Table.Manager.Inst.Reader.UIText["UI_Dungeon_018"].Text;
                 btnEnterBgObj.SetActive(true);
                 btnEnterContinueBgObj.SetActive(false);
             }
@@ -94,7 +92,7 @@ public class DgPanel : TSBasePanel
                                     StringBuilderManager.Add(
                                         StringBuilderManager.Str(Global.Data.User.GoldDungeonTicket.Count.ToString("n0"))
                                         , "/")
-                                    , Table.Reader.ContentPrice[14].Max.ToString("n0")));
+                                    , Table.Manager.Inst.Reader.ContentPrice[14].Max.ToString("n0")));
         }
     }
 
@@ -138,16 +136,16 @@ public class DgPanel : TSBasePanel
         // built once per panel instance.
         if (null == nodes)
         {
-            nodes = Manager.UI.Util.GetAllChild(mainPanel.transform);
+            nodes = Global.Manager.UI.Util.GetAllChild(mainPanel.transform);
             grid = nodes["GOItemGrid"].GameObject;
             wrap = grid.GetComponent<EFUIWrapContent>();
             prefabPool = new List<GameObject>();
             nowItems = new List<CDungeonData>();
             SetEvent();
-            assetGroupDungeonKey.Init(Table.Reader.CONST["Dungeon_Ticket_Max"].Value, OnClickButtonBuyDungeongKey);
+            assetGroupDungeonKey.Init(Table.Manager.Inst.Reader.CONST["Dungeon_Ticket_Max"].Value, OnClickButtonBuyDungeongKey);
         }
 
-        isOpenGoldenDungeon = User.PartyLv >= (int)Table.Reader.CONST["GoldDungeon_Possible_PartyLV"].Value;
+        isOpenGoldenDungeon = User.PartyLv >= (int)Table.Manager.Inst.Reader.CONST["GoldDungeon_Possible_PartyLV"].Value;
 
         bg1.SetActive(!isOpenGoldenDungeon);
         bg2.SetActive(isOpenGoldenDungeon);
@@ -179,7 +177,7 @@ public class DgPanel : TSBasePanel
 
     private void OnClickButtonBuyDungeongKey()
     {
-        Manager.UI.Panel.ShowPanel(UI_PANEL.DUNGEON_KEY_BUY_PANEL);
+        Global.Manager.UI.Panel.ShowPanel(UI_PANEL.DUNGEON_KEY_BUY_PANEL);
     }
 
     void ClosePanel(GameObject go)
@@ -188,27 +186,27 @@ public class DgPanel : TSBasePanel
         // the same key.
         Global.Manager.UI.Panel.CoroutineManager.Del("DgPanel_DungeonTimer");
         EndPanel();
-        MainPanel mainPanel = (MainPanel)Manager.UI.Panel.Control[UI_PANEL.MAIN_PANEL];
+        MainPanel mainPanel = (MainPanel)Global.Manager.UI.Panel.Control[UI_PANEL.MAIN_PANEL];
         mainPanel.SetNotify();
     }
 
     private void OnClickButtonEnterGoldenDungeon()
     {
-        Manager.UI.Data.Dungeon.SetDungeon(goldenDungeonData.DungeonID, nowGoldenDungeonLv);
+        Global.Manager.UI.Data.Dungeon.SetDungeon(goldenDungeonData.DungeonID, nowGoldenDungeonLv);
         //Sound effect
         var sound = buttonEnterGoldenDungeon.GetComponent<EFUISoundPlay>();
         if (sound != null) sound.OnApply();
-        Manager.UI.Panel.LoadScene("DungeonJoin");
+        Global.Manager.UI.Panel.LoadScene("DungeonJoin");
     }
 
     private void OnClickButtonGoldenDungeonInfo()
     {
-        Manager.UI.Panel.ShowPanel(UI_PANEL.DUNGEON_GOLD_REWARD_INFO_PANEL, goldenDungeonData, nowGoldenDungeonLv);
+        Global.Manager.UI.Panel.ShowPanel(UI_PANEL.DUNGEON_GOLD_REWARD_INFO_PANEL, goldenDungeonData, nowGoldenDungeonLv);
     }
 
     private void OnClickButtonGoldenKeyInfo()
     {
-        Manager.UI.Panel.ShowPanel(UI_PANEL.COMMON_HELP_PANEL, 34);
+        Global.Manager.UI.Panel.ShowPanel(UI_PANEL.COMMON_HELP_PANEL, 34);
     }
 
     long goldKeyRegenTime;
@@ -251,7 +249,7 @@ public class DgPanel : TSBasePanel
     {
         nowItems.Clear();
 
-        foreach (var d in Table.Reader.DungeonData)
+        foreach (var d in Table.Manager.Inst.Reader.DungeonData)
         {
             var item = d.Value;
             // Hidden dungeons are listed only while a dungeon event exists for that id or for all
@@ -288,8 +286,8 @@ public class DgPanel : TSBasePanel
 
     void AllcateIcon(CDungeonData item)
     {
-        GameObject pref = Manager.Resource.LoadUiResource("UI/Dungeon/DgSelecterItem");
-        Manager.UI.Util.SetChild(grid, pref, -1);
+        GameObject pref = Global.Manager.Resource.LoadUiResource("UI/Dungeon/DgSelecterItem");
+        Global.Manager.UI.Util.SetChild(grid, pref, -1);
         DgSelecterItem comp = pref.GetComponent<DgSelecterItem>();
         comp.Init(item);
         prefabPool.Add(pref);
@@ -321,7 +319,7 @@ public class DgPanel : TSBasePanel
 
     void SetTimeCounter()
     {
-        int time = Manager.UI.Data.Dungeon.TicketRemain();
+        int time = Global.Manager.UI.Data.Dungeon.TicketRemain();
         if (time > 0)
         {
             assetGroupDungeonKey.UpdateTimer(
@@ -329,8 +327,8 @@ public class DgPanel : TSBasePanel
                     StringBuilderManager.Add(
                         StringBuilderManager.Add(
                             StringBuilderManager.Str(
-                                Manager.UI.Util.ConvertSecToTimeString(time, 1)), " "),
-                        Table.Reader.UIText["UI_Dungeon_002"].Text)));
+                                Global.Manager.UI.Util.ConvertSecToTimeString(time, 1)), " "),
+                        Table.Manager.Inst.Reader.UIText["UI_Dungeon_002"].Text)));
         }
         else
         {
@@ -338,7 +336,7 @@ public class DgPanel : TSBasePanel
                 StringBuilderManager.GetStr(
                     StringBuilderManager.Add(
                         StringBuilderManager.Add(
-                            StringBuilderManager.Str("[FFC300FF]  "), Table.Reader.UIText["UI_ETC_067"].Text
+                            StringBuilderManager.Str("[FFC300FF]  "), Table.Manager.Inst.Reader.UIText["UI_ETC_067"].Text
                         ), "[-]")));
         }
 
@@ -347,7 +345,7 @@ public class DgPanel : TSBasePanel
         // A regen time of zero means nothing is scheduled, so no refill is applied.
         if (goldKeyRegenTime != 0)
         {
-            int maxCount = Table.Reader.ContentPrice[14].Max;
+            int maxCount = Table.Manager.Inst.Reader.ContentPrice[14].Max;
             if (Global.Data.User.GoldDungeonTicket.Count < maxCount && Global.Utils.Secs() > goldKeyRegenTime)
             {
                 // The next regen is one day (86400 s) after the previous due time rather than

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 using System.Collections.Generic;
 using Core.Utils;
 using Core;
@@ -7,15 +6,10 @@ using App.UI;
 using App.Enum;
 using App.Net;
 using Core.BigInt;
-using App.Push;
 using Table;
 using TBL.Data;
 using App.Manager;
 using GooglePlayGames;
-using Core.DataUtils;
-using TBL.LOADER;
-using App.FirebaseUtil;
-using Framewrok.App.Util;
 
 /// <summary>
 /// Panel for editing the dungeon party. Changes go to dungeonJoinTemp and reach dungeon.Joins only

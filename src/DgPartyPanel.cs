@@ -26,7 +26,7 @@ public class DgPartyPanel : TopMainBasePanel
 	private Dictionary<string, UnityNode> nodes;
 	private CDungeonData item;
 	private List<UnityEngine.GameObject> prefabs;
-	private Dungeon dungeon;
+	private App.Net.Dungeon dungeon;
 	private List<DgPartyItem> partyItems;
 	private int dgProgressMaxCount;
 	private int dgProgressCount;
@@ -125,7 +125,7 @@ public class DgPartyPanel : TopMainBasePanel
 
 	public void SetCapacity ()
 	{
-		Dungeon curDg = Global.Data.User.Dungeons [Global.Data.User.CurrentDungeon];
+		App.Net.Dungeon curDg = Global.Data.User.Dungeons [Global.Data.User.CurrentDungeon];
 		this.nodes ["LBPartyCapacity"].Label.text = Global.Manager.UI.Util.UIText ("UI_ETC_146") + " : " + curDg.Joins.Count + " / " + Singleton<Manager>.Inst.Reader.CONST ["Char_Slot_Dungeon"].Value;
 
 
@@ -211,7 +211,7 @@ public class DgPartyPanel : TopMainBasePanel
 
 	private void SetNextBtn ()
 	{
-		Dungeon dgItem = Global.Manager.UI.Data.Dungeon.dungeon;
+		App.Net.Dungeon dgItem = Global.Manager.UI.Data.Dungeon.dungeon;
 
 		//다음 스테이지 일때
 		this.nodes ["GOContinueBtn"].GameObject.SetActive (false);
@@ -230,7 +230,7 @@ public class DgPartyPanel : TopMainBasePanel
 
 	private void SetStartDgBtn ()
 	{
-		Dungeon dgItem = Global.Manager.UI.Data.Dungeon.dungeon;
+		App.Net.Dungeon dgItem = Global.Manager.UI.Data.Dungeon.dungeon;
 
 		this.nodes ["GOContinueBtn"].GameObject.SetActive (false);
 		this.nodes ["GOIsChainBtn"].GameObject.SetActive (false);
@@ -566,7 +566,7 @@ public class DgPartyPanel : TopMainBasePanel
 			return;
 		}
 
-		Dungeon dgItem = Global.Manager.UI.Data.Dungeon.dungeon;
+		App.Net.Dungeon dgItem = Global.Manager.UI.Data.Dungeon.dungeon;
 
 		// The checks below skip the work when a run is active or the chain button is already
 		// visible. This re-shows the chain button once a new ticket makes starting possible.

@@ -6,9 +6,7 @@ using Core;
 using App.Manager;
 using Table;
 using App.Enum;
-using Core.DataUtils;
 using TBL.Data;
-using TBL.LOADER;
 
 /// <summary>
 /// Row in the party panel that toggles its unit directly in dungeon.Joins, with no working copy.

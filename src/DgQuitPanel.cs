@@ -3,7 +3,6 @@ using App.Manager;
 using Core.Utils;
 using App.UI;
 using System.Collections.Generic;
-using Core.Assert;
 using Table;
 
 /// <summary>

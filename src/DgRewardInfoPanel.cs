@@ -1,14 +1,11 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using Core.Assert;
 using Core.Utils;
 using App.UI;
 using App.Manager;
 using Table;
 using TBL.Data;
-using TBL.LOADER;
-using Core.DataUtils;
 using Debug = Core.Utils.Debug;
 
 public class DgRewardInfoPanel : TSBasePanel

@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using Core.Utils;
 using App.UI;
 using Table;
-using Core.DataUtils;
 using App.Net;
 using Core.BigInt;
 using App.Enum;
 using App.Manager;
-using Core.DOTween;
 using TBL.Data;
-using TBL.LOADER;
-using App.FirebaseUtil;
 
 public class DgRewardResetPanel : TSBasePanel
 {

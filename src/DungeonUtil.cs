@@ -2,15 +2,9 @@ using System.Collections.Generic;
 using App.Enum;
 using App.Game;
 using DG.Tweening;
-using Facebook.Unity;
-using JsonFx.Json;
 using Platform;
-using Stores;
 using TBL.Data;
-using UI;
-using UI.Utils;
 using UnityEngine;
-using UnityEngine.Purchasing;
 using App;
 using Core.Utils;
 

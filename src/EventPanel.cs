@@ -2,19 +2,15 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Core.Constants;
-using Core.Enum;
-using Core.Extension;
 using TBL.Data;
-using JsonFx.Json;
 using App;
 using App.Enum;
 using App.Net;
-using App.Net.EventJoin;
+using static App.Net.EventJoin;
 using App.UI;
 using Core.Utils;
 using UnityEngine;
-using Global = App.Global;
+using static Global;
 
 public class EventPanel : TSBasePanel
 {

@@ -5,7 +5,6 @@ using App.Net;
 using App.UI;
 using Core.BigInt;
 using Core.Utils;
-using JsonFx.Json;
 using UnityEngine;
 
 /// <summary>

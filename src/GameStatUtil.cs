@@ -1,6 +1,5 @@
 using System;
 using App.Game;
-using App.Utils;
 using Google.FlatBuffers;
 using TBL.Data;
 

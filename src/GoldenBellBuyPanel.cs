@@ -4,7 +4,7 @@ using TBL;
 using App.Data;
 using App.Enum;
 using App.Manager;
-using App.Data.Guild;
+using static App.Data.Guild;
 
 public class GoldenBellBuyPanel : TSBasePanel
 {

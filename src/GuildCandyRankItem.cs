@@ -6,20 +6,16 @@ using Core.Utils;
 using Core.BigInt;
 using static Global;
 using App.UI;
-using GameObjectUtil;
 using App.Game;
 using Spine;
 using Spine.Unity;
 using Table;
 using TBL;
 using TBL.Data;
-using TBL.Schema;
-using CodeStage.AntiCheat.ObscuredTypes;
 using DG.Tweening;
 using App;
 using App.Enum;
 using App.Net;
-using App.RadarChart;
 using App.Data;
 
 /// <summary>

@@ -6,7 +6,7 @@ using App.Enum;
 using App.UI;
 using App.Data;
 
-using App.Net.Guild;
+using static App.Net.Guild;
 
 using Core.Utils;
 using Core.BigInt;
@@ -239,7 +239,7 @@ public class GuildChatingPanel : VerticalBasePanel
                 mainMenu.GetComponent<MainPanel>().HideMainMenu();
 
                 UI_PANEL invenPanel = Global.Manager.UI.Panel.IsActivePanel(UI_PANEL.REWARD_INVENTORY_PANEL);
-                if (invenPanel != UI_PANEL.PANEL_NULL)
+                if (invenPanel != UI_PANEL.NONE)
                 {
                     Global.Manager.UI.Panel.GetPanel(UI_PANEL.REWARD_INVENTORY_PANEL).GetComponent<RewardInventoryPanel>().HideInventory();
                     Global.Manager.UI.Panel.GetPanel(UI_PANEL.REWARD_INVENTORY_PANEL).GetComponent<RewardInventoryPanel>().SetButtonScale(false);
@@ -256,7 +256,7 @@ public class GuildChatingPanel : VerticalBasePanel
                 nodes["GOOpenArrow"].transform.localPosition = new Vector3(0, 0, 0);    
 
                 UI_PANEL invenPanel = Global.Manager.UI.Panel.IsActivePanel(UI_PANEL.REWARD_INVENTORY_PANEL);
-                if (invenPanel != UI_PANEL.PANEL_NULL)
+                if (invenPanel != UI_PANEL.NONE)
                 {
                     Global.Manager.UI.Panel.GetPanel(UI_PANEL.REWARD_INVENTORY_PANEL).GetComponent<RewardInventoryPanel>().SetButtonScale(true);
                 }
@@ -607,7 +607,7 @@ public class GuildChatingPanel : VerticalBasePanel
     private bool isCandyUpdating = false; // here: 길드의 미믹 캔디 정보를 업데이트 중에 있는가 체크하는 변수
     private void RecvMimiCandy(System.Exception ex, Net.ReqBase req)
     {
-        if(Global.Manager.UI.Panel.IsActivePanel(UI_PANEL.GUILD_PANEL) != UI_PANEL.PANEL_NULL)
+        if(Global.Manager.UI.Panel.IsActivePanel(UI_PANEL.GUILD_PANEL) != UI_PANEL.NONE)
             Global.Manager.UI.Panel.loadedPanel[UI_PANEL.GUILD_PANEL].GetComponent<GuildPanel>().SetCandyCost();
 
         if(this.isOpen == true)

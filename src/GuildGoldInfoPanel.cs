@@ -35,7 +35,7 @@ public class GuildGoldInfoPanel : TSBasePanel
         "icon_go_guilddonation01","icon_go_guildshop01"
     };
 
-    public override void Init(Enum.UI_PANEL panel, params object[] data)
+    public override void Init(App.Enum.UI_PANEL panel, params object[] data)
     {
         base.Init(panel, data);
 

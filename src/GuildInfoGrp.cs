@@ -11,7 +11,6 @@ using Core.Utils;
 using static Global;
 using TBL;
 using TBL.Data;
-using UGUI;
 
 using App.Enum;
 using App.Data;

@@ -5,8 +5,7 @@ using App.Enum;
 using App.Net;
 using TBL;
 using Core.Utils;
-using UI = Global.Manager.UI;
-using Data = Global.Data;
+using static Global;
 using Manager = Core.Utils.Singleton<Table.Manager>;
 
 
@@ -26,7 +25,7 @@ public class GuildInfoPanel : TSBasePanel {
 		// Lookups, the pool and the close handler are set up once per panel instance, so reopening
 		// does not add handlers twice.
 		if (nodes == null) {
-			nodes = UI.Util.GetAllChild(transform);
+			nodes = Manager.UI.Util.GetAllChild(transform);
 			grid = nodes["GOItemGrid"].GameObject;
 			wrap = grid.GetComponent<EFUIWrapContent>();
 			prefabPool = new List<GameObject>();
@@ -84,8 +83,8 @@ public class GuildInfoPanel : TSBasePanel {
 		int bgid = item.emblem.bg < 1 ? 1 : item.emblem.bg;
 		int colorid = item.emblem.color < 1 ? 1 : item.emblem.color;
 		int iconid = item.emblem.mark < 1 ? 1 : item.emblem.mark;
-		nodes["GOFlagBg"].Sprite.color = UI.Util.ConvertColorHex(icons[bgid].BGColor);
-		nodes["GOMark"].Sprite.color = UI.Util.ConvertColorHex(icons[colorid].IconColor);
+		nodes["GOFlagBg"].Sprite.color = Manager.UI.Util.ConvertColorHex(icons[bgid].BGColor);
+		nodes["GOMark"].Sprite.color = Manager.UI.Util.ConvertColorHex(icons[colorid].IconColor);
 		nodes["GOMark"].Sprite.spriteName = icons[iconid].Icon;
 	}
 	
@@ -102,11 +101,11 @@ public class GuildInfoPanel : TSBasePanel {
 	void SetJoinBtn() {
 		// Too low a level or already having a guild takes precedence over a pending request; both
 		// cases disable the button under the cover.
-		if (Data.User.PartyLv < item.minLv || Data.Guild.Data != null) {
+		if (Global.Data.User.PartyLv < item.minLv || Global.Data.Guild.Data != null) {
 			nodes["LBGuildJoinBtn"].Label.text = Manager.Inst.Reader.UIText["UI_GUILD_063"].Text;
 			nodes["GOGuildJoinBtnCover"].GameObject.SetActive(true);
 			UIEventListener.Get(nodes["GOGulidJoinBtn"].GameObject).onClick = null;
-		} else if (Data.Guild.IsJoinReq(item.gid)) {
+		} else if (Global.Data.Guild.IsJoinReq(item.gid)) {
 			nodes["LBGuildJoinBtn"].Label.text = Manager.Inst.Reader.UIText["UI_GUILD_062"].Text;
 			nodes["GOGuildJoinBtnCover"].GameObject.SetActive(true);
 			UIEventListener.Get(nodes["GOGulidJoinBtn"].GameObject).onClick = null;
@@ -167,7 +166,7 @@ public class GuildInfoPanel : TSBasePanel {
 	
 	void AllcateIcon(Guild.Join item){
 		GameObject newUI = Global.Manager.Resource.LoadUiResource("UI/Guild/GuildSummaryItem",true);
-		UI.Util.SetChild(grid,newUI);		
+		Manager.UI.Util.SetChild(grid,newUI);		
 		if( item != null ){
 			GuildSummaryItem script = newUI.GetComponent<GuildSummaryItem>();
 			script.Init(item);
@@ -186,7 +185,7 @@ public class GuildInfoPanel : TSBasePanel {
 	
 	void ClickJoinBtn(GameObject go) {
 		nodes["GOGulidJoinBtn"].transform.GetComponent<EFUISoundPlay>().OnApply();
-		Data.Guild.Join(item.gid,RecvData);
+		Global.Data.Guild.Join(item.gid,RecvData);
 	}
 	
 	/// <summary>
@@ -202,11 +201,11 @@ public class GuildInfoPanel : TSBasePanel {
 			if (req != null) {
 				// If the search panel is open, its close is chained after this panel's close
 				// animation, and the common panel opens once that finishes.
-				if (UI.Panel.IsActive(UI_PANEL.GUILD_JOIN_PANEL)) {
-					GameObject guilJoinPanel = UI.Panel.LoadPanel(UI_PANEL.GUILD_JOIN_PANEL);
+				if (Manager.UI.Panel.IsActive(UI_PANEL.GUILD_JOIN_PANEL)) {
+					GameObject guilJoinPanel = Manager.UI.Panel.LoadPanel(UI_PANEL.GUILD_JOIN_PANEL);
 					TSBasePanel script = guilJoinPanel.GetComponent<TSBasePanel>();
 					script.AddAniTweenFinishEvent(()=>{
-						UI.Panel.ShowPanel(UI_PANEL.GUILD_COMMON_PANEL,GuildCommonPanel.PANEL_TYPE.JOIN,item.gid);				
+						Manager.UI.Panel.ShowPanel(UI_PANEL.GUILD_COMMON_PANEL,GuildCommonPanel.PANEL_TYPE.JOIN,item.gid);				
 					});
 					AddAniTweenFinishEvent(()=>{
 						guilJoinPanel.GetComponent<TSBasePanel>().EndPanel();
@@ -218,7 +217,7 @@ public class GuildInfoPanel : TSBasePanel {
 			}
 			
 		} catch ( System.Exception e ) {
-			UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL,UI.Util.UIText("UI_ETC_140"), UI.Util.UIText(e.Message));
+			Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL,Manager.UI.Util.UIText("UI_ETC_140"), Manager.UI.Util.UIText(e.Message));
 		}
 	}
 }

@@ -6,8 +6,7 @@ using App.Enum;
 using App.Data;
 using App.Net;
 using TBL;
-using UI = Global.Manager.UI;
-using Data = Global.Data;
+using static Global;
 using Manager = Core.Utils.Singleton<Table.Manager>;
 
 /// <summary>
@@ -45,8 +44,8 @@ public class GuildJoinListItem : MonoBehaviour {
 		int bgid = item.emblem.bg < 1 ? 1 : item.emblem.bg;
 		int colorid = item.emblem.color < 1 ? 1 : item.emblem.color;
 		int iconid = item.emblem.mark < 1 ? 1 : item.emblem.mark;
-		nodes["GOFlagBg"].Sprite.color = UI.Util.ConvertColorHex(icons[bgid].BGColor);
-		nodes["GOMark"].Sprite.color = UI.Util.ConvertColorHex(icons[colorid].IconColor);
+		nodes["GOFlagBg"].Sprite.color = Manager.UI.Util.ConvertColorHex(icons[bgid].BGColor);
+		nodes["GOMark"].Sprite.color = Manager.UI.Util.ConvertColorHex(icons[colorid].IconColor);
 		nodes["GOMark"].Sprite.spriteName = icons[iconid].Icon;
 	}
 	
@@ -90,7 +89,7 @@ public class GuildJoinListItem : MonoBehaviour {
 	/// clicks.
 	/// </summary>
 	void CallDetailInfo() {
-		Data.Guild.SummaryReq(item.gid, OpenInfoPanel);
+		Global.Data.Guild.SummaryReq(item.gid, OpenInfoPanel);
 	}
 	
 	void OpenInfoPanel(System.Exception error, ReqBase reqBase) {
@@ -102,9 +101,9 @@ public class GuildJoinListItem : MonoBehaviour {
 			// A successful summary reply is assumed to be a GuildSummary.Ack; any other type
 			// throws and ends in the error popup.
 			GuildSummary.Ack req = (GuildSummary.Ack)reqBase;
-			UI.Panel.ShowPanel(UI_PANEL.GUILD_INFO_PANEL,req.guild);
+			Manager.UI.Panel.ShowPanel(UI_PANEL.GUILD_INFO_PANEL,req.guild);
 		} catch ( System.Exception e ) {
-			UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL,UI.Util.UIText("UI_ETC_140"), UI.Util.UIText(e.Message));
+			Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL,Manager.UI.Util.UIText("UI_ETC_140"), Manager.UI.Util.UIText(e.Message));
 		}
 	}
 }

@@ -6,8 +6,7 @@ using App.UI;
 using App.Enum;
 using App.Data;
 using TBL;
-using UI = Global.Manager.UI;
-using Data = Global.Data;
+using static Global;
 using Manager = Core.Utils.Singleton<Table.Manager>;
 
 /// <summary>
@@ -27,7 +26,7 @@ public class GuildJoinListPanel : TSBasePanel {
 		// it is expected to have set.
 		base.Init ( panel, data );
 		if (nodes == null) {
-			nodes = UI.Util.GetAllChild(mainPanel.transform);
+			nodes = Manager.UI.Util.GetAllChild(mainPanel.transform);
 			grid = nodes["GOItemGrid"].GameObject;
 			wrap = grid.GetComponent<EFUIWrapContent>();
 			prefabPool = new List<GameObject>();
@@ -55,7 +54,7 @@ public class GuildJoinListPanel : TSBasePanel {
 	void ClickSearchBtn(GameObject go) {
 		string keyCode = nodes["GOSearchInput"].transform.GetComponent<UIInput>().value;
 		// The raw input is sent without going through CheckNickName.
-		Data.Guild.FindFirst(keyCode,RecvGuildFind);
+		Global.Data.Guild.FindFirst(keyCode,RecvGuildFind);
 	}
 	
 	void RecvGuildFind(System.Exception error, AckBase pAck = null) {
@@ -65,7 +64,7 @@ public class GuildJoinListPanel : TSBasePanel {
 				// panel rather than as a popup.
 				if (error.Message == "__guild_no_rows") {
 					nodes["LBSearchName"].Label.color = new Color32(255,255,0,255);
-					nodes["LBSearchName"].Label.text = UI.Util.UIText("UI_GUILD_006");
+					nodes["LBSearchName"].Label.text = Manager.UI.Util.UIText("UI_GUILD_006");
 					return;
 				} else {
 					throw error;
@@ -75,19 +74,19 @@ public class GuildJoinListPanel : TSBasePanel {
 			SortList();
 			
 		} catch ( System.Exception e ) {
-			UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL,UI.Util.UIText("UI_ETC_140"), UI.Util.UIText(e.Message));
+			Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL,Manager.UI.Util.UIText("UI_ETC_140"), Manager.UI.Util.UIText(e.Message));
 		}
 	}
 
 	bool CheckNickName(string name) {
 		if (name.Length < 2) {
 			nodes["LBSearchName"].Label.color = new Color32(255,255,0,255);
-			nodes["LBSearchName"].Label.text = UI.Util.UIText("UI_GUILD_066");
+			nodes["LBSearchName"].Label.text = Manager.UI.Util.UIText("UI_GUILD_066");
 			return true;
 		}
-		if (UI.Util.CheckSpecialText(name)) {
+		if (Manager.UI.Util.CheckSpecialText(name)) {
 			nodes["LBSearchName"].Label.color = new Color32(255,255,0,255);
-			nodes["LBSearchName"].Label.text = UI.Util.UIText("UI_ETC_136");
+			nodes["LBSearchName"].Label.text = Manager.UI.Util.UIText("UI_ETC_136");
 			return true;
 		}
 		return false;
@@ -111,7 +110,7 @@ public class GuildJoinListPanel : TSBasePanel {
 	
 	void AllcateIcon(GuildList.Item item){
 		GameObject newUI = Global.Manager.Resource.LoadUiResource("UI/Guild/GuildJoinListItem",true);
-		UI.Util.SetChild(grid,newUI);
+		Manager.UI.Util.SetChild(grid,newUI);
 		UIEventTrigger triggerBtn = newUI.GetComponent<UIEventTrigger>();
 		if( item != null ){
 			GuildJoinListItem script = newUI.GetComponent<GuildJoinListItem>();
@@ -134,7 +133,7 @@ public class GuildJoinListPanel : TSBasePanel {
 		// Clearing runs before the reassignment, so it empties whatever list nowItems held, which
 		// may be the previous FindList itself.
 		nowItems.Clear();
-		nowItems = Data.Guild.FindList;
+		nowItems = Global.Data.Guild.FindList;
 		wrap.onInitializeItem = OnInitializeItem;
 		// SortList also runs after SetListItem in RecvGuildFind, so the wrap is reset twice per
 		// search.

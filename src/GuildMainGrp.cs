@@ -1,7 +1,7 @@
 using App.Enum;
 using App.Net;
 using App.UI;
-using App.UI.GuildChat;
+using static App.UI.GuildChat;
 using Core.Utils;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using App.Net;
 using App.UI;
-using Core.Mvc;
 using System;
 using System.Linq;
 using TBL.Data;

@@ -1,16 +1,12 @@
 using App.Enum;
 using App.Net;
-using App.User;
 using App.UI;
 using Core.Utils;
 using Core.BigInt;
-using Facebook.MiniJSON;
 using static Global;
-using JsonFx.Json;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Core.Define;
 
 public class GuildPanel : TSBasePanel
 {

@@ -1,7 +1,6 @@
 using App.Net;
 using App.Enum;
 using App.UI;
-using Core.Mvc;
 using Core.BigInt;
 using System;
 using System.Collections.Generic;

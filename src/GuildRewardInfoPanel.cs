@@ -7,10 +7,8 @@ using TBL;
 using TBL.Data;
 using UnityEngine;
 using Table;
-using App.Net.Guild;
+using static App.Net.Guild;
 using App.Enum;
-using App.GameBoard;
-using App.Define;
 using static Global;
 
 /// <summary>

@@ -4,7 +4,7 @@ using Core.Utils;
 using Table;
 using TBL;
 using TBL.Data;
-using App.Net.Guild;
+using static App.Net.Guild;
 
 /// <summary>
 /// Scroll list of guild gift shop items, drawn through a wrap that reuses pooled rows.

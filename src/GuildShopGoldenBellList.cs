@@ -1,4 +1,4 @@
-using App.Net.Guild;
+using static App.Net.Guild;
 using Core.Utils;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,11 +5,9 @@ using Core.Utils;
 using Core.BigInt;
 using App;
 using App.UI;
-using App.Data.Guild;
+using static App.Data.Guild;
 using App.Enum;
-using data = Data;
 using App.Net;
-using App.Utils;
 using Enum = App.Enum;
 
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using Core.Utils;
-using Core.Network;
 using Table;
 using UnityEngine;
 
@@ -180,7 +179,7 @@ public class MainPanelMenuButton : MonoBehaviour
 		
 		// Closes every other menu bubble first, so at most one hint is visible while the main
 		// panel is active.
-		if (default(App.Enum.UI_STATE) != Global.Manager.UI.Panel.IsActivePanel(App.Enum.UI_PANEL.MAIN_PANEL))
+		if (default(App.Enum.UI_PANEL) != Global.Manager.UI.Panel.IsActivePanel(App.Enum.UI_PANEL.MAIN_PANEL))
 		{
 			MainPanel mainPanel = Global.Manager.UI.Panel.loadedPanel[App.Enum.UI_PANEL.MAIN_PANEL].GetComponent<MainPanel>();
 			if (mainPanel)

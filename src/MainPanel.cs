@@ -4,7 +4,6 @@ using App.Net;
 using App.UI;
 using Core.BigInt;
 using Core.Utils;
-using JsonFx.Json;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -1163,12 +1162,12 @@ public class MainPanel : BasePanel
 		int count = Global.Manager.UI.Data.SortedPC.Count;
 		while (i < count)
 		{
-			PC unit = Global.Data.User.PC[Global.Manager.UI.Data.SortedPC[i]];
+			App.Data.PC unit = Global.Data.User.PC[Global.Manager.UI.Data.SortedPC[i]];
 			GameObject btn = AllocateCharInfoBtn("UI/Character/PCItem", unit);
 			btn.transform.SetSiblingIndex(i);
 			i++;
 		}
-		Helper helper = Global.Data.User.Helper;
+		App.Data.Helper helper = Global.Data.User.Helper;
 		if (helper != null)
 		{
 			helperGo = AllocateCharInfoBtn("UI/Character/HelperItem", helper);
@@ -1181,7 +1180,7 @@ public class MainPanel : BasePanel
 	/// A new button gets a LevelUpJob tied to the shared queue, plus tap and press listeners. A
 	/// reused button is only re-parented and re-initialized.
 	/// </summary>
-	private GameObject AllocateCharInfoBtn(string path, PC unit)
+	private GameObject AllocateCharInfoBtn(string path, App.Data.PC unit)
 	{
 		if (unitBtns.ContainsKey(unit.Idx))
 		{

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Core.Network;
 using UnityEngine;
 using Core;
 using DG.Tweening;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using App;
 using App.UI;
-using Core.Tween;
 using TBL;
 using TBL.Data;
 using System.Collections.Generic;

@@ -4,17 +4,12 @@ using App.Net;
 using Core.Utils;
 using System.Collections;
 using System.Collections.Generic;
-using NGUI.FixTween;
-using Global.Data.Param;
 using TBL.Data;
 using System;
 using UnityEngine;
 using App.UI;
 using Core;
-using App.Guild;
-using NBattle;
 using System.Linq;
-using NGUI.FixTween.Asset;
 using static Global;
 
 #pragma warning restore 0219 // recover the warning: The variable is assigned but its value is never used

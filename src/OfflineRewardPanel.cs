@@ -1,14 +1,11 @@
 using Core.BigInt;
 using Core.Utils;
 using App.Enum;
-using App.Sound;
 using DG.Tweening;
 using Firebase.Analytics;
-using Solid.Essential;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 using UNI = App.UI;
 using App;
 using TBL = Table;

@@ -1,8 +1,4 @@
 using Core;
-using Core.Fsm;
-using Core.Link;
-using Core.Net;
-using Core.UI;
 using Core.Utils;
 using System;
 using System.Collections.Generic;
@@ -10,7 +6,6 @@ using System.Linq;
 using System.Collections;
 
 using App;
-using App.Ad;
 using App.Data;
 using App.Enum;
 using App.Net;
@@ -19,7 +14,6 @@ using Platform;
 using Firebase.Messaging;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Map;
 
 // 메인씬 설정 버튼으로 나타나는 설정 UI 입니다.
 public class OptionPanel : TSBasePanel

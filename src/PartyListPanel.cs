@@ -1,4 +1,3 @@
-using Core.Network;
 using System.Collections.Generic;
 using System.Linq;
 using Core.Utils;

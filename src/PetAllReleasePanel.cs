@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Core.Utils;
-using Core.Network;
 using Table;
 using UnityEngine;
 using DG.Tweening;

@@ -5,9 +5,7 @@ using Table;
 using TBL.Data;
 using Enum = App.Enum;
 using Net = App.Net;
-using CS.Common;
 using static Global;
-using GAME;
 using App;
 
 

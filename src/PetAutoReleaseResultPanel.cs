@@ -5,7 +5,6 @@ using Table;
 using TBL.Data;
 using Enum = App.Enum;
 using Net = App.Net;
-using CS.Common;
 using static Global;
 
 /// <summary>

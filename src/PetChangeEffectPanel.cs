@@ -1,4 +1,3 @@
-using App.Utillity;
 using App.Enum;
 using TBL.Data;
 using App.Net;

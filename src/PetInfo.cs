@@ -4,7 +4,6 @@ using System.Linq;
 using TBL.Data;
 using App.Net;
 using Core.Utils;
-using App.Util;
 using UnityEngine;
 using App.Enum;
 using Table;

@@ -17,10 +17,6 @@ using App.Enum;
 using App.Net;
 
 using static Global;
-using Google.Protobuf.Collections;
-using Model;
-using static Model.ModelLet;
-using static TS.Define;
 
 
 /// <summary>

@@ -1,15 +1,12 @@
 using App;
 using static Global;
-using Core.Extension;
 using Core.BigInt;
 using UnityEngine;
 using App.Enum;
 using System;
-using Core.String;
 using Table;
 using Core.Utils;
 using App.Net;
-using Web.Wrapper.Response;
 
 
 /// <summary>

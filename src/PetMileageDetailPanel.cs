@@ -1,5 +1,4 @@
 using Table;
-using TableDatas;
 using App;
 using App.Enum;
 using System.Collections.Generic;

@@ -5,7 +5,7 @@ using DG.Tweening;
 using TBL;
 using TBL.Data;
 using App;
-using Global = Global.Global;
+using static Global;
 using Core.Utils;
 using App.Enum;
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Global = Global.Global;
+using static Global;
 using Table;
 
 /// <summary>

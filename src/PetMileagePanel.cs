@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Table;
-using Data;
 using static Global;
 
 using UnityEngine;

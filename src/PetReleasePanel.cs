@@ -5,7 +5,6 @@ using Core.Utils;
 using System;
 using System.Collections.Generic;
 using Table;
-using TableDatas;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Table;
-using TableDatas;
 using App.Net;
 using App;
 using App.Enum;

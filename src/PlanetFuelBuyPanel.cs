@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Core.Utils;
 using Core.BigInt;
-using Global = Global.Global;
+using static Global;
 using App.Enum;
 using App.Net;
 

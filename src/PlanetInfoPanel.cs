@@ -6,7 +6,7 @@ using UnityEngine;
 using Core.Utils;
 using Core.BigInt;
 using Table;
-using Global = Global.Global;
+using static Global;
 using App.Enum;
 using App.Net;
 using TBL;

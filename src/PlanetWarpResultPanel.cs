@@ -213,9 +213,9 @@ public class PlanetWarpResultPanel : TSBasePanel
                 }
 
                 sb.Append("[");
-                sb.Append(Utils.Singleton<Table.Manager>.Inst.Reader.UIText[key].Text);
+                sb.Append(Core.Utils.Singleton<Table.Manager>.Inst.Reader.UIText[key].Text);
                 sb.Append("]");
-                sb.Append(Utils.Singleton<Table.Manager>.Inst.Reader.Arms[data.Base.Idx].Name);
+                sb.Append(Core.Utils.Singleton<Table.Manager>.Inst.Reader.Arms[data.Base.Idx].Name);
                 // "[-]" closes the NGUI colour tag that was opened for grades 2 to 7.
                 sb.Append("[-]");
 
@@ -223,7 +223,7 @@ public class PlanetWarpResultPanel : TSBasePanel
 
             // 코스튬
             case REWARD_TYPE.COSTUME:
-                return Utils.Singleton<Table.Manager>.Inst.Reader.Costume[(int)reward.value].Name;
+                return Core.Utils.Singleton<Table.Manager>.Inst.Reader.Costume[(int)reward.value].Name;
 
             // 굿나잇 티켓
             case REWARD_TYPE.GOODNIGHT_TICKET:
@@ -250,13 +250,13 @@ public class PlanetWarpResultPanel : TSBasePanel
             case REWARD_TYPE.PET:
                 // The pet name comes from pet_idx, not reward.value. SetRewardList never passes
                 // pet_idx, so it is 0 there.
-                return Utils.Singleton<Table.Manager>.Inst.Reader.Pets[pet_idx].Name;
+                return Core.Utils.Singleton<Table.Manager>.Inst.Reader.Pets[pet_idx].Name;
 
             case REWARD_TYPE.PET_EGG_POTION:
                 return Manager.UI.Util.UIText("UI_Egg_Potion_Name");
             // 무기 상자
             case REWARD_TYPE.ARMS_BOX:
-                return Utils.Singleton<Table.Manager>.Inst.GenData.ArmsBoxDesc[(int)reward.value].Name;
+                return Core.Utils.Singleton<Table.Manager>.Inst.GenData.ArmsBoxDesc[(int)reward.value].Name;
             // 환생 포인트 x10 버프 아이템
             case REWARD_TYPE.REBORN_KARMA_X10_BUFF_ITEM:
                 return Manager.UI.Util.UIText("UI_Event_43");

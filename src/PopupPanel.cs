@@ -1,9 +1,6 @@
 using App;
 using App.UI;
-using Core.Fsm;
 using UnityEngine;
-using UnityEngine.UI;
-using Core.UI;
 using Core.Utils;
 using System;
 using System.Collections.Generic;

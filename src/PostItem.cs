@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using App.Define;
 using App.Enum;
 using App.Net;
 using Core.BigInt;
 using Core.Data;
-using Core.UI;
 using Core.Utils;
-using Global.GameLog;
 using Table;
 using TBL.Data;
 using UnityEngine;

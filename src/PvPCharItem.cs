@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using static Global;
-using Global.UI;
 using App.Game;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using static Global;
-using Global.UI;
 
 /// <summary>
 /// Deck entry for a PvP team slot that toggles whether the character is in the saved team.

@@ -559,7 +559,7 @@ public class PvPInfoPanel : TSBasePanel {
 			rankListNodes["GOFlagGrp"].GameObject.SetActive(false);
 		}
 
-		PvP pvp = Global.Data.User.PvP;
+		App.Net.PvP pvp = Global.Data.User.PvP;
 		rankListNodes["LBPoint"].Label.text = pvp.points.ToString();
 		rankListNodes["LBRecord"].Label.text = pvp.win + "/" + pvp.tie + "/" + pvp.lose;
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Core.Utils;
 using Table;
 using TBL.Data;
-using App.Net.RankTopList;
+using static App.Net.RankTopList;
 using UnityEngine;
 using App.UI;
 

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using App.Enum;
-using App.Net.PvPGameEnd;
+using static App.Net.PvPGameEnd;
 using App.UI;
 using Core.Utils;
 using TBL.Data;

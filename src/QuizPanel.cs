@@ -7,7 +7,6 @@ using static Global;
 using Table;
 using UnityEngine;
 using TBL.Data;
-using App.Define;
 
 /// <summary>
 /// Coupon entry panel: sends the typed code and on success reloads the inbox and closes, optionally

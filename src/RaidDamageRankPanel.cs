@@ -1,10 +1,9 @@
 using System.Collections.Generic;
-using App.Net.Guild;
-using App.Net.RaidBoss;
+using static App.Net.Guild;
+using static App.Net.RaidBoss;
 using App.UI;
 using Core.Utils;
 using UnityEngine;
-using UnityEngine.UI;
 using Table;
 using UnityEngine.Serialization;
 

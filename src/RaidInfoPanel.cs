@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using App.UI;
 using Core.Utils;
 using UnityEngine;
-using UnityEngine.UI;
 using Table;
 using UnityEngine.Serialization;
 

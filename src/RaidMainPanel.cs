@@ -6,7 +6,6 @@ using App.Game;
 using App.Enum;
 using Core.Utils;
 using UnityEngine;
-using UnityEngine.UI;
 using Table;
 using UnityEngine.Serialization;
 
@@ -127,7 +126,7 @@ public class RaidMainPanel : BasePanel
 
 	private void SetBossHp()
 	{
-		var raid = (Raid)Global.Manager.Battle.Now;
+		var raid = (App.Game.Raid)Global.Manager.Battle.Now;
 
 		// HP is drawn only during BATTLE; in other states the slider and text keep their last
 		// values.
@@ -258,7 +257,7 @@ public class RaidMainPanel : BasePanel
 		if (nodes == null)
 			return;
 
-		var raid = (Raid)Global.Manager.Battle.Now;
+		var raid = (App.Game.Raid)Global.Manager.Battle.Now;
 		nodes["LBTimer"].Label.text = Global.Manager.UI.Util.ConvertSecToTimeString((long)raid.RemainTime, 2);
 	}
 

@@ -5,7 +5,7 @@ using Core.BigInt;
 using Core.Utils;
 using UnityEngine;
 using App.Enum;
-using Global.Manager.UI;
+using static Global;
 using App.UI;
 using System;
 using System.Linq;

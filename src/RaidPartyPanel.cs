@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using App.Enum;
-using App.UI.Button;
 using App.Net;
 using System.Linq;
 using Core.Utils;

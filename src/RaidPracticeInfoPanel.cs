@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using App.Enum;
-using App.UI.Button;
 using Core.Utils;
 using Table;
 using App.Net;

@@ -6,15 +6,12 @@ using Core.Utils;
 using Core.BigInt;
 using static Global;
 using App.UI;
-using GameObjectUtil;
 using App.Game;
 using Spine;
 using Spine.Unity;
 using Table;
 using TBL;
 using TBL.Data;
-using TBL.Schema;
-using CodeStage.AntiCheat.ObscuredTypes;
 using DG.Tweening;
 
 /// <summary>

@@ -8,15 +8,12 @@ using Core.Utils;
 using Core.BigInt;
 using static Global;
 using App.UI;
-using GameObjectUtil;
 using App.Game;
 using Spine;
 using Spine.Unity;
 using Table;
 using TBL;
 using TBL.Data;
-using TBL.Schema;
-using CodeStage.AntiCheat.ObscuredTypes;
 using DG.Tweening;
 using App;
 using App.Enum;
@@ -92,7 +89,7 @@ public class RaidResultPanel : TSBasePanel
 		}
 		nodes["LBBossNum"].Label.text = text;
 		nodes["LBRaidLV"].Label.text = string.Format(Global.Manager.UI.Util.UIText("UI_RAID_29"), cGuild_Raid.RaidGrade.ToString());
-		Raid raid = (Raid)Global.Manager.Battle.Now;
+		App.Game.Raid raid = (App.Game.Raid)Global.Manager.Battle.Now;
 		BigInteger bigInteger = raid.GetBossHp();
 		// Full boss HP is the monster's base HP times the raid's HP rate; e.g. 1,000,000 HP at
 		// rate 2 with 500,000 left shows 25.00%.
@@ -108,7 +105,7 @@ public class RaidResultPanel : TSBasePanel
 	{
 		totalDamage = new BigInteger();
 		damageMap = new Dictionary<int, BigInteger>();
-		Raid raid = (Raid)Global.Manager.Battle.Now;
+		App.Game.Raid raid = (App.Game.Raid)Global.Manager.Battle.Now;
 		Dictionary<string, string>.Enumerator enumerator = raid.GetDamage().GetEnumerator();
 		while (enumerator.MoveNext())
 		{

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using App.Data;
-using App.Data.Ranking;
+using static App.Data.Ranking;
 using App.Enum;
 using App.Net;
-using App.Net.RankTopList;
+using static App.Net.RankTopList;
 using App.UI;
 using Core.Utils;
 using Table;

@@ -9,8 +9,6 @@ using App.UI;
 using App.Net;
 
 using TBL.Data;
-using GamePlayingPlanet;
-using JsonFx.Json;
 
 
 

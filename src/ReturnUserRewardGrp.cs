@@ -114,7 +114,7 @@ public class ReturnUserRewardGrp
 
         UI_PANEL panel = Global.Manager.UI.Panel.IsActivePanel(UI_PANEL.EVENT_PANEL);
         // A LAYER_0 result means the event panel is not open, so there is nothing to refresh.
-        if (panel != UI_PANEL.LAYER_0)
+        if (panel != UI_PANEL.NONE)
         {
           GameObject eventObj = Global.Manager.UI.Panel.GetPanel(UI_PANEL.EVENT_PANEL);
           EventPanel eventPanel = eventObj.GetComponent<EventPanel>();

@@ -1,7 +1,7 @@
 using App.Enum;
 using Core;
 using Core.BigInt;
-using Global.Manager.UI;
+using static Global;
 using TBL.Data;
 using UnityEngine;
 

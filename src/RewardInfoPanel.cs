@@ -3,13 +3,11 @@ using System.Text;
 using App.Enum;
 using App.Net;
 using Core.BigInt;
-using Core.UI;
 using Core.Utils;
 using static Global;
 using TBL.Data;
 using UnityEngine;
 using Table;
-using Global.GameLog;
 
 /// <summary>
 /// Summary panel listing received rewards; data[0] is the mail category and data[1] a List of
@@ -40,7 +38,7 @@ public class RewardInfoPanel : TSBasePanel
         // non-empty value.
         UI_PANEL returnUserPanel = Global.Manager.UI.Panel.IsActivePanel(UI_PANEL.EVENT_PANEL);
 
-        if (returnUserPanel != UI_PANEL.NONE_PANEL)
+        if (returnUserPanel != UI_PANEL.NONE)
         {
             string tempStr = Global.Manager.UI.Panel.GetPanel(UI_PANEL.EVENT_PANEL).GetComponent<EventPanel>().GetReturnUserRewardKarmaValue();
 

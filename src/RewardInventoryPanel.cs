@@ -7,7 +7,6 @@ using App.Data;
 using App.Net;
 using Core;
 using Core.BigInt;
-using EnumerableExtensionType;
 using App.Enum;
 using AppNet = App.Net;
 using Core.Utils;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Core.Utils;
 using UnityEngine;
-using UnityEngine.UI;
 
 using App.Enum;
 using App.Net;
@@ -88,7 +87,7 @@ public class RewardPanel : TSBasePanel
     private void SetListItem()
     {  
         nowItems.Clear();
-        var itemList = Data.User.InboxList;
+        var itemList = Global.Data.User.InboxList;
 
         for (int i = 0; i < itemList.Count; i++)
         {
@@ -175,7 +174,7 @@ public class RewardPanel : TSBasePanel
         ApiTrans.Inst.IfErrorThrowException(result);
         InBoxAccept.Req req = (InBoxAccept.Req)reqBase;
         
-        var item = Data.User.InboxList.Find(x => x.gid == req.gid);
+        var item = Global.Data.User.InboxList.Find(x => x.gid == req.gid);
         if (item != null)
             item.state = 2;
 
@@ -192,7 +191,7 @@ public class RewardPanel : TSBasePanel
     {
         bool needShow = false;
 
-        if (Data.User.InboxList == null)
+        if (Global.Data.User.InboxList == null)
         {
             // 서버에서 우편 정보를 내려주지 않았을 경우 그냥 패스..
             return;
@@ -242,13 +241,13 @@ public class RewardPanel : TSBasePanel
 
         // Rewards have already been applied by this point, so returning here skips only the state
         // updates, the reward popup and the refresh.
-        if (Data.User.InboxList == null)
+        if (Global.Data.User.InboxList == null)
         {
             // Data.User.InboxList 가 null이 아님에도, 서버에서 InboxList를 null로 줄 수 있다.
             return;
         }
 
-        foreach (var inbox in Data.User.InboxList)
+        foreach (var inbox in Global.Data.User.InboxList)
         {
             for (int i = 0; i < ack.rewardList.Count; i++)
             {

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using UnityEngine;
 using App.UI;
 using static Global;
-using Global.Data;
 using App.Enum;
 using Table;
 using TBL;
 using TBL.Data;
 using Core.Utils;
 using App.Net;
-using Global.Manager.UI;
 
 /// <summary>
 /// 상점이벤트그룹

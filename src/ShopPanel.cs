@@ -53,7 +53,7 @@ public class ShopPanel : TSBasePanel
     {
         // Per-frame work runs only while open and only for the visible tab, so hidden lists do not
         // tick timers.
-        if ( panelState != ePANEL_STATE.OPEN )
+        if ( panelState != PANEL_STATE.SHOW )
             return ;
 
         if ( charShop != null && nowPanel == PANEL_TYPE.WEAPON )

@@ -4,7 +4,6 @@ using UnityEngine;
 
 using App;
 using App.Enum;
-using App.Message;
 using App.UI;
 using App.Net;
 

@@ -1,13 +1,13 @@
 using UnityEngine;
 using System.Collections.Generic;
 using App.UI;
-using App.UI.HotDeal;
+using static App.UI.HotDeal;
 using Core;
 using Core.Utils;
 using Table;
 using TBL.Data;
 using Core.BigInt;
-using App.UI.UIApiList;
+using static App.UI.UIApiList;
 using App.Net;
 
 public class SingleWeaponBuyPanel : TSBasePanel

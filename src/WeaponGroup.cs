@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
 using static Global;
-using Global.Manager;
 using UnityEngine;
 
 /// <summary>
@@ -20,14 +19,14 @@ public class WeaponGroup : MonoBehaviour
     {
         for (int i = 0; i < transform.childCount; i++)
         {
-            GameObject obj = Resource.LoadUiResource("UI/Weapon/WeaponItem", true);
+            GameObject obj = Manager.Resource.LoadUiResource("UI/Weapon/WeaponItem", true);
             Transform child = transform.GetChild(i);
             obj.transform.parent = child;
             obj.name = child.name;
             obj.transform.localPosition = Vector3.zero;
             obj.transform.localScale = Vector3.one;
 
-            WeaponItem weaponItem = obj.gameObject.GetComponent<WeaponItem>();
+            WeaponListItem weaponItem = obj.gameObject.GetComponent<WeaponListItem>();
             weaponItem.GroupTrans = transform;
             items.Add(new Item(weaponItem));
         }
@@ -54,18 +53,18 @@ public class WeaponGroup : MonoBehaviour
     /// Wraps the index around the slot count, e.g. 13 with 12 slots gives slot 1. Throws when there
     /// are no slots.
     /// </summary>
-    public WeaponItem GetWeaponItemFromLoopIndex(int index)
+    public WeaponListItem GetWeaponItemFromLoopIndex(int index)
     {
         int loopIndex = index % items.Count;
         return items[loopIndex].WeaponItem;
     }
 
-    public WeaponItem GetWeaponItem(int index)
+    public WeaponListItem GetWeaponItem(int index)
     {
         return items[index].WeaponItem;
     }
 
-    public WeaponItem GetMythWeaponItem(int index)
+    public WeaponListItem GetMythWeaponItem(int index)
     {
         return items[index].WeaponItem;
     }
@@ -111,11 +110,11 @@ public class WeaponGroup : MonoBehaviour
 
     private class Item
     {
-        public WeaponItem WeaponItem;
+        public WeaponListItem WeaponItem;
         public int WeaponIndex;
         public bool IsEmpty = true;
 
-        public Item(WeaponItem weaponItem)
+        public Item(WeaponListItem weaponItem)
         {
             WeaponItem = weaponItem;
 

@@ -1,6 +1,5 @@
 using App;
 using App.Enum;
-using App.Sound;
 using App.UI;
 using Core;
 using Core.BigInt;

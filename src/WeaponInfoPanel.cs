@@ -5,7 +5,6 @@ using App.Enum;
 using UnityEngine;
 using TBL;
 using TBL.Data;
-using ValreNex;
 
 /// <summary>
 /// Detail panel for one weapon: the header, the summary view, and a grid of stat rows that are

@@ -108,7 +108,7 @@ public class WeaponList
 		{
 			if (weaponRows.ContainsKey (nowSelectWeaponIdx)) 
 			{
-				weaponRows [nowSelectWeaponIdx].GetComponent<WeaponItem>().UnselectItem();
+				weaponRows [nowSelectWeaponIdx].GetComponent<WeaponListItem>().UnselectItem();
 			}
 		}
 
@@ -436,7 +436,7 @@ public class WeaponList
 			}
 
 			CArms arms = weaponList [itemIndex];
-			WeaponItem item;
+			WeaponListItem item;
 
 			bool isMythWeapon = WeaponUtil.IsMythArms(arms, 0);
 			if (isMythWeapon)

@@ -2,7 +2,7 @@ using Core;
 using Core.BigInt;
 using Core.Utils;
 using App.UI;
-using App.UI.Data;
+using static App.UI.Data;
 using static Global;
 using System;
 using System.Collections.Generic;

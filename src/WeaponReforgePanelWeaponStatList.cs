@@ -3,7 +3,7 @@ using Core.BigInt;
 using Core.Utils;
 using App;
 using App.UI;
-using App.UI.Data;
+using static App.UI.Data;
 using static Global;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using App;
 using App.UI;
-using App.UI.Data;
+using static App.UI.Data;
 using Core.BigInt;
 using Core.Utils;
 using static Global;

@@ -1,11 +1,9 @@
 using UnityEngine;
 using App.Enum;
-using App.Global.Manager;
-using App.Global.Data;
+using static Global;
 using App.UI;
 using System.Linq;
 using App.Net;
-using App.ETC;
 using Core.Utils;
 using System.Collections.Generic;
 

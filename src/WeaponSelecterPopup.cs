@@ -1,12 +1,10 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using App.Global.Manager;
+using static Global;
 using App.UI;
-using App.Global.Data;
 using System.Linq;
 using App.Enum;
-using App.ETC;
 using App.Net;
 using Core.Utils;
 

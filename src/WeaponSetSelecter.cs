@@ -210,7 +210,7 @@ public class WeaponSetSelecter : BasePanel
             }
 
             // The open game info panel is refreshed only when pet data was part of the deck.
-            if (Global.Manager.UI.Panel.IsActivePanel(UI_PANEL.GAME_INFO_PANEL) != UI_PANEL.EMPTY)
+            if (Global.Manager.UI.Panel.IsActivePanel(UI_PANEL.GAME_INFO_PANEL) != UI_PANEL.NONE)
             {
                 Global.Manager.UI.Panel.loadedPanel[UI_PANEL.GAME_INFO_PANEL].GetComponent<GameInfoPanel>().RefreshPetinfo();
             }

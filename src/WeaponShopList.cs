@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using static Global;
-using String = App.String;
 using Enum = App.Enum;
 using Core.Utils;
 using TBL;

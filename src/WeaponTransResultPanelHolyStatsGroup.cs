@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using App.UI;
-using App.UI.Data;
+using static App.UI.Data;
 using App.Net;
 using Core.BigInt;
 using App.Enum;

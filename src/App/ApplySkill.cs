@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using App.Data.Unit;
+using static App.Data.Unit;
 using Core.BigInt;
 using Core.Utils;
 using Table;
@@ -206,9 +206,9 @@ namespace App
             this.parent = parent;
             // BuffPar(0) is read as a buff list key only when the buff type is 2. The key check
             // keeps a missing table entry from throwing and leaves the list null.
-            if (data.Buff == 2 && Manager.Inst.GenData.Buff.ContainsKey((int)data.BuffPar(0)))
+            if (data.Buff == 2 && Table.Manager.Inst.GenData.Buff.ContainsKey((int)data.BuffPar(0)))
             {
-                this.buffList = Manager.Inst.GenData.Buff[(int)data.BuffPar(0)];
+                this.buffList = Table.Manager.Inst.GenData.Buff[(int)data.BuffPar(0)];
             }
             else
             {
@@ -271,9 +271,9 @@ namespace App
 
             this.parent = parent;
 
-            if (data.Buff == 2 && Manager.Inst.GenData.Buff.ContainsKey((int)data.BuffPar(0)))
+            if (data.Buff == 2 && Table.Manager.Inst.GenData.Buff.ContainsKey((int)data.BuffPar(0)))
             {
-                this.buffList = Manager.Inst.GenData.Buff[(int)data.BuffPar(0)];
+                this.buffList = Table.Manager.Inst.GenData.Buff[(int)data.BuffPar(0)];
             }
             else
             {

@@ -4,7 +4,6 @@ using App.Enum;
 using Core.Utils;
 using Core.BigInt;
 using TBL.Data;
-using App.Pool;
 using App.Game;
 
 namespace App

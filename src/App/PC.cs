@@ -227,7 +227,7 @@ namespace App
             public Net.SkillMap Standby { get { return character.standby; } }
 
             public long EquippedPetId { get { return character.equipPetId; } }
-            public bool HasLeaderPet { get { return Global.Data.User.PetInven.Values.Exists(pet => pet.leader && pet.preferredDealer == character.idx); } }
+            public bool HasLeaderPet { get { return Global.Data.User.PetInven.Values.Any(pet => pet.leader && pet.preferredDealer == character.idx); } }
 
             /// <summary>
             /// Only one pet in the inventory is leader; petId 0 or less clears the leader without

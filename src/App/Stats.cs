@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using App.Enum;
 using System;
 using App.Game;
-using App.Pool;
 using Core.Utils;
 using Table;
 using TBL.Data;
@@ -81,7 +80,7 @@ namespace App
             // Reads the constant on each Init for as long as the loaded value is 0.
             if (Stats.pADH1 == 0)
             {
-                Stats.pADH1 = Manager.Inst.Reader.CONST["ADH_par"].Value;
+                Stats.pADH1 = Table.Manager.Inst.Reader.CONST["ADH_par"].Value;
             }
 
             bADH = GameStats.ADH.IndexOf(_Type) >= 0;
@@ -107,7 +106,7 @@ namespace App
         /// </summary>
         public float GetValue(int weaponIndex, int level, int grade = 0, int reforgeCount = 0)
         {
-            if(!Manager.Inst.Reader.Arms.ContainsKey(weaponIndex))
+            if(!Table.Manager.Inst.Reader.Arms.ContainsKey(weaponIndex))
             {
                 return 0f;
             }
@@ -117,9 +116,9 @@ namespace App
                 return 0f;
             }
 
-            int lvGroup = Manager.Inst.Reader.Arms[weaponIndex].Grade;
+            int lvGroup = Table.Manager.Inst.Reader.Arms[weaponIndex].Grade;
             // Throws if the group or the reforgeCount entry is not present in the generated data.
-            CArmsLvUp lvUpData = Manager.Inst.GenData.ArmsLvUp[lvGroup][reforgeCount];
+            CArmsLvUp lvUpData = Table.Manager.Inst.GenData.ArmsLvUp[lvGroup][reforgeCount];
             return GameStats.GetWeaponValue(grade, level, lvUpData, _ArmsPassive, reforgeCount);
         }
 

@@ -2,7 +2,6 @@ using App.Enum;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using App.Util;
 using System.Linq;
 
 namespace MythWeapon

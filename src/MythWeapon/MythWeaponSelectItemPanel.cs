@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Core.Utils;
 using static Global;
-using Global.Manager;
 using TBL.Data;
 using UnityEngine;
 
@@ -63,7 +62,7 @@ namespace MythWeapon
 
                 for (int i = 0; i < 12; i++)
                 {
-                    var gainItem = Resource.LoadUiResource("UI/Weapon/MythWeaponGainItem", true);
+                    var gainItem = Manager.Resource.LoadUiResource("UI/Weapon/MythWeaponGainItem", true);
                     UI.Util.SetChild(parent, gainItem, -1);
                     var mythWeaponItem = gainItem.GetComponent<MythWeaponGainItem>();
                     mythWeaponItem.InitCurrentItem(MythWeaponGainItem.ItemType.SelectPanel, OnClickItem);

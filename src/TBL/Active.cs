@@ -1,6 +1,6 @@
 namespace TBL
 {
-	using FlatBuffers;
+	using Google.FlatBuffers;
 	using System.Collections.Generic;
 	
 	/// <summary>

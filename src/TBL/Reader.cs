@@ -1,6 +1,6 @@
 namespace TBL
 {
-	using FlatBuffers;
+	using Google.FlatBuffers;
 	
 	/// <summary>
 	/// Holds one lookup per design table, all built from a single Version so every table comes from

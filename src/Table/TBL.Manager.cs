@@ -256,8 +256,8 @@ namespace Table
 				var q = new Table.Ganerate.Quest.Item();
 				var refData = this.Reader.QuestRef[lvl];
 				q.lvl = lvl;
-				q.lvlUpCost = refData.LvlUpCost;
-				q.questCost = refData.QuestCost;
+				q.lvlUpCost = (BigInteger)refData.LvlUpCost;
+				q.questCost = (BigInteger)refData.QuestCost;
 				questRef[lvl] = q;
 			}
 			return questRef[lvl];

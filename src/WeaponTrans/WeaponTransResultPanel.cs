@@ -2,7 +2,7 @@ using App;
 using App.Enum;
 using App.Net;
 using App.UI;
-using App.UI.Data;
+using static App.UI.Data;
 using Core.BigInt;
 using Core.Utils;
 using static Global;

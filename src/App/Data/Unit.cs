@@ -78,7 +78,7 @@ namespace App.Data
             public void Init(int charIdx, App.Net.Skill iBase)
             {
                 this.iBase = iBase;
-                var iter = Manager.Inst.Reader.Active.GetEnumerator();
+                var iter = Table.Manager.Inst.Reader.Active.GetEnumerator();
                 while (iter.MoveNext())
                 {
                     var kv = iter.Current;
@@ -101,16 +101,16 @@ namespace App.Data
         {
             eGeneric = App.Enum.UNIT_GENERIC.PC_UNIT;
             iBase = unit;
-            if (!Manager.Inst.Reader.Character.ContainsKey(Idx))
+            if (!Table.Manager.Inst.Reader.Character.ContainsKey(Idx))
             {
                 throw new Exception(string.Format("idx:{0}. not_existed_pc_data", Idx));
             }
-            CCharacter dex = Manager.Inst.Reader.Character[Idx];
-            if (!Manager.Inst.Reader.Ani.ContainsKey(dex.Ani))
+            CCharacter dex = Table.Manager.Inst.Reader.Character[Idx];
+            if (!Table.Manager.Inst.Reader.Ani.ContainsKey(dex.Ani))
             {
                 throw new Exception(string.Format("idx:{0}. not_existed_ani_data", dex.Ani));
             }
-            ani = Manager.Inst.Reader.Ani[dex.Ani];
+            ani = Table.Manager.Inst.Reader.Ani[dex.Ani];
             eGrp = App.Enum.UNIT_GROUP.PLAYER;
             desc = Global.Pool.UnitDesc.GetObject();
             desc.Init(dex);
@@ -127,7 +127,7 @@ namespace App.Data
             {
                 // Collects table skills for this character that are not yet learned, keyed by
                 // SeqNo; only player units fill InActive, other kinds leave it null.
-                var iter = Manager.Inst.Reader.Active.GetEnumerator();
+                var iter = Table.Manager.Inst.Reader.Active.GetEnumerator();
                 InActive = new Dictionary<int, TBL.Data.CActive>();
                 while (iter.MoveNext())
                 {
@@ -147,16 +147,16 @@ namespace App.Data
         public Unit(int npc, int level, App.Enum.UNIT_GROUP eGrp)
         {
             eGeneric = App.Enum.UNIT_GENERIC.NPC_UNIT;
-            if (!Manager.Inst.Reader.Monster.ContainsKey(npc))
+            if (!Table.Manager.Inst.Reader.Monster.ContainsKey(npc))
             {
                 throw new Exception(string.Format("idx:{0}. not_existed_npc_data", npc));
             }
-            CMonster dex = Manager.Inst.Reader.Monster[npc];
-            if (!Manager.Inst.Reader.Ani.ContainsKey(dex.Ani))
+            CMonster dex = Table.Manager.Inst.Reader.Monster[npc];
+            if (!Table.Manager.Inst.Reader.Ani.ContainsKey(dex.Ani))
             {
                 throw new Exception(string.Format("idx:{0}. not_existed_ani_data", dex.Ani));
             }
-            ani = Manager.Inst.Reader.Ani[dex.Ani];
+            ani = Table.Manager.Inst.Reader.Ani[dex.Ani];
             this.eGrp = eGrp;
             iBase = new App.Net.Unit();
             iBase.idx = npc;
@@ -184,16 +184,16 @@ namespace App.Data
         {
             eGeneric = App.Enum.UNIT_GENERIC.HELP_UNIT;
             iBase = helper;
-            if (!Manager.Inst.Reader.Helper.ContainsKey(Idx))
+            if (!Table.Manager.Inst.Reader.Helper.ContainsKey(Idx))
             {
                 throw new Exception(string.Format("idx:{0}. not_existed_pc_data", Idx));
             }
-            CHelper dex = Manager.Inst.Reader.Helper[Idx];
-            if (!Manager.Inst.Reader.Ani.ContainsKey(dex.Ani))
+            CHelper dex = Table.Manager.Inst.Reader.Helper[Idx];
+            if (!Table.Manager.Inst.Reader.Ani.ContainsKey(dex.Ani))
             {
                 throw new Exception(string.Format("idx:{0}. not_existed_ani_data", dex.Ani));
             }
-            ani = Manager.Inst.Reader.Ani[dex.Ani];
+            ani = Table.Manager.Inst.Reader.Ani[dex.Ani];
             eGrp = App.Enum.UNIT_GROUP.HELPER;
             desc = Global.Pool.UnitDesc.GetObject();
             desc.Init(dex);
@@ -210,16 +210,16 @@ namespace App.Data
         {
             eGeneric = App.Enum.UNIT_GENERIC.PET_UNIT;
             iBase = pet;
-            if (!Manager.Inst.Reader.Pets.ContainsKey(Idx))
+            if (!Table.Manager.Inst.Reader.Pets.ContainsKey(Idx))
             {
                 throw new Exception(string.Format("idx:{0}. not_existed_pet_data", Idx));
             }
-            CPets dex = Manager.Inst.Reader.Pets[Idx];
-            if (!Manager.Inst.Reader.Ani.ContainsKey(dex.Ani))
+            CPets dex = Table.Manager.Inst.Reader.Pets[Idx];
+            if (!Table.Manager.Inst.Reader.Ani.ContainsKey(dex.Ani))
             {
                 throw new Exception(string.Format("idx:{0}. not_existed_ani_data", dex.Ani));
             }
-            ani = Manager.Inst.Reader.Ani[dex.Ani];
+            ani = Table.Manager.Inst.Reader.Ani[dex.Ani];
             eGrp = App.Enum.UNIT_GROUP.PET;
             desc = Global.Pool.UnitDesc.GetObject();
             desc.Init(dex);
@@ -245,7 +245,7 @@ namespace App.Data
             iBase.grade.SetValue(value);
             // Multiplier is PAR1 raised to the grade, e.g. PAR1 = 1.1 and grade 3 give about
             // 1.331.
-            gradeParam = Mathf.Pow(Manager.Inst.Reader.CONST["CHAR_GRADEUP_INC_PAR1"].Value, Grade);
+            gradeParam = Mathf.Pow(Table.Manager.Inst.Reader.CONST["CHAR_GRADEUP_INC_PAR1"].Value, Grade);
         }
 
         public App.Net.Stats GameStats { get { return GetStats(); } }
@@ -314,7 +314,7 @@ namespace App.Data
                 active[activeIdx].Init(Idx, cActive);
             }
             pGrade = Grade;
-            gradeParam = Mathf.Pow(Manager.Inst.Reader.CONST["CHAR_GRADEUP_INC_PAR1"].Value, Grade);
+            gradeParam = Mathf.Pow(Table.Manager.Inst.Reader.CONST["CHAR_GRADEUP_INC_PAR1"].Value, Grade);
         }
 
         public int Costume { get { return getCostume(); } set { iBase.costume = value; } }
@@ -330,7 +330,7 @@ namespace App.Data
         {
             // The current grade reuses the cached value; any other grade recomputes PAR1^grade.
             if (grade == Grade) return gradeParam;
-            return Mathf.Pow(Manager.Inst.Reader.CONST["CHAR_GRADEUP_INC_PAR1"].Value, grade);
+            return Mathf.Pow(Table.Manager.Inst.Reader.CONST["CHAR_GRADEUP_INC_PAR1"].Value, grade);
         }
 
         public void AddLevelUpCost(BigInteger val)

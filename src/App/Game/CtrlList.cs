@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 
 using UnityEngine;
-using Debug = App.Util.DebugUtil;
 
 namespace App.Game
 {

@@ -6,7 +6,6 @@ using UnityEngine;
 using Core.Utils;
 using TBL;
 using App.Unit;
-using App.Battle;
 using Table;
 using App.Net;
 using App.Enum;
@@ -60,7 +59,7 @@ namespace App.Game
             set { isLoaded = value; }
         }
         private Rage rage;
-        int deckNumSlots = (int)Manager.Inst.Reader.CONST["Mine_BattleEntryMembers"].Value;
+        int deckNumSlots = (int)Table.Manager.Inst.Reader.CONST["Mine_BattleEntryMembers"].Value;
 
         // formation change
         int[] frontLines;
@@ -123,8 +122,8 @@ namespace App.Game
             }
         }
 
-        private float mineCharStatUpRatio = (float)Manager.Inst.Reader.CONST["Mine_CharEnhStatRatio"].Value;
-        private float mineMonsterHITIncreaseLv = (float)Manager.Inst.Reader.CONST["Mine_Mon_Hit_Inc_Start_Lv"].Value;
+        private float mineCharStatUpRatio = (float)Table.Manager.Inst.Reader.CONST["Mine_CharEnhStatRatio"].Value;
+        private float mineMonsterHITIncreaseLv = (float)Table.Manager.Inst.Reader.CONST["Mine_Mon_Hit_Inc_Start_Lv"].Value;
 
         public DefenseBattle() : base(GAME_MODE.DEFENSE)
         {
@@ -152,12 +151,12 @@ namespace App.Game
 
             rage = new Rage();
             rage.last = Global.Utils.MSecs();
-            rage.count = (int)Manager.Inst.Reader.CONST["Mine_Rage_Init"].Value;
+            rage.count = (int)Table.Manager.Inst.Reader.CONST["Mine_Rage_Init"].Value;
 
-            float pcPosLeft = (float)Manager.Inst.Reader.CONST["Mine_BattleEntryPos_1"].Value;
-            float pcPosLmid = (float)Manager.Inst.Reader.CONST["Mine_BattleEntryPos_2"].Value;
-            float pcPosRmid = (float)Manager.Inst.Reader.CONST["Mine_BattleEntryPos_3"].Value;
-            float pcPosRight = (float)Manager.Inst.Reader.CONST["Mine_BattleEntryPos_4"].Value;
+            float pcPosLeft = (float)Table.Manager.Inst.Reader.CONST["Mine_BattleEntryPos_1"].Value;
+            float pcPosLmid = (float)Table.Manager.Inst.Reader.CONST["Mine_BattleEntryPos_2"].Value;
+            float pcPosRmid = (float)Table.Manager.Inst.Reader.CONST["Mine_BattleEntryPos_3"].Value;
+            float pcPosRight = (float)Table.Manager.Inst.Reader.CONST["Mine_BattleEntryPos_4"].Value;
             initPos = new float[] { pcPosLeft, pcPosLmid, pcPosRmid, pcPosRight };
 
             InitPlayerDeck();
@@ -232,7 +231,7 @@ namespace App.Game
                 panel.SetWaveInfo(0, 0);
 
                 List<WaveInfo> waveInfosPreview = new List<WaveInfo>();
-                for (int i = 0; i < (int)Manager.Inst.Reader.CONST["Mine_NextWavesPrepared"].Value; i++)
+                for (int i = 0; i < (int)Table.Manager.Inst.Reader.CONST["Mine_NextWavesPrepared"].Value; i++)
                 {
                     if (waveLevelIdList.Count > i)
                     {
@@ -310,7 +309,7 @@ namespace App.Game
             MineData mineInfo = Global.Data.User.DefenseBattleInfo;
             if (mineInfo.idx <= 0)
             {
-                battleUnit.level = (int)(Manager.Inst.Reader.CONST["Mine_CharEnh_Init"].Value);
+                battleUnit.level = (int)(Table.Manager.Inst.Reader.CONST["Mine_CharEnh_Init"].Value);
             }
             else
             {
@@ -397,7 +396,7 @@ namespace App.Game
                 waveInfoList.Add(waveLeft);
 
                 List<WaveInfo> waveInfosPreview = new List<WaveInfo>();
-                for (int i = 0; i < (int)Manager.Inst.Reader.CONST["Mine_NextWavesPrepared"].Value; i++)
+                for (int i = 0; i < (int)Table.Manager.Inst.Reader.CONST["Mine_NextWavesPrepared"].Value; i++)
                 {
                     if (waveLevelIdList.Count > i)
                     {
@@ -435,7 +434,7 @@ namespace App.Game
                 PrepareNPCs(waveLeft);
                 CreateNPCs(waveLeft);
 
-                wavePlayTime = Manager.Inst.Reader.CONST["Mine_WaveLimitTime"].Value;
+                wavePlayTime = Table.Manager.Inst.Reader.CONST["Mine_WaveLimitTime"].Value;
 
                 if (isFirstWave == false)
                 {
@@ -463,10 +462,10 @@ namespace App.Game
         }
         private void CreateWaves(int cur_wave_level)
         {
-            int loadCnt = (int)Manager.Inst.Reader.CONST["Mine_NextWavesPrepared"].Value;
-            if (cur_wave_level + loadCnt > (int)Manager.Inst.Reader.CONST["Mine_MaxWave"].Value)
+            int loadCnt = (int)Table.Manager.Inst.Reader.CONST["Mine_NextWavesPrepared"].Value;
+            if (cur_wave_level + loadCnt > (int)Table.Manager.Inst.Reader.CONST["Mine_MaxWave"].Value)
             {
-                loadCnt = (int)Manager.Inst.Reader.CONST["Mine_MaxWave"].Value - cur_wave_level + 1;
+                loadCnt = (int)Table.Manager.Inst.Reader.CONST["Mine_MaxWave"].Value - cur_wave_level + 1;
             }
 
             if (waveLevelIdList.Count >= loadCnt)
@@ -478,7 +477,7 @@ namespace App.Game
             int bias = cur_wave_level;
             for (int i = waveLevelIdList.Count; i < loadCnt; i++)
             {
-                TBL.Data.CMine mine = Manager.Inst.Reader.Mine[bias + i];
+                TBL.Data.CMine mine = Table.Manager.Inst.Reader.Mine[bias + i];
                 if (mine.IsRandomLevel == 1)
                 {
                     int randomLevelId = DefenseBattleUtil.GetRandomLevelId(mine.LevelID);
@@ -500,8 +499,8 @@ namespace App.Game
         private void PrepareNPCs(WaveInfo w)
         {
             w.monsters.Clear();
-            TBL.Data.CMine mine = Manager.Inst.Reader.Mine[w.levelId];
-            List<CMineLevelData> monsterList = Manager.Inst.GenData.MineLevelData[w.levelId];
+            TBL.Data.CMine mine = Table.Manager.Inst.Reader.Mine[w.levelId];
+            List<CMineLevelData> monsterList = Table.Manager.Inst.GenData.MineLevelData[w.levelId];
             monsterList.Sort((xData, yData) =>
             {
                 int num = 0;
@@ -524,21 +523,21 @@ namespace App.Game
         }
         private void CreateNPCs(WaveInfo w)
         {
-            TBL.Data.CMine mine = Manager.Inst.Reader.Mine[w.tableIdx];
+            TBL.Data.CMine mine = Table.Manager.Inst.Reader.Mine[w.tableIdx];
             monLv = this.curWaveLevel + mine.MobEnhance;
             for (int i = 0; i < w.monsters.Count; i++)
             {
                 WaveInfo.Monster m = w.monsters[i];
-                TBL.Data.CMineLevelData monsterInfo = Manager.Inst.Reader.MineLevelData[m.levelDataIdx];
+                TBL.Data.CMineLevelData monsterInfo = Table.Manager.Inst.Reader.MineLevelData[m.levelDataIdx];
 
                 Data.NPC data = new Data.NPC(monsterInfo.MonsterID, monLv);
                 NPC unit = Global.Pool.NPC.GetObject(data.Idx);
                 unit.Init(data, this);
                 unit.Data.IsStandBy = true;
 
-                if (Manager.Inst.Reader.Spwan.ContainsKey(monsterInfo.PosID))
+                if (Table.Manager.Inst.Reader.Spwan.ContainsKey(monsterInfo.PosID))
                 {
-                    TBL.Data.CSpwan spawnPos = Manager.Inst.Reader.Spwan[monsterInfo.PosID];
+                    TBL.Data.CSpwan spawnPos = Table.Manager.Inst.Reader.Spwan[monsterInfo.PosID];
                     unit.Viewer.transform.localPosition = new Vector3(300,
                         spawnPos.PosY,
                         spawnPos.PosZ);
@@ -564,13 +563,13 @@ namespace App.Game
         }
         private void SpawnNPC(WaveInfo.Monster monster)
         {
-            TBL.Data.CMineLevelData monsterInfo = Manager.Inst.Reader.MineLevelData[monster.levelDataIdx];
+            TBL.Data.CMineLevelData monsterInfo = Table.Manager.Inst.Reader.MineLevelData[monster.levelDataIdx];
 
             monster.unit.Data.IsStandBy = false;
 
-            if (Manager.Inst.Reader.Spwan.ContainsKey(monsterInfo.PosID))
+            if (Table.Manager.Inst.Reader.Spwan.ContainsKey(monsterInfo.PosID))
             {
-                TBL.Data.CSpwan spawnPos = Manager.Inst.Reader.Spwan[monsterInfo.PosID];
+                TBL.Data.CSpwan spawnPos = Table.Manager.Inst.Reader.Spwan[monsterInfo.PosID];
                 monster.unit.Viewer.transform.localPosition = new Vector3(spawnPos.PosX,
                     spawnPos.PosY,
                     spawnPos.PosZ);
@@ -590,9 +589,9 @@ namespace App.Game
             for (int i = 0; i < monsterInfo.MobBuffLength; i++)
             {
                 int buffSetId = monsterInfo.MobBuff(i);
-                if (Manager.Inst.GenData.Buff.ContainsKey(buffSetId) == true)
+                if (Table.Manager.Inst.GenData.Buff.ContainsKey(buffSetId) == true)
                 {
-                    var buffInfos = Manager.Inst.GenData.Buff[buffSetId];
+                    var buffInfos = Table.Manager.Inst.GenData.Buff[buffSetId];
                     buffInfos.ForEach(item =>
                     {
                         if (item.ByteBuffer != null)
@@ -610,7 +609,7 @@ namespace App.Game
                     SetMineData();
                     ReqMineWaveSave();
 
-                    waitForWaveTime = Manager.Inst.Reader.CONST["Mine_WaveClearInitTime"].Value / TimeScale;
+                    waitForWaveTime = Table.Manager.Inst.Reader.CONST["Mine_WaveClearInitTime"].Value / TimeScale;
                     if (waitForWaveTime <= 0)
                     {
                         waitForWaveTime = 1f / TimeScale;
@@ -808,7 +807,7 @@ namespace App.Game
                                     for (int j = 0; j < w.monsters.Count; j++)
                                     {
                                         WaveInfo.Monster m = w.monsters[j];
-                                        float triggerTime = Manager.Inst.Reader.CONST["Mine_WaveLimitTime"].Value - m.timeline;
+                                        float triggerTime = Table.Manager.Inst.Reader.CONST["Mine_WaveLimitTime"].Value - m.timeline;
                                         if (wavePlayTime <= triggerTime)
                                         {
                                             SpawnNPC(m);
@@ -825,7 +824,7 @@ namespace App.Game
                             break;
                         case STAGE_STATE.END:
                             {
-                                int max = (int)Manager.Inst.Reader.CONST["Mine_MaxWave"].Value;
+                                int max = (int)Table.Manager.Inst.Reader.CONST["Mine_MaxWave"].Value;
                                 if (curWaveLevel >= max)
                                 {
                                     UnitList pcUnitList = GetUnitList(UNIT_GROUP.PLAYER);
@@ -1120,7 +1119,7 @@ namespace App.Game
                 BattleUnit battleUnit = GetBattleUnit(front_idx);
                 if (battleUnit != null)
                 {
-                    battleUnit.changeCoolTime = (float)Manager.Inst.Reader.CONST["Mine_MemChangeCooltime"].Value;
+                    battleUnit.changeCoolTime = (float)Table.Manager.Inst.Reader.CONST["Mine_MemChangeCooltime"].Value;
                 }
 
                 // change front to back
@@ -1161,7 +1160,7 @@ namespace App.Game
                 return false;
             }
 
-            int maxLevel = (int)Manager.Inst.Reader.CONST["Mine_MaxLevel"].Value;
+            int maxLevel = (int)Table.Manager.Inst.Reader.CONST["Mine_MaxLevel"].Value;
             int newLevel = playerCharacter.level + del;
             if (newLevel > maxLevel)
             {
@@ -1203,8 +1202,8 @@ namespace App.Game
             }
 
             BigInteger revivalCost = 0;
-            revivalCost = new BigInteger(Manager.Inst.Reader.Mine[curWaveLevel].GetGold);
-            revivalCost = revivalCost * Manager.Inst.Reader.CONST["Mine_MemRevivalGoldRatio"].Value;
+            revivalCost = new BigInteger(Table.Manager.Inst.Reader.Mine[curWaveLevel].GetGold);
+            revivalCost = revivalCost * Table.Manager.Inst.Reader.CONST["Mine_MemRevivalGoldRatio"].Value;
 
             PauseBattle(true);
 
@@ -1223,7 +1222,7 @@ namespace App.Game
                 return;
             }
 
-            if (curUserNumOfRevivals >= (int)Manager.Inst.Reader.CONST["Mine_MemRevivalCount"].Value)
+            if (curUserNumOfRevivals >= (int)Table.Manager.Inst.Reader.CONST["Mine_MemRevivalCount"].Value)
             {
                 return;
             }
@@ -1286,9 +1285,9 @@ namespace App.Game
             NGUITools.PlaySound(Global.Manager.Resource.LoadAudioClip(20520));
             unit.ApplyEffect(25014);
 
-            TBL.Data.CMine mine = Manager.Inst.Reader.Mine[curWaveLevel];
+            TBL.Data.CMine mine = Table.Manager.Inst.Reader.Mine[curWaveLevel];
             BigInteger revivalCost = new BigInteger(mine.GetGold);
-            revivalCost = revivalCost * Manager.Inst.Reader.CONST["Mine_MemRevivalGoldRatio"].Value;
+            revivalCost = revivalCost * Table.Manager.Inst.Reader.CONST["Mine_MemRevivalGoldRatio"].Value;
             curUserGold += revivalCost;
 
             GameObject go = Global.Manager.UI.Panel.GetPanelEnabled(UI_PANEL.DEFENSE_MAIN_PANEL);
@@ -1351,7 +1350,7 @@ namespace App.Game
             }
 
             WaveInfo currentWave = waveInfoList[waveInfoList.Count - 1]; // select current wave base
-            TBL.Data.CMineLevelInfo mineInfo = Manager.Inst.Reader.MineLevelInfo[currentWave.levelId];
+            TBL.Data.CMineLevelInfo mineInfo = Table.Manager.Inst.Reader.MineLevelInfo[currentWave.levelId];
 
             for (int i = 0; i < mineInfo.SuitableCharLength; i++)
             {
@@ -1375,7 +1374,7 @@ namespace App.Game
 
         public int GetCharactersMinLevelInFrontLines()
         {
-            int minLv = (int)Manager.Inst.Reader.CONST["Mine_MaxLevel"].Value;
+            int minLv = (int)Table.Manager.Inst.Reader.CONST["Mine_MaxLevel"].Value;
             for (int i = 0; i < battleUnitList.Count; i++)
             {
                 for (int j = 0; j < frontLines.Length; j++)
@@ -1394,7 +1393,7 @@ namespace App.Game
 
         public int GetCharactersMinLevelInBackLines()
         {
-            int minLv = (int)Manager.Inst.Reader.CONST["Mine_MaxLevel"].Value;
+            int minLv = (int)Table.Manager.Inst.Reader.CONST["Mine_MaxLevel"].Value;
             for (int i = 0; i < battleUnitList.Count; i++)
             {
                 for (int j = 0; j < backLines.Length; j++)
@@ -1743,7 +1742,7 @@ namespace App.Game
                         }
 
                         BigInteger upgradeCost = DefenseBattleUtil.GetNeedGoldCharLvUp(cp.level, del);
-                        int maxLevel = (int)Manager.Inst.Reader.CONST["Mine_MaxLevel"].Value;
+                        int maxLevel = (int)Table.Manager.Inst.Reader.CONST["Mine_MaxLevel"].Value;
                         int newLevel = cp.level + del;
                         if (curUserGold >= upgradeCost && newLevel <= maxLevel)
                         {
@@ -1790,7 +1789,7 @@ namespace App.Game
                         }
 
                         BigInteger upgradeCost = DefenseBattleUtil.GetNeedGoldCharLvUp(cp.level, del);
-                        int maxLevel = (int)Manager.Inst.Reader.CONST["Mine_MaxLevel"].Value;
+                        int maxLevel = (int)Table.Manager.Inst.Reader.CONST["Mine_MaxLevel"].Value;
                         int newLevel = cp.level + del;
                         if (curUserGold >= upgradeCost && newLevel <= maxLevel)
                         {
@@ -2069,7 +2068,7 @@ namespace App.Game
 
         protected override int GetRageCount()
         {
-            int capa = (int)Manager.Inst.Reader.CONST["Mine_Rage_Capa"].Value;
+            int capa = (int)Table.Manager.Inst.Reader.CONST["Mine_Rage_Capa"].Value;
 
             long curMSecs = Global.Utils.MSecs() - Mathf.FloorToInt(pauseTime * 1000);
 
@@ -2097,7 +2096,7 @@ namespace App.Game
             rage.time += deltaTime;
             rage.last = curMSecs;
 
-            int charge = (int)Manager.Inst.Reader.CONST["Mine_Rage_Charge"].Value;
+            int charge = (int)Table.Manager.Inst.Reader.CONST["Mine_Rage_Charge"].Value;
 
             int tick = Mathf.FloorToInt((long)rage.time / 1000 / charge);
             if (tick < 1)
@@ -2123,7 +2122,7 @@ namespace App.Game
         {
             if (rage.time == 0) return 0;
 
-            float charge = Manager.Inst.Reader.CONST["Mine_Rage_Charge"].Value;
+            float charge = Table.Manager.Inst.Reader.CONST["Mine_Rage_Charge"].Value;
 
             return ((long)rage.time / 1000 / charge) * 100.0f;
         }
@@ -2137,7 +2136,7 @@ namespace App.Game
                 return;
             }
 
-            remainRageTime = Manager.Inst.Reader.CONST["Mine_Rage_Duration"].Value;
+            remainRageTime = Table.Manager.Inst.Reader.CONST["Mine_Rage_Duration"].Value;
             int succCount = 0;
 
             UnitList pcUnitList = GetUnitList(UNIT_GROUP.PLAYER);
@@ -2179,7 +2178,7 @@ namespace App.Game
         private void CreateAdsCapsule(int table_idx)
         {
             float coinResult = UnityEngine.Random.Range(0, 10000);
-            if (coinResult > Manager.Inst.Reader.Mine[table_idx].AdRate)
+            if (coinResult > Table.Manager.Inst.Reader.Mine[table_idx].AdRate)
                 return;
 
             DestroyAdsCapsule();
@@ -2258,9 +2257,9 @@ namespace App.Game
                                 {
                                     GameUnit unit = pcUnitList[i];
 
-                                    if (Manager.Inst.GenData.Buff.ContainsKey(buffSetId) == true)
+                                    if (Table.Manager.Inst.GenData.Buff.ContainsKey(buffSetId) == true)
                                     {
-                                        var buffInfos = Manager.Inst.GenData.Buff[buffSetId];
+                                        var buffInfos = Table.Manager.Inst.GenData.Buff[buffSetId];
                                         buffInfos.ForEach(item =>
                                         {
                                             if (item.ByteBuffer != null)
@@ -2284,9 +2283,9 @@ namespace App.Game
                                         continue;
                                     }
 
-                                    if (Manager.Inst.GenData.Buff.ContainsKey(buffSetId) == true)
+                                    if (Table.Manager.Inst.GenData.Buff.ContainsKey(buffSetId) == true)
                                     {
-                                        var buffInfos = Manager.Inst.GenData.Buff[buffSetId];
+                                        var buffInfos = Table.Manager.Inst.GenData.Buff[buffSetId];
                                         buffInfos.ForEach(item =>
                                         {
                                             if (item.ByteBuffer != null)
@@ -2304,9 +2303,9 @@ namespace App.Game
                                 {
                                     tblIdx = waveInfoList[waveInfoList.Count - 1].tableIdx;
 
-                                    if (Manager.Inst.Reader.Mine.ContainsKey(tblIdx) == true)
+                                    if (Table.Manager.Inst.Reader.Mine.ContainsKey(tblIdx) == true)
                                     {
-                                        TBL.Data.CMine mineData = Manager.Inst.Reader.Mine[tblIdx];
+                                        TBL.Data.CMine mineData = Table.Manager.Inst.Reader.Mine[tblIdx];
 
                                         BigInteger rewardGold = new BigInteger(mineData.GetGold);
                                         rewardGold = rewardGold * data.Value;

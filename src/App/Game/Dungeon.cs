@@ -695,7 +695,7 @@ namespace App.Game
 			return hp;
 		}
 
-		public override float HIT(App.Data.Unit unit, App.Game.BuffList buffs = null)
+		public override float HIT(App.Data.Unit unit, App.BuffList buffs = null)
 		{
 			// 기본 HIT 값
 			float hit = unit.Desc.HIT;
@@ -727,7 +727,7 @@ namespace App.Game
 			return hit;
 		}
 
-		public override float DOD(App.Data.Unit unit, App.Game.BuffList buffs = null)
+		public override float DOD(App.Data.Unit unit, App.BuffList buffs = null)
 		{
 			// 기본 DOD 값
 			float dod = unit.Desc.DOD;

@@ -66,9 +66,9 @@ namespace App.Game
         protected bool ignoreTimeBuff = false;
         protected bool isTimeSkill = false;
 
-        protected Helper helper = null;
+        protected App.Unit.Helper helper = null;
         protected long leaderPetId = -1;
-        protected Pet pet = null;
+        protected App.Unit.Pet pet = null;
         protected int monLv = 1;
         protected int stageNo = 0;          // 스테이지 넘버
         protected int stageId = 0;          // 스테이지 아이디 (castle_stage 테이블)
@@ -700,7 +700,7 @@ namespace App.Game
         {
         }
 
-        public virtual void OnPcDead(PC pc)
+        public virtual void OnPcDead(App.Unit.PC pc)
         {
         }
 
@@ -1143,7 +1143,7 @@ namespace App.Game
             }
         }
 
-        public Helper Helper { get { return helper; } }        
+        public App.Unit.Helper Helper { get { return helper; } }        
         protected virtual void InitHelper()
         {
             if (Global.Data.User.Helper == null)
@@ -1152,7 +1152,7 @@ namespace App.Game
             // 길드원 - 퀘스트
             if (helper == null)
             {
-                helper = (Helper)Global.Pool.Helper.GetObject();
+                helper = (App.Unit.Helper)Global.Pool.Helper.GetObject();
                 helper.Init(Global.Data.User.Helper, this);
 
                 ctrlList.Add(helper);
@@ -1178,7 +1178,7 @@ namespace App.Game
                         RemoveUnit(pet);
                         leaderPetId = petData.PetId;
 
-                        pet = (Pet)Global.Pool.Pet.GetObject();
+                        pet = (App.Unit.Pet)Global.Pool.Pet.GetObject();
                         pet.Init(petData, this);
                         ctrlList.Add(pet);
                         pet.SetAni(UNIT_ANI.IDLE);
@@ -1190,7 +1190,7 @@ namespace App.Game
                 if (petData != null)
                 {
                     leaderPetId = petData.PetId;
-                    pet = (Pet)Global.Pool.Pet.GetObject();
+                    pet = (App.Unit.Pet)Global.Pool.Pet.GetObject();
                     pet.Init(petData, this);
                     ctrlList.Add(pet);
                     pet.SetAni(UNIT_ANI.IDLE);
@@ -1206,7 +1206,7 @@ namespace App.Game
             // 길드원 - 퀘스트
             if (helper == null)
             {
-                helper = (Helper)Global.Pool.Helper.GetObject();
+                helper = (App.Unit.Helper)Global.Pool.Helper.GetObject();
                 helper.Init(Global.Data.User.Helper, this);
 
                 ctrlList.Add(helper);

@@ -4,10 +4,8 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Cmn = App.Common;
 using Data = App.Data;
 using Net = App.Net;
-using Local = App.Localize;
 using App.UI;
 using Core.BigInt;
 using Core.Utils;
@@ -28,7 +26,7 @@ namespace App.Game
 		private Net.Rage rage;
 		
 		private TBL.Data.CGuild_Raid raidDesc;
-		private List<PC> standBy;
+		private List<Unit.PC> standBy;
 		private Unit.PC raidBoss;
 		
 		public Raid() : base(GAME_MODE.RAID)
@@ -236,7 +234,7 @@ namespace App.Game
 		
 		protected void InitStandBy(List<int> pList)
 		{
-			this.standBy = new List<PC>();
+			this.standBy = new List<Unit.PC>();
 			for (int i=0; i<pList.Count; i++)
 			{
 				int index = pList[i];
@@ -360,7 +358,7 @@ namespace App.Game
 						});
 				}
 
-				this.EFXAttachment.ClearActiveList();
+				EFXAttachment.ClearActiveList();
 				this.ArrageGameObject(Global.Manager.Scene.GoLocal);
 			}
 			catch (Exception ex)

@@ -3,7 +3,6 @@ using App.Unit;
 using System.Collections.Generic;
 
 using UnityEngine;
-using Debug = App.Util.DebugUtil;
 
 namespace App.Game
 {

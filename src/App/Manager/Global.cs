@@ -5,14 +5,11 @@ using System.IO;
 using System.Collections.Generic;
 using Table;
 using Core.Utils;
-using Bt;
 using App;
 using App.Net;
 using App.Data;
 using App.Enum;
 using App.Game;
-using Core.Utils.ExtensionMethod;
-using Stores;
 
 /// <summary>
 /// Global 외부 클래스 참조는 Strong네임을 지원하지 않기때문에 Global->클래스로 접근
@@ -621,7 +618,7 @@ public class Global
 	public class CData
 	{
 		public User  User = new User();
-		public Guild Guild = new Guild();
+		public App.Data.Guild Guild = new App.Data.Guild();
 		public Ranking Ranking = new Ranking();
 		public OffRewards OffRewards = new OffRewards();
 	}
@@ -1070,6 +1067,14 @@ public class Global
 
 namespace App.Manager
 {
+	using Scenario = App.Game.Scenario;
+	using Dungeon = App.Game.Dungeon;
+	using PvP = App.Game.PvP;
+	using Raid = App.Game.Raid;
+	using Planet = App.Game.Planet;
+	using CapsuleKingdom = App.Game.CapsuleKingdom;
+	using DefenseBattle = App.Game.DefenseBattle;
+
 	public class Background
 	{
 		protected Dictionary<string, Item> prefabs;

@@ -80,10 +80,9 @@ namespace App.Manager
             this.step = step;
             // Inclusive of end; begin=1, end=10, step=3 yields 1, 4, 7, 10. A step of zero or less
             // never ends the loop.
+            Clear();
             for (int value = begin; value <= end; value += step)
             {
-                // Add appends without clearing, so each refill doubles the list instead of
-                // restarting it.
                 Add(value);
             }
             Shuffle();

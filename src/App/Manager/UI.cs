@@ -1,7 +1,6 @@
 using UnityEngine;
 using App.UI;
 using App.Data;
-using DG.Tweening.Core;
 using Core.Utils;
 using Core.Data;
 using DG.Tweening;

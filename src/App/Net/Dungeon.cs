@@ -5,7 +5,6 @@ using LitJson;
 
 using UnityEngine.SceneManagement;
 using Core.Utils;
-using Base;
 using static Global;
 using App.UI;
 using App.Net;

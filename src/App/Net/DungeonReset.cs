@@ -1,4 +1,4 @@
-using StringMap = App.StringMap<string>;
+using StringMap = App.Net.StringMap<string>;
 
 namespace App.Net
 {

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using GALROREN.Unity.Common;
 using App.Enum;
 using Core.Utils;
 using TBL.Data;
 using UnityEngine;
 using static Global;
-using UnityEngine.UI;
 using System.Linq;
-using Common;
 
 namespace App.Net
 {

@@ -6,7 +6,6 @@ using LitJson;
 using UnityEngine.SceneManagement;
 using Core.Utils;
 using Core.BigInt;
-using Base;
 using static Global;
 using App.UI;
 using App.Net;

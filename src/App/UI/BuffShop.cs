@@ -1,5 +1,4 @@
 using UnityEngine;
-using Core.UI.Element;
 using Core.Utils;
 using Table;
 using TBL.Data;

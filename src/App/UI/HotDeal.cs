@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Net = App.Net;
-using Core.UI.Element;
 using Core.Utils;
 using App.UI;
 using App.Enum;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,7 +8,7 @@ using Core.Utils;
 using App.Manager;
 using App.Unit;
 using App.Enum;
-using App.Data.Guild;
+using static App.Data.Guild;
 using UnityEngine.SceneManagement;
 using App.UI.Common;
 using Core;

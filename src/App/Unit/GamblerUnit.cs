@@ -9,7 +9,6 @@ using TBL.Data;
 using App.Manager;
 using Table;
 using App.Data;
-using App.Define;
 using UnityEngine;
 
 namespace App.Unit

@@ -8,7 +8,6 @@ using static Global;
 using App.Data;
 using App.Enum;
 using App.Game;
-using Gpm.Ui;
 using TBL.Data;
 namespace App.Unit
 {

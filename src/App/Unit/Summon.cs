@@ -95,7 +95,7 @@ namespace App.Unit
                 {
                     // Only pets with a parent are registered with the defense battle, keyed by the
                     // parent's index.
-                    DefenseBattle defenseBattle = Global.Manager.Battle.DefenseBattle;
+                    App.Game.DefenseBattle defenseBattle = Global.Manager.Battle.DefenseBattle;
                     if(defenseBattle != null)
                         defenseBattle.AddSummonBattleUnit(this, summon.Parent.Data.Idx);
                 }

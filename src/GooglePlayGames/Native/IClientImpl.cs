@@ -1,7 +1,6 @@
 using System;
 using GooglePlayGames.BasicApi;
 using GooglePlayGames.BasicApi.Video;
-using GooglePlayGames.Native.PInvoke;
 using UnityEngine;
 
 namespace GooglePlayGames.Native

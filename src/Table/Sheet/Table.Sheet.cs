@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 
 using UnityEngine;
-using UnityEngine.Scripting;
 using UnityEngine.Events;
 
 namespace Table.Sheet

@@ -1,0 +1,597 @@
+namespace App.Enum
+{
+    public enum ACCOUNT_STATE
+    {
+        NORMAL,
+        NEW_USER,
+        RETURN_USER,
+    }
+
+    public enum ACHIEVE_KILL_MON
+    {
+        AIR,
+    }
+
+    public enum ADS_RESULT
+    {
+        SUCCESS,
+        FAILED,
+        SKIPPED,
+    }
+
+    public enum ARMBOX_EVENT_TYPE
+    {
+        ITEM_25,
+    }
+
+    public enum ARMS_SHOP_TYPE
+    {
+        SMITH,
+    }
+
+    public enum ARM_GRADE
+    {
+        MYTH,
+        MYTH_TRY,
+    }
+
+    public enum ASSET
+    {
+        GOLD = 1,
+        DIAMOND,
+        KARMA,
+        KARMA_ACCUM,
+        STONE,
+        PVP_COIN,
+        RAID_POINT,
+        MINE_TICKET,
+        MINE_REVIVAL,
+        GOODNIGHT_TICKET,
+        WEAPON_TRANS_TICKET,
+        REBORN_TICKET,
+        REBORN_KARMA_X10_BUFF_ITEM,
+        WEAPON_TRANS_CHANCE_TICKET,
+        DUNGEON_KEY,
+        DUNGEON_GOLD_KEY,
+        GUILD_GOLD,
+        FUEL,
+        PET_EGG_POTION,
+        PET_FOOD,
+        CHANGE_DRUG,
+        MAGIC_STONE,
+        HOLY_STONE,
+        DRAGON_FOOD,
+        TIME_STONE,
+        GIFT_POINT,
+        GUILD_CANDY1,
+        GUILD_CANDY2,
+        GUILD_CANDY3,
+        AD_SPEED,
+        CASH,
+        HEART,
+    }
+
+    public enum BILLING_PROGRESS
+    {
+        WAIT_LST,
+        REWARD,
+    }
+
+    public enum BILLING_SALE_TYPE
+    {
+        PERIOD,
+    }
+
+    public enum BUFF_FUNCTION
+    {
+        HIT = STATS.HIT,
+        DOD = STATS.DOD,
+    }
+
+    public enum BUFF_INDEX
+    {
+        ACC = STATS.HIT,
+        EVA = STATS.DOD,
+        ASPD = STATS.ATTDELAY,
+    }
+
+    public enum BUFF_TARGET
+    {
+        MYSELF = 1,
+        PARTY,
+        PARTY_SINGLE,
+        TARGET,
+        INHERITANCE,
+    }
+
+    public enum BUFF_TYPE
+    {
+        BUFF = 1,
+        DAMAGE,
+        STUN,
+        BIND,
+        MUTATION,
+    }
+
+    public enum CHAR_INFO_PANEL_TYPE
+    {
+        CHAR,
+        WEAPON,
+        PET,
+        COSTUME,
+        SHOP,
+    }
+
+    public enum CONST_TYPE
+    {
+        CHAR_MAX_LEVEL,
+    }
+
+    /// <summary>
+    /// Row numbers of the ContentPrice table, as the panels also read them by number.
+    /// </summary>
+    public enum CONTENT_PRICE_TYPE
+    {
+        DUNGEON = 1,
+        PVP = 2,
+        PLANET = 8,
+        MINE = 11,
+        MINE_REVIVAL = 12,
+        DUNGEON_GOLD = 14,
+    }
+
+    public enum CapsuleKingdomDifficulty
+    {
+        Normal,
+        Bug,
+    }
+
+    public enum CharacterCategory
+    {
+        Heroine,
+    }
+
+    public enum DECK_SLOT
+    {
+        DECK_1 = 1,
+        DECK_2,
+        DECK_3,
+    }
+
+    public enum DEFENSE_BATTLE_CHARACTER_RECOMMENDED_TYPE
+    {
+        NORMAL,
+        RECOMMENDED,
+        NOT_RECOMMENED,
+    }
+
+    public enum DISPEL_TARGET
+    {
+        SELF = 1,
+        PLAYER_ALL,
+        PLAYER_SINGLE,
+        ENEMY_SINGLE,
+    }
+
+    public enum DUNGEON_STATE
+    {
+        FOCUS_ON,
+        BATTLING,
+    }
+
+    public enum EFFECT_FUNC
+    {
+        MAX_HP = STATS.HP,
+        HIT = STATS.HIT,
+        DOD = STATS.DOD,
+    }
+
+    public enum EVENT_TYPE
+    {
+        RANDOM_EGG,
+    }
+
+    public enum FreeAdsShopItemState
+    {
+        DEACTIVE,
+        COOLTIME,
+        ACTIVE,
+    }
+
+    public enum GAMEITEM
+    {
+        SLEEP,
+    }
+
+    public enum GAME_MODE
+    {
+        SCENARIO,
+        PLANET,
+        DUNGEON,
+        PVP,
+        RAID,
+        CAPSULEKINGDOM,
+        DEFENSE,
+        IRON_PRINCE,
+        HELPER_WITH,
+    }
+
+    public enum GUILD_JOIN_TYPE
+    {
+        PUBLIC,
+        INVITE,
+        PRIVATE,
+    }
+
+    public enum GUILD_MEM_GRD
+    {
+        NORMAL,
+        ELITE,
+        ADMIN,
+        MASTER,
+        APPROVE,
+        QUIT,
+    }
+
+    public enum GUILD_MSG_TYPE
+    {
+        TEXT,
+        CHAT,
+        JOIN_REQ,
+        JOIN,
+        OUT,
+        QUIT,
+        ENTRUST,
+        EDIT_MEM,
+        EDIT_INFO,
+        APPROVE,
+        DONATION_ARMS,
+        DONATION_ARMS_REQ,
+        GOLDEN_BELL,
+        POTION_REQ,
+        MIMIC_REWARD,
+    }
+
+    public enum GUILD_SEASON_STATE
+    {
+        NONE,
+        COLLECT,
+        CALCULATING,
+        REWARD,
+    }
+
+    public enum HERO
+    {
+        HERO01 = 1,
+        HERO02,
+        HERO03,
+    }
+
+    public enum IAP_RECEIPT
+    {
+        PURCHASE,
+    }
+
+    public enum IAP_STATE
+    {
+        CONFIRM,
+        Consumption,
+    }
+
+    public enum IAP_TYPE
+    {
+        VALUE_PACK = 1,
+        UNION,
+    }
+
+    public enum LEGENDARY_WEAPON
+    {
+        HOLY,
+        DESIRE,
+    }
+
+    public enum MAIN_CAMERA_STATE
+    {
+        STOP,
+        MOVE,
+    }
+
+    public enum MARKET
+    {
+        GOOGLE = 1,
+        APPLE,
+    }
+
+    public enum OPER
+    {
+        OPER01 = 1,
+        OPER02,
+        OPER03,
+    }
+
+    public enum PANEL_STATE
+    {
+        SHOW,
+        HIDE,
+    }
+
+    public enum PANEL_TYPE
+    {
+        PAGE,
+        SUB_PAGE,
+    }
+
+    public enum PAYMENT_EVENT_GROUP_TYPE
+    {
+        ORDINARY_TIMES,
+        WEEKENDS,
+        HOLIDAY,
+    }
+
+    public enum PET_GRADE
+    {
+        Normal = 1,
+        B,
+        A,
+        S,
+        Unique,
+        Relic,
+        Epic,
+    }
+
+    public enum PLANET_STATE_TYPE
+    {
+        NONE,
+        PLAYING,
+    }
+
+    public enum PLANET_TYPE
+    {
+        PLANET_1 = 1,
+        PLANET_2,
+        PLANET_3,
+    }
+
+    public enum PROP_TYPE
+    {
+        PET,
+    }
+
+    public enum REBORN_REWARD
+    {
+        DEFAULT,
+    }
+
+    public enum REWARD_INFO_TYPE
+    {
+        NONE,
+    }
+
+    public enum REWARD_TYPE
+    {
+        GOLD = 1,
+        DIAMOND,
+        STONE,
+        DUNGEON_TICKET,
+        DUNGEON_GOLD_KEY,
+        PVP_TICKET,
+        PVP_COIN,
+        RAID_POINT,
+        SHOP_BUFF,
+        GOODNIGHT_TICKET,
+        WEAPON_TRANS_TICKET,
+        WEAPON_TRANS_CHANCE_TICKET,
+        REBORN_TICKET,
+        REBORN_KARMA_X10_BUFF_ITEM,
+        RETURN_USER_KARMA,
+        FUEL,
+        PET_FOOD_COMMON,
+        PET_FOOD_1,
+        PET_FOOD_2,
+        PET_FOOD_3,
+        PET_EGG,
+        PET_EGG_SILVER,
+        PET_EGG_GOLD,
+        PET_EGG_POTION,
+        PET,
+        BAG_PET,
+        EGG_BOX,
+        CHANGE_DRUG,
+        MAGIC_STONE,
+        HOLY_STONE,
+        MINE_TICKET,
+        MINE_REVIVAL,
+        DRAGON_FOOD,
+        TIME_STONE,
+        GIFT_POINT,
+        ARMS_BOX,
+        ARMS,
+        WEAPON,
+        COSTUME,
+        CHARACTER,
+        ASSET,
+        CHALLENGE_POINT,
+        ALPHABET_COLLECTIBLE,
+    }
+
+    public enum SHOP
+    {
+        SAVED_SLEEP_TIME,
+    }
+
+    public enum SHOP_BUFF
+    {
+        ADD_GOLD = 1,
+        INSTANT_GOLD,
+        GOLD_BUY,
+        TIME_UP,
+        TIME_SCALE_UP,
+        FOR_5_MINUTES,
+        MON_LVL_DOWN,
+        DANCE_TIME_DOWN,
+        DANCE_RATE_UP,
+        DANCE_MAX_JEM,
+        PEACOCK_DANCE_COOLTIME_DOWN,
+        FREE_RANDOM_UPGRADE,
+        DISCOUNT_RANDOM_UPGRADE,
+        DISCOUNT_RANDOM_UPGRADE_TWO,
+        LEVEL_ACCUMULATE,
+        CHAR_LVL_UP,
+        AUTO_LEVEL_UP,
+        RAGE_TIME_UP,
+        RAGE_TIME_UP_SCENARIO,
+        RAGE_COOL_DOWN,
+        MOV_SPD_MOVE_UP,
+        MOV_SPD_OFFLINE_UP,
+        KARMA_UP,
+        REBORN_TICKET,
+        GOOD_NIGHT,
+        GOODNIGHT_SLEEPMODE,
+    }
+
+    public enum SHOP_EVENT
+    {
+        GOODS,
+        TICKET,
+        DUNGEON,
+        KARMA,
+        CONTENTS,
+    }
+
+    public enum SHOP_SUB_TYPE
+    {
+        OTHERS,
+    }
+
+    public enum SHOP_TAP
+    {
+        DIAMOND,
+    }
+
+    public enum SKILL_BUFF
+    {
+        NONE = 0,
+        KNOCK_BACK_FAST,
+        KNOCK_BACK_MOTION,
+        BUFF,
+        STUN,
+    }
+
+    public enum SKILL_KIND
+    {
+        ACTIVE,
+        PASSIVE,
+        STANDBY,
+    }
+
+    public enum SKILL_RANGE
+    {
+        SINGLE = 1,
+        RANGE_AT_ONCE,
+        RANGE_BY_DIST,
+    }
+
+    public enum SKILL_TYPE
+    {
+        NEAR = 1,
+        PROJECTILE,
+        MOVE_ATTACK,
+        SUMMON,
+        BUFF,
+    }
+
+    public enum STAGE_STATE
+    {
+        IDLE,
+        READY,
+        WAIT,
+        BATTLE,
+        JUMP,
+        DANCE,
+        IMAGE,
+        FAIL,
+        TIMEOUT,
+        END,
+    }
+
+    /// <summary>
+    /// Stat codes, also the StatType of the Buff table: HP 3, CRIT 4, CPOW 5, HIT 8, DOD 9,
+    /// ATTDELAY 10. The buff-code enums of the game modes use the same numbers.
+    /// </summary>
+    public enum STATS
+    {
+        NONE = 0,
+        ATK,
+        DEF,
+        HP,
+        CRIT,
+        CPOW,
+        EVD_CRIT,
+        CPOW_DEF,
+        HIT,
+        DOD,
+        ATTDELAY,
+        MOVSPD,
+        MOVSPD_NON,
+        BASE_ATK,
+        BASE_DEF,
+        BASE_HP,
+        PVP_ATK,
+        PVP_DEF,
+        PVP_HP,
+        RAID_ATK,
+        RAID_DEF,
+        RAID_HP,
+        MAX_CHAR_LV,
+        LEVEL_UP,
+        LEVEL_DOWN,
+        QUEST_TIME,
+        QUEST_REWARD,
+        QUEST_PRICE,
+        HERO_PRICE,
+        REBIRTH_REWARD,
+        OFF_LIMIT,
+        MOV_SPD_OFFLINE_UP,
+        SLEEP_KARMA,
+        FEVER_STAT,
+        BUSTER_PER,
+        BUSTER_SEC,
+        START_STAGE_MIN,
+        START_STAGE_MAX,
+        FOOD_COST_REDUCTION,
+        SHEEP_KNIGHT_GAUGE_RATE,
+        SHEEP_KNIGHT_GAUGE_UP,
+        SHEEP_KNIGHT_MOVE_MIN,
+        SHEEP_KNIGHT_MOVE_MAX,
+        AMOUNT_GENERAL_LVUP,
+        AMOUNT_CHAR_LVUP,
+    }
+
+    public enum STRING
+    {
+        BG_ANI_STR_KINGDOM,
+        BG_ANI_STR_CAPSULE_KINGDOM,
+    }
+
+    public enum TRANS_GRADE
+    {
+        TRANS,
+    }
+
+    public enum UI_VISIBLE
+    {
+        NONE = 0,
+    }
+
+    public enum UNIT_BUFFS
+    {
+        HIT = STATS.HIT,
+        DOD = STATS.DOD,
+    }
+
+    public enum UNIT_SKILL_EXTYPE
+    {
+        MUDO_TARGET_FIRST_RANGE_MOVE = 1,
+        MUDO_STAYING_LONG_RANGE_ATK,
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// ForEach for any sequence (arrays, query results), called as items.ForEach(...) or
+/// EnumerableExtensions.ForEach(items, ...).
+/// </summary>
+public static class EnumerableExtensions
+{
+	public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+	{
+		foreach (T item in items)
+			action(item);
+	}
+}

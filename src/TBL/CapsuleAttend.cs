@@ -1,0 +1,22 @@
+namespace TBL
+{
+	using Google.FlatBuffers;
+	using System.Collections.Generic;
+	
+	/// <summary>
+	/// Lookup of CapsuleAttend rows keyed by Index; filled once in the constructor.
+	/// </summary>
+	public class CapsuleAttend : Dictionary<int, TBL.Data.CCapsuleAttend>
+	{
+		public CapsuleAttend(ByteBuffer buf)
+		{
+			var root = TBL.Data.CapsuleAttend.GetRootAsCapsuleAttend(buf);
+			for (int i = 0; i < root.RowsLength; i++)
+			{
+				var obj = root.Rows(i).Value;
+				// Add throws on a repeated Index, so each Index must be unique.
+				this.Add(obj.Index, obj);
+			}
+		}
+	}
+}

@@ -1,0 +1,22 @@
+namespace TBL
+{
+	using Google.FlatBuffers;
+	using System.Collections.Generic;
+	
+	/// <summary>
+	/// Lookup of ChangeableBox rows keyed by Index; filled once in the constructor.
+	/// </summary>
+	public class ChangeableBox : Dictionary<int, TBL.Data.CChangeableBox>
+	{
+		public ChangeableBox(ByteBuffer buf)
+		{
+			var root = TBL.Data.ChangeableBox.GetRootAsChangeableBox(buf);
+			for (int i = 0; i < root.RowsLength; i++)
+			{
+				var obj = root.Rows(i).Value;
+				// Add throws on a repeated Index, so each Index must be unique.
+				this.Add(obj.Index, obj);
+			}
+		}
+	}
+}

@@ -1,0 +1,22 @@
+namespace TBL
+{
+	using Google.FlatBuffers;
+	using System.Collections.Generic;
+	
+	/// <summary>
+	/// Lookup of GuildIcon rows keyed by ID; filled once in the constructor.
+	/// </summary>
+	public class GuildIcon : Dictionary<int, TBL.Data.CGuildIcon>
+	{
+		public GuildIcon(ByteBuffer buf)
+		{
+			var root = TBL.Data.GuildIcon.GetRootAsGuildIcon(buf);
+			for (int i = 0; i < root.RowsLength; i++)
+			{
+				var obj = root.Rows(i).Value;
+				// Add throws on a repeated ID, so each ID must be unique.
+				this.Add(obj.ID, obj);
+			}
+		}
+	}
+}

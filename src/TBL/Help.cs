@@ -1,0 +1,22 @@
+namespace TBL
+{
+	using Google.FlatBuffers;
+	using System.Collections.Generic;
+	
+	/// <summary>
+	/// Lookup of Help rows keyed by Index; filled once in the constructor.
+	/// </summary>
+	public class Help : Dictionary<int, TBL.Data.CHelp>
+	{
+		public Help(ByteBuffer buf)
+		{
+			var root = TBL.Data.Help.GetRootAsHelp(buf);
+			for (int i = 0; i < root.RowsLength; i++)
+			{
+				var obj = root.Rows(i).Value;
+				// Add throws on a repeated Index, so each Index must be unique.
+				this.Add(obj.Index, obj);
+			}
+		}
+	}
+}

@@ -1,0 +1,22 @@
+namespace TBL
+{
+	using Google.FlatBuffers;
+	using System.Collections.Generic;
+	
+	/// <summary>
+	/// Lookup of Mine rows keyed by Idx; filled once in the constructor.
+	/// </summary>
+	public class Mine : Dictionary<int, TBL.Data.CMine>
+	{
+		public Mine(ByteBuffer buf)
+		{
+			var root = TBL.Data.Mine.GetRootAsMine(buf);
+			for (int i = 0; i < root.RowsLength; i++)
+			{
+				var obj = root.Rows(i).Value;
+				// Add throws on a repeated Idx, so each Idx must be unique.
+				this.Add(obj.Idx, obj);
+			}
+		}
+	}
+}

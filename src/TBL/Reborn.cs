@@ -1,0 +1,22 @@
+namespace TBL
+{
+	using Google.FlatBuffers;
+	using System.Collections.Generic;
+	
+	/// <summary>
+	/// Lookup of Reborn rows keyed by Grade; filled once in the constructor.
+	/// </summary>
+	public class Reborn : Dictionary<int, TBL.Data.CReborn>
+	{
+		public Reborn(ByteBuffer buf)
+		{
+			var root = TBL.Data.Reborn.GetRootAsReborn(buf);
+			for (int i = 0; i < root.RowsLength; i++)
+			{
+				var obj = root.Rows(i).Value;
+				// Add throws on a repeated Grade, so each Grade must be unique.
+				this.Add(obj.Grade, obj);
+			}
+		}
+	}
+}

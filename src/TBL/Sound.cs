@@ -1,0 +1,22 @@
+namespace TBL
+{
+	using Google.FlatBuffers;
+	using System.Collections.Generic;
+	
+	/// <summary>
+	/// Lookup of Sound rows keyed by Idx; filled once in the constructor.
+	/// </summary>
+	public class Sound : Dictionary<int, TBL.Data.CSound>
+	{
+		public Sound(ByteBuffer buf)
+		{
+			var root = TBL.Data.Sound.GetRootAsSound(buf);
+			for (int i = 0; i < root.RowsLength; i++)
+			{
+				var obj = root.Rows(i).Value;
+				// Add throws on a repeated Idx, so each Idx must be unique.
+				this.Add(obj.Idx, obj);
+			}
+		}
+	}
+}

@@ -1,0 +1,129 @@
+// Stand-in for the game server (online service): session, login, account, inbox and event apis.
+using App.Net;
+using LitJson;
+
+namespace GameServer
+{
+	public partial class Api
+	{
+		/// <summary>_heart_beat's eventVersion equals _event_get's version, so the client asks once.</summary>
+		const int EventVersion = 1;
+
+		void RegisterLogin()
+		{
+			handlers["_queue_process"] = QueueProcess;
+			handlers["_client_login"] = ClientLogin;
+			handlers["_client_reconnect"] = ClientReconnect;
+			handlers["_heart_beat"] = HeartBeat;
+			handlers["_device_login"] = DeviceLogin;
+			handlers["_user_login"] = DeviceLogin;
+			handlers["_platform_auth_get"] = PlatformAuthGet;
+			handlers["_account_get"] = AccountGet;
+			handlers["_inbox_list"] = delegate(Call c) { c.Set("iList", J.Arr()); };
+			handlers["_event_get"] = EventGet;
+			handlers["_option_set"] = delegate(Call c) { c.Player.Account["option"] = J.From(c.Req<OptionSet.Req>().option); };
+			handlers["_nick_update"] = NickUpdate;
+			handlers["_tutorial_set"] = TutorialSet;
+		}
+
+		/// <summary>
+		/// A new session on this socket; uid 1 when the userKey names a stored account (the client
+		/// then asks for it), else 0 (the client logs the device in first).
+		/// </summary>
+		void ClientLogin(Call c)
+		{
+			ClientLogin.Req req = c.Req<ClientLogin.Req>();
+			store.NewSession(c.Session);
+			c.Session.Player = store.Find(req.userKey);
+			c.Session.Replies.Clear();
+
+			c.Set("session", c.Session.Id);
+			c.Set("uid", c.Session.Player != null ? 1L : 0L);
+			c.Set("table", Cdn.TableVersion);
+			c.Set("language", string.IsNullOrEmpty(req.language) ? "EN" : req.language);
+			c.Set("cdn", httpBase);
+			c.Set("serverTime", Call.Now());
+			c.Set("agreement", 1);
+			JsonData etc = J.Obj();
+			etc["email"] = string.Empty;
+			c.Set("etc", etc);
+		}
+
+		/// <summary>The socket takes over a known session (its account and its answered tids).</summary>
+		void ClientReconnect(Call c)
+		{
+			if (!store.Resume(c.Req<ClientReconnect.Req>().session, c.Session))
+				throw new ApiError("__expired_session");
+			c.Set("serverTime", Call.Now());
+		}
+
+		void HeartBeat(Call c)
+		{
+			c.Set("serverTime", Call.Now());
+			c.Set("inbox", 0);
+			c.Set("eventVersion", EventVersion);
+			c.Set("guildGiftInboxCheck", false);
+		}
+
+		/// <summary>_device_login and _user_login: a new account, bound to this session at once.</summary>
+		void DeviceLogin(Call c)
+		{
+			Player p = store.Create();
+			c.Session.Player = p;
+			c.Set("uid", long.Parse(p.Uid));
+			c.Set("userKey", p.UserKey);
+		}
+
+		/// <summary>No platform account is known here: uid 0 makes the client log the device in.</summary>
+		void PlatformAuthGet(Call c)
+		{
+			c.Set("authType", c.Req<PlatformAuthGet.Req>().authType);
+			c.Set("uid", 0L);
+			c.Set("nick", string.Empty);
+			c.Set("level", 0);
+		}
+
+		void AccountGet(Call c)
+		{
+			c.Set("account", c.Player.Account);
+			c.Set("season", Season());
+		}
+
+		void EventGet(Call c)
+		{
+			c.Set("version", EventVersion);
+			c.Set("events", J.Obj());
+		}
+
+		void NickUpdate(Call c)
+		{
+			c.Player.Account["nick"] = c.Req<NickUpdate.Req>().nick;
+			c.Set("remain", c.Player.AssetAck((int)App.Enum.ASSET.DIAMOND, 0));
+			c.Set("rewardList", J.Arr());
+		}
+
+		void TutorialSet(Call c)
+		{
+			JsonData list = c.Player.Account["tutorial"];
+			if (list == null || !list.IsArray)
+				c.Player.Account["tutorial"] = list = J.Arr();
+			list.Add(c.Req<TutorialSet.Req>().idx);
+			c.Set("boxID", 0);
+		}
+
+		/// <summary>The guild season: one running week (state 1), the same for everyone.</summary>
+		static JsonData Season()
+		{
+			long now = Call.Now();
+			long begin = now - now % 604800;
+			JsonData s = J.Obj();
+			s["idx"] = 1;
+			s["begin"] = begin;
+			s["end"] = begin + 604800;
+			s["mimic"] = begin;
+			s["next"] = begin + 604800;
+			s["state"] = 1;
+			return s;
+		}
+	}
+}
