@@ -58,7 +58,7 @@ public class DungeonJoin : GameBase
 		this.bg = new Background();
 		bg.Load(bgIDX);
 
-		byte[] bytes = Core.Utils.Singleton<Table.Manager>.Inst.GenData.Dungeon.Get(dungeon.Index, dungeon.NowLevel).ByteBuffer;
+		var bytes = Core.Utils.Singleton<Table.Manager>.Inst.GenData.Dungeon.Get(dungeon.Index, dungeon.NowLevel).ByteBuffer;
 		if(bytes == null)
 		{
 			throw new Exception(string.Format("Invalid Dungeon. Idx:{0}, Level:{1}", dungeon.Index, dungeon.NowLevel));

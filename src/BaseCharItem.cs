@@ -229,7 +229,7 @@ public class BaseCharItem : MonoBehaviour
         {
             var now = Global.Utils.ToLocalTime();
 
-            if (Global.Utils.ToLocalTime(Global.Manager.UI.Data.BuffShop[17].BuffShopItem.TTL).CompareTo(now) < 0)
+            if (Global.Utils.ToLocalTime((long)Global.Manager.UI.Data.BuffShop[17].BuffShopItem.TTL).CompareTo(now) < 0)
                 return false;
 
             return true;

@@ -118,7 +118,7 @@ public class BoxOpenPanel : TSBasePanel
             for (int j = 0, jn = nowList.Count; j < jn; j++)
             {
                 if (rewardList[i].type == 6)
-                    Global.Manager.UI.Panel.PCUpdate(rewardList[i].value);
+                    Global.Manager.UI.Panel.PCUpdate(rewardList[i].value, Table.Manager.Inst.Reader.Character[rewardList[i].value].UnitType);
 
                 if (nowList[j].type == rewardList[i].type && nowList[j].value == rewardList[i].value)
                 {

@@ -32,7 +32,7 @@ public class BuffShopItem : MonoBehaviour {
 
     public void Awake() {
         partclePlay = new EFUIPartclePlay(transform, "Effects/UI/eff_buff_open");
-        nodes = Util.GetAllChild(transform);
+        nodes = Global.Manager.UI.Util.GetAllChild(transform);
     }
 
     public void Update() {
@@ -83,7 +83,7 @@ public class BuffShopItem : MonoBehaviour {
 
         title.text = info.Name;
 
-        Shop shop = Global.Manager.UI.Data.BuffShop[idx].BuffShopItem;
+        App.Net.Shop shop = Global.Manager.UI.Data.BuffShop[idx].BuffShopItem;
         int price = Global.Manager.UI.Data.BuffShop[idx].GetPrice();
         int infoLevle = 0;
 
@@ -221,7 +221,7 @@ public class BuffShopItem : MonoBehaviour {
     private void SetBtn() {
         Transform regenGrp = nodes["GORegenBtnGrp"].transform;
 
-        Shop shop = Global.Manager.UI.Data.BuffShop[idx].BuffShopItem;
+        App.Net.Shop shop = Global.Manager.UI.Data.BuffShop[idx].BuffShopItem;
         int price = Global.Manager.UI.Data.BuffShop[idx].GetPrice();
 
         // A MaxLevel of 0 means no level cap, so an entry with MaxLevel 0 never counts as at max
@@ -392,7 +392,7 @@ public class BuffShopItem : MonoBehaviour {
         string timerStr = string.Empty;
 
         if (day > 0) {
-            timerStr = Global.Manager.UI.Util.ConvertSecToTimeTypeString(runTimer);
+            timerStr = Global.Manager.UI.Util.ConvertSecToTimeTypeString(runTimer, 1);
         } else {
             timerStr = Global.Manager.UI.Util.ConvertSecToTimeString(runTimer);
         }

@@ -67,12 +67,12 @@ public class BuffShopList {
     private void SetShopList() {
         nowBuffShopList.Clear();
 
-        foreach (KeyValuePair<int, CShop> shopItem in Global.Manager.Inst.Reader.Shop) {
+        foreach (KeyValuePair<int, CShop> shopItem in Table.Manager.Inst.Reader.Shop) {
             CShop cShop = shopItem.Value;
             // Only entries with Visible 1 go into the list.
             if (cShop.Visible == 1) { //숨김 모드가 1이라면 리스트에 표출하지 않는다.
                 if (cShop.ID == (int)SHOP_BUFF.GOODNIGHT_SLEEPMODE) { // 숙면
-                    int limitLv = (int)Global.Manager.Inst.Reader.CONST["SleepMode_Level_Limit"].Value;
+                    int limitLv = (int)Table.Manager.Inst.Reader.CONST["SleepMode_Level_Limit"].Value;
                     int nowLv = Global.Data.User.PartyLv;
                     // Sleep mode appears only from SleepMode_Level_Limit on, and never while on a
                     // planet.
@@ -128,7 +128,7 @@ public class BuffShopList {
     //풀링 활용 중 ListItem을 초기화
     private void AllcateIcon(int shopIdx) {
         GameObject go = Global.Manager.Resource.LoadUiResource("UI/Shop/BuffShopItem");
-        Util.SetChild(grid, go);
+        Global.Manager.UI.Util.SetChild(grid, go);
         BuffShopItem item = go.GetComponent<BuffShopItem>();
         item.Init(shopIdx);
         prefabPool.Add(go);
@@ -167,7 +167,7 @@ public class BuffShopList {
 
     public void SetGoodnightNotice() {
         bool isActive = true;
-        int limitLv = (int)Global.Manager.Inst.Reader.CONST["SleepMode_Level_Limit"].Value;
+        int limitLv = (int)Table.Manager.Inst.Reader.CONST["SleepMode_Level_Limit"].Value;
         int nowLv = Global.Data.User.PartyLv;
 
         long nowTime = Utils.Secs();
@@ -201,14 +201,14 @@ public class BuffShopList {
 
         } else {
             //활성화 상태	
-            contentPrice = Global.Manager.Inst.Reader.ContentPrice[5]; // 5가 숙면모드 ID
+            contentPrice = Table.Manager.Inst.Reader.ContentPrice[5]; // 5가 숙면모드 ID
 
             CShop shop = GetShopItem();
 
             long currSleepTime = Global.Data.User.Sleep.usedTimeMinute * 60; // 숙면모드의 사용됬던 시간
-            long baseSleepTime = (long)Global.Manager.Inst.Reader.CONST["Sleep_AvailableTime_Default"].Value * 60;
+            long baseSleepTime = (long)Table.Manager.Inst.Reader.CONST["Sleep_AvailableTime_Default"].Value * 60;
 
-            long maxSleepTime = (long)Global.Manager.Inst.Reader.CONST["Sleep_InSleepTime_Max"].Value * 60;
+            long maxSleepTime = (long)Table.Manager.Inst.Reader.CONST["Sleep_InSleepTime_Max"].Value * 60;
 
             // The sleep time left in this cycle is the default allowance minus the minutes already
             // used, converted to seconds. For example, 120 minutes minus 45 minutes used leaves
@@ -216,7 +216,7 @@ public class BuffShopList {
             long restTime = baseSleepTime - currSleepTime;
 
             long begin = Global.Data.User.Sleep.begin;
-            long cooltime = (long)Global.Manager.Inst.Reader.CONST["sleep_cooltime_test"].Value * 60;
+            long cooltime = (long)Table.Manager.Inst.Reader.CONST["sleep_cooltime_test"].Value * 60;
 
             if (0 < restTime) { // 진행가능 남은 시간이 존재할 경우
                 penguinObject.SetActive(false);
@@ -234,14 +234,14 @@ public class BuffShopList {
                 // passed. Until then, it shows the remaining cooldown and its click handlers are
                 // cleared.
                 if ((nowTime - begin) > cooltime) { // 쿨타임 초과되면
-                    ttlLB.text = Util.ConvertSecToTimeString(restTime);
+                    ttlLB.text = Global.Manager.UI.Util.ConvertSecToTimeString(restTime);
                     disableBG.gameObject.SetActive(false);
                     btnGrp.GetComponent<UIButton>().onClick.Clear();
                     EventDelegate.Add(btnGrp.GetComponent<UIButton>().onClick, OnClickGoodnightBtn);
-                    btnTitleLB.text = Util.UIText("UI_SLEEP_REMAINTIME");
+                    btnTitleLB.text = Global.Manager.UI.Util.UIText("UI_SLEEP_REMAINTIME");
                 } else {
-                    ttlLB.text = Util.ConvertSecToTimeString(cooltime - (nowTime - begin));
-                    btnTitleLB.text = Util.UIText("UI_SLEEPMODE_30");
+                    ttlLB.text = Global.Manager.UI.Util.ConvertSecToTimeString(cooltime - (nowTime - begin));
+                    btnTitleLB.text = Global.Manager.UI.Util.UIText("UI_SLEEPMODE_30");
                     btnGrp.GetComponent<UIButton>().onClick.Clear();
                 }
             } else { //진행가능 남은 시간이 없을 경우
@@ -266,7 +266,7 @@ public class BuffShopList {
                 if (sleepCoolTime - currTime > 0) { // 숙면 쿨타임이 남았다면
                     btnGrp.gameObject.SetActive(true);
                     UILabel btnTTLTimeLB = btnGrp.transform.Find("LBSleepCoolTime").GetComponent<UILabel>(); // 남은 시간
-                    btnTTLTimeLB.text = Util.ConvertSecToTimeString(sleepCoolTime - currTime);
+                    btnTTLTimeLB.text = Global.Manager.UI.Util.ConvertSecToTimeString(sleepCoolTime - currTime);
                 } else {
                     // Once the reset time has passed, the used sleep time is cleared on the client
                     // and a reset request is queued. The later SetGoodnightNotice in the same
@@ -286,7 +286,7 @@ public class BuffShopList {
 
             if (cashShopItem == null) {
                 GameObject go = Global.Manager.Resource.LoadUiResource("UI/Shop/CashShopItem");
-                Util.SetChild(EPenguinPeckageObject, go);
+                Global.Manager.UI.Util.SetChild(EPenguinPeckageObject, go);
                 cashShopItem = go.GetComponent<CashShopItem>();
             }
 
@@ -299,14 +299,14 @@ public class BuffShopList {
     }
 
     private BillingItem getBillingItem(int idx) {
-        return new BillingItem(Global.Manager.Inst.Reader.Billing[idx]);
+        return new BillingItem(Table.Manager.Inst.Reader.Billing[idx]);
     }
 
     //판매 가능한 이 펭귄 시리즈를 검색해서 내용을 표시
     private List<App.UI.BillingItem> GetPenguinSerise() {
         List<BillingItem> alphaShopItems = new List<BillingItem>(); //초기화
 
-        foreach (KeyValuePair<int, BillingSeries> pair in Global.Manager.Inst.GenData.BillingSeries) {
+        foreach (KeyValuePair<int, BillingSeries> pair in Table.Manager.Inst.GenData.BillingSeries) {
 
             CBilling item = pair.Value[0];
             // 게임 내 구매 항목이면 패스
@@ -350,7 +350,7 @@ public class BuffShopList {
         // If no Shop row has the sleep mode type, an empty CShop is returned instead of null.
         CShop shop = new CShop();
 
-        foreach (var item in Global.Manager.Inst.Reader.Shop) {
+        foreach (var item in Table.Manager.Inst.Reader.Shop) {
             CShop cShop = item.Value;
 
             if (cShop.Type == (int)SHOP_BUFF.GOODNIGHT_SLEEPMODE) {

@@ -153,7 +153,7 @@ public class BuyItemInfoPanel : TSBasePanel
             weaponSprite.gameObject.SetActive(true);
             boxSprite.gameObject.SetActive(false);
 
-            weaponSprite.atlas = AtlasPool.Get(desc.ItemAtlas);
+            weaponSprite.atlas = Global.Manager.UI.Data.AtlasPool.Get(desc.ItemAtlas);
             weaponSprite.spriteName = desc.IconSprite;
         }
         else
@@ -161,7 +161,7 @@ public class BuyItemInfoPanel : TSBasePanel
             weaponSprite.gameObject.SetActive(false);
             boxSprite.gameObject.SetActive(true);
 
-            boxSprite.atlas = AtlasPool.Get(desc.ItemAtlas);
+            boxSprite.atlas = Global.Manager.UI.Data.AtlasPool.Get(desc.ItemAtlas);
             boxSprite.spriteName = desc.IconSprite;
         }
 
@@ -444,7 +444,7 @@ public class BuyItemInfoPanel : TSBasePanel
                 }
 			}
 
-			Panel.ForceRefrashWeapon();
+			Global.Manager.UI.Panel.ForceRefrashWeapon();
 			// Running SetInfo again re-reads desc and redraws the balance, the price and the buy
 			// count, so the button state reflects the new purchase count.
 			SetInfo();
@@ -457,7 +457,7 @@ public class BuyItemInfoPanel : TSBasePanel
         Global.Manager.UI.Panel.CloseAllSubPanel();
 
         // The argument 2 is passed through unchanged to the shop panel.
-        Panel.ShowPanel(UI_PANEL.SHOP_PANEL, new object[] { 2 });
+        Global.Manager.UI.Panel.ShowPanel(UI_PANEL.SHOP_PANEL, new object[] { 2 });
     }
 
     //--------------------------------------------------------------------------------------------------

@@ -101,7 +101,7 @@ public class CharSalePanel : TSBasePanel
 		Global.Data.User.AddPC(ack.pc.idx);
 		Global.Manager.UI.Panel.PCUpdate(1004, 1);
 		GameInfoPanel gameInfoPanel = (GameInfoPanel)Global.Manager.UI.Panel.Control[App.Enum.UI_PANEL.GAME_INFO_PANEL];
-		gameInfoPanel.SelectedCharacter(item.ID, isNew: true);
+		gameInfoPanel.SelectedCharacter(item.ID, isForce: true);
 		EndPanel();
 	}
 

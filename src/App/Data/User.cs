@@ -115,6 +115,12 @@ namespace App.Data
 			if (InboxEvt != null)
 				InboxEvt(cnt);
 		}
+
+		public void OnAchieve()
+		{
+			if (AddAchiEvt != null)
+				AddAchiEvt();
+		}
 		// ========================================================================================
 
 		/// <summary>
@@ -1355,6 +1361,15 @@ namespace App.Data
 		{
 			App.Data.Pet pet;
 			return Pets.TryGetValue(petId, out pet) ? pet : null;
+		}
+
+		public void AddPet(App.Net.Pet pet)
+		{
+			App.Data.Pet data = new App.Data.Pet(pet);
+			pet.SetTag(data);
+			account.pets.Add(pet.petId, pet);
+			pets[pet.petId] = data;
+			ModifyStats();
 		}
 
 		public void RemovePet(long petId)

@@ -78,7 +78,7 @@ namespace App.UI
 		public int GetPrice()
 		{
 			int hotDealIdx = Global.Data.User.HotDeal.Idx;
-			Dictionary<int, CHotDeal> tbl = Core.Utils.Singleton<Manager>.Inst.Reader.HotDeal;
+			Dictionary<int, CHotDeal> tbl = Core.Utils.Singleton<Table.Manager>.Inst.Reader.HotDeal;
 			foreach (KeyValuePair<int, CHotDeal> pair in tbl)
 			{
 				if (pair.Value.ID == hotDealIdx) return pair.Value.PricePerCount;
@@ -139,7 +139,7 @@ namespace App.UI
 			Table.Ganerate.ArmsPassiveList data = Core.Utils.Singleton<Table.Manager>.Inst.GenData.ArmsPassive[nowIdx];
 			for (int i = 0; i < data.Count; i++)
 			{
-				CArmsPassive tbl = data[i] as CArmsPassive;
+				CArmsPassive tbl = (CArmsPassive)data[i];
 				Enum.WEAPON_APPLY t_type = (Enum.WEAPON_APPLY)tbl.EquipPossess;
 				if (!statsList.ContainsKey(t_type)) statsList[t_type] = new StatsList();
 				Stats stats = new Stats();

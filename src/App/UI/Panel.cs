@@ -1541,11 +1541,11 @@ namespace App.UI
                     break;
                 case UI_NOTIFY.ACHIEVEMENT:
                     if (IsActivePanel(UI_PANEL.ASSET_PANEL) != UI_PANEL.NONE)
-                        loadedPanel[UI_PANEL.ASSET_PANEL].GetComponent<AssetPanel>().NotifyAchienement();
+                        loadedPanel[UI_PANEL.ASSET_PANEL].GetComponent<AssetPanel>().SetAchiNotify();
                     break;
                 case UI_NOTIFY.INBOX:
                     if (IsActivePanel(UI_PANEL.ASSET_PANEL) != UI_PANEL.NONE)
-                        loadedPanel[UI_PANEL.ASSET_PANEL].GetComponent<AssetPanel>().NotifyInbox();
+                        loadedPanel[UI_PANEL.ASSET_PANEL].GetComponent<AssetPanel>().NotifyInbox(true);
                     break;
                 case UI_NOTIFY.EVENT:
                     if(IsActivePanel(UI_PANEL.ASSET_PANEL) != UI_PANEL.NONE)
@@ -1879,7 +1879,7 @@ namespace App.UI
                     {
                         Global.Info.GuildMid = mid;
                         if (!chatPanel.IsOpen && guildPanel == UI_PANEL.NONE)
-                            chatPanel.SetGuildNotify();
+                            chatPanel.SetGuildNotify(true);
 
                     }
                 }

@@ -131,11 +131,11 @@ namespace App.UI
 				switch( skillType )
 				{
 					case Enum.SKILL_KIND.ACTIVE:
-						return Core.Utils.Singleton<Manager>.Inst.GetActiveUpCost(idx, level < 0 ? 0 : level);
+						return Core.Utils.Singleton<Table.Manager>.Inst.GetActiveUpCost(idx, level < 0 ? 0 : level);
 					case Enum.SKILL_KIND.PASSIVE:
-						return Core.Utils.Singleton<Manager>.Inst.GetPassiveUpCost(idx, level < 0 ? 0 : level);
+						return Core.Utils.Singleton<Table.Manager>.Inst.GetPassiveUpCost(idx, level < 0 ? 0 : level);
 					case Enum.SKILL_KIND.STANDBY:
-						return Core.Utils.Singleton<Manager>.Inst.GetStandbyUpCost(idx, level < 0 ? 0 : level);
+						return Core.Utils.Singleton<Table.Manager>.Inst.GetStandbyUpCost(idx, level < 0 ? 0 : level);
 				}
 				return -1;
 			}

@@ -163,7 +163,7 @@ namespace App.UI
 		/// </summary>
 		public bool GradeUp(int charIdx, int grade)
 		{
-			BigInteger cost = Core.Utils.Singleton<Manager>.Inst.GetGradeCost(grade);
+			BigInteger cost = Core.Utils.Singleton<Table.Manager>.Inst.GetGradeCost(grade);
 			// A cost of -1 from the table means the grade cannot be raised.
 			if (cost == -1) return false;
 			if (!Global.Data.User.Assets[App.Enum.ASSET.KARMA].CheckCost(cost)) return false;

@@ -18,7 +18,7 @@ namespace App.UI
 
 		public WeaponItem(Net.WeaponItem item)
 		{
-			Desc = Core.Utils.Singleton<Manager>.Inst.Reader.Arms[item.Idx];
+			Desc = Core.Utils.Singleton<Table.Manager>.Inst.Reader.Arms[item.Idx];
 		}
 
 		public Net.WeaponItem Base
@@ -85,12 +85,12 @@ namespace App.UI
 			int reforge = Base.ReforgeCount;
 			// The tables are indexed from level 1, so the cost of going from level L is at index
 			// L-1.
-			return (Core.Utils.Singleton<Manager>.Inst.GenData.ArmsLvUp[grade][reforge] as TBL.Data.CArmsLvUp).StoneCost(Base.Level - 1);
+			return ((TBL.Data.CArmsLvUp)Core.Utils.Singleton<Table.Manager>.Inst.GenData.ArmsLvUp[grade][reforge]).StoneCost(Base.Level - 1);
 		}
 
 		public int GetGrade()
 		{
-			return Core.Utils.Singleton<Manager>.Inst.Reader.Arms[Base.Idx].Grade;
+			return Core.Utils.Singleton<Table.Manager>.Inst.Reader.Arms[Base.Idx].Grade;
 		}
 
 		/// <summary>
@@ -102,7 +102,7 @@ namespace App.UI
 			{
 				int grade = GetGrade();
 				int reforge = Base.ReforgeCount;
-				TBL.Data.CArmsLvUp tbl = Core.Utils.Singleton<Manager>.Inst.GenData.ArmsLvUp[grade][reforge] as TBL.Data.CArmsLvUp;
+				TBL.Data.CArmsLvUp tbl = (TBL.Data.CArmsLvUp)Core.Utils.Singleton<Table.Manager>.Inst.GenData.ArmsLvUp[grade][reforge];
 				return tbl.ArmsCost(Base.Level - 1);
 			}
 			catch (Exception)
@@ -133,7 +133,7 @@ namespace App.UI
 			int grade = GetGrade();
 			int transGrade = Base.Grade;
 
-			if (Core.Utils.Singleton<Manager>.Inst.Reader.ArmsTranscendence[grade].TypeLength <= transGrade)
+			if (Core.Utils.Singleton<Table.Manager>.Inst.Reader.ArmsTranscendence[grade].TypeLength <= transGrade)
 				return true;
 			return false;
 		}
@@ -141,7 +141,7 @@ namespace App.UI
 		public int GetMaxLevelInTransGrade(int grade, int transGrade, int reforegeLv)
 		{
 			// This throws if no row matches both the grade and the reforge count.
-			return Core.Utils.Singleton<Manager>.Inst.Reader.ArmsLvUp.Where(pair => pair.Value.Grade == grade && pair.Value.ReforgeCount == reforegeLv).First().Value.LvCap(transGrade);
+			return Core.Utils.Singleton<Table.Manager>.Inst.Reader.ArmsLvUp.Where(pair => pair.Value.Grade == grade && pair.Value.ReforgeCount == reforegeLv).First().Value.LvCap(transGrade);
 		}
 	}
 }

@@ -91,9 +91,9 @@ namespace App.Unit
             this.manager = manager;
             bool egg = false;
 
-            if (!Singleton<Manager>.Inst.Reader.GuildCandy.ContainsKey(idx))
+            if (!Singleton<Table.Manager>.Inst.Reader.GuildCandy.ContainsKey(idx))
             {
-                if (!Singleton<Manager>.Inst.Reader.Pet_EggUpgrade.ContainsKey(idx))
+                if (!Singleton<Table.Manager>.Inst.Reader.Pet_EggUpgrade.ContainsKey(idx))
                 {
                     AppLogger.Error("Mimic.Show. candy:{0}. Not found effect", idx);
                     return;
@@ -132,8 +132,8 @@ namespace App.Unit
             }
             else
             {
-                candyIdle = Singleton<Manager>.Inst.Reader.GuildCandy[idx].EffectIdle;
-                candyEat = Singleton<Manager>.Inst.Reader.GuildCandy[idx].EffectEat;
+                candyIdle = Singleton<Table.Manager>.Inst.Reader.GuildCandy[idx].EffectIdle;
+                candyEat = Singleton<Table.Manager>.Inst.Reader.GuildCandy[idx].EffectEat;
             }
 
             // This also stores the loaded prefab in goCandy. The mascot's start position below is
@@ -264,7 +264,7 @@ namespace App.Unit
         /// </summary>
         protected CEffects ApplyCandyEffect(int idx)
         {
-            var drpData = Singleton<Manager>.Inst.Reader.Effects[idx];
+            var drpData = Singleton<Table.Manager>.Inst.Reader.Effects[idx];
             goCandy = Global.Manager.Resource.LoadResource(drpData.Prefab);
             goCandy.transform.position = new Vector3(drpData.PosX, drpData.PosY, drpData.PosZ);
             return drpData;
@@ -594,7 +594,7 @@ namespace App.Unit
         public void Spawn(int pos, int seqNo, int sum)
         {
             bool bFound = false;
-            var drpEnum = Singleton<Manager>.Inst.Reader.Spwan.GetEnumerator();
+            var drpEnum = Singleton<Table.Manager>.Inst.Reader.Spwan.GetEnumerator();
             while (drpEnum.MoveNext())
             {
                 var elem = drpEnum.Current;

@@ -285,7 +285,7 @@ namespace App.Unit
 
                 if(bEffect)
                 {
-                    var data = Singleton<Manager>.Inst.Reader.Effects[8001];
+                    var data = Singleton<Table.Manager>.Inst.Reader.Effects[8001];
                     ApplyEffect(data, Vector3.zero);
                 }
                 bGain = true;
@@ -440,7 +440,7 @@ namespace App.Unit
             if (unit.Desc.Pos == -1)
                 return;
 
-            foreach(var iter in Singleton<Manager>.Inst.Reader.Spwan)
+            foreach(var iter in Singleton<Table.Manager>.Inst.Reader.Spwan)
             {
                 if (iter.Value.Group != (int)unit.Group)
                     continue;
@@ -483,7 +483,7 @@ namespace App.Unit
 
                 // Read before the fever gate, but only used once a dance is granted, where it
                 // pushes the next allowed stage forward by this many stages.
-                int delay   = (int)Singleton<Manager>.Inst.Reader.CONST["STAGE_BOX_SPAWN_DELAY"].Value;
+                int delay   = (int)Singleton<Table.Manager>.Inst.Reader.CONST["STAGE_BOX_SPAWN_DELAY"].Value;
 				// Global.Info.IgnoreFever holds the first stage where a dance may trigger again;
 				// until then no dance is rolled.
 				if (manager.StageNo < Global.Info.IgnoreFever)
@@ -494,7 +494,7 @@ namespace App.Unit
 				// Chance on a 10000 scale; the shop buff is a fraction scaled by 10000, so a 0.05
 				// buff adds 500 to the ratio. The dance starts only when the roll is not above the
 				// ratio.
-				float ratio			= (int)Singleton<Manager>.Inst.Reader.CONST["STAGE_BOX_SPAWN_RATIO"].Value;
+				float ratio			= (int)Singleton<Table.Manager>.Inst.Reader.CONST["STAGE_BOX_SPAWN_RATIO"].Value;
 				var buff			= (float)Global.Data.User.ShopBuff[SHOP_BUFF.DANCE_RATE_UP ] * 10000f;
 								ratio += buff;
 				if (ratio < Global.Manager.Random.Helper.Open.Next)
@@ -503,7 +503,7 @@ namespace App.Unit
                 Global.Info.IgnoreFever = manager.StageNo + delay;
 
                 //1회 최대 획득 횟수
-                maxCount = (int)Singleton<Manager>.Inst.Reader.CONST["STAGE_BOX_TOUCH_MAX"].Value;
+                maxCount = (int)Singleton<Table.Manager>.Inst.Reader.CONST["STAGE_BOX_TOUCH_MAX"].Value;
 
                 gainRewards = 0;
                 danceState = 0;
@@ -515,7 +515,7 @@ namespace App.Unit
                 bPeriodIap = false;
                 goldRewards = Global.Manager.Battle.Now.StageGainGolds();
 
-                goldRewards *= (BigInteger)Singleton<Manager>.Inst.Reader.CONST["STAGE_BOX_REWARD_PAR1"].Value;
+                goldRewards *= (BigInteger)Singleton<Table.Manager>.Inst.Reader.CONST["STAGE_BOX_REWARD_PAR1"].Value;
                 autoClick = 0;
                 danceX = -100f;
 
@@ -524,7 +524,7 @@ namespace App.Unit
                     if (iter.Value.State != (int)IAP_STATE.CONFIRM)
                         continue;
 
-                    if (!Singleton<Manager>.Inst.GenData.PeriodIap.ContainsKey(iter.Value.ProuctId))
+                    if (!Singleton<Table.Manager>.Inst.GenData.PeriodIap.ContainsKey(iter.Value.ProuctId))
                         continue;
 
                     if (iter.Value.Date < Global.Utils.ToLocalTime())
@@ -535,7 +535,7 @@ namespace App.Unit
                     //화면 터치해도 추가로 보상 획득안함
                     autoClick = maxCount - 1;
 
-                    if (Singleton<Manager>.Inst.GenData.PeriodIap[iter.Value.ProuctId].GoodsOption(1) > 0)
+                    if (Singleton<Table.Manager>.Inst.GenData.PeriodIap[iter.Value.ProuctId].GoodsOption(1) > 0)
                     {
                         bGainStone = true;
                         break;
@@ -552,7 +552,7 @@ namespace App.Unit
                         return;
 
                     //스톤 획득
-                    ratio = Singleton<Manager>.Inst.Reader.CONST["STAGE_BOX_STONE_RATE"].Value * 10000f;
+                    ratio = Singleton<Table.Manager>.Inst.Reader.CONST["STAGE_BOX_STONE_RATE"].Value * 10000f;
 
                     int rand = Global.Manager.Random.Helper.Diamond.Next;
                     if (ratio < rand)
@@ -564,8 +564,8 @@ namespace App.Unit
                     }
                     else
                     {
-                        int iMax    = (int)Singleton<Manager>.Inst.Reader.CONST["STAGE_BOX_STONE_VALUE_MAX"].Value;
-                        int iMin    = (int)Singleton<Manager>.Inst.Reader.CONST["STAGE_BOX_STONE_VALUE_MIN"].Value;
+                        int iMax    = (int)Singleton<Table.Manager>.Inst.Reader.CONST["STAGE_BOX_STONE_VALUE_MAX"].Value;
+                        int iMin    = (int)Singleton<Table.Manager>.Inst.Reader.CONST["STAGE_BOX_STONE_VALUE_MIN"].Value;
 
                         addedRewards    = iMin;
                         try
@@ -587,11 +587,11 @@ namespace App.Unit
                 else
                 {
                     //다이아 획득
-                    ratio = (int)Singleton<Manager>.Inst.Reader.CONST["STAGE_BOX_CASH_RATIO"].Value;
+                    ratio = (int)Singleton<Table.Manager>.Inst.Reader.CONST["STAGE_BOX_CASH_RATIO"].Value;
                     int rand = Global.Manager.Random.Helper.Diamond.Next;
 
-                    int iMax = (int)Singleton<Manager>.Inst.Reader.CONST["STAGE_BOX_CASH_VALUE_MAX"].Value;
-                    int iMin = (int)Singleton<Manager>.Inst.Reader.CONST["STAGE_BOX_CASH_VALUE_MIN"].Value;
+                    int iMax = (int)Singleton<Table.Manager>.Inst.Reader.CONST["STAGE_BOX_CASH_VALUE_MAX"].Value;
+                    int iMin = (int)Singleton<Table.Manager>.Inst.Reader.CONST["STAGE_BOX_CASH_VALUE_MIN"].Value;
                     // Modulo gives iMin up to iMax - 1, so with min 5 and max 10 the result is
                     // between 5 and 9. Equal bounds throw and fall to the outer catch.
                     addedRewards = iMin + Global.Manager.Random.Helper.Diamond.Next % (iMax - iMin);
@@ -602,7 +602,7 @@ namespace App.Unit
                     if (ratio < rand)
                     {
                         bJacpotGain = true;
-                        addedRewards *= (int)Singleton<Manager>.Inst.Reader.CONST["STAGE_BOX_CASH_Lucky_Amount"].Value;
+                        addedRewards *= (int)Singleton<Table.Manager>.Inst.Reader.CONST["STAGE_BOX_CASH_Lucky_Amount"].Value;
                     }
 
                     //하루 획득 다이아를 넘지 않도록 보정
@@ -655,7 +655,7 @@ namespace App.Unit
                         danceState = 1;
                         float aniPlayTime = SetAni(UNIT_ANI.DANCE, 0);
 
-                        var efxData     = Singleton<Manager>.Inst.Reader.Effects[8003];
+                        var efxData     = Singleton<Table.Manager>.Inst.Reader.Effects[8003];
                         var effects     = ApplyEffect(efxData, Vector3.zero);
                         manager.State   = STAGE_STATE.DANCE;
                         if (bPeriodIap == false)
@@ -663,7 +663,7 @@ namespace App.Unit
                             // Without a purchase, the dance lasts the configured touch time, or
                             // half of it when there is no diamond bonus or the bonus is stones.
                             // With a purchase, it lasts the animation length.
-                            aniPlayTime = (float)Singleton<Manager>.Inst.Reader.CONST["STAGE_BOX_TOUCH_TIME"].Value;
+                            aniPlayTime = (float)Singleton<Table.Manager>.Inst.Reader.CONST["STAGE_BOX_TOUCH_TIME"].Value;
                             if (addedRewards == 0 || gainType == ASSET.STONE)
                             {
                                 aniPlayTime /= 2;
@@ -857,7 +857,7 @@ namespace App.Unit
 
         protected void GainGoldEffect()
         {
-            var data = Singleton<Manager>.Inst.Reader.Effects[8007];
+            var data = Singleton<Table.Manager>.Inst.Reader.Effects[8007];
             ApplyEffect(data, Vector3.zero);
 
             NGUITools.PlaySound(Global.Manager.Resource.LoadAudioClip(10001));
@@ -869,7 +869,7 @@ namespace App.Unit
             {
                 // 일단 드라이빙 스톤으로 통일
                 var key = 8011;
-                var data = Singleton<Manager>.Inst.Reader.Effects[key];
+                var data = Singleton<Table.Manager>.Inst.Reader.Effects[key];
                 ApplyEffect(data, Vector3.zero);
 
                 NGUITools.PlaySound(Global.Manager.Resource.LoadAudioClip(10001));
@@ -892,7 +892,7 @@ namespace App.Unit
                 // The stone effect comes first; otherwise the diamond effect depends on whether
                 // the jackpot was hit.
                 int key = gainType == ASSET.STONE ? 8043 : bJacpotGain ? 8010 : 8009;
-                var data = Singleton<Manager>.Inst.Reader.Effects[key];
+                var data = Singleton<Table.Manager>.Inst.Reader.Effects[key];
                 ApplyEffect(data, Vector3.zero);
             }
             catch (System.Exception)
