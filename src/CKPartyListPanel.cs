@@ -84,7 +84,7 @@ public class CKPartyListPanel : TSBasePanel
 		if (this.buttonRecoverMode.gameObject.activeSelf)
 		{
 			bool flag = false;
-			List<Character> kingdomCharacters = Global.Data.User.KingdomCharacters;
+			List<App.Net.Kingdom.Character> kingdomCharacters = Global.Data.User.KingdomCharacters;
 			if (kingdomCharacters != null)
 			{
 				for (int i = 0; i < kingdomCharacters.Count; i++)

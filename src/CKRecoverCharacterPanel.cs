@@ -54,7 +54,7 @@ public class CKRecoverCharacterPanel : TSBasePanel
 		this.shiningAnimObj.SetActive(false);
 		this.labelUserGems.text = Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString("n0");
 		this.labelCharacterGrade.text = Global.Manager.UI.Data.Unit[this.charIdx].Base.Grade.ToString();
-		List<Character> kingdomCharacters = Global.Data.User.KingdomCharacters;
+		List<App.Net.Kingdom.Character> kingdomCharacters = Global.Data.User.KingdomCharacters;
 		if (kingdomCharacters != null)
 		{
 			for (int i = 0; i < kingdomCharacters.Count; i++)

@@ -193,7 +193,7 @@ public class CKResultPanel : TSBasePanel {
             }
             if(count >= this.damageRankItems.Count) {
                 var item = Global.Manager.Resource.LoadUiResource("UI/Raid/RaidResultDamageItem", true);
-                Util.SetChild(nodes["GODamageRankGrid"].GameObject, item, -1);
+                Global.Manager.UI.Util.SetChild(nodes["GODamageRankGrid"].GameObject, item, -1);
                 this.damageRankItems.Add(item);
                 var raidDamageItem = item.GetComponent<RaidResultDamageItem>();
                 // Each row gets the grand total so it can show a share of all damage, not just of
@@ -245,14 +245,14 @@ public class CKResultPanel : TSBasePanel {
         if(this.rewardItems.Count <= 0) {
             for(int i = 0; i < 3; i++) {
                 var item = Global.Manager.Resource.LoadUiResource("UI/CapsuleKingdom/CKResultItem", true);
-                Util.SetChild(nodes["GORewardItemGrid"].GameObject, item, -1);
+                Global.Manager.UI.Util.SetChild(nodes["GORewardItemGrid"].GameObject, item, -1);
                 CKResultItem resultItem = new CKResultItem(item);
                 this.rewardItems.Add(resultItem);
             }
         }
         if(baseRewardItem == null) {
             var item = Global.Manager.Resource.LoadUiResource("UI/CapsuleKingdom/CKResultItem", true);
-            Util.SetChild(nodes["GORewardItem"].GameObject, item, -1);
+            Global.Manager.UI.Util.SetChild(nodes["GORewardItem"].GameObject, item, -1);
             baseRewardItem = new CKResultItem(item);
         }
 

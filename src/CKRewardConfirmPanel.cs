@@ -139,7 +139,7 @@ public class CKRewardConfirmPanel : TSBasePanel {
             }
             if(this.rewardItems.Count <= n) {
                 var item = Global.Manager.Resource.LoadUiResource("UI/CapsuleKingdom/CKRewardItem", true);
-                Util.SetChild(nodes["GORewardGrid"].GameObject, item, -1);
+                Global.Manager.UI.Util.SetChild(nodes["GORewardGrid"].GameObject, item, -1);
                 CKRewardItem rewardItem = new CKRewardItem(item, true);
                 rewardItem.SetActive(true);
                 rewardItem.Init(rewardTableInfos[i].EventType, rewardTableInfos[i].RewardCount, rewardTableInfos[i].ClassType);
@@ -169,7 +169,7 @@ public class CKRewardConfirmPanel : TSBasePanel {
             }
             if(this.rewardItems.Count <= n) {
                 var item = Global.Manager.Resource.LoadUiResource("UI/CapsuleKingdom/CKRewardItem", true);
-                Util.SetChild(nodes["GORewardGrid"].GameObject, item, -1);
+                Global.Manager.UI.Util.SetChild(nodes["GORewardGrid"].GameObject, item, -1);
                 CKRewardItem rewardItem = new CKRewardItem(item, true);
                 this.rewardItems.Add(rewardItem);
             }

@@ -85,7 +85,7 @@ public class CharInfo
 		}
 		if (Global.Manager.UI.Data.Unit[this.nowIdx].isHave && !Global.Manager.UI.Data.Unit[this.nowIdx].isHelper)
 		{
-			PC pC = Global.Data.User.CharacterInven[this.nowIdx].Tag as PC;
+			App.Data.PC pC = Global.Data.User.CharacterInven[this.nowIdx].Tag as App.Data.PC;
 			b = this.SetStatsString(STAT_TARGET.UNIT, STATS.ATK, App.UI.Data.STATS_UNIT_TYPE.CHAR, Global.Manager.Battle.Now.ATK(pC, 0, 0));
 			b2 = this.SetStatsString(STAT_TARGET.UNIT, STATS.DEF, App.UI.Data.STATS_UNIT_TYPE.CHAR, Global.Manager.Battle.Now.DEF(pC, 0, 0));
 			b3 = this.SetStatsString(STAT_TARGET.UNIT, STATS.HP, App.UI.Data.STATS_UNIT_TYPE.CHAR, Global.Manager.Battle.Now.MaxHP(pC, 0, 0));

@@ -157,7 +157,7 @@ public class CharShopList
     // HOTDEAL
     public void SetHotDealItem()
     {
-        HotDeal hd = Global.Data.User.HotDeal;
+        App.Net.HotDeal hd = Global.Data.User.HotDeal;
 
         // The deal shows as on sale while purchases are below the allowed count. Once Buy reaches
         // Count, the sold-out view is shown.
@@ -238,7 +238,7 @@ public class CharShopList
     
     public void SetHotDealTTL()
     {
-        HotDeal hd = Global.Data.User.HotDeal;
+        App.Net.HotDeal hd = Global.Data.User.HotDeal;
 
         // TTL 0 marks a deal that has already expired. Zeroing it before the request prevents a
         // new HotDealGet from being queued on every later call until the reply arrives.

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using App.UI;
 using TBL;
+using TBL.Data;
 using App.Enum;
 using Core.Utils;
 using Core.BigInt;

@@ -220,7 +220,7 @@ public class CostumeInfoPanel : TSBasePanel
         {
             // Throws if the target and type pair is missing from StatsName.
             statTypeString = Global.Manager.UI.Data.StatsName[(STAT_TARGET)target][(STATS)type];
-            statValueString = Global.Manager.UI.Data.GetStatsString((STAT_TARGET)target, (STATS)type, Global.Data.STATS_UNIT_TYPE.WEAPON, statValue, false);
+            statValueString = Global.Manager.UI.Data.GetStatsString((STAT_TARGET)target, (STATS)type, App.UI.Data.STATS_UNIT_TYPE.WEAPON, statValue, false);
         }
 
         go.transform.Find("title").GetComponent<UILabel>().text = Global.Manager.UI.Util.UIText(statTypeString);

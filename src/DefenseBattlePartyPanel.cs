@@ -229,7 +229,7 @@ public class DefenseBattlePartyPanel : TSBasePanel {
 		});
 		characterItemList.Clear();
 		
-		foreach (KeyValuePair<string, Character> a in Global.Data.User.CharacterInven) {
+		foreach (KeyValuePair<string, App.Net.Character> a in Global.Data.User.CharacterInven) {
 			DgPartyListItem charItem = CreateListItem();
 			charItem.isSelectItem = (x) => { return IsSelectItem(x); };
 			charItem.AddPartyList = (x) => { AddPartyList(x); };

@@ -74,7 +74,7 @@ public class DefenseBattleRevivalPanel : TSBasePanel
 
     private void UpdateTickets()
     {
-        labelTicketAmount.text = string.Format("{0}/{1}", User.MineRevivalTicket.Count, User.MineRevivalTicket.Max);
+        labelTicketAmount.text = string.Format("{0}/{1}", Global.Data.User.MineRevivalTicket.Count, Global.Data.User.MineRevivalTicket.Max);
         // Remaining revivals equal the table limit minus those already used. For example, a limit
         // of 3 with 1 used shows "2/3".
         labelRevivals.text = string.Format(Manager.UI.Util.UIText("UI_DefMod_065"),
@@ -84,7 +84,7 @@ public class DefenseBattleRevivalPanel : TSBasePanel
 
         // The cover grays out revive when no ticket is left or the per-battle revival limit is
         // reached. The click handler reads this same flag as its only guard.
-        buttonReviveCoverObj.SetActive(User.MineRevivalTicket.Count <= 0 ||
+        buttonReviveCoverObj.SetActive(Global.Data.User.MineRevivalTicket.Count <= 0 ||
                                        !((int)Table.Manager.Inst.Reader.CONST["Mine_MemRevivalCount"].Value - revivalCount > 0));
     }
 
@@ -143,7 +143,7 @@ public class DefenseBattleRevivalPanel : TSBasePanel
             {
                 MineCharacterRevival.Ack ack = NJson.Decode<MineCharacterRevival.Ack>(reply);
 
-                User.DefenseBattleRevivalCount = ack.revivalCount;
+                Global.Data.User.DefenseBattleRevivalCount = ack.revivalCount;
 
                 //revive.
                 App.Game.DefenseBattle battle = Manager.Battle.DefenseBattle;
@@ -155,7 +155,7 @@ public class DefenseBattleRevivalPanel : TSBasePanel
                 }
 
                 //ticket.
-                User.MineRevivalTicket.Set((TicketBase)ack.remainTicket);
+                Global.Data.User.MineRevivalTicket.Set((TicketBase)ack.remainTicket);
 
                 // onClose runs before EndPanel on success as well as on the close button, so the
                 // caller learns the panel closed either way.

@@ -95,24 +95,24 @@ public class DefenseBattleRevivalTicketBuyPanel : TSBasePanel
 
     private void SetData()
     {
-        buyChancesLabel.text = string.Format(Manager.UI.Util.UIText("UI_Buy_Fuel"), User.MineRevivalTicket.BuyCount, Table.Manager.Inst.Reader.ContentPrice[12].BuyMax);
+        buyChancesLabel.text = string.Format(Manager.UI.Util.UIText("UI_Buy_Fuel"), Global.Data.User.MineRevivalTicket.BuyCount, Table.Manager.Inst.Reader.ContentPrice[12].BuyMax);
 
         // The complete marker replaces the buy button once the daily buy count reaches BuyMax for
         // price entry 12.
-        buyButtonCompleteObj.SetActive(User.MineRevivalTicket.BuyCount >= Table.Manager.Inst.Reader.ContentPrice[12].BuyMax);
+        buyButtonCompleteObj.SetActive(Global.Data.User.MineRevivalTicket.BuyCount >= Table.Manager.Inst.Reader.ContentPrice[12].BuyMax);
 
         int cost = CalculatePurchasingCostMineRevivalTicket();
         buyButtonCostLabel.text = cost.ToString();
 
         // The cover blocks buying when diamonds fall short of the next price or the limit is
         // reached. OnClickBuyButton checks both again before sending.
-        buyButtonCoverObj.SetActive(User.Assets[ASSET.DIAMOND].Value < cost || !(User.MineRevivalTicket.BuyCount < Table.Manager.Inst.Reader.ContentPrice[12].BuyMax));
+        buyButtonCoverObj.SetActive(Global.Data.User.Assets[ASSET.DIAMOND].Value < cost || !(Global.Data.User.MineRevivalTicket.BuyCount < Table.Manager.Inst.Reader.ContentPrice[12].BuyMax));
         buyButton.gameObject.SetActive(!buyButtonCompleteObj.activeSelf);
     }
 
     private void ResetUserAssetInfo()
     {
-        userAssetAmountLabel.text = User.Assets[ASSET.DIAMOND].Value.ToString("n0");
+        userAssetAmountLabel.text = Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString("n0");
     }
 
     private void ResetEventIcon()
@@ -136,7 +136,7 @@ public class DefenseBattleRevivalTicketBuyPanel : TSBasePanel
         int cost = CalculatePurchasingCostMineRevivalTicket();
         // Cost is recomputed from the current buy count, so a stale label cannot let a purchase
         // through below the price.
-        if (User.Assets[ASSET.DIAMOND].Value < cost)
+        if (Global.Data.User.Assets[ASSET.DIAMOND].Value < cost)
         {
             return;
         }
@@ -191,9 +191,9 @@ public class DefenseBattleRevivalTicketBuyPanel : TSBasePanel
             var ack = NJson.Decode<TicketBuy.Ack>(reply);
             // Diamonds, server time and tickets are taken from the reply before the labels redraw,
             // so the next cost uses the new buy count.
-            User.Assets[ASSET.DIAMOND].SetCost(ack.remain.value);
+            Global.Data.User.Assets[ASSET.DIAMOND].SetCost(ack.remain.value);
             Global.Utils.ServerTime = ack.serverTime;
-            User.MineRevivalTicket.Set(ack.ticket);
+            Global.Data.User.MineRevivalTicket.Set(ack.ticket);
 
             SetData();
             ResetUserAssetInfo();
@@ -218,7 +218,7 @@ public class DefenseBattleRevivalTicketBuyPanel : TSBasePanel
     {
         var contPrice = Table.Manager.Inst.Reader.ContentPrice[12];
 
-        int buyCount = User.MineRevivalTicket.BuyCount;
+        int buyCount = Global.Data.User.MineRevivalTicket.BuyCount;
         float cost = 0;
 
         for (int i = 0; i < count; ++i)

@@ -110,7 +110,7 @@ public class DgKeyBuyPanel : TSBasePanel {
 
         // The diamond shop shortcut is hidden when opened over the dungeon party panel; this is
         // checked only on first Init.
-        if (Global.Manager.UI.Panel.IsActivePanel(App.Enum.UI_PANEL.DUNGEON_PARTY_PANEL))
+        if (Global.Manager.UI.Panel.IsActivePanel(App.Enum.UI_PANEL.DUNGEON_PARTY_PANEL) != App.Enum.UI_PANEL.NONE)
         {
             nodes["GOPlusBtnGrp"].GameObject.SetActive(false);
         }

@@ -145,7 +145,7 @@ public class DgPanel : TSBasePanel
             assetGroupDungeonKey.Init(Table.Manager.Inst.Reader.CONST["Dungeon_Ticket_Max"].Value, OnClickButtonBuyDungeongKey);
         }
 
-        isOpenGoldenDungeon = User.PartyLv >= (int)Table.Manager.Inst.Reader.CONST["GoldDungeon_Possible_PartyLV"].Value;
+        isOpenGoldenDungeon = Global.Data.User.PartyLv >= (int)Table.Manager.Inst.Reader.CONST["GoldDungeon_Possible_PartyLV"].Value;
 
         bg1.SetActive(!isOpenGoldenDungeon);
         bg2.SetActive(isOpenGoldenDungeon);

@@ -237,7 +237,7 @@ public class DgPartyPanel : TopMainBasePanel
 
 		// A run in progress, or one whose last boss is cleared, shows only Continue and hides both
 		// the chain and golden start buttons.
-		if (dgItem.State == EDungeonState.Progress || dgItem.State == EDungeonState.LastBossClear) {
+		if ((EDungeonState)dgItem.State == EDungeonState.Progress || (EDungeonState)dgItem.State == EDungeonState.LastBossClear) {
 			//이어서 시작하기 State = 1
 			this.nodes ["GOContinueBtn"].GameObject.SetActive (true);
 
@@ -448,7 +448,7 @@ public class DgPartyPanel : TopMainBasePanel
 		// State chooses the request: None opens a new run, Progress reloads the scene so the
 		// server restores it, the two Passed states send a level-up request carrying the chain
 		// count, and LastBossClear shows the chain result panel.
-		switch (Global.Manager.UI.Data.Dungeon.dungeon.State) {
+		switch ((EDungeonState)Global.Manager.UI.Data.Dungeon.dungeon.State) {
 		case EDungeonState.None:
 			DungeonOpen.Req req = new DungeonOpen.Req ();
 			req.idx = Global.Manager.UI.Data.Dungeon.idx;

@@ -41,8 +41,8 @@ public static class EventUtil
 
 
         //행사 상자 팝업을 띄우지 않음
-        if(Global.Manager.UI.Panel.IsActivePanel(UI_PANEL.RETRUNED_PANEL) != UI_VISIBLE.NONE) return;
-        if(Global.Manager.UI.Panel.IsActivePanel(UI_PANEL.EVENT_PANEL) != UI_VISIBLE.NONE) return;
+        if(Global.Manager.UI.Panel.IsActivePanel(UI_PANEL.RETRUNED_PANEL) != UI_PANEL.NONE) return;
+        if(Global.Manager.UI.Panel.IsActivePanel(UI_PANEL.EVENT_PANEL) != UI_PANEL.NONE) return;
 
 
         //현재 로컬에 적용된 이벤트 패키지가 있는지?

@@ -781,7 +781,7 @@ public class GameInfoPanel : TSBasePanel
 	private void SetHolyItem()
 	{
 		nowWeaponIdx = 0;
-		foreach (KeyValuePair<string, WeaponItem> item in Global.Data.User.WeaponInven)
+		foreach (KeyValuePair<string, App.Net.WeaponItem> item in Global.Data.User.WeaponInven)
 		{
 			TBL.Data.CArms cArms = Singleton<Table.Manager>.Inst.Reader.Arms[item.Value.Idx];
 			if (cArms.Grade != 6 && cArms.Guild != 2)

@@ -86,7 +86,7 @@ public class GoodnightInfoPanel : TSBasePanel
 		foreach (var iter in Singleton<Table.Manager>.Inst.Reader.Shop)
 		{
 			CShop item = iter.Value;
-			if (item.Type == SHOP.SAVED_SLEEP_TIME)
+			if ((SHOP)item.Type == SHOP.SAVED_SLEEP_TIME)
 			{
 				result = item;
 				break;

@@ -339,13 +339,13 @@ public class GoodnightOutPanel : TSBasePanel
 		// Cleared first so that Update stops its expiry checks when no karma event is active.
 		eventEndTime = 0;
 
-		if(Global.Info.Events.GetEvent(SHOP_EVENT.KARMA).ByteBuffer == null)
+		if(Global.Info.Events.GetEvent(SHOP_EVENT.KARMA, 0).ByteBuffer == null)
 		{
 			nodesGrp["GOEventIcon"].GameObject.SetActive(false);
 			return;
 		}
 		nodesGrp["GOEventIcon"].GameObject.SetActive(true);
-		eventEndTime = Global.Info.Events.GetEventEndTime(SHOP_EVENT.TICKET);
+		eventEndTime = Global.Info.Events.GetEventEndTime(SHOP_EVENT.TICKET, 0);
 	}
 
 

@@ -50,7 +50,7 @@ public class GuildCandyRankItem : MonoBehaviour
 
 	private void SetGuildInfo()
 	{
-		GuildIcon guildIcon = Singleton<Table.Manager>.Inst.Reader.GuildIcon;
+		TBL.GuildIcon guildIcon = Singleton<Table.Manager>.Inst.Reader.GuildIcon;
 		// The emblem's background, mark color and mark shape are each looked up from their own
 		// index in the guild icon table.
 		nodes["GOFlagBg"].Sprite.color = (Color)Global.Manager.UI.Util.ConvertColorHex(guildIcon[item.guildEmblem.bg].BGColor);

@@ -199,7 +199,7 @@ public class GuildGiftGrp : MonoBehaviour
 
                 // -1 is passed in place of a category because one claim can hold both gifts and
                 // points.
-                Global.Manager.UI.Panel.ShowPanel(Enum.UI_PANEL.REWARD_INFO_PANEL, new object[] { -1, rewardList });
+                Global.Manager.UI.Panel.ShowPanel(App.Enum.UI_PANEL.REWARD_INFO_PANEL, new object[] { -1, rewardList });
 
                 List<InBox> _inboxList = Global.Data.User.InboxList;
                 for (int index = 0; index < _inboxList.Count; index++)
@@ -215,13 +215,13 @@ public class GuildGiftGrp : MonoBehaviour
 
                 // The guild and main panels show guild assets and the gift badge, so they are
                 // refreshed only if they are open.
-                GameObject _guildPanel = Global.Manager.UI.Panel.GetPanelEnabled(Enum.UI_PANEL.GUILD_PANEL);
+                GameObject _guildPanel = Global.Manager.UI.Panel.GetPanelEnabled(App.Enum.UI_PANEL.GUILD_PANEL);
                 if (_guildPanel != null)
                 {
                     _guildPanel.GetComponent<GuildPanel>().SetAsset();
                 }
 
-                GameObject _mainPanel = Global.Manager.UI.Panel.GetPanelEnabled(Enum.UI_PANEL.MAIN_PANEL);
+                GameObject _mainPanel = Global.Manager.UI.Panel.GetPanelEnabled(App.Enum.UI_PANEL.MAIN_PANEL);
                 if (_mainPanel != null)
                 {
                     _mainPanel.GetComponent<MainPanel>().SetGuildGiftInfo();
@@ -229,7 +229,7 @@ public class GuildGiftGrp : MonoBehaviour
             }
             else
             {
-                Global.Manager.UI.Panel.ShowPanel(Enum.UI_PANEL.POPUP_PANEL, new object[] { Global.Manager.UI.Util.UIText("UI_ETC_140"), Global.Manager.UI.Util.UIText(result) });
+                Global.Manager.UI.Panel.ShowPanel(App.Enum.UI_PANEL.POPUP_PANEL, new object[] { Global.Manager.UI.Util.UIText("UI_ETC_140"), Global.Manager.UI.Util.UIText(result) });
             }
             // Runs on success and on failure alike, so the connecting indicator never stays on
             // screen.
@@ -266,18 +266,18 @@ public class GuildGiftGrp : MonoBehaviour
                     }
                 }
 
-                Global.Manager.UI.Panel.ShowPanel(Enum.UI_PANEL.REWARD_INFO_PANEL, new object[] { box.category, rewardList });
+                Global.Manager.UI.Panel.ShowPanel(App.Enum.UI_PANEL.REWARD_INFO_PANEL, new object[] { box.category, rewardList });
 
                 // Only this entry is marked claimed; the others keep their state.
                 box.state = 2;
                 SetData();
 
-                GameObject _guildPanel = Global.Manager.UI.Panel.GetPanelEnabled(Enum.UI_PANEL.GUILD_PANEL);
+                GameObject _guildPanel = Global.Manager.UI.Panel.GetPanelEnabled(App.Enum.UI_PANEL.GUILD_PANEL);
                 if (_guildPanel != null)
                 {
                     _guildPanel.GetComponent<GuildPanel>().SetAsset();
                 }
-                GameObject _mainPanel = Global.Manager.UI.Panel.GetPanelEnabled(Enum.UI_PANEL.MAIN_PANEL);
+                GameObject _mainPanel = Global.Manager.UI.Panel.GetPanelEnabled(App.Enum.UI_PANEL.MAIN_PANEL);
                 if (_mainPanel != null)
                 {
                     _mainPanel.GetComponent<MainPanel>().SetGuildGiftInfo();
@@ -285,7 +285,7 @@ public class GuildGiftGrp : MonoBehaviour
             }
             else
             {
-                Global.Manager.UI.Panel.ShowPanel(Enum.UI_PANEL.POPUP_PANEL, new object[] { Global.Manager.UI.Util.UIText("UI_ETC_140"), Global.Manager.UI.Util.UIText(result) });
+                Global.Manager.UI.Panel.ShowPanel(App.Enum.UI_PANEL.POPUP_PANEL, new object[] { Global.Manager.UI.Util.UIText("UI_ETC_140"), Global.Manager.UI.Util.UIText(result) });
             }
             Global.Manager.UI.Panel.EndSmallConnectingPanel();
         });

@@ -103,11 +103,11 @@ public class GuildGiftShopItem : MonoBehaviour
         // same panel.
         if (btnPurchseCoverObj.activeSelf) { return; }
 
-        Global.Manager.UI.Panel.ShowPanel(Enum.UI_PANEL.BUY_ITEM_INFO_PNAEL, new object[] { item });
+        Global.Manager.UI.Panel.ShowPanel(App.Enum.UI_PANEL.BUY_ITEM_INFO_PNAEL, new object[] { item });
     }
 
     private void OnClickBtnInfo()
     {
-        Global.Manager.UI.Panel.ShowPanel(Enum.UI_PANEL.BUY_ITEM_INFO_PNAEL, new object[] { item });
+        Global.Manager.UI.Panel.ShowPanel(App.Enum.UI_PANEL.BUY_ITEM_INFO_PNAEL, new object[] { item });
     }
 }

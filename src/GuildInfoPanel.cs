@@ -25,7 +25,7 @@ public class GuildInfoPanel : TSBasePanel {
 		// Lookups, the pool and the close handler are set up once per panel instance, so reopening
 		// does not add handlers twice.
 		if (nodes == null) {
-			nodes = Manager.UI.Util.GetAllChild(transform);
+			nodes = Global.Manager.UI.Util.GetAllChild(transform);
 			grid = nodes["GOItemGrid"].GameObject;
 			wrap = grid.GetComponent<EFUIWrapContent>();
 			prefabPool = new List<GameObject>();
@@ -83,8 +83,8 @@ public class GuildInfoPanel : TSBasePanel {
 		int bgid = item.emblem.bg < 1 ? 1 : item.emblem.bg;
 		int colorid = item.emblem.color < 1 ? 1 : item.emblem.color;
 		int iconid = item.emblem.mark < 1 ? 1 : item.emblem.mark;
-		nodes["GOFlagBg"].Sprite.color = Manager.UI.Util.ConvertColorHex(icons[bgid].BGColor);
-		nodes["GOMark"].Sprite.color = Manager.UI.Util.ConvertColorHex(icons[colorid].IconColor);
+		nodes["GOFlagBg"].Sprite.color = Global.Manager.UI.Util.ConvertColorHex(icons[bgid].BGColor);
+		nodes["GOMark"].Sprite.color = Global.Manager.UI.Util.ConvertColorHex(icons[colorid].IconColor);
 		nodes["GOMark"].Sprite.spriteName = icons[iconid].Icon;
 	}
 	
@@ -166,7 +166,7 @@ public class GuildInfoPanel : TSBasePanel {
 	
 	void AllcateIcon(Guild.Join item){
 		GameObject newUI = Global.Manager.Resource.LoadUiResource("UI/Guild/GuildSummaryItem",true);
-		Manager.UI.Util.SetChild(grid,newUI);		
+		Global.Manager.UI.Util.SetChild(grid,newUI);		
 		if( item != null ){
 			GuildSummaryItem script = newUI.GetComponent<GuildSummaryItem>();
 			script.Init(item);
@@ -201,11 +201,11 @@ public class GuildInfoPanel : TSBasePanel {
 			if (req != null) {
 				// If the search panel is open, its close is chained after this panel's close
 				// animation, and the common panel opens once that finishes.
-				if (Manager.UI.Panel.IsActive(UI_PANEL.GUILD_JOIN_PANEL)) {
-					GameObject guilJoinPanel = Manager.UI.Panel.LoadPanel(UI_PANEL.GUILD_JOIN_PANEL);
+				if (Global.Manager.UI.Panel.IsActive(UI_PANEL.GUILD_JOIN_PANEL)) {
+					GameObject guilJoinPanel = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.GUILD_JOIN_PANEL);
 					TSBasePanel script = guilJoinPanel.GetComponent<TSBasePanel>();
 					script.AddAniTweenFinishEvent(()=>{
-						Manager.UI.Panel.ShowPanel(UI_PANEL.GUILD_COMMON_PANEL,GuildCommonPanel.PANEL_TYPE.JOIN,item.gid);				
+						Global.Manager.UI.Panel.ShowPanel(UI_PANEL.GUILD_COMMON_PANEL,GuildCommonPanel.PANEL_TYPE.JOIN,item.gid);				
 					});
 					AddAniTweenFinishEvent(()=>{
 						guilJoinPanel.GetComponent<TSBasePanel>().EndPanel();
@@ -217,7 +217,7 @@ public class GuildInfoPanel : TSBasePanel {
 			}
 			
 		} catch ( System.Exception e ) {
-			Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL,Manager.UI.Util.UIText("UI_ETC_140"), Manager.UI.Util.UIText(e.Message));
+			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL,Global.Manager.UI.Util.UIText("UI_ETC_140"), Global.Manager.UI.Util.UIText(e.Message));
 		}
 	}
 }

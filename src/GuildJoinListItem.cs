@@ -44,8 +44,8 @@ public class GuildJoinListItem : MonoBehaviour {
 		int bgid = item.emblem.bg < 1 ? 1 : item.emblem.bg;
 		int colorid = item.emblem.color < 1 ? 1 : item.emblem.color;
 		int iconid = item.emblem.mark < 1 ? 1 : item.emblem.mark;
-		nodes["GOFlagBg"].Sprite.color = Manager.UI.Util.ConvertColorHex(icons[bgid].BGColor);
-		nodes["GOMark"].Sprite.color = Manager.UI.Util.ConvertColorHex(icons[colorid].IconColor);
+		nodes["GOFlagBg"].Sprite.color = Global.Manager.UI.Util.ConvertColorHex(icons[bgid].BGColor);
+		nodes["GOMark"].Sprite.color = Global.Manager.UI.Util.ConvertColorHex(icons[colorid].IconColor);
 		nodes["GOMark"].Sprite.spriteName = icons[iconid].Icon;
 	}
 	
@@ -101,9 +101,9 @@ public class GuildJoinListItem : MonoBehaviour {
 			// A successful summary reply is assumed to be a GuildSummary.Ack; any other type
 			// throws and ends in the error popup.
 			GuildSummary.Ack req = (GuildSummary.Ack)reqBase;
-			Manager.UI.Panel.ShowPanel(UI_PANEL.GUILD_INFO_PANEL,req.guild);
+			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.GUILD_INFO_PANEL,req.guild);
 		} catch ( System.Exception e ) {
-			Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL,Manager.UI.Util.UIText("UI_ETC_140"), Manager.UI.Util.UIText(e.Message));
+			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL,Global.Manager.UI.Util.UIText("UI_ETC_140"), Global.Manager.UI.Util.UIText(e.Message));
 		}
 	}
 }

@@ -26,7 +26,7 @@ public class GuildJoinListPanel : TSBasePanel {
 		// it is expected to have set.
 		base.Init ( panel, data );
 		if (nodes == null) {
-			nodes = Manager.UI.Util.GetAllChild(mainPanel.transform);
+			nodes = Global.Manager.UI.Util.GetAllChild(mainPanel.transform);
 			grid = nodes["GOItemGrid"].GameObject;
 			wrap = grid.GetComponent<EFUIWrapContent>();
 			prefabPool = new List<GameObject>();
@@ -64,7 +64,7 @@ public class GuildJoinListPanel : TSBasePanel {
 				// panel rather than as a popup.
 				if (error.Message == "__guild_no_rows") {
 					nodes["LBSearchName"].Label.color = new Color32(255,255,0,255);
-					nodes["LBSearchName"].Label.text = Manager.UI.Util.UIText("UI_GUILD_006");
+					nodes["LBSearchName"].Label.text = Global.Manager.UI.Util.UIText("UI_GUILD_006");
 					return;
 				} else {
 					throw error;
@@ -74,19 +74,19 @@ public class GuildJoinListPanel : TSBasePanel {
 			SortList();
 			
 		} catch ( System.Exception e ) {
-			Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL,Manager.UI.Util.UIText("UI_ETC_140"), Manager.UI.Util.UIText(e.Message));
+			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL,Global.Manager.UI.Util.UIText("UI_ETC_140"), Global.Manager.UI.Util.UIText(e.Message));
 		}
 	}
 
 	bool CheckNickName(string name) {
 		if (name.Length < 2) {
 			nodes["LBSearchName"].Label.color = new Color32(255,255,0,255);
-			nodes["LBSearchName"].Label.text = Manager.UI.Util.UIText("UI_GUILD_066");
+			nodes["LBSearchName"].Label.text = Global.Manager.UI.Util.UIText("UI_GUILD_066");
 			return true;
 		}
-		if (Manager.UI.Util.CheckSpecialText(name)) {
+		if (Global.Manager.UI.Util.CheckSpecialText(name)) {
 			nodes["LBSearchName"].Label.color = new Color32(255,255,0,255);
-			nodes["LBSearchName"].Label.text = Manager.UI.Util.UIText("UI_ETC_136");
+			nodes["LBSearchName"].Label.text = Global.Manager.UI.Util.UIText("UI_ETC_136");
 			return true;
 		}
 		return false;
@@ -110,7 +110,7 @@ public class GuildJoinListPanel : TSBasePanel {
 	
 	void AllcateIcon(GuildList.Item item){
 		GameObject newUI = Global.Manager.Resource.LoadUiResource("UI/Guild/GuildJoinListItem",true);
-		Manager.UI.Util.SetChild(grid,newUI);
+		Global.Manager.UI.Util.SetChild(grid,newUI);
 		UIEventTrigger triggerBtn = newUI.GetComponent<UIEventTrigger>();
 		if( item != null ){
 			GuildJoinListItem script = newUI.GetComponent<GuildJoinListItem>();

@@ -39,7 +39,7 @@ public class GuildRankContributionItem : MonoBehaviour
 	private void SetUserInfo()
 	{
 		// rank is zero based, so rank 0 shows as 1.
-		nodes["LBRank"].Label.text = (rank + 1).ToString();
+		nodes["LBRank"].Label.text = (this.rank + 1).ToString();
 		nodes["LBLevel"].Label.text = item.partyLv.ToString();
 		nodes["LBName"].Label.text = item.nick;
 

@@ -335,7 +335,7 @@ public class GuildRewardInfoPanel : TSBasePanel
             return 0;
         }
 
-        CandyReward rwDataList = Singleton<Table.Manager>.Inst.Reader.CandyReward;
+        TBL.CandyReward rwDataList = Singleton<Table.Manager>.Inst.Reader.CandyReward;
         var enumerator = rwDataList.GetEnumerator();
         int rewarEpic = 0;
         while (enumerator.MoveNext())
@@ -385,7 +385,7 @@ public class GuildRewardInfoPanel : TSBasePanel
     /// </summary>
     private int GetNextCandyRewardCnt(ASSET type, float cnt)
     {
-        CandyReward rwDataList = Singleton<Table.Manager>.Inst.Reader.CandyReward;
+        TBL.CandyReward rwDataList = Singleton<Table.Manager>.Inst.Reader.CandyReward;
         var enumerator = rwDataList.GetEnumerator();
         int rewarEpic = 0;
         while (enumerator.MoveNext())

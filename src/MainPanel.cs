@@ -767,7 +767,7 @@ public class MainPanel : BasePanel
 		bool hasBuff = false;
 		DateTime endTime = Global.Utils.ToLocalTime();
 		DateTime now = Global.Utils.ToLocalTime();
-		foreach (KeyValuePair<string, IAP> item in Global.Data.User.IAPHistory)
+		foreach (KeyValuePair<string, App.Net.IAP> item in Global.Data.User.IAPHistory)
 		{
 			if (item.Value.ProuctId != 277 && item.Value.ProuctId != 278)
 			{
@@ -1699,7 +1699,7 @@ public class MainPanel : BasePanel
 		foreach (KeyValuePair<int, CShop> shop in Singleton<Manager>.Inst.Reader.Shop)
 		{
 			CShop value = shop.Value;
-			if (value.Type == StoreType.INSTANT_TIME)
+			if ((StoreType)value.Type == StoreType.INSTANT_TIME)
 			{
 				result = value;
 				break;

@@ -514,7 +514,7 @@ public class DonationGrp {
         {
             nodes = Global.Manager.UI.Util.GetAllChild(gameObject.transform);
             charList = new CharIcon(nodes["GOCharSelecter"].GameObject);
-            weaponList = new WeaponList(nodes["GOWeaponSeleter"].GameObject);
+            weaponList = new WeaponList(nodes["GOWeaponSeleter"].GameObject, false);
             nowCharIdx = (int)Table.Manager.Inst.Reader.CONST["Init_Character_ID"].Value;
         }
 

@@ -56,7 +56,7 @@ public class OfflineRewardPanel : TSBasePanel
     {
         // The event and subscription popups are requested before the base class ends the panel.
         EventUtil.ShowEventPopupConditionally();
-        EventUtil.ShowMonthlyVipPopup(standby: false, jumpOffline: true, autoShowVipShop: true);
+        EventUtil.ShowMonthlyVipPopup(false, true, true);
         base.EndPanel();
     }
 
@@ -93,9 +93,9 @@ public class OfflineRewardPanel : TSBasePanel
             int value = iter1.Current.Value;
             // Box ids missing from the ArmBox table are skipped; the first table row decides the
             // box type, and counts of boxes sharing a type are summed.
-            if (!Singleton<TBL.Manager>.Inst.GenData.ArmBox.ContainsKey(id))
+            if (!Singleton<Table.Manager>.Inst.GenData.ArmBox.ContainsKey(id))
                 continue;
-            var table = Singleton<TBL.Manager>.Inst.GenData.ArmBox.GetBox(id)[0];
+            var table = Singleton<Table.Manager>.Inst.GenData.ArmBox.GetBox(id)[0];
             if (!boxDict.ContainsKey(table.BoxType))
             {
                 boxDict.Add(table.BoxType, value);
@@ -122,7 +122,7 @@ public class OfflineRewardPanel : TSBasePanel
         }
         // Candy labels are filled in the GuildCandy table's enumeration order, numbered from
         // LBCandy1; a candy the reward lacks shows 0, and a null candy map shows 0 everywhere.
-        var iter = Singleton<TBL.Manager>.Inst.Reader.GuildCandy.GetEnumerator();
+        var iter = Singleton<Table.Manager>.Inst.Reader.GuildCandy.GetEnumerator();
         int startId = 1;
         while (iter.MoveNext())
         {
@@ -164,8 +164,8 @@ public class OfflineRewardPanel : TSBasePanel
         {
             int id = Convert.ToInt32(iter1.Current.Key);
             int value = iter1.Current.Value;
-            if (!Singleton<TBL.Manager>.Inst.GenData.ArmBox.ContainsKey(id)) continue;
-            var table = Singleton<TBL.Manager>.Inst.GenData.ArmBox.GetBox(id)[0];
+            if (!Singleton<Table.Manager>.Inst.GenData.ArmBox.ContainsKey(id)) continue;
+            var table = Singleton<Table.Manager>.Inst.GenData.ArmBox.GetBox(id)[0];
             if (!boxDict.ContainsKey(table.BoxType))
             {
                 boxDict.Add(table.BoxType, value);
@@ -188,7 +188,7 @@ public class OfflineRewardPanel : TSBasePanel
                 lb.text = "0";
             }
         }
-        var iter = Singleton<TBL.Manager>.Inst.Reader.GuildCandy.GetEnumerator();
+        var iter = Singleton<Table.Manager>.Inst.Reader.GuildCandy.GetEnumerator();
         int startId = 1;
         while (iter.MoveNext())
         {

@@ -171,7 +171,7 @@ public class OpenBoxGoodsItem : MonoBehaviour
                 break;
             case REWARD_TYPE.ARMS:
                 nodes["GOProcessGrp"].GameObject.SetActive(true);
-                WeaponItem item = Global.Manager.UI.Data.Weapon.items[reward.value].Base;
+                App.Net.WeaponItem item = Global.Manager.UI.Data.Weapon.items[reward.value].Base;
 
                 bool isCraftWeapon = WeaponUtil.IsCraftWeapon(reward.value);
 
@@ -232,7 +232,7 @@ public class OpenBoxGoodsItem : MonoBehaviour
             else
             {
                 int MaxCount = Global.Manager.UI.Data.Weapon.items[reward.value].GetLevelUpItemCount();
-                WeaponItem item = Global.Manager.UI.Data.Weapon.items[reward.value].Base;
+                App.Net.WeaponItem item = Global.Manager.UI.Data.Weapon.items[reward.value].Base;
 
                 if (item.Count >= MaxCount)
                 {
@@ -261,7 +261,7 @@ public class OpenBoxGoodsItem : MonoBehaviour
         switch ((REWARD_TYPE)reward.type)
         {
             case REWARD_TYPE.ARMS:
-                WeaponItem item = Global.Manager.UI.Data.Weapon.items[reward.value].Base;
+                App.Net.WeaponItem item = Global.Manager.UI.Data.Weapon.items[reward.value].Base;
                 string grade = WeaponUtil.GetGradeNameUIText(Global.Manager.UI.Data.Weapon.items[reward.value].GetGrade());
                 // Name and grade text sit on two lines; the name comes from item.Idx of the owned
                 // weapon rather than from reward.value.

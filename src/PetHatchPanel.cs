@@ -610,7 +610,7 @@ public class PetHatchPanel : TSBasePanel
     void OnClickButtonClose () 
     {
         // Settings are saved only through this close path, which the full-slot popup also calls.
-        Global.playerPrefsManager.UID_SaveClassData<PetHatchSettingData>(settingDataKey, settingData);
+        Global.playerPrefsManager.UID_SaveClassData(settingDataKey, settingData);
         EndPanel();
     }
 

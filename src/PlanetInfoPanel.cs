@@ -222,7 +222,7 @@ public class PlanetInfoPanel : TSBasePanel
         // Only unlocked planets show the disabled overlay. Locked ones hide goButton instead.
         goDisableButton.SetActive (!uiData.isLocked && (Global.Data.User.PlanetFuel.Count < uiData.tableData.RequiredFuel || planetDealerIDs.Count == 0));
 
-        if (Global.Manager.UI.Panel.IsActivePanel (UI_PANEL.PLANET_SELECTION_PANEL)) {
+        if (Global.Manager.UI.Panel.IsPanelEnabled (UI_PANEL.PLANET_SELECTION_PANEL)) {
             Global.Manager.UI.Panel.loadedPanel [UI_PANEL.PLANET_SELECTION_PANEL].GetComponent<PlanetSelectionPanel> ().OnChangeFuel ();
         }
     }

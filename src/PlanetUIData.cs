@@ -10,5 +10,5 @@ public class PlanetUIData
 	public string descText;
 	public bool isLocked = false;
 	public string lockDescription;
-	public TBL.Data.CPlanet tableData = null;
+	public TBL.Data.CPlanet tableData = default(TBL.Data.CPlanet);
 }

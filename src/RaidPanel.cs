@@ -17,7 +17,7 @@ public class RaidPanel : TSBasePanel
 	private Dictionary<string, App.UI.UnityNode>	nodesGrp;
 	private RaidBossInfo.Ack						raidBossInfo = null;
 	private int										nowRaidIdx = -1;
-	private CGuild_Raid								raidTableInfo = null;
+	private CGuild_Raid								raidTableInfo = default(CGuild_Raid);
 	private Guild.Join								myGuildInfo = null;
 
 	public GameObject		leftAnchorPivotObject;

@@ -384,7 +384,7 @@ public class RankInfoPanel : TSBasePanel
 		// this call succeeds.
 		RankDataGet.CandyAck candyAck = NJson.Decode<RankDataGet.CandyAck>(reply);
 		this.SetMyUserCandykData(candyAck);
-		Global.Data.Ranking.GetCandyUserTop(new OnRecv(this.OnRankUserCandyList));
+		Global.Data.Ranking.GetCandyUserTop(new App.Data.Ranking.OnRecv(this.OnRankUserCandyList));
 	}
 
 	private void OnRankUserCandyList(Exception ex, object ack)
@@ -554,7 +554,7 @@ public class RankInfoPanel : TSBasePanel
 		}
 		RankDataGet.CandyAck candyAck = NJson.Decode<RankDataGet.CandyAck>(reply);
 		this.SetMyGuidCandyData(candyAck);
-		Global.Data.Ranking.GetCandyGuildTop(new OnRecv(this.OnReqGuildCandyList));
+		Global.Data.Ranking.GetCandyGuildTop(new App.Data.Ranking.OnRecv(this.OnReqGuildCandyList));
 	}
 
 	private void OnReqGuildCandyList(Exception ex, object ack)
@@ -700,7 +700,7 @@ public class RankInfoPanel : TSBasePanel
 		// A null result means the top list is not cached yet. The request is in flight and
 		// OnRankUserStageList finishes the board, so only the connecting panel is shown now. A
 		// non-null result is used straight away.
-		if (Global.Data.Ranking.GetStageTopRanker(new OnRecv(this.OnRankUserStageList)) == null)
+		if (Global.Data.Ranking.GetStageTopRanker(new App.Data.Ranking.OnRecv(this.OnRankUserStageList)) == null)
 		{
 			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.SMALL_CONNECTING_PANEL, new object[0]);
 		}
@@ -877,7 +877,7 @@ public class RankInfoPanel : TSBasePanel
 		}
 		RankDataGet.KingdomAck kingdomAck = NJson.Decode<RankDataGet.KingdomAck>(reply);
 		this.SetMyUserCKData(kingdomAck);
-		Global.Data.Ranking.GetKingdomTop(new OnRecv(this.OnRankUserCKList));
+		Global.Data.Ranking.GetKingdomTop(new App.Data.Ranking.OnRecv(this.OnRankUserCKList));
 	}
 
 	private void OnRankUserCKList(Exception ex, object ack)
@@ -1044,7 +1044,7 @@ public class RankInfoPanel : TSBasePanel
 		// The defence board is a chain of calls: the previous-season top list, then the user's own
 		// entries, then the list and the user's row are drawn. The connecting panel stays up until
 		// the chain ends or fails.
-		Global.Data.Ranking.GetDefenseBattleTop(false, new OnRecv(this.OnGetPreviousMineRankings));
+		Global.Data.Ranking.GetDefenseBattleTop(false, new App.Data.Ranking.OnRecv(this.OnGetPreviousMineRankings));
 	}
 
 	private void OnGetPreviousMineRankings(Exception ex, object ack)

@@ -624,7 +624,7 @@ public class RetrunPanel : TSBasePanel
         this.eventEndTime = 0;
 
         // 이벤트 정보 미수신 상태 처리
-        if (Global.Info.Events.GetEvent(App.Enum.SHOP_EVENT.KARMA).ByteBuffer == null)
+        if (Global.Info.Events.GetEvent(App.Enum.SHOP_EVENT.KARMA, 0).ByteBuffer == null)
         {
             nodes["GOEventIcon"].GameObject.SetActive(false);
             return;
@@ -632,7 +632,7 @@ public class RetrunPanel : TSBasePanel
 
         // 유효한 정보 수신 시 이벤트 정보 저장 (Update에서 endTime과 비교하여 초과인 경우 Icon 끄는데 사용함)
         nodes["GOEventIcon"].GameObject.SetActive(true);
-        this.eventEndTime = Global.Info.Events.GetEventEndTime(App.Enum.SHOP_EVENT.KARMA);
+        this.eventEndTime = Global.Info.Events.GetEventEndTime(App.Enum.SHOP_EVENT.KARMA, 0);
     }
 
     private void ResetEventIcon()

@@ -72,43 +72,43 @@ public class ReturnUserRewardItem : MonoBehaviour
 			case REWARD_TYPE.RETURN_USER_KARMA:
 				((Component)iconAsset).gameObject.SetActive(true);
 				iconAsset.spriteName = "icon_spirit_01";
-				text += Util.UIText("UI_ETC_015");
+				text += Global.Manager.UI.Util.UIText("UI_ETC_015");
 				break;
 			case REWARD_TYPE.STONE:
 				((Component)iconAsset).gameObject.SetActive(true);
 				iconAsset.spriteName = "icon_wup_01";
-				text += Util.UIText("UI_ETC_056");
+				text += Global.Manager.UI.Util.UIText("UI_ETC_056");
 				break;
 			case REWARD_TYPE.DIAMOND:
 				((Component)iconAsset).gameObject.SetActive(true);
 				iconAsset.spriteName = "icon_dia_01";
-				text += Util.UIText("UI_ETC_057");
+				text += Global.Manager.UI.Util.UIText("UI_ETC_057");
 				break;
 			case REWARD_TYPE.PVP_TICKET:
 				((Component)iconAsset).gameObject.SetActive(true);
 				iconAsset.spriteName = "icon_pvp01";
-				text += Util.UIText("UI_ETC_182");
+				text += Global.Manager.UI.Util.UIText("UI_ETC_182");
 				break;
 			case REWARD_TYPE.PVP_COIN:
 				((Component)iconAsset).gameObject.SetActive(true);
-				iconAsset.spriteName = Util.GetAssetTypeIconName(ASSET.PVP_COIN);
-				text += Util.UIText("UI_ETC_181");
+				iconAsset.spriteName = Global.Manager.UI.Util.GetAssetTypeIconName(ASSET.PVP_COIN);
+				text += Global.Manager.UI.Util.UIText("UI_ETC_181");
 				break;
 			case REWARD_TYPE.DUNGEON_TICKET:
 				((Component)iconAsset).gameObject.SetActive(true);
 				iconAsset.spriteName = "icon_key01";
-				text += Util.UIText("UI_ETC_078");
+				text += Global.Manager.UI.Util.UIText("UI_ETC_078");
 				break;
 			case REWARD_TYPE.DUNGEON_GOLD_KEY:
 				((Component)iconAsset).gameObject.SetActive(true);
-				iconAsset.spriteName = Util.GetAssetTypeIconName(ASSET.DUNGEON_GOLD_KEY);
-				text += Util.UIText("UI_GOLDDUNGEON_KEY");
+				iconAsset.spriteName = Global.Manager.UI.Util.GetAssetTypeIconName(ASSET.DUNGEON_GOLD_KEY);
+				text += Global.Manager.UI.Util.UIText("UI_GOLDDUNGEON_KEY");
 				break;
 			case REWARD_TYPE.ARMS_BOX:
 			{
 				// rewardIdx is read only by the arms box, arms and weapon cases. Other types
 				// ignore it.
-				CArmsBoxDesc cArmsBoxDesc = Utils.Singleton<Table.Manager>.Inst.GenData.ArmsBoxDesc[rewardIdx];
+				CArmsBoxDesc cArmsBoxDesc = Core.Utils.Singleton<Table.Manager>.Inst.GenData.ArmsBoxDesc[rewardIdx];
 				((Component)iconAsset).gameObject.SetActive(true);
 				iconAsset.spriteName = cArmsBoxDesc.SmallIconSprite;
 				text += cArmsBoxDesc.Name;
@@ -118,7 +118,7 @@ public class ReturnUserRewardItem : MonoBehaviour
 			case REWARD_TYPE.ARMS:
 			case REWARD_TYPE.WEAPON:
 			{
-				CArms cArms = Utils.Singleton<Table.Manager>.Inst.Reader.Arms[rewardIdx];
+				CArms cArms = Core.Utils.Singleton<Table.Manager>.Inst.Reader.Arms[rewardIdx];
 				weaponGroup.SetActive(true);
 				// The icon and its shadow get the same atlas, sprite and scale, so the shadow
 				// keeps the icon's outline.
@@ -137,53 +137,53 @@ public class ReturnUserRewardItem : MonoBehaviour
 			}
 			case REWARD_TYPE.RAID_POINT:
 				((Component)iconAsset).gameObject.SetActive(true);
-				iconAsset.spriteName = Util.GetAssetTypeIconName(ASSET.RAID_POINT);
-				text += Util.UIText("UI_ETC_222");
+				iconAsset.spriteName = Global.Manager.UI.Util.GetAssetTypeIconName(ASSET.RAID_POINT);
+				text += Global.Manager.UI.Util.UIText("UI_ETC_222");
 				break;
 			case REWARD_TYPE.GOODNIGHT_TICKET:
 				((Component)iconAsset).gameObject.SetActive(true);
 				iconAsset.spriteName = "icon_ticket_gn01";
-				text += Util.UIText("UI_ETC_234");
+				text += Global.Manager.UI.Util.UIText("UI_ETC_234");
 				break;
 			case REWARD_TYPE.WEAPON_TRANS_TICKET:
 				((Component)iconAsset).gameObject.SetActive(true);
 				iconAsset.spriteName = "icon_ticket_cw01";
-				text += Util.UIText("UI_ETC_236");
+				text += Global.Manager.UI.Util.UIText("UI_ETC_236");
 				break;
 			case REWARD_TYPE.REBORN_TICKET:
 				((Component)iconAsset).gameObject.SetActive(true);
 				iconAsset.spriteName = "icon_ticket_cb01";
-				text += Util.UIText("UI_ETC_281");
+				text += Global.Manager.UI.Util.UIText("UI_ETC_281");
 				break;
 			case REWARD_TYPE.REBORN_KARMA_X10_BUFF_ITEM:
 				((Component)iconAsset).gameObject.SetActive(true);
 				iconAsset.spriteName = "icon_goods_19";
-				text += Util.UIText("UI_Event_43");
+				text += Global.Manager.UI.Util.UIText("UI_Event_43");
 				break;
 			case REWARD_TYPE.FUEL:
 				((Component)iconAsset).gameObject.SetActive(true);
 				iconAsset.spriteName = "icon_fuel";
-				text = Util.UIText("UI_Fuel");
+				text = Global.Manager.UI.Util.UIText("UI_Fuel");
 				break;
 			case REWARD_TYPE.PET_FOOD_COMMON:
 				((Component)iconAsset).gameObject.SetActive(true);
 				iconAsset.spriteName = "icon_pet_foods_01";
-				text = Util.UIText("UI_Pet_Food");
+				text = Global.Manager.UI.Util.UIText("UI_Pet_Food");
 				break;
 			case REWARD_TYPE.PET_EGG_POTION:
 				((Component)iconAsset).gameObject.SetActive(true);
 				iconAsset.spriteName = "icon_upgrade_drug";
-				text = Util.UIText("UI_Egg_Potion_Name");
+				text = Global.Manager.UI.Util.UIText("UI_Egg_Potion_Name");
 				break;
 			case REWARD_TYPE.MAGIC_STONE:
 				((Component)iconAsset).gameObject.SetActive(true);
-				iconAsset.spriteName = Util.GetAssetTypeIconName(ASSET.MAGIC_STONE);
-				text += Util.UIText("MagicStone_Name");
+				iconAsset.spriteName = Global.Manager.UI.Util.GetAssetTypeIconName(ASSET.MAGIC_STONE);
+				text += Global.Manager.UI.Util.UIText("MagicStone_Name");
 				break;
 			case REWARD_TYPE.HOLY_STONE:
 				((Component)iconAsset).gameObject.SetActive(true);
-				iconAsset.spriteName = Util.GetAssetTypeIconName(ASSET.HOLY_STONE);
-				text += Util.UIText("HolyStone_Name_01");
+				iconAsset.spriteName = Global.Manager.UI.Util.GetAssetTypeIconName(ASSET.HOLY_STONE);
+				text += Global.Manager.UI.Util.UIText("HolyStone_Name_01");
 				break;
 			}
 			// Only a reward type of 10000 shows rewardKarma, formatted through

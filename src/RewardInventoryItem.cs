@@ -58,7 +58,7 @@ public class RewardInventoryItem : MonoBehaviour
 	/// A negative pet_id selects the box/egg view; a negative item_index keeps the previous
 	/// itemIndex.
 	/// </summary>
-	public void SetData(int item_index, int index, int amount, bool is_egg, bool is_focused, long pet_id = -1)
+	public void SetData(int item_index, int index, int amount, bool is_egg = false, bool is_focused = false, long pet_id = -1)
 	{
 		petId = pet_id;
 		itemGroup.SetActive(pet_id < 0);

@@ -201,7 +201,7 @@ public class RewardInventoryPanel : TSBasePanel
 
 		public InventoryItem(int idx, int amount)
 		{
-			TBL.Data.CArmsBoxDesc boxDesc = Singleton<Manager>.Inst.GenData.ArmsBoxDesc[idx];
+			global::TBL.Data.CArmsBoxDesc boxDesc = Singleton<Manager>.Inst.GenData.ArmsBoxDesc[idx];
 			this.idx = idx;
 			this.amount = amount;
 			displaySequence = boxDesc.DisplaySequence;

@@ -62,7 +62,7 @@ public class ShopItemPackageEventGrp{
 
 		nodes["LBEventTitle"].Label.text = BoxDesc.Name;
 
-		ACCOUNT_STATE state = User.GetAccountState();
+		ACCOUNT_STATE state = Global.Data.User.GetAccountState();
 
 		// Each state shows one background and one character; a state not listed here shows none.
 		nodes["GOInBg0"].GameObject.SetActive(state == ACCOUNT_STATE.NORMAL);
@@ -225,7 +225,7 @@ public class ShopItemPackageEventGrp{
 			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.CONNECTING_PANEL);
 
 			//데이터 업데이트
-			User.Purchase(item.ProductID, IAPResp);
+			Global.Data.User.Purchase(item.ProductID, IAPResp);
 		}  
 		catch (Exception e) 
 		{
@@ -248,7 +248,7 @@ public class ShopItemPackageEventGrp{
 			RewardList list = ack.rewardList;
 
 			if (ack.iap != null) {
-				User.IAPHistory[ack.iap.ProuctId] = ack.iap;
+				Global.Data.User.IAPHistory[ack.iap.ProuctId] = ack.iap;
 			}
 
 			//리스트를 이용한 보상 처리
@@ -266,7 +266,7 @@ public class ShopItemPackageEventGrp{
 			if (ack.shops != null) {
 				for (int i = 0; i < ack.shops.Count; i++) {
 					// Each returned shop replaces the entry at its own index.
-					User.Shops [ack.shops [i].Index] = ack.shops [i];
+					Global.Data.User.Shops [ack.shops [i].Index] = ack.shops [i];
 				}
 			}
 

@@ -132,7 +132,7 @@ public class SingleWeaponBuyPanel : TSBasePanel
 				StatsInfo[type] = new StatsList();
 			}
 
-			var stats = new Stats();
+			var stats = new App.UI.HotDeal.Stats();
 			stats.Init(passive);
 
 			StatsInfo[type].Add(stats);

@@ -40,7 +40,7 @@ public class StartDashAlarmPanel : MonoBehaviour
     /// </summary>
     int maxiumCount = 100; // Banner_Level 숫자를 초과해서는 안됨.(고정스테이지 요구사항)
 
-    protected TBL.Data.CStartDash dashTableInfo = null;
+    protected TBL.Data.CStartDash dashTableInfo = default(TBL.Data.CStartDash);
     List<TBL.Data.CStartDash> dashList = new List<TBL.Data.CStartDash>();
     
     Vector3 startPos;

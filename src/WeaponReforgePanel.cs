@@ -128,7 +128,7 @@ public class WeaponReforgePanel : TSBasePanel {
 	}
 
 	private void OnClickBtnReforge() {
-		WeaponItem weaponItem = Global.Manager.UI.Data.Weapon.items[this.weaponIdx];
+		App.UI.WeaponItem weaponItem = Global.Manager.UI.Data.Weapon.items[this.weaponIdx];
 		// Strict greater-than: a weapon whose count equals Reforge_Count_Max still passes this
 		// check.
 		if (weaponItem.Base.ReforgeCount > (int)Singleton<Table.Manager>.Inst.Reader.CONST["Reforge_Count_Max"].Value) {
@@ -260,7 +260,7 @@ public class WeaponReforgePanel : TSBasePanel {
 		int cost = 0;
 
 		var weaponData = Singleton<Table.Manager>.Inst.Reader.Arms[this.weaponIdx];
-		WeaponItem weaponItem = Global.Manager.UI.Data.Weapon.items[this.weaponIdx];
+		App.UI.WeaponItem weaponItem = Global.Manager.UI.Data.Weapon.items[this.weaponIdx];
 
 		var iter = Singleton<Table.Manager>.Inst.Reader.Reforgable.GetEnumerator();
 		while (iter.MoveNext()) {

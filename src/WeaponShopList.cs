@@ -123,7 +123,7 @@ public class WeaponShopList {
     }
 
     public void SetHotDealItem() {
-        HotDeal hotDeal = Data.User.HotDeal;
+        App.Net.HotDeal hotDeal = Data.User.HotDeal;
 
         // The offer stays on sale while the bought count is below the allowed count. Otherwise the
         // sold-out view is shown.
@@ -196,14 +196,14 @@ public class WeaponShopList {
     }
 
     public void SetHotDealTTL() {
-        HotDeal hotDeal = Data.User.HotDeal;
+        App.Net.HotDeal hotDeal = Data.User.HotDeal;
         // Fires once when a set TTL has passed. TTL is zeroed first so later ticks do not queue
         // another request before the reply arrives. Any open hot-deal panel is then closed.
         if (hotDeal.TTL > 0 && hotDeal.TTL - Global.Utils.Secs() <= 0) {
             hotDeal.TTL = 0;
             Singleton<ApiTrans>.Inst.AddWaitQueue(new HotDealGet.Req(), this.HotDealGetResp);
 
-            if (Manager.UI.Panel.IsActivePanel(Enum.UI_PANEL.HOTDEAL_PANEL) == true)
+            if (Manager.UI.Panel.IsPanelEnabled(Enum.UI_PANEL.HOTDEAL_PANEL) == true)
             {
                 HotDealPanel panel = (HotDealPanel)Manager.UI.Panel.Control[Enum.UI_PANEL.HOTDEAL_PANEL];
 

@@ -42,7 +42,7 @@ public class WeaponTransResultPanelHolyStatsGroup : MonoBehaviour
             }
             return;
         }
-        foreach (Stats stats in statsList)
+        foreach (App.Stats stats in statsList)
         {
             string stats_name = Global.Manager.UI.Data.StatsName[stats.Target][stats.Type];
             List<UILabel> statsLabel = GetStatsLabel(this.collectionEffectSet, slot.ToString(), stats_name);
@@ -94,7 +94,7 @@ public class WeaponTransResultPanelHolyStatsGroup : MonoBehaviour
             }
             return;
         }
-        foreach (Stats stats in statsList)
+        foreach (App.Stats stats in statsList)
         {
             string stats_name = Global.Manager.UI.Data.StatsName[stats.Target][stats.Type];
             List<UILabel> statsLabel = GetStatsLabel(this.levelEffectSet, slot.ToString(), stats_name);

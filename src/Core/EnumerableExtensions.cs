@@ -12,4 +12,11 @@ public static class EnumerableExtensions
 		foreach (T item in items)
 			action(item);
 	}
+
+	public static void ForEach<T>(this IEnumerable<T> items, Action<T, int> action)
+	{
+		int i = 0;
+		foreach (T item in items)
+			action(item, i++);
+	}
 }

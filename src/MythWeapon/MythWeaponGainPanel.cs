@@ -53,7 +53,7 @@ namespace MythWeapon
             {
                 GameObject go = Global.Manager.Resource.LoadUiResource("UI/Weapon/MythWeaponGainItem");
                 gainItem = go.GetComponent<MythWeaponGainItem>();
-                gainItem.InitCurrentItem(MythWeaponGainItem.ItemType.GainPanel);
+                gainItem.InitCurrentItem(MythWeaponGainItem.ItemType.GainPanel, null);
                 Global.Manager.UI.Util.SetChild(mainPanel.transform.Find("WeaponItemRoot").gameObject, go, -1);
             }
 

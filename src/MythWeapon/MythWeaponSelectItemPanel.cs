@@ -63,7 +63,7 @@ namespace MythWeapon
                 for (int i = 0; i < 12; i++)
                 {
                     var gainItem = Manager.Resource.LoadUiResource("UI/Weapon/MythWeaponGainItem", true);
-                    UI.Util.SetChild(parent, gainItem, -1);
+                    Global.Manager.UI.Util.SetChild(parent, gainItem, -1);
                     var mythWeaponItem = gainItem.GetComponent<MythWeaponGainItem>();
                     mythWeaponItem.InitCurrentItem(MythWeaponGainItem.ItemType.SelectPanel, OnClickItem);
 
@@ -129,7 +129,7 @@ namespace MythWeapon
 
         public void OnClickItem(MythWeaponGainItem item, bool isCancel)
         {
-            UI.Panel.ShowPanel(App.Enum.UI_PANEL.MYTHWEAPON_GAIN_POINT_PANEL, materialPanelItem, item, mythWeaponIndex,
+            Global.Manager.UI.Panel.ShowPanel(App.Enum.UI_PANEL.MYTHWEAPON_GAIN_POINT_PANEL, materialPanelItem, item, mythWeaponIndex,
                 new System.Action<bool, int, int>(OnClickApply));
         }
     }

@@ -217,7 +217,7 @@ namespace WeaponTrans
                 WeaponUpgradeStatsListItem item = CreateWeaponStatsListItem();
                 if (i < statsList.Count)
                 {
-                    Stats stats = statsList[i];
+                    App.Stats stats = statsList[i];
 
                     string name = Global.Manager.UI.Data.StatsName[stats.Target][stats.Type];
                     string info = "-";

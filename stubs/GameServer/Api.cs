@@ -132,6 +132,12 @@ namespace GameServer
 			{
 				c.Reply["result"] = e.Message;
 			}
+			catch (Exception e)
+			{
+				// A request the handler cannot read: an error answer, and the cause on the console.
+				Console.Error.WriteLine("GameServer: {0} tid {1}: {2}", c.Api, c.Tid, e);
+				c.Reply["result"] = "__invalid_request";
+			}
 			return c.Reply;
 		}
 

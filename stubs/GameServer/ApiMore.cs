@@ -1,8 +1,7 @@
-// Stand-in for the game server (online service): the other apis, in the order of the jobs.
-using System;
+// Stand-in for the game server (online service): the other apis, in the order of the jobs
+// (shared/notes/jobs.md). Apis without a handler answer "success" with their Ack's defaults.
 using System.Numerics;
 using App.Enum;
-using App.Net;
 using LitJson;
 
 namespace GameServer
@@ -11,6 +10,43 @@ namespace GameServer
 	{
 		void RegisterMore()
 		{
+			handlers["_costume_set"] = delegate(Call c) { Unit(c.Player, c.Int("charIdx"), false)["costume"] = c.Int("idx"); };
+			handlers["_weapon_level_up"] = WeaponLevelUp;
+			handlers["_deck_save"] = DeckSave;
+			handlers["_hot_deal_get"] = delegate(Call c) { c.Set("hotDeal", c.Player.Account["hotDeal"]); };
+			handlers["_guild_get"] = GuildGet;
+		}
+
+		/// <summary>The weapon at its new level, paid with the stones the client names.</summary>
+		void WeaponLevelUp(Call c)
+		{
+			Player p = c.Player;
+			string key = c.Int("idx").ToString();
+			JsonData inven = p.Map("weaponInven");
+			if (!inven.ContainsKey(key))
+				throw new ApiError("__not_has_weapon");
+			BigInteger stone = J.Big(c.Str("stone"));
+			Spend(p, (int)ASSET.STONE, stone);
+			inven[key]["_l"] = c.Int("level");
+			c.Set("weapon", inven[key]);
+			c.Set("stone", p.AssetAck((int)ASSET.STONE, stone));
+		}
+
+		/// <summary>Account.decks[idx] = Deck {name, items, _savedPets}.</summary>
+		void DeckSave(Call c)
+		{
+			JsonData deck = J.Obj();
+			deck["name"] = c.Str("name");
+			deck["items"] = J.Has(c.Request, "items") ? c.Request["items"] : J.Obj();
+			deck["_savedPets"] = J.Has(c.Request, "pets") ? c.Request["pets"] : J.Obj();
+			c.Player.Map("decks")[c.Int("idx").ToString()] = deck;
+		}
+
+		/// <summary>No guilds here: every account is outside one.</summary>
+		void GuildGet(Call c)
+		{
+			if (J.Long(J.Child(c.Player.Account, "guild"), "gid") == 0)
+				throw new ApiError("__guild_not_joined");
 		}
 	}
 }

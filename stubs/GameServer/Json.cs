@@ -31,7 +31,12 @@ namespace GameServer
 		{
 			if (value == null) return null;
 			if (value is JsonData) return (JsonData)value;
-			return JsonMapper.ToObject("[" + NJson.Encode(value) + "]")[0];
+			if (value is string) return new JsonData((string)value);
+			if (value is bool) return new JsonData((bool)value);
+			if (value is int) return new JsonData((int)value);
+			if (value is long) return new JsonData((long)value);
+			if (value is double) return new JsonData((double)value);
+			return JsonMapper.ToObject(NJson.Encode(value));
 		}
 
 		/// <summary>A JSON value as the client's type, through NJson.</summary>

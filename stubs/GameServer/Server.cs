@@ -45,7 +45,7 @@ namespace GameServer
 			server.cdn = new Cdn(server.TablesDir);
 			server.Store = new Store(accountsDir);
 
-			WebApplicationBuilder builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
+			WebApplicationBuilder builder = WebApplication.CreateBuilder(new string[] { "--contentRoot", AppContext.BaseDirectory });
 			builder.Logging.ClearProviders();
 			builder.WebHost.UseUrls(string.Format("http://{0}:{1}", address, port));
 			server.app = builder.Build();

@@ -1517,6 +1517,8 @@ namespace App.Data
 		// Raid, capsule kingdom ==================================================================
 		public App.Net.StringMap<App.Net.Account.RaidJoin> RaidJoins { get { return account.raids; } }
 
+		public int CapsuleKingdomStage { get { return account.capsuleKingdomStage; } }
+
 		public List<App.Net.Kingdom.Character> KingdomCharacters
 		{
 			get { return KingdomInfo != null ? KingdomInfo.characters : null; }

@@ -578,11 +578,6 @@ namespace App.Enum
         TRANS,
     }
 
-    public enum UI_VISIBLE
-    {
-        NONE = 0,
-    }
-
     public enum UNIT_BUFFS
     {
         HIT = STATS.HIT,

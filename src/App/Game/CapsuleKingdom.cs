@@ -288,7 +288,7 @@ namespace App.Game
         /// <returns></returns>
         protected PC InitBoss(int idx)
         {
-            var pDesc = new NPC(idx, this.pDesc.MonsterLevelInc, UNIT_GROUP.ENEMY);
+            var pDesc = new App.Data.NPC(idx, this.pDesc.MonsterLevelInc, UNIT_GROUP.ENEMY);
             var pBoss = Global.Pool.AllocPC(pDesc.Ani.Idx);
             
             pDesc.Costume = this.pDesc.CostumID;

@@ -147,7 +147,7 @@ namespace App.Game
             this.State = STAGE_STATE.IDLE;
 
             bg.Load(30);
-            OnLoad();
+            OnLoad(0);
 
             rage = new Rage();
             rage.last = Global.Utils.MSecs();
@@ -288,7 +288,7 @@ namespace App.Game
                 return;
             }
 
-            Character character = Global.Data.User.CharacterInven[idx];
+            App.Net.Character character = Global.Data.User.CharacterInven[idx];
             PC unit = Global.Pool.AllocPC(idx);
             Data.PC data = new Data.PC(character)
             {
@@ -500,7 +500,7 @@ namespace App.Game
         {
             w.monsters.Clear();
             TBL.Data.CMine mine = Table.Manager.Inst.Reader.Mine[w.levelId];
-            List<CMineLevelData> monsterList = Table.Manager.Inst.GenData.MineLevelData[w.levelId];
+            List<TBL.Data.CMineLevelData> monsterList = Table.Manager.Inst.GenData.MineLevelData[w.levelId];
             monsterList.Sort((xData, yData) =>
             {
                 int num = 0;
@@ -530,7 +530,7 @@ namespace App.Game
                 WaveInfo.Monster m = w.monsters[i];
                 TBL.Data.CMineLevelData monsterInfo = Table.Manager.Inst.Reader.MineLevelData[m.levelDataIdx];
 
-                Data.NPC data = new Data.NPC(monsterInfo.MonsterID, monLv);
+                Data.NPC data = new Data.NPC(monsterInfo.MonsterID, monLv, UNIT_GROUP.ENEMY);
                 NPC unit = Global.Pool.NPC.GetObject(data.Idx);
                 unit.Init(data, this);
                 unit.Data.IsStandBy = true;
@@ -1086,7 +1086,7 @@ namespace App.Game
                 // change back to front
                 frontLines[frontLine] = back_idx;
 
-                unitBack.ApplyEffect(25013);
+                unitBack.ApplyEffect(25013, Vector3.zero);
             }
 
             if (unitFront != null)
@@ -1255,7 +1255,7 @@ namespace App.Game
                 }
             }
 
-            Character character = Global.Data.User.CharacterInven[idx];
+            App.Net.Character character = Global.Data.User.CharacterInven[idx];
             PC unit = Global.Pool.AllocPC(idx);
             Data.PC data = new Data.PC(character)
             {
@@ -1283,7 +1283,7 @@ namespace App.Game
             battleUnit.unit = unit;
 
             NGUITools.PlaySound(Global.Manager.Resource.LoadAudioClip(20520));
-            unit.ApplyEffect(25014);
+            unit.ApplyEffect(25014, Vector3.zero);
 
             TBL.Data.CMine mine = Table.Manager.Inst.Reader.Mine[curWaveLevel];
             BigInteger revivalCost = new BigInteger(mine.GetGold);

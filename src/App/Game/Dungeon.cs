@@ -16,9 +16,9 @@ namespace App.Game
 	public class Dungeon : GameMode
 	{
 		/// <summary> 던젼 설명서 </summary>
-		TBL.Data.CDungeonData desc = null;
+		TBL.Data.CDungeonData desc = default(TBL.Data.CDungeonData);
 		/// <summary> 기준이 되는 던젼 단계 </summary>
-		TBL.Data.CDungeonLevelData pLevel = null;
+		TBL.Data.CDungeonLevelData pLevel = default(TBL.Data.CDungeonLevelData);
 		/// <summary> 던젼 정보 </summary>
 		Net.Dungeon dungeon = null;
 

@@ -432,7 +432,7 @@ namespace App.Game
 
         public virtual float EVD_CRIT(Data.Unit unit, BuffList buffs)
         {
-            var std = (BigInteger)evd_crit(unit);
+            var std = (BigInteger)evd_crit(unit, 0);
             return buffs.ApplyBuff(std, (int)STATS.EVD_CRIT).ToFloat();
         }
 
@@ -713,7 +713,7 @@ namespace App.Game
             }
             else
             {
-                var pc = (PC)ctrlList.GetPC(charIdx);
+                var pc = (App.Unit.PC)ctrlList.GetPC(charIdx);
                 if (pc == null)
                     return;
 
@@ -731,7 +731,7 @@ namespace App.Game
             }
             else
             {
-                var pc = (PC)ctrlList.GetPC(charIdx);
+                var pc = (App.Unit.PC)ctrlList.GetPC(charIdx);
                 if (pc == null)
                     return;
 
@@ -748,7 +748,7 @@ namespace App.Game
             }
             else
             {
-                var pc = (PC)ctrlList.GetPC(charIdx);
+                var pc = (App.Unit.PC)ctrlList.GetPC(charIdx);
                 if (pc == null)
                     return;
 
@@ -758,7 +758,7 @@ namespace App.Game
 
         public void PCWeaponSwapEvent(int charIdx, object param)
         {
-            var pc = (PC)ctrlList.GetPC(charIdx);
+            var pc = (App.Unit.PC)ctrlList.GetPC(charIdx);
             if (pc == null)
                 return;
 
@@ -854,7 +854,7 @@ namespace App.Game
                 {
                     BaseCtrl ctrl = addList[0];
 
-                    switch ((UNIT_GENERIC)(ctrl.GENERIC - ctrl.GENERIC % 100))
+                    switch ((UNIT_GENERIC)(ctrl.GENERIC - (int)ctrl.GENERIC % 100))
                     {
                         case UNIT_GENERIC.GAME_UNIT:
                             ctrlList.AddUnit((GameUnit)ctrl);
@@ -917,12 +917,12 @@ namespace App.Game
 
             if (nextState == STAGE_STATE.JUMP)
             {
-                Core.Utils.Singleton<GameEventManager>.Inst.DispatchEventWithoutData<CALL_EVENT_TYPE>(CALL_EVENT_TYPE.JUMP_RETURNPANEL_STATE_ON);
+                Core.Utils.Singleton<GameEventManager>.Inst.DispatchEventWithoutData(CALL_EVENT_TYPE.JUMP_RETURNPANEL_STATE_ON);
             }
             else if (prevState == STAGE_STATE.JUMP)
             {
                 panel.ResetReturnBtn();
-                Core.Utils.Singleton<GameEventManager>.Inst.DispatchEventWithoutData<CALL_EVENT_TYPE>(CALL_EVENT_TYPE.JUMP_RETURNPANEL_STATE_ON);
+                Core.Utils.Singleton<GameEventManager>.Inst.DispatchEventWithoutData(CALL_EVENT_TYPE.JUMP_RETURNPANEL_STATE_ON);
             }
         }
 
@@ -1318,7 +1318,7 @@ namespace App.Game
                 {
                     case UNIT_GENERIC.PC_UNIT:
                         {
-                            PC pc = (PC)ctrl;
+                            App.Unit.PC pc = (App.Unit.PC)ctrl;
                             pc.FreeRageMode();
                             Global.Pool.ReleasePC(pc);
                             ctrlList.DelUnit((GameUnit)ctrl);
@@ -1328,7 +1328,7 @@ namespace App.Game
                     {
                             if (mode == GAME_MODE.RAID || mode == GAME_MODE.CAPSULEKINGDOM)
                             {
-                                PC pc = (PC)ctrl;
+                                App.Unit.PC pc = (App.Unit.PC)ctrl;
                                 pc.FreeRageMode();
                                 pc.DestoryGameObject(); //npc는 Free하면서 destory하지만 PC는 destory가 race로 push back 하기 때문에 destory가 필요함
 
@@ -1336,7 +1336,7 @@ namespace App.Game
                             }
                             else
                             {
-                                Global.Pool.NPC.ReleaseObject((NPC)ctrl);
+                                Global.Pool.NPC.ReleaseObject((App.Unit.NPC)ctrl);
                                 ctrlList.DelUnit((GameUnit)ctrl);
                             }
                         }
@@ -1349,20 +1349,20 @@ namespace App.Game
                         break;
                     case UNIT_GENERIC.HELP_UNIT:
                         {
-                            Global.Pool.Helper.ReleaseObject((Helper)ctrl);
+                            Global.Pool.Helper.ReleaseObject((App.Unit.Helper)ctrl);
                             ctrlList.Remove(ctrl);
                         }
                         break;
                     case UNIT_GENERIC.PROJECTILE:
                         {
                             ctrl.CleanUp();
-                            Global.Pool.Projectile.ReleaseObject((Projectile)ctrl);
+                            Global.Pool.Projectile.ReleaseObject((App.Unit.Projectile)ctrl);
                             ctrlList.Remove(ctrl);
                         }
                         break;
                     case UNIT_GENERIC.PET_UNIT:
                         {
-                            Global.Pool.Pet.ReleaseObject((Pet)ctrl);
+                            Global.Pool.Pet.ReleaseObject((App.Unit.Pet)ctrl);
                             ctrlList.Remove(ctrl);
                         }
                         break;
@@ -1394,7 +1394,7 @@ namespace App.Game
         #endregion
         public void AddProjectile(GameUnit sender, int idx, int count  = 0)
         {
-            Projectile projectile = Global.Pool.Projectile.GetObject();
+            App.Unit.Projectile projectile = Global.Pool.Projectile.GetObject();
             projectile.Init(this, sender, idx, count);
 
             addList.Add(projectile);
@@ -1838,7 +1838,7 @@ namespace App.Game
                     campos.x = 0;
                     camera.position = campos;
 
-                    jumpEffect = sender.ApplyEffect(tbl, CameraPos, OnJumpEnd);
+                    jumpEffect = sender.ApplyEffect(tbl, CameraPos, obj => OnJumpEnd());
 
                     var effectPoint1 = jumpEffect.transform.Find("point1");
                     var effectPoint2 = jumpEffect.transform.Find("point2");

@@ -155,7 +155,7 @@ namespace App.Game
             playTime = 0;
             // stats
             {
-                Stats _stats = Global.Data.User.GetPlayerStats(0);
+                App.Net.Stats _stats = Global.Data.User.GetPlayerStats(0);
                 // This comparison reads the value carried over from the previous Load before the
                 // map is cleared and refilled below. A changed rebirth-reward stat alone is enough
                 // to force a begin request.
@@ -184,10 +184,10 @@ namespace App.Game
             planetBegin.buffs.Clear();
             if (Global.Data.User.IsLoaded)
             {
-                List<Shop> _time_buffs = Global.Data.User.ShopTimeBuff;
+                List<App.Net.Shop> _time_buffs = Global.Data.User.ShopTimeBuff;
                 for (int i = 0; i < _time_buffs.Count; i++)
                 {
-                    Shop _buff = _time_buffs[i];
+                    App.Net.Shop _buff = _time_buffs[i];
                     planetBegin.AddBuffTime(_buff.Index, (int)_buff.TTL, (int)_buff.CoolTime, _buff.time);
                     // Each buff's accumulated time is reported once and then zeroed. It is zeroed
                     // even when no begin request goes out this Load, so that time is never sent.
@@ -335,7 +335,7 @@ namespace App.Game
                 else
                 {
                     EventUtil.ShowEventPopupConditionally();
-                    if (Global.Manager.UI.Panel.IsActivePanel(UI_PANEL.MAIN_PANEL) == true
+                    if (Global.Manager.UI.Panel.IsActive(UI_PANEL.MAIN_PANEL) == true
                         && Global.Manager.UI.Panel.IsActive(UI_PANEL.ACCOUNT_INFO_PANEL) == false)
                     {
                         DateTime date = Global.Utils.ToLocalTime();
@@ -526,11 +526,11 @@ namespace App.Game
             if (IsBonusStage == true)
                 return;
 
-            Dictionary<string, Character>.Enumerator it = Global.Data.User.CharacterInven.GetEnumerator();
+            Dictionary<string, App.Net.Character>.Enumerator it = Global.Data.User.CharacterInven.GetEnumerator();
             List<string> standby_char = new List<string>();
             while (it.MoveNext())
             {
-                KeyValuePair<string, Character> _kv = it.Current;
+                KeyValuePair<string, App.Net.Character> _kv = it.Current;
                 // Characters already in the party are skipped. Only benched characters can appear
                 // as standby.
                 if (Global.Data.User.PC.ContainsKey(_kv.Value.idx))
@@ -592,7 +592,7 @@ namespace App.Game
             for (int i = 0; i < standby_char.Count; i++)
             {
                 string _key = standby_char[i];
-                Character _char = Global.Data.User.CharacterInven[_key];
+                App.Net.Character _char = Global.Data.User.CharacterInven[_key];
                 if (_char.Tag == null)
                 {
                     // A benched character gets its App.Data.PC wrapper created on demand and
@@ -786,7 +786,7 @@ namespace App.Game
             bool hasWeekRaid = false;
             if (pcWin == true && Global.Data.User.StageReward.ContainsKey(stageNo) == true)
             {
-                StageReward _sreward = Global.Data.User.StageReward[stageNo];
+                App.Net.StageReward _sreward = Global.Data.User.StageReward[stageNo];
                 hasWeekRaid = _sreward._b > 0 || _sreward._m > 0;
             }
 
@@ -923,7 +923,7 @@ namespace App.Game
             _result += _stage * Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR0"].Value;
             _result /= Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_PLANET_REWARD_PAR2"].Value;
 
-            Stats _stat = Global.Data.User.GetPlayerStats(2001);
+            App.Net.Stats _stat = Global.Data.User.GetPlayerStats(2001);
             float _val = 0f;
             if (_stat.ContainsKey(STATS.REBIRTH_REWARD))
             {
@@ -1222,7 +1222,7 @@ namespace App.Game
             {
                 for (int i = 0; i < req.actions.Count; i++)
                 {
-                    if (req.actions[i].type != (int)AssetApplyGold.Action.Type.INVEN_RECV)
+                    if (req.actions[i].type != (int)AssetApplyGold.Req.Action.Type.INVEN_RECV)
                         continue;
 
                     Global.Data.User.RegisterNotification(false);

@@ -18,7 +18,7 @@ namespace App.Game
 		protected App.Net.PvPGameEnd.Req endReq = null;
 		protected Rage rage = null;
 		protected Rage rageEnemy = null;
-		protected TBL.Data.CAccountLv accountLv = null;
+		protected TBL.Data.CAccountLv accountLv = default(TBL.Data.CAccountLv);
 		protected bool bSentEndReq = false;
 
 		public PvP() : base(App.Enum.GAME_MODE.PVP)
@@ -65,8 +65,8 @@ namespace App.Game
 
 			var list = this.GetUnitList(App.Enum.UNIT_GROUP.PLAYER);
 			for (int i = 0; i < list.Count; i++) {
-				var pc = (PC)list[i];
-				pc.ApplyGameStats();
+				var pc = (App.Unit.PC)list[i];
+				pc.ApplyGameStats(null, WaitTimer.eState.WORK);
 				// Max HP is recorded after game stats are applied, so the request starts from the
 				// same HP the units fight with.
 				this.endReq.player[pc.Data.Idx] = pc.MaxHP.ToString();

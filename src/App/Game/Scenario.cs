@@ -1293,7 +1293,7 @@ namespace App.Game
             {
                 for (int i = 0; i < req.actions.Count; i++)
                 {
-                    if (req.actions[i].type != (int)AssetApplyGold.Action.Type.INVEN_RECV)
+                    if (req.actions[i].type != (int)AssetApplyGold.Req.Action.Type.INVEN_RECV)
                         continue;
 
                     Global.Data.User.RegisterNotification(false);

@@ -134,6 +134,7 @@ public class Global
 		public string S3
 		{
 			get { return s3; }
+			set { s3 = value; }
 		}
 		/// <summary>
 		/// 게임의 제제 체크 경로

@@ -31,6 +31,15 @@ namespace App.Net
 				public int idx;
 				public int param;
 				public string value;
+
+				/// <summary>
+				/// Action types: 1 gold of a killed NPC, 2 helper quest, 3 helper touches, 4 unit
+				/// level-up (the Add callers). No caller queues INVEN_RECV.
+				/// </summary>
+				public enum Type
+				{
+					INVEN_RECV = 5,
+				}
 			}
 
 			public class Helper

@@ -10,6 +10,15 @@ namespace App.Net
 		public class Req : ReqBase
 		{
 			public int rankType;
+
+			/// <summary>
+			/// The other boards are passed as plain numbers (2 user candy, 3 guild candy, 5 capsule
+			/// kingdom).
+			/// </summary>
+			public enum RankType
+			{
+				PvP = 1,
+			}
 			/// <summary>
 			/// The rankType defaults to 0.
 			/// </summary>

@@ -30,7 +30,7 @@ namespace App.UI
 
             while (iter.MoveNext())
             {
-                IAP item = iter.Current.Value;
+                App.Net.IAP item = iter.Current.Value;
 
                 try
                 {

@@ -57,19 +57,21 @@ using global::Google.FlatBuffers;
     public int MonsterID { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
     public int MobBuff(int j) { int o = __p.__offset(12); return o != 0 ? __p.bb.GetInt(__p.__vector(o) + j * 4) : (int)0; }
     public int MobBuffLength { get { int o = __p.__offset(12); return o != 0 ? __p.__vector_len(o) : 0; } }
+    public float Timeline { get { int o = __p.__offset(14); return o != 0 ? __p.bb.GetFloat(o + __p.bb_pos) : (float)0.0f; } }
 
-    public static Offset<CMineLevelData> CreateCMineLevelData(FlatBufferBuilder builder, int Idx = 0, int PosID = 0, int LevelID = 0, int MonsterID = 0, VectorOffset MobBuffOffset = default(VectorOffset))
+    public static Offset<CMineLevelData> CreateCMineLevelData(FlatBufferBuilder builder, int Idx = 0, int PosID = 0, int LevelID = 0, int MonsterID = 0, VectorOffset MobBuffOffset = default(VectorOffset), float Timeline = 0.0f)
     {
-      builder.StartTable(5);
+      builder.StartTable(6);
       CMineLevelData.AddIdx(builder, Idx);
       CMineLevelData.AddPosID(builder, PosID);
       CMineLevelData.AddLevelID(builder, LevelID);
       CMineLevelData.AddMonsterID(builder, MonsterID);
       CMineLevelData.AddMobBuff(builder, MobBuffOffset);
+      CMineLevelData.AddTimeline(builder, Timeline);
       return CMineLevelData.EndCMineLevelData(builder);
     }
 
-    public static void StartCMineLevelData(FlatBufferBuilder builder) { builder.StartTable(5); }
+    public static void StartCMineLevelData(FlatBufferBuilder builder) { builder.StartTable(6); }
     public static void AddIdx(FlatBufferBuilder builder, int Idx) { builder.AddInt(0, Idx, 0); }
     public static void AddPosID(FlatBufferBuilder builder, int PosID) { builder.AddInt(1, PosID, 0); }
     public static void AddLevelID(FlatBufferBuilder builder, int LevelID) { builder.AddInt(2, LevelID, 0); }
@@ -77,6 +79,7 @@ using global::Google.FlatBuffers;
     public static void AddMobBuff(FlatBufferBuilder builder, VectorOffset MobBuffOffset) { builder.AddOffset(4, MobBuffOffset.Value, 0); }
     public static VectorOffset CreateMobBuffVector(FlatBufferBuilder builder, int[] data) { builder.StartVector(4, data.Length, 4); for (int i = data.Length - 1; i >= 0; i--) builder.AddInt(data[i]); return builder.EndVector(); }
     public static void StartMobBuffVector(FlatBufferBuilder builder, int numElems) { builder.StartVector(4, numElems, 4); }
+    public static void AddTimeline(FlatBufferBuilder builder, float Timeline) { builder.AddFloat(5, Timeline, 0.0f); }
     public static Offset<CMineLevelData> EndCMineLevelData(FlatBufferBuilder builder)
     {
       int o = builder.EndTable();
