@@ -10,11 +10,32 @@ namespace GameServer
 	{
 		void RegisterMore()
 		{
+			handlers["_costume_buy"] = CostumeBuy;
 			handlers["_costume_set"] = delegate(Call c) { Unit(c.Player, c.Int("charIdx"), false)["costume"] = c.Int("idx"); };
 			handlers["_weapon_level_up"] = WeaponLevelUp;
 			handlers["_deck_save"] = DeckSave;
 			handlers["_hot_deal_get"] = delegate(Call c) { c.Set("hotDeal", c.Player.Account["hotDeal"]); };
 			handlers["_guild_get"] = GuildGet;
+		}
+
+		/// <summary>A costume, paid as its Costume row says (PriceType is the asset, Price the amount).</summary>
+		void CostumeBuy(Call c)
+		{
+			Player p = c.Player;
+			int idx = c.Int("idx");
+			JsonData row = tables.Row("Costume", "CostumeID", idx);
+			if (row == null)
+				throw new ApiError("__invalid_param");
+			int asset = J.Int(row, "PriceType");
+			BigInteger price = J.Long(row, "Price");
+			Spend(p, asset, price);
+			JsonData costume = J.Obj();
+			costume["idx"] = idx;
+			costume["ttl"] = 0;
+			costume["buyDate"] = Call.Now();
+			p.Map("costumeMap")[idx.ToString()] = costume;
+			c.Set("remain", p.AssetAck(asset, price));
+			c.Set("costume", costume);
 		}
 
 		/// <summary>The weapon at its new level, paid with the stones the client names.</summary>
