@@ -7,7 +7,8 @@
 //                         and slider/toggle/input values
 //   wait <seconds>        lets that much game time run before the next command
 //   quit                  ends the run
-// A path starts at a root object (e.g. "UI Root/...", "GameManager") or below UI Root (e.g. "MainPanel/...").
+// A path starts at a root object ("UI Root/...", "GameManager/...") or anywhere below UI Root (e.g.
+// "MainPanel/Container/RBBtnGrp/MenuBtn", "GOTerms1ChkBtnGrp").
 //
 // dotnet run --project examples/Player [-- --data DIR --url ws://HOST:PORT/api-event-socket --s3 http://HOST:PORT]
 // Each setting also comes from the environment: PLAYER_DATA, PLAYER_URL, PLAYER_S3, PLAYER_RESOURCES.
@@ -143,26 +144,41 @@ namespace Player
 			}
 		}
 
-		// An active object by path: from a root object, else below UI Root.
+		// An active object by path: "UI Root/..." or a root object's name first, else the first
+		// active object under UI Root that the path leads to (panels made in the Logo scene have
+		// no name: the game's pool gives them none there).
 		static GameObject FindActive(string path)
 		{
 			string[] parts = path.Split(new char[] { '/' }, 2);
-			GameObject root = GameObject.Find(parts[0]);
+			GameObject ui = Time.frameCount > 0 ? Global.Manager.UI.Panel.UIRoot : null;
+			GameObject root = parts[0] == "UI Root" ? ui : GameObject.Find(parts[0]);
 			Transform t = null;
 			if (root != null)
 				t = parts.Length == 1 ? root.transform : root.transform.Find(parts[1]);
-			if (t == null)
-			{
-				GameObject ui = GameObject.Find("UI Root");
-				if (ui != null)
-					t = ui.transform.Find(path);
-			}
+			if (t == null && ui != null)
+				t = FindBelow(ui.transform, path);
 			return t != null && t.gameObject.activeInHierarchy ? t.gameObject : null;
+		}
+
+		static Transform FindBelow(Transform parent, string path)
+		{
+			Transform t = parent.Find(path);
+			if (t != null && t.gameObject.activeInHierarchy)
+				return t;
+			foreach (Transform child in parent)
+			{
+				if (!child.gameObject.activeSelf)
+					continue;
+				t = FindBelow(child, path);
+				if (t != null)
+					return t;
+			}
+			return null;
 		}
 
 		static StringBuilder Dump(GameObject go, StringBuilder sb, int depth)
 		{
-			sb.Append(' ', depth * 2).Append(go.name);
+			sb.Append(' ', depth * 2).Append(string.IsNullOrEmpty(go.name) ? "(no name)" : go.name);
 			UILabel label = go.GetComponent<UILabel>();
 			if (label != null)
 				sb.Append(" \"").Append(label.text).Append('"');

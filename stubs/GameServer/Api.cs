@@ -68,14 +68,15 @@ namespace GameServer
 		delegate void Handler(Call c);
 
 		readonly Store store;
-		readonly string httpBase;
 		readonly Tables tables;
 		readonly Dictionary<string, Handler> handlers = new Dictionary<string, Handler>();
 
-		public Api(Store store, string httpBase, Tables tables)
+		/// <summary>This server's http://address:port: the cdn of the login reply.</summary>
+		public string HttpBase;
+
+		public Api(Store store, Tables tables)
 		{
 			this.store = store;
-			this.httpBase = httpBase;
 			this.tables = tables;
 			RegisterLogin();
 			RegisterStage();
@@ -88,8 +89,19 @@ namespace GameServer
 		/// </summary>
 		public string Handle(Session session, string text)
 		{
-			string json = text.TrimStart().StartsWith("{") ? text : Zlib.UnZip(Aes128.Inst.DecryptText(text, Keys.Net));
-			JsonData req = JsonMapper.ToObject(json);
+			string json;
+			JsonData req;
+			try
+			{
+				json = text.TrimStart().StartsWith("{") ? text : Zlib.UnZip(Aes128.Inst.DecryptText(text, Keys.Net));
+				req = JsonMapper.ToObject(json);
+			}
+			catch (Exception e)
+			{
+				// Not a message of the client's: no answer (the client would resend it).
+				Console.Error.WriteLine("GameServer: unreadable message: {0}", e.Message);
+				return null;
+			}
 			long tid = J.Long(req, "tid");
 			lock (store.Sync)
 			{
@@ -111,7 +123,7 @@ namespace GameServer
 		{
 			Call c = new Call();
 			c.Session = session;
-			c.Api = J.Str(req["api"]);
+			c.Api = J.Has(req, "api") ? J.Str(req["api"]) : null;
 			c.Tid = J.Long(req, "tid");
 			c.Json = json;
 			c.Request = req;
@@ -159,7 +171,7 @@ namespace GameServer
 		void QueueProcess(Call c)
 		{
 			JsonData pAck = J.Obj();
-			JsonData list = c.Request["pList"];
+			JsonData list = J.Has(c.Request, "pList") ? c.Request["pList"] : null;
 			for (int i = 0; list != null && i < list.Count; i++)
 			{
 				JsonData sub = list[i];

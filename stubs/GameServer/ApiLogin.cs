@@ -41,7 +41,7 @@ namespace GameServer
 			c.Set("uid", c.Session.Player != null ? 1L : 0L);
 			c.Set("table", Cdn.TableVersion);
 			c.Set("language", string.IsNullOrEmpty(req.language) ? "EN" : req.language);
-			c.Set("cdn", httpBase);
+			c.Set("cdn", HttpBase);
 			c.Set("serverTime", Call.Now());
 			c.Set("agreement", 1);
 			JsonData etc = J.Obj();
@@ -104,7 +104,7 @@ namespace GameServer
 
 		void TutorialSet(Call c)
 		{
-			JsonData list = c.Player.Account["tutorial"];
+			JsonData list = J.Has(c.Player.Account, "tutorial") ? c.Player.Account["tutorial"] : null;
 			if (list == null || !list.IsArray)
 				c.Player.Account["tutorial"] = list = J.Arr();
 			list.Add(c.Req<TutorialSet.Req>().idx);

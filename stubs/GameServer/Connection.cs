@@ -49,7 +49,7 @@ namespace GameServer
 					}
 				}
 			}
-			catch (WebSocketException)
+			catch (Exception e) when (e is WebSocketException || e is OperationCanceledException)
 			{
 				// The client went away; its session stays for _client_reconnect.
 			}

@@ -2,6 +2,7 @@
 // that serves the client's WebSocket (any path, e.g. /api-event-socket) and the plain HTTP files
 // (tables, maintenance, rankings).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.WebSockets;
@@ -26,6 +27,7 @@ namespace GameServer
 		WebApplication app;
 		Cdn cdn;
 		Api api;
+		readonly List<WebSocket> sockets = new List<WebSocket>();
 
 		/// <summary>http://address:port, also the cdn of the login reply and the S3 base.</summary>
 		public string HttpBase { get; private set; }
@@ -44,6 +46,7 @@ namespace GameServer
 			server.TablesDir = tablesDir ?? FindTables();
 			server.cdn = new Cdn(server.TablesDir);
 			server.Store = new Store(accountsDir);
+			server.api = new Api(server.Store, new Tables(server.TablesDir));
 
 			WebApplicationBuilder builder = WebApplication.CreateBuilder(new string[] { "--contentRoot", AppContext.BaseDirectory });
 			builder.Logging.ClearProviders();
@@ -55,12 +58,18 @@ namespace GameServer
 
 			string bound = server.app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
 			server.HttpBase = bound.TrimEnd('/');
-			server.api = new Api(server.Store, server.HttpBase, new Tables(server.TablesDir));
+			server.api.HttpBase = server.HttpBase;
 			return server;
 		}
 
+		/// <summary>Closes the open client sockets at once, then stops the host.</summary>
 		public void Stop()
 		{
+			lock (sockets)
+			{
+				foreach (WebSocket socket in sockets)
+					socket.Abort();
+			}
 			app.StopAsync().GetAwaiter().GetResult();
 			((IDisposable)app).Dispose();
 		}
@@ -70,7 +79,11 @@ namespace GameServer
 			if (ctx.WebSockets.IsWebSocketRequest)
 			{
 				WebSocket socket = await ctx.WebSockets.AcceptWebSocketAsync();
+				lock (sockets)
+					sockets.Add(socket);
 				await new Connection(api, socket).Run();
+				lock (sockets)
+					sockets.Remove(socket);
 				return;
 			}
 			string body = cdn.Get(ctx.Request.Path.Value);
