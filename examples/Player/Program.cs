@@ -2,7 +2,7 @@
 // It sets the device folder and the server addresses, fills the scene registry, loads "Logo" and runs
 // frames in real time. Typed commands stand in for the device's screen and touch; they are read from
 // stdin between frames:
-//   click <object path>   taps the active object (NGUI's click path), e.g. click UI Root/MainPanel/BtnMenu
+//   click <object path>   taps the active object (NGUI's click path), e.g. click GOTerms1ChkBtnGrp
 //   dump [path]           prints the active UI tree (default: UI Root) with label texts, sprite names
 //                         and slider/toggle/input values
 //   wait <seconds>        lets that much game time run before the next command
@@ -38,6 +38,7 @@ namespace Player
 			RegisterScenes();
 			SceneManager.LoadScene("Logo");
 
+			Console.WriteLine("> commands: click <path> | dump [path] | wait <seconds> | quit");
 			Thread input = new Thread(ReadInput);
 			input.IsBackground = true;
 			input.Start();
