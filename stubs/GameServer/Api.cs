@@ -81,6 +81,13 @@ namespace GameServer
 			RegisterLogin();
 			RegisterStage();
 			RegisterMore();
+			RegisterShop();
+			RegisterMeta();
+			RegisterPets();
+			RegisterPlanet();
+			RegisterKingdom();
+			RegisterGuild();
+			RegisterDungeon();
 		}
 
 		/// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for the game server (online service): session, login, account, inbox and event apis.
+// Stand-in for the game server (online service): session, login and account apis.
 using App.Net;
 using LitJson;
 
@@ -19,10 +19,6 @@ namespace GameServer
 			handlers["_user_login"] = DeviceLogin;
 			handlers["_platform_auth_get"] = PlatformAuthGet;
 			handlers["_account_get"] = AccountGet;
-			handlers["_inbox_list"] = delegate(Call c) { c.Set("iList", J.Arr()); };
-			handlers["_event_get"] = EventGet;
-			handlers["_option_set"] = delegate(Call c) { c.Player.Account["option"] = J.From(c.Req<OptionSet.Req>().option); };
-			handlers["_nick_update"] = NickUpdate;
 			handlers["_tutorial_set"] = TutorialSet;
 		}
 
@@ -87,19 +83,6 @@ namespace GameServer
 		{
 			c.Set("account", c.Player.Account);
 			c.Set("season", Season());
-		}
-
-		void EventGet(Call c)
-		{
-			c.Set("version", EventVersion);
-			c.Set("events", J.Obj());
-		}
-
-		void NickUpdate(Call c)
-		{
-			c.Player.Account["nick"] = c.Req<NickUpdate.Req>().nick;
-			c.Set("remain", c.Player.AssetAck((int)App.Enum.ASSET.DIAMOND, 0));
-			c.Set("rewardList", J.Arr());
 		}
 
 		void TutorialSet(Call c)

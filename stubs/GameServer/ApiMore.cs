@@ -15,12 +15,7 @@ namespace GameServer
 			handlers["_weapon_level_up"] = WeaponLevelUp;
 			handlers["_deck_save"] = DeckSave;
 			handlers["_hot_deal_get"] = delegate(Call c) { c.Set("hotDeal", J.Child(c.Player.Account, "hotDeal")); };
-			handlers["_guild_get"] = GuildGet;
 			handlers["_pvp_team_set"] = delegate(Call c) { J.Child(c.Player.Account, "pvp")["team"] = J.Has(c.Request, "team") ? c.Request["team"] : J.Arr(); };
-			// The inbox is always empty, there is no attendance reward and no coupon is known.
-			handlers["_inbox_accept"] = delegate(Call c) { c.Set("rewardList", J.Arr()); };
-			handlers["_attend_join"] = delegate(Call c) { c.Set("rewards", J.Arr()); };
-			handlers["_coupon_use"] = delegate(Call c) { throw new ApiError("__no_coupon"); };
 		}
 
 		/// <summary>A costume, paid as its Costume row says (PriceType is the asset, Price the amount).</summary>
@@ -66,13 +61,6 @@ namespace GameServer
 			deck["items"] = J.Has(c.Request, "items") ? c.Request["items"] : J.Obj();
 			deck["_savedPets"] = J.Has(c.Request, "pets") ? c.Request["pets"] : J.Obj();
 			c.Player.Map("decks")[c.Int("idx").ToString()] = deck;
-		}
-
-		/// <summary>No guilds here: every account is outside one.</summary>
-		void GuildGet(Call c)
-		{
-			if (J.Long(J.Child(c.Player.Account, "guild"), "gid") == 0)
-				throw new ApiError("__guild_not_joined");
 		}
 	}
 }

@@ -29,5 +29,18 @@ namespace GameServer
 			}
 			return null;
 		}
+
+		/// <summary>The row of table whose text field equals value (e.g. CONST by its Const name), or null.</summary>
+		public JsonData Row(string table, string field, string value)
+		{
+			Row(table, field, 0L);
+			JsonData rows = loaded[table];
+			for (int i = 0; i < rows.Count; i++)
+			{
+				if (J.Has(rows[i], field) && J.Str(rows[i][field]) == value)
+					return rows[i];
+			}
+			return null;
+		}
 	}
 }

@@ -3,7 +3,8 @@
 // component. Of the game's scripts (and NGUI's) it copies what the engine would serialize: public or
 // [SerializeField] instance fields, not [NonSerialized] or readonly, of a serializable type (primitives,
 // enums, strings, structs, engine objects and components, [Serializable] classes, arrays and List<> of
-// these; not delegates, dictionaries or interfaces). References to objects or components inside the copied
+// these; not delegates, dictionaries or interfaces), and a field typed object that holds such a value (NGUI's
+// EventDelegate.Parameter value, set by a prefab binding). References to objects or components inside the copied
 // tree point to their copies, others stay as they are; arrays and List<> get new arrays/lists;
 // [Serializable] classes are copied the same way, field by field. Properties are not copied (their
 // backing fields are not serialized).
@@ -97,7 +98,8 @@ namespace UnityEngine
 					if (f.IsInitOnly || f.IsLiteral)
 						continue;
 					object v = f.GetValue(from);
-					if (engine || (Serialized(f) && Serializable(f.FieldType, true)))
+					Type vt = f.FieldType == typeof(object) && v != null ? v.GetType() : f.FieldType;
+					if (engine || (Serialized(f) && Serializable(vt, true)))
 						f.SetValue(to, Copy(v, map, depth));
 					else if (v is Object && map.ContainsKey((Object)v))
 						f.SetValue(to, map[(Object)v]);   // a reference into the tree that a prefab file bound

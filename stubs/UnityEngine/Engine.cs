@@ -561,6 +561,11 @@ namespace UnityEngine
 			}
 		}
 
+		internal static bool HasMethod(MonoBehaviour mb, string name, bool withArg)
+		{
+			return FindMethod(mb.GetType(), name, withArg) != null;
+		}
+
 		internal static object CallByName(MonoBehaviour mb, string name, object arg, bool withArg)
 		{
 			MethodInfo m = FindMethod(mb.GetType(), name, withArg);

@@ -28,9 +28,11 @@ namespace UnityEngine
 			return StartCoroutine(methodName, null);
 		}
 
+		// The one-parameter method named so when there is one and a value is given, else the parameterless one.
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
-			object r = Engine.CallByName(this, methodName, value, value != null);
+			bool withArg = value != null && Engine.HasMethod(this, methodName, true);
+			object r = Engine.CallByName(this, methodName, value, withArg);
 			return Engine.StartCoroutine(this, (IEnumerator)r, methodName);
 		}
 

@@ -34,11 +34,6 @@ namespace Game.Tests
 		// The manager keeps its table cache under persistentDataPath/TBL; a folder of this run's own.
 		static readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
 
-		static Tables()
-		{
-			UnityEngine.Application.persistentDataPath = dataPath;
-		}
-
 		public static byte[] Finish(FlatBufferBuilder b, int root)
 		{
 			b.Finish(root);
@@ -47,6 +42,7 @@ namespace Game.Tests
 
 		public static void Load(Table.Manager manager, Dictionary<string, byte[]> tables)
 		{
+			UnityEngine.Application.persistentDataPath = dataPath;
 			// A root without Rows reads as a table with no rows, whatever its type.
 			var empty = new FlatBufferBuilder(16);
 			empty.StartTable(1);
@@ -116,17 +112,22 @@ namespace Game.Tests
 			return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
 		}
 
-		static bool gameLoaded;
+		static Table.Manager gameTables;
 
 		/// <summary>
 		/// The manager singleton with the rows that decoding an account and the Scenario mode read:
 		/// ContentPrice rows of the six ticket kinds (Account's tickets read them as they are built)
-		/// and the rebirth constants (the account's stats read the last two).
+		/// and the rebirth constants (the account's stats read the last two). Each call also puts a
+		/// new User in Global.Data (the game host keeps its own, see GameHost).
 		/// </summary>
 		public static void LoadGame()
 		{
-			if (gameLoaded)
+			Global.Data.User = new App.Data.User();
+			if (gameTables != null)
+			{
+				GameHost.SetTables(gameTables);
 				return;
+			}
 			var b = new FlatBufferBuilder(256);
 			var prices = new List<Offset<CContentPrice>>();
 			foreach (App.Enum.CONTENT_PRICE_TYPE t in Enum.GetValues(typeof(App.Enum.CONTENT_PRICE_TYPE)))
@@ -148,8 +149,9 @@ namespace Game.Tests
 				rows.Add(CCONST.CreateCCONST(b, b.CreateString(kv.Key), kv.Value));
 			byte[] consts = Finish(b, CONST.CreateCONST(b, CONST.CreateRowsVector(b, rows.ToArray())).Value);
 
-			Load(Singleton<Table.Manager>.Inst, new Dictionary<string, byte[]> { { "ContentPrice", contentPrice }, { "CONST", consts } });
-			gameLoaded = true;
+			gameTables = new Table.Manager();
+			GameHost.SetTables(gameTables);
+			Load(gameTables, new Dictionary<string, byte[]> { { "ContentPrice", contentPrice }, { "CONST", consts } });
 		}
 	}
 }

@@ -1,0 +1,258 @@
+// Stand-in for the game server (online service): the dungeon apis (lobby: open, level up, keys;
+// run: begin, clear, route rewards). A dungeon record is the client's App.Net.Dungeon (wire names
+// _i, _t state, _l max level, _l2 level, _j party, _c cleared stages, _s last stage, _r route,
+// _rr route rewards, _cr cleared routes); its stages are the DungeonLevelData rows of its DungeonID.
+using System;
+using System.Numerics;
+using App.Enum;
+using LitJson;
+
+namespace GameServer
+{
+	public partial class Api
+	{
+		void RegisterDungeon()
+		{
+			handlers["_dungeon_open"] = DungeonOpen;
+			handlers["_dungeon_level_up"] = DungeonOpen;
+			handlers["_dungeon_buy_ticket"] = DungeonTicketBuy;
+			handlers["_dungeon_begin"] = DungeonBegin;
+			handlers["_dungeon_clear"] = DungeonClear;
+			handlers["_dungeon_reset"] = DungeonReset;
+			handlers["_dungeon_reward_get"] = DungeonRewardGet;
+			handlers["_dungeon_reset_reward"] = DungeonResetReward;
+		}
+
+		JsonData DungeonRow(int idx)
+		{
+			JsonData row = tables.Row("DungeonData", "DungeonID", idx);
+			if (row == null)
+				throw new ApiError("__invalid_param");
+			return row;
+		}
+
+		/// <summary>The stored record of dungeon idx (a fresh one at level 1 for a dungeon never entered).</summary>
+		static JsonData DungeonRecord(Player p, int idx)
+		{
+			JsonData map = p.Map("dungeons");
+			string key = idx.ToString();
+			if (!map.ContainsKey(key))
+			{
+				JsonData d = J.Obj();
+				d["_i"] = idx;
+				d["_l"] = 1;
+				d["_l2"] = 1;
+				map[key] = d;
+				DungeonRestart(d);
+				d["_t"] = 0;
+			}
+			return map[key];
+		}
+
+		/// <summary>A new run: nothing cleared, no route, no route rewards.</summary>
+		static void DungeonRestart(JsonData d)
+		{
+			d["_t"] = 1;
+			d["_c"] = J.Arr();
+			d["_r"] = 0;
+			d["_rr"] = J.Obj();
+			d["_cr"] = J.Arr();
+			d["_s"] = 0;
+		}
+
+		/// <summary>
+		/// _dungeon_open / _dungeon_level_up: a run of the dungeon with the party sent, from its
+		/// first stage, for one key (a gold key for the gold dungeon, DungeonType 1).
+		/// </summary>
+		void DungeonOpen(Call c)
+		{
+			Player p = c.Player;
+			int idx = c.Int("idx");
+			bool gold = J.Int(DungeonRow(idx), "DungeonType") == 1;
+			JsonData ticket = J.Child(p.Account, gold ? "goldDungeonTicket" : "dungeonTicket");
+			if (J.Int(ticket, "_c") <= 0)
+				throw new ApiError("__not_enough_ticket");
+			ticket["_c"] = J.Int(ticket, "_c") - 1;
+
+			JsonData d = DungeonRecord(p, idx);
+			DungeonRestart(d);
+			d["_j"] = J.Has(c.Request, "joins") ? c.Request["joins"] : J.Arr();
+			JsonData first = tables.Row("DungeonLevelData", "DungeonID", idx);
+			d["_s"] = first == null ? 0 : J.Int(first, "ID");
+
+			c.Set("dungeon", d);
+			if (gold)
+				c.Set("goldTicket", ticket);
+			else
+				c.Set("ticket", ticket);
+		}
+
+		/// <summary>
+		/// Keys for diamonds: each key costs ContentPrice 1's Price plus PriceInc per key bought
+		/// before, at most PriceMax.
+		/// </summary>
+		void DungeonTicketBuy(Call c)
+		{
+			Player p = c.Player;
+			int count = c.Int("count");
+			if (count <= 0)
+				throw new ApiError("__invalid_param");
+			JsonData price = tables.Row("ContentPrice", "Index", 1);
+			JsonData ticket = J.Child(p.Account, "dungeonTicket");
+			int bought = J.Int(ticket, "_b");
+			BigInteger cost = 0;
+			for (int i = 0; i < count; i++)
+				cost += Math.Min(J.Long(price, "Price") + J.Long(price, "PriceInc") * (bought + i), J.Long(price, "PriceMax"));
+			Spend(p, (int)ASSET.DIAMOND, cost);
+			ticket["_c"] = J.Int(ticket, "_c") + count;
+			ticket["_b"] = bought + count;
+			c.Set("ticket", ticket);
+			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, cost));
+			c.Set("serverTime", Call.Now());
+		}
+
+		/// <summary>A stage begins: its level and party as sent, and the key its clear must carry.</summary>
+		void DungeonBegin(Call c)
+		{
+			JsonData d = DungeonRecord(c.Player, c.Int("idx"));
+			d["_t"] = 1;
+			d["_s"] = c.Int("stageNo");
+			if (c.Int("level") > 0)
+				d["_l2"] = c.Int("level");
+			if (J.Has(c.Request, "joins") && c.Request["joins"].Count > 0)
+				d["_j"] = c.Request["joins"];
+			d["gameKey"] = Guid.NewGuid().ToString("N");
+			c.Set("gameKey", J.Str(d["gameKey"]));
+		}
+
+		/// <summary>
+		/// A stage cleared (gameKey of its begin): the stage joins the cleared ones and the run
+		/// goes on at next. A stage that ends its route (RewardArm 1) clears the route and pays
+		/// the dungeon's reward weapon (RewardArmInfo); the last route ends the run (state 3).
+		/// </summary>
+		void DungeonClear(Call c)
+		{
+			Player p = c.Player;
+			int idx = c.Int("idx");
+			JsonData d = DungeonRecord(p, idx);
+			if (!J.Has(d, "gameKey") || J.Str(d["gameKey"]) != c.Str("gameKey"))
+				throw new ApiError("__invalid_game_key");
+			d.Remove("gameKey");
+			int stage = c.Int("clear");
+			JsonData level = tables.Row("DungeonLevelData", "ID", stage);
+			if (level == null)
+				throw new ApiError("__invalid_param");
+			if (!InList(d["_c"], stage))
+				d["_c"].Add(stage);
+			int arm = 0, count = 0;
+			if (J.Int(level, "RewardArm") == 1)
+			{
+				int route = J.Int(level, "Route");
+				if (!InList(d["_cr"], route))
+					d["_cr"].Add(route);
+				JsonData armInfo = DungeonRow(idx)["RewardArmInfo"];
+				if (armInfo != null && armInfo.Count > 0)
+				{
+					arm = J.Int(armInfo[0]);
+					count = 1;
+					AddWeapon(p, arm, count);
+				}
+				d["_t"] = RoutesLeft(J.Int(level, "DungeonID"), d["_cr"]) ? 2 : 3;
+				if (J.Int(d, "_t") == 3 && J.Int(d, "_l") == J.Int(d, "_l2") && J.Int(d, "_l") < J.Int(DungeonRow(idx), "MaxDungeonLevel"))
+				{
+					d["_l"] = J.Int(d, "_l") + 1;
+					d["_l2"] = J.Int(d, "_l");
+				}
+			}
+			if (c.Int("next") > 0)
+				d["_s"] = c.Int("next");
+			c.Set("item", d);
+			c.Set("boxID", 0);
+			c.Set("arm", arm);
+			c.Set("count", count);
+		}
+
+		/// <summary>Whether a route of the dungeon is still not cleared.</summary>
+		bool RoutesLeft(int dungeonId, JsonData clearedRoutes)
+		{
+			for (int id = dungeonId * 100 + 1; ; id++)
+			{
+				JsonData row = tables.Row("DungeonLevelData", "ID", id);
+				if (row == null || J.Int(row, "DungeonID") != dungeonId)
+					return false;
+				if (J.Int(row, "RewardArm") == 1 && !InList(clearedRoutes, J.Int(row, "Route")))
+					return true;
+			}
+		}
+
+		/// <summary>The run given up: the record back to no run (DungeonReset: gems, or an ad).</summary>
+		void DungeonReset(Call c)
+		{
+			Player p = c.Player;
+			JsonData d = DungeonRecord(p, c.Int("idx"));
+			BigInteger cost = 0;
+			if (!J.Has(c.Request, "useAd") || !(bool)c.Request["useAd"])
+			{
+				cost = Const("Dungeon_Reward_Reset_Price");
+				Spend(p, (int)ASSET.DIAMOND, cost);
+			}
+			DungeonRestart(d);
+			d["_t"] = 0;
+			d["_l2"] = 1;
+			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, cost));
+			c.Set("dungeon", d);
+		}
+
+		/// <summary>The run's rewards taken: the record back to no run, nothing more to pay here.</summary>
+		void DungeonRewardGet(Call c)
+		{
+			JsonData d = DungeonRecord(c.Player, c.Int("idx"));
+			DungeonRestart(d);
+			d["_t"] = 0;
+			c.Set("dungeon", d);
+			c.Set("rewards", ContinueReward());
+		}
+
+		void DungeonResetReward(Call c)
+		{
+			c.Set("remain", c.Player.AssetAck((int)ASSET.DIAMOND, 0));
+			c.Set("rewards", ContinueReward());
+		}
+
+		static JsonData ContinueReward()
+		{
+			JsonData r = J.Obj();
+			r["box"] = J.Obj();
+			r["arms"] = J.Arr();
+			r["count"] = 0;
+			return r;
+		}
+
+		static bool InList(JsonData list, int value)
+		{
+			for (int i = 0; list != null && i < list.Count; i++)
+				if (J.Int(list[i]) == value)
+					return true;
+			return false;
+		}
+
+		/// <summary>count more of weapon idx in the inventory (WeaponItem wire names _i, _c, _l).</summary>
+		static void AddWeapon(Player p, int idx, int count)
+		{
+			JsonData inven = p.Map("weaponInven");
+			string key = idx.ToString();
+			if (!inven.ContainsKey(key))
+			{
+				JsonData w = J.Obj();
+				w["_i"] = idx;
+				w["_c"] = 0;
+				w["_l"] = 1;
+				w["_e"] = 0;
+				w["_g"] = 0;
+				w["_r"] = J.Arr();
+				inven[key] = w;
+			}
+			inven[key]["_c"] = J.Int(inven[key], "_c") + count;
+		}
+	}
+}

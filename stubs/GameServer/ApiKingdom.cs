@@ -1,0 +1,245 @@
+// Stand-in for the game server (online service): the capsule kingdom apis (jobs 30) and the
+// defense battle ("mine") apis (jobs 31, 32). The kingdom state is kept in the stored account as
+// "kingdom" (an App.Net.Kingdom; the client ignores the member in the account it reads).
+using System;
+using System.Numerics;
+using App.Enum;
+using LitJson;
+
+namespace GameServer
+{
+	public partial class Api
+	{
+		static readonly Random slotRandom = new Random();
+
+		void RegisterKingdom()
+		{
+			handlers["_kingdom_get"] = delegate(Call c) { c.Set("kingdom", Kingdom(c.Player)); };
+			handlers["_kingdom_reset"] = KingdomReset;
+			handlers["_kingdom_character_set"] = delegate(Call c) { Kingdom(c.Player)["characters"] = List(c.Request, "characters"); };
+			handlers["_kingdom_cure_character"] = KingdomCure;
+			handlers["_kingdom_begin"] = KingdomBegin;
+			handlers["_kingdom_clear"] = KingdomClear;
+			handlers["_kingdom_fail"] = delegate(Call c) { Kingdom(c.Player)["characters"] = List(c.Request, "characters"); };
+
+			handlers["__mine_wave_get"] = MineWaveGet;
+			handlers["__mine_in"] = MineIn;
+			handlers["__mine_wave_save"] = delegate(Call c) { if (J.Has(c.Request, "data")) c.Player.Account["mineData"] = c.Request["data"]; };
+			handlers["__mine_reward"] = MineReward;
+			handlers["__mine_reward_by_ticket"] = MineReward;
+			handlers["__mine_character_revival"] = MineRevival;
+			handlers["__mine_ranking_get"] = delegate(Call c) { c.Set("current", null); c.Set("previous", null); };
+			handlers["__mine_ranking_reward"] = delegate(Call c) { c.Set("rewardList", J.Arr()); };
+			handlers["_buy_ticket"] = TicketBuy;
+		}
+
+		/// <summary>The account's kingdom: the stage after the last cleared one, three reward slots.</summary>
+		JsonData Kingdom(Player p)
+		{
+			JsonData acc = p.Account;
+			if (!J.Has(acc, "kingdom"))
+			{
+				JsonData k = J.Obj();
+				k["idx"] = J.Int(acc, "capsuleKingdomStage") + 1;
+				k["joins"] = J.Arr();
+				k["rewards"] = Slots();
+				k["characters"] = J.Arr();
+				acc["kingdom"] = k;
+			}
+			return acc["kingdom"];
+		}
+
+		static JsonData Slots()
+		{
+			JsonData s = J.Arr();
+			for (int i = 0; i < 3; i++)
+				s.Add(slotRandom.Next(1, 4));
+			return s;
+		}
+
+		static JsonData List(JsonData req, string name)
+		{
+			return J.Has(req, name) && req[name] != null ? req[name] : J.Arr();
+		}
+
+		/// <summary>New reward slots for ContentPrice[6] diamonds (13 from CONST Kingdom_Difficulty_Change_Stage on).</summary>
+		void KingdomReset(Call c)
+		{
+			Player p = c.Player;
+			JsonData k = Kingdom(p);
+			BigInteger cost = 0;
+			if (J.Has(c.Request, "useAds") && c.Request["useAds"].IsBoolean && (bool)c.Request["useAds"])
+				throw new ApiError("__not_watched_ads");
+			int price = J.Int(k, "idx") >= KingdomChangeStage() ? 13 : 6;
+			JsonData row = tables.Row("ContentPrice", "Index", price);
+			if (row != null)
+				cost = J.Int(row, "PriceMax");
+			Spend(p, (int)ASSET.DIAMOND, cost);
+			k["rewards"] = Slots();
+			c.Set("next", k["rewards"]);
+			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, cost));
+		}
+
+		int KingdomChangeStage()
+		{
+			return (int)Const("Kingdom_Difficulty_Change_Stage");
+		}
+
+		/// <summary>A CONST value by name (Tables.Row finds rows by number fields only).</summary>
+		long Const(string name)
+		{
+			string dir = (string)typeof(Tables).GetField("dir", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tables);
+			JsonData rows = JsonMapper.ToObject(System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "CONST.json")));
+			for (int i = 0; i < rows.Count; i++)
+			{
+				if (J.Str(rows[i]["Const"]) == name)
+					return J.Long(rows[i], "Value");
+			}
+			throw new ApiError("__invalid_param");
+		}
+
+		/// <summary>A hero back to full hp for the diamonds the client names.</summary>
+		void KingdomCure(Call c)
+		{
+			Player p = c.Player;
+			int dia = c.Int("diaCount");
+			Spend(p, (int)ASSET.DIAMOND, dia);
+			JsonData chars = Kingdom(p)["characters"];
+			for (int i = 0; i < chars.Count; i++)
+			{
+				if (J.Int(chars[i], "idx") == c.Int("idx"))
+					chars[i]["hpRatio"] = 1.0;
+			}
+			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, dia));
+		}
+
+		/// <summary>The party the client sends for the kingdom's current stage; a key for the result.</summary>
+		void KingdomBegin(Call c)
+		{
+			Player p = c.Player;
+			JsonData k = Kingdom(p);
+			if (c.Int("idx") != J.Int(k, "idx"))
+				throw new ApiError("__invalid_param");
+			k["joins"] = List(c.Request, "joins");
+			string key = Guid.NewGuid().ToString("N");
+			k["gameKey"] = key;
+			c.Set("gameKey", key);
+		}
+
+		/// <summary>The stage cleared: its CapsuleKingdomReward rows given, on to the next stage.</summary>
+		void KingdomClear(Call c)
+		{
+			Player p = c.Player;
+			JsonData k = Kingdom(p);
+			if (!J.Has(k, "gameKey") || c.Str("gameKey") != J.Str(k["gameKey"]))
+				throw new ApiError("__invalid_game_key");
+			int stage = J.Int(k, "idx");
+			JsonData baseList = J.Arr();
+			JsonData randList = J.Arr();
+			JsonData row = tables.Row("CapsuleKingdom", "Stage", stage);
+			JsonData reward = row != null ? tables.Row("CapsuleKingdomReward", "Index", J.Int(row, "Reward")) : null;
+			if (reward != null)
+			{
+				int asset = J.Int(reward, "EventType");
+				int count = J.Int(reward, "RewardCount");
+				p.AddAsset(asset, count);
+				JsonData item = J.Obj();
+				item["b"] = asset;
+				item["c"] = count;
+				baseList.Add(item);
+			}
+			p.Account["capsuleKingdomStage"] = stage;
+			k["idx"] = stage + 1;
+			k["rewards"] = Slots();
+			k["characters"] = List(c.Request, "characters");
+			((System.Collections.IDictionary)k).Remove("gameKey");
+			c.Set("kingdom", k);
+			c.Set("baseList", baseList);
+			c.Set("randList", randList);
+		}
+
+		/// <summary>The saved run (playList/holdList/gold/wave), or a new one at wave 1.</summary>
+		void MineWaveGet(Call c)
+		{
+			Player p = c.Player;
+			if (!J.Has(p.Account, "mineData"))
+			{
+				JsonData d = J.Obj();
+				d["idx"] = 1;
+				d["gold"] = "0";
+				d["playTime"] = 0;
+				d["playList"] = J.Arr();
+				d["holdList"] = J.Arr();
+				p.Account["mineData"] = d;
+			}
+			c.Set("data", p.Account["mineData"]);
+			c.Set("revivalCount", J.Int(p.Account, "mineRevivalCount"));
+		}
+
+		/// <summary>A run begins: one entry ticket (account.mineTicket._c) taken.</summary>
+		void MineIn(Call c)
+		{
+			Player p = c.Player;
+			JsonData t = J.Child(p.Account, "mineTicket");
+			if (J.Int(t, "_c") <= 0)
+				throw new ApiError("__not_enough_ticket");
+			t["_c"] = J.Int(t, "_c") - 1;
+			if (J.Has(c.Request, "data")) p.Account["mineData"] = c.Request["data"];
+			p.Account["mineRevivalCount"] = 0;
+		}
+
+		/// <summary>The run ends at wave idx: the best record kept, no reward rows here.</summary>
+		void MineReward(Call c)
+		{
+			Player p = c.Player;
+			JsonData mine = J.Child(p.Account, "mine");
+			if (c.Int("idx") > J.Int(mine, "bestWaveRecord"))
+				mine["bestWaveRecord"] = c.Int("idx");
+			JsonData t = J.Child(p.Account, "mineTicket");
+			if (c.Api == "__mine_reward_by_ticket")
+			{
+				if (J.Int(t, "_c") <= 0)
+					throw new ApiError("__not_enough_ticket");
+				t["_c"] = J.Int(t, "_c") - 1;
+			}
+			((System.Collections.IDictionary)p.Account).Remove("mineData");
+			c.Set("rewardList", J.Arr());
+			c.Set("remainTicket", t);
+		}
+
+		/// <summary>A fallen hero back: one revival ticket taken.</summary>
+		void MineRevival(Call c)
+		{
+			Player p = c.Player;
+			JsonData t = J.Child(p.Account, "mineRevivalTicket");
+			if (J.Int(t, "_c") <= 0)
+				throw new ApiError("__not_enough_ticket");
+			t["_c"] = J.Int(t, "_c") - 1;
+			p.Account["mineRevivalCount"] = J.Int(p.Account, "mineRevivalCount") + 1;
+			c.Set("revivalCount", J.Int(p.Account, "mineRevivalCount"));
+			c.Set("remainTicket", t);
+		}
+
+		/// <summary>_buy_ticket: count tickets of ContentPrice row idx, Price diamonds each.</summary>
+		void TicketBuy(Call c)
+		{
+			Player p = c.Player;
+			int idx = c.Int("idx");
+			int count = c.Int("count");
+			JsonData row = tables.Row("ContentPrice", "Index", idx);
+			if (row == null || count <= 0)
+				throw new ApiError("__invalid_param");
+			string member = idx == (int)CONTENT_PRICE_TYPE.MINE ? "mineTicket" : idx == (int)CONTENT_PRICE_TYPE.MINE_REVIVAL ? "mineRevivalTicket" : null;
+			if (member == null)
+				throw new ApiError("__invalid_param");
+			BigInteger cost = (BigInteger)J.Int(row, "Price") * count;
+			Spend(p, (int)ASSET.DIAMOND, cost);
+			JsonData t = J.Child(p.Account, member);
+			t["_c"] = J.Int(t, "_c") + count;
+			t["_b"] = J.Int(t, "_b") + count;
+			c.Set("ticket", t);
+			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, cost));
+			c.Set("serverTime", Call.Now());
+		}
+	}
+}

@@ -1,0 +1,155 @@
+// Stand-in for the game server (online service): the meta apis (issue 24 and the inbox of issue 23):
+// nickname, options, coupons, inbox, events, achievements, rankings, share reward.
+using System;
+using System.Collections.Generic;
+using System.Numerics;
+using App.Enum;
+using App.Net;
+using LitJson;
+
+namespace GameServer
+{
+	public partial class Api
+	{
+		/// <summary>
+		/// The coupons this stand-in knows: code -> the diamonds its mail carries. The one code is
+		/// the client's own event code (OptionPanel.eventQuizCode). Each account uses a code once.
+		/// </summary>
+		public static readonly Dictionary<string, int> Coupons = new Dictionary<string, int> { { "test$12$", 100 } };
+
+		void RegisterMeta()
+		{
+			handlers["_nick_update"] = NickUpdate;
+			handlers["_option_set"] = delegate(Call c) { c.Player.Account["option"] = J.From(c.Req<OptionSet.Req>().option); };
+			handlers["_coupon_use"] = CouponUse;
+			handlers["_inbox_list"] = delegate(Call c) { c.Set("iList", Inbox(c.Player)); };
+			handlers["_inbox_accept"] = InboxAccept;
+			handlers["_event_get"] = EventGet;
+		}
+
+		/// <summary>The first nickname is free; a later one costs CONST NickName_Price diamonds.</summary>
+		void NickUpdate(Call c)
+		{
+			Player p = c.Player;
+			string nick = c.Str("nick");
+			if (string.IsNullOrEmpty(nick))
+				throw new ApiError("__invalid_param");
+			if (!string.IsNullOrEmpty(J.Str(p.Account["nick"])))
+			{
+				BigInteger price = J.Long(tables.Row("CONST", "Const", "NickName_Price"), "Value");
+				Spend(p, (int)ASSET.DIAMOND, price);
+				c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, price));
+			}
+			p.Account["nick"] = nick;
+		}
+
+		/// <summary>A known code, once per account: a mail with its diamonds goes to the inbox.</summary>
+		void CouponUse(Call c)
+		{
+			Player p = c.Player;
+			string code = c.Str("code") ?? string.Empty;
+			int diamonds;
+			if (!Coupons.TryGetValue(code, out diamonds))
+				throw new ApiError("__no_coupon");
+			JsonData used = J.Child(p.Account, "couponUsed");
+			if (used.ContainsKey(code))
+				throw new ApiError("__coupon_used");
+			used[code] = Call.Now();
+			JsonData items = J.Arr();
+			items.Add(RewardItem((int)REWARD_TYPE.DIAMOND, 0, diamonds));
+			SendMail(p, 0, "Coupon", code, items);
+		}
+
+		/// <summary>Account.inbox: the mails as InBox objects (state 1 new, 2 taken).</summary>
+		static JsonData Inbox(Player p)
+		{
+			JsonData inbox = J.Has(p.Account, "inbox") ? p.Account["inbox"] : null;
+			if (inbox == null || !inbox.IsArray)
+				p.Account["inbox"] = inbox = J.Arr();
+			return inbox;
+		}
+
+		static void SendMail(Player p, int category, string title, string body, JsonData items)
+		{
+			JsonData inbox = Inbox(p);
+			JsonData mail = J.Obj();
+			mail["gid"] = J.Long(p.Account, "nextMail") + 1;
+			p.Account["nextMail"] = J.Long(mail, "gid");
+			mail["category"] = category;
+			mail["lang"] = 0;
+			mail["title"] = title;
+			mail["body"] = body;
+			mail["state"] = 1;
+			mail["date"] = DateTime.UtcNow.ToString("o");
+			mail["uid"] = 0;
+			mail["name"] = "GM";
+			mail["items"] = items;
+			inbox.Add(mail);
+		}
+
+		/// <summary>One mail by gid, or every new one (bEntire): its items granted, the mail marked taken.</summary>
+		void InboxAccept(Call c)
+		{
+			Player p = c.Player;
+			long gid = c.Long("gid");
+			bool all = c.Int("bEntire") == 1;
+			JsonData inbox = Inbox(p);
+			JsonData list = J.Arr();
+			for (int i = 0; i < inbox.Count; i++)
+			{
+				JsonData mail = inbox[i];
+				if ((!all && J.Long(mail, "gid") != gid) || J.Int(mail, "state") != 1)
+					continue;
+				mail["state"] = 2;
+				JsonData reward = J.Obj();
+				reward["gid"] = J.Long(mail, "gid").ToString();
+				reward["items"] = Grant(p, J.Has(mail, "items") ? mail["items"] : null);
+				list.Add(reward);
+			}
+			if (!all && list.Count == 0)
+				throw new ApiError("__invalid_param");
+			c.Set("rewardList", list);
+		}
+
+		void EventGet(Call c)
+		{
+			c.Set("version", EventVersion);
+			c.Set("events", J.Obj());
+		}
+
+		/// <summary>App.Net.RewardItem {type (REWARD_TYPE), value, count}.</summary>
+		static JsonData RewardItem(int type, int value, int count)
+		{
+			JsonData r = J.Obj();
+			r["type"] = type;
+			r["value"] = value;
+			r["count"] = count;
+			return r;
+		}
+
+		/// <summary>
+		/// Gives a reward list's assets (gold, diamonds, stones, or an asset by value) to the account;
+		/// each item comes back with _result, the asset's total now.
+		/// </summary>
+		static JsonData Grant(Player p, JsonData items)
+		{
+			JsonData done = J.Arr();
+			for (int i = 0; items != null && i < items.Count; i++)
+			{
+				JsonData r = RewardItem(J.Int(items[i], "type"), J.Int(items[i], "value"), J.Int(items[i], "count"));
+				int asset = 0;
+				switch ((REWARD_TYPE)J.Int(r, "type"))
+				{
+					case REWARD_TYPE.GOLD: asset = (int)ASSET.GOLD; break;
+					case REWARD_TYPE.DIAMOND: asset = (int)ASSET.DIAMOND; break;
+					case REWARD_TYPE.STONE: asset = (int)ASSET.STONE; break;
+					case REWARD_TYPE.ASSET: asset = J.Int(r, "value"); break;
+				}
+				if (asset != 0)
+					r["_result"] = J.Text(p.AddAsset(asset, J.Int(r, "count")));
+				done.Add(r);
+			}
+			return done;
+		}
+	}
+}

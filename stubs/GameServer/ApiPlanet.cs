@@ -1,0 +1,305 @@
+// Stand-in for the game server (online service): the planet apis (enter with fuel, stage
+// begin/end, helper dance, rebirth out of the planet, warp runs, fuel purchase, offline double)
+// and sleep mode (begin, get, end, reset). The planet played is kept in the account's "planets"
+// list, fuel in "planetFuel" (_c count, _b buys), sleep in "sleep".
+using System.Numerics;
+using App.Enum;
+using LitJson;
+
+namespace GameServer
+{
+	public partial class Api
+	{
+		const int FuelContentPrice = 8;
+
+		void RegisterPlanet()
+		{
+			handlers["_planet_in"] = PlanetIn;
+			handlers["_planet_begin"] = PlanetBegin;
+			handlers["_planet_end"] = PlanetEnd;
+			handlers["_planet_helper_dance_reward"] = HelperDanceReward;
+			handlers["_planet_game_reborn"] = PlanetGameReborn;
+			handlers["_planet_game_reborn_immediately"] = PlanetGameRebornImmediately;
+			handlers["_planet_buy_fuel"] = PlanetFuelBuy;
+			handlers["_planet_off_double_reward"] = delegate(Call c)
+			{
+				CheckOffReward(c);
+				c.Set("remain", c.Player.AssetAck((int)ASSET.DIAMOND, 0));
+			};
+			handlers["_sleep_begin"] = SleepBegin;
+			handlers["_sleep_get"] = SleepGet;
+			handlers["_sleep_end"] = SleepEnd;
+			handlers["_sleep_reset"] = delegate(Call c) { J.Child(c.Player.Account, "sleep")["usedTimeMinute"] = 0; };
+		}
+
+		/// <summary>Entering a planet: its Planet.RequiredFuel fuel, then a new run at stage 1 with the joined party.</summary>
+		void PlanetIn(Call c)
+		{
+			Player p = c.Player;
+			int index = c.Int("planetIndex");
+			JsonData row = tables.Row("Planet", "Index", index);
+			if (row == null)
+				throw new ApiError("__invalid_param");
+			SpendFuel(p, J.Int(row, "RequiredFuel"));
+			JsonData joins = J.Has(c.Request, "joins") ? c.Request["joins"] : J.Arr();
+			JsonData planet = J.Obj();
+			planet["planetIndex"] = index;
+			planet["state"] = (int)PLANET_STATE_TYPE.PLAYING;
+			JsonData reborn = J.Obj();
+			reborn["count"] = 0;
+			planet["reborn"] = reborn;
+			planet["stage"] = 1;
+			planet["nowMax"] = 1;
+			planet["maxLv"] = 1;
+			planet["slots"] = joins;
+			planet["rage"] = J.Obj();
+			planet["stageReward"] = J.Obj();
+			planet["joins"] = joins;
+			// The heroes start the planet at level 1; their campaign levels come back on the rebirth out.
+			JsonData earth = J.Obj();
+			foreach (string map in new string[] { "characters", "helpers" })
+			{
+				foreach (string key in p.Map(map).Keys)
+				{
+					earth[map + key] = J.Int(p.Map(map)[key], "level");
+					p.Map(map)[key]["level"] = 1;
+				}
+			}
+			p.Account["earthLevels"] = earth;
+			JsonData planets = J.Arr();
+			planets.Add(planet);
+			p.Account["planets"] = planets;
+			c.Set("fuel", p.Map("planetFuel"));
+			c.Set("planet", planet);
+		}
+
+		/// <summary>The planet stage the client enters, with the gold it reports.</summary>
+		void PlanetBegin(Call c)
+		{
+			Player p = c.Player;
+			JsonData planet = Playing(p);
+			SetStage(planet, c.Int("stageNo"));
+			if (c.Str("golds") != null) p.SetAsset((int)ASSET.GOLD, J.Big(c.Str("golds")));
+			int stone = c.Int("gainStone");
+			p.AddAsset((int)ASSET.STONE, stone);
+			c.Set("stageReward", J.Child(planet, "stageReward"));
+			c.Set("stone", p.AssetAck((int)ASSET.STONE, stone));
+			c.Set("season", Season());
+		}
+
+		/// <summary>A planet stage fought: the gold sync it carries, and the next stage after a clear.</summary>
+		void PlanetEnd(Call c)
+		{
+			Player p = c.Player;
+			JsonData planet = Playing(p);
+			if (J.Has(c.Request, "goldSync"))
+				ApplyGold(p, c.Request["goldSync"]);
+			int stageNo = c.Int("stageNo");
+			SetStage(planet, c.Int("bClear") == 1 ? stageNo + 1 : stageNo);
+			c.Set("boxID", 0);
+			c.Set("isOpen", 0);
+			c.Set("rewardList", J.Arr());
+		}
+
+		/// <summary>
+		/// Rebirth out of the planet: the karma reward the client computed (twice with bDouble for
+		/// price diamonds, a rebirth ticket with bTicket), back to the campaign stage the account had.
+		/// </summary>
+		void PlanetGameReborn(Call c)
+		{
+			Player p = c.Player;
+			JsonData acc = p.Account;
+			Playing(p);
+			BigInteger reward = J.Big(c.Str("reward"));
+			BigInteger price = 0;
+			if (c.Int("bDouble") == 1)
+			{
+				reward *= 2;
+				price = J.Big(c.Str("price"));
+				Spend(p, (int)ASSET.DIAMOND, price);
+			}
+			if (c.Int("bTicket") == 1)
+				Spend(p, (int)ASSET.REBORN_TICKET, 1);
+			p.AddAsset((int)ASSET.KARMA, reward);
+			p.AddAsset((int)ASSET.KARMA_ACCUM, reward);
+			acc["planets"] = J.Arr();
+			JsonData earth = J.Child(acc, "earthLevels");
+			foreach (string map in new string[] { "characters", "helpers" })
+			{
+				foreach (string key in p.Map(map).Keys)
+				{
+					if (earth.ContainsKey(map + key))
+						p.Map(map)[key]["level"] = J.Int(earth, map + key);
+				}
+			}
+
+			JsonData chars = J.Arr();
+			foreach (string key in p.Map("characters").Keys)
+			{
+				JsonData u = J.Obj();
+				u["idx"] = int.Parse(key);
+				u["param"] = J.Has(p.Map("characters")[key], "param") ? J.Str(p.Map("characters")[key]["param"]) : string.Empty;
+				u["level"] = J.Int(p.Map("characters")[key], "level");
+				chars.Add(u);
+			}
+			JsonData helpers = J.Arr();
+			foreach (string key in p.Map("helpers").Keys)
+			{
+				JsonData u = J.Obj();
+				u["idx"] = int.Parse(key);
+				u["level"] = J.Int(p.Map("helpers")[key], "level");
+				helpers.Add(u);
+			}
+			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, price));
+			c.Set("karma", p.AssetAck((int)ASSET.KARMA, reward));
+			c.Set("accum", p.AssetAck((int)ASSET.KARMA_ACCUM, reward));
+			c.Set("ticket", p.AssetAck((int)ASSET.REBORN_TICKET, c.Int("bTicket")));
+			c.Set("gold", p.AssetAck((int)ASSET.GOLD, 0));
+			c.Set("stageNo", J.Int(acc, "stage"));
+			c.Set("scenarioStageReward", p.Map("stageReward"));
+			c.Set("season", Season());
+			c.Set("pvp", J.Child(acc, "pvp"));
+			c.Set("reborn", J.Child(acc, "reborn"));
+			c.Set("scenarioCharacterInfoList", chars);
+			c.Set("scenarioHelperInfoList", helpers);
+			c.Set("petMileages", p.Map("petMileages"));
+		}
+
+		/// <summary>
+		/// Warp: playCount runs of the planet at once for playCount * RequiredFuel fuel, paid with
+		/// the karma reward the client computed (price diamonds with bDouble).
+		/// </summary>
+		void PlanetGameRebornImmediately(Call c)
+		{
+			Player p = c.Player;
+			JsonData row = tables.Row("Planet", "Index", c.Int("planetIndex"));
+			int runs = c.Int("playCount");
+			if (row == null || runs <= 0)
+				throw new ApiError("__invalid_param");
+			BigInteger price = c.Int("bDouble") == 1 ? J.Big(c.Str("price")) : BigInteger.Zero;
+			if (p.Asset((int)ASSET.DIAMOND) < price)
+				throw new ApiError("__not_enough_asset");
+			SpendFuel(p, runs * J.Int(row, "RequiredFuel"));
+			Spend(p, (int)ASSET.DIAMOND, price);
+			BigInteger reward = J.Big(c.Str("reward"));
+			p.AddAsset((int)ASSET.KARMA, reward);
+			p.AddAsset((int)ASSET.KARMA_ACCUM, reward);
+			JsonData rewards = J.Arr();
+			rewards.Add(Reward((int)REWARD_TYPE.ASSET, (int)reward, (int)ASSET.KARMA));
+			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, price));
+			c.Set("karma", p.AssetAck((int)ASSET.KARMA, reward));
+			c.Set("accum", p.AssetAck((int)ASSET.KARMA_ACCUM, reward));
+			c.Set("season", Season());
+			c.Set("pvp", J.Child(p.Account, "pvp"));
+			c.Set("petMileages", p.Map("petMileages"));
+			c.Set("fuel", p.Map("planetFuel"));
+			c.Set("rewardList", rewards);
+			c.Set("candyList", J.Arr());
+			c.Set("boxCount", 0);
+		}
+
+		/// <summary>
+		/// One fuel for ContentPrice[8] diamonds: Price + PriceInc per earlier buy, at most PriceMax;
+		/// no more than BuyMax buys.
+		/// </summary>
+		void PlanetFuelBuy(Call c)
+		{
+			Player p = c.Player;
+			JsonData fuel = p.Map("planetFuel");
+			JsonData row = tables.Row("ContentPrice", "Index", FuelContentPrice);
+			int bought = J.Int(fuel, "_b");
+			if (bought >= J.Int(row, "BuyMax"))
+				throw new ApiError("__buy_limit");
+			int price = System.Math.Min(J.Int(row, "Price") + J.Int(row, "PriceInc") * bought, J.Int(row, "PriceMax"));
+			Spend(p, (int)ASSET.DIAMOND, price);
+			fuel["_c"] = J.Int(fuel, "_c") + 1;
+			fuel["_b"] = bought + 1;
+			fuel["_d2"] = Call.Now();
+			c.Set("ticket", fuel);
+			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, price));
+			c.Set("serverTime", Call.Now());
+			c.Set("maximumBuyLimit", bought + 1 >= J.Int(row, "BuyMax"));
+		}
+
+		/// <summary>Sleep begins now (state 1).</summary>
+		void SleepBegin(Call c)
+		{
+			Player p = c.Player;
+			JsonData sleep = J.Child(p.Account, "sleep");
+			if (J.Int(sleep, "state") == 1)
+				throw new ApiError("__already_sleep");
+			sleep["state"] = 1;
+			sleep["begin"] = Call.Now();
+			c.Set("sleep", sleep);
+			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, 0));
+		}
+
+		/// <summary>The sleep's state: the best stage, no reward boxes earned yet.</summary>
+		void SleepGet(Call c)
+		{
+			Player p = c.Player;
+			if (J.Int(J.Child(p.Account, "sleep"), "state") != 1)
+				throw new ApiError("__not_sleep");
+			c.Set("maxLv", J.Int(p.Account, "maxLv"));
+			c.Set("rewards", J.Arr());
+		}
+
+		/// <summary>
+		/// Waking up: normal, doubled for CONST Sleep_BoxReward_Price diamonds, or with a goodnight
+		/// ticket (bTicket tickets); the sleep's minutes are counted as used.
+		/// </summary>
+		void SleepEnd(Call c)
+		{
+			Player p = c.Player;
+			JsonData acc = p.Account;
+			JsonData sleep = J.Child(acc, "sleep");
+			if (J.Int(sleep, "state") != 1)
+				throw new ApiError("__not_sleep");
+			int asset = (int)ASSET.DIAMOND;
+			BigInteger cost = 0;
+			if (c.Int("bTicket") > 0)
+			{
+				asset = (int)ASSET.GOODNIGHT_TICKET;
+				cost = c.Int("bTicket");
+			}
+			else if (c.Int("bDouble") == 1)
+				cost = TableConst("Sleep_BoxReward_Price");
+			Spend(p, asset, cost);
+			long minutes = (Call.Now() - J.Long(sleep, "begin")) / 60;
+			sleep["state"] = 0;
+			sleep["usedTimeMinute"] = J.Long(sleep, "usedTimeMinute") + minutes;
+			sleep["begin"] = 0;
+			c.Set("sleep", sleep);
+			c.Set("reborn", J.Int(J.Child(acc, "reborn"), "count"));
+			c.Set("stageNo", J.Int(acc, "stage"));
+			c.Set("totalstage", J.Int(acc, "maxLv"));
+			c.Set("remain", p.AssetAck(asset, cost));
+			c.Set("ticket", J.Child(acc, "pvpTicket"));
+			c.Set("iaps", J.Arr());
+			c.Set("karma", p.AssetAck((int)ASSET.KARMA, 0));
+			c.Set("accum", p.AssetAck((int)ASSET.KARMA_ACCUM, 0));
+			c.Set("box", J.Obj());
+			c.Set("candy", J.Obj());
+		}
+
+		/// <summary>The planet being played; __not_in_planet when none is.</summary>
+		static JsonData Playing(Player p)
+		{
+			JsonData planets = J.Has(p.Account, "planets") ? p.Account["planets"] : J.Arr();
+			for (int i = 0; planets.IsArray && i < planets.Count; i++)
+			{
+				if (J.Int(planets[i], "state") == (int)PLANET_STATE_TYPE.PLAYING)
+					return planets[i];
+			}
+			throw new ApiError("__not_in_planet");
+		}
+
+		static void SpendFuel(Player p, int count)
+		{
+			JsonData fuel = p.Map("planetFuel");
+			if (J.Int(fuel, "_c") < count)
+				throw new ApiError("__not_enough_fuel");
+			fuel["_c"] = J.Int(fuel, "_c") - count;
+		}
+	}
+}

@@ -1,0 +1,143 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Core.Utils;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The game as the Player runs it, for the tests of the [Collection("Game")]: the server stand-in
+	/// in-process on a free port with data/tables, the Player's own setup (Player.Host) on a fresh
+	/// device folder, the Logo scene, and frames without wall-clock waits until the main screen shows
+	/// (AssetPanel and MainPanel active; a terms panel on the way is agreed by its clicks).
+	/// Start() runs all that once; later calls only put back the game's globals that the table tests
+	/// (Tables.cs) swap for their own.
+	/// </summary>
+	public static class GameHost
+	{
+		public static GameServer.Server Server { get; private set; }
+
+		static Table.Manager tables;
+		static App.Data.User user;
+		static string dataPath, cdn, branch, language, tableVersion;
+
+		public static void Start()
+		{
+			if (Server != null)
+			{
+				Restore();
+				return;
+			}
+			Server = GameServer.Server.Start("127.0.0.1", 0, null, null);
+			string data = Path.Combine(Path.GetTempPath(), "game-host-" + Environment.ProcessId);
+			if (Directory.Exists(data))
+				Directory.Delete(data, true);
+			SetTables(new Table.Manager());
+			Global.Data.User = new App.Data.User();
+			Player.Host.Setup(data, Server.SocketUrl, Server.HttpBase, null);
+			Player.Host.RegisterScenes();
+			Engine.RealTime = false;
+			SceneManager.LoadScene("Logo");
+
+			Assert.True(RunUntil(() => MainScreen() || Find("GOTerms1ChkBtnGrp") != null, 300), "no main screen nor terms panel:\n" + Dump(null));
+			if (!MainScreen())
+			{
+				Click("GOTerms1ChkBtnGrp");
+				Click("GOTerms2ChkBtnGrp");
+				Click("GOConfirmBtn");
+			}
+			Assert.True(RunUntil(MainScreen, 120), "no main screen:\n" + Dump(null));
+
+			tables = Singleton<Table.Manager>.Inst;
+			user = Global.Data.User;
+			dataPath = Application.persistentDataPath;
+			cdn = Global.Info.CDN;
+			branch = Global.Info.Branch;
+			language = Global.Info.Language;
+			tableVersion = Global.Info.TableVersion;
+		}
+
+		static bool MainScreen()
+		{
+			return SceneManager.GetActiveScene().name == "Scenario" && Find("AssetPanel") != null && Find("MainPanel") != null;
+		}
+
+		static void Restore()
+		{
+			SetTables(tables);
+			Global.Data.User = user;
+			Application.persistentDataPath = dataPath;
+			Global.Info.CDN = cdn;
+			Global.Info.Branch = branch;
+			Global.Info.Language = language;
+			Global.Info.TableVersion = tableVersion;
+		}
+
+		/// <summary>The table manager singleton (the table tests load their own rows into one of their own).</summary>
+		internal static void SetTables(Table.Manager manager)
+		{
+			typeof(Singleton<Table.Manager>).GetField("inst", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, manager);
+		}
+
+		/// <summary>
+		/// Runs frames until cond holds (true) or maxGameSeconds of game time pass (false). While a
+		/// request is on its way the frames wait a little for the server, so the game's own timeouts
+		/// (counted in game time) do not run out ahead of it.
+		/// </summary>
+		public static bool RunUntil(Func<bool> cond, float maxGameSeconds)
+		{
+			float end = Time.realtimeSinceStartup + maxGameSeconds;
+			while (!cond())
+			{
+				if (Time.realtimeSinceStartup >= end)
+					return false;
+				Engine.Step();
+				if (NetBusy())
+					System.Threading.Thread.Sleep(1);
+			}
+			return true;
+		}
+
+		public static void Wait(float seconds)
+		{
+			RunUntil(() => false, seconds);
+		}
+
+		static readonly FieldInfo[] net = Array.ConvertAll(new[] { "bTerminated", "_st", "isReady", "waitHeartBeat", "waitMap", "waitList" },
+			name => typeof(App.Net.ApiTrans).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance));
+
+		static bool NetBusy()
+		{
+			App.Net.ApiTrans api = Singleton<App.Net.ApiTrans>.Inst;
+			if ((bool)net[0].GetValue(api))
+				return false;
+			return (App.Net.ApiTrans.STATE)net[1].GetValue(api) != App.Net.ApiTrans.STATE.CONNTECTED || !(bool)net[2].GetValue(api)
+				|| (bool)net[3].GetValue(api) || ((System.Collections.ICollection)net[4].GetValue(api)).Count > 0
+				|| ((System.Collections.ICollection)net[5].GetValue(api)).Count > 0;
+		}
+
+		/// <summary>The active object at path (see Player.Host.FindActive), or null.</summary>
+		public static GameObject Find(string path)
+		{
+			return Player.Host.FindActive(path);
+		}
+
+		/// <summary>Taps the active object at path through NGUI's click path.</summary>
+		public static void Click(string path)
+		{
+			GameObject go = Find(path);
+			Assert.True(go != null, "no active object '" + path + "' to click:\n" + Dump(null));
+			UICamera.Click(go);
+		}
+
+		/// <summary>The active UI tree at path (null: all of UI Root) with texts, sprites and values.</summary>
+		public static string Dump(string path)
+		{
+			GameObject go = Find(path ?? "UI Root");
+			return go == null ? "(no active object '" + path + "')" : Player.Host.Dump(go);
+		}
+	}
+}
