@@ -73,7 +73,6 @@ public class AchiPanel : TSBasePanel
         bool isComplete = ach.level >= info.MaxLevel;
 
         go.name = ach.idx.ToString();
-        itemNodes["GORewardBtn"].GameObject.name = "GORewardBtn_" + ach.idx;
         itemNodes["LBName"].Label.text = info.Name;
         itemNodes["LBLevel"].Label.text = ach.level + "/" + info.MaxLevel;
         itemNodes["GOCompleteGrp"].GameObject.SetActive(isComplete);
@@ -93,7 +92,8 @@ public class AchiPanel : TSBasePanel
 
     private void ClickReward(GameObject go)
     {
-        int idx = int.Parse(go.name.Substring("GORewardBtn_".Length));
+        // The button sits directly under its row, which is named after the achievement's idx.
+        int idx = int.Parse(go.transform.parent.name);
         Global.Manager.UI.Data.Achievement.GetAchiReward(idx, OnReward);
     }
 

@@ -3,7 +3,9 @@ using App.Enum;
 using Core.Utils;
 
 /// <summary>
-/// Scene controller of the PvP battle ("PvP"): runs App.Game.PvP, which opens its own panels.
+/// Scene controller of the PvP battle ("PvP"): starts the match found by PvPNextGet
+/// (PvPGameStart: the opponent's account, the game key, the ticket spent), then runs App.Game.PvP,
+/// which opens its own panels.
 /// </summary>
 public class PvP : GameBase
 {
@@ -24,6 +26,28 @@ public class PvP : GameBase
 		Global.Manager.UI.SetBattleEvt();
 
 		game.IsLoaded = false;
+		Singleton<App.Net.ApiTrans>.Inst.Push(new App.Net.PvPGameStart.Req(Global.Data.User.pvpNext.uid), OnGameStartRecv);
+	}
+
+	/// <summary>
+	/// A refused start shows the server's message and goes back to the stage scene.
+	/// </summary>
+	void OnGameStartRecv(string result, string reply, App.Net.ReqBase reqBase)
+	{
+		if (result != "success")
+		{
+			Global.Data.User.pvpNext = null;
+			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL, new object[] {
+				Global.Manager.UI.Util.UIText("UI_ETC_140"),
+				Global.Manager.UI.Util.UIText(result),
+				(System.Action)delegate { Global.Manager.UI.Panel.LoadStageScene(false); }
+			});
+			return;
+		}
+		App.Net.PvPGameStart.Ack ack = NJson.Decode<App.Net.PvPGameStart.Ack>(reply);
+		Global.Data.User.pvpInfo = ack;
+		if (ack.ticket != null)
+			Global.Data.User.PvPTicket.Set(ack.ticket);
 		game.Load();
 	}
 

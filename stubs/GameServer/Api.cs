@@ -81,6 +81,7 @@ namespace GameServer
 			RegisterLogin();
 			RegisterStage();
 			RegisterMore();
+			RegisterHeroes();
 			RegisterShop();
 			RegisterMeta();
 			RegisterPets();
@@ -88,6 +89,7 @@ namespace GameServer
 			RegisterKingdom();
 			RegisterGuild();
 			RegisterDungeon();
+			RegisterPvP();
 		}
 
 		/// <summary>

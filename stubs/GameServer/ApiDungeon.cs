@@ -88,15 +88,14 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Keys for diamonds: each key costs ContentPrice 1's Price plus PriceInc per key bought
+		/// Keys for diamonds (count, or one): each key costs ContentPrice 1's Price plus PriceInc per key bought
 		/// before, at most PriceMax.
 		/// </summary>
 		void DungeonTicketBuy(Call c)
 		{
 			Player p = c.Player;
-			int count = c.Int("count");
-			if (count <= 0)
-				throw new ApiError("__invalid_param");
+			// The single buy sends no count.
+			int count = Math.Max(1, c.Int("count"));
 			JsonData price = tables.Row("ContentPrice", "Index", 1);
 			JsonData ticket = J.Child(p.Account, "dungeonTicket");
 			int bought = J.Int(ticket, "_b");

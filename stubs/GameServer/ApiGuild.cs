@@ -13,7 +13,7 @@ namespace GameServer
 	{
 		readonly Dictionary<long, JsonData> guilds = new Dictionary<long, JsonData>();
 		readonly Dictionary<long, JsonData> guildChats = new Dictionary<long, JsonData>();
-		long nextGid;
+		long nextGid, nextMid;
 
 		void RegisterGuild()
 		{
@@ -29,7 +29,7 @@ namespace GameServer
 			handlers["_guild_mem_edit"] = GuildMemEdit;
 			handlers["_guild_chat_send"] = GuildChatSend;
 			handlers["_guild_chat_list"] = GuildChatList;
-			handlers["_guild_inbox_send"] = delegate(Call c) { RequireGrade(c.Player, 3); };
+			handlers["_guild_inbox_send"] = delegate(Call c) { RequireGrade(c.Player, (int)GUILD_MEM_GRD.MASTER); };
 			handlers["_guild_vote"] = delegate(Call c) { MyGuild(c.Player); };
 			handlers["_guild_contribution"] = delegate(Call c) { MyGuild(c.Player); c.Set("season", 0); c.Set("data", J.Obj()); };
 			handlers["_guild_shop_info"] = delegate(Call c) { MyGuild(c.Player); c.Set("shops", J.Arr()); };
@@ -77,11 +77,16 @@ namespace GameServer
 				throw new ApiError("__guild_not_permission");
 		}
 
+		static string Nick(Player p)
+		{
+			return J.Has(p.Account, "nick") ? J.Str(p.Account["nick"]) : string.Empty;
+		}
+
 		static JsonData NewMember(Player p, int grade)
 		{
 			JsonData m = J.Obj();
 			m["uuid"] = p.Uid;
-			m["nick"] = J.Has(p.Account, "nick") ? p.Account["nick"] : (JsonData)string.Empty;
+			m["nick"] = Nick(p);
 			m["grade"] = grade;
 			m["partyLv"] = J.Int(p.Account, "partyLv");
 			m["maxLv"] = J.Int(p.Account, "maxLv");
@@ -121,8 +126,9 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Joins as a member (grade 0) when the guild has room (CONST Guild_Max_Member) and the
-		/// party level reaches its minLv.
+		/// A public guild (joinType 0) with room (CONST Guild_Max_Member) takes the player at once
+		/// as a member (grade 0) and answers GUILD_MEM_GRD.APPROVE; any other guild keeps the
+		/// request waiting for its master (a JOIN_REQ chat line; answered with grade 0).
 		/// </summary>
 		void GuildJoin(Call c)
 		{
@@ -134,12 +140,20 @@ namespace GameServer
 				throw new ApiError("__guild_member_full");
 			if (J.Int(p.Account, "partyLv") < J.Int(g, "minLv"))
 				throw new ApiError("__guild_not_enough_level");
-			g["joins"].Add(NewMember(p, 0));
+			if (J.Int(g, "joinType") != (int)GUILD_JOIN_TYPE.PUBLIC)
+			{
+				J.Child(p.Account, "waitGuild")[J.Long(g, "gid").ToString()] = Call.Now() + 259200;
+				Chat(g, p, GUILD_MSG_TYPE.JOIN_REQ, string.Empty);
+				c.Set("grade", (int)GUILD_MEM_GRD.NORMAL);
+				return;
+			}
+			g["joins"].Add(NewMember(p, (int)GUILD_MEM_GRD.NORMAL));
 			J.Child(p.Account, "guild")["gid"] = J.Long(g, "gid");
-			c.Set("grade", 0);
+			Chat(g, p, GUILD_MSG_TYPE.JOIN, string.Empty);
+			c.Set("grade", (int)GUILD_MEM_GRD.APPROVE);
 		}
 
-		/// <summary>Leaves the guild; the last member out closes it.</summary>
+		/// <summary>Leaves the guild (a QUIT chat line).</summary>
 		void GuildOut(Call c)
 		{
 			Player p = c.Player;
@@ -151,9 +165,8 @@ namespace GameServer
 					joins.Add(g["joins"][i]);
 			}
 			g["joins"] = joins;
-			if (joins.Count == 0)
-				guilds.Remove(J.Long(g, "gid"));
 			J.Child(p.Account, "guild")["gid"] = 0;
+			Chat(g, p, GUILD_MSG_TYPE.QUIT, string.Empty, Nick(p), Nick(p));
 		}
 
 		/// <summary>A new guild with the player as master, for CONST Guild_Settle_Price diamonds.</summary>
@@ -183,7 +196,7 @@ namespace GameServer
 			g["points"] = 0;
 			g["version"] = 1;
 			g["joins"] = J.Arr();
-			g["joins"].Add(NewMember(p, 3));
+			g["joins"].Add(NewMember(p, (int)GUILD_MEM_GRD.MASTER));
 			guilds[J.Long(g, "gid")] = g;
 			guildChats[J.Long(g, "gid")] = J.Arr();
 			J.Child(p.Account, "guild")["gid"] = J.Long(g, "gid");
@@ -193,7 +206,7 @@ namespace GameServer
 		/// <summary>The master's edit: each field the request sets (emblem, notice, joinType, minLv).</summary>
 		void GuildInfoEdit(Call c)
 		{
-			RequireGrade(c.Player, 3);
+			RequireGrade(c.Player, (int)GUILD_MEM_GRD.MASTER);
 			JsonData g = MyGuild(c.Player);
 			if (J.Has(c.Request, "emblem") && c.Request["emblem"] != null) g["emblem"] = c.Request["emblem"];
 			if (c.Str("notice") != null) g["notice"] = c.Str("notice");
@@ -212,35 +225,129 @@ namespace GameServer
 			c.Set("golds", 0L);
 		}
 
-		/// <summary>The master sets a member's grade.</summary>
+		/// <summary>
+		/// The master's member edit: APPROVE takes in the player of a JOIN_REQ chat line (uuid is
+		/// that line's mid), QUIT puts a member out; each is told with a _guild_mem_notify push.
+		/// Any other grade is set on the member.
+		/// </summary>
 		void GuildMemEdit(Call c)
 		{
-			RequireGrade(c.Player, 3);
-			JsonData m = Member(MyGuild(c.Player), c.Str("uuid"));
+			RequireGrade(c.Player, (int)GUILD_MEM_GRD.MASTER);
+			JsonData g = MyGuild(c.Player);
+			long gid = J.Long(g, "gid");
+			int grade = c.Int("grade");
+			string uuid = c.Str("uuid");
+			if (grade == (int)GUILD_MEM_GRD.APPROVE)
+			{
+				JsonData req = null;
+				foreach (JsonData line in guildChats[gid])
+				{
+					if (J.Str(line["mid"]) == uuid && J.Int(line, "type") == (int)GUILD_MSG_TYPE.JOIN_REQ)
+						req = line;
+				}
+				Player joiner = req != null ? Online(J.Str(req["uuid"])) : null;
+				if (joiner == null || GuildId(joiner) != 0)
+					throw new ApiError("__guild_not_member");
+				g["joins"].Add(NewMember(joiner, (int)GUILD_MEM_GRD.NORMAL));
+				J.Child(joiner.Account, "guild")["gid"] = gid;
+				joiner.Account["waitGuild"] = J.Obj();
+				MemNotify(joiner, gid, grade);
+				Chat(g, joiner, GUILD_MSG_TYPE.JOIN, string.Empty);
+				return;
+			}
+			JsonData m = Member(g, uuid);
 			if (m == null)
 				throw new ApiError("__guild_not_member");
-			m["grade"] = c.Int("grade");
+			if (grade != (int)GUILD_MEM_GRD.QUIT)
+			{
+				m["grade"] = grade;
+				return;
+			}
+			JsonData joins = J.Arr();
+			foreach (JsonData other in g["joins"])
+			{
+				if (J.Str(other["uuid"]) != uuid)
+					joins.Add(other);
+			}
+			g["joins"] = joins;
+			Player quit = Online(uuid);
+			if (quit != null)
+			{
+				J.Child(quit.Account, "guild")["gid"] = 0;
+				MemNotify(quit, gid, grade);
+				Chat(g, quit, GUILD_MSG_TYPE.QUIT, string.Empty, Nick(c.Player), Nick(quit));
+			}
 		}
 
-		/// <summary>A chat line (type 0) with a new message id; also the guild's lastMid.</summary>
+		/// <summary>A player known to this server run, by uid (their sessions hold them).</summary>
+		Player Online(string uid)
+		{
+			foreach (Session s in store.Sessions)
+			{
+				if (s.Player != null && s.Player.Uid == uid)
+					return s.Player;
+			}
+			return null;
+		}
+
+		void MemNotify(Player p, long gid, int grade)
+		{
+			JsonData n = J.Obj();
+			n["api"] = "_guild_mem_notify";
+			n["tid"] = 0;
+			n["result"] = "success";
+			n["gid"] = gid;
+			n["grade"] = grade;
+			PushTo(delegate(Player q) { return q == p; }, n.ToJson());
+		}
+
+		/// <summary>Sends text to the sockets of the players that match.</summary>
+		void PushTo(Predicate<Player> to, string text)
+		{
+			foreach (Session s in store.Sessions)
+			{
+				if (s.Player != null && s.Push != null && to(s.Player))
+					s.Push(text);
+			}
+		}
+
+		/// <summary>
+		/// A line of the guild's chat from player p; the guild's members get a _guild_chat_notify
+		/// push (their client then asks for the new lines).
+		/// </summary>
+		JsonData Chat(JsonData g, Player p, GUILD_MSG_TYPE type, string msg, params string[] argv)
+		{
+			long gid = J.Long(g, "gid");
+			JsonData item = J.Obj();
+			item["date"] = Call.Now() * 1000;
+			item["type"] = (int)type;
+			// "<gid>.<n>": the client orders lines of the same second by the number after the dot.
+			item["mid"] = gid + "." + (++nextMid);
+			item["uuid"] = p.Uid;
+			item["nick"] = Nick(p);
+			item["msg"] = msg;
+			item["argv"] = J.Arr();
+			foreach (string a in argv)
+				item["argv"].Add(a);
+			guildChats[gid].Add(item);
+			g["lastMid"] = item["mid"];
+			JsonData n = J.Obj();
+			n["api"] = "_guild_chat_notify";
+			n["tid"] = 0;
+			n["result"] = "success";
+			n["gid"] = gid;
+			n["mid"] = item["mid"];
+			PushTo(delegate(Player q) { return GuildId(q) == gid; }, n.ToJson());
+			return item;
+		}
+
 		void GuildChatSend(Call c)
 		{
 			Player p = c.Player;
-			JsonData g = MyGuild(p);
-			JsonData item = J.Obj();
-			item["date"] = Call.Now();
-			item["type"] = 0;
-			item["mid"] = Guid.NewGuid().ToString("N");
-			item["uuid"] = p.Uid;
-			item["nick"] = J.Has(p.Account, "nick") ? p.Account["nick"] : (JsonData)string.Empty;
-			item["msg"] = c.Str("msg") ?? string.Empty;
-			item["argv"] = J.Arr();
-			guildChats[J.Long(g, "gid")].Add(item);
-			g["lastMid"] = item["mid"];
-			c.Set("mid", item["mid"]);
+			c.Set("mid", Chat(MyGuild(p), p, GUILD_MSG_TYPE.TEXT, c.Str("msg") ?? string.Empty)["mid"]);
 		}
 
-		/// <summary>The chat lines after mid (dir 1), or before it (else); all of them without a mid.</summary>
+		/// <summary>The chat lines after mid (dir 1), or up to it (else); all of them without a mid.</summary>
 		void GuildChatList(Call c)
 		{
 			JsonData g = MyGuild(c.Player);
@@ -255,7 +362,7 @@ namespace GameServer
 			JsonData chats = J.Arr();
 			for (int i = 0; i < all.Count; i++)
 			{
-				if (at < 0 || (c.Int("dir") == 1 ? i > at : i < at))
+				if (at < 0 || (c.Int("dir") == 1 ? i > at : i <= at))
 					chats.Add(all[i]);
 			}
 			c.Set("chats", chats);

@@ -53,7 +53,7 @@ namespace GameServer
 		{
 			JsonData s = J.Arr();
 			for (int i = 0; i < 3; i++)
-				s.Add(slotRandom.Next(1, 4));
+				s.Add(slotRandom.Next(1, 6));
 			return s;
 		}
 
@@ -85,18 +85,6 @@ namespace GameServer
 			return (int)Const("Kingdom_Difficulty_Change_Stage");
 		}
 
-		/// <summary>A CONST value by name (Tables.Row finds rows by number fields only).</summary>
-		long Const(string name)
-		{
-			string dir = (string)typeof(Tables).GetField("dir", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tables);
-			JsonData rows = JsonMapper.ToObject(System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "CONST.json")));
-			for (int i = 0; i < rows.Count; i++)
-			{
-				if (J.Str(rows[i]["Const"]) == name)
-					return J.Long(rows[i], "Value");
-			}
-			throw new ApiError("__invalid_param");
-		}
 
 		/// <summary>A hero back to full hp for the diamonds the client names.</summary>
 		void KingdomCure(Call c)
@@ -126,7 +114,7 @@ namespace GameServer
 			c.Set("gameKey", key);
 		}
 
-		/// <summary>The stage cleared: its CapsuleKingdomReward rows given, on to the next stage.</summary>
+		/// <summary>The stage cleared (with the key of its begin): its base reward given, on to the next stage.</summary>
 		void KingdomClear(Call c)
 		{
 			Player p = c.Player;
@@ -134,20 +122,14 @@ namespace GameServer
 			if (!J.Has(k, "gameKey") || c.Str("gameKey") != J.Str(k["gameKey"]))
 				throw new ApiError("__invalid_game_key");
 			int stage = J.Int(k, "idx");
-			JsonData baseList = J.Arr();
-			JsonData randList = J.Arr();
+			// The base reward: the first CapsuleKingdomReward row of the stage's RewardID.
 			JsonData row = tables.Row("CapsuleKingdom", "Stage", stage);
-			JsonData reward = row != null ? tables.Row("CapsuleKingdomReward", "Index", J.Int(row, "Reward")) : null;
+			JsonData reward = row != null ? tables.Row("CapsuleKingdomReward", "RewardID", J.Int(row, "Reward")) : null;
+			JsonData items = J.Arr();
 			if (reward != null)
-			{
-				int asset = J.Int(reward, "EventType");
-				int count = J.Int(reward, "RewardCount");
-				p.AddAsset(asset, count);
-				JsonData item = J.Obj();
-				item["b"] = asset;
-				item["c"] = count;
-				baseList.Add(item);
-			}
+				items.Add(RewardItem(J.Int(reward, "EventType"), J.Int(reward, "ClassType"), J.Int(reward, "RewardCount")));
+			JsonData baseList = Grant(p, items);
+			JsonData randList = J.Arr();
 			p.Account["capsuleKingdomStage"] = stage;
 			k["idx"] = stage + 1;
 			k["rewards"] = Slots();
@@ -220,26 +202,34 @@ namespace GameServer
 			c.Set("remainTicket", t);
 		}
 
-		/// <summary>_buy_ticket: count tickets of ContentPrice row idx, Price diamonds each.</summary>
+		/// <summary>
+		/// _buy_ticket: count tickets of ContentPrice row idx (11 entry, 12 revival), each at
+		/// Price + PriceInc per ticket bought today, at most PriceMax; BuyMax a day.
+		/// </summary>
 		void TicketBuy(Call c)
 		{
 			Player p = c.Player;
 			int idx = c.Int("idx");
 			int count = c.Int("count");
 			JsonData row = tables.Row("ContentPrice", "Index", idx);
-			if (row == null || count <= 0)
-				throw new ApiError("__invalid_param");
 			string member = idx == (int)CONTENT_PRICE_TYPE.MINE ? "mineTicket" : idx == (int)CONTENT_PRICE_TYPE.MINE_REVIVAL ? "mineRevivalTicket" : null;
-			if (member == null)
+			if (row == null || member == null || count <= 0)
 				throw new ApiError("__invalid_param");
-			BigInteger cost = (BigInteger)J.Int(row, "Price") * count;
-			Spend(p, (int)ASSET.DIAMOND, cost);
 			JsonData t = J.Child(p.Account, member);
+			long now = Call.Now();
+			int bought = now / 86400 == J.Long(t, "_d2") / 86400 ? J.Int(t, "_b") : 0;
+			if (bought + count > J.Int(row, "BuyMax"))
+				throw new ApiError("__buy_max");
+			BigInteger cost = 0;
+			for (int i = 0; i < count; i++)
+				cost += Math.Min(J.Int(row, "Price") + J.Int(row, "PriceInc") * (bought + i), J.Int(row, "PriceMax"));
+			Spend(p, (int)ASSET.DIAMOND, cost);
 			t["_c"] = J.Int(t, "_c") + count;
-			t["_b"] = J.Int(t, "_b") + count;
+			t["_b"] = bought + count;
+			t["_d2"] = now;
 			c.Set("ticket", t);
 			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, cost));
-			c.Set("serverTime", Call.Now());
+			c.Set("serverTime", now);
 		}
 	}
 }

@@ -20,11 +20,14 @@ namespace GameServer
 			handlers["_platform_auth_get"] = PlatformAuthGet;
 			handlers["_account_get"] = AccountGet;
 			handlers["_tutorial_set"] = TutorialSet;
+			handlers["_push_key_set"] = delegate(Call c) { c.Player.Account["agreement"] = 1; };
 		}
 
 		/// <summary>
 		/// A new session on this socket; uid 1 when the userKey names a stored account (the client
-		/// then asks for it), else 0 (the client logs the device in first).
+		/// then asks for it), else 0 (the client logs the device in first). agreement is 1 once the
+		/// account has agreed to the terms: the terms panel's confirm sends _push_key_set, the only
+		/// request that follows the agreement.
 		/// </summary>
 		void ClientLogin(Call c)
 		{
@@ -39,7 +42,7 @@ namespace GameServer
 			c.Set("language", string.IsNullOrEmpty(req.language) ? "EN" : req.language);
 			c.Set("cdn", HttpBase);
 			c.Set("serverTime", Call.Now());
-			c.Set("agreement", 1);
+			c.Set("agreement", c.Session.Player != null ? J.Int(c.Session.Player.Account, "agreement") : 0);
 			JsonData etc = J.Obj();
 			etc["email"] = string.Empty;
 			c.Set("etc", etc);

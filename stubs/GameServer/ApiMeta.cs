@@ -25,6 +25,7 @@ namespace GameServer
 			handlers["_inbox_list"] = delegate(Call c) { c.Set("iList", Inbox(c.Player)); };
 			handlers["_inbox_accept"] = InboxAccept;
 			handlers["_event_get"] = EventGet;
+			handlers["_achieve_reward"] = AchieveReward;
 		}
 
 		/// <summary>The first nickname is free; a later one costs CONST NickName_Price diamonds.</summary>
@@ -115,6 +116,67 @@ namespace GameServer
 		{
 			c.Set("version", EventVersion);
 			c.Set("events", J.Obj());
+		}
+
+		/// <summary>
+		/// Account.achieves[idx] {idx, value, level}: a level whose goal (Achievement.AchLevel[level])
+		/// the value has reached goes up one. The Achievement table names no reward, so none is given.
+		/// </summary>
+		void AchieveReward(Call c)
+		{
+			Player p = c.Player;
+			int idx = c.Int("idx");
+			JsonData row = tables.Row("Achievement", "ID", idx);
+			JsonData achieves = p.Map("achieves");
+			if (row == null || !achieves.ContainsKey(idx.ToString()))
+				throw new ApiError("__invalid_param");
+			JsonData ach = achieves[idx.ToString()];
+			int level = J.Int(ach, "level");
+			if (level >= J.Int(row, "MaxLevel"))
+				throw new ApiError("__achieve_max");
+			if (J.Int(ach, "value") < J.Int(row["AchLevel"][level]))
+				throw new ApiError("__achieve_value");
+			ach["level"] = level + 1;
+			c.Set("achieve", ach);
+			c.Set("rewards", J.Arr());
+		}
+
+		/// <summary>
+		/// The S3 ranking files ({branch}/rank/...), zipped as the client reads them. The daily stage
+		/// ranking (stage/stage.rank.{yyMMdd}, RankTopList.DailyStageAck) ranks the accounts of the
+		/// known sessions that have a nickname by their highest stage. Other boards: null (the CDN
+		/// answers them empty).
+		/// </summary>
+		public string RankFile(string path)
+		{
+			string[] parts = (path ?? string.Empty).Trim('/').Split('/');
+			if (parts.Length != 4 || parts[1] != "rank" || parts[2] != "stage" || !parts[3].StartsWith("stage.rank."))
+				return null;
+			List<Player> players = new List<Player>();
+			lock (store.Sync)
+			{
+				foreach (Session s in store.Sessions)
+				{
+					if (s.Player != null && !players.Contains(s.Player) && !string.IsNullOrEmpty(J.Str(s.Player.Account["nick"])))
+						players.Add(s.Player);
+				}
+				players.Sort((a, b) => J.Int(b.Account, "maxLv").CompareTo(J.Int(a.Account, "maxLv")));
+				JsonData ranker = J.Arr();
+				for (int i = 0; i < players.Count && i < 100; i++)
+				{
+					JsonData r = J.Obj();
+					r["ranking"] = i + 1;
+					r["nick"] = J.Str(players[i].Account["nick"]);
+					r["level"] = J.Int(players[i].Account, "partyLv");
+					r["maxLv"] = J.Int(players[i].Account, "maxLv");
+					r["dayNum"] = 1;
+					ranker.Add(r);
+				}
+				JsonData file = J.Obj();
+				file["ttl"] = Call.Now() + 600;
+				file["ranker"] = ranker;
+				return Core.Utils.Zlib.Zip(file.ToJson());
+			}
 		}
 
 		/// <summary>App.Net.RewardItem {type (REWARD_TYPE), value, count}.</summary>

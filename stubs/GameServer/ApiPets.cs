@@ -289,7 +289,7 @@ namespace GameServer
 			int planet = c.Int("gainPlanetIndex");
 			int petIdx = c.Int("gainPetIndex");
 			JsonData info = tables.Row("PetPoint_PlanetInfo", "Index", planet);
-			if (info == null || !Contains(info["GainPet"], petIdx))
+			if (info == null || !ListHas(info["GainPet"], petIdx))
 				throw new ApiError("__invalid_param");
 			JsonData mileage = J.Child(p.Map("petMileages"), planet.ToString());
 			int need = TableConst("PetMileage_Exchange_Cost");
@@ -322,11 +322,16 @@ namespace GameServer
 		/// <summary>A CONST value by name; 0 when the table has no such row.</summary>
 		int TableConst(string name)
 		{
+			return (int)TableConstF(name);
+		}
+
+		double TableConstF(string name)
+		{
 			JsonData rows = TableRows("CONST");
 			for (int i = 0; i < rows.Count; i++)
 			{
 				if (J.Str(rows[i]["Const"]) == name)
-					return (int)J.Long(rows[i], "Value");
+					return rows[i]["Value"].IsDouble ? (double)rows[i]["Value"] : J.Long(rows[i], "Value");
 			}
 			return 0;
 		}
@@ -432,7 +437,7 @@ namespace GameServer
 			return J.Int(row[field][i]);
 		}
 
-		static bool Contains(JsonData list, int value)
+		static bool ListHas(JsonData list, int value)
 		{
 			for (int i = 0; list != null && i < list.Count; i++)
 			{

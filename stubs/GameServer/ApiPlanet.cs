@@ -241,7 +241,17 @@ namespace GameServer
 			if (J.Int(J.Child(p.Account, "sleep"), "state") != 1)
 				throw new ApiError("__not_sleep");
 			c.Set("maxLv", J.Int(p.Account, "maxLv"));
-			c.Set("rewards", J.Arr());
+			// The client reads two reward tables (normal "1" and late "2" sleep) by stage; no
+			// stage gives a box here.
+			JsonData rewards = J.Arr();
+			for (int i = 0; i < 2; i++)
+			{
+				JsonData r = J.Obj();
+				r["1"] = J.Obj();
+				r["2"] = J.Obj();
+				rewards.Add(r);
+			}
+			c.Set("rewards", rewards);
 		}
 
 		/// <summary>
@@ -265,7 +275,19 @@ namespace GameServer
 			else if (c.Int("bDouble") == 1)
 				cost = TableConst("Sleep_BoxReward_Price");
 			Spend(p, asset, cost);
+			// Karma: the account's reborn karmaPerMin for each minute slept, up to CONST
+			// Sleep_AvailableTime_Default minutes less those already used, times
+			// Sleep_EXPReward_Default (and Sleep_EXPReward_Bonus when doubled or by ticket).
 			long minutes = (Call.Now() - J.Long(sleep, "begin")) / 60;
+			long allowed = System.Math.Max(0, TableConst("Sleep_AvailableTime_Default") - J.Long(sleep, "usedTimeMinute"));
+			JsonData rb = J.Child(acc, "reborn");
+			double perMin = !J.Has(rb, "karmaPerMin") ? 0 : rb["karmaPerMin"].IsDouble ? (double)rb["karmaPerMin"] : J.Long(rb, "karmaPerMin");
+			double karma = perMin * System.Math.Min(minutes, allowed) * TableConstF("Sleep_EXPReward_Default");
+			if (cost > 0)
+				karma *= TableConstF("Sleep_EXPReward_Bonus");
+			BigInteger gained = new BigInteger(System.Math.Floor(karma));
+			p.AddAsset((int)ASSET.KARMA, gained);
+			p.AddAsset((int)ASSET.KARMA_ACCUM, gained);
 			sleep["state"] = 0;
 			sleep["usedTimeMinute"] = J.Long(sleep, "usedTimeMinute") + minutes;
 			sleep["begin"] = 0;
@@ -276,8 +298,8 @@ namespace GameServer
 			c.Set("remain", p.AssetAck(asset, cost));
 			c.Set("ticket", J.Child(acc, "pvpTicket"));
 			c.Set("iaps", J.Arr());
-			c.Set("karma", p.AssetAck((int)ASSET.KARMA, 0));
-			c.Set("accum", p.AssetAck((int)ASSET.KARMA_ACCUM, 0));
+			c.Set("karma", p.AssetAck((int)ASSET.KARMA, gained));
+			c.Set("accum", p.AssetAck((int)ASSET.KARMA_ACCUM, gained));
 			c.Set("box", J.Obj());
 			c.Set("candy", J.Obj());
 		}
@@ -294,12 +316,29 @@ namespace GameServer
 			throw new ApiError("__not_in_planet");
 		}
 
-		static void SpendFuel(Player p, int count)
+		/// <summary>
+		/// Fuel refills one per ContentPrice[8].RecoverTime seconds since _g up to Max (the client's
+		/// PlanetFuel.Count does the same); __not_enough_fuel when less than count is left.
+		/// </summary>
+		void SpendFuel(Player p, int count)
 		{
 			JsonData fuel = p.Map("planetFuel");
-			if (J.Int(fuel, "_c") < count)
+			JsonData row = tables.Row("ContentPrice", "Index", FuelContentPrice);
+			int max = J.Int(row, "Max");
+			long recover = J.Long(row, "RecoverTime");
+			long now = Call.Now();
+			int have = J.Int(fuel, "_c");
+			if (have >= max)
+				fuel["_g"] = now;
+			else if (recover > 0)
+			{
+				long gen = (now - J.Long(fuel, "_g")) / recover;
+				fuel["_c"] = have = (int)System.Math.Min(max, have + gen);
+				fuel["_g"] = have >= max ? now : J.Long(fuel, "_g") + gen * recover;
+			}
+			if (have < count)
 				throw new ApiError("__not_enough_fuel");
-			fuel["_c"] = J.Int(fuel, "_c") - count;
+			fuel["_c"] = have - count;
 		}
 	}
 }

@@ -19,6 +19,18 @@ namespace GameServer
 		{
 			this.api = api;
 			this.socket = socket;
+			session.Push = Send;
+		}
+
+		/// <summary>One text frame; replies and pushes (from other sessions' requests) take turns.</summary>
+		void Send(string text)
+		{
+			byte[] bytes = Encoding.UTF8.GetBytes(text);
+			lock (socket)
+			{
+				if (socket.State == WebSocketState.Open)
+					socket.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, CancellationToken.None).GetAwaiter().GetResult();
+			}
 		}
 
 		public async Task Run()
@@ -43,10 +55,7 @@ namespace GameServer
 
 					string reply = api.Handle(session, text);
 					if (reply != null)
-					{
-						byte[] bytes = Encoding.UTF8.GetBytes(reply);
-						await socket.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, CancellationToken.None);
-					}
+						Send(reply);
 				}
 			}
 			catch (Exception e) when (e is WebSocketException || e is OperationCanceledException)

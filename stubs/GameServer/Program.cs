@@ -1,5 +1,6 @@
 // Stand-in for the game server and CDN (online services): the console entry.
 using System;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace GameServer
@@ -27,7 +28,14 @@ namespace GameServer
 				e.Cancel = true;
 				quit.Set();
 			};
+			// kill's SIGTERM too (the web host's own handler only stops the host, not this wait).
+			PosixSignalRegistration term = PosixSignalRegistration.Create(PosixSignal.SIGTERM, delegate(PosixSignalContext e)
+			{
+				e.Cancel = true;
+				quit.Set();
+			});
 			quit.WaitOne();
+			term.Dispose();
 			server.Stop();
 			return 0;
 		}

@@ -86,7 +86,7 @@ namespace GameServer
 					sockets.Remove(socket);
 				return;
 			}
-			string body = cdn.Get(ctx.Request.Path.Value);
+			string body = api.RankFile(ctx.Request.Path.Value) ?? cdn.Get(ctx.Request.Path.Value);
 			if (body == null)
 			{
 				ctx.Response.StatusCode = 404;

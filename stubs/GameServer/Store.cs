@@ -16,6 +16,8 @@ namespace GameServer
 		public Player Player;
 		/// <summary>tid -> reply, so a resent request (same tid) gets the same answer.</summary>
 		public Dictionary<long, string> Replies = new Dictionary<long, string>();
+		/// <summary>Sends a message the client did not ask for (a push) on the session's socket.</summary>
+		public Action<string> Push;
 	}
 
 	public class Store
@@ -41,6 +43,9 @@ namespace GameServer
 		}
 
 		public object Sync { get { return sync; } }
+
+		/// <summary>The known sessions (for pushes to the players of a guild).</summary>
+		public IEnumerable<Session> Sessions { get { return sessions.Values; } }
 
 		public Player Find(string userKey)
 		{

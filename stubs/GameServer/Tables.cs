@@ -16,6 +16,13 @@ namespace GameServer
 			this.dir = dir;
 		}
 
+		/// <summary>All rows of table.</summary>
+		public JsonData Rows(string table)
+		{
+			Row(table, "", 0L);
+			return loaded[table];
+		}
+
 		/// <summary>The row of table whose field equals value, or null.</summary>
 		public JsonData Row(string table, string field, long value)
 		{

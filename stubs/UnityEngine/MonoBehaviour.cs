@@ -28,12 +28,13 @@ namespace UnityEngine
 			return StartCoroutine(methodName, null);
 		}
 
-		// The one-parameter method named so when there is one and a value is given, else the parameterless one.
+		// The one-parameter method named so when there is one and a value is given, else the parameterless
+		// one; without such a method (logged by CallByName) nothing starts.
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
 			bool withArg = value != null && Engine.HasMethod(this, methodName, true);
-			object r = Engine.CallByName(this, methodName, value, withArg);
-			return Engine.StartCoroutine(this, (IEnumerator)r, methodName);
+			IEnumerator r = Engine.CallByName(this, methodName, value, withArg) as IEnumerator;
+			return r != null ? Engine.StartCoroutine(this, r, methodName) : null;
 		}
 
 		public void StopCoroutine(Coroutine routine)

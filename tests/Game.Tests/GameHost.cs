@@ -10,34 +10,60 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// The game as the Player runs it, for the tests of the [Collection("Game")]: the server stand-in
-	/// in-process on a free port with data/tables, the Player's own setup (Player.Host) on a fresh
-	/// device folder, the Logo scene, and frames without wall-clock waits until the main screen shows
+	/// in-process on a free port with data/tables, the Player's own setup (Player.Host) on the run's
+	/// fresh device folder, the Logo scene, and frames without wall-clock waits until the main screen shows
 	/// (AssetPanel and MainPanel active; a terms panel on the way is agreed by its clicks).
-	/// Start() runs all that once; later calls only put back the game's globals that the table tests
-	/// (Tables.cs) swap for their own.
+	/// Start() runs all that once; later calls put back the game's globals that the table tests
+	/// (Tables.cs) swap for their own, and the main screen if a test left the game elsewhere.
 	/// </summary>
 	public static class GameHost
 	{
 		public static GameServer.Server Server { get; private set; }
 
+		/// <summary>The server's stored account of this device (by the userKey the client keeps).</summary>
+		public static GameServer.Player Account { get { return Server.Store.Find(Global.Info.UserKey); } }
+
+		/// <summary>Dump(null) of the main screen as it first showed.</summary>
+		public static string StartScreen { get; private set; }
+
+		/// <summary>
+		/// The device folder of this test run, shared with the table tests (Tables.cs): the game's
+		/// globals keep the paths they see first (Global.Info's user key and local files).
+		/// </summary>
+		internal static readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
+
 		static Table.Manager tables;
 		static App.Data.User user;
-		static string dataPath, cdn, branch, language, tableVersion;
+		static string cdn, branch, language, tableVersion;
+
+		[System.Runtime.CompilerServices.ModuleInitializer]
+		internal static void SetDataPath()
+		{
+			if (Directory.Exists(DataPath))
+				Directory.Delete(DataPath, true);
+			Directory.CreateDirectory(DataPath);
+			Application.persistentDataPath = DataPath;
+		}
 
 		public static void Start()
 		{
 			if (Server != null)
 			{
+				Assert.True(tables != null, "the game did not reach the main screen (see the first test that started it)");
 				Restore();
+				// A test that left the game elsewhere (another scene, the main panels gone) does
+				// not hold up the next: the stage scene is loaded again.
+				if (!MainScreen())
+				{
+					Global.Manager.UI.Panel.LoadStageScene(false);
+					Assert.True(RunUntil(MainScreen, 120), "no way back to the main screen:\n" + Dump(null));
+				}
 				return;
 			}
 			Server = GameServer.Server.Start("127.0.0.1", 0, null, null);
-			string data = Path.Combine(Path.GetTempPath(), "game-host-" + Environment.ProcessId);
-			if (Directory.Exists(data))
-				Directory.Delete(data, true);
 			SetTables(new Table.Manager());
 			Global.Data.User = new App.Data.User();
-			Player.Host.Setup(data, Server.SocketUrl, Server.HttpBase, null);
+			Player.Host.Setup(DataPath, Server.SocketUrl, Server.HttpBase, null);
 			Player.Host.RegisterScenes();
 			Engine.RealTime = false;
 			SceneManager.LoadScene("Logo");
@@ -50,10 +76,10 @@ namespace Game.Tests
 				Click("GOConfirmBtn");
 			}
 			Assert.True(RunUntil(MainScreen, 120), "no main screen:\n" + Dump(null));
+			StartScreen = Dump(null);
 
 			tables = Singleton<Table.Manager>.Inst;
 			user = Global.Data.User;
-			dataPath = Application.persistentDataPath;
 			cdn = Global.Info.CDN;
 			branch = Global.Info.Branch;
 			language = Global.Info.Language;
@@ -62,14 +88,15 @@ namespace Game.Tests
 
 		static bool MainScreen()
 		{
-			return SceneManager.GetActiveScene().name == "Scenario" && Find("AssetPanel") != null && Find("MainPanel") != null;
+			string scene = SceneManager.GetActiveScene().name;
+			return (scene == "Scenario" || scene == "Planet") && Find("AssetPanel") != null && Find("MainPanel") != null;
 		}
 
 		static void Restore()
 		{
 			SetTables(tables);
 			Global.Data.User = user;
-			Application.persistentDataPath = dataPath;
+			Application.persistentDataPath = DataPath;
 			Global.Info.CDN = cdn;
 			Global.Info.Branch = branch;
 			Global.Info.Language = language;

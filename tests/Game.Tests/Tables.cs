@@ -31,8 +31,8 @@ namespace Game.Tests
 	static class Tables
 	{
 		const string Key = "YOUR_AES128_KEY", IV = "YOUR_AES128_IV";
-		// The manager keeps its table cache under persistentDataPath/TBL; a folder of this run's own.
-		static readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
+		// The manager keeps its table cache under persistentDataPath/TBL, in the run's own folder.
+		static readonly string dataPath = GameHost.DataPath;
 
 		public static byte[] Finish(FlatBufferBuilder b, int root)
 		{
@@ -102,7 +102,7 @@ namespace Game.Tests
 			finally
 			{
 				http.Close();
-				Directory.Delete(dataPath, true);
+				Directory.Delete(Path.Combine(dataPath, "TBL"), true);
 			}
 			Assert.Equal(App.Enum.TABLE_LOAD.END, manager.State);
 		}

@@ -216,9 +216,11 @@ namespace App.Enum
         HELPER_WITH,
     }
 
+    // From 1: GuildCreatePanel offers joinType 1..2 as UI_GUILD_008 / UI_GUILD_009, the texts the
+    // guild rows show for PUBLIC / INVITE.
     public enum GUILD_JOIN_TYPE
     {
-        PUBLIC,
+        PUBLIC = 1,
         INVITE,
         PRIVATE,
     }

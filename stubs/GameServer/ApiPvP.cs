@@ -1,0 +1,146 @@
+// Stand-in for the game server (online service): the PvP apis (tickets, opponent, match start and
+// end). There is no matchmaking here: the opponent is the account's own stored team (a mirror
+// match), answered with the account's own data.
+using System;
+using System.Numerics;
+using System.Text;
+using App.Enum;
+using LitJson;
+
+namespace GameServer
+{
+	public partial class Api
+	{
+		void RegisterPvP()
+		{
+			handlers["_pvp_buy_ticket"] = PvPTicketBuy;
+			handlers["_pvp_next_get"] = PvPNextGet;
+			handlers["_pvp_game_start"] = PvPGameStart;
+			handlers["_pvp_game_end"] = PvPGameEnd;
+		}
+
+		/// <summary>
+		/// Tickets for diamonds (count, or one): each costs ContentPrice 2's Price plus PriceInc
+		/// per ticket bought before, at most PriceMax.
+		/// </summary>
+		void PvPTicketBuy(Call c)
+		{
+			Player p = c.Player;
+			int count = Math.Max(1, c.Int("count"));
+			JsonData price = tables.Row("ContentPrice", "Index", 2);
+			JsonData ticket = J.Child(p.Account, "pvpTicket");
+			int bought = J.Int(ticket, "_b");
+			BigInteger cost = 0;
+			for (int i = 0; i < count; i++)
+				cost += Math.Min(J.Long(price, "Price") + J.Long(price, "PriceInc") * (bought + i), J.Long(price, "PriceMax"));
+			Spend(p, (int)ASSET.DIAMOND, cost);
+			ticket["_c"] = J.Int(ticket, "_c") + count;
+			ticket["_b"] = bought + count;
+			c.Set("ticket", ticket);
+			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, cost));
+			c.Set("serverTime", Call.Now());
+		}
+
+		/// <summary>An opponent for a player with a ticket and a team: the account itself.</summary>
+		void PvPNextGet(Call c)
+		{
+			Player p = c.Player;
+			if (J.Int(J.Child(p.Account, "pvpTicket"), "_c") <= 0)
+				throw new ApiError("__not_enough_ticket");
+			if (!J.Has(J.Child(p.Account, "pvp"), "team") || p.Account["pvp"]["team"].Count == 0)
+				throw new ApiError("__not_set_pvp_team");
+			c.Set("isUse", false);
+			c.Set("uid", long.Parse(p.Uid));
+		}
+
+		/// <summary>
+		/// The match begins (next: the opponent's uid in base64): one ticket is spent and the reply
+		/// carries the opponent's account, a key the end must carry and the time it must end by.
+		/// </summary>
+		void PvPGameStart(Call c)
+		{
+			Player p = c.Player;
+			string uid = Encoding.UTF8.GetString(Convert.FromBase64String(c.Str("next") ?? string.Empty));
+			if (uid != p.Uid)
+				throw new ApiError("__invalid_param");
+			JsonData ticket = J.Child(p.Account, "pvpTicket");
+			if (J.Int(ticket, "_c") <= 0)
+				throw new ApiError("__not_enough_ticket");
+			ticket["_c"] = J.Int(ticket, "_c") - 1;
+			ticket["_g"] = Call.Now();
+			JsonData pvp = J.Child(p.Account, "pvp");
+			pvp["gameKey"] = Guid.NewGuid().ToString("N");
+			c.Set("gameKey", J.Str(pvp["gameKey"]));
+			c.Set("ttl", Call.Now() + 3600);
+			c.Set("account", JsonMapper.ToObject(p.Account.ToJson()));
+			// GameStats.Result of the opponent's team: no stat bonuses on top of the heroes' own.
+			JsonData stats = J.Obj();
+			JsonData chars = J.Obj();
+			JsonData team = pvp["team"];
+			for (int i = 0; i < team.Count; i++)
+			{
+				JsonData ch = J.Obj();
+				ch["stats"] = J.Obj();
+				ch["passive"] = J.Obj();
+				chars[J.Int(team[i]).ToString()] = ch;
+			}
+			stats["account"] = J.Obj();
+			stats["chars"] = chars;
+			stats["shops"] = J.Obj();
+			stats["costume"] = J.Obj();
+			stats["pets"] = J.Obj();
+			c.Set("stats", stats);
+			c.Set("ticket", ticket);
+			c.Set("ranking", 0);
+		}
+
+		/// <summary>
+		/// The match ends: win (1) when every opponent hero is down and a player hero stands, loss
+		/// (2) when every player hero is down, else a draw (3). The record keeps the count.
+		/// </summary>
+		void PvPGameEnd(Call c)
+		{
+			Player p = c.Player;
+			JsonData pvp = J.Child(p.Account, "pvp");
+			if (!J.Has(pvp, "gameKey") || J.Str(pvp["gameKey"]) != c.Str("gameKey"))
+				throw new ApiError("__invalid_game_key");
+			pvp.Remove("gameKey");
+			bool playerUp = Standing(c.Request, "player");
+			bool opponentUp = Standing(c.Request, "opponent");
+			int result = playerUp && !opponentUp ? 1 : (!playerUp ? 2 : 3);
+			string field = result == 1 ? "win" : (result == 2 ? "lose" : "tie");
+			pvp[field] = J.Int(pvp, field) + 1;
+
+			JsonData buff = J.Obj();
+			buff["_i"] = 0;
+			buff["_l"] = 0;
+			buff["_t"] = 0;
+			buff["_c"] = 0;
+			buff["time"] = 0;
+			c.Set("pvpResult", result);
+			c.Set("point", 0);
+			c.Set("pvp", pvp);
+			c.Set("diamond", p.AssetAck((int)ASSET.DIAMOND, 0));
+			// Every match pays a box; the stand-in's only box is the first ArmsBoxDesc row.
+			int box = J.Int(tables.Row("ArmsBoxDesc", "Idx", 1), "BoxID");
+			JsonData inven = p.Map("boxInven");
+			inven[box.ToString()] = J.Int(inven, box.ToString()) + 1;
+			c.Set("boxID", box);
+			c.Set("buff", buff);
+			c.Set("ranking", 0);
+		}
+
+		/// <summary>Whether a hero of the side (player or opponent: idx -> hp text) still has hp.</summary>
+		static bool Standing(JsonData req, string side)
+		{
+			if (!J.Has(req, side))
+				return false;
+			foreach (string key in req[side].Keys)
+			{
+				if (J.Big(J.Str(req[side][key])) > 0)
+					return true;
+			}
+			return false;
+		}
+	}
+}
