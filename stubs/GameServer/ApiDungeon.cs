@@ -70,21 +70,34 @@ namespace GameServer
 			int idx = c.Int("idx");
 			bool gold = J.Int(DungeonRow(idx), "DungeonType") == 1;
 			JsonData ticket = J.Child(p.Account, gold ? "goldDungeonTicket" : "dungeonTicket");
-			if (J.Int(ticket, "_c") <= 0)
-				throw new ApiError("__not_enough_ticket");
-			ticket["_c"] = J.Int(ticket, "_c") - 1;
+			SpendTicket(ticket, gold ? 14 : 1);
 
 			JsonData d = DungeonRecord(p, idx);
 			DungeonRestart(d);
 			d["_j"] = J.Has(c.Request, "joins") ? c.Request["joins"] : J.Arr();
 			JsonData first = tables.Row("DungeonLevelData", "DungeonID", idx);
 			d["_s"] = first == null ? 0 : J.Int(first, "ID");
+			RollRouteRewards(d, idx);
 
 			c.Set("dungeon", d);
 			if (gold)
 				c.Set("goldTicket", ticket);
 			else
 				c.Set("ticket", ticket);
+		}
+
+		/// <summary>
+		/// One ticket (TicketBase _c count, _g last refill). A full stack starts its refill clock
+		/// now, as the client's TicketBase counts refills from _g up to ContentPrice[type].Max.
+		/// </summary>
+		void SpendTicket(JsonData ticket, int priceType)
+		{
+			int count = J.Int(ticket, "_c");
+			if (count <= 0)
+				throw new ApiError("__not_enough_ticket");
+			if (count >= J.Int(tables.Row("ContentPrice", "Index", priceType), "Max"))
+				ticket["_g"] = Call.Now();
+			ticket["_c"] = count - 1;
 		}
 
 		/// <summary>
@@ -98,13 +111,16 @@ namespace GameServer
 			int count = Math.Max(1, c.Int("count"));
 			JsonData price = tables.Row("ContentPrice", "Index", 1);
 			JsonData ticket = J.Child(p.Account, "dungeonTicket");
-			int bought = J.Int(ticket, "_b");
+			// Buys count on the (local) day of the last buy only, as the client's BuyCount.
+			bool today = DateTimeOffset.FromUnixTimeSeconds(J.Long(ticket, "_d2")).LocalDateTime.Date == DateTime.Now.Date;
+			int bought = today ? J.Int(ticket, "_b") : 0;
 			BigInteger cost = 0;
 			for (int i = 0; i < count; i++)
 				cost += Math.Min(J.Long(price, "Price") + J.Long(price, "PriceInc") * (bought + i), J.Long(price, "PriceMax"));
 			Spend(p, (int)ASSET.DIAMOND, cost);
 			ticket["_c"] = J.Int(ticket, "_c") + count;
 			ticket["_b"] = bought + count;
+			ticket["_d2"] = Call.Now();
 			c.Set("ticket", ticket);
 			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, cost));
 			c.Set("serverTime", Call.Now());
@@ -127,7 +143,7 @@ namespace GameServer
 		/// <summary>
 		/// A stage cleared (gameKey of its begin): the stage joins the cleared ones and the run
 		/// goes on at next. A stage that ends its route (RewardArm 1) clears the route and pays
-		/// the dungeon's reward weapon (RewardArmInfo); the last route ends the run (state 3).
+		/// its reward weapon (_rr) and the dungeon's box; the last route ends the run (state 3).
 		/// </summary>
 		void DungeonClear(Call c)
 		{
@@ -143,20 +159,28 @@ namespace GameServer
 				throw new ApiError("__invalid_param");
 			if (!InList(d["_c"], stage))
 				d["_c"].Add(stage);
-			int arm = 0, count = 0;
+			int arm = 0, count = 0, box = 0;
 			if (J.Int(level, "RewardArm") == 1)
 			{
 				int route = J.Int(level, "Route");
 				if (!InList(d["_cr"], route))
 					d["_cr"].Add(route);
-				JsonData armInfo = DungeonRow(idx)["RewardArmInfo"];
-				if (armInfo != null && armInfo.Count > 0)
+				JsonData rr = J.Child(d, "_rr");
+				if (rr.ContainsKey(route.ToString()))
 				{
-					arm = J.Int(armInfo[0]);
+					arm = J.Int(rr[route.ToString()]);
 					count = 1;
 					AddWeapon(p, arm, count);
+					rr.Remove(route.ToString());
 				}
-				d["_t"] = RoutesLeft(J.Int(level, "DungeonID"), d["_cr"]) ? 2 : 3;
+				// The route's end also pays the dungeon's box (RewardBoxInfo).
+				box = J.Int(DungeonRow(idx), "RewardBoxInfo");
+				if (box > 0)
+				{
+					JsonData inven = p.Map("boxInven");
+					inven[box.ToString()] = J.Int(inven, box.ToString()) + 1;
+				}
+				d["_t"] = rr.Count > 0 ? 2 : 3;
 				if (J.Int(d, "_t") == 3 && J.Int(d, "_l") == J.Int(d, "_l2") && J.Int(d, "_l") < J.Int(DungeonRow(idx), "MaxDungeonLevel"))
 				{
 					d["_l"] = J.Int(d, "_l") + 1;
@@ -166,41 +190,52 @@ namespace GameServer
 			if (c.Int("next") > 0)
 				d["_s"] = c.Int("next");
 			c.Set("item", d);
-			c.Set("boxID", 0);
+			c.Set("boxID", box);
 			c.Set("arm", arm);
 			c.Set("count", count);
 		}
 
-		/// <summary>Whether a route of the dungeon is still not cleared.</summary>
-		bool RoutesLeft(int dungeonId, JsonData clearedRoutes)
-		{
-			for (int id = dungeonId * 100 + 1; ; id++)
-			{
-				JsonData row = tables.Row("DungeonLevelData", "ID", id);
-				if (row == null || J.Int(row, "DungeonID") != dungeonId)
-					return false;
-				if (J.Int(row, "RewardArm") == 1 && !InList(clearedRoutes, J.Int(row, "Route")))
-					return true;
-			}
-		}
-
-		/// <summary>The run given up: the record back to no run (DungeonReset: gems, or an ad).</summary>
+		/// <summary>
+		/// The route rewards rolled again (the fork's re-roll): for CONST Dungeon_Reward_Reset_Price
+		/// diamonds, or after an ad (useAd).
+		/// </summary>
 		void DungeonReset(Call c)
 		{
 			Player p = c.Player;
-			JsonData d = DungeonRecord(p, c.Int("idx"));
+			int idx = c.Int("idx");
+			JsonData d = DungeonRecord(p, idx);
 			BigInteger cost = 0;
 			if (!J.Has(c.Request, "useAd") || !(bool)c.Request["useAd"])
 			{
 				cost = Const("Dungeon_Reward_Reset_Price");
 				Spend(p, (int)ASSET.DIAMOND, cost);
 			}
-			DungeonRestart(d);
-			d["_t"] = 0;
-			d["_l2"] = 1;
+			RollRouteRewards(d, idx);
 			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, cost));
 			c.Set("dungeon", d);
 		}
+
+		/// <summary>
+		/// Each route not yet cleared (the routes of the Stage 2 rows) gets a reward weapon drawn
+		/// from the dungeon's RewardArmInfo.
+		/// </summary>
+		void RollRouteRewards(JsonData d, int idx)
+		{
+			JsonData arms = DungeonRow(idx)["RewardArmInfo"];
+			JsonData rr = J.Obj();
+			for (int id = idx * 100 + 1; ; id++)
+			{
+				JsonData row = tables.Row("DungeonLevelData", "ID", id);
+				if (row == null || J.Int(row, "DungeonID") != idx)
+					break;
+				int route = J.Int(row, "Route");
+				if (J.Int(row, "Stage") == 2 && !InList(d["_cr"], route) && arms != null && arms.Count > 0)
+					rr[route.ToString()] = J.Int(arms[routeRandom.Next(arms.Count)]);
+			}
+			d["_rr"] = rr;
+		}
+
+		static readonly Random routeRandom = new Random();
 
 		/// <summary>The run's rewards taken: the record back to no run, nothing more to pay here.</summary>
 		void DungeonRewardGet(Call c)

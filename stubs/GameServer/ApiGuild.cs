@@ -34,6 +34,8 @@ namespace GameServer
 			handlers["_guild_contribution"] = delegate(Call c) { MyGuild(c.Player); c.Set("season", 0); c.Set("data", J.Obj()); };
 			handlers["_guild_shop_info"] = delegate(Call c) { MyGuild(c.Player); c.Set("shops", J.Arr()); };
 			handlers["_user_summary"] = UserSummary;
+			// The season as at login; no candy has been gathered here.
+			handlers["_guild_mimic_candy"] = delegate(Call c) { MyGuild(c.Player); c.Set("candy", J.Obj()); c.Set("join", J.Obj()); c.Set("season", Season()); };
 		}
 
 		/// <summary>Account.guild.gid: 0 outside a guild.</summary>
@@ -194,6 +196,8 @@ namespace GameServer
 			g["notice"] = c.Str("notice") ?? string.Empty;
 			g["emblem"] = J.Has(c.Request, "emblem") ? c.Request["emblem"] : J.Obj();
 			g["points"] = 0;
+			g["candy"] = J.Obj();
+			g["bell"] = J.Obj();
 			g["version"] = 1;
 			g["joins"] = J.Arr();
 			g["joins"].Add(NewMember(p, (int)GUILD_MEM_GRD.MASTER));
@@ -215,10 +219,11 @@ namespace GameServer
 			g["version"] = J.Long(g, "version") + 1;
 		}
 
+		/// <summary>The guild raid's state: no raid opened here (grade 0, no boss).</summary>
 		void GuildInfoGet(Call c)
 		{
-			JsonData m = Member(MyGuild(c.Player), c.Player.Uid);
-			c.Set("grade", J.Int(m, "grade"));
+			MyGuild(c.Player);
+			c.Set("grade", 0);
 			c.Set("boss", J.Obj());
 			c.Set("openDate", 0L);
 			c.Set("openNum", 0);
@@ -368,13 +373,18 @@ namespace GameServer
 			c.Set("chats", chats);
 		}
 
-		/// <summary>Another player's card; only this account is known here.</summary>
+		/// <summary>A player's card, by nick, among the players known to this server run.</summary>
 		void UserSummary(Call c)
 		{
-			Player p = c.Player;
-			if (c.Str("nick") != (J.Has(p.Account, "nick") ? J.Str(p.Account["nick"]) : null))
+			Player p = null;
+			foreach (Session s in store.Sessions)
+			{
+				if (s.Player != null && Nick(s.Player) == c.Str("nick"))
+					p = s.Player;
+			}
+			if (p == null)
 				throw new ApiError("__user_not_found");
-			c.Set("nick", c.Str("nick"));
+			c.Set("nick", Nick(p));
 			c.Set("reborn", J.Int(J.Child(p.Account, "reborn"), "count"));
 			c.Set("assets", J.Child(p.Account, "_assets"));
 			c.Set("lastAccess", Call.Now());

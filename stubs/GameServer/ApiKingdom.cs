@@ -70,7 +70,7 @@ namespace GameServer
 			BigInteger cost = 0;
 			if (J.Has(c.Request, "useAds") && c.Request["useAds"].IsBoolean && (bool)c.Request["useAds"])
 				throw new ApiError("__not_watched_ads");
-			int price = J.Int(k, "idx") >= KingdomChangeStage() ? 13 : 6;
+			int price = J.Int(k, "idx") >= Const("Kingdom_Difficulty_Change_Stage") ? 13 : 6;
 			JsonData row = tables.Row("ContentPrice", "Index", price);
 			if (row != null)
 				cost = J.Int(row, "PriceMax");
@@ -79,12 +79,6 @@ namespace GameServer
 			c.Set("next", k["rewards"]);
 			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, cost));
 		}
-
-		int KingdomChangeStage()
-		{
-			return (int)Const("Kingdom_Difficulty_Change_Stage");
-		}
-
 
 		/// <summary>A hero back to full hp for the diamonds the client names.</summary>
 		void KingdomCure(Call c)

@@ -43,7 +43,7 @@ namespace GameServer
 			pet["level"] = level + 1;
 			c.Set("petLevel", level + 1);
 			c.Set("petFood", p.AssetAck((int)ASSET.PET_FOOD, cost));
-			c.Set("petPassives", J.Child(pet, "passiveList"));
+			c.Set("petPassives", Passives(pet));
 		}
 
 		/// <summary>One more pet slot for a hero or helper: Pet_Inven[count + 1].OpenDiamondCost diamonds.</summary>
@@ -72,7 +72,7 @@ namespace GameServer
 			int cost = row == null ? 0 : J.Int(row, "ChangeDrugCost");
 			Spend(p, (int)ASSET.CHANGE_DRUG, cost);
 			c.Set("changeDrug", p.AssetAck((int)ASSET.CHANGE_DRUG, cost));
-			c.Set("petPassives", J.Child(pet, "passiveList"));
+			c.Set("petPassives", Passives(pet));
 		}
 
 		void PetRelease(Call c)
@@ -281,7 +281,7 @@ namespace GameServer
 
 		/// <summary>
 		/// A pet of the planet's PetPoint_PlanetInfo.GainPet list for the planet's mileage: CONST
-		/// PetMileage_Exchange_Cost points taken from petMileages[planet].mileage.
+		/// PetPointCost points taken from petMileages[planet].mileage.
 		/// </summary>
 		void PetMileageExchangePet(Call c)
 		{
@@ -292,7 +292,7 @@ namespace GameServer
 			if (info == null || !ListHas(info["GainPet"], petIdx))
 				throw new ApiError("__invalid_param");
 			JsonData mileage = J.Child(p.Map("petMileages"), planet.ToString());
-			int need = TableConst("PetMileage_Exchange_Cost");
+			int need = TableConst("PetPointCost");
 			if (J.Int(mileage, "mileage") < need)
 				throw new ApiError("__not_enough_asset");
 			mileage["planetIndex"] = planet;
@@ -305,18 +305,16 @@ namespace GameServer
 				c.Set("hatchingResult", 1);
 				return;
 			}
+			// The pet goes to its own hero (Pets.CharacterType[0]) when the account has it.
+			JsonData petRow = tables.Row("Pets", "ID", petIdx);
+			int dealer = petRow == null ? 0 : Column(petRow, "CharacterType", 0);
+			if (p.Map("characters").ContainsKey(dealer.ToString()) || p.Map("helpers").ContainsKey(dealer.ToString()))
+				pet["preferredDealer"] = dealer;
 			pet["idx"] = petIdx;
 			pet["birthPlanetIndex"] = planet;
 			p.Map("pets")[J.Str(pet["petId"])] = pet;
 			c.Set("hatchingResult", 0);
 			c.Set("gainPet", pet);
-		}
-
-		/// <summary>Every row of a table (Tables.Row finds one row by a number field only).</summary>
-		JsonData TableRows(string table)
-		{
-			string dir = (string)typeof(Tables).GetField("dir", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tables);
-			return JsonMapper.ToObject(System.IO.File.ReadAllText(System.IO.Path.Combine(dir, table + ".json")));
 		}
 
 		/// <summary>A CONST value by name; 0 when the table has no such row.</summary>
@@ -327,13 +325,21 @@ namespace GameServer
 
 		double TableConstF(string name)
 		{
-			JsonData rows = TableRows("CONST");
+			JsonData rows = tables.Rows("CONST");
 			for (int i = 0; i < rows.Count; i++)
 			{
 				if (J.Str(rows[i]["Const"]) == name)
 					return rows[i]["Value"].IsDouble ? (double)rows[i]["Value"] : J.Long(rows[i], "Value");
 			}
 			return 0;
+		}
+
+		/// <summary>The pet's passiveList (an array; made empty when absent).</summary>
+		static JsonData Passives(JsonData pet)
+		{
+			if (!J.Has(pet, "passiveList") || !pet["passiveList"].IsArray)
+				pet["passiveList"] = J.Arr();
+			return pet["passiveList"];
 		}
 
 		static JsonData Pet(Player p, long petId)
@@ -366,7 +372,7 @@ namespace GameServer
 						dealer = int.Parse(key);
 				}
 			}
-			JsonData rows = TableRows("Pets");
+			JsonData rows = tables.Rows("Pets");
 			JsonData row = rows.Count > 0 ? rows[0] : null;
 			if (dealer == 0 || row == null)
 				return null;

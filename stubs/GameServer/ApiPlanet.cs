@@ -184,8 +184,6 @@ namespace GameServer
 			BigInteger reward = J.Big(c.Str("reward"));
 			p.AddAsset((int)ASSET.KARMA, reward);
 			p.AddAsset((int)ASSET.KARMA_ACCUM, reward);
-			JsonData rewards = J.Arr();
-			rewards.Add(Reward((int)REWARD_TYPE.ASSET, (int)reward, (int)ASSET.KARMA));
 			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, price));
 			c.Set("karma", p.AssetAck((int)ASSET.KARMA, reward));
 			c.Set("accum", p.AssetAck((int)ASSET.KARMA_ACCUM, reward));
@@ -193,7 +191,8 @@ namespace GameServer
 			c.Set("pvp", J.Child(p.Account, "pvp"));
 			c.Set("petMileages", p.Map("petMileages"));
 			c.Set("fuel", p.Map("planetFuel"));
-			c.Set("rewardList", rewards);
+			// The karma comes in karma/accum; the runs' stage boxes are not rolled here.
+			c.Set("rewardList", J.Arr());
 			c.Set("candyList", J.Arr());
 			c.Set("boxCount", 0);
 		}

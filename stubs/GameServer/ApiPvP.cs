@@ -29,13 +29,16 @@ namespace GameServer
 			int count = Math.Max(1, c.Int("count"));
 			JsonData price = tables.Row("ContentPrice", "Index", 2);
 			JsonData ticket = J.Child(p.Account, "pvpTicket");
-			int bought = J.Int(ticket, "_b");
+			// Buys count on the (local) day of the last buy only, as the client's BuyCount.
+			bool today = DateTimeOffset.FromUnixTimeSeconds(J.Long(ticket, "_d2")).LocalDateTime.Date == DateTime.Now.Date;
+			int bought = today ? J.Int(ticket, "_b") : 0;
 			BigInteger cost = 0;
 			for (int i = 0; i < count; i++)
 				cost += Math.Min(J.Long(price, "Price") + J.Long(price, "PriceInc") * (bought + i), J.Long(price, "PriceMax"));
 			Spend(p, (int)ASSET.DIAMOND, cost);
 			ticket["_c"] = J.Int(ticket, "_c") + count;
 			ticket["_b"] = bought + count;
+			ticket["_d2"] = Call.Now();
 			c.Set("ticket", ticket);
 			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, cost));
 			c.Set("serverTime", Call.Now());
@@ -64,10 +67,7 @@ namespace GameServer
 			if (uid != p.Uid)
 				throw new ApiError("__invalid_param");
 			JsonData ticket = J.Child(p.Account, "pvpTicket");
-			if (J.Int(ticket, "_c") <= 0)
-				throw new ApiError("__not_enough_ticket");
-			ticket["_c"] = J.Int(ticket, "_c") - 1;
-			ticket["_g"] = Call.Now();
+			SpendTicket(ticket, 2);
 			JsonData pvp = J.Child(p.Account, "pvp");
 			pvp["gameKey"] = Guid.NewGuid().ToString("N");
 			c.Set("gameKey", J.Str(pvp["gameKey"]));
@@ -121,8 +121,8 @@ namespace GameServer
 			c.Set("point", 0);
 			c.Set("pvp", pvp);
 			c.Set("diamond", p.AssetAck((int)ASSET.DIAMOND, 0));
-			// Every match pays a box; the stand-in's only box is the first ArmsBoxDesc row.
-			int box = J.Int(tables.Row("ArmsBoxDesc", "Idx", 1), "BoxID");
+			// Every match pays a box: the stand-in's battle box (ArmsBox / ArmsBoxDesc 11).
+			int box = 11;
 			JsonData inven = p.Map("boxInven");
 			inven[box.ToString()] = J.Int(inven, box.ToString()) + 1;
 			c.Set("boxID", box);

@@ -68,6 +68,7 @@ namespace UnityEngine
 
 		public void SetActive(bool value)
 		{
+			CheckAlive();
 			if (active == value)
 				return;
 			bool was = activeInHierarchy;
@@ -91,6 +92,7 @@ namespace UnityEngine
 
 		public T GetComponent<T>()
 		{
+			CheckAlive();
 			foreach (Component c in components)
 				if (c is T && !c.destroyed)
 					return (T)(object)c;

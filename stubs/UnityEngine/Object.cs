@@ -11,6 +11,13 @@ namespace UnityEngine
 		internal bool destroyed;
 		string objName;
 
+		// Using a destroyed object throws, as the engine does; code that pools objects catches it.
+		internal void CheckAlive()
+		{
+			if (destroyed)
+				throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
+		}
+
 		public virtual string name
 		{
 			get { return objName; }
@@ -154,6 +161,13 @@ namespace UnityEngine
 			if (comp != null)
 				return copy.GetComponentAt(go.IndexOfComponent(comp));
 			return copy;
+		}
+	}
+
+	public class MissingReferenceException : Exception
+	{
+		public MissingReferenceException(string message) : base(message)
+		{
 		}
 	}
 }

@@ -1,0 +1,162 @@
+using App.Enum;
+using LitJson;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The hero jobs (issue 15) from the main screen's hero button.</summary>
+	[Collection("Game")]
+	public class HeroTests
+	{
+		internal const string Info = "GameInfoPanel/MainPanel/";
+
+		/// <summary>The stored account of the game's user.</summary>
+		internal static GameServer.Player Me()
+		{
+			return GameHost.Account;
+		}
+
+		/// <summary>The same amount on the account and on the client (as after a reward).</summary>
+		internal static void Give(ASSET asset, long value)
+		{
+			Me().SetAsset((int)asset, value);
+			Global.Data.User.Assets[asset].SetCost(new Core.BigInt.BigInteger(value).ToString());
+		}
+
+		internal static JsonData Hero(int idx)
+		{
+			return Me().Map("characters")[idx.ToString()];
+		}
+
+		internal static string Text(string path)
+		{
+			return GameHost.Find(path).GetComponent<UILabel>().text;
+		}
+
+		/// <summary>The hero screen in its CHAR view (the panel keeps its last view between opens).</summary>
+		static void OpenHeroes()
+		{
+			GameHost.Start();
+			if (GameHost.Find("GameInfoPanel") == null)
+				GameHost.Click("MainPanel/Container/LBBtnGrp/CharPanelBtn");
+			else
+				GameHost.Click(Info + "TabGrp/GOTabCharacter");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Info + "CharInfoGrp") != null, 5), GameHost.Dump(null));
+		}
+
+		static void Close()
+		{
+			GameHost.Click(Info + "PanelSelecterGrp/Close");
+			GameHost.Wait(1);
+		}
+
+		static int SkillLevel()
+		{
+			JsonData passive = Hero(1)["passive"];
+			return passive.ContainsKey("10001") ? (int)passive["10001"]["level"] : 0;
+		}
+
+		// Job 10: a skill row's level-up button pays its karma (SkillLvUp) and the server keeps the level.
+		[Fact]
+		public void SkillLevelUpPaysKarma()
+		{
+			OpenHeroes();
+			Give(ASSET.KARMA, 100);
+			int before = SkillLevel();
+
+			GameHost.Click(Info + "SkillSelecterGrp/Grid/10001/GOUpBtn");
+			string shown = Info + "SkillSelecterGrp/Grid/10001/LBSkillLevel";
+			Assert.True(GameHost.RunUntil(() => Text(shown) == "Lv." + (before + 1), 5), GameHost.Dump(Info + "SkillSelecterGrp"));
+			Assert.True(GameHost.RunUntil(() => SkillLevel() == before + 1, 5));
+			long cost = 10 * (before + 1);
+			Assert.Equal((100 - cost).ToString(), Me().Asset((int)ASSET.KARMA).ToString());
+			Assert.Equal(100 - cost, (long)Global.Data.User.Assets[ASSET.KARMA].Value.ToFloat());
+			Close();
+		}
+
+		// Job 10 (stats): the hero's face opens its stats panel with its name and stat rows.
+		[Fact]
+		public void FaceOpensTheStatsPanel()
+		{
+			OpenHeroes();
+			GameHost.Click(Info + "CharInfoGrp/GOFaceIconGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("CharacterInfoPanel") != null, 5), GameHost.Dump(null));
+			Assert.Equal("Hero", Text("CharacterInfoPanel/MainPanel/LBCharacterName"));
+			string stats = GameHost.Dump("CharacterInfoPanel/MainPanel/GOScrollView/GOListTable/GOStateGrid");
+			Assert.Contains("LBStatValue", stats);
+			GameHost.Click("CharacterInfoPanel/MainPanel/GOCloseBtn");
+			GameHost.Wait(1);
+			Close();
+		}
+
+		// Job 11: the grade-up panel pays the next grade's karma (Reborn.Cost) and shows the new grade.
+		[Fact]
+		public void GradeUpPaysKarma()
+		{
+			OpenHeroes();
+			int grade = (int)Hero(1)["grade"];
+			long cost = new long[] { 10, 40, 90, 160, 250 }[grade];
+			Give(ASSET.KARMA, cost);
+			GameHost.Click(Info + "CharInfoGrp/GOActiveBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GradeUpPanel") != null, 5), GameHost.Dump(null));
+
+			GameHost.Click("GradeUpPanel/MainPanel/BtnGrp/GradeUpBtn/GOActiveBtn");
+			string shown = Info + "CharInfoGrp/GOFaceIconGrp/LBGrade";
+			Assert.True(GameHost.RunUntil(() => Text(shown) == (grade + 1).ToString(), 5), GameHost.Dump("GradeUpPanel"));
+			Assert.Equal(grade + 1, (int)Hero(1)["grade"]);
+			Assert.Equal("0", Me().Asset((int)ASSET.KARMA).ToString());
+			// Nothing left to pay with: the button turns to the code's "not enough karma" title.
+			Assert.Equal("UI_Character_005", Text("GradeUpPanel/MainPanel/BtnGrp/GradeUpBtn/GOInactiveBtn/LBInactiveTitle"));
+			GameHost.Click("GradeUpPanel/MainPanel/GOCloseBtn");
+			GameHost.Wait(1);
+			Close();
+		}
+		// Job 12: the COSTUME view's costume is bought with its price (Costume row) and then worn.
+		[Fact]
+		public void CostumeIsBoughtThenWorn()
+		{
+			OpenHeroes();
+			Give(ASSET.DIAMOND, 100);
+			Me().Map("costumeMap").Clear();
+			Global.Data.User.CostumeMap.Clear();
+			GameHost.Click(Info + "TabGrp/GOTabCostume");
+			string item = Info + "CostumeSelecterGrp/Grid/101";
+			Assert.Equal("100", Text(item + "/GOPriceGrp/LBPrice"));
+
+			GameHost.Click(item);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("CostumeInfoPanel") != null, 5), GameHost.Dump(null));
+			GameHost.Click("CostumeInfoPanel/MainPanel/GOOnlyBuyBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(item + "/GOHave") != null, 5), GameHost.Dump(null));
+			Assert.Equal("0", Me().Asset((int)ASSET.DIAMOND).ToString());
+
+			GameHost.Click(item);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("CostumeInfoPanel/MainPanel/GOWearBtn") != null, 5), GameHost.Dump("CostumeInfoPanel"));
+			GameHost.Click("CostumeInfoPanel/MainPanel/GOWearBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(item + "/GOWearing") != null, 5), GameHost.Dump(null));
+			Assert.Equal(101, (int)Hero(1)["costume"]);
+			GameHost.Click(Info + "TabGrp/GOTabCharacter");
+			Close();
+		}
+		// The rules the hero view rests on: the last party hero cannot leave the party and has no karma
+		// reset; without karma a skill's button is off and a tap neither pays nor sends anything.
+		[Fact]
+		public void PartyAndKarmaRules()
+		{
+			OpenHeroes();
+			GameHost.Click(Info + "CharInfoGrp/GOPartyBtnGrp");
+			Assert.True(Global.Data.User.PC.ContainsKey(1) && Global.Data.User.PC.Count == 1);
+			Assert.Equal("UI_Character_007", Text(Info + "CharInfoGrp/GOPartyBtnGrp/LBPartyInfo"));
+			Assert.Null(GameHost.Find(Info + "CharInfoGrp/GOSpiritGrp"));
+
+			Give(ASSET.KARMA, 0);
+			int before = SkillLevel();
+			string button = Info + "SkillSelecterGrp/Grid/10001/GOUpBtn";
+			Assert.False(GameHost.Find(button).GetComponent<UIButton>().isEnabled);
+			GameHost.Click(button);
+			GameHost.Wait(2);
+			Assert.Equal(before, SkillLevel());
+			Assert.Equal("Lv." + before, Text(Info + "SkillSelecterGrp/Grid/10001/LBSkillLevel"));
+			Close();
+		}
+	}
+}

@@ -1,0 +1,302 @@
+using System.Numerics;
+using App.Enum;
+using GameServer;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The inbox and the meta jobs (issues 23 and 24) as the Player drives them from the top bar.</summary>
+	[Collection("Game")]
+	public class MetaTests
+	{
+		static GameServer.Player Me()
+		{
+			return GameHost.Server.Store.Find(Global.Info.UserKey);
+		}
+
+		static string Text(string path)
+		{
+			return GameHost.Find(path).GetComponent<UILabel>().text;
+		}
+
+		static string UIText(string key)
+		{
+			return Global.Manager.UI.Util.UIText(key);
+		}
+
+		static void Open(string button, string panel)
+		{
+			GameHost.Click(button);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(panel) != null, 10), GameHost.Dump(null));
+		}
+
+		static void Close(UI_PANEL panel)
+		{
+			Global.Manager.UI.Panel.GetActiveBasePanel(panel)?.EndPanel();
+			GameHost.Wait(1);
+		}
+
+		/// <summary>Both sides hold the same diamonds (the server's answers set the client's).</summary>
+		static void SetDiamonds(long value)
+		{
+			Me().SetAsset((int)ASSET.DIAMOND, value);
+			Global.Data.User.Assets[ASSET.DIAMOND].SetCost(value.ToString());
+		}
+
+		/// <summary>The first mail row shown (the wrap names rows by mail gid once it lays them out).</summary>
+		static string Mail()
+		{
+			foreach (UnityEngine.Transform row in GameHost.Find("RewardPanel/MainPanel/GOItemGrid").transform)
+			{
+				if (row.gameObject.activeSelf)
+					return "RewardPanel/MainPanel/GOItemGrid/" + row.name;
+			}
+			return null;
+		}
+
+		/// <summary>Mail and achievements show from the first rebirth: the top bar redrawn after one.</summary>
+		static void Reborn()
+		{
+			Global.Data.User.ScenarioReborn.count = 1;
+			((AssetPanel)Global.Manager.UI.Panel.Control[UI_PANEL.ASSET_PANEL]).SetData();
+		}
+
+		// Job 48: the option panel's music switch goes off and the server keeps it.
+		[Fact]
+		public void OptionsKeepTheMusicSwitch()
+		{
+			GameHost.Start();
+			Open("AssetPanel/Container/UtilGrp/OptionBtnGrp", "OptionPanel");
+			int before = Global.Data.User.Option.BackMusic;
+
+			GameHost.Click("OptionPanel/MainPanel/GOMusicBtn");
+			GameHost.Wait(1);
+
+			Assert.Equal(UIText(before == 1 ? "UI_ETC_029" : "UI_ETC_028"), Text("LBMusicSwitch"));
+			Assert.Equal(1 - before, J.Int(J.Child(Me().Account, "option"), "_b"));
+			GameHost.Click("OptionPanel/MainPanel/GOCloseBtnGrp/CloseBtn");
+			GameHost.Wait(1);
+			Assert.Null(GameHost.Find("OptionPanel"));
+		}
+
+		// Job 47: account info -> nickname; the first nickname is free, a later one costs
+		// CONST NickName_Price diamonds, and without them the button is covered.
+		[Fact]
+		public void FirstNicknameIsFreeTheNextCostsDiamonds()
+		{
+			GameHost.Start();
+			Me().Account["nick"] = string.Empty;
+			Global.Data.User.UpdateNick(string.Empty);
+			SetDiamonds(0);
+			Open("AssetPanel/Container/AccountIconGrp", "AccountInfoPanel2");
+			Open("AccountInfoPanel2/MainPanel/GONickNameGrp/GONickUpdateBtn", "NickNamePanel");
+			Assert.Equal("0", Text("NickNamePanel/MainPanel/LBCost"));
+
+			GameHost.Find("NickNamePanel/MainPanel/GOInputBox").GetComponent<UIInput>().value = "Hero";
+			GameHost.Click("NickNamePanel/MainPanel/GONickUpdateBtn");
+			GameHost.Wait(2);
+			Assert.Equal("Hero", J.Str(Me().Account["nick"]));
+			Assert.Equal("Hero", Text("AccountInfoPanel2/MainPanel/GONickNameGrp/LBNickName"));
+			Assert.Equal(UIText("UI_ETC_137"), Text("NickNamePanel/MainPanel/LBNickName"));
+
+			// Now a rename costs diamonds: with none the button is covered.
+			int price = (int)Core.Utils.Singleton<Table.Manager>.Inst.Reader.CONST["NickName_Price"].Value;
+			Assert.Equal(price.ToString("n0"), Text("NickNamePanel/MainPanel/LBCost"));
+			Assert.NotNull(GameHost.Find("NickNamePanel/MainPanel/GOCoverBtn"));
+
+			Close(UI_PANEL.NICK_NAME_PANEL);
+			SetDiamonds(price + 5);
+			Open("AccountInfoPanel2/MainPanel/GONickNameGrp/GONickUpdateBtn", "NickNamePanel");
+			Assert.Null(GameHost.Find("NickNamePanel/MainPanel/GOCoverBtn"));
+			GameHost.Find("NickNamePanel/MainPanel/GOInputBox").GetComponent<UIInput>().value = "Hero";
+			GameHost.Click("NickNamePanel/MainPanel/GONickUpdateBtn");
+			GameHost.Wait(1);
+			Assert.Equal(UIText("__nick_same"), Text("NickNamePanel/MainPanel/LBNickName"));
+
+			GameHost.Find("NickNamePanel/MainPanel/GOInputBox").GetComponent<UIInput>().value = "Queen";
+			GameHost.Click("NickNamePanel/MainPanel/GONickUpdateBtn");
+			GameHost.Wait(2);
+			Assert.Equal("Queen", J.Str(Me().Account["nick"]));
+			Assert.Equal(new BigInteger(5), Me().Asset((int)ASSET.DIAMOND));
+			Assert.Equal("5", Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString());
+			Close(UI_PANEL.NICK_NAME_PANEL);
+			Close(UI_PANEL.ACCOUNT_INFO_PANEL);
+		}
+
+		// Job 43: the mail button lists the inbox; a coupon sends a mail, its claim gives the
+		// diamonds and shows what came; a used or unknown code shows the quiz panel's messages.
+		[Fact]
+		public void CouponMailIsClaimedFromTheInbox()
+		{
+			GameHost.Start();
+			Reborn();
+			SetDiamonds(0);
+			Open("AssetPanel/Container/UtilGrp/PostBtnGrp", "RewardPanel");
+			Open("RewardPanel/MainPanel/GOQuizGrp", "QuizPanel");
+			// Unity's serializer gives an unset string field "", the engine stand-in leaves it null.
+			GameHost.Find("QuizPanel").GetComponent<QuizPanel>().eff = string.Empty;
+
+			GameHost.Find("QuizPanel/MainPanel/GOInputBox").GetComponent<UIInput>().value = "test$12$";
+			GameHost.Click("QuizPanel/MainPanel/GOUseCouponBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("QuizPanel") == null, 10), GameHost.Dump(null));
+			Assert.Equal("test$12$", Text(Mail() + "/LBContents"));
+
+			GameHost.Click(Mail() + "/GOPresent/GOPsCfBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RewardInfoPanel") != null, 10), GameHost.Dump(null));
+			Assert.Equal(new BigInteger(100), Me().Asset((int)ASSET.DIAMOND));
+			Assert.Equal("100", Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString());
+			Assert.NotNull(GameHost.Find(Mail() + "/GOGotPresent"));
+			Close(UI_PANEL.REWARD_INFO_PANEL);
+
+			Open("RewardPanel/MainPanel/GOQuizGrp", "QuizPanel");
+			GameHost.Find("QuizPanel/MainPanel/GOInputBox").GetComponent<UIInput>().value = "test$12$";
+			GameHost.Click("QuizPanel/MainPanel/GOUseCouponBtn");
+			GameHost.Wait(2);
+			Assert.Equal(UIText("UI_ETC_178"), Text("QuizPanel/MainPanel/LBAnswer"));
+			GameHost.Find("QuizPanel/MainPanel/GOInputBox").GetComponent<UIInput>().value = "nothing";
+			GameHost.Click("QuizPanel/MainPanel/GOUseCouponBtn");
+			GameHost.Wait(2);
+			Assert.Equal(UIText("UI_ETC_159"), Text("QuizPanel/MainPanel/LBAnswer"));
+			Close(UI_PANEL.QUIZ_PANEL);
+			Close(UI_PANEL.REWARD_PANEL);
+		}
+
+		// Job 45: an achievement whose goal is reached shows its reward button; the claim raises
+		// its level on the server and in the list, and the next goal is not reached yet.
+		[Fact]
+		public void ReachedAchievementIsClaimed()
+		{
+			GameHost.Start();
+			Reborn();
+			LitJson.JsonData ach = J.Obj();
+			ach["idx"] = 1;
+			ach["value"] = 3;
+			ach["level"] = 0;
+			Me().Map("achieves")["1"] = ach;
+			App.Net.StringMap<int> changed = new App.Net.StringMap<int>();
+			changed["1"] = 3;
+			App.Achievement.OnEvent(changed);
+			Global.Data.User.Achievements["1"].level = 0;
+			Open("AssetPanel/Container/UtilGrp/AchiBtnGrp", "AchiPanel");
+			Assert.Equal("3/1", Text("AchiPanel/MainPanel/GOItemGrid/1/LBProgress"));
+
+			GameHost.Click("AchiPanel/MainPanel/GOItemGrid/1/GORewardBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RewardInfoPanel") != null, 10), GameHost.Dump(null));
+			Assert.Equal(1, J.Int(Me().Map("achieves")["1"], "level"));
+			Assert.Equal("1/3", Text("AchiPanel/MainPanel/GOItemGrid/1/LBLevel"));
+			Assert.Equal("3/10", Text("AchiPanel/MainPanel/GOItemGrid/1/LBProgress"));
+			Assert.Null(GameHost.Find("AchiPanel/MainPanel/GOItemGrid/1/GORewardBtn"));
+			Close(UI_PANEL.REWARD_INFO_PANEL);
+			Close(UI_PANEL.ACHI_PANEL);
+		}
+
+		// Job 46: the rank button opens the daily stage board, read from the S3 ranking file the
+		// server stand-in writes from its accounts; the player's own row shows its rank.
+		[Fact]
+		public void StageRankingListsThePlayer()
+		{
+			GameHost.Start();
+			Reborn();
+			if (string.IsNullOrEmpty(Global.Data.User.Nick))
+			{
+				Me().Account["nick"] = "Ranker";
+				Global.Data.User.UpdateNick("Ranker");
+			}
+			Me().Account["maxLv"] = 7;
+			foreach (string cache in new[] { "topRankMap", "stageRankMap" })
+			{
+				object map = typeof(App.Data.Ranking).GetField(cache, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Global.Data.Ranking);
+				((System.Collections.IDictionary)map).Clear();
+			}
+			// The first open fetches the file (plain HTTP, which the game-time frames do not wait
+			// for); the board is told before the client caches it, so it shows from the next open.
+			Open("AssetPanel/Container/UtilGrp/RankBtnGrp", "RankInfoPanel");
+			for (int i = 0; i < 100 && Global.Data.Ranking.GetStageRankCount() == 0; i++)
+			{
+				GameHost.Wait(0.1f);
+				System.Threading.Thread.Sleep(20);
+			}
+			GameHost.Click("RankInfoPanel/MainPanel/BtnGrp/GOCloseBtn");
+			GameHost.Wait(1);
+			Open("AssetPanel/Container/UtilGrp/RankBtnGrp", "RankInfoPanel");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("UserStageGrp/GOMyRank") != null, 5), GameHost.Dump(null));
+			Assert.Equal(Global.Data.User.Nick, Text("UserStageGrp/GOMyRank/LBName"));
+			Assert.Equal("7", Text("UserStageGrp/GOMyRank/LBCandy1"));
+			Assert.Equal("7", Text("UserStageGrp/GOItemGrid/" + Global.Data.User.Nick + "/LBStage1"));
+			GameHost.Click("RankInfoPanel/MainPanel/BtnGrp/GOCloseBtn");
+			GameHost.Wait(1);
+		}
+
+		// Job 48: the back key on the main screen asks before quitting (the quit itself would end
+		// the shared game loop, so the question is closed).
+		[Fact]
+		public void BackKeyAsksToQuit()
+		{
+			GameHost.Start();
+			UnityEngine.Input.keysHeld.Add(UnityEngine.KeyCode.Escape);
+			bool shown = GameHost.RunUntil(() => GameHost.Find("GameQuitPanel") != null, 5);
+			UnityEngine.Input.keysHeld.Remove(UnityEngine.KeyCode.Escape);
+			Assert.True(shown, GameHost.Dump(null));
+			GameHost.Click("GameQuitPanel/MainPanel/GOCloseBtn");
+			GameHost.Wait(1);
+			Assert.Null(GameHost.Find("GameQuitPanel"));
+		}
+
+		// Job C: the cheat button shows on a test branch only; its panel's send does what the
+		// first commit's empty SubmitInput does: nothing.
+		[Fact]
+		public void CheatPanelOnlyOnATestBranch()
+		{
+			GameHost.Start();
+			AssetPanel top = (AssetPanel)Global.Manager.UI.Panel.Control[UI_PANEL.ASSET_PANEL];
+			string branch = Global.Info.Branch;
+			try
+			{
+				top.SetData();
+				Assert.Null(GameHost.Find("AssetPanel/Container/GoogleGrp/GoogleBtnGrp"));
+				Global.Info.Branch = "test";
+				top.SetData();
+				Open("AssetPanel/Container/GoogleGrp/GoogleBtnGrp", "CheatPanel");
+				string before = Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString();
+				GameHost.Find("CheatPanel/Popup/Input").GetComponent<UIInput>().value = "AddArm 101 1";
+				GameHost.Click("CheatPanel/Popup/SendBtn");
+				GameHost.Wait(1);
+				Assert.Equal(before, Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString());
+				GameHost.Click("CheatPanel/Popup/CloseBtn");
+				GameHost.Wait(1);
+				Assert.Null(GameHost.Find("CheatPanel"));
+			}
+			finally
+			{
+				Global.Info.Branch = branch;
+				top.SetData();
+			}
+		}
+
+		// Job 49: the share offer after a party-level milestone (as Scenario's rebirth shows it):
+		// the Facebook stand-in never signs in, so share posts nothing and the offer stays; "not
+		// today" closes it and keeps later offers away.
+		[Fact]
+		public void ShareOfferWithoutFacebookPostsNothing()
+		{
+			GameHost.Start();
+			int posts = Global.Data.User.FbPost.Count;
+			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.FACEBOOK_SHARE_PANEL, FackbookSharePanel.TYPE.PARTY_LV, Global.Data.User.PartyLv);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("FackbookSharePanel") != null, 5), GameHost.Dump(null));
+			Assert.Equal(string.Format(UIText("FB_SHARE_02"), Global.Data.User.PartyLv), Text("FackbookSharePanel/MainPanel/LBTitleInfo"));
+
+			GameHost.Click("FackbookSharePanel/MainPanel/GOFacebackShare");
+			GameHost.Wait(2);
+			Assert.NotNull(GameHost.Find("FackbookSharePanel"));
+			Assert.Equal(posts, Global.Data.User.FbPost.Count);
+			Assert.Equal(0, J.Int(J.Child(Me().Account, "fbPost"), "_c"));
+
+			bool deny = Global.Info.LocalOption.FBShareEveryDeny;
+			GameHost.Click("FackbookSharePanel/MainPanel/GOOneDay");
+			GameHost.Wait(1);
+			Assert.Null(GameHost.Find("FackbookSharePanel"));
+			Assert.False(Global.Manager.UI.Panel.CheckFacebook(0, 0, 1000000));
+			Global.Info.LocalOption.FBShareEveryDeny = deny;
+		}
+	}
+}

@@ -1,0 +1,110 @@
+using App.Enum;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The PvP jobs (issue 20) from the main screen's PvP menu.</summary>
+	[Collection("Game")]
+	public class PvPTests
+	{
+		const string Lobby = "PvPInfoPanel/MainPanel/";
+
+		static void OpenLobby()
+		{
+			GameHost.Start();
+			if (GameHost.Find("PvPInfoPanel") == null)
+				GameHost.Click("MainPanel/Container/MenuGrp/PvP");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Lobby + "ContentTitleGrp") != null, 5), GameHost.Dump(null));
+		}
+
+		// Job 27: the lobby opens on its description with the tickets; the deck tab lists the heroes,
+		// a tap puts one in the team and the save sends it (PvPTeamSet), which the account keeps.
+		[Fact]
+		public void PvPLobbySavesTheTeamChosenOnTheDeckTab()
+		{
+			OpenLobby();
+			Assert.Equal("5/5", HeroTests.Text(Lobby + "ContentDescGrp/LBAddTicket"));
+
+			GameHost.Click(Lobby + "BtnGrp/GOSwapGrp/GODeckBtn");
+			GameHost.Wait(0.5f);
+			Assert.NotNull(GameHost.Find(Lobby + "BtnGrp/GOSwapGrp/GODeckBtn/SelectedBg"));
+			Assert.Equal("", HeroTests.Text(Lobby + "ContentDeckGrp/GOItemGrid/1/LBDeckState"));
+			GameHost.Click(Lobby + "ContentDeckGrp/GOItemGrid/1/GOChangeBtn");
+			Assert.NotNull(GameHost.Find(Lobby + "ContentDeckGrp/GOItemGrid/1/SPCheck"));
+			GameHost.Click(Lobby + "ContentDeckGrp/GOSaveBtn");
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.PvP.team.Count == 1, 5), GameHost.Dump(null));
+			Assert.Equal(1, Global.Data.User.PvP.team[0]);
+			Assert.Equal("[1]", HeroTests.Me().Account["pvp"]["team"].ToJson());
+
+			// The team keeps at least one hero: a second tap does not take the last one out.
+			GameHost.Click(Lobby + "ContentDeckGrp/GOItemGrid/1/GOChangeBtn");
+			Assert.NotNull(GameHost.Find(Lobby + "ContentDeckGrp/GOItemGrid/1/SPCheck"));
+			GameHost.Click(Lobby + "BtnGrp/GOCloseBtn");
+			GameHost.Wait(1);
+		}
+	
+		// Job 28: the start button (tickets left) asks for an opponent (PvPNextGet); the next stage
+		// load goes to the PvP scene, whose start (PvPGameStart) spends a ticket and opens the HUD; the end
+		// (PvPGameEnd) shows the result and the record keeps it.
+		[Fact]
+		public void PvPStartFindsAnOpponentAndPlaysTheMatch()
+		{
+			GameHost.Start();
+			HeroTests.Me().Account["pvp"]["team"] = LitJson.JsonMapper.ToObject("[1]");
+			Global.Data.User.SetPvPTeam(new System.Collections.Generic.List<int> { 1 });
+			int tickets = Global.Data.User.PvPTicket.Count;
+
+			GameHost.Click("MainPanel/Container/PvPBtnGrp/GOPvPStartGrp");
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.pvpNext != null, 5), GameHost.Dump(null));
+			Assert.True(GameHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "PvP", 120), GameHost.Dump(null));
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.pvpInfo != null, 5));
+			Assert.Equal(tickets - 1, Global.Data.User.PvPTicket.Count);
+			Assert.Equal(tickets - 1, (int)HeroTests.Me().Account["pvpTicket"]["_c"]);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PvPMainPanel") != null, 5), GameHost.Dump(null));
+
+			// The match ends (PvPGameEnd) in the result panel; its quit button goes back to the stage.
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PvPResultPanel") != null, 240), GameHost.Dump(null));
+			LitJson.JsonData pvp = HeroTests.Me().Account["pvp"];
+			Assert.Equal(1, (int)pvp["win"] + (int)pvp["lose"] + (int)pvp["tie"]);
+			Assert.Equal(Global.Data.User.PvP.win + Global.Data.User.PvP.lose + Global.Data.User.PvP.tie, 1);
+			GameHost.Click("PvPResultPanel/GOQuitBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null, 10), GameHost.Dump(null));
+		}
+	
+
+		// Tickets (PvPTicketBuyPanel, from the lobby): too few diamonds covers the buy button; with
+		// diamonds one ticket costs ContentPrice 2's Price and the account holds one more.
+		[Fact]
+		public void PvPTicketsCostDiamonds()
+		{
+			const string Buy = "PvPTicketBuyPanel/MainPanel/";
+			OpenLobby();
+			if (GameHost.Find(Lobby + "ContentDescGrp") == null)
+				GameHost.Click(Lobby + "BtnGrp/GOSwapGrp/GOInfoBtn");
+			HeroTests.Give(ASSET.DIAMOND, 0);
+			int tickets = Global.Data.User.PvPTicket._c;
+			GameHost.Click(Lobby + "ContentDescGrp/GOAddTicketBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Buy + "GOBuyBtnGrp") != null, 5), GameHost.Dump(null));
+			Assert.NotNull(GameHost.Find(Buy + "GOBuyBtnGrp/GOBuyBtnCover"));
+			GameHost.Click(Buy + "GOBuyBtnGrp");
+			GameHost.Wait(1);
+			Assert.Equal(tickets, Global.Data.User.PvPTicket._c);
+			GameHost.Click(Buy + "GOCloseBtnGrp");
+			GameHost.Wait(1);
+
+			HeroTests.Give(ASSET.DIAMOND, 100);
+			GameHost.Click(Lobby + "ContentDescGrp/GOAddTicketBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Buy + "GOBuyBtnGrp/GOBuyBtnCover") == null, 5), GameHost.Dump(null));
+			int cost = Global.Manager.UI.Data.PvP.ticketCost;
+			Assert.Equal(cost.ToString(), HeroTests.Text(Buy + "GOBuyBtnGrp/LBCost"));
+			GameHost.Click(Buy + "GOBuyBtnGrp");
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.PvPTicket._c == tickets + 1, 5), GameHost.Dump(null));
+			Assert.Equal(tickets + 1, (int)HeroTests.Me().Account["pvpTicket"]["_c"]);
+			Assert.Equal((100 - cost).ToString(), HeroTests.Me().Asset((int)ASSET.DIAMOND).ToString());
+			Assert.Equal((100 - cost).ToString("n0"), HeroTests.Text(Buy + "LBCostGrpcost"));
+			GameHost.Click(Buy + "GOCloseBtnGrp");
+			GameHost.Click(Lobby + "BtnGrp/GOCloseBtn");
+			GameHost.Wait(1);
+		}
+	}
+}

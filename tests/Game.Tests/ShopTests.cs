@@ -1,0 +1,86 @@
+using System.Numerics;
+using App.Enum;
+using GameServer;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The shop jobs (issue 23) as the Player drives them from the top bar's diamond button.</summary>
+	[Collection("Game")]
+	public class ShopTests
+	{
+		static GameServer.Player Me()
+		{
+			return GameHost.Server.Store.Find(Global.Info.UserKey);
+		}
+
+		static void SetDiamonds(long value)
+		{
+			Me().SetAsset((int)ASSET.DIAMOND, value);
+			Global.Data.User.Assets[ASSET.DIAMOND].SetCost(value.ToString());
+		}
+
+		static void OpenShop()
+		{
+			// Unity's serializer gives an unset serialized array an empty one; the engine stand-in
+			// leaves it null (the free ad box row reads its length).
+			var freeAds = ((UnityEngine.GameObject)UnityEngine.Resources.Load("UI/Shop/CashShopItem")).transform.Find("FreeAdsSet").GetComponent<CashShopItemFreeAdsSet>();
+			var items = typeof(CashShopItemFreeAdsSet).GetField("items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			if (items.GetValue(freeAds) == null)
+				items.SetValue(freeAds, new CashShopItemFreeAdsSet.Item[0]);
+			GameHost.Click("AssetPanel/Container/AssetGrp/DiaPlusBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ShopPanel") != null, 10), GameHost.Dump(null));
+		}
+
+		static void CloseShop()
+		{
+			GameHost.Click("ShopPanel/MainPanel/PanelTopGrp/Close");
+			GameHost.Wait(1);
+		}
+
+		// Job 40: the cash tab lists the diamond pack (Billing 1) with its store price; the store
+		// stand-in does not take the payment, so nothing is given and the connecting panel closes.
+		// A purchase the test itself marks paid runs the server's three steps and gives the diamonds.
+		[Fact]
+		public void CashPackIsGivenOnlyWhenPaid()
+		{
+			GameHost.Start();
+			SetDiamonds(0);
+			OpenShop();
+			string buy = "CashGrp/BtnGrp/GOOnSaleBtnGrp/BuyBtnGrp";
+			Assert.Equal("$0.99", GameHost.Find(buy + "/Label").GetComponent<UILabel>().text);
+
+			GameHost.Click(buy);
+			GameHost.Wait(2);
+			Assert.Null(GameHost.Find("ConnectPanel"));
+			Assert.Equal(BigInteger.Zero, Me().Asset((int)ASSET.DIAMOND));
+			Assert.False(Me().Map("iapHistory").ContainsKey("1"));
+
+			Stores.Store.SetPaid("dia_100", "receipt-1");
+			GameHost.Click(buy);
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString() == "100", 10), GameHost.Dump(null));
+			Assert.Equal(new BigInteger(100), Me().Asset((int)ASSET.DIAMOND));
+			Assert.Equal(1, J.Int(Me().Map("iapHistory")["1"], "_b"));
+			Assert.Equal("100", GameHost.Find("ShopPanel/MainPanel/PanelTopGrp/AssetGrp/DiaCostGrp/LabelGrp/Label").GetComponent<UILabel>().text);
+			CloseShop();
+		}
+
+		// Job 42: the main screen's speed button opens the speed shop (Shop rows of type 11); a
+		// speed buff bought with diamonds runs on the server's shop record and costs its price.
+		[Fact]
+		public void SpeedBuffIsBoughtWithDiamonds()
+		{
+			GameHost.Start();
+			SetDiamonds(500);
+			GameHost.Click("MainPanel/Container/LTGrp/GameSpd");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GameSpdSalePanel") != null, 10), GameHost.Dump(null));
+			Assert.Equal("Shop_Speed_2x", GameHost.Find("GameSpdSalePanel/MainPanel/GOGoodsGrp/GameSpdSaleItem/LBLFTitle").GetComponent<UILabel>().text);
+
+			GameHost.Click("GameSpdSalePanel/MainPanel/GOGoodsGrp/GameSpdSaleItem/GOOnSaleBtnGrp/GOOnSaleBtn");
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString() == "400", 10), GameHost.Dump(null));
+			Assert.Equal(new BigInteger(400), Me().Asset((int)ASSET.DIAMOND));
+			Assert.Equal(1, J.Int(Me().Map("shops")["11"], "_l"));
+			Assert.Equal(1, Global.Data.User.Shops["11"].Level);
+		}
+	}
+}
