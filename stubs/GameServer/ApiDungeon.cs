@@ -269,24 +269,5 @@ namespace GameServer
 					return true;
 			return false;
 		}
-
-		/// <summary>count more of weapon idx in the inventory (WeaponItem wire names _i, _c, _l).</summary>
-		static void AddWeapon(Player p, int idx, int count)
-		{
-			JsonData inven = p.Map("weaponInven");
-			string key = idx.ToString();
-			if (!inven.ContainsKey(key))
-			{
-				JsonData w = J.Obj();
-				w["_i"] = idx;
-				w["_c"] = 0;
-				w["_l"] = 1;
-				w["_e"] = 0;
-				w["_g"] = 0;
-				w["_r"] = J.Arr();
-				inven[key] = w;
-			}
-			inven[key]["_c"] = J.Int(inven[key], "_c") + count;
-		}
 	}
 }

@@ -26,6 +26,8 @@ namespace GameServer
 			handlers["_inbox_accept"] = InboxAccept;
 			handlers["_event_get"] = EventGet;
 			handlers["_achieve_reward"] = AchieveReward;
+			handlers["_event_join"] = EventJoin;
+			handlers["_attend_join"] = AttendJoin;
 		}
 
 		/// <summary>The first nickname is free; a later one costs CONST NickName_Price diamonds.</summary>
@@ -119,6 +121,71 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// Account.attend {group, dayNum, rewards, isReward, reset, date}: the attendance of the
+		/// CapsuleAttend group 2 (the everyday one); a new day moves to the next RewardDay that has
+		/// rows (back to day 1 after the last) and makes today's reward claimable.
+		/// </summary>
+		JsonData Attend(Player p)
+		{
+			JsonData a = J.Child(p.Account, "attend");
+			long today = Call.Now() / 86400;
+			if (!J.Has(a, "group"))
+			{
+				a["group"] = 2;
+				a["dayNum"] = 0;
+				a["reset"] = 0;
+				a["rewards"] = J.Arr();
+			}
+			if (J.Long(a, "date") != today)
+			{
+				int day = J.Int(a, "dayNum") + 1;
+				if (AttendRows(J.Int(a, "group"), day).Count == 0)
+					day = 1;
+				a["dayNum"] = day;
+				a["isReward"] = 0;
+				a["date"] = today;
+			}
+			return a;
+		}
+
+		JsonData AttendRows(int group, int day)
+		{
+			JsonData found = J.Arr();
+			JsonData rows = tables.Rows("CapsuleAttend");
+			for (int i = 0; i < rows.Count; i++)
+			{
+				if (J.Int(rows[i], "RewardGroup") == group && J.Int(rows[i], "RewardDay") == day)
+					found.Add(rows[i]);
+			}
+			return found;
+		}
+
+		/// <summary>The events the account joins: today's attendance; no payment or collection events run here.</summary>
+		void EventJoin(Call c)
+		{
+			Player p = c.Player;
+			c.Set("items", J.Arr());
+			c.Set("attend", Attend(p));
+			c.Set("accountState", J.Int(p.Account, "accountState"));
+			c.Set("accountStateRewarded", true);
+		}
+
+		/// <summary>Today's attendance reward (the CapsuleAttend rows of the group and day), once a day.</summary>
+		void AttendJoin(Call c)
+		{
+			Player p = c.Player;
+			JsonData a = Attend(p);
+			if (J.Int(a, "isReward") == 1)
+				throw new ApiError("__attend_already");
+			JsonData rows = AttendRows(J.Int(a, "group"), J.Int(a, "dayNum"));
+			JsonData items = J.Arr();
+			for (int i = 0; i < rows.Count; i++)
+				items.Add(RewardItem(J.Int(rows[i], "EventType"), J.Int(rows[i], "ClassType"), J.Int(rows[i], "RewardCount")));
+			a["isReward"] = 1;
+			c.Set("rewards", Grant(p, items));
+		}
+
+		/// <summary>
 		/// Account.achieves[idx] {idx, value, level}: a level whose goal (Achievement.AchLevel[level])
 		/// the value has reached goes up one. The Achievement table names no reward, so none is given.
 		/// </summary>
@@ -190,8 +257,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Gives a reward list's assets (gold, diamonds, stones, or an asset by value) to the account;
-		/// each item comes back with _result, the asset's total now.
+		/// Gives a reward list's assets (gold, diamonds, stones, or an asset by value; _result is the
+		/// asset's total now) and weapons (value: the Arms ID) to the account.
 		/// </summary>
 		static JsonData Grant(Player p, JsonData items)
 		{
@@ -209,6 +276,8 @@ namespace GameServer
 				}
 				if (asset != 0)
 					r["_result"] = J.Text(p.AddAsset(asset, J.Int(r, "count")));
+				if (J.Int(r, "type") == (int)REWARD_TYPE.WEAPON || J.Int(r, "type") == (int)REWARD_TYPE.ARMS)
+					AddWeapon(p, J.Int(r, "value"), J.Int(r, "count"));
 				done.Add(r);
 			}
 			return done;

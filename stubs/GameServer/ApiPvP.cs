@@ -17,6 +17,7 @@ namespace GameServer
 			handlers["_pvp_next_get"] = PvPNextGet;
 			handlers["_pvp_game_start"] = PvPGameStart;
 			handlers["_pvp_game_end"] = PvPGameEnd;
+			handlers["_rank_data_get"] = RankDataGet;
 		}
 
 		/// <summary>
@@ -128,6 +129,21 @@ namespace GameServer
 			c.Set("boxID", box);
 			c.Set("buff", buff);
 			c.Set("ranking", 0);
+		}
+
+		/// <summary>
+		/// The player's ranking (RankDataGet; 0: not ranked, as no rankings are kept here) and for
+		/// PvP (rankType 1) its league and group, whose top list the client reads from the S3 files.
+		/// </summary>
+		void RankDataGet(Call c)
+		{
+			c.Set("ranking", 0);
+			if (c.Int("rankType") == (int)App.Net.RankDataGet.Req.RankType.PvP)
+			{
+				// RankDataGet.PvPAck: the reply type depends on rankType (Apis.cs names the base Ack).
+				c.Reply["league"] = J.Int(J.Child(c.Player.Account, "pvp"), "league");
+				c.Reply["group"] = 0;
+			}
 		}
 
 		/// <summary>Whether a hero of the side (player or opponent: idx -> hp text) still has hp.</summary>

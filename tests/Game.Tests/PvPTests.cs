@@ -106,5 +106,33 @@ namespace Game.Tests
 			GameHost.Click(Lobby + "BtnGrp/GOCloseBtn");
 			GameHost.Wait(1);
 		}
+	
+
+		// Rank and reward tabs: no ranking yet shows "-" and hides the own reward row; the reward
+		// list holds the PvPReward rows of the player's league with their coins, gems and boxes.
+		[Fact]
+		public void PvPRankAndRewardTabsWithoutARanking()
+		{
+			OpenLobby();
+			GameHost.Click(Lobby + "BtnGrp/GOSwapGrp/GORankBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Lobby + "ContentRankGrp/GOMyRank") != null, 5), GameHost.Dump(null));
+			Assert.Equal("-", HeroTests.Text(Lobby + "ContentRankGrp/GOMyRank/LBRanking"));
+			Assert.Equal("UI_PVP_009", HeroTests.Text(Lobby + "ContentTitleGrp/LBContentTitle"));
+
+			GameHost.Click(Lobby + "BtnGrp/GOSwapGrp/GORewardBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Lobby + "ContentRewardInfoGrp/GOItemGrid") != null, 5), GameHost.Dump(null));
+			GameHost.Wait(0.5f);
+			Assert.Null(GameHost.Find(Lobby + "ContentRewardInfoGrp/GOMyReward"));
+			UnityEngine.Transform grid = GameHost.Find(Lobby + "ContentRewardInfoGrp/GOItemGrid").transform;
+			int shown = 0;
+			foreach (UnityEngine.Transform item in grid)
+				shown += item.gameObject.activeSelf ? 1 : 0;
+			Assert.Equal(3, shown);
+			Assert.Equal("X 300", grid.GetChild(0).Find("GOReward_1/LBCost_1").GetComponent<UILabel>().text);
+			Assert.Equal("X 3", grid.GetChild(0).Find("GOReward_3/LBCost_3").GetComponent<UILabel>().text);
+			Assert.False(grid.GetChild(0).Find("GOReward_4").gameObject.activeSelf);
+			GameHost.Click(Lobby + "BtnGrp/GOCloseBtn");
+			GameHost.Wait(1);
+		}
 	}
 }

@@ -82,5 +82,40 @@ namespace Game.Tests
 			Assert.Equal(1, J.Int(Me().Map("shops")["11"], "_l"));
 			Assert.Equal(1, Global.Data.User.Shops["11"].Level);
 		}
+
+		// Job 41: the weapon tab's shared box row (999) lists the weapon boxes (ArmsShop); its info
+		// panel buys one for its price (ShopBuyBox), and the box's weapon is in both inventories.
+		// With too few diamonds the can't-buy button shows instead.
+		[Fact]
+		public void WeaponBoxIsBoughtFromTheBoxShop()
+		{
+			GameHost.Start();
+			SetDiamonds(50);
+			OpenShop();
+			GameHost.Click("ShopPanel/MainPanel/SelecterGrp/WeaponBtn");
+			GameHost.Click("CharShopGrp/GOItemGrid/999/GOBuyBtnGrp");
+			string row = "GOShopItemGrid/1/GOWeaponItemGrp/WeaponShopItem/BtnGrp/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(row + "CantBuyBtnGrp") != null, 5), GameHost.Dump(null));
+			Assert.Null(GameHost.Find(row + "BuyBtnGrp"));
+			CloseShop();
+
+			SetDiamonds(500);
+			int before = Global.Data.User.WeaponInven.ContainsKey("102") ? Global.Data.User.WeaponInven["102"].Count : 0;
+			OpenShop();
+			GameHost.Click("ShopPanel/MainPanel/SelecterGrp/WeaponBtn");
+			GameHost.Click("CharShopGrp/GOItemGrid/999/GOBuyBtnGrp");
+			GameHost.Click(row + "BuyBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("BuyItemInfoPanel") != null, 5), GameHost.Dump(null));
+			Assert.Equal("100", GameHost.Find("BuyItemInfoPanel/MainPanel/BtnGrp/BuyBtnGrp/LabelGrp/Label").GetComponent<UILabel>().text);
+
+			GameHost.Click("BuyItemInfoPanel/MainPanel/BtnGrp/BuyBtnGrp");
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString() == "400", 10), GameHost.Dump(null));
+			Assert.Equal(new BigInteger(400), Me().Asset((int)ASSET.DIAMOND));
+			Assert.Equal(before + 1, J.Int(Me().Map("weaponInven")["102"], "_c"));
+			Assert.Equal(before + 1, Global.Data.User.WeaponInven["102"].Count);
+			Assert.Equal(1, J.Int(Me().Map("shopBoxMap")["1"], "count"));
+			Global.Manager.UI.Panel.CloseAllSubPanel();
+			GameHost.Wait(1);
+		}
 	}
 }
