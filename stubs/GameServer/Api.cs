@@ -82,6 +82,7 @@ namespace GameServer
 			RegisterStage();
 			RegisterMore();
 			RegisterHeroes();
+			RegisterWeapons();
 			RegisterShop();
 			RegisterMeta();
 			RegisterPets();

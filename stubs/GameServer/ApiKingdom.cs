@@ -116,14 +116,25 @@ namespace GameServer
 			if (!J.Has(k, "gameKey") || c.Str("gameKey") != J.Str(k["gameKey"]))
 				throw new ApiError("__invalid_game_key");
 			int stage = J.Int(k, "idx");
-			// The base reward: the first CapsuleKingdomReward row of the stage's RewardID.
+			// The stage's CapsuleKingdomReward rows: RewardType 1 the base reward, RewardType 2 the
+			// slot rewards, the n-th one times the n-th reward slot.
 			JsonData row = tables.Row("CapsuleKingdom", "Stage", stage);
-			JsonData reward = row != null ? tables.Row("CapsuleKingdomReward", "RewardID", J.Int(row, "Reward")) : null;
 			JsonData items = J.Arr();
-			if (reward != null)
-				items.Add(RewardItem(J.Int(reward, "EventType"), J.Int(reward, "ClassType"), J.Int(reward, "RewardCount")));
+			JsonData rand = J.Arr();
+			JsonData slots = k["rewards"];
+			JsonData rows = tables.Rows("CapsuleKingdomReward");
+			for (int i = 0; i < rows.Count; i++)
+			{
+				JsonData r = rows[i];
+				if (row == null || J.Int(r, "RewardID") != J.Int(row, "Reward"))
+					continue;
+				if (J.Int(r, "RewardType") == 1)
+					items.Add(RewardItem(J.Int(r, "EventType"), J.Int(r, "ClassType"), J.Int(r, "RewardCount")));
+				else
+					rand.Add(RewardItem(J.Int(r, "EventType"), J.Int(r, "ClassType"), J.Int(r, "RewardCount") * (rand.Count < slots.Count ? (int)slots[rand.Count] : 1)));
+			}
 			JsonData baseList = Grant(p, items);
-			JsonData randList = J.Arr();
+			JsonData randList = Grant(p, rand);
 			p.Account["capsuleKingdomStage"] = stage;
 			k["idx"] = stage + 1;
 			k["rewards"] = Slots();

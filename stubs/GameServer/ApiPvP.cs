@@ -112,12 +112,14 @@ namespace GameServer
 			string field = result == 1 ? "win" : (result == 2 ? "lose" : "tie");
 			pvp[field] = J.Int(pvp, field) + 1;
 
-			JsonData buff = J.Obj();
-			buff["_i"] = 0;
-			buff["_l"] = 0;
-			buff["_t"] = 0;
-			buff["_c"] = 0;
-			buff["time"] = 0;
+			// The match also pays time on the x3 game speed buff (Shop 12): CONST
+			// PvP_Reward_Speedx3_time minutes more on its TTL (seconds).
+			JsonData buff = J.Child(p.Map("shops"), "12");
+			buff["_i"] = 12;
+			if (!J.Has(buff, "_l")) buff["_l"] = 1;
+			buff["_t"] = J.Long(buff, "_t") + Const("PvP_Reward_Speedx3_time") * 60;
+			if (!J.Has(buff, "_c")) buff["_c"] = 0;
+			if (!J.Has(buff, "time")) buff["time"] = 0;
 			c.Set("pvpResult", result);
 			c.Set("point", 0);
 			c.Set("pvp", pvp);

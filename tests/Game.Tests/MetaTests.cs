@@ -298,5 +298,28 @@ namespace Game.Tests
 			Assert.False(Global.Manager.UI.Panel.CheckFacebook(0, 0, 1000000));
 			Global.Info.LocalOption.FBShareEveryDeny = deny;
 		}
+
+		// Job 44: the event button opens the event panel on today's attendance; its reward is
+		// taken once (the server counts it for today), a second take is refused by the cover.
+		[Fact]
+		public void AttendanceRewardIsTakenOncePerDay()
+		{
+			GameHost.Start();
+			Reborn();
+			((System.Collections.IDictionary)Me().Account).Remove("attend");
+			SetDiamonds(0);
+			Open("AssetPanel/Container/UtilGrp/EventBtnGrp", "EventPanel");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("OneDayEventGrp/GORewardGrid/CKRewardItem") != null, 10), GameHost.Dump(null));
+			Assert.Null(GameHost.Find("OneDayEventGrp/GORewardGetBtn/SPGetBtnCover"));
+
+			GameHost.Click("OneDayEventGrp/GORewardGetBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RewardInfoPanel") != null, 10), GameHost.Dump(null));
+			Assert.Equal(new BigInteger(10), Me().Asset((int)ASSET.DIAMOND));
+			Assert.Equal("10", Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString());
+			Assert.Equal(1, J.Int(Me().Account["attend"], "isReward"));
+			Assert.NotNull(GameHost.Find("OneDayEventGrp/GORewardGetBtn/SPGetBtnCover"));
+			Close(UI_PANEL.REWARD_INFO_PANEL);
+			Close(UI_PANEL.EVENT_PANEL);
+		}
 	}
 }

@@ -1,0 +1,189 @@
+using App.Enum;
+using Core.Utils;
+using LitJson;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The pet jobs (issue 17) from the main screen's Pet menu.</summary>
+	[Collection("Game")]
+	public class PetTests
+	{
+		const string Info = "GameInfoPanel/MainPanel/PetInfoGrp/ExistGrp/";
+		const string Grid = "GameInfoPanel/MainPanel/PetSelecterGrp/ScrollView/Grid";
+
+		static long nextPetId = 9000;
+
+		/// <summary>
+		/// A grade 1 pet of the first hero on the account, and on the client as a reward brings it
+		/// (Global.Box.Arms.ApplyReward).
+		/// </summary>
+		static long GivePet(int level)
+		{
+			long id = ++nextPetId;
+			JsonData pet = new JsonData();
+			pet["idx"] = 1;
+			pet["grade"] = 1;
+			pet["level"] = level;
+			pet["petId"] = id;
+			pet["passiveList"] = new JsonData();
+			pet["passiveList"].SetJsonType(JsonType.Array);
+			pet["preferredDealer"] = ShownHero();
+			pet["equip"] = false;
+			pet["leader"] = false;
+			pet["isLock"] = false;
+			HeroTests.Me().Map("pets")[id.ToString()] = pet;
+			Global.Box.Arms.ApplyReward(NJson.Decode<App.Net.Pet>(pet.ToJson()));
+			return id;
+		}
+
+		/// <summary>The hero whose pets the pet view lists (the panel keeps its last hero).</summary>
+		static int ShownHero()
+		{
+			GameObject go;
+			if (Global.Manager.UI.Panel.loadedPanel.TryGetValue(UI_PANEL.GAME_INFO_PANEL, out go) && go != null)
+			{
+				int idx = go.GetComponent<GameInfoPanel>().NowIdx;
+				if (Global.Manager.UI.Data.Unit[idx].isHave)
+					return idx;
+			}
+			return 1;
+		}
+
+		static void OpenPets()
+		{
+			GameHost.Start();
+			if (GameHost.Find("GameInfoPanel") != null)
+			{
+				GameHost.Click("GameInfoPanel/MainPanel/PanelSelecterGrp/Close");
+				GameHost.Wait(1);
+			}
+			GameHost.Click("MainPanel/Container/MenuGrp/Pet");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Grid) != null, 5), GameHost.Dump(null));
+		}
+
+		static void ClickPet(long id)
+		{
+			foreach (PetItem item in GameHost.Find(Grid).GetComponentsInChildren<PetItem>())
+			{
+				if (item.PetId == id)
+					UICamera.Click(item.gameObject);
+			}
+		}
+
+		/// <summary>Pet view: the hero's pet in its list, selected, levelled up for pet food (PetLevelUp).</summary>
+		[Fact]
+		public void PetLevelUpSpendsPetFood()
+		{
+			GameHost.Start();
+			long id = GivePet(1);
+			HeroTests.Give(ASSET.PET_FOOD, 25);
+			OpenPets();
+			ClickPet(id);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Info + "Level") != null, 2), GameHost.Dump("GameInfoPanel"));
+			Assert.Equal("Lv.1/10", HeroTests.Text(Info + "Level"));
+			Assert.Equal("10", HeroTests.Text(Info + "LevelUpBtn/Normal/Cost"));
+
+			GameHost.Click(Info + "LevelUpBtn");
+			JsonData pet = HeroTests.Me().Map("pets")[id.ToString()];
+			Assert.True(GameHost.RunUntil(() => (int)pet["level"] == 2, 5), GameHost.Dump("GameInfoPanel"));
+			GameHost.Wait(1);
+			Assert.Equal("15", HeroTests.Me().Asset((int)ASSET.PET_FOOD).ToString());
+			Assert.Equal("Lv.2/10", HeroTests.Text(Info + "Level"));
+			Assert.Equal(2, Global.Data.User.PetInven[id].level.ToInt());
+		}
+
+		/// <summary>
+		/// Bulk release: PET_ALL_RELEASE_PANEL with grade 1 ticked takes the unequipped, unlocked pets
+		/// up to the level; its result panel sends PetReleaseMulti and the pets leave both sides.
+		/// </summary>
+		[Fact]
+		public void BulkReleaseRemovesThePetsOfTheChosenGrade()
+		{
+			GameHost.Start();
+			long a = GivePet(1), b = GivePet(1);
+			OpenPets();
+			GameHost.Click("GameInfoPanel/MainPanel/PetSelecterGrp/AllReleaseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PetAllReleasePanel") != null, 5), GameHost.Dump(null));
+			if (GameHost.Find("PetAllReleasePanel/MainPanel/Grades/Grade1/Check") == null)
+				GameHost.Click("PetAllReleasePanel/MainPanel/Grades/Grade1");
+			int count = 0;
+			foreach (App.Net.Pet p in Global.Data.User.PetInven.Values)
+				count += p.level.ToInt() <= 1 && !p.equip && !p.isLock ? 1 : 0;
+			Assert.Equal(string.Format(Global.Manager.UI.Util.UIText("UI_AllRelease_4"), count), HeroTests.Text("PetAllReleasePanel/MainPanel/Count"));
+
+			GameHost.Click("PetAllReleasePanel/MainPanel/ReleaseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PetAllReleaseResultPanel") != null, 5), GameHost.Dump(null));
+			GameHost.Click("PetAllReleaseResultPanel/MainPanel/ReleaseBtn");
+			Assert.True(GameHost.RunUntil(() => !Global.Data.User.PetInven.ContainsKey(a), 5), GameHost.Dump(null));
+			Assert.False(Global.Data.User.PetInven.ContainsKey(b));
+			Assert.False(HeroTests.Me().Map("pets").ContainsKey(a.ToString()));
+			Assert.False(HeroTests.Me().Map("pets").ContainsKey(b.ToString()));
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PetAllReleasePanel") == null, 2), GameHost.Dump(null));
+		}
+
+		/// <summary>
+		/// The level-up rules of the pet view (PetUtil): the button is off without enough pet food
+		/// and the pet shows Max at its grade's level cap (Pet_Grade.LvCap).
+		/// </summary>
+		[Fact]
+		public void PetLevelUpNeedsFoodAndStopsAtTheCap()
+		{
+			GameHost.Start();
+			long poor = GivePet(1), capped = GivePet(10);
+			HeroTests.Give(ASSET.PET_FOOD, 5);
+			OpenPets();
+			Transform grid = GameHost.Find(Grid).transform;
+			for (int i = 0; i < grid.childCount; i++)
+			{
+				PetItem item = grid.GetChild(i).GetComponent<PetItem>();
+				if (item.PetId != poor && item.PetId != capped)
+					continue;
+				UICamera.Click(item.gameObject);
+				GameHost.Wait(0.5f);
+				bool max = item.PetId == capped;
+				Assert.Equal(max ? "Lv.10/10" : "Lv.1/10", HeroTests.Text(Info + "Level"));
+				Assert.False(GameHost.Find(Info + "LevelUpBtn").GetComponent<UIButton>().isEnabled);
+				Assert.Equal(max, GameHost.Find(Info + "LevelUpBtn/Max") != null);
+			}
+			GameHost.Click(Info + "LevelUpBtn");
+			GameHost.Wait(1);
+			Assert.Equal(10, (int)HeroTests.Me().Map("pets")[capped.ToString()]["level"]);
+			Assert.Equal(1, (int)HeroTests.Me().Map("pets")[poor.ToString()]["level"]);
+			Assert.Equal("5", HeroTests.Me().Asset((int)ASSET.PET_FOOD).ToString());
+		}
+
+		/// <summary>
+		/// Reward inventory: an egg (box 501) waits in the egg tab; focused and hatched (EggHatching)
+		/// it becomes a pet of a hero with a free slot on both sides.
+		/// </summary>
+		[Fact]
+		public void EggHatchesIntoAPet()
+		{
+			GameHost.Start();
+			const string Inv = "RewardInventoryPanel/Container/";
+			HeroTests.Me().Map("boxInven")["501"] = 1;
+			Global.Box.Arms.ApplyReward(new App.Net.RewardItem { type = (int)REWARD_TYPE.ARMS_BOX, count = 1, value = 501 });
+			int pets = HeroTests.Me().Map("pets").Count;
+			GameHost.Click(Inv + "RightSide/OpenBtn");
+			GameHost.Click(Inv + "AnchorBottomMid/Taps/Tap2");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Inv + "AnchorBottomMid/EggSet/ScrollView/Grid/RewardInventoryItem") != null, 5), GameHost.Dump("RewardInventoryPanel"));
+			foreach (RewardInventoryItem item in GameHost.Find(Inv + "AnchorBottomMid/EggSet/ScrollView/Grid").GetComponentsInChildren<RewardInventoryItem>())
+			{
+				if (item.Index == 501)
+				{
+					UICamera.Click(item.gameObject);
+					break;
+				}
+			}
+			GameHost.Click(Inv + "AnchorBottomMid/EggSet/Hatch");
+			Assert.True(GameHost.RunUntil(() => HeroTests.Me().Map("pets").Count == pets + 1, 5), GameHost.Dump("RewardInventoryPanel"));
+			GameHost.Wait(1);
+			Assert.Equal(0, (int)HeroTests.Me().Map("boxInven")["501"]);
+			Assert.Equal(0, Global.Data.User.BoxInven[501]);
+			Assert.Equal(pets + 1, Global.Data.User.PetInven.Count);
+			Assert.Equal("Pet 1", HeroTests.Text(Inv + "AnchorBottomMid/EggSet/PetInfoSet/Name"));
+		}
+	}
+}
