@@ -42,6 +42,8 @@ namespace Game.Tests
 			else
 				GameHost.Click(Info + "TabGrp/GOTabCharacter");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find(Info + "CharInfoGrp") != null, 5), GameHost.Dump(null));
+			// The panel also keeps the hero picked last: the first hero is picked again.
+			GameHost.Click(Info + "CharSelecterGrp/GOItemGrid/1");
 		}
 
 		static void Close()
@@ -137,6 +139,60 @@ namespace Game.Tests
 			GameHost.Click(Info + "TabGrp/GOTabCharacter");
 			Close();
 		}
+		const int Second = 1001;
+
+		/// <summary>A second hero on the account and the client, as a weapon box's hero reward gives it
+		/// (no shop in the tree sells heroes: CHARACTER_SHOP_PANEL is never shown), picked in the hero view.</summary>
+		static void PickSecondHero()
+		{
+			if (!Me().Map("characters").ContainsKey(Second.ToString()))
+				Me().Map("characters")[Second.ToString()] = JsonMapper.ToObject("{\"idx\":" + Second + ",\"grade\":1,\"level\":1,\"costume\":0,\"active\":{},\"passive\":{},\"standby\":{},\"weapon\":0,\"param\":\"\",\"petSlotUnlockCount\":0}");
+			Global.Data.User.AddPC(Second);
+			OpenHeroes();
+			GameHost.Click(Info + "CharSelecterGrp/GOItemGrid/" + Second);
+			Assert.True(GameHost.RunUntil(() => Text(Info + "CharInfoGrp/LBCharName") == "Dealer", 5));
+		}
+
+		// Job 10 (party): a second hero joins the party (check mark on its icon, the stage begin
+		// stores the slots) and leaves it again, which offers its karma reset.
+		[Fact]
+		public void SecondHeroJoinsAndLeavesTheParty()
+		{
+			PickSecondHero();
+			string party = Info + "CharInfoGrp/GOPartyBtnGrp";
+			GameHost.Click(party);
+			Assert.True(Global.Data.User.PC.ContainsKey(Second));
+			Assert.NotNull(GameHost.Find(Info + "CharSelecterGrp/GOItemGrid/" + Second + "/GOPartyCheckIcon"));
+			Assert.Equal("UI_Character_007", Text(party + "/LBPartyInfo"));
+			Assert.True(GameHost.RunUntil(() => Me().Account["slots"].ToJson().Contains(Second.ToString()), 120), "the party did not reach the server");
+
+			GameHost.Click(party);
+			Assert.False(Global.Data.User.PC.ContainsKey(Second));
+			Assert.Equal("UI_Character_008", Text(party + "/LBPartyInfo"));
+			Assert.NotNull(GameHost.Find(Info + "CharInfoGrp/GOSpiritGrp/GOSpiritBtnGrp"));
+			Close();
+		}
+
+		// Job 11 (karma reset): a hero out of the party gives its grades' karma back for the diamonds
+		// of its grade (Reborn.KarmaInitPrice); the server puts it back to grade 0.
+		[Fact]
+		public void KarmaResetOfAHeroOutOfTheParty()
+		{
+			PickSecondHero();
+			Me().Map("characters")[Second.ToString()]["grade"] = 1;
+			Give(ASSET.DIAMOND, 100);
+			Give(ASSET.KARMA, 0);
+			GameHost.Click(Info + "CharInfoGrp/GOSpiritGrp/GOSpiritBtnGrp");
+			Assert.Equal("10", Text("ReturnKarmaPanel/MainPanel/GOReturnBtn/LBReturnDiaCost"));
+			GameHost.Click("ReturnKarmaPanel/MainPanel/GOReturnBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ReturnKarmaPanel") == null, 5), "the reset did not finish");
+			Assert.Equal(90, (int)Me().Asset((int)ASSET.DIAMOND));
+			Assert.Equal(0, (int)Hero(Second)["grade"]);
+			Assert.Equal(Me().Asset((int)ASSET.KARMA).ToString(), Global.Data.User.Assets[ASSET.KARMA].Value.ToString());
+			Assert.True(Me().Asset((int)ASSET.KARMA) > 0);
+			Close();
+		}
+
 		// The rules the hero view rests on: the last party hero cannot leave the party and has no karma
 		// reset; without karma a skill's button is off and a tap neither pays nor sends anything.
 		[Fact]

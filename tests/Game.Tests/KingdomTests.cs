@@ -31,6 +31,97 @@ namespace Game.Tests
 			return GameHost.Find(path).GetComponent<UILabel>().text;
 		}
 
+		/// <summary>The party level on the server and as the client read it at login (the menu unlock reads it).</summary>
+		static void PartyLv(int lv)
+		{
+			Me().Account["partyLv"] = lv;
+			((App.Net.Account)typeof(App.Data.User).GetField("account", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Global.Data.User)).partyLv = lv;
+			Global.Manager.UI.Panel.SetStageInfo(Global.Data.User.Stage);
+		}
+
+		/// <summary>The last cleared kingdom stage; the kingdom (server and client) is read again from it.</summary>
+		static void KingdomStage(int cleared)
+		{
+			Me().Account["capsuleKingdomStage"] = cleared;
+			((System.Collections.IDictionary)Me().Account).Remove("kingdom");
+			Global.Data.User.KingdomInfo = null;
+		}
+
+		// Job 30: at KingdomOpenLevel the menu opens the kingdom (KingdomGet); a hero is put in the
+		// party, the stage is confirmed (KingdomBegin), the CapsuleKingdom scene fights the boss and
+		// KingdomClear pays the base reward and moves the account to the next stage.
+		[Fact]
+		public void CapsuleKingdomStageIsFoughtAndCleared()
+		{
+			GameHost.Start();
+			int lv = Global.Data.User.PartyLv;
+			int cleared = J.Int(Me().Account, "capsuleKingdomStage");
+			PartyLv(100);
+			KingdomStage(0);
+			try
+			{
+				GameHost.Click("MainPanel/Container/MenuGrp/CapsuleKingdom");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("CKPanel/Anchor_CtMid/GOContainer_Left") != null, 10), GameHost.Dump(null));
+				int stage = 1;
+				System.Numerics.BigInteger diamonds = Me().Asset((int)ASSET.DIAMOND);
+				GameHost.Click("CKPanel/Anchor_CtMid/GOContainer_Left/GOPartyEditBtn");
+				GameHost.Click("CKPartyListPanel/GOCharGrid/NMCKPartyListItem");
+				GameHost.Click("CKPartyListPanel/GOBtnConfirm");
+				Assert.Null(GameHost.Find("CKPanel/Anchor_CtMid/GOContainer_Right/GOCKBattleBtn/SPBattleBtnDeactivate"));
+				GameHost.Click("CKPanel/Anchor_CtMid/GOContainer_Right/GOCKBattleBtn");
+				Assert.Equal(Global.Manager.UI.Util.UIText("UI_Kindom_5") + " " + stage, Text("CKRewardConfirmPanel/TitleNormal/LBStage"));
+				GameHost.Click("CKRewardConfirmPanel/GOStartRaidBtn");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("CKResultPanel") != null, 400), GameHost.Dump(null));
+				Assert.Equal(Global.Manager.UI.Util.UIText("UI_Kindom_9"), Text("CKResultPanel/LBClear"));
+				Assert.Equal(stage, J.Int(Me().Account, "capsuleKingdomStage"));
+				Assert.Equal(diamonds + 10, Me().Asset((int)ASSET.DIAMOND));
+				// Back on the stage the lobby opens again (stackPanel) at the next stage.
+				GameHost.Click("CKResultPanel/GOQuitBtnGrp");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("CKPanel/Anchor_CtMid/GOContainer_Left") != null && GameHost.Find("MainPanel") != null, 120), GameHost.Dump(null));
+				Assert.Equal((stage + 1).ToString(), Text("CKPanel/Anchor_CtMid/GOContainer_Left/BossNormal/LBLevel"));
+				GameHost.Click("CKPanel/Anchor_CtMid/GOCloseBtn");
+			}
+			finally
+			{
+				PartyLv(lv);
+				KingdomStage(cleared);
+			}
+		}
+
+		// CKPanel: the reward slots are spun again for ContentPrice[13].PriceMax diamonds (KingdomReset);
+		// then, short of that, the reset button is covered and does nothing.
+		[Fact]
+		public void KingdomRewardRespinCostsDiamonds()
+		{
+			GameHost.Start();
+			int lv = Global.Data.User.PartyLv;
+			int cleared = J.Int(Me().Account, "capsuleKingdomStage");
+			PartyLv(100);
+			KingdomStage(0);
+			HoldDiamonds(50);
+			try
+			{
+				GameHost.Click("MainPanel/Container/MenuGrp/CapsuleKingdom");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("CKPanel/Anchor_CtMid/GOContainer_Left") != null, 10), GameHost.Dump(null));
+				const string reset = "CKPanel/Anchor_CtMid/GOContainer_Right/GORewardResetBtn";
+				Assert.Equal("50", Text(reset + "/LBRewardResetCost"));
+				Assert.Null(GameHost.Find(reset + "/LBRewardResetCover"));
+				GameHost.Click(reset);
+				Assert.True(GameHost.RunUntil(() => Me().Asset((int)ASSET.DIAMOND) == 0 && GameHost.Find("SmallConnectPanel") == null, 30), GameHost.Dump(null));
+				Assert.Equal(J.Child(Me().Account, "kingdom")["rewards"].ToJson(), LitJson.JsonMapper.ToJson(Global.Data.User.KingdomInfo.rewards));
+				Assert.NotNull(GameHost.Find(reset + "/LBRewardResetCover"));
+				GameHost.Click(reset);
+				GameHost.Wait(1);
+				Assert.Equal(0, Me().Asset((int)ASSET.DIAMOND));
+				GameHost.Click("CKPanel/Anchor_CtMid/GOCloseBtn");
+			}
+			finally
+			{
+				PartyLv(lv);
+				KingdomStage(cleared);
+			}
+		}
+
 		// Job 31: the menu opens the lobby with the account's tickets (MineWaveGet); an entry
 		// ticket bought there costs ContentPrice[11].Price diamonds and shows at once.
 		[Fact]

@@ -73,6 +73,28 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => J.Int(GameHost.Account.Map("characters")["1"], "level") == level + 1, 400), "the level did not reach the server");
 		}
 
+		// Job 5, hold: a held hero button keeps levelling up, faster the longer it is held, and
+		// stops on release.
+		[Fact]
+		public void HoldOnTheHeroButtonLevelsUpSeveralTimes()
+		{
+			MainScreen();
+			SetGold(1000000000000);
+			App.Data.PC pc = Global.Data.User.PC[1];
+			int level = pc.Level;
+
+			UICamera.Press(GameHost.Find(HeroBtn), true);
+			GameHost.Wait(2);
+			UICamera.Press(GameHost.Find(HeroBtn), false);
+			GameHost.Wait(0.5f);
+			int held = pc.Level;
+			Assert.True(held > level + 2, "only " + (held - level) + " levels from a held button");
+			Assert.Matches(new Regex("\n +LevGrp\n +Label \"" + held + "\"\n"), GameHost.Dump(HeroBtn));
+			Assert.True(Gold() < new BigInteger(1000000000000), "no gold taken");
+			GameHost.Wait(1);
+			Assert.Equal(held, pc.Level);
+		}
+
 		// A tap without the gold for the next level changes nothing.
 		[Fact]
 		public void TapWithoutGoldKeepsTheLevel()
@@ -161,6 +183,97 @@ namespace Game.Tests
 			Close("ReturnedPanel/MainPanel/GONomalGrp/BtnGrp/ConfirmBtnGrp", "ReturnedPanel");
 		}
 
+		/// <summary>Opens the return panel from the main screen (best stage at REBORN_MIN_STAGE - 1).</summary>
+		static void OpenReturnPanel()
+		{
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ReturnedPanel") == null && GameHost.Find("ReturnPanel") == null, 5));
+			SetNowMax(Global.Info.RebornMinStage - 1);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel/Container/RBBtnGrp/ReturnBtn") != null, 120), "no return button");
+			GameHost.Click("MainPanel/Container/RBBtnGrp/ReturnBtn");
+			Assert.NotNull(GameHost.Find("ReturnPanel"));
+		}
+
+		// Job 7, reservation: with a rebirth ticket the return panel's reservation button opens the
+		// reservation panel (best stage up to MaxEnableLv); its reservation books MaxEnableLv and
+		// closes both panels.
+		[Fact]
+		public void ReturnReservationBooksTheStage()
+		{
+			MainScreen();
+			GameHost.Account.SetAsset((int)ASSET.REBORN_TICKET, 1);
+			Global.Data.User.Assets[ASSET.REBORN_TICKET].SetCost("1");
+			int maxLv = SetMaxLv(Global.Info.RebornMinStage + 100);
+			OpenReturnPanel();
+			GameHost.Click("ReturnPanel/MainPanel/GOReservationBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ReturnReservationPanel") != null, 5), "no reservation panel:\n" + GameHost.Dump(null));
+			string panel = GameHost.Dump("ReturnReservationPanel");
+			Assert.Matches(new Regex("\n +LBNowStageCount \"" + Global.Data.User.NowMax + "\"\n"), panel);
+			Assert.Matches(new Regex("\n +LBReservationStageCount \"" + Global.Info.MaxEnableLv + "\"\n"), panel);
+
+			GameHost.Click("ReturnReservationPanel/MainPanel/GOReservationBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ReturnReservationPanel") == null && GameHost.Find("ReturnPanel") == null, 5), "panels still open");
+			Assert.True(Global.Data.User.GetReturnReservation().isReturnReservation);
+			Assert.Equal(Global.Info.MaxEnableLv, Global.Data.User.GetReturnReservation().reservationStage);
+			Global.Data.User.CancelReturnReservation();
+			SetMaxLv(maxLv);
+		}
+
+		/// <summary>The highest stage ever on the account and on the client, and the reservation limit from it; gives the old one.</summary>
+		static int SetMaxLv(int stage)
+		{
+			var account = (App.Net.Account)typeof(App.Data.User).GetField("account", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Global.Data.User);
+			int old = account.maxLv;
+			GameHost.Account.Account["maxLv"] = stage;
+			account.maxLv = stage;
+			Global.Info.MaxEnableLv = Global.Manager.Battle.Scenario.MaxEnableLv;
+			return old;
+		}
+
+		// Job 7, bonus return: with AUTO_CHECK_REBORN_AREATYPE 1 the bonus button asks for the
+		// shown number first; the right button sends the doubled return, paid in diamonds.
+		[Fact]
+		public void BonusReturnAsksTheNumberThenRebornsDoubled()
+		{
+			MainScreen();
+			GameHost.Account.SetAsset((int)ASSET.DIAMOND, 1000000);
+			Global.Data.User.Assets[ASSET.DIAMOND].SetCost("1000000");
+			int reborn = J.Int(GameHost.Account.Account["reborn"], "count");
+			OpenReturnPanel();
+			GameHost.Click("ReturnPanel/MainPanel/BtnGrp/GOBonusRewardBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("AutoPreventionPopupPanel") != null && GameHost.Find("ReturnPanel") == null, 5), "no auto-prevention popup:\n" + GameHost.Dump(null));
+			string asked = GameHost.Find("AutoPreventionPopupPanel/MainPanel/GOQuestionGrp/LBQuestion").GetComponent<UILabel>().text;
+			for (int i = 1; i <= 3; i++)
+			{
+				string btn = "AutoPreventionPopupPanel/MainPanel/GOQuestionGrp/GOAnswerBtn_" + i;
+				if (GameHost.Find(btn + "/LBAnswer_" + i).GetComponent<UILabel>().text == asked)
+				{
+					GameHost.Click(btn);
+					break;
+				}
+			}
+			Assert.True(GameHost.RunUntil(() => J.Int(GameHost.Account.Account["reborn"], "count") == reborn + 1, 60), "no doubled return:\n" + GameHost.Dump(null));
+			Assert.True(GameHost.Account.Asset((int)ASSET.DIAMOND) < 1000000, "no diamonds paid");
+			Assert.Null(GameHost.Find("AutoPreventionPopupPanel"));
+			if (GameHost.RunUntil(() => GameHost.Find("ReturnedPanel") != null, 10))
+				Close("ReturnedPanel/MainPanel/GONomalGrp/BtnGrp/ConfirmBtnGrp", "ReturnedPanel");
+		}
+
+		// Job 4, box: a cleared stage with a StageReward box (stage 3, box 11, every rebirth) is
+		// reported and the server's answer puts the box in the account's and the client's inventory.
+		[Fact]
+		public void StageClearWithARewardRowGivesItsBox()
+		{
+			MainScreen();
+			int held = Global.Data.User.BoxInven.ContainsKey(11) ? Global.Data.User.BoxInven[11] : 0;
+			int stored = J.Int(GameHost.Account.Map("boxInven"), "11");
+			Global.Manager.Battle.Scenario.LoadForce(3);
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.Stage == 3 && Global.Manager.Battle.Now.State == STAGE_STATE.BATTLE, 60), "no stage 3");
+			App.Net.ScenarioEnd.count = 1;
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.BoxInven.ContainsKey(11) && Global.Data.User.BoxInven[11] > held, 120), "no box:\n" + GameHost.Dump(null));
+			Assert.Equal(held + 1, Global.Data.User.BoxInven[11]);
+			Assert.Equal(stored + 1, J.Int(GameHost.Account.Map("boxInven"), "11"));
+		}
+
 		/// <summary>Taps a panel's close or confirm button and lets the panel's closing run out.</summary>
 		static void Close(string button, string panel)
 		{
@@ -190,6 +303,62 @@ namespace Game.Tests
 			slider.GetComponent<App.UI.UISwipe>().value = 0.6f;
 			typeof(App.UI.UISwipe).GetMethod("OnDragEnd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(slider.GetComponent<App.UI.UISwipe>(), null);
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("BlackoutPanel") == null, 5), "still locked");
+		}
+
+		static object Net(string field)
+		{
+			return typeof(App.Net.ApiTrans).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Core.Utils.Singleton<App.Net.ApiTrans>.Inst);
+		}
+
+		// Job 3: the heartbeat goes out every 5 seconds and is answered; a socket the server
+		// drops is connected again with the session's reconnect, and the heartbeat goes on.
+		[Fact]
+		public void HeartbeatIsAnsweredAndADroppedSocketReconnects()
+		{
+			MainScreen();
+			App.Net.ApiTrans api = Core.Utils.Singleton<App.Net.ApiTrans>.Inst;
+			Assert.True(GameHost.RunUntil(() => (bool)Net("waitHeartBeat"), 10), "no heartbeat sent");
+			Assert.True(GameHost.RunUntil(() => !(bool)Net("waitHeartBeat"), 10), "no heartbeat answer");
+
+			((Core.Utils.WebSocket)Net("client")).Close();
+			Assert.True(GameHost.RunUntil(() => !api.IsReady, 5), "the dropped socket went unnoticed");
+			Assert.True(GameHost.RunUntil(() => api.IsReady, 30), "no reconnect");
+			Assert.False(api.IsTerminated);
+			// The heartbeat goes on over the new socket.
+			Assert.True(GameHost.RunUntil(() => (bool)Net("waitHeartBeat"), 10), "no heartbeat after the reconnect");
+			Assert.True(GameHost.RunUntil(() => !(bool)Net("waitHeartBeat"), 10), "no heartbeat answer after the reconnect");
+		}
+
+		// Job 3: a forced exit result (tried at the client's check of results) pauses the game,
+		// ends the session and shows its panel with the result's text; its button quits the app.
+		// Afterwards the session is opened again for the next tests.
+		[Theory]
+		[InlineData("__in_maintenance", UI_PANEL.APPLICATION_QUIT, "The server is under maintenance. Please try again later.")]
+		[InlineData("__expired_session", UI_PANEL.APPLICATION_QUIT, null)]
+		[InlineData("__update_app", UI_PANEL.APPLICATION_UPGRADE, null)]
+		public void ForcedExitShowsItsPanelAndEndsTheSession(string result, UI_PANEL panel, string text)
+		{
+			MainScreen();
+			App.Net.ApiTrans api = Core.Utils.Singleton<App.Net.ApiTrans>.Inst;
+			Assert.True(api.CheckCriticalResult(result));
+			Assert.True(api.IsTerminated);
+			Assert.Equal(result, api.LastError);
+			Assert.NotEqual(UI_PANEL.NONE, Global.Manager.UI.Panel.IsActivePanel(panel));
+			string msg = GameHost.Find("PopupPanel/MainPanel/LBMsg").GetComponent<UILabel>().text;
+			Assert.False(string.IsNullOrEmpty(msg));
+			if (text != null)
+				Assert.Equal(text, msg);
+			GameHost.Click("PopupPanel/MainPanel/GOAlertBtn");
+			Assert.False(UnityEngine.Engine.Running, "the app did not quit");
+
+			// Back to a running game: the app runs on, the panel goes, the session opens again.
+			UnityEngine.Engine.Running = true;
+			Global.Manager.UI.Panel.CloseAllSubPanel();
+			UnityEngine.Engine.Running = true;
+			typeof(App.Net.ApiTrans).GetField("pWork", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(api, null);
+			api.Reconnect();
+			Global.Manager.Battle.Now.Resume();
+			Assert.True(GameHost.RunUntil(() => api.IsReady && GameHost.Find("PopupPanel") == null, 30), "no session again:\n" + GameHost.Dump(null));
 		}
 
 		// Job 6: a stage begin after OFFLINE_REWARD_DELAY away brings the offline reward panel with

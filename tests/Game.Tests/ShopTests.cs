@@ -65,6 +65,29 @@ namespace Game.Tests
 			CloseShop();
 		}
 
+		// Job 40: the free ad box (ADShop row for the party level) is open to a click, but the ad
+		// stand-in never has an ad: the code's own failure message shows and no box is asked for.
+		[Fact]
+		public void FreeAdBoxWithoutAnAdGivesNothing()
+		{
+			GameHost.Start();
+			OpenShop();
+			int boxes = Me().Map("weaponInven").Count;
+			Assert.Null(GameHost.Find("FreeAdsSet/Button/Cover"));
+			// Music off: the host's scenes have no background music source (GameBase.Sound unset)
+			// for the ad's mute to reach.
+			int music = Global.Data.User.Option.BackMusic;
+			Global.Data.User.Option.SetBackMusic(0);
+			GameHost.Click("FreeAdsSet/Button");
+			Global.Data.User.Option.SetBackMusic(music);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ShortTimeMsgPanel") != null, 5), GameHost.Dump(null));
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_ADSHOP_04"), GameHost.Find("ShortTimeMsgPanel/MainPanel/LBMsg").GetComponent<UILabel>().text);
+			Assert.Null(GameHost.Find("ConnectPanel"));
+			Assert.Equal(boxes, Me().Map("weaponInven").Count);
+			GameHost.RunUntil(() => GameHost.Find("ShortTimeMsgPanel") == null, 10);
+			CloseShop();
+		}
+
 		// Job 42: the main screen's speed button opens the speed shop (Shop rows of type 11); a
 		// speed buff bought with diamonds runs on the server's shop record and costs its price.
 		[Fact]
@@ -114,6 +137,18 @@ namespace Game.Tests
 			Assert.Equal(before + 1, J.Int(Me().Map("weaponInven")["102"], "_c"));
 			Assert.Equal(before + 1, Global.Data.User.WeaponInven["102"].Count);
 			Assert.Equal(1, J.Int(Me().Map("shopBoxMap")["1"], "count"));
+
+			// The box opens on what it gave; once shown, the same box can be bought again from there.
+			string open = "BoxOpenPanel/MainPanel/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(open + "GOReopenBtnGrp") != null, 10), GameHost.Dump(null));
+			Assert.Equal("1", GameHost.Find(open + "GOItemList/GOItemGrid/102/LBItemCount").GetComponent<UILabel>().text);
+			Assert.Null(GameHost.Find(open + "GOReopenBtnGrp/GOCoverBtn"));
+			GameHost.Click(open + "GOReopenBtnGrp");
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString() == "300" && GameHost.Find(open + "GOReopenBtnGrp") != null, 10), GameHost.Dump(null));
+			Assert.Equal("300", GameHost.Find(open + "LBCost").GetComponent<UILabel>().text);
+			Assert.Equal(new BigInteger(300), Me().Asset((int)ASSET.DIAMOND));
+			Assert.Equal(before + 2, Global.Data.User.WeaponInven["102"].Count);
+			GameHost.Click(open + "GOCloseBtn");
 			Global.Manager.UI.Panel.CloseAllSubPanel();
 			GameHost.Wait(1);
 		}
