@@ -91,6 +91,7 @@ namespace GameServer
 			RegisterGuild();
 			RegisterDungeon();
 			RegisterPvP();
+			RegisterMyth();
 			RegisterRaid();
 		}
 

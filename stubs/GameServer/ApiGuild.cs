@@ -14,6 +14,9 @@ namespace GameServer
 		readonly Dictionary<long, JsonData> guilds = new Dictionary<long, JsonData>();
 		readonly Dictionary<long, JsonData> guildChats = new Dictionary<long, JsonData>();
 		long nextGid, nextMid;
+		// Each guild's gold and its master shop buys of today (idx -> {idx, count, date}).
+		readonly Dictionary<long, BigInteger> guildGolds = new Dictionary<long, BigInteger>();
+		readonly Dictionary<long, JsonData> guildShops = new Dictionary<long, JsonData>();
 
 		void RegisterGuild()
 		{
@@ -25,14 +28,15 @@ namespace GameServer
 			handlers["_guild_open"] = GuildOpen;
 			handlers["_guild_info_edit"] = GuildInfoEdit;
 			handlers["_guild_info_get"] = GuildInfoGet;
-			handlers["_guild_gold_get"] = delegate(Call c) { MyGuild(c.Player); c.Set("golds", 0L); };
+			handlers["_guild_gold_get"] = delegate(Call c) { c.Set("golds", (long)GuildGold(c.Player)); };
 			handlers["_guild_mem_edit"] = GuildMemEdit;
 			handlers["_guild_chat_send"] = GuildChatSend;
 			handlers["_guild_chat_list"] = GuildChatList;
 			handlers["_guild_inbox_send"] = delegate(Call c) { RequireGrade(c.Player, (int)GUILD_MEM_GRD.MASTER); };
 			handlers["_guild_vote"] = delegate(Call c) { MyGuild(c.Player); };
 			handlers["_guild_contribution"] = delegate(Call c) { MyGuild(c.Player); c.Set("season", 0); c.Set("data", J.Obj()); };
-			handlers["_guild_shop_info"] = delegate(Call c) { MyGuild(c.Player); c.Set("shops", J.Arr()); };
+			handlers["_guild_shop_info"] = GuildShopInfo;
+			handlers["_guild_shop_buy"] = GuildShopBuy;
 			handlers["_user_summary"] = UserSummary;
 			// The season as at login; no candy has been gathered here.
 			handlers["_guild_mimic_candy"] = delegate(Call c) { MyGuild(c.Player); c.Set("candy", J.Obj()); c.Set("join", J.Obj()); c.Set("season", Season()); };
@@ -391,6 +395,74 @@ namespace GameServer
 			c.Set("stats", J.Obj());
 			c.Set("partyLv", J.Int(p.Account, "partyLv"));
 			c.Set("maxLv", J.Int(p.Account, "maxLv"));
+		}
+
+		BigInteger GuildGold(Player p)
+		{
+			MyGuild(p);
+			BigInteger g;
+			guildGolds.TryGetValue(GuildId(p), out g);
+			return g;
+		}
+
+		/// <summary>Today's buys of the guild's master shop (an item bought on an earlier day counts 0).</summary>
+		JsonData GuildShopToday(Player p)
+		{
+			MyGuild(p);
+			JsonData shops;
+			if (!guildShops.TryGetValue(GuildId(p), out shops))
+				guildShops[GuildId(p)] = shops = J.Obj();
+			foreach (string k in new List<string>(shops.Keys))
+			{
+				if (J.Long(shops[k], "date") / 86400 != Call.Now() / 86400)
+					shops[k]["count"] = 0;
+			}
+			return shops;
+		}
+
+		void GuildShopInfo(Call c)
+		{
+			JsonData shops = GuildShopToday(c.Player);
+			JsonData list = J.Arr();
+			foreach (string k in shops.Keys)
+				list.Add(shops[k]);
+			c.Set("shops", list);
+		}
+
+		/// <summary>
+		/// A master shop item (ArmsShop ShopType 4) bought by the guild's leaders (GUILD_MEM_GRD 1, 2,
+		/// as the client checks) with guild gold (Price), DayLimit a day; answers the gold left and
+		/// today's count.
+		/// </summary>
+		void GuildShopBuy(Call c)
+		{
+			Player p = c.Player;
+			int idx = c.Int("idx");
+			JsonData row = tables.Row("ArmsShop", "Index", idx);
+			if (row == null || J.Int(row, "ShopType") != 4)
+				throw new ApiError("__invalid_param");
+			int grade = J.Int(Member(MyGuild(p), p.Uid), "grade");
+			if (grade != 1 && grade != 2)
+				throw new ApiError("__guild_not_permission");
+			JsonData shops = GuildShopToday(p);
+			JsonData item = shops.ContainsKey(idx.ToString()) ? shops[idx.ToString()] : J.Obj();
+			int count = J.Int(item, "count");
+			if (count >= J.Int(row, "DayLimit"))
+				throw new ApiError("__shop_day_limit");
+			BigInteger gold = GuildGold(p);
+			if (gold < J.Long(row, "Price"))
+				throw new ApiError("__not_enough_asset");
+			guildGolds[GuildId(p)] = gold -= J.Long(row, "Price");
+			item["idx"] = idx;
+			item["count"] = count + 1;
+			item["date"] = Call.Now();
+			shops[idx.ToString()] = item;
+			JsonData golds = J.Obj();
+			golds["idx"] = (int)ASSET.GUILD_GOLD;
+			golds["value"] = gold.ToString();
+			golds["cost"] = J.Long(row, "Price").ToString();
+			c.Set("golds", golds);
+			c.Set("dayLimit", count + 1);
 		}
 	}
 }

@@ -167,10 +167,7 @@ namespace GameServer
 		void MineIn(Call c)
 		{
 			Player p = c.Player;
-			JsonData t = J.Child(p.Account, "mineTicket");
-			if (J.Int(t, "_c") <= 0)
-				throw new ApiError("__not_enough_ticket");
-			t["_c"] = J.Int(t, "_c") - 1;
+			SpendTicket(J.Child(p.Account, "mineTicket"), (int)CONTENT_PRICE_TYPE.MINE);
 			if (J.Has(c.Request, "data")) p.Account["mineData"] = c.Request["data"];
 			p.Account["mineRevivalCount"] = 0;
 		}
@@ -184,11 +181,7 @@ namespace GameServer
 				mine["bestWaveRecord"] = c.Int("idx");
 			JsonData t = J.Child(p.Account, "mineTicket");
 			if (c.Api == "__mine_reward_by_ticket")
-			{
-				if (J.Int(t, "_c") <= 0)
-					throw new ApiError("__not_enough_ticket");
-				t["_c"] = J.Int(t, "_c") - 1;
-			}
+				SpendTicket(t, (int)CONTENT_PRICE_TYPE.MINE);
 			((System.Collections.IDictionary)p.Account).Remove("mineData");
 			c.Set("rewardList", J.Arr());
 			c.Set("remainTicket", t);
@@ -199,9 +192,7 @@ namespace GameServer
 		{
 			Player p = c.Player;
 			JsonData t = J.Child(p.Account, "mineRevivalTicket");
-			if (J.Int(t, "_c") <= 0)
-				throw new ApiError("__not_enough_ticket");
-			t["_c"] = J.Int(t, "_c") - 1;
+			SpendTicket(t, (int)CONTENT_PRICE_TYPE.MINE_REVIVAL);
 			p.Account["mineRevivalCount"] = J.Int(p.Account, "mineRevivalCount") + 1;
 			c.Set("revivalCount", J.Int(p.Account, "mineRevivalCount"));
 			c.Set("remainTicket", t);

@@ -176,13 +176,24 @@ namespace GameServer
 			pet["leader"] = true;
 		}
 
-		/// <summary>count boxes opened: the count left (the box's contents are not rolled here).</summary>
+		/// <summary>count boxes opened: the count left and what the boxes gave.</summary>
 		void OpenBox(Call c)
 		{
 			Player p = c.Player;
-			int left = TakeBoxes(p, c.Int("boxID"), c.Int("count"));
+			int boxID = c.Int("boxID");
+			int count = c.Int("count");
+			int left = TakeBoxes(p, boxID, count);
+			// Each box gives its ArmsBox rows: EventType (a REWARD_TYPE) x RewardCountMin of ClassType[0].
+			JsonData items = J.Arr();
+			JsonData rows = tables.Rows("ArmsBox");
+			for (int i = 0; i < rows.Count; i++)
+			{
+				JsonData r = rows[i];
+				if (J.Int(r, "BoxID") == boxID)
+					items.Add(RewardItem(J.Int(r, "EventType"), J.Has(r, "ClassType") && r["ClassType"].Count > 0 ? J.Int(r["ClassType"][0]) : 0, J.Int(r, "RewardCountMin") * count));
+			}
 			c.Set("count", left);
-			c.Set("rewardList", J.Arr());
+			c.Set("rewardList", Grant(p, items));
 		}
 
 		/// <summary>

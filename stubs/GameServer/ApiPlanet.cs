@@ -109,7 +109,7 @@ namespace GameServer
 		{
 			Player p = c.Player;
 			JsonData acc = p.Account;
-			Playing(p);
+			JsonData planet = Playing(p);
 			BigInteger reward = J.Big(c.Str("reward"));
 			BigInteger price = 0;
 			if (c.Int("bDouble") == 1)
@@ -122,7 +122,8 @@ namespace GameServer
 				Spend(p, (int)ASSET.REBORN_TICKET, 1);
 			p.AddAsset((int)ASSET.KARMA, reward);
 			p.AddAsset((int)ASSET.KARMA_ACCUM, reward);
-			acc["planets"] = J.Arr();
+			// The run ends; the planet's record (best stage, for warps) stays.
+			planet["state"] = (int)PLANET_STATE_TYPE.NONE;
 			JsonData earth = J.Child(acc, "earthLevels");
 			foreach (string map in new string[] { "characters", "helpers" })
 			{

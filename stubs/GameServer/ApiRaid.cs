@@ -87,19 +87,24 @@ namespace GameServer
 			RaidInfo(c, g);
 		}
 
-		/// <summary>The member's party (join, standBy) for boss; kept on the member's raid join.</summary>
+		/// <summary>
+		/// The member's party (join, standBy) for the boss of grade idx: kept in the account's raids under
+		/// that Guild_Raid row's Index (as the client keeps it), and the boss counted among the member's joins.
+		/// </summary>
 		void RaidBossTeam(Call c)
 		{
 			JsonData g = MyGuild(c.Player);
-			if (!RaidActive(g))
-				throw new ApiError("__raid_closed");
-			JsonData join = RaidJoin(g["raidBoss"], c.Player.Uid);
-			JsonData team = J.Child(c.Request, "team");
-			join["boss"] = c.Int("boss");
-			join["joins"] = J.Child(join, "joins");
-			join["standBy"] = J.Child(join, "standBy");
-			join["joins"][c.Int("boss").ToString()] = 1;
-			join["team"] = team;
+			JsonData row = null;
+			foreach (JsonData r in tables.Rows("Guild_Raid"))
+			{
+				if (J.Int(r, "RaidGrade") == c.Int("idx") && J.Int(r, "BossID") == c.Int("boss"))
+					row = r;
+			}
+			if (row == null)
+				throw new ApiError("__invalid_param");
+			J.Child(c.Player.Account, "raids")[J.Long(row, "Index").ToString()] = J.Child(c.Request, "team");
+			if (RaidActive(g))
+				J.Child(RaidJoin(g["raidBoss"], c.Player.Uid), "joins")[c.Int("boss").ToString()] = 1;
 		}
 
 		static JsonData RaidJoin(JsonData raid, string uid)
@@ -144,9 +149,11 @@ namespace GameServer
 		void RaidBossEnd(Call c)
 		{
 			JsonData g = MyGuild(c.Player);
-			JsonData raid = J.Child(g, "raidBoss");
+			if (!RaidActive(g))
+				throw new ApiError("__raid_closed");
+			JsonData raid = g["raidBoss"];
 			JsonData join = RaidJoin(raid, c.Player.Uid);
-			if (!RaidActive(g) || J.Str(J.Child(join, "gameKey")) != c.Str("gameKey"))
+			if (!J.Has(join, "gameKey") || J.Str(join["gameKey"]) != c.Str("gameKey"))
 				throw new ApiError("__invalid_param");
 			join["gameKey"] = string.Empty;
 			string boss = c.Int("boss").ToString();
@@ -165,6 +172,28 @@ namespace GameServer
 				raid["state"] = 2;
 				g["raidMaxLv"] = Math.Max(J.Int(g, "raidMaxLv"), J.Int(raid, "grade"));
 			}
+			// The fight pays the Guild_Raid row's battle box and minutes on the x3 game speed buff
+			// (Shop 12), as the result panel shows them; no raid points or diamonds here.
+			JsonData row = null;
+			foreach (JsonData r in tables.Rows("Guild_Raid"))
+			{
+				if (J.Int(r, "RaidGrade") == J.Int(raid, "grade") && J.Long(r, "BossID").ToString() == boss)
+					row = r;
+			}
+			Player p = c.Player;
+			int box = J.Int(row, "BattleRewardBox");
+			JsonData inven = p.Map("boxInven");
+			inven[box.ToString()] = J.Int(inven, box.ToString()) + 1;
+			JsonData buff = J.Child(p.Map("shops"), "12");
+			buff["_i"] = 12;
+			if (!J.Has(buff, "_l")) buff["_l"] = 1;
+			buff["_t"] = J.Long(buff, "_t") + long.Parse(J.Str(row["BattleRewardSpeedx3"]) ?? "0") * 60;
+			if (!J.Has(buff, "_c")) buff["_c"] = 0;
+			if (!J.Has(buff, "time")) buff["time"] = 0;
+			c.Set("point", p.AssetAck((int)ASSET.RAID_POINT, 0));
+			c.Set("diamond", p.AssetAck((int)ASSET.DIAMOND, 0));
+			c.Set("boxID", box);
+			c.Set("buff", buff);
 			c.Set("killed", killed);
 			c.Set("bossNum", raid["boss"].Count);
 		}

@@ -233,5 +233,41 @@ namespace Game.Tests
 			Assert.Null(Global.Data.Guild.Data);
 			Assert.Equal(0L, J.Long(J.Child(Me().Account, "guild"), "gid"));
 		}
+
+		// Job 37: the shop tab asks for the shop info and the guild gold and opens on the master
+		// list (no golden bell tab outside the season's calculating time); the gift tab swaps lists.
+		[Fact]
+		public void GuildShopTabs()
+		{
+			GameHost.Start();
+			JoinOthersGuild("Shop");
+			OpenChat();
+			GameHost.Click("GOGuildInfoBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp") != null, 10), GameHost.Dump(null));
+
+			GameHost.Click("GuildPanel/MainPanel/GOTabShop");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildShopGrp/GOMasterShop") != null && GameHost.Find("SmallConnectPanel") == null, 10), GameHost.Dump(null));
+			Assert.Null(GameHost.Find("GuildShopGrp/Tabs/GOGoldenBellTab"));
+			Assert.Null(GameHost.Find("GuildShopGrp/GOGuildBonusShop"));
+			Assert.NotNull(GameHost.Find("GuildPanel/MainPanel/GuildCoin"));
+			// The master list's row (ArmsShop ShopType 4): its price and today's buys left; a plain
+			// member's buy button stays covered (only grades 1 and 2 buy).
+			UnityEngine.Transform row = GameHost.Find("GuildShopGrp/GOMasterShop/List/GOMasterItemGrid").transform.GetChild(0);
+			Assert.Equal("1 / 1", row.Find("LBBuyCount").GetComponent<UILabel>().text);
+			Assert.Equal("100", row.Find("GOBuyBtn/LBBuyCost").GetComponent<UILabel>().text);
+			Assert.True(row.Find("GOBuyBtn/GOBuyBtnCover").gameObject.activeSelf);
+
+			GameHost.Click("GuildShopGrp/Tabs/GOGuildBonusTab");
+			Assert.NotNull(GameHost.Find("GuildShopGrp/GOGuildBonusShop"));
+			Assert.Null(GameHost.Find("GuildShopGrp/GOMasterShop"));
+
+			// The panel reopens on the tabs it was left on: back to the master list and the main tab.
+			GameHost.Click("GuildShopGrp/Tabs/GOMasterTab");
+			GameHost.Click("GuildPanel/MainPanel/GOTabMain");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp") != null && GameHost.Find("SmallConnectPanel") == null, 10), GameHost.Dump(null));
+			GameHost.Click("GuildPanel/MainPanel/GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildPanel") == null, 10), GameHost.Dump(null));
+			Leave();
+		}
 	}
 }

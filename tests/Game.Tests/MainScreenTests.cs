@@ -63,6 +63,9 @@ namespace Game.Tests
 			App.Data.PC pc = Global.Data.User.PC[1];
 			int level = pc.Level;
 			BigInteger cost = Global.Manager.Battle.Now.GetLevelUpCost(1, level);
+			// The sync's 5-second limit counts wall-clock seconds, which the fast game loop of the
+			// tests before may not have let pass.
+			typeof(App.Game.Scenario).GetField("prevSyncTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Global.Manager.Battle.Scenario, 0L);
 
 			GameHost.Click(HeroBtn);
 			Assert.True(GameHost.RunUntil(() => pc.Level > level, 5), "no level-up:\n" + GameHost.Dump(HeroBtn));

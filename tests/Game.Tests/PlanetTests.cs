@@ -44,12 +44,13 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Selection -> info -> go: PlanetIn takes the planet's fuel and stores the run. The client
-		/// then needs a party helper (User.Helper) to reset its level, which a new account lacks, so
-		/// the Planet scene is not reached yet; the run is taken back afterwards.
+		/// Selection -> info -> go: PlanetIn takes the planet's fuel and stores the run; the Planet
+		/// scene's idle battle clears stages (PlanetBegin/PlanetEnd store them); with the best stage
+		/// at the reborn minimum its return button takes the rebirth out of the planet
+		/// (PlanetGameReborn): karma, the run gone, back on the stage scene.
 		/// </summary>
 		[Fact]
-		public void PlanetInSpendsFuelAndStoresTheRun()
+		public void PlanetRunIsFoughtAndLeftThroughRebirth()
 		{
 			OpenSelection();
 			Assert.Equal("5/5", HeroTests.Text("PlanetSelectionPanel/Container/FuelGrp/Fuel"));
@@ -58,22 +59,31 @@ namespace Game.Tests
 			Assert.Equal("Planet 1", HeroTests.Text("PlanetInfoPanel/MainPanel/Name"));
 			Assert.Equal("1", HeroTests.Text("PlanetInfoPanel/MainPanel/FuelGrp/Need"));
 			JsonData account = HeroTests.Me().Account;
+			string karma = HeroTests.Me().Asset((int)ASSET.KARMA).ToString();
 			GameHost.Click("PlanetInfoPanel/MainPanel/GoBtn");
-			Assert.True(GameHost.RunUntil(() => Global.Data.User.IsPlayingPlanet, 10), GameHost.Dump(null));
+			Assert.True(GameHost.RunUntil(() => SceneManager.GetActiveScene().name == "Planet" && GameHost.Find("MainPanel") != null, 30), GameHost.Dump(null));
 			Assert.Equal(1, (int)account["planets"][0]["planetIndex"]);
 			Assert.Equal(4, (int)account["planetFuel"]["_c"]);
 			// The reply as the client keeps it (its Count also refills by the game clock, which runs
 			// behind the server's wall clock in the tests).
 			Assert.Equal(4, Global.Data.User.PlanetFuel._c);
+			Assert.True(GameHost.RunUntil(() => (int)account["planets"][0]["stage"] > 1, 120), "no planet stage stored:\n" + GameHost.Dump(null));
 
-			account["planets"] = new JsonData();
-			account["planets"].SetJsonType(JsonType.Array);
+			account["planets"][0]["nowMax"] = Global.Info.RebornMinStage - 1;
+			ClientAccount().planets[0].nowMax = Global.Info.RebornMinStage - 1;
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel/Container/RBBtnGrp/PlanetReturnBtn") != null, 120), "no planet return button:\n" + GameHost.Dump(null));
+			GameHost.Click("MainPanel/Container/RBBtnGrp/PlanetReturnBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ReturnPanel") != null, 5), GameHost.Dump(null));
+			GameHost.Click("ReturnPanel/MainPanel/BtnGrp/GORetrunBtn");
+			Assert.True(GameHost.RunUntil(() => SceneManager.GetActiveScene().name == "Scenario" && GameHost.Find("ReturnedPanel") != null, 60), GameHost.Dump(null));
+			Assert.Equal((int)PLANET_STATE_TYPE.NONE, (int)account["planets"][0]["state"]);
+			Assert.False(Global.Data.User.IsPlayingPlanet);
+			Assert.NotEqual(karma, HeroTests.Me().Asset((int)ASSET.KARMA).ToString());
+
 			account["planetFuel"]["_c"] = 5;
 			Global.Data.User.PlanetFuel._c = 5;
-			ClientAccount().planets.Clear();
-			GameHost.Click("PlanetInfoPanel/MainPanel/CloseBtn");
-			GameHost.Click("PlanetSelectionPanel/Container/CloseBtn");
-			GameHost.Wait(1);
+			GameHost.Click("ReturnedPanel/MainPanel/GONomalGrp/BtnGrp/ConfirmBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ReturnedPanel") == null && GameHost.Find("MainPanel") != null, 5), GameHost.Dump(null));
 		}
 
 		/// <summary>
@@ -149,6 +159,7 @@ namespace Game.Tests
 			JsonData played = JsonMapper.ToObject("{\"planetIndex\":1,\"state\":0,\"stage\":60,\"nowMax\":60,\"maxLv\":60,\"slots\":[1],\"joins\":[1]}");
 			HeroTests.Me().Account["planets"] = new JsonData();
 			HeroTests.Me().Account["planets"].Add(played);
+			ClientAccount().planets.Clear();
 			ClientAccount().planets.Add(NJson.Decode<App.Net.Account.Planet>(played.ToJson()));
 			string karma = HeroTests.Me().Asset((int)ASSET.KARMA).ToString();
 			HeroTests.Me().Map("planetFuel")["_c"] = 5;

@@ -81,6 +81,7 @@ namespace Game.Tests
 			OpenLobby();
 			if (GameHost.Find(Lobby + "ContentDescGrp") == null)
 				GameHost.Click(Lobby + "BtnGrp/GOSwapGrp/GOInfoBtn");
+			var diamonds = HeroTests.Me().Asset((int)ASSET.DIAMOND);
 			HeroTests.Give(ASSET.DIAMOND, 0);
 			int tickets = Global.Data.User.PvPTicket._c;
 			GameHost.Click(Lobby + "ContentDescGrp/GOAddTicketBtnGrp");
@@ -104,6 +105,7 @@ namespace Game.Tests
 			Assert.Equal((100 - cost).ToString("n0"), HeroTests.Text(Buy + "LBCostGrpcost"));
 			GameHost.Click(Buy + "GOCloseBtnGrp");
 			GameHost.Click(Lobby + "BtnGrp/GOCloseBtn");
+			HeroTests.Give(ASSET.DIAMOND, (long)diamonds);
 			GameHost.Wait(1);
 		}
 	

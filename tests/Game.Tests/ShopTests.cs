@@ -22,12 +22,6 @@ namespace Game.Tests
 
 		static void OpenShop()
 		{
-			// Unity's serializer gives an unset serialized array an empty one; the engine stand-in
-			// leaves it null (the free ad box row reads its length).
-			var freeAds = ((UnityEngine.GameObject)UnityEngine.Resources.Load("UI/Shop/CashShopItem")).transform.Find("FreeAdsSet").GetComponent<CashShopItemFreeAdsSet>();
-			var items = typeof(CashShopItemFreeAdsSet).GetField("items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-			if (items.GetValue(freeAds) == null)
-				items.SetValue(freeAds, new CashShopItemFreeAdsSet.Item[0]);
 			GameHost.Click("AssetPanel/Container/AssetGrp/DiaPlusBtnGrp");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("ShopPanel") != null, 10), GameHost.Dump(null));
 		}
@@ -74,6 +68,7 @@ namespace Game.Tests
 			OpenShop();
 			int boxes = Me().Map("weaponInven").Count;
 			Assert.Null(GameHost.Find("FreeAdsSet/Button/Cover"));
+			Assert.Equal("icon_box02", GameHost.Find("FreeAdsSet/Items/1/Icon").GetComponent<UISprite>().spriteName);
 			// Music off: the host's scenes have no background music source (GameBase.Sound unset)
 			// for the ad's mute to reach.
 			int music = Global.Data.User.Option.BackMusic;

@@ -1,0 +1,157 @@
+using GameServer;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The defense battle run (issue 21, job 32) as the Player drives it from the main screen.</summary>
+	[Collection("Game")]
+	public class DefenseTests
+	{
+		static GameServer.Player Me()
+		{
+			var players = (System.Collections.Generic.Dictionary<string, GameServer.Player>)typeof(Store).GetField("players", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameHost.Server.Store);
+			foreach (GameServer.Player p in players.Values)
+			{
+				if (p.Uid == Global.Data.User.Uid)
+					return p;
+			}
+			return null;
+		}
+
+		static string Text(string path)
+		{
+			return GameHost.Find(path).GetComponent<UILabel>().text;
+		}
+
+		static int Tickets()
+		{
+			return J.Int(J.Child(Me().Account, "mineTicket"), "_c");
+		}
+
+		static void Nick(string nick)
+		{
+			Me().Account["nick"] = nick;
+			Global.Data.User.UpdateNick(nick);
+		}
+
+		/// <summary>The lobby opened from the menu, then its party panel with the first hero put in the front line.</summary>
+		static void OpenPartyWithOneHero()
+		{
+			GameHost.Click("MainPanel/Container/MenuGrp/DefenseBattle");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePanel") != null, 10), GameHost.Dump(null));
+			GameHost.Click("DefenseBattlePanel/MainPanel/BtnParty");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePartyPanel") != null, 10), GameHost.Dump(null));
+			GameHost.Click("DefenseBattlePartyPanel/MainPanel/CharGrid/DGPartyListItem(Clone)");
+			Assert.Equal("1/4", Text("DefenseBattlePartyPanel/MainPanel/LBFrontNums"));
+		}
+
+		/// <summary>The party lines back to empty (the lobby starts without a party).</summary>
+		static void ClearParty()
+		{
+			Global.Data.User.SetDefenseBattleFrontLines(new int[4]);
+			Global.Data.User.SetDefenseBattleBackLines(new int[4]);
+		}
+
+		// Job 32: with a nickname and a hero put in the front line (party panel), Go takes an entry
+		// ticket (MineIn) and opens the DefenseBattle scene and its HUD; the waves are fought until
+		// the lives run out, MineReward keeps the best wave, the result panel shows it and Close
+		// returns to the stage.
+		[Fact]
+		public void DefenseRunEntersWithThePartyAndEndsOnTheResult()
+		{
+			GameHost.Start();
+			string nick = Global.Data.User.Nick;
+			Nick("Hero");
+			try
+			{
+				OpenPartyWithOneHero();
+				int tickets = Tickets();
+				GameHost.Click("DefenseBattlePartyPanel/MainPanel/BtnGo");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattleMainPanel") != null, 60), GameHost.Dump(null));
+				Assert.Equal(tickets - 1, Tickets());
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattleResultPanel") != null, 600), GameHost.Dump(null));
+				int wave = int.Parse(Text("DefenseBattleResultPanel/MainPanel/LBWave"));
+				Assert.True(wave > 1, GameHost.Dump("DefenseBattleResultPanel"));
+				Assert.Equal(wave, J.Int(J.Child(Me().Account, "mine"), "bestWaveRecord"));
+				Assert.Equal((tickets - 1) + "/1", Text("DefenseBattleResultPanel/MainPanel/BtnQuickGame/LBCost"));
+				GameHost.Click("DefenseBattleResultPanel/MainPanel/BtnClose");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null && GameHost.Find("DefenseBattleResultPanel") == null, 120), GameHost.Dump(null));
+				if (GameHost.Find("DefenseBattlePanel") != null)
+					GameHost.Click("DefenseBattlePanel/MainPanel/BtnClose");
+			}
+			finally
+			{
+				Nick(nick);
+				ClearParty();
+			}
+		}
+
+		// DefenseBattleMainPanel's return button pauses the run (DEFENSE_PAUSE_BATTLE_PANEL):
+		// Continue goes on with the same wave, Quit ends the run as failed on the result panel.
+		[Fact]
+		public void DefensePauseContinuesOrQuitsTheRun()
+		{
+			GameHost.Start();
+			string nick = Global.Data.User.Nick;
+			Nick("Hero");
+			try
+			{
+				OpenPartyWithOneHero();
+				GameHost.Click("DefenseBattlePartyPanel/MainPanel/BtnGo");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattleMainPanel") != null && Global.Manager.Battle.DefenseBattle.IsLoaded, 60), GameHost.Dump(null));
+				GameHost.Click("DefenseBattleMainPanel/BtnReturn");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePausePanel") != null, 10), GameHost.Dump(null));
+				string wave = Text("DefenseBattleMainPanel/LBWave");
+				GameHost.Wait(5);
+				Assert.Equal(wave, Text("DefenseBattleMainPanel/LBWave"));
+				GameHost.Click("DefenseBattlePausePanel/MainPanel/BtnContinue");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePausePanel") == null, 10), GameHost.Dump(null));
+				Assert.False(Global.Manager.Battle.DefenseBattle.IsPause);
+				GameHost.Click("DefenseBattleMainPanel/BtnReturn");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePausePanel") != null, 10), GameHost.Dump(null));
+				GameHost.Click("DefenseBattlePausePanel/MainPanel/BtnQuit");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattleResultPanel") != null, 60), GameHost.Dump(null));
+				GameHost.Click("DefenseBattleResultPanel/MainPanel/BtnClose");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null && GameHost.Find("DefenseBattleResultPanel") == null, 120), GameHost.Dump(null));
+				if (GameHost.Find("DefenseBattlePanel") != null)
+					GameHost.Click("DefenseBattlePanel/MainPanel/BtnClose");
+			}
+			finally
+			{
+				Nick(nick);
+				ClearParty();
+			}
+		}
+
+		// DefenseBattlePanel.ReqMineIn: without a nickname Go shows the code's own message and no
+		// ticket is taken; the party panel's Confirm keeps the lines, so the lobby's battle button
+		// is uncovered.
+		[Fact]
+		public void DefenseGoNeedsANickname()
+		{
+			GameHost.Start();
+			string nick = Global.Data.User.Nick;
+			Nick(string.Empty);
+			try
+			{
+				OpenPartyWithOneHero();
+				int tickets = Tickets();
+				GameHost.Click("DefenseBattlePartyPanel/MainPanel/BtnGo");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("PopupPanel") != null, 10), GameHost.Dump(null));
+				Assert.Contains(Global.Manager.UI.Util.UIText("UI_DefMod_070"), GameHost.Dump("PopupPanel"));
+				Assert.Equal(tickets, Tickets());
+				Global.Manager.UI.Panel.GetActiveBasePanel(App.Enum.UI_PANEL.POPUP_PANEL).EndPanel();
+				GameHost.Click("DefenseBattlePartyPanel/MainPanel/BtnConfirm");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePartyPanel") == null, 10), GameHost.Dump(null));
+				Assert.Null(GameHost.Find("DefenseBattlePanel/MainPanel/BtnGoBattle/Disabled"));
+				GameHost.Click("DefenseBattlePanel/MainPanel/BtnClose");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePanel") == null, 10), GameHost.Dump(null));
+			}
+			finally
+			{
+				Nick(nick);
+				ClearParty();
+			}
+		}
+	}
+}

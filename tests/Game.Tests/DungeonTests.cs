@@ -1,0 +1,204 @@
+using App.Enum;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The dungeon jobs (issue 19) from the main screen's Dungeon menu.</summary>
+	[Collection("Game")]
+	public class DungeonTests
+	{
+		const string List = "DgPanel/MainPanel/";
+		const string Keys = "DgKeyBuyPanel/MainPanel/";
+
+		/// <summary>
+		/// The dungeon list, for an account reborn once (the menu stays locked before, MainPanel
+		/// SetDisabled); the menu is drawn again as on the next stage.
+		/// </summary>
+		static void OpenList()
+		{
+			GameHost.Start();
+			if (GameHost.Find(List + "ScrollView/GOItemGrid") != null)
+				return;
+			Global.Data.User.ScenarioReborn.count = 1;
+			((MainPanel)Global.Manager.UI.Panel.Control[UI_PANEL.MAIN_PANEL]).SetRetrunBtnDisplay(Global.Data.User.Stage);
+			GameHost.Click("MainPanel/Container/MenuGrp/Dungeon");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(List + "ScrollView/GOItemGrid") != null, 5), GameHost.Dump(null));
+		}
+
+		/// <summary>The path of a dungeon card by its title (cards are renamed to their DungeonID once the list scrolls).</summary>
+		static string Card(string title)
+		{
+			foreach (UnityEngine.Transform t in GameHost.Find(List + "ScrollView/GOItemGrid").transform)
+			{
+				if (t.gameObject.activeSelf && t.Find("LBTitle").GetComponent<UILabel>().text == title)
+					return List + "ScrollView/GOItemGrid/" + t.name + "/";
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Every account has its helper (the penguin, Helper 3001); an account still without one gets
+		/// it here as a reward would give it: on the server's account and the client's User.
+		/// </summary>
+		static void GiveHelper()
+		{
+			if (Global.Data.User.Helper != null)
+				return;
+			var helper = LitJson.JsonMapper.ToObject("{\"idx\":3001,\"grade\":1,\"level\":1,\"costume\":0,\"active\":{},\"passive\":{},\"standby\":{},\"weapon\":0,\"param\":\"\",\"petSlotUnlockCount\":0,\"equipPetId\":0,\"count\":0,\"progress\":0}");
+			HeroTests.Me().Map("helpers")["3001"] = helper;
+			HeroTests.Me().Account["helper"] = 3001;
+			var net = Core.Utils.NJson.Decode<App.Net.Helper>(helper.ToJson());
+			net.SetTag(new App.Data.Helper(net));
+			Global.Data.User.HelperInven[3001] = net;
+			Global.Data.User.SetPartyHelper(3001);
+			Global.Manager.UI.Data.Unit[3001].Check();
+		}
+
+		/// <summary>
+		/// A card's enter button loads the lobby scene (DungeonIn); hero 1 is put in the party
+		/// through the select panel unless the stored party has it already.
+		/// </summary>
+		static void Lobby(string card)
+		{
+			GameHost.Click(card + "GOEnterBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgPartyPanel") != null && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "DungeonJoin", 5), GameHost.Dump(null));
+			if (Global.Data.User.Dungeons[1].Joins.Contains(1))
+				return;
+			GameHost.Click("DgPartyPanel/GOPartyEdit");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgPartyListPanel") != null, 5), GameHost.Dump(null));
+			GameHost.Click("DgPartyListPanel/GOCharGrid/DGPartyListItem");
+			GameHost.Click("DgPartyListPanel/GOBtnConfirm");
+		}
+
+		// Job 25: the list shows the dungeons (DungeonData) and the keys; a card's enter button keeps
+		// the dungeon and level and loads the lobby scene (DungeonIn), where the party is chosen and
+		// the start (DungeonOpen) takes a key and loads the run.
+		[Fact]
+		public void DungeonLobbyStartsARunAndTheRunPaysTheChosenRoute()
+		{
+			OpenList();
+			GiveHelper();
+			string card = Card("Forest Dungeon");
+			Assert.NotNull(card);
+			Assert.Equal("1", HeroTests.Text(card + "LBLevelInfo"));
+			Assert.Equal(Global.Data.User.DungeonTicket.Count + "/5", HeroTests.Text(List + "DungeonKey/Amount"));
+			// The gold dungeon (DungeonType 1) is shown apart, not in the list.
+			Assert.Equal("Gold Dungeon", HeroTests.Text(List + "GoldenDungeon/Title"));
+
+			Lobby(card);
+			Assert.Equal(1, Global.Manager.UI.Data.Dungeon.idx);
+			Assert.Equal(1, Global.Data.User.CurrentDungeon);
+			Assert.Equal("Forest Dungeon", HeroTests.Text("DgPartyPanel/LBDgName"));
+			Assert.Equal(new[] { 1 }, Global.Data.User.Dungeons[1].Joins.ToArray());
+			int keys = Global.Data.User.DungeonTicket.Count;
+			GameHost.Click("DgPartyPanel/GOIsChainBtn");
+			Assert.True(GameHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Dungeon", 5), GameHost.Dump(null));
+			Assert.Equal(keys - 1, Global.Data.User.DungeonTicket._c);
+			Assert.Equal(keys - 1, (int)HeroTests.Me().Account["dungeonTicket"]["_c"]);
+			Assert.Equal("[1]", HeroTests.Me().Account["dungeons"]["1"]["_j"].ToJson());
+			Run();
+		}
+
+		// Job 26: the first stage cleared (DungeonBegin, DungeonClear) opens the fork with a reward
+		// weapon per route (_rr); a route's card goes on to it; clearing its last stage pays that
+		// weapon and its box and shows them; the clear panel goes back to the lobby, where the run
+		// passed its route (state 2) starts anew (no continue).
+		static void Run()
+		{
+			LitJson.JsonData d = HeroTests.Me().Account["dungeons"]["1"];
+			Assert.Equal(2, d["_rr"].Count);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgForkPanel/GOForkGrid/1") != null, 200), GameHost.Dump(null));
+			Assert.Equal("[101]", HeroTests.Me().Account["dungeons"]["1"]["_c"].ToJson());
+			int arm = (int)d["_rr"]["1"];
+			int had = Global.Data.User.WeaponInven.ContainsKey(arm) ? Global.Data.User.WeaponInven[arm]._c : 0;
+			GameHost.Click("DgForkPanel/GOForkGrid/1");
+			Assert.True(GameHost.RunUntil(() => HeroTests.Me().Account["dungeons"]["1"]["_rr"].Count == 1, 200), GameHost.Dump(null));
+			d = HeroTests.Me().Account["dungeons"]["1"];
+			Assert.Equal("[1]", d["_cr"].ToJson());
+			Assert.Equal(2, (int)d["_t"]);
+			Assert.Equal(had + 1, (int)HeroTests.Me().Map("weaponInven")[arm.ToString()]["_c"]);
+
+			// The route's end shows the clear panel with the weapon; its quit goes back to the lobby.
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgClearPanel/MainPanel/LBWpName") != null, 10), GameHost.Dump(null));
+			Assert.Equal(Table.Manager.Inst.Reader.Arms[arm].Name, HeroTests.Text("DgClearPanel/MainPanel/LBWpName"));
+			Assert.Equal("X1", HeroTests.Text("DgClearPanel/MainPanel/LBWpCnt"));
+			GameHost.Click("DgClearPanel/MainPanel/GOQuitBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgPartyPanel/GOIsChainBtn") != null, 10), GameHost.Dump(null));
+			Assert.Null(GameHost.Find("DgPartyPanel/GOContinueBtn"));
+
+			Global.Manager.UI.Panel.LoadStageScene(false);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null, 10), GameHost.Dump(null));
+		}
+
+
+		// Job 26 (fork side panels): the re-roll (DungeonReset) draws the route rewards again for CONST
+		// Dungeon_Reward_Reset_Price diamonds; the fork's close asks first (DgQuitPanel, dungeon, level
+		// and stage) and its quit goes back to the lobby, where the run goes on (continue).
+		[Fact]
+		public void DungeonForkRerollCostsDiamondsAndQuitGoesBackToTheLobby()
+		{
+			OpenList();
+			GiveHelper();
+			Lobby(Card("Forest Dungeon"));
+			var diamonds = HeroTests.Me().Asset((int)ASSET.DIAMOND);
+			HeroTests.Give(ASSET.DIAMOND, 100);
+			GameHost.Click("DgPartyPanel/GOIsChainBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgForkPanel/GOForkGrid/1") != null, 200), GameHost.Dump(null));
+			string reset = "DgForkPanel/GOForkGrid/DgForkResetItem/Buttons/Reset";
+			Assert.Equal("1", HeroTests.Text(reset + "/Cost"));
+			GameHost.Click(reset);
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString() == "99", 5), GameHost.Dump(null));
+			Assert.Equal("99", HeroTests.Me().Asset((int)ASSET.DIAMOND).ToString());
+			Assert.Equal(2, HeroTests.Me().Account["dungeons"]["1"]["_rr"].Count);
+
+			GameHost.Click("DgForkPanel/GOCloseBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgQuitPanel/MainPanel/LBStageInfo") != null, 5), GameHost.Dump(null));
+			Assert.Equal("Forest Dungeon UI_Character_002 1", HeroTests.Text("DgQuitPanel/MainPanel/LBDungeonInfo"));
+			GameHost.Click("DgQuitPanel/MainPanel/GOQuitBtnGrp");
+			Assert.True(GameHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "DungeonJoin" && GameHost.Find("DgPartyPanel") != null, 10), GameHost.Dump(null));
+			Assert.Null(GameHost.Find("DgForkPanel"));
+			HeroTests.Give(ASSET.DIAMOND, (long)diamonds);
+
+			// The run left in progress (state 1) is continued from the lobby without a key.
+			int keys = Global.Data.User.DungeonTicket.Count;
+			GameHost.Click("DgPartyPanel/GOContinueBtn");
+			Assert.True(GameHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Dungeon", 5), GameHost.Dump(null));
+			Assert.Equal(keys, (int)HeroTests.Me().Account["dungeonTicket"]["_c"]);
+			Run();
+		}
+
+		// Keys (DgKeyBuyPanel): too few diamonds covers the buy button and a tap does nothing; with
+		// diamonds one key costs ContentPrice 1's Price; ten keys stay covered past BuyMax (5 a day).
+		[Fact]
+		public void DungeonKeysCostDiamondsAndStopAtTheDailyCap()
+		{
+			OpenList();
+			var diamonds = HeroTests.Me().Asset((int)ASSET.DIAMOND);
+			HeroTests.Give(ASSET.DIAMOND, 0);
+			int keys = Global.Data.User.DungeonTicket.Count;
+			GameHost.Click(List + "DungeonKey/PlusBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Keys + "GOBuyBtnGrp") != null, 5));
+			Assert.NotNull(GameHost.Find(Keys + "GOBuyBtnGrp/SPBuyBtnCover"));
+			GameHost.Click(Keys + "GOBuyBtnGrp");
+			GameHost.Wait(1);
+			Assert.Equal(keys, Global.Data.User.DungeonTicket.Count);
+			GameHost.Click(Keys + "GOCloseBtn");
+			GameHost.Wait(1);
+
+			HeroTests.Give(ASSET.DIAMOND, 100);
+			GameHost.Click(List + "DungeonKey/PlusBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Keys + "GOBuyBtnGrp/SPBuyBtnCover") == null, 5));
+			Assert.Equal("10", HeroTests.Text(Keys + "GOBuyBtnGrp/LBBuyCost"));
+			Assert.NotNull(GameHost.Find(Keys + "GOBuyBtnGrpTen/SPBuyBtnCoverTen"));
+			GameHost.Click(Keys + "GOBuyBtnGrp");
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.DungeonTicket.Count == keys + 1, 5));
+			Assert.Equal("90", HeroTests.Text(Keys + "LBCostGrpcost"));
+			Assert.Equal("90", HeroTests.Me().Asset((int)ASSET.DIAMOND).ToString());
+			Assert.Equal(keys + 1, (int)HeroTests.Me().Account["dungeonTicket"]["_c"]);
+			GameHost.Click(Keys + "GOCloseBtn");
+			GameHost.Click(List + "GOCloseBtn");
+			HeroTests.Give(ASSET.DIAMOND, (long)diamonds);
+			GameHost.Wait(1);
+		}
+	}
+}

@@ -1,0 +1,115 @@
+using System.Linq;
+using App.Enum;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The myth weapon job (issue 16): points from spare weapons, then the myth weapon itself.</summary>
+	[Collection("Game")]
+	public class MythWeaponTests
+	{
+		const string Info = HeroTests.Info + "WeaponInfoGrp/";
+		const string Panel = "MythWeaponMaterialsPanel/MainPanel/";
+		const int Myth = 701;
+
+		/// <summary>As after a reward: the account and the client hold count more of a weapon.</summary>
+		static void GiveWeapon(int idx, int count)
+		{
+			var inven = HeroTests.Me().Map("weaponInven");
+			if (!inven.ContainsKey(idx.ToString()))
+			{
+				inven[idx.ToString()] = LitJson.JsonMapper.ToObject("{\"_i\":" + idx + ",\"_c\":0,\"_l\":1,\"_e\":0,\"_g\":0,\"_r\":[]}");
+				Global.Data.User.AddWeaponInven(idx, 0);
+			}
+			inven[idx.ToString()]["_c"] = (int)inven[idx.ToString()]["_c"] + count;
+			Global.Data.User.WeaponInven[idx.ToString()].SetCount((int)inven[idx.ToString()]["_c"]);
+		}
+
+		/// <summary>The myth weapon picked in the hero's weapon view, its gain button tapped.</summary>
+		static void OpenMaterials()
+		{
+			GameHost.Start();
+			if (GameHost.Find("GameInfoPanel") == null)
+				GameHost.Click("MainPanel/Container/LBBtnGrp/WeaponPanelBtn");
+			GameHost.Click(HeroTests.Info + "TabGrp/GOTabCharacter");
+			GameHost.Click(HeroTests.Info + "TabGrp/GOTabWeapon");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Info + "WeaponInfo") != null, 5), GameHost.Dump(null));
+			// What a tap on its row does (the list's myth row needs a second group row; the test
+			// tables have too few weapons for one).
+			Global.Manager.UI.Panel.SetWeaponInfo(Myth);
+			Assert.Equal("Myth Sword", HeroTests.Text(Info + "Info/NameGrp/NameLabelGrp/Label"));
+			GameHost.Click(Info + "MythWeaponGainGrp/GainBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Panel + "BtnGrp") != null, 5), GameHost.Dump(null));
+		}
+
+		static void CloseAll()
+		{
+			GameHost.Click(Panel + "BtnGrp/CloseBtn");
+			GameHost.Wait(1);
+			GameHost.Click(HeroTests.Info + "PanelSelecterGrp/Close");
+			GameHost.Wait(1);
+		}
+
+		static int Point()
+		{
+			var points = HeroTests.Me().Map("mythWeaponPoint");
+			return points.ContainsKey(Myth.ToString()) ? (int)points[Myth.ToString()]["exp"] : 0;
+		}
+
+		// Job 16: two axes put in a material slot become 20 myth points (ArmsMythGain MaterialExp 10);
+		// without the 50 magic stones the obtain button says so; with them the myth weapon is obtained.
+		[Fact]
+		public void MaterialsGainPointsAndObtainTheMythWeapon()
+		{
+			GameHost.Start();
+			GiveWeapon(Myth, 0);
+			GiveWeapon(102, 2);
+			int axes = (int)HeroTests.Me().Map("weaponInven")["102"]["_c"];
+			int point = Point();
+			int myths = (int)HeroTests.Me().Map("weaponInven")[Myth.ToString()]["_c"];
+			HeroTests.Give(ASSET.MAGIC_STONE, 0);
+			OpenMaterials();
+
+			GameHost.Click(Panel + "ItemGrid/1");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MythWeaponSelectItemPanel/MainPanel") != null, 5), GameHost.Dump(null));
+			var axe = GameHost.Find("MythWeaponSelectItemPanel").GetComponentsInChildren<MythWeapon.MythWeaponGainItem>().First(g => g.WeaponIndex == 102 && g.gameObject.activeInHierarchy);
+			UICamera.Click(axe.gameObject);
+			const string gain = "MythWeaponGainPanel/MainPanel/GainProcessGrp/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(gain + "CurLabel") != null && HeroTests.Text(gain + "CurLabel") == "0", 5), GameHost.Dump(null));
+			GameHost.Click(gain + "BtnGrp/+");
+			GameHost.Click(gain + "BtnGrp/+");
+			Assert.Equal("2", HeroTests.Text(gain + "CurLabel"));
+			GameHost.Click("MythWeaponGainPanel/MainPanel/BtnGrp/ApplyBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MythWeaponGainPanel") == null && GameHost.Find("MythWeaponSelectItemPanel") == null, 5), GameHost.Dump(null));
+			Assert.Equal("(" + (point + 20) + " / 20) +20", HeroTests.Text(Panel + "InfoGrp/ProcessGrp/Label"));
+
+			GameHost.Click(Panel + "BtnGrp/ExchangePointBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ConfirmPanel/MainPanel") != null, 5), GameHost.Dump(null));
+			Assert.Equal("UI_ArmsMyth_21", HeroTests.Text("ConfirmPanel/MainPanel/LBMsg"));
+			GameHost.Click(GameHost.Find("ConfirmPanel/MainPanel/GOBtnGrpReverse/GOYesBtnGrpReverse") != null
+				? "ConfirmPanel/MainPanel/GOBtnGrpReverse/GOYesBtnGrpReverse" : "ConfirmPanel/MainPanel/GOBtnGrp/GOYesBtnGrp");
+			Assert.True(GameHost.RunUntil(() => Point() == point + 20, 10), GameHost.Dump(null));
+			Assert.Equal(axes - 2, (int)HeroTests.Me().Map("weaponInven")["102"]["_c"]);
+			GameHost.RunUntil(() => GameHost.Find(Panel + "BtnGrp/ObtainBtn") != null, 5);
+			// Too few magic stones: the code's own message, the button blinded.
+			Assert.Equal("UI_ArmsMyth_5", HeroTests.Text(Panel + "BtnGrp/ObtainBtn/Label"));
+			Assert.NotNull(GameHost.Find(Panel + "BtnGrp/ObtainBtn/BlindBg"));
+			GameHost.Click(Panel + "BtnGrp/CloseBtn");
+			GameHost.Wait(1);
+
+			HeroTests.Give(ASSET.MAGIC_STONE, 50);
+			GameHost.Click(Info + "MythWeaponGainGrp/GainBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Panel + "BtnGrp/ObtainBtn") != null, 5), GameHost.Dump(null));
+			Assert.Equal("UI_ArmsMyth_2", HeroTests.Text(Panel + "BtnGrp/ObtainBtn/Label"));
+			GameHost.Click(Panel + "BtnGrp/ObtainBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MythWeaponCompletePanel/MainPanel") != null, 10), GameHost.Dump(null));
+			Assert.Equal(myths + 1, (int)HeroTests.Me().Map("weaponInven")[Myth.ToString()]["_c"]);
+			Assert.Equal(point, Point());
+			Assert.Equal("0", HeroTests.Me().Asset((int)ASSET.MAGIC_STONE).ToString());
+			GameHost.Click("MythWeaponCompletePanel/MainPanel/ConfirmBtn");
+			GameHost.Wait(1);
+			CloseAll();
+		}
+	}
+}
