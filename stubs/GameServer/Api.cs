@@ -93,6 +93,8 @@ namespace GameServer
 			RegisterPvP();
 			RegisterMyth();
 			RegisterRaid();
+			RegisterReforge();
+			RegisterEvents();
 		}
 
 		/// <summary>

@@ -37,6 +37,7 @@ namespace GameServer
 			handlers["_guild_contribution"] = delegate(Call c) { MyGuild(c.Player); c.Set("season", 0); c.Set("data", J.Obj()); };
 			handlers["_guild_shop_info"] = GuildShopInfo;
 			handlers["_guild_shop_buy"] = GuildShopBuy;
+			handlers["_guild_arm_donation"] = GuildArmDonation;
 			handlers["_user_summary"] = UserSummary;
 			// The season as at login; no candy has been gathered here.
 			handlers["_guild_mimic_candy"] = delegate(Call c) { MyGuild(c.Player); c.Set("candy", J.Obj()); c.Set("join", J.Obj()); c.Set("season", Season()); };
@@ -463,6 +464,47 @@ namespace GameServer
 			golds["cost"] = J.Long(row, "Price").ToString();
 			c.Set("golds", golds);
 			c.Set("dayLimit", count + 1);
+		}
+
+		/// <summary>
+		/// count of the weapon armIdx given to the guild: each gives the GuildGold row (GuildGoldType 4)
+		/// of its RealGrade: GuildGoldValue points to today's donation (at most CONST WeaponDonation)
+		/// and to the guild's gold, StoneValue stones to the giver.
+		/// </summary>
+		void GuildArmDonation(Call c)
+		{
+			Player p = c.Player;
+			MyGuild(p);
+			int count = c.Int("count");
+			JsonData inven = p.Map("weaponInven");
+			string key = c.Int("armIdx").ToString();
+			JsonData arm = tables.Row("Arms", "ID", c.Int("armIdx"));
+			if (count <= 0 || arm == null || !inven.ContainsKey(key) || J.Int(inven[key], "_c") < count)
+				throw new ApiError("__invalid_param");
+			JsonData gold = null;
+			JsonData rows = tables.Rows("GuildGold");
+			for (int i = 0; i < rows.Count; i++)
+			{
+				if (J.Int(rows[i], "GuildGoldType") == 4 && J.Int(rows[i], "GuildGoldOpt") == J.Int(arm, "RealGrade"))
+					gold = rows[i];
+			}
+			if (gold == null)
+				throw new ApiError("__invalid_param");
+			JsonData donation = J.Child(J.Child(p.Account, "guild"), "donation");
+			int points = J.Long(donation, "date") / 86400 == Call.Now() / 86400 ? J.Int(donation, "count") : 0;
+			points += J.Int(gold, "GuildGoldValue") * count;
+			if (points > (int)J.Long(tables.Row("CONST", "Const", "WeaponDonation"), "Value"))
+				throw new ApiError("__donation_limit");
+			inven[key]["_c"] = J.Int(inven[key], "_c") - count;
+			guildGolds[GuildId(p)] = GuildGold(p) + J.Int(gold, "GuildGoldValue") * count;
+			long stone = (long)J.Int(gold, "StoneValue") * count;
+			p.AddAsset((int)ASSET.STONE, stone);
+			donation["count"] = points;
+			donation["date"] = Call.Now();
+			c.Set("donation", points);
+			c.Set("remain", J.Int(inven[key], "_c"));
+			c.Set("date", Call.Now());
+			c.Set("stone", p.AssetAck((int)ASSET.STONE, stone));
 		}
 	}
 }

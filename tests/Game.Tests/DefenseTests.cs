@@ -153,5 +153,31 @@ namespace Game.Tests
 				ClearParty();
 			}
 		}
+
+		// DEFENSE_INFO_PANEL from the lobby's help button: Next steps through the five UI_DefMod texts
+		// and wraps back to the one it opened on; Close returns to the lobby.
+		[Fact]
+		public void DefenseInfoPagesWrapAround()
+		{
+			GameHost.Start();
+			GameHost.Click("MainPanel/Container/MenuGrp/DefenseBattle");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePanel") != null, 10), GameHost.Dump(null));
+			GameHost.Click("DefenseBattlePanel/MainPanel/BtnHelp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattleInfoPanel") != null, 10), GameHost.Dump(null));
+			string first = Text("DefenseBattleInfoPanel/MainPanel/LBDesc");
+			var seen = new System.Collections.Generic.HashSet<string>();
+			for (int i = 0; i < 5; i++)
+			{
+				seen.Add(Text("DefenseBattleInfoPanel/MainPanel/LBDesc"));
+				GameHost.Click("DefenseBattleInfoPanel/MainPanel/BtnNext");
+			}
+			Assert.Equal(first, Text("DefenseBattleInfoPanel/MainPanel/LBDesc"));
+			Assert.Equal(5, seen.Count);
+			Assert.Contains(Global.Manager.UI.Util.UIText("UI_DefMod_025"), seen);
+			GameHost.Click("DefenseBattleInfoPanel/MainPanel/BtnClose");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattleInfoPanel") == null, 10), GameHost.Dump(null));
+			GameHost.Click("DefenseBattlePanel/MainPanel/BtnClose");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePanel") == null, 10), GameHost.Dump(null));
+		}
 	}
 }

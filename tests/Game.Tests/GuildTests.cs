@@ -269,5 +269,30 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildPanel") == null, 10), GameHost.Dump(null));
 			Leave();
 		}
+
+		// Job 38: the donation tab lists the heroes and the chosen hero's weapons, today's donations
+		// against CONST WeaponDonation and the guild gold each grade gives (GuildGold rows 6-12).
+		[Fact]
+		public void GuildDonationTab()
+		{
+			GameHost.Start();
+			JoinOthersGuild("Gift");
+			OpenChat();
+			GameHost.Click("GOGuildInfoBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp") != null, 10), GameHost.Dump(null));
+
+			GameHost.Click("GuildPanel/MainPanel/GOTabDonation");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DonationGrp/GOCharSelecter") != null, 10), GameHost.Dump(null));
+			Assert.Null(GameHost.Find("GuildPanel/MainPanel/GOTabDonation/GODonationTabOff"));
+			Assert.StartsWith("0 / " + Core.Utils.Singleton<Table.Manager>.Inst.Reader.CONST["WeaponDonation"].Value, GameHost.Find("DonationGrp/LBDonationNum").GetComponent<UILabel>().text);
+			Assert.Equal(Core.Utils.Singleton<Table.Manager>.Inst.Reader.GuildGold[12].GuildGoldValue.ToString(), GameHost.Find("DonationGrp/LBHolyGCNum").GetComponent<UILabel>().text);
+			Assert.NotEqual(0, GameHost.Find("DonationGrp/GOCharSelecter/GOItemGrid").transform.childCount);
+
+			GameHost.Click("GuildPanel/MainPanel/GOTabMain");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp") != null, 10), GameHost.Dump(null));
+			GameHost.Click("GuildPanel/MainPanel/GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildPanel") == null, 10), GameHost.Dump(null));
+			Leave();
+		}
 	}
 }

@@ -111,5 +111,40 @@ namespace Game.Tests
 			GameHost.Wait(1);
 			CloseAll();
 		}
+
+		// Rules of the material slots: the count panel stops at the spare copies held, and the
+		// slot's cancel button takes its points out again (an exchange of nothing sends nothing).
+		[Fact]
+		public void MaterialCountIsCappedAndCancelEmptiesTheSlot()
+		{
+			GameHost.Start();
+			GiveWeapon(Myth, 0);
+			GiveWeapon(102, 1);
+			int axes = (int)HeroTests.Me().Map("weaponInven")["102"]["_c"];
+			int point = Point();
+			OpenMaterials();
+			GameHost.Click(Panel + "ItemGrid/1");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MythWeaponSelectItemPanel/MainPanel") != null, 5), GameHost.Dump(null));
+			var axe = GameHost.Find("MythWeaponSelectItemPanel").GetComponentsInChildren<MythWeapon.MythWeaponGainItem>().First(g => g.WeaponIndex == 102 && g.gameObject.activeInHierarchy);
+			UICamera.Click(axe.gameObject);
+			const string gain = "MythWeaponGainPanel/MainPanel/GainProcessGrp/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(gain + "CurLabel") != null && HeroTests.Text(gain + "CurLabel") == "0", 5), GameHost.Dump(null));
+			for (int i = 0; i <= axes; i++)
+				GameHost.Click(gain + "BtnGrp/+");
+			Assert.Equal(axes.ToString(), HeroTests.Text(gain + "CurLabel"));
+			Assert.Equal(axes.ToString(), HeroTests.Text(gain + "MaxLabel"));
+			GameHost.Click("MythWeaponGainPanel/MainPanel/BtnGrp/ApplyBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MythWeaponSelectItemPanel") == null, 5), GameHost.Dump(null));
+			Assert.Equal("(" + (point + 10 * axes) + " / 20) +" + (10 * axes), HeroTests.Text(Panel + "InfoGrp/ProcessGrp/Label"));
+
+			GameHost.Click(Panel + "ItemGrid/1/BasicItem/SelectCancelGrp/GOSelectCancelBtn");
+			Assert.Equal("(" + point + " / 20) +0", HeroTests.Text(Panel + "InfoGrp/ProcessGrp/Label"));
+			Assert.NotNull(GameHost.Find(Panel + "ItemGrid/1/EmptyGrp"));
+			GameHost.Click(Panel + "BtnGrp/ExchangePointBtn");
+			GameHost.Wait(1);
+			Assert.Null(GameHost.Find("ConfirmPanel/MainPanel"));
+			Assert.Equal(axes, (int)HeroTests.Me().Map("weaponInven")["102"]["_c"]);
+			CloseAll();
+		}
 	}
 }

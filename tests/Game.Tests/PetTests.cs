@@ -162,10 +162,11 @@ namespace Game.Tests
 		public void EggHatchesIntoAPet()
 		{
 			GameHost.Start();
-			const string Inv = "RewardInventoryPanel/Container/";
 			HeroTests.Me().Map("boxInven")["501"] = 1;
 			Global.Box.Arms.ApplyReward(new App.Net.RewardItem { type = (int)REWARD_TYPE.ARMS_BOX, count = 1, value = 501 });
 			int pets = HeroTests.Me().Map("pets").Count;
+			// The side button shows with the first item; its hide tween ends before a show may start.
+			GameHost.Wait(2);
 			GameHost.Click(Inv + "RightSide/OpenBtn");
 			GameHost.Click(Inv + "AnchorBottomMid/Taps/Tap2");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find(Inv + "AnchorBottomMid/EggSet/ScrollView/Grid/RewardInventoryItem") != null, 5), GameHost.Dump("RewardInventoryPanel"));
@@ -184,6 +185,56 @@ namespace Game.Tests
 			Assert.Equal(0, Global.Data.User.BoxInven[501]);
 			Assert.Equal(pets + 1, Global.Data.User.PetInven.Count);
 			Assert.Equal("Pet 1", HeroTests.Text(Inv + "AnchorBottomMid/EggSet/PetInfoSet/Name"));
+			HideInventory();
+		}
+
+		const string Inv = "RewardInventoryPanel/Container/";
+
+		/// <summary>
+		/// A tap on the barrier hides the inventory again (after its show tween ended); a show that
+		/// ran while a tween of the side button was still playing left nothing to hide.
+		/// </summary>
+		static void HideInventory()
+		{
+			GameHost.Wait(2);
+			if (GameHost.Find(Inv + "Barrier") != null)
+				GameHost.Click(Inv + "Barrier");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Inv + "Barrier") == null, 5), GameHost.Dump("RewardInventoryPanel"));
+			GameHost.Wait(2);
+		}
+
+		/// <summary>
+		/// Reward inventory: battle boxes (box 11) in the box tab; a tap opens them all (OpenBox):
+		/// the boxes are gone and their weapon (Arms 101, one a box) is on the account and the client.
+		/// </summary>
+		[Fact]
+		public void BoxesOpenIntoTheirWeapons()
+		{
+			GameHost.Start();
+			// Two more boxes (PvP matches also pay this box) on the client and the account alike.
+			Global.Box.Arms.ApplyReward(new App.Net.RewardItem { type = (int)REWARD_TYPE.ARMS_BOX, count = 2, value = 11 });
+			int boxes = Global.Data.User.BoxInven[11];
+			HeroTests.Me().Map("boxInven")["11"] = boxes;
+			int weapons = (int)HeroTests.Me().Map("weaponInven")["101"]["_c"];
+			// The side button shows with the first item; its hide tween ends before a show may start.
+			GameHost.Wait(2);
+			GameHost.Click(Inv + "RightSide/OpenBtn");
+			GameHost.Click(Inv + "AnchorBottomMid/Taps/Tap1");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Inv + "AnchorBottomMid/NormalSet/ScrollView/Grid/RewardInventoryItem") != null, 5), GameHost.Dump("RewardInventoryPanel"));
+			GameHost.Wait(2);
+			foreach (RewardInventoryItem item in GameHost.Find(Inv + "AnchorBottomMid/NormalSet/ScrollView/Grid").GetComponentsInChildren<RewardInventoryItem>())
+			{
+				if (item.Index == 11)
+				{
+					UICamera.Click(item.gameObject);
+					break;
+				}
+			}
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.BoxInven[11] == 0, 5), GameHost.Dump("RewardInventoryPanel"));
+			Assert.Equal(0, (int)HeroTests.Me().Map("boxInven")["11"]);
+			Assert.Equal(weapons + boxes, (int)HeroTests.Me().Map("weaponInven")["101"]["_c"]);
+			Assert.Equal(weapons + boxes, Global.Data.User.WeaponInven[101].Count);
+			HideInventory();
 		}
 	}
 }
