@@ -1,5 +1,5 @@
 // Stand-in for the game server (online service): the event apis of job 44 beyond the attendance
-// take (ApiMeta.cs): the attendance reset.
+// take (ApiMeta.cs): the attendance reset, the welcome / returning user reward.
 using System;
 using App.Enum;
 using LitJson;
@@ -13,6 +13,7 @@ namespace GameServer
 		void RegisterEvents()
 		{
 			handlers["_attend_reset"] = AttendReset;
+			handlers["_get_reward_for_account_state"] = GetRewardForAccountState;
 		}
 
 		/// <summary>
@@ -43,6 +44,31 @@ namespace GameServer
 			a["reset"] = reset + 1;
 			c.Set("attend", a);
 			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, price));
+		}
+
+		/// <summary>
+		/// Account.accountStateRewarded false (set when the account becomes a new or returning user)
+		/// means the AccountReward rows of its accountState wait; they are given once.
+		/// </summary>
+		void GetRewardForAccountState(Call c)
+		{
+			Player p = c.Player;
+			if (AccountStateRewarded(p))
+				throw new ApiError("__already_rewarded");
+			JsonData rows = tables.Rows("AccountReward");
+			JsonData items = J.Arr();
+			for (int i = 0; i < rows.Count; i++)
+			{
+				if (J.Int(rows[i], "ConditionUserType") == J.Int(p.Account, "accountState"))
+					items.Add(RewardItem(J.Int(rows[i], "EventType"), J.Int(rows[i], "ClassType"), J.Int(rows[i], "RewardCount")));
+			}
+			p.Account["accountStateRewarded"] = true;
+			c.Set("rewards", Grant(p, items));
+		}
+
+		static bool AccountStateRewarded(Player p)
+		{
+			return !J.Has(p.Account, "accountStateRewarded") || (bool)p.Account["accountStateRewarded"];
 		}
 	}
 }

@@ -167,7 +167,7 @@ namespace GameServer
 			c.Set("items", J.Arr());
 			c.Set("attend", Attend(p));
 			c.Set("accountState", J.Int(p.Account, "accountState"));
-			c.Set("accountStateRewarded", true);
+			c.Set("accountStateRewarded", AccountStateRewarded(p));
 		}
 
 		/// <summary>Today's attendance reward (the CapsuleAttend rows of the group and day), once a day.</summary>

@@ -179,5 +179,52 @@ namespace Game.Tests
 			GameHost.Click("DefenseBattlePanel/MainPanel/BtnClose");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePanel") == null, 10), GameHost.Dump(null));
 		}
+
+		// DEFENSE_DAILY_REWARDS_INFO_PANEL from the lobby's reward help: the seven MineRewardInfo days
+		// listed from today on, today's row in the today style; Confirm closes it.
+		[Fact]
+		public void DefenseDailyRewardsListTheWeekFromToday()
+		{
+			GameHost.Start();
+			GameHost.Click("MainPanel/Container/MenuGrp/DefenseBattle");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePanel") != null, 10), GameHost.Dump(null));
+			GameHost.Click("DefenseBattlePanel/MainPanel/Reward/BtnRewardHelp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattleDailyRewardPanel") != null, 10), GameHost.Dump(null));
+			UnityEngine.Transform grid = GameHost.Find("DefenseBattleDailyRewardPanel/MainPanel/ItemGrid").transform;
+			Assert.Equal(7, grid.childCount);
+			int today = (int)Global.Utils.ToLocalTime().DayOfWeek;
+			Assert.True(grid.GetChild(0).Find("TodaySet").gameObject.activeSelf);
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_DefMod_0" + (32 + today)), grid.GetChild(0).Find("TodaySet/LBDay").GetComponent<UILabel>().text);
+			Assert.False(grid.GetChild(1).Find("TodaySet").gameObject.activeSelf);
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_DefMod_0" + (32 + (today + 1) % 7)), grid.GetChild(1).Find("NormalSet/LBDay").GetComponent<UILabel>().text);
+			GameHost.Click("DefenseBattleDailyRewardPanel/MainPanel/BtnConfirm");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattleDailyRewardPanel") == null, 10), GameHost.Dump(null));
+			GameHost.Click("DefenseBattlePanel/MainPanel/BtnClose");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePanel") == null, 10), GameHost.Dump(null));
+		}
+
+		// DEFENSE_REVIVAL_TICKET_BUY_PANEL from the lobby: one revival ticket (TicketBuy, ContentPrice 12)
+		// for the diamonds its button shows.
+		[Fact]
+		public void DefenseRevivalTicketBuy()
+		{
+			GameHost.Start();
+			Me().SetAsset((int)App.Enum.ASSET.DIAMOND, 1000);
+			Global.Data.User.Assets[App.Enum.ASSET.DIAMOND].SetCost("1000");
+			GameHost.Click("MainPanel/Container/MenuGrp/DefenseBattle");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePanel") != null, 10), GameHost.Dump(null));
+			int tickets = J.Int(J.Child(Me().Account, "mineRevivalTicket"), "_c");
+			GameHost.Click("DefenseBattlePanel/MainPanel/RevivalTicket/BtnBuy");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattleRevivalTicketBuyPanel") != null, 10), GameHost.Dump(null));
+			int cost = int.Parse(Text("DefenseBattleRevivalTicketBuyPanel/MainPanel/BtnBuy/LBCost"));
+			GameHost.Click("DefenseBattleRevivalTicketBuyPanel/MainPanel/BtnBuy");
+			Assert.True(GameHost.RunUntil(() => J.Int(J.Child(Me().Account, "mineRevivalTicket"), "_c") == tickets + 1, 10), GameHost.Dump(null));
+			Assert.Equal(1000 - cost, (int)Me().Asset((int)App.Enum.ASSET.DIAMOND));
+			Assert.True(cost > 0);
+			if (GameHost.Find("DefenseBattleRevivalTicketBuyPanel") != null)
+				GameHost.Click("DefenseBattleRevivalTicketBuyPanel/MainPanel/BtnClose");
+			GameHost.Click("DefenseBattlePanel/MainPanel/BtnClose");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePanel") == null, 10), GameHost.Dump(null));
+		}
 	}
 }

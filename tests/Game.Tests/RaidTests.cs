@@ -1,0 +1,156 @@
+using System.Reflection;
+using App.Enum;
+using GameServer;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The guild raid (job 29) as the Player drives it from the guild chat side panel's raid button.</summary>
+	[Collection("Game")]
+	public class RaidTests
+	{
+		static string Send(Session s, string json)
+		{
+			Api api = (Api)typeof(Server).GetField("api", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameHost.Server);
+			return api.Handle(s, json);
+		}
+
+		/// <summary>
+		/// The client joins a new public guild of another account (as GuildTests does), whose master
+		/// then makes the player an ADMIN (the grade that may open a raid); the game's own GuildGet loads that.
+		/// </summary>
+		static Session JoinAGuildAsAdmin()
+		{
+			Session master = JoinAGuild();
+			MakeAdmin(master);
+			return master;
+		}
+
+		static void MakeAdmin(Session master)
+		{
+			Assert.Contains("success", Send(master, "{\"api\":\"_guild_mem_edit\",\"tid\":2,\"uuid\":\"" + Global.Data.User.GuildUUID + "\",\"grade\":2}"));
+			bool done = false;
+			Global.Data.Guild.Get(delegate(System.Exception e, App.Net.AckBase a) { done = true; });
+			Assert.True(GameHost.RunUntil(() => done, 10));
+		}
+
+		static Session JoinAGuild()
+		{
+			if (Global.Data.Guild.Data != null)
+			{
+				bool left = false;
+				Global.Data.Guild.Out(delegate(System.Exception e, App.Net.AckBase a) { left = true; });
+				Assert.True(GameHost.RunUntil(() => left, 10));
+				Global.Manager.UI.Panel.ResetChating(false);
+			}
+			Session master = new Session();
+			master.Player = GameHost.Server.Store.Create();
+			master.Player.SetAsset((int)ASSET.DIAMOND, 100000);
+			Send(master, "{\"api\":\"_guild_open\",\"tid\":1,\"name\":\"Raid" + master.Player.Uid + "\",\"joinType\":1,\"minLv\":0}");
+			long gid = J.Long(J.Child(master.Player.Account, "guild"), "gid");
+			bool done = false;
+			Global.Data.Guild.Join(gid, delegate(System.Exception e, App.Net.AckBase a) { done = true; });
+			Assert.True(GameHost.RunUntil(() => done && Global.Data.Guild.Data != null, 10));
+			return master;
+		}
+
+		/// <summary>The raid panel through the chat side panel's raid button (which closes the chat).</summary>
+		static void OpenRaidPanel()
+		{
+			UnityEngine.GameObject chat = Global.Manager.UI.Panel.GetPanelEnabled(UI_PANEL.GUILD_CHATING_PANEL);
+			if (chat != null)
+				chat.GetComponent<BasePanel>().EndPanel();
+			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.GUILD_CHATING_PANEL);
+			GameHost.Wait(1);
+			GameHost.Click("GOGuildRaidBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RaidPanel/MainPanel/LeftGrp/LBBossName") != null, 10), GameHost.Dump(null));
+		}
+
+		static void CloseRaidPanel()
+		{
+			GameHost.Click("RaidPanel/MainPanel/GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => Global.Manager.UI.Panel.GetPanelEnabled(UI_PANEL.RAID_PANEL) == null, 10), GameHost.Dump(null));
+		}
+
+		// Job 29: the raid button shows the guild's first boss at full HP; an ADMIN's open button
+		// opens grade 1 on the guild (one of the day's opens); the party is set and saved; the
+		// fight in the Raid scene kills the boss (the grade is cleared) and the result goes back to the stage.
+		[Fact]
+		public void OpenARaidSetThePartyAndFight()
+		{
+			GameHost.Start();
+			JoinAGuildAsAdmin();
+			OpenRaidPanel();
+			Assert.Equal("Slime", GameHost.Find("RaidPanel/MainPanel/LeftGrp/LBBossName").GetComponent<UILabel>().text);
+			Assert.NotNull(GameHost.Find("RaidPanel/MainPanel/BtnGrp/GOOpenRaidBtn"));
+
+			GameHost.Click("RaidPanel/MainPanel/BtnGrp/GOOpenRaidBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RaidPanel/MainPanel/BtnGrp/GOOpenRaidBtn") == null && GameHost.Find("RaidPanel/MainPanel/BtnGrp/GORaidBattleBtn") != null, 10), GameHost.Dump(null));
+			string info = Send(new Session { Player = GameHost.Account }, "{\"api\":\"_raid_boss_info\",\"tid\":9}");
+			Assert.Contains("\"state\":1", info);
+			Assert.Contains("\"openNum\":1", info);
+			Assert.Contains("\"2001\":\"1000\"", info);
+
+			// The party: the edit button opens the editor, a hero of the list goes into main slot 1,
+			// save stores it on the account (under the Guild_Raid row's Index) and the battle button wakes.
+			GameHost.Click("RaidPanel/MainPanel/BtnGrp/GOPartyEditBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RaidPartyPanel/MainPanel/GOCharGrid") != null, 10), GameHost.Dump(null));
+			UnityEngine.GameObject hero = GameHost.Find("RaidPartyPanel/MainPanel/GOCharGrid").transform.GetChild(0).gameObject;
+			UICamera.Click(hero);
+			GameHost.Wait(1);
+			Assert.Equal("1/5", GameHost.Find("RaidPartyPanel/MainPanel/MainPartyGrp/LBMainPartyNum").GetComponent<UILabel>().text);
+			GameHost.Click("RaidPartyPanel/MainPanel/GOPartyEditBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RaidPartyPanel/MainPanel") == null, 10), GameHost.Dump(null));
+			Assert.Equal(1, GameHost.Account.Account["raids"]["1"]["join"].Count);
+			Assert.Null(GameHost.Find("RaidPanel/MainPanel/BtnGrp/GORaidBattleBtn/SPRaidBattleBtnDeactivate"));
+
+			// The fight: battle and yes (RaidBossBegin) load the Raid scene and its HUD; the end
+			// (RaidBossEnd) stores the boss's HP and the hero's damage, the result panel shows and its
+			// quit goes back to the stage.
+			GameHost.Click("RaidPanel/MainPanel/BtnGrp/GORaidBattleBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ConfirmPanel/MainPanel/GOBtnGrpReverse/GOYesBtnGrpReverse") != null, 10), GameHost.Dump(null));
+			GameHost.Click("ConfirmPanel/MainPanel/GOBtnGrpReverse/GOYesBtnGrpReverse");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RaidMainPanel") != null, 120), GameHost.Dump(null));
+			Assert.Equal("Raid", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RaidResultPanel/MainPanel/GOQuitBtnGrp") != null, 240), GameHost.Dump(null));
+			info = Send(new Session { Player = GameHost.Account }, "{\"api\":\"_raid_boss_info\",\"tid\":10}");
+			Assert.Contains("\"2001\":\"0\"", info);
+			Assert.Contains("\"state\":2", info);
+			Assert.Contains("\"maxLv\":1", info);
+			GameHost.Click("RaidResultPanel/MainPanel/GOQuitBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null, 60), GameHost.Dump(null));
+		}
+
+		// Opening and cancelling: a plain member's open button is covered and sends nothing (the
+		// server refuses it too); an ADMIN opens, cancels (RaidBossNow finds no fight, then yes sends
+		// RaidBossCancel: the raid failed) and the day's one open is spent, so the button is covered again.
+		[Fact]
+		public void OnlyElitesAndAdminsOpenAndCancelOncePerDay()
+		{
+			const string Open = "RaidPanel/MainPanel/BtnGrp/GOOpenRaidBtn";
+			GameHost.Start();
+			Session master = JoinAGuild();
+			OpenRaidPanel();
+			Assert.NotNull(GameHost.Find(Open + "/SPOpenRaidDeactivate"));
+			GameHost.Click(Open);
+			GameHost.Wait(1);
+			Assert.Contains("__guild_not_permission", Send(new Session { Player = GameHost.Account }, "{\"api\":\"_raid_boss_open\",\"tid\":9,\"idx\":1}"));
+			Assert.Contains("\"raid\":null", Send(master, "{\"api\":\"_raid_boss_info\",\"tid\":9}"));
+			CloseRaidPanel();
+
+			MakeAdmin(master);
+			OpenRaidPanel();
+			Assert.Null(GameHost.Find(Open + "/SPOpenRaidDeactivate"));
+			GameHost.Click(Open);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RaidPanel/MainPanel/BtnGrp/GORaidEndBtn") != null, 10), GameHost.Dump(null));
+			GameHost.Click("RaidPanel/MainPanel/BtnGrp/GORaidEndBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ConfirmPanel/MainPanel/GOBtnGrp/GOYesBtnGrp") != null, 10), GameHost.Dump(null));
+			GameHost.Click("ConfirmPanel/MainPanel/GOBtnGrp/GOYesBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Open + "/SPOpenRaidDeactivate") != null, 10), GameHost.Dump(null));
+			string info = Send(master, "{\"api\":\"_raid_boss_info\",\"tid\":10}");
+			Assert.Contains("\"state\":3", info);
+			Assert.Contains("\"openNum\":1", info);
+			CloseRaidPanel();
+		}
+	}
+}
