@@ -24,6 +24,17 @@ namespace Game.Tests
 			item.SetReforgePassives(stars);
 		}
 
+		/// <summary>The hero screen's weapon view on the sword.</summary>
+		static void OpenSword()
+		{
+			if (GameHost.Find("GameInfoPanel") == null)
+				GameHost.Click("MainPanel/Container/LBBtnGrp/WeaponPanelBtn");
+			else
+				GameHost.Click(HeroTests.Info + "TabGrp/GOTabWeapon");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Info + "WeaponInfo") != null, 5), GameHost.Dump(null));
+			GameHost.Click("1/101");
+		}
+
 		// Job 17: a sword at its max level (transcended 3 times, level 40) shows the star button; the
 		// reforge panel spins its reels, takes the Reforgable row's time stones and the result panel
 		// shows the sword with its new star, which the account holds.
@@ -37,12 +48,7 @@ namespace Game.Tests
 			{
 				SetSword(40, 3, new List<int>());
 				HeroTests.Give(ASSET.TIME_STONE, 150);
-				if (GameHost.Find("GameInfoPanel") == null)
-					GameHost.Click("MainPanel/Container/LBBtnGrp/WeaponPanelBtn");
-				else
-					GameHost.Click(HeroTests.Info + "TabGrp/GOTabWeapon");
-				Assert.True(GameHost.RunUntil(() => GameHost.Find(Info + "WeaponInfo") != null, 5), GameHost.Dump(null));
-				GameHost.Click("1/101");
+				OpenSword();
 				GameHost.Click(Info + "WeaponEnchantGrp/LackGrp/StarReworkBtnGrp");
 				Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponStarOpenPanel") != null, 5), GameHost.Dump(null));
 				Assert.Equal("100", HeroTests.Text("WeaponStarOpenPanel/MainPanel/BtnReforge/CostLabel"));
@@ -59,6 +65,45 @@ namespace Game.Tests
 				GameHost.Click("WeaponStarResultPanel/MainPanel/BtnClose");
 				GameHost.Wait(1);
 				Assert.Null(GameHost.Find("WeaponStarOpenPanel"));
+				GameHost.Click(HeroTests.Info + "PanelSelecterGrp/Close");
+				GameHost.Wait(1);
+			}
+			finally
+			{
+				SetSword(level, grade, new List<int>());
+			}
+		}
+
+		// Job 17 (re-roll): the star of a reforged sword, picked on its own, is re-rolled for the
+		// CONST Craft_Cost_Normal time stone; the account keeps one star and gains a mileage point
+		// and a re-roll of the day.
+		[Fact]
+		public void RerollTheOptionOfAStar()
+		{
+			GameHost.Start();
+			JsonData w = HeroTests.Me().Map("weaponInven")["101"];
+			int level = (int)w["_l"], grade = (int)w["_g"];
+			try
+			{
+				SetSword(40, 3, new List<int> { 9001 });
+				HeroTests.Give(ASSET.TIME_STONE, 5);
+				int day = (int)HeroTests.Me().Account["dayReforgeCount"];
+				OpenSword();
+				GameHost.Click(Info + "WeaponEnchantGrp/LackGrp/StarResetBtnGrp");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponStarRwPanel") != null, 5), GameHost.Dump(null));
+				const string Panel = "WeaponStarRwPanel/MainPanel/";
+				Assert.Equal("1", HeroTests.Text(Panel + "BtnReset/CostLabel"));
+				Assert.Contains("UI_Arm_03", HeroTests.Text(Panel + "StarList/Grid/Star0/EquipSet/Title"));
+
+				GameHost.Click(Panel + "BtnReset");
+				Assert.True(GameHost.RunUntil(() => Global.Data.User.DayReforgeCount == day + 1, 5), GameHost.Dump(null));
+				Assert.Equal(1, HeroTests.Me().Map("weaponInven")["101"]["_r"].Count);
+				Assert.Equal("4", HeroTests.Me().Asset((int)ASSET.TIME_STONE).ToString());
+				Assert.Equal("4", HeroTests.Text(Panel + "AssetGrp/Label"));
+				Assert.Equal(day + 1, (int)HeroTests.Me().Account["dayReforgeCount"]);
+
+				GameHost.Click(Panel + "BtnClose");
+				GameHost.Wait(1);
 				GameHost.Click(HeroTests.Info + "PanelSelecterGrp/Close");
 				GameHost.Wait(1);
 			}
