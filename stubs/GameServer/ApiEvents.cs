@@ -1,5 +1,5 @@
 // Stand-in for the game server (online service): the event apis of job 44 beyond the attendance
-// take (ApiMeta.cs): the attendance reset, the welcome / returning user reward.
+// take (ApiMeta.cs): the attendance reset, the welcome / returning user reward, the start-dash step.
 using System;
 using App.Enum;
 using LitJson;
@@ -14,6 +14,7 @@ namespace GameServer
 		{
 			handlers["_attend_reset"] = AttendReset;
 			handlers["_get_reward_for_account_state"] = GetRewardForAccountState;
+			handlers["_start_dash_set"] = StartDashSet;
 		}
 
 		/// <summary>
@@ -69,6 +70,54 @@ namespace GameServer
 		static bool AccountStateRewarded(Player p)
 		{
 			return !J.Has(p.Account, "accountStateRewarded") || (bool)p.Account["accountStateRewarded"];
+		}
+
+		/// <summary>
+		/// The next start-dash step of a world (mapId; 0 the scenario, else that planet): the
+		/// StartDash rows of the map for the account's state (ConditionUserType 1 normal, 2 new,
+		/// 3 returning, others all) in Stage order; the row at the stored step, once the world's
+		/// maxLv reaches its Stage, gives its box's ArmsBox rows, and the step moves on.
+		/// </summary>
+		void StartDashSet(Call c)
+		{
+			Player p = c.Player;
+			int mapId = c.Int("mapId");
+			JsonData dash = p.Map("startDash");
+			string key = mapId.ToString();
+			int step = J.Has(dash, key) ? J.Int(dash[key], "step") : 0;
+			int userType = J.Int(p.Account, "accountState") + 1;
+			var steps = new System.Collections.Generic.List<JsonData>();
+			JsonData rows = tables.Rows("StartDash");
+			for (int i = 0; i < rows.Count; i++)
+			{
+				int type = J.Int(rows[i], "ConditionUserType");
+				if (J.Int(rows[i], "MapID") == mapId && (type < 1 || type > 3 || type == userType))
+					steps.Add(rows[i]);
+			}
+			steps.Sort((a, b) => J.Int(a, "Stage").CompareTo(J.Int(b, "Stage")));
+			int maxLv = mapId < 1 ? J.Int(p.Account, "maxLv") : 0;
+			JsonData planets = J.Has(p.Account, "planets") ? p.Account["planets"] : J.Arr();
+			for (int i = 0; mapId > 0 && i < planets.Count; i++)
+			{
+				if (J.Int(planets[i], "planetIndex") == mapId)
+					maxLv = J.Int(planets[i], "maxLv");
+			}
+			if (step >= steps.Count || maxLv < J.Int(steps[step], "Stage"))
+				throw new ApiError("__no_start_dash_data");
+			int boxID = J.Int(steps[step], "BoxID");
+			JsonData items = J.Arr();
+			JsonData boxes = tables.Rows("ArmsBox");
+			for (int i = 0; i < boxes.Count; i++)
+			{
+				JsonData r = boxes[i];
+				if (J.Int(r, "BoxID") == boxID)
+					items.Add(RewardItem(J.Int(r, "EventType"), J.Has(r, "ClassType") && r["ClassType"].Count > 0 ? J.Int(r["ClassType"][0]) : 0, J.Int(r, "RewardCountMin")));
+			}
+			JsonData s = J.Obj();
+			s["step"] = step + 1;
+			dash[key] = s;
+			c.Set("boxID", boxID);
+			c.Set("rewardList", Grant(p, items));
 		}
 	}
 }

@@ -119,7 +119,7 @@ namespace GameServer
 			Player p = c.Player;
 			int idx = c.Int("idx");
 			JsonData trans = Trans(p);
-			JsonData items = J.Child(trans, "items");
+			JsonData items = J.Has(trans, "items") ? trans["items"] : J.Arr();
 			JsonData left = J.Arr();
 			bool drawn = false;
 			for (int i = 0; i < items.Count; i++)

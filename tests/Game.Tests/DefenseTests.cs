@@ -226,5 +226,58 @@ namespace Game.Tests
 			GameHost.Click("DefenseBattlePanel/MainPanel/BtnClose");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePanel") == null, 10), GameHost.Dump(null));
 		}
+
+		// DEFENSE_RANK_PANEL from the lobby: with no ranking files (MineRankingAck empty) the rank tab
+		// shows the empty mark and the player's own line unranked ("-", its nick); the reward tab
+		// lists the MineRank tiers as rank ranges ("1", "2 ~ 10", "11 ~").
+		[Fact]
+		public void DefenseRankShowsOwnLineAndRewardTiers()
+		{
+			GameHost.Start();
+			GameHost.Click("MainPanel/Container/MenuGrp/DefenseBattle");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePanel") != null, 10), GameHost.Dump(null));
+			GameHost.Click("DefenseBattlePanel/MainPanel/BtnRank");
+			const string set = "DefenseBattleRankInfoPanel/MainPanel/Container/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(set + "RankSet/MyRank") != null, 10), GameHost.Dump(null));
+			Assert.Equal("-", Text(set + "RankSet/MyRank/LBRank"));
+			Assert.Equal(Global.Data.User.Nick ?? string.Empty, Text(set + "RankSet/MyRank/LBName"));
+			Assert.NotNull(GameHost.Find(set + "RankSet/Empty"));
+			GameHost.Click(set + "BtnTabRewards");
+			Assert.Null(GameHost.Find(set + "RankSet"));
+			UnityEngine.Transform wrap = GameHost.Find(set + "RewardSet/Wrap").transform;
+			var ranks = new System.Collections.Generic.List<string>();
+			for (int i = 0; i < wrap.childCount; i++)
+			{
+				if (wrap.GetChild(i).gameObject.activeSelf)
+					ranks.Add(wrap.GetChild(i).Find("LBRank").GetComponent<UILabel>().text);
+			}
+			Assert.Equal(new[] { "1", "2 ~ 10", "11 ~" }, ranks);
+			Assert.Equal("x1", wrap.GetChild(0).Find("Grid/Item0/LBCount").GetComponent<UILabel>().text);
+			GameHost.Click("DefenseBattleRankInfoPanel/MainPanel/BtnClose");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattleRankInfoPanel") == null, 10), GameHost.Dump(null));
+			GameHost.Click("DefenseBattlePanel/MainPanel/BtnClose");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePanel") == null, 10), GameHost.Dump(null));
+		}
+
+		// DEFENSE_DAILY_RANKING_REWARD_PANEL as MineRankingReward's reply opens it: one line per
+		// reward, and none for a null list; its close button ends it.
+		[Fact]
+		public void DefenseRankRewardListsThePaidRewards()
+		{
+			GameHost.Start();
+			var list = new App.Net.RewardList();
+			list.Add(new App.Net.RewardItem { type = (int)App.Enum.REWARD_TYPE.GOLD, value = 0, count = 100 });
+			list.Add(new App.Net.RewardItem { type = (int)App.Enum.REWARD_TYPE.DIAMOND, value = 0, count = 5 });
+			Global.Manager.UI.Panel.ShowPanel(App.Enum.UI_PANEL.DEFENSE_DAILY_RANKING_REWARD_PANEL, new object[] { list });
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattleRankRewardPanel") != null, 10), GameHost.Dump(null));
+			Assert.Equal(Global.Manager.UI.Util.GetRewardString(list[0]) + "\n" + Global.Manager.UI.Util.GetRewardString(list[1]), Text("DefenseBattleRankRewardPanel/MainPanel/LBReward"));
+			GameHost.Click("DefenseBattleRankRewardPanel/MainPanel/GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattleRankRewardPanel") == null, 10), GameHost.Dump(null));
+			Global.Manager.UI.Panel.ShowPanel(App.Enum.UI_PANEL.DEFENSE_DAILY_RANKING_REWARD_PANEL, new object[] { null });
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattleRankRewardPanel") != null, 10), GameHost.Dump(null));
+			Assert.Equal(string.Empty, Text("DefenseBattleRankRewardPanel/MainPanel/LBReward"));
+			GameHost.Click("DefenseBattleRankRewardPanel/MainPanel/GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattleRankRewardPanel") == null, 10), GameHost.Dump(null));
+		}
 	}
 }

@@ -74,5 +74,38 @@ namespace Game.Tests
 			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.EVENT_PANEL)?.EndPanel();
 			GameHost.Wait(1);
 		}
+
+		// Job 44: start-dash: the first step of the scenario world (StartDash 1, stage 1) reached and
+		// a rebirth past its snapshot is claimed from its reward panel: box 601 gives 50 diamonds,
+		// the server's step moves on and the row shows complete.
+		[Fact]
+		public void StartDashStepIsClaimedOnce()
+		{
+			GameHost.Start();
+			((System.Collections.IDictionary)Me().Map("startDash")).Remove("0");
+			Global.Data.User.StartDash.Remove("0");
+			Me().Account["accountState"] = (int)ACCOUNT_STATE.NORMAL;
+			Me().SetAsset((int)ASSET.DIAMOND, 0);
+			Global.Data.User.Assets[ASSET.DIAMOND].SetCost("0");
+			Global.Manager.UI.Util.UID_SaveData("startDash_reborn_cnt_1", 0);
+			Global.Data.User.ScenarioReborn.count = 1;
+			((AssetPanel)Global.Manager.UI.Panel.Control[UI_PANEL.ASSET_PANEL]).SetData();
+			GameHost.Click("AssetPanel/Container/UtilGrp/StartDashBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("StartDashPanel/MainPanel/Scroll/Grid/StartDashItem(Clone)/ButtonReward/Noti") != null, 10), GameHost.Dump(null));
+			GameHost.Wait(1);
+
+			GameHost.Click("StartDashPanel/MainPanel/Scroll/Grid/StartDashItem(Clone)/ButtonReward");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("StartDashRewardPanel/MainPanel/GORewardBtn") != null, 10), GameHost.Dump(null));
+			GameHost.Click("StartDashRewardPanel/MainPanel/GORewardBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RewardInfoPanel") != null, 10), GameHost.Dump(null));
+			Assert.Equal(1, J.Int(Me().Map("startDash")["0"], "step"));
+			Assert.Equal(new System.Numerics.BigInteger(50), Me().Asset((int)ASSET.DIAMOND));
+			Assert.Equal("50", Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString());
+			Assert.NotNull(GameHost.Find("StartDashPanel/MainPanel/Scroll/Grid/StartDashItem(Clone)/Complete"));
+
+			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.REWARD_INFO_PANEL)?.EndPanel();
+			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.STARTDASH_PANEL)?.EndPanel();
+			GameHost.Wait(1);
+		}
 	}
 }

@@ -373,10 +373,8 @@ namespace Game.Tests
 			GameHost.Account.SetAsset((int)ASSET.DIAMOND, 1000);
 			Global.Data.User.Assets[ASSET.DIAMOND].SetCost("1000");
 			GameHost.Account.Account["lastStage"] = Call.Now() - 3600;
-			// A level-up changes the party's hp, so the next stage load sends a begin even while
-			// the hero keeps losing (losses send no end request).
-			SetGold(1000000000000);
-			GameHost.Click(HeroBtn);
+			// The stage begin the main stage sends on its next load (as the stage jump sends it).
+			((App.Game.Scenario)Global.Manager.Battle.Now).SendScenarioBegin(false);
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("OfflineRewardPanel") != null, 400), "no offline reward panel");
 			JsonData reward = GameHost.Account.Account["offReward"];
 			Assert.InRange(J.Int(reward, "offTime"), 3600, 3700);

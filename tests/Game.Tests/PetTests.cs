@@ -95,6 +95,70 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// Effect re-roll: a pet with an added effect opens PET_CHANGE_DRUG_PANEL from the pet view;
+		/// its change button sends PetChangePassiveSkills for Pet_Grade.ChangeDrugCost change drugs.
+		/// </summary>
+		[Fact]
+		public void EffectRerollSpendsChangeDrugs()
+		{
+			GameHost.Start();
+			long id = GivePet(5);
+			JsonData effect = new JsonData();
+			effect["id"] = 1;
+			effect["value"] = 1;
+			effect["baseSkill"] = false;
+			HeroTests.Me().Map("pets")[id.ToString()]["passiveList"].Add(effect);
+			Global.Data.User.PetInven[id].passiveList.Add(new App.Net.PetPassive { id = 1, value = 1 });
+			HeroTests.Give(ASSET.CHANGE_DRUG, 12);
+			OpenPets();
+			ClickPet(id);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Info + "ChangeEffectBtn") != null, 2), GameHost.Dump("GameInfoPanel"));
+			Assert.Equal("5", HeroTests.Text(Info + "ChangeEffectBtn/Cost"));
+			GameHost.Click(Info + "ChangeEffectBtn");
+			const string P = "PetChangeEffectPanel/MainPanel/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(P + "GOEffectChangeBtn") != null, 5), GameHost.Dump(null));
+			Assert.Equal("Lv.5", HeroTests.Text(P + "LBPetLevel"));
+			Assert.Equal("12", HeroTests.Text(P + "LBCurrentChangeDrugCount"));
+
+			GameHost.Click(P + "GOEffectChangeBtn");
+			Assert.True(GameHost.RunUntil(() => HeroTests.Text(P + "LBCurrentChangeDrugCount") == "7", 5), GameHost.Dump("PetChangeEffectPanel"));
+			Assert.Equal("7", HeroTests.Me().Asset((int)ASSET.CHANGE_DRUG).ToString());
+			Assert.Null(GameHost.Find(P + "GOEffectChangeBtn/GOInactiveGrp"));
+			GameHost.Click(P + "GOEffectChangeBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(P + "GOEffectChangeBtn/GOInactiveGrp") != null, 5), GameHost.Dump("PetChangeEffectPanel"));
+			Assert.Equal("2", HeroTests.Me().Asset((int)ASSET.CHANGE_DRUG).ToString());
+			GameHost.Click(P + "GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PetChangeEffectPanel") == null, 5), GameHost.Dump(null));
+			GameHost.Click("GameInfoPanel/MainPanel/PanelSelecterGrp/Close");
+			GameHost.Wait(1);
+		}
+
+		/// <summary>Pet view's info button: PET_INFO_PANEL's two help pages, the next button wraps.</summary>
+		[Fact]
+		public void PetHelpPagesTurnAndWrap()
+		{
+			GameHost.Start();
+			long id = GivePet(1);
+			OpenPets();
+			ClickPet(id);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Info + "InfoBtn") != null, 2), GameHost.Dump("GameInfoPanel"));
+			GameHost.Click(Info + "InfoBtn");
+			const string P = "PetInfoPanel/MainPanel/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(P + "GONextBtn") != null, 5), GameHost.Dump(null));
+			string first = HeroTests.Text(P + "LBTitle");
+			Assert.Contains(first, new[] { "UI_Pet", "Pet_Food" });
+			GameHost.Click(P + "GONextBtn");
+			Assert.NotEqual(first, HeroTests.Text(P + "LBTitle"));
+			Assert.Equal(first == "UI_Pet" ? "icon_pet_food_01" : "icon_go_pet01", GameHost.Find(P + "SPIcon").GetComponent<UISprite>().spriteName);
+			GameHost.Click(P + "GONextBtn");
+			Assert.Equal(first, HeroTests.Text(P + "LBTitle"));
+			GameHost.Click(P + "GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PetInfoPanel") == null, 5), GameHost.Dump(null));
+			GameHost.Click("GameInfoPanel/MainPanel/PanelSelecterGrp/Close");
+			GameHost.Wait(1);
+		}
+
+		/// <summary>
 		/// Bulk release: PET_ALL_RELEASE_PANEL with grade 1 ticked takes the unequipped, unlocked pets
 		/// up to the level; its result panel sends PetReleaseMulti and the pets leave both sides.
 		/// </summary>

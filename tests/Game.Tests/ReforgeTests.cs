@@ -52,6 +52,11 @@ namespace Game.Tests
 				GameHost.Click(Info + "WeaponEnchantGrp/LackGrp/StarReworkBtnGrp");
 				Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponStarOpenPanel") != null, 5), GameHost.Dump(null));
 				Assert.Equal("100", HeroTests.Text("WeaponStarOpenPanel/MainPanel/BtnReforge/CostLabel"));
+				GameHost.Click("WeaponStarOpenPanel/MainPanel/BtnHelp");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponStarInfoPanel") != null, 5), GameHost.Dump(null));
+				Assert.Equal("UI_REFORGE_001", HeroTests.Text("WeaponStarInfoPanel/MainPanel/Title"));
+				GameHost.Click("WeaponStarInfoPanel/MainPanel/BtnClose");
+				GameHost.Wait(1);
 
 				GameHost.Click("WeaponStarOpenPanel/MainPanel/BtnReforge");
 				Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponStarResultPanel") != null, 10), GameHost.Dump(null));

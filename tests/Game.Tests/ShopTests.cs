@@ -101,6 +101,33 @@ namespace Game.Tests
 			Assert.Equal(1, Global.Data.User.Shops["11"].Level);
 		}
 
+		// Job 41: the weapon tab's hot deal (Account.hotDeal, HotDeal row 1 at 50 diamonds) opens its
+		// panel; one buy takes the price, gives one of the weapon and lowers the stock shown.
+		[Fact]
+		public void HotDealWeaponIsBought()
+		{
+			GameHost.Start();
+			SetDiamonds(100);
+			int left = J.Int(Me().Map("hotDeal"), "_c") - J.Int(Me().Map("hotDeal"), "_b");
+			int before = Global.Data.User.WeaponInven.ContainsKey("102") ? Global.Data.User.WeaponInven["102"].Count : 0;
+			OpenShop();
+			GameHost.Click("ShopPanel/MainPanel/SelecterGrp/WeaponBtn");
+			GameHost.Click("HotDealGrp/SaleIcon/BtnGrp/BuyBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("HotDealPanel") != null, 5), GameHost.Dump(null));
+			string main = "HotDealPanel/MainPanel/";
+			Assert.Equal(left.ToString(), GameHost.Find(main + "LBCount").GetComponent<UILabel>().text);
+			Assert.Equal("50", GameHost.Find(main + "BtnGrp/BuyBtn/Label").GetComponent<UILabel>().text);
+
+			GameHost.Click(main + "BtnGrp/BuyBtn");
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString() == "50", 10), GameHost.Dump(null));
+			Assert.Equal(new BigInteger(50), Me().Asset((int)ASSET.DIAMOND));
+			Assert.Equal(before + 1, J.Int(Me().Map("weaponInven")["102"], "_c"));
+			Assert.Equal((left - 1).ToString(), GameHost.Find(main + "LBCount").GetComponent<UILabel>().text);
+			GameHost.Click(main + "BtnGrp/CloseBtn");
+			GameHost.Wait(1);
+			CloseShop();
+		}
+
 		// Job 41: the weapon tab's shared box row (999) lists the weapon boxes (ArmsShop); its info
 		// panel buys one for its price (ShopBuyBox), and the box's weapon is in both inventories.
 		// With too few diamonds the can't-buy button shows instead.

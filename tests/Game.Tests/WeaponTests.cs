@@ -151,6 +151,68 @@ namespace Game.Tests
 			Close();
 		}
 
+		// Job 15 (buy): a drawn card opens the raise panel at the card's price; the buy raises the
+		// weapon's grade on the account for the diamonds, the card leaves the draw and the panel
+		// redraws in its after state (success bubble, no buy button).
+		[Fact]
+		public void TranscendenceBuyRaisesTheDrawnWeapon()
+		{
+			var field = typeof(App.Data.User).GetField("account", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			GameHost.Start();
+			var account = (App.Net.Account)field.GetValue(Global.Data.User);
+			int level = account.partyLv;
+			var diamonds = HeroTests.Me().Asset((int)ASSET.DIAMOND);
+			LitJson.JsonData weapon = null;
+			int idx = 0, grade = 0;
+			try
+			{
+				HeroTests.Me().Account["partyLv"] = 100;
+				account.partyLv = 100;
+				HeroTests.Me().Account["transcendence"]["date"] = 0;
+				Global.Data.User.Transcendence.date = 0;
+				HeroTests.Give(ASSET.DIAMOND, 1000);
+				OpenWeapons();
+				GameHost.Click(HeroTests.Info + "TabGrp/GOTabCharacter");
+				GameHost.Click(HeroTests.Info + "TabGrp/GOTabWeapon");
+				GameHost.Click(HeroTests.Info + "WeaponSelecterGrp/TransBtnGrp");
+				const string main = "WeaponTransPanel/MainPanel/ContentMainGrp/";
+				Assert.True(GameHost.RunUntil(() => GameHost.Find(main + "ReadyGrp/TransReadyBtnGrp") != null, 5), GameHost.Dump(null));
+				GameHost.Click(main + "ReadyGrp/TransReadyBtnGrp");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find(main + "ChooseGrp/Btn1") != null, 10), GameHost.Dump("WeaponTransPanel"));
+				idx = Global.Data.User.Transcendence.items[0];
+				weapon = HeroTests.Me().Map("weaponInven")[idx.ToString()];
+				grade = (int)weapon["_g"];
+				string price = HeroTests.Text(main + "ChooseGrp/Btn1/DiaGachaGrp/DiaValueBg/LbDiaValue");
+				GameHost.Click(main + "ChooseGrp/Btn1");
+				const string res = "WeaponTransResultPanel/MainPanel/";
+				Assert.True(GameHost.RunUntil(() => GameHost.Find(res + "BottomGrp/TransBtn") != null, 5), GameHost.Dump(null));
+				Assert.Equal(price, HeroTests.Text(res + "BottomGrp/TransBtn/BtnGrp/LabelGrp/Label"));
+				GameHost.Click(res + "BottomGrp/TransBtn");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find(res + "GOTransSuccessGrp") != null, 5), GameHost.Dump("WeaponTransResultPanel"));
+				Assert.Equal("UI_TRANS_18", HeroTests.Text(res + "GOTransSuccessGrp/SPriteSuccessBubble/LBTransSuccess"));
+				Assert.Null(GameHost.Find(res + "BottomGrp/TransBtn"));
+				Assert.Equal(grade + 1, (int)weapon["_g"]);
+				Assert.Equal((1000 - int.Parse(price)).ToString(), HeroTests.Me().Asset((int)ASSET.DIAMOND).ToString());
+				Assert.DoesNotContain(idx, Global.Data.User.Transcendence.items);
+				GameHost.Click(res + "BtnGrp/CloseBtn");
+				GameHost.Wait(1);
+				GameHost.Click("WeaponTransPanel/MainPanel/TitleGrp/GOCloseBtn");
+				GameHost.Wait(1);
+			}
+			finally
+			{
+				HeroTests.Me().Account["partyLv"] = level;
+				account.partyLv = level;
+				HeroTests.Give(ASSET.DIAMOND, (long)diamonds);
+				if (weapon != null && (int)weapon["_g"] != grade)
+				{
+					weapon["_g"] = grade;
+					Global.Data.User.WeaponInven[idx].SetGrade(grade);
+				}
+			}
+			Close();
+		}
+
 		// Job 18: the deck panel saves each hero's weapon in slot 1; the slot then has a deck to load.
 		[Fact]
 		public void DeckSaveKeepsTheWeapons()
