@@ -170,8 +170,8 @@ namespace Game.Tests
 				account.partyLv = 100;
 				HeroTests.Me().Account["transcendence"]["date"] = 0;
 				Global.Data.User.Transcendence.date = 0;
-				HeroTests.Give(ASSET.DIAMOND, 1000);
 				OpenWeapons();
+				HeroTests.Give(ASSET.DIAMOND, 1000);
 				GameHost.Click(HeroTests.Info + "TabGrp/GOTabCharacter");
 				GameHost.Click(HeroTests.Info + "TabGrp/GOTabWeapon");
 				GameHost.Click(HeroTests.Info + "WeaponSelecterGrp/TransBtnGrp");
