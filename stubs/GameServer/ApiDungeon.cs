@@ -58,6 +58,9 @@ namespace GameServer
 			d["_rr"] = J.Obj();
 			d["_cr"] = J.Arr();
 			d["_s"] = 0;
+			d["continueCnt"] = 0;
+			if (J.Has(d, "continueRwd"))
+				d.Remove("continueRwd");
 		}
 
 		/// <summary>
@@ -70,11 +73,17 @@ namespace GameServer
 			int idx = c.Int("idx");
 			bool gold = J.Int(DungeonRow(idx), "DungeonType") == 1;
 			JsonData ticket = J.Child(p.Account, gold ? "goldDungeonTicket" : "dungeonTicket");
-			SpendTicket(ticket, gold ? 14 : 1);
+			// A chained run (level up with continueCnt) takes a key per run.
+			int runs = Math.Max(1, c.Int("continueCnt"));
+			if (J.Int(ticket, "_c") < runs)
+				throw new ApiError("__not_enough_ticket");
+			for (int i = 0; i < runs; i++)
+				SpendTicket(ticket, gold ? 14 : 1);
 
 			JsonData d = DungeonRecord(p, idx);
 			DungeonRestart(d);
 			d["_j"] = J.Has(c.Request, "joins") ? c.Request["joins"] : J.Arr();
+			d["continueCnt"] = runs > 1 ? runs : 0;
 			JsonData first = tables.Row("DungeonLevelData", "DungeonID", idx);
 			d["_s"] = first == null ? 0 : J.Int(first, "ID");
 			RollRouteRewards(d, idx);
@@ -166,6 +175,30 @@ namespace GameServer
 				if (!InList(d["_cr"], route))
 					d["_cr"].Add(route);
 				JsonData rr = J.Child(d, "_rr");
+				int runs = J.Int(d, "continueCnt");
+				if (runs >= 2)
+				{
+					// A chained run ends here: its runs' rewards wait (continueRwd) for the chain
+					// panel's take (DungeonRewardGet): the dungeon's box per run, a weapon per run.
+					JsonData rwd = ContinueReward();
+					int chainBox = J.Int(DungeonRow(idx), "RewardBoxInfo");
+					if (chainBox > 0)
+						rwd["box"][chainBox.ToString()] = runs;
+					JsonData arms = DungeonRow(idx)["RewardArmInfo"];
+					for (int i = 0; i < runs && arms != null && arms.Count > 0; i++)
+						rwd["arms"].Add(i == 0 && rr.ContainsKey(route.ToString()) ? J.Int(rr[route.ToString()]) : J.Int(arms[routeRandom.Next(arms.Count)]));
+					rwd["count"] = 1;
+					d["continueRwd"] = rwd;
+					d["_rr"] = J.Obj();
+					d["_t"] = (int)EDungeonStateLastBossClear;
+					if (c.Int("next") > 0)
+						d["_s"] = c.Int("next");
+					c.Set("item", d);
+					c.Set("boxID", 0);
+					c.Set("arm", 0);
+					c.Set("count", 0);
+					return;
+				}
 				if (rr.ContainsKey(route.ToString()))
 				{
 					arm = J.Int(rr[route.ToString()]);
@@ -237,20 +270,53 @@ namespace GameServer
 
 		static readonly Random routeRandom = new Random();
 
-		/// <summary>The run's rewards taken: the record back to no run, nothing more to pay here.</summary>
+		/// <summary>State LastBossClear (the client's EDungeonState 4): a chained run ended, its rewards not taken.</summary>
+		const int EDungeonStateLastBossClear = 4;
+
+		/// <summary>
+		/// The run's rewards taken: a chained run's continueRwd is paid (boxes, count of each
+		/// weapon) and the record goes back to no run.
+		/// </summary>
 		void DungeonRewardGet(Call c)
 		{
-			JsonData d = DungeonRecord(c.Player, c.Int("idx"));
+			Player p = c.Player;
+			JsonData d = DungeonRecord(p, c.Int("idx"));
+			JsonData rwd = J.Has(d, "continueRwd") ? d["continueRwd"] : ContinueReward();
+			JsonData inven = p.Map("boxInven");
+			foreach (string box in rwd["box"].Keys)
+				inven[box] = J.Int(inven, box) + J.Int(rwd["box"][box]);
+			for (int i = 0; i < rwd["arms"].Count; i++)
+				AddWeapon(p, J.Int(rwd["arms"][i]), J.Int(rwd, "count"));
 			DungeonRestart(d);
 			d["_t"] = 0;
 			c.Set("dungeon", d);
-			c.Set("rewards", ContinueReward());
+			c.Set("rewards", rwd);
 		}
 
+		/// <summary>
+		/// A chained run's weapons drawn again, but those at the locked positions (locks): for the
+		/// Price of DungeonHold row (locks + 1) in diamonds.
+		/// </summary>
 		void DungeonResetReward(Call c)
 		{
-			c.Set("remain", c.Player.AssetAck((int)ASSET.DIAMOND, 0));
-			c.Set("rewards", ContinueReward());
+			Player p = c.Player;
+			int idx = c.Int("idx");
+			JsonData d = DungeonRecord(p, idx);
+			if (!J.Has(d, "continueRwd"))
+				throw new ApiError("__invalid_param");
+			JsonData locks = J.Has(c.Request, "locks") ? c.Request["locks"] : J.Arr();
+			JsonData hold = tables.Row("DungeonHold", "Index", locks.Count + 1);
+			if (hold == null)
+				throw new ApiError("__invalid_param");
+			BigInteger cost = J.Long(hold, "Price");
+			Spend(p, (int)ASSET.DIAMOND, cost);
+			JsonData arms = DungeonRow(idx)["RewardArmInfo"];
+			JsonData old = d["continueRwd"]["arms"];
+			for (int i = 0; i < old.Count; i++)
+				if (!InList(locks, i))
+					old[i] = J.Int(arms[routeRandom.Next(arms.Count)]);
+			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, cost));
+			c.Set("rewards", d["continueRwd"]);
 		}
 
 		static JsonData ContinueReward()

@@ -167,6 +167,62 @@ namespace Game.Tests
 			Run();
 		}
 
+		// Job 26 (chained runs): after a passed run (state 2) the lobby's chain count (the most of the
+		// keys and AccountLv DungeonCount, 2) sends DungeonLevelUp with continueCnt for two keys; the run
+		// takes its route by itself and ends on DgClearChainPanel with a box and a weapon per run;
+		// the re-roll (DungeonResetReward) keeps the locked weapon for DungeonHold row 2's price;
+		// the quit pays them (DungeonRewardGet) and goes back to the lobby.
+		[Fact]
+		public void DungeonChainedRunPaysEveryRunAndRerollKeepsTheLocked()
+		{
+			OpenList();
+			GiveHelper();
+			// A run passed (state 2) on both sides, as the job-26 run leaves it, with level 2 reached
+			// and level 1 chosen (the top level reached runs alone).
+			var d = HeroTests.Me().Map("dungeons");
+			var net = Global.Data.User.GetDungeon(1);
+			net._t = 2;
+			net._l = 2;
+			net._l2 = 1;
+			if (!d.ContainsKey("1"))
+				d["1"] = LitJson.JsonMapper.ToObject(Core.Utils.NJson.Encode(net));
+			d["1"]["_t"] = 2;
+			d["1"]["_l"] = 2;
+			d["1"]["_l2"] = 1;
+			HeroTests.Me().Account["dungeonTicket"]["_c"] = 5;
+			Global.Data.User.DungeonTicket._c = 5;
+			Lobby(Card("Forest Dungeon"));
+			Assert.Equal("2", HeroTests.Text("DgPartyPanel/LBChainCount"));
+			GameHost.Click("DgPartyPanel/GOIsChainBtn");
+			string chain = "DgClearChainPanel/MainPanel/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(chain + "GOWeaponItemGrid/DGClearWeaponItem") != null, 300), GameHost.Dump(null));
+			Assert.Equal(3, (int)HeroTests.Me().Account["dungeonTicket"]["_c"]);
+			var rwd = HeroTests.Me().Account["dungeons"]["1"]["continueRwd"];
+			Assert.Equal(2, rwd["arms"].Count);
+			Assert.Equal("X2", HeroTests.Text(chain + "GOBoxGrid/DGClearBoxItem/LBNum"));
+
+			var diamonds = HeroTests.Me().Asset((int)ASSET.DIAMOND);
+			HeroTests.Give(ASSET.DIAMOND, 100);
+			GameHost.Click(chain + "GOWeaponItemGrid/DGClearWeaponItem");
+			Assert.Equal("20", HeroTests.Text(chain + "GOResetBtn/LBResetDiaCost"));
+			int kept = GameHost.Find("DgClearChainPanel").GetComponent<DgClearChainPanel>().CheckHoldItem(0) ? 0 : 1;
+			int keptArm = (int)rwd["arms"][kept];
+			GameHost.Click(chain + "GOResetBtn");
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString() == "80", 5), GameHost.Dump(null));
+			Assert.Equal(keptArm, (int)HeroTests.Me().Account["dungeons"]["1"]["continueRwd"]["arms"][kept]);
+			HeroTests.Give(ASSET.DIAMOND, (long)diamonds);
+
+			int boxes = HeroTests.Me().Map("boxInven").ContainsKey("11") ? (int)HeroTests.Me().Map("boxInven")["11"] : 0;
+			GameHost.Click(chain + "GOQuitBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgPartyPanel/GOIsChainBtn") != null, 10), GameHost.Dump(null));
+			Assert.Equal(boxes + 2, (int)HeroTests.Me().Map("boxInven")["11"]);
+			Assert.Equal(0, (int)HeroTests.Me().Account["dungeons"]["1"]["_t"]);
+			d["1"]["_l"] = 1;
+			Global.Data.User.Dungeons[1]._l = 1;
+			Global.Manager.UI.Panel.LoadStageScene(false);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null, 10), GameHost.Dump(null));
+		}
+
 		// Keys (DgKeyBuyPanel): too few diamonds covers the buy button and a tap does nothing; with
 		// diamonds one key costs ContentPrice 1's Price; ten keys stay covered past BuyMax (5 a day).
 		[Fact]
