@@ -109,17 +109,22 @@ namespace GameServer
 			ticket["_c"] = count - 1;
 		}
 
-		/// <summary>
-		/// Keys for diamonds (count, or one): each key costs ContentPrice 1's Price plus PriceInc per key bought
-		/// before, at most PriceMax.
-		/// </summary>
+		/// <summary>Keys for diamonds, priced from ContentPrice 1 (see BuyTickets).</summary>
 		void DungeonTicketBuy(Call c)
 		{
+			BuyTickets(c, "dungeonTicket", 1);
+		}
+
+		/// <summary>
+		/// Tickets for diamonds (count, or one; the single buy sends no count): each costs the
+		/// ContentPrice row's Price plus PriceInc per ticket bought before, at most PriceMax.
+		/// </summary>
+		void BuyTickets(Call c, string member, int priceRow)
+		{
 			Player p = c.Player;
-			// The single buy sends no count.
 			int count = Math.Max(1, c.Int("count"));
-			JsonData price = tables.Row("ContentPrice", "Index", 1);
-			JsonData ticket = J.Child(p.Account, "dungeonTicket");
+			JsonData price = tables.Row("ContentPrice", "Index", priceRow);
+			JsonData ticket = J.Child(p.Account, member);
 			// Buys count on the (local) day of the last buy only, as the client's BuyCount.
 			bool today = DateTimeOffset.FromUnixTimeSeconds(J.Long(ticket, "_d2")).LocalDateTime.Date == DateTime.Now.Date;
 			int bought = today ? J.Int(ticket, "_b") : 0;

@@ -20,29 +20,10 @@ namespace GameServer
 			handlers["_rank_data_get"] = RankDataGet;
 		}
 
-		/// <summary>
-		/// Tickets for diamonds (count, or one): each costs ContentPrice 2's Price plus PriceInc
-		/// per ticket bought before, at most PriceMax.
-		/// </summary>
+		/// <summary>Tickets for diamonds, priced from ContentPrice 2 (see BuyTickets).</summary>
 		void PvPTicketBuy(Call c)
 		{
-			Player p = c.Player;
-			int count = Math.Max(1, c.Int("count"));
-			JsonData price = tables.Row("ContentPrice", "Index", 2);
-			JsonData ticket = J.Child(p.Account, "pvpTicket");
-			// Buys count on the (local) day of the last buy only, as the client's BuyCount.
-			bool today = DateTimeOffset.FromUnixTimeSeconds(J.Long(ticket, "_d2")).LocalDateTime.Date == DateTime.Now.Date;
-			int bought = today ? J.Int(ticket, "_b") : 0;
-			BigInteger cost = 0;
-			for (int i = 0; i < count; i++)
-				cost += Math.Min(J.Long(price, "Price") + J.Long(price, "PriceInc") * (bought + i), J.Long(price, "PriceMax"));
-			Spend(p, (int)ASSET.DIAMOND, cost);
-			ticket["_c"] = J.Int(ticket, "_c") + count;
-			ticket["_b"] = bought + count;
-			ticket["_d2"] = Call.Now();
-			c.Set("ticket", ticket);
-			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, cost));
-			c.Set("serverTime", Call.Now());
+			BuyTickets(c, "pvpTicket", 2);
 		}
 
 		/// <summary>An opponent for a player with a ticket and a team: the account itself.</summary>
