@@ -105,7 +105,7 @@ public class AppMain : MonoBehaviour
 		// At most three one-second waits for the platform result, then start-up goes on without
 		// it.
 		int waitLogin = 3;
-		while(true)
+		while(state < 3)
 		{
 			yield return null;
 			

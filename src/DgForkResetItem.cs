@@ -86,10 +86,10 @@ public class DgForkResetItem : MonoBehaviour
 			labelButtonResetByAds.text = string.Format(Manager.UI.Util.UIText("UI_GOLDDUNGEON_RESET_BY_ADS"), remainResetCountByAds.ToString(), Singleton<Table.Manager>.Inst.Reader.CONST["GoldDungeon_Reroll_Limit_Ads"].Value.ToString());
 
 			// The cover blocks clicks (see OnClickButtonReset). It shows when gems are short, or
-			// when the remaining count is at least the limit, meaning none has been used today.
-			buttonResetCoverObj.SetActive(remainResetCountByGem >= (int)Singleton<Table.Manager>.Inst.Reader.CONST["GoldDungeon_Reroll_Limit_Gem"].Value
+			// when no re-roll is left today.
+			buttonResetCoverObj.SetActive(remainResetCountByGem <= 0
 				|| Global.Data.User.Assets[AssetType.DIAMOND].Value < (BigInteger)resetCost);
-			buttonResetByAdsCoverObj.SetActive((remainResetCountByAds >= (int)Singleton<Table.Manager>.Inst.Reader.CONST["GoldDungeon_Reroll_Limit_Ads"].Value));
+			buttonResetByAdsCoverObj.SetActive((remainResetCountByAds <= 0));
 		}
 		else
 		{

@@ -34,7 +34,9 @@ public class Planet : GameBase
 
 	protected override void OnMouseDown()
 	{
-		// A tap closes a clickable still image; otherwise it starts a camera drag.
+		// A tap counts for a dancing helper, closes a clickable still image, or starts a camera drag.
+		if(game.Helper != null)
+			game.Helper.OnClickEvent();
 		if(game.IsShowStill)
 		{
 			game.StopStillImage();

@@ -786,6 +786,13 @@ public class RewardInventoryPanel : TSBasePanel
 		BoxItemClick(nowBoxIdx, curItemIndex);
 	}
 
+	// The all-hatch button: PET_HATCH_PANEL (its title is this button's UI_All_Hatch) hatches the
+	// chosen eggs and reports back through OnRecvEggHatchingMulti.
+	public void OnClickAllHatchButton()
+	{
+		Global.Manager.UI.Panel.ShowPanel(UI_PANEL.PET_HATCH_PANEL);
+	}
+
 	public void OnClickUpgradeEggButton()
 	{
 		if (nowBoxIdx <= 0)

@@ -42,12 +42,17 @@ namespace Player
 			Scene<global::Goodnight>("Goodnight");
 		}
 
+		/// <summary>A Sound table key for the scenes' music (the clips are blank here).</summary>
+		const int StageBgm = 10000;
+
 		static void Scene<T>(string name) where T : GameBase
 		{
 			SceneManager.Register(name, delegate
 			{
 				MainCamera();
-				new GameObject(name).AddComponent<T>();
+				// The scene's background music (GameBase.Sound; the game's stage modes and the
+				// helper's dance turn its volume down and up).
+				new GameObject(name).AddComponent<T>().Sound = StageBgm;
 			});
 		}
 

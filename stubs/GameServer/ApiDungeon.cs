@@ -3,6 +3,7 @@
 // _i, _t state, _l max level, _l2 level, _j party, _c cleared stages, _s last stage, _r route,
 // _rr route rewards, _cr cleared routes); its stages are the DungeonLevelData rows of its DungeonID.
 using System;
+using System.Collections.Generic;
 using System.Numerics;
 using App.Enum;
 using LitJson;
@@ -186,12 +187,12 @@ namespace GameServer
 					// A chained run ends here: its runs' rewards wait (continueRwd) for the chain
 					// panel's take (DungeonRewardGet): the dungeon's box per run, a weapon per run.
 					JsonData rwd = ContinueReward();
-					int chainBox = J.Int(DungeonRow(idx), "RewardBoxInfo");
+					int chainBox = DungeonBox(idx);
 					if (chainBox > 0)
 						rwd["box"][chainBox.ToString()] = runs;
-					JsonData arms = DungeonRow(idx)["RewardArmInfo"];
+					List<int> arms = RewardArms(idx);
 					for (int i = 0; i < runs && arms != null && arms.Count > 0; i++)
-						rwd["arms"].Add(i == 0 && rr.ContainsKey(route.ToString()) ? J.Int(rr[route.ToString()]) : J.Int(arms[routeRandom.Next(arms.Count)]));
+						rwd["arms"].Add(i == 0 && rr.ContainsKey(route.ToString()) ? J.Int(rr[route.ToString()]) : arms[routeRandom.Next(arms.Count)]);
 					rwd["count"] = 1;
 					d["continueRwd"] = rwd;
 					d["_rr"] = J.Obj();
@@ -212,7 +213,7 @@ namespace GameServer
 					rr.Remove(route.ToString());
 				}
 				// The route's end also pays the dungeon's box (RewardBoxInfo).
-				box = J.Int(DungeonRow(idx), "RewardBoxInfo");
+				box = DungeonBox(idx);
 				if (box > 0)
 				{
 					JsonData inven = p.Map("boxInven");
@@ -235,31 +236,57 @@ namespace GameServer
 
 		/// <summary>
 		/// The route rewards rolled again (the fork's re-roll): for CONST Dungeon_Reward_Reset_Price
-		/// diamonds, or after an ad (useAd).
+		/// diamonds, or after an ad (useAd). The gold dungeon's re-roll costs the GoldDungeonReroll
+		/// row of the run's level and is counted (actionLimitCount 1 by gems, 2 by ad; done on the
+		/// day) up to CONST GoldDungeon_Reroll_Limit_Gem / _Ads a day.
 		/// </summary>
 		void DungeonReset(Call c)
 		{
 			Player p = c.Player;
 			int idx = c.Int("idx");
 			JsonData d = DungeonRecord(p, idx);
+			bool ad = J.Has(c.Request, "useAd") && (bool)c.Request["useAd"];
+			bool gold = J.Int(DungeonRow(idx), "DungeonType") == 1;
 			BigInteger cost = 0;
-			if (!J.Has(c.Request, "useAd") || !(bool)c.Request["useAd"])
-			{
-				cost = Const("Dungeon_Reward_Reset_Price");
+			if (!ad)
+				cost = gold ? GoldRerollCost(J.Int(d, "_l2")) : Const("Dungeon_Reward_Reset_Price");
+			JsonData limit = gold ? J.Child(J.Child(p.Account, "actionLimitCount"), ad ? "2" : "1") : null;
+			string today = DateTime.Now.ToString("yyyy-MM-dd");
+			int done = J.Has(limit, "date") && J.Str(limit["date"]) == today ? J.Int(limit, "count") : 0;
+			if (gold && done >= Const(ad ? "GoldDungeon_Reroll_Limit_Ads" : "GoldDungeon_Reroll_Limit_Gem"))
+				throw new ApiError("__limit_count_over");
+			if (cost > 0)
 				Spend(p, (int)ASSET.DIAMOND, cost);
+			if (gold)
+			{
+				limit["type"] = ad ? 2 : 1;
+				limit["date"] = today;
+				limit["count"] = (done + 1).ToString();
+				c.Set("limitCount", limit);
 			}
 			RollRouteRewards(d, idx);
 			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, cost));
 			c.Set("dungeon", d);
 		}
 
+		/// <summary>The GoldDungeonReroll row's Cost for a level (LevelMin up to, not with, LevelMax).</summary>
+		int GoldRerollCost(int level)
+		{
+			foreach (JsonData row in tables.Rows("GoldDungeonReroll"))
+			{
+				if (J.Int(row, "LevelMin") <= level && J.Int(row, "LevelMax") > level)
+					return J.Int(row, "Cost");
+			}
+			throw new ApiError("__invalid_param");
+		}
+
 		/// <summary>
 		/// Each route not yet cleared (the routes of the Stage 2 rows) gets a reward weapon drawn
-		/// from the dungeon's RewardArmInfo.
+		/// of the dungeon's RewardArmInfo grades.
 		/// </summary>
 		void RollRouteRewards(JsonData d, int idx)
 		{
-			JsonData arms = DungeonRow(idx)["RewardArmInfo"];
+			List<int> arms = RewardArms(idx);
 			JsonData rr = J.Obj();
 			for (int id = idx * 100 + 1; ; id++)
 			{
@@ -268,12 +295,31 @@ namespace GameServer
 					break;
 				int route = J.Int(row, "Route");
 				if (J.Int(row, "Stage") == 2 && !InList(d["_cr"], route) && arms != null && arms.Count > 0)
-					rr[route.ToString()] = J.Int(arms[routeRandom.Next(arms.Count)]);
+					rr[route.ToString()] = arms[routeRandom.Next(arms.Count)];
 			}
 			d["_rr"] = rr;
 		}
 
 		static readonly Random routeRandom = new Random();
+
+		/// <summary>The reward weapons of dungeon idx: the Arms rows of a grade its RewardArmInfo lists.</summary>
+		List<int> RewardArms(int idx)
+		{
+			JsonData grades = DungeonRow(idx)["RewardArmInfo"];
+			List<int> arms = new List<int>();
+			foreach (JsonData row in tables.Rows("Arms"))
+				if (InList(grades, J.Int(row, "Grade")))
+					arms.Add(J.Int(row, "ID"));
+			return arms;
+		}
+
+		/// <summary>The box of dungeon idx: its FinalRewardBoxID at RewardBoxInfo (counted from 1; 0 for none).</summary>
+		int DungeonBox(int idx)
+		{
+			JsonData row = DungeonRow(idx);
+			int i = J.Int(row, "RewardBoxInfo");
+			return i > 0 ? J.Int(row["FinalRewardBoxID"][i - 1]) : 0;
+		}
 
 		/// <summary>State LastBossClear (the client's EDungeonState 4): a chained run ended, its rewards not taken.</summary>
 		const int EDungeonStateLastBossClear = 4;
@@ -315,11 +361,11 @@ namespace GameServer
 				throw new ApiError("__invalid_param");
 			BigInteger cost = J.Long(hold, "Price");
 			Spend(p, (int)ASSET.DIAMOND, cost);
-			JsonData arms = DungeonRow(idx)["RewardArmInfo"];
+			List<int> arms = RewardArms(idx);
 			JsonData old = d["continueRwd"]["arms"];
 			for (int i = 0; i < old.Count; i++)
 				if (!InList(locks, i))
-					old[i] = J.Int(arms[routeRandom.Next(arms.Count)]);
+					old[i] = arms[routeRandom.Next(arms.Count)];
 			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, cost));
 			c.Set("rewards", d["continueRwd"]);
 		}

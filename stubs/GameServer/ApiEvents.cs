@@ -1,5 +1,6 @@
 // Stand-in for the game server (online service): the event apis of job 44 beyond the attendance
-// take (ApiMeta.cs): the attendance reset, the welcome / returning user reward, the start-dash step.
+// take (ApiMeta.cs): the attendance reset, the welcome / returning user reward, the start-dash step,
+// the alphabet collection.
 using System;
 using App.Enum;
 using LitJson;
@@ -15,6 +16,70 @@ namespace GameServer
 			handlers["_attend_reset"] = AttendReset;
 			handlers["_get_reward_for_account_state"] = GetRewardForAccountState;
 			handlers["_start_dash_set"] = StartDashSet;
+			handlers["_alphabet_get_reward"] = AlphaBetGetReward;
+		}
+
+		/// <summary>
+		/// Account.alphabetEvent (UserAlphabetEvent: eventIndex, count "[n,...]" per letter in the
+		/// AlphabetEvent rows' order, rewardCount, exitDate): the collection the account takes part
+		/// in, while its exitDate is ahead; else null.
+		/// </summary>
+		static JsonData AlphabetEvent(Player p)
+		{
+			if (!J.Has(p.Account, "alphabetEvent") || p.Account["alphabetEvent"] == null)
+				return null;
+			JsonData e = p.Account["alphabetEvent"];
+			return DateTime.Parse(J.Str(e["exitDate"]), System.Globalization.CultureInfo.InvariantCulture) > DateTime.Now ? e : null;
+		}
+
+		/// <summary>
+		/// A full set (every letter held) is traded in: one of each letter goes, and the box of the
+		/// first letter's row (RewardBoxID[0] for the first set, [1] for later ones) is given.
+		/// </summary>
+		void AlphaBetGetReward(Call c)
+		{
+			Player p = c.Player;
+			JsonData e = AlphabetEvent(p);
+			if (e == null || J.Int(e, "eventIndex") != c.Int("eventId"))
+				throw new ApiError("__not_event_time");
+			JsonData rows = J.Arr();
+			JsonData all = tables.Rows("AlphabetEvent");
+			for (int i = 0; i < all.Count; i++)
+			{
+				if (J.Int(all[i], "EventIndex") == J.Int(e, "eventIndex"))
+					rows.Add(all[i]);
+			}
+			string[] counts = J.Str(e["count"]).Trim('[', ']').Split(',');
+			if (rows.Count == 0 || counts.Length < rows.Count)
+				throw new ApiError("__not_enough_alphabet");
+			for (int i = 0; i < rows.Count; i++)
+			{
+				int n = int.Parse(counts[i]);
+				if (n <= 0)
+					throw new ApiError("__not_enough_alphabet");
+				counts[i] = (n - 1).ToString();
+			}
+			JsonData boxes = rows[0]["RewardBoxID"];
+			int boxID = J.Int(boxes[Math.Min(J.Int(e, "rewardCount") == 0 ? 0 : 1, boxes.Count - 1)]);
+			e["count"] = "[" + string.Join(",", counts) + "]";
+			e["rewardCount"] = J.Int(e, "rewardCount") + 1;
+			c.Set("alphabetEvent", e);
+			c.Set("boxID", boxID);
+			c.Set("rewardList", Grant(p, BoxItems(boxID)));
+		}
+
+		/// <summary>What a box gives: its ArmsBox rows, each its least count.</summary>
+		JsonData BoxItems(int boxID)
+		{
+			JsonData items = J.Arr();
+			JsonData boxes = tables.Rows("ArmsBox");
+			for (int i = 0; i < boxes.Count; i++)
+			{
+				JsonData r = boxes[i];
+				if (J.Int(r, "BoxID") == boxID)
+					items.Add(RewardItem(J.Int(r, "EventType"), J.Has(r, "ClassType") && r["ClassType"].Count > 0 ? J.Int(r["ClassType"][0]) : 0, J.Int(r, "RewardCountMin")));
+			}
+			return items;
 		}
 
 		/// <summary>
@@ -105,14 +170,7 @@ namespace GameServer
 			if (step >= steps.Count || maxLv < J.Int(steps[step], "Stage"))
 				throw new ApiError("__no_start_dash_data");
 			int boxID = J.Int(steps[step], "BoxID");
-			JsonData items = J.Arr();
-			JsonData boxes = tables.Rows("ArmsBox");
-			for (int i = 0; i < boxes.Count; i++)
-			{
-				JsonData r = boxes[i];
-				if (J.Int(r, "BoxID") == boxID)
-					items.Add(RewardItem(J.Int(r, "EventType"), J.Has(r, "ClassType") && r["ClassType"].Count > 0 ? J.Int(r["ClassType"][0]) : 0, J.Int(r, "RewardCountMin")));
-			}
+			JsonData items = BoxItems(boxID);
 			JsonData s = J.Obj();
 			s["step"] = step + 1;
 			dash[key] = s;

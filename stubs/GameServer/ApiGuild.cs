@@ -38,6 +38,8 @@ namespace GameServer
 			handlers["_guild_shop_info"] = GuildShopInfo;
 			handlers["_guild_shop_buy"] = GuildShopBuy;
 			handlers["_guild_arm_donation"] = GuildArmDonation;
+			handlers["_guild_golden_bell"] = GuildGoldenBell;
+			handlers["_ore_challenge_set"] = OreChallengeSet;
 			handlers["_user_summary"] = UserSummary;
 			// The season as at login; no candy has been gathered here.
 			handlers["_guild_mimic_candy"] = delegate(Call c) { MyGuild(c.Player); c.Set("candy", J.Obj()); c.Set("join", J.Obj()); c.Set("season", Season()); };
@@ -105,6 +107,8 @@ namespace GameServer
 			JsonData g = MyGuild(c.Player);
 			c.Set("guild", g);
 			c.Set("uuid", c.Player.Uid);
+			// The guild the player gathers mimic candy for: its own.
+			c.Set("mimicGid", J.Long(g, "gid"));
 			c.Set("version", J.Long(g, "version"));
 		}
 
@@ -238,7 +242,7 @@ namespace GameServer
 		/// <summary>
 		/// The master's member edit: APPROVE takes in the player of a JOIN_REQ chat line (uuid is
 		/// that line's mid), QUIT puts a member out; each is told with a _guild_mem_notify push.
-		/// Any other grade is set on the member.
+		/// Any other grade is set on the member (an EDIT_MEM chat line).
 		/// </summary>
 		void GuildMemEdit(Call c)
 		{
@@ -271,6 +275,7 @@ namespace GameServer
 			if (grade != (int)GUILD_MEM_GRD.QUIT)
 			{
 				m["grade"] = grade;
+				Chat(g, c.Player, GUILD_MSG_TYPE.EDIT_MEM, string.Empty, Nick(c.Player), J.Str(m["nick"]), grade.ToString());
 				return;
 			}
 			JsonData joins = J.Arr();
@@ -506,5 +511,86 @@ namespace GameServer
 			c.Set("date", Call.Now());
 			c.Set("stone", p.AssetAck((int)ASSET.STONE, stone));
 		}
+
+		/// <summary>
+		/// A golden bell (Goldenbell row idx) bought for the guild, each bell once: with Price diamonds
+		/// (asset 2; one such bell per member), or by the guild's leaders (grades 1, 2) with
+		/// GuildGoldPrice guild gold (asset 10, as the client sends it). The guild keeps its buyer
+		/// (a GOLDEN_BELL chat line).
+		/// </summary>
+		void GuildGoldenBell(Call c)
+		{
+			Player p = c.Player;
+			JsonData g = MyGuild(p);
+			int idx = c.Int("idx");
+			int asset = c.Int("asset");
+			JsonData row = tables.Row("Goldenbell", "ItemID", idx);
+			JsonData bells = J.Child(g, "bell");
+			if (row == null || bells.ContainsKey(idx.ToString()))
+				throw new ApiError("__invalid_param");
+			JsonData remain;
+			if (asset == (int)ASSET.DIAMOND)
+			{
+				foreach (string k in bells.Keys)
+				{
+					if (J.Str(bells[k]["uuid"]) == p.Uid && J.Int(bells[k], "asset") == asset)
+						throw new ApiError("__invalid_param");
+				}
+				Spend(p, asset, J.Long(row, "Price"));
+				remain = p.AssetAck(asset, J.Long(row, "Price"));
+			}
+			else if (asset == 10)
+			{
+				int grade = J.Int(Member(g, p.Uid), "grade");
+				if (grade != 1 && grade != 2)
+					throw new ApiError("__guild_not_permission");
+				BigInteger price = J.Long(row, "GuildGoldPrice");
+				BigInteger gold = GuildGold(p);
+				if (gold < price)
+					throw new ApiError("__not_enough_asset");
+				guildGolds[GuildId(p)] = gold -= price;
+				remain = J.Obj();
+				remain["idx"] = (int)ASSET.GUILD_GOLD;
+				remain["value"] = gold.ToString();
+				remain["cost"] = price.ToString();
+			}
+			else
+				throw new ApiError("__invalid_param");
+			JsonData bell = J.Obj();
+			bell["uuid"] = p.Uid;
+			bell["asset"] = asset;
+			bells[idx.ToString()] = bell;
+			Chat(g, p, GUILD_MSG_TYPE.GOLDEN_BELL, string.Empty, idx.ToString(), asset.ToString());
+			c.Set("remain", remain);
+			c.Set("bell", bell);
+			c.Set("candyList", J.Arr());
+		}
+
+		/// <summary>
+		/// The season's ore challenge of a guild member: a goal (a CandyReward row above the best
+		/// candy record) for CONST OreChallenge_EntryFee diamonds; set in the reward period, it is
+		/// the next season's.
+		/// </summary>
+		void OreChallengeSet(Call c)
+		{
+			Player p = c.Player;
+			JsonData g = MyGuild(p);
+			JsonData goal = tables.Row("CandyReward", "Index", c.Int("goalIndex"));
+			int best = J.Int(p.Account, "bestCandyRecord");
+			if (goal == null || J.Int(goal, "Artifact") <= best)
+				throw new ApiError("__invalid_param");
+			BigInteger fee = J.Long(tables.Row("CONST", "Const", "OreChallenge_EntryFee"), "Value");
+			Spend(p, (int)ASSET.DIAMOND, fee);
+			JsonData season = Season();
+			JsonData ore = J.Obj();
+			ore["seasonIdx"] = J.Int(season, "idx") + (J.Int(season, "state") == (int)GUILD_SEASON_STATE.REWARD ? 1 : 0);
+			ore["goalIndex"] = c.Int("goalIndex");
+			ore["previousBestCandyRecord"] = best;
+			p.Account["oreChallenge"] = ore;
+			Member(g, p.Uid)["oreChallengeGoalIdx"] = c.Int("goalIndex");
+			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, fee));
+			c.Set("oreChallenge", ore);
+		}
 	}
 }
+

@@ -2,6 +2,7 @@
 // defense battle ("mine") apis (jobs 31, 32). The kingdom state is kept in the stored account as
 // "kingdom" (an App.Net.Kingdom; the client ignores the member in the account it reads).
 using System;
+using System.Collections.Generic;
 using System.Numerics;
 using App.Enum;
 using LitJson;
@@ -172,19 +173,80 @@ namespace GameServer
 			p.Account["mineRevivalCount"] = 0;
 		}
 
-		/// <summary>The run ends at wave idx: the best record kept, no reward rows here.</summary>
+		/// <summary>
+		/// The run ends at wave idx: the MineRewardData row of every wave up to idx (Index the wave)
+		/// paid, the best record kept; a run (not a ticket replay) with a better wave than today's
+		/// also becomes the account's entry on today's board (mineDay: its day, wave, saved time and lines).
+		/// </summary>
 		void MineReward(Call c)
 		{
 			Player p = c.Player;
+			int wave = c.Int("idx");
 			JsonData mine = J.Child(p.Account, "mine");
-			if (c.Int("idx") > J.Int(mine, "bestWaveRecord"))
-				mine["bestWaveRecord"] = c.Int("idx");
+			if (wave > J.Int(mine, "bestWaveRecord"))
+				mine["bestWaveRecord"] = wave;
 			JsonData t = J.Child(p.Account, "mineTicket");
 			if (c.Api == "__mine_reward_by_ticket")
 				SpendTicket(t, (int)CONTENT_PRICE_TYPE.MINE);
-			((System.Collections.IDictionary)p.Account).Remove("mineData");
-			c.Set("rewardList", J.Arr());
+			JsonData items = J.Arr();
+			JsonData rows = tables.Rows("MineRewardData");
+			for (int i = 0; i < rows.Count; i++)
+			{
+				if (J.Int(rows[i], "Index") <= wave)
+					items.Add(RewardItem(J.Int(rows[i], "EventType"), J.Int(rows[i], "ClassType"), J.Int(rows[i], "RewardCount")));
+			}
+			if (J.Has(p.Account, "mineData"))
+			{
+				JsonData day = J.Has(p.Account, "mineDay") ? p.Account["mineDay"] : null;
+				if (day == null || J.Str(day["day"]) != MineDay(Call.Now()) || wave > J.Int(day, "idx"))
+				{
+					JsonData d = p.Account["mineData"];
+					day = J.Obj();
+					day["day"] = MineDay(Call.Now());
+					day["idx"] = wave;
+					day["playTime"] = J.Int(d, "playTime");
+					day["playList"] = List(d, "playList");
+					day["holdList"] = List(d, "holdList");
+					p.Account["mineDay"] = day;
+				}
+				((System.Collections.IDictionary)p.Account).Remove("mineData");
+			}
+			c.Set("rewardList", Grant(p, items));
 			c.Set("remainTicket", t);
+		}
+
+		/// <summary>The day of a time as the client names its boards (yyyy-MM-dd at its UTC+9).</summary>
+		static string MineDay(long secs)
+		{
+			return DateTimeOffset.FromUnixTimeSeconds(secs).UtcDateTime.AddHours(9).ToString("yyyy-MM-dd");
+		}
+
+		/// <summary>
+		/// The board mine/mine.{day} (MineRankingAck): the entries of that day of the accounts with a
+		/// nickname, best wave first: ranking, score (the wave) and context (nick, party level, wave, time, lines).
+		/// </summary>
+		JsonData MineRanking(string day)
+		{
+			List<Player> players = Ranked("partyLv").FindAll(p => J.Has(p.Account, "mineDay") && J.Str(p.Account["mineDay"]["day"]) == day);
+			players.Sort((a, b) => J.Int(b.Account["mineDay"], "idx").CompareTo(J.Int(a.Account["mineDay"], "idx")));
+			JsonData ranker = J.Arr();
+			foreach (Player p in players)
+			{
+				JsonData d = p.Account["mineDay"];
+				JsonData context = J.Obj();
+				context["nick"] = J.Str(p.Account["nick"]);
+				context["partyLv"] = J.Int(p.Account, "partyLv");
+				context["idx"] = J.Int(d, "idx");
+				context["playTime"] = J.Int(d, "playTime");
+				context["playList"] = List(d, "playList");
+				context["holdList"] = List(d, "holdList");
+				JsonData r = J.Obj();
+				r["ranking"] = ranker.Count + 1;
+				r["score"] = J.Int(d, "idx");
+				r["context"] = context;
+				ranker.Add(r);
+			}
+			return ranker;
 		}
 
 		/// <summary>A fallen hero back: one revival ticket taken.</summary>

@@ -28,6 +28,14 @@ namespace GameServer
 			handlers["_achieve_reward"] = AchieveReward;
 			handlers["_event_join"] = EventJoin;
 			handlers["_attend_join"] = AttendJoin;
+			handlers["_with_draw"] = Withdraw;
+		}
+
+		/// <summary>The account reset: the account is gone; the session has none left.</summary>
+		void Withdraw(Call c)
+		{
+			store.Remove(c.Player);
+			c.Session.Player = null;
 		}
 
 		/// <summary>The first nickname is free; a later one costs CONST NickName_Price diamonds.</summary>
@@ -114,10 +122,28 @@ namespace GameServer
 			c.Set("rewardList", list);
 		}
 
+		/// <summary>
+		/// The events this stand-in runs: one payment event (EventItem 1: category 2 shop event,
+		/// group 1 the weekend one, from yesterday for 30 days), whose rewards wait for purchases
+		/// worth its value.
+		/// </summary>
 		void EventGet(Call c)
 		{
 			c.Set("version", EventVersion);
-			c.Set("events", J.Obj());
+			JsonData payment = J.Obj();
+			long today = Call.Now() / 86400 * 86400;
+			payment["idx"] = 1;
+			payment["begin"] = today - 86400;
+			payment["end"] = today + 30 * 86400;
+			payment["category"] = 2;
+			payment["group"] = 1;
+			payment["value"] = 10000;
+			payment["image"] = 1;
+			payment["rewards"] = J.Arr();
+			payment["rewards"].Add(RewardItem((int)REWARD_TYPE.DIAMOND, 0, 100));
+			JsonData events = J.Obj();
+			events["1"] = payment;
+			c.Set("events", events);
 		}
 
 		/// <summary>
@@ -160,11 +186,15 @@ namespace GameServer
 			return found;
 		}
 
-		/// <summary>The events the account joins: today's attendance; no payment or collection events run here.</summary>
+		/// <summary>
+		/// The events the account joins: Account.eventJoin (EventJoin.Item: a payment event's idx,
+		/// the purchases counted as value, state), today's attendance, its alphabet collection.
+		/// </summary>
 		void EventJoin(Call c)
 		{
 			Player p = c.Player;
-			c.Set("items", J.Arr());
+			c.Set("items", J.Has(p.Account, "eventJoin") ? p.Account["eventJoin"] : J.Arr());
+			c.Set("alphabetEvent", AlphabetEvent(p));
 			c.Set("attend", Attend(p));
 			c.Set("accountState", J.Int(p.Account, "accountState"));
 			c.Set("accountStateRewarded", AccountStateRewarded(p));
@@ -209,41 +239,108 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The S3 ranking files ({branch}/rank/...), zipped as the client reads them. The daily stage
-		/// ranking (stage/stage.rank.{yyMMdd}, RankTopList.DailyStageAck) ranks the accounts of the
-		/// known sessions that have a nickname by their highest stage. Other boards: null (the CDN
+		/// The S3 ranking files ({branch}/rank/...), zipped as the client reads them, made from the
+		/// accounts of the known sessions that have a nickname: the daily stage ranking
+		/// (stage/stage.rank.{yyMMdd}, RankTopList.DailyStageAck) by highest stage, the capsule
+		/// kingdom ranking (kingdom/kingdom.rank, KingdomAck) by cleared kingdom stage, the candy
+		/// rankings of the guild season (candy/candy.rank.user.{season}, CandyUserAck: players by the
+		/// candy they gathered; candy.rank.guild.{season}, CandyGuildAck: every guild by its candy),
+		/// the defense mode boards (mine/mine.{day}, MineRanking). Other files: null (the CDN
 		/// answers them empty).
 		/// </summary>
 		public string RankFile(string path)
 		{
 			string[] parts = (path ?? string.Empty).Trim('/').Split('/');
-			if (parts.Length != 4 || parts[1] != "rank" || parts[2] != "stage" || !parts[3].StartsWith("stage.rank."))
+			if (parts.Length != 4 || parts[1] != "rank")
 				return null;
-			List<Player> players = new List<Player>();
+			string board = parts[2] + "/" + parts[3];
 			lock (store.Sync)
 			{
-				foreach (Session s in store.Sessions)
-				{
-					if (s.Player != null && !players.Contains(s.Player) && !string.IsNullOrEmpty(J.Str(s.Player.Account["nick"])))
-						players.Add(s.Player);
-				}
-				players.Sort((a, b) => J.Int(b.Account, "maxLv").CompareTo(J.Int(a.Account, "maxLv")));
 				JsonData ranker = J.Arr();
-				for (int i = 0; i < players.Count && i < 100; i++)
+				if (board.StartsWith("stage/stage.rank."))
 				{
-					JsonData r = J.Obj();
-					r["ranking"] = i + 1;
-					r["nick"] = J.Str(players[i].Account["nick"]);
-					r["level"] = J.Int(players[i].Account, "partyLv");
-					r["maxLv"] = J.Int(players[i].Account, "maxLv");
-					r["dayNum"] = 1;
-					ranker.Add(r);
+					foreach (Player p in Ranked("maxLv"))
+					{
+						JsonData r = Ranker(ranker, p);
+						r["maxLv"] = J.Int(p.Account, "maxLv");
+						r["dayNum"] = 1;
+					}
 				}
+				else if (board == "kingdom/kingdom.rank")
+				{
+					foreach (Player p in Ranked("capsuleKingdomStage"))
+						Ranker(ranker, p)["stageNo"] = J.Int(p.Account, "capsuleKingdomStage");
+				}
+				else if (board.StartsWith("candy/candy.rank.user."))
+				{
+					foreach (Player p in Ranked("candy"))
+						Ranker(ranker, p)["candy"] = p.Account["candy"];
+				}
+				else if (board.StartsWith("candy/candy.rank.guild."))
+				{
+					List<JsonData> list = new List<JsonData>(guilds.Values);
+					list.Sort((a, b) => Candy(b).CompareTo(Candy(a)));
+					foreach (JsonData g in list)
+					{
+						JsonData r = J.Obj();
+						r["ranking"] = ranker.Count + 1;
+						r["gid"] = J.Long(g, "gid");
+						r["guildName"] = J.Str(g["name"]);
+						r["guildEmblem"] = g["emblem"];
+						r["joinNum"] = g["joins"].Count;
+						r["candy"] = g["candy"];
+						ranker.Add(r);
+					}
+				}
+				else if (board.StartsWith("mine/mine."))
+					ranker = MineRanking(board.Substring(10));
+				else
+					return null;
 				JsonData file = J.Obj();
 				file["ttl"] = Call.Now() + 600;
 				file["ranker"] = ranker;
 				return Core.Utils.Zlib.Zip(file.ToJson());
 			}
+		}
+
+		/// <summary>The accounts of the known sessions with a nickname and some of what field counts, most first (at most 100).</summary>
+		List<Player> Ranked(string field)
+		{
+			List<Player> players = new List<Player>();
+			foreach (Session s in store.Sessions)
+			{
+				if (s.Player != null && !players.Contains(s.Player) && !string.IsNullOrEmpty(J.Str(s.Player.Account["nick"])) && Score(s.Player, field) > 0)
+					players.Add(s.Player);
+			}
+			players.Sort((a, b) => Score(b, field).CompareTo(Score(a, field)));
+			return players.Count > 100 ? players.GetRange(0, 100) : players;
+		}
+
+		/// <summary>A number field of the account, or (candy) the sum of its candy map.</summary>
+		static long Score(Player p, string field)
+		{
+			return field == "candy" ? (J.Has(p.Account, "candy") ? Candy(p.Account) : 0) : J.Long(p.Account, field);
+		}
+
+		/// <summary>The candy of a guild or an account (its "candy" map: type -> count) summed.</summary>
+		static long Candy(JsonData holder)
+		{
+			long sum = 0;
+			JsonData candy = holder["candy"];
+			foreach (string key in candy.Keys)
+				sum += J.Long(candy, key);
+			return sum;
+		}
+
+		/// <summary>A player's row of a board: its place, nickname and party level.</summary>
+		static JsonData Ranker(JsonData ranker, Player p)
+		{
+			JsonData r = J.Obj();
+			r["ranking"] = ranker.Count + 1;
+			r["nick"] = J.Str(p.Account["nick"]);
+			r["level"] = J.Int(p.Account, "partyLv");
+			ranker.Add(r);
+			return r;
 		}
 
 		/// <summary>App.Net.RewardItem {type (REWARD_TYPE), value, count}.</summary>

@@ -63,7 +63,10 @@ namespace GameServer
 			c.Set("unlockCount", count + 1);
 		}
 
-		/// <summary>New passives (the base skill kept) for Pet_Grade[grade].ChangeDrugCost change drugs.</summary>
+		/// <summary>
+		/// New added passives (the base skill kept) for Pet_Grade[grade].ChangeDrugCost change drugs:
+		/// each added passive becomes the next non-leader PetsPassive row (the server's draw, made plain).
+		/// </summary>
 		void PetChangePassiveSkills(Call c)
 		{
 			Player p = c.Player;
@@ -71,8 +74,21 @@ namespace GameServer
 			JsonData row = tables.Row("Pet_Grade", "Grade", J.Int(pet, "grade"));
 			int cost = row == null ? 0 : J.Int(row, "ChangeDrugCost");
 			Spend(p, (int)ASSET.CHANGE_DRUG, cost);
+			List<int> ids = new List<int>();
+			JsonData rows = tables.Rows("PetsPassive");
+			for (int i = 0; i < rows.Count; i++)
+			{
+				if (J.Int(rows[i], "IsLeader") == 0)
+					ids.Add(J.Int(rows[i], "ID"));
+			}
+			JsonData passives = Passives(pet);
+			for (int i = 0; i < passives.Count && ids.Count > 0; i++)
+			{
+				if (!J.Has(passives[i], "baseSkill") || !(bool)passives[i]["baseSkill"])
+					passives[i]["id"] = ids[(ids.IndexOf(J.Int(passives[i], "id")) + 1) % ids.Count];
+			}
 			c.Set("changeDrug", p.AssetAck((int)ASSET.CHANGE_DRUG, cost));
-			c.Set("petPassives", Passives(pet));
+			c.Set("petPassives", passives);
 		}
 
 		void PetRelease(Call c)
@@ -143,37 +159,43 @@ namespace GameServer
 			c.Set("resultCode", 0);
 		}
 
-		/// <summary>The pet goes on its hero (preferredDealer), in place of the one it had.</summary>
+		/// <summary>
+		/// The pet goes on its hero (preferredDealer), in place of the one it had; when that one led,
+		/// the new pet leads (as the client's PC.EquipPet does).
+		/// </summary>
 		void PetEquip(Call c)
 		{
 			Player p = c.Player;
 			long petId = c.Long("petId");
 			JsonData pet = Pet(p, petId);
 			int dealer = J.Int(pet, "preferredDealer");
+			bool led = false;
 			foreach (JsonData other in Values(p.Map("pets")))
 			{
-				if (J.Int(other, "preferredDealer") == dealer)
-					other["equip"] = false;
+				if (J.Int(other, "preferredDealer") != dealer)
+					continue;
+				led |= J.Has(other, "leader") && (bool)other["leader"];
+				other["equip"] = false;
+				other["leader"] = false;
 			}
 			pet["equip"] = true;
+			pet["leader"] = led;
 			string key = dealer.ToString();
 			JsonData map = p.Map("characters").ContainsKey(key) ? p.Map("characters") : p.Map("helpers");
 			if (map.ContainsKey(key))
 				map[key]["equipPetId"] = petId;
 		}
 
-		/// <summary>The pet leads its hero's pets.</summary>
+		/// <summary>The pet becomes the account's one leader pet (petId 0: none leads).</summary>
 		void PetChangeLeader(Call c)
 		{
 			Player p = c.Player;
-			JsonData pet = Pet(p, c.Long("petId"));
-			int dealer = J.Int(pet, "preferredDealer");
+			long petId = c.Long("petId");
+			JsonData pet = petId > 0 ? Pet(p, petId) : null;
 			foreach (JsonData other in Values(p.Map("pets")))
-			{
-				if (J.Int(other, "preferredDealer") == dealer)
-					other["leader"] = false;
-			}
-			pet["leader"] = true;
+				other["leader"] = false;
+			if (pet != null)
+				pet["leader"] = true;
 		}
 
 		/// <summary>count boxes opened: the count left and what the boxes gave.</summary>

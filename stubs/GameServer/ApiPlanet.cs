@@ -199,26 +199,18 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// One fuel for ContentPrice[8] diamonds: Price + PriceInc per earlier buy, at most PriceMax;
-		/// no more than BuyMax buys.
+		/// One fuel for ContentPrice[8] diamonds (BuyTickets: Price + PriceInc per buy of the day,
+		/// at most PriceMax); at BuyMax buys of the day nothing is bought and maximumBuyLimit says
+		/// so (the client then leaves all as is).
 		/// </summary>
 		void PlanetFuelBuy(Call c)
 		{
-			Player p = c.Player;
-			JsonData fuel = p.Map("planetFuel");
-			JsonData row = tables.Row("ContentPrice", "Index", FuelContentPrice);
-			int bought = J.Int(fuel, "_b");
-			if (bought >= J.Int(row, "BuyMax"))
-				throw new ApiError("__buy_limit");
-			int price = System.Math.Min(J.Int(row, "Price") + J.Int(row, "PriceInc") * bought, J.Int(row, "PriceMax"));
-			Spend(p, (int)ASSET.DIAMOND, price);
-			fuel["_c"] = J.Int(fuel, "_c") + 1;
-			fuel["_b"] = bought + 1;
-			fuel["_d2"] = Call.Now();
-			c.Set("ticket", fuel);
-			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, price));
-			c.Set("serverTime", Call.Now());
-			c.Set("maximumBuyLimit", bought + 1 >= J.Int(row, "BuyMax"));
+			JsonData fuel = c.Player.Map("planetFuel");
+			bool today = System.DateTimeOffset.FromUnixTimeSeconds(J.Long(fuel, "_d2")).LocalDateTime.Date == System.DateTime.Now.Date;
+			bool limit = today && J.Int(fuel, "_b") >= J.Int(tables.Row("ContentPrice", "Index", FuelContentPrice), "BuyMax");
+			c.Set("maximumBuyLimit", limit);
+			if (!limit)
+				BuyTickets(c, "planetFuel", FuelContentPrice);
 		}
 
 		/// <summary>Sleep begins now (state 1).</summary>
@@ -255,8 +247,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Waking up: normal, doubled for CONST Sleep_BoxReward_Price diamonds, or with a goodnight
-		/// ticket (bTicket tickets); the sleep's minutes are counted as used.
+		/// Waking up: normal, or the bonus collect (bDouble) for diamonds or, with bTicket, for
+		/// goodnight tickets; the sleep's minutes are counted as used.
 		/// </summary>
 		void SleepEnd(Call c)
 		{
@@ -267,13 +259,17 @@ namespace GameServer
 				throw new ApiError("__not_sleep");
 			int asset = (int)ASSET.DIAMOND;
 			BigInteger cost = 0;
+			// The bonus collect's price as GoodnightOutPanel shows it: stages slept / best stage
+			// * CONST Sleep_BoxReward_RewardRate * the BonusCostWeight of the party level, in
+			// goodnight tickets, or times Sleep_BoxReward_Price in diamonds; rounded up.
+			double ratio = (double)SleepStages(acc, sleep) / J.Int(acc, "maxLv") * TableConstF("Sleep_BoxReward_RewardRate") * CostWeight(J.Int(acc, "partyLv"));
 			if (c.Int("bTicket") > 0)
 			{
 				asset = (int)ASSET.GOODNIGHT_TICKET;
-				cost = c.Int("bTicket");
+				cost = (long)System.Math.Ceiling((float)ratio);
 			}
 			else if (c.Int("bDouble") == 1)
-				cost = TableConst("Sleep_BoxReward_Price");
+				cost = (long)System.Math.Ceiling((float)(ratio * TableConstF("Sleep_BoxReward_Price")));
 			Spend(p, asset, cost);
 			// Karma: the account's reborn karmaPerMin for each minute slept, up to CONST
 			// Sleep_AvailableTime_Default minutes less those already used, times
@@ -281,9 +277,8 @@ namespace GameServer
 			long minutes = (Call.Now() - J.Long(sleep, "begin")) / 60;
 			long allowed = System.Math.Max(0, TableConst("Sleep_AvailableTime_Default") - J.Long(sleep, "usedTimeMinute"));
 			JsonData rb = J.Child(acc, "reborn");
-			double perMin = !J.Has(rb, "karmaPerMin") ? 0 : rb["karmaPerMin"].IsDouble ? (double)rb["karmaPerMin"] : J.Long(rb, "karmaPerMin");
-			double karma = perMin * System.Math.Min(minutes, allowed) * TableConstF("Sleep_EXPReward_Default");
-			if (cost > 0)
+			double karma = Num(rb, "karmaPerMin") * System.Math.Min(minutes, allowed) * TableConstF("Sleep_EXPReward_Default");
+			if (c.Int("bDouble") == 1)
 				karma *= TableConstF("Sleep_EXPReward_Bonus");
 			BigInteger gained = new BigInteger(System.Math.Floor(karma));
 			p.AddAsset((int)ASSET.KARMA, gained);
@@ -302,6 +297,58 @@ namespace GameServer
 			c.Set("accum", p.AssetAck((int)ASSET.KARMA_ACCUM, gained));
 			c.Set("box", J.Obj());
 			c.Set("candy", J.Obj());
+		}
+
+		/// <summary>
+		/// The stages the sleep has gone through as GoodnightPanel counts them (from 1): each
+		/// minute slept adds the reborn's stagePerMin up to the best stage, where a rebirth starts
+		/// again from 1, until CONST Sleep_Reborn_Max rebirths; the minutes past
+		/// Sleep_AvailableTime_Default count up to Sleep_LateSleep_Max more.
+		/// </summary>
+		long SleepStages(JsonData acc, JsonData sleep)
+		{
+			long used = J.Long(sleep, "usedTimeMinute") * 60;
+			long elapsed = Call.Now() - J.Long(sleep, "begin");
+			long avail = TableConst("Sleep_AvailableTime_Default") * 60;
+			long late = System.Math.Min(System.Math.Max(0, used + elapsed - avail), TableConst("Sleep_LateSleep_Max") * 60) / 60;
+			long minutes = System.Math.Min(avail - used, elapsed) / 60 + late;
+			JsonData rb = J.Child(acc, "reborn");
+			double perMin = Num(rb, "stagePerMin");
+			int maxLv = J.Int(acc, "maxLv");
+			long total = 1, stage = 1, reborns = 0;
+			double before = 0;
+			for (long i = 1; i <= minutes; i++)
+			{
+				before = System.Math.Min(before + perMin, maxLv);
+				for (; stage < before; stage++)
+					total++;
+				if (before >= maxLv)
+				{
+					stage = 1;
+					before = 0;
+					if (++reborns == TableConst("Sleep_Reborn_Max"))
+						break;
+				}
+			}
+			return total;
+		}
+
+		/// <summary>BonusCostWeight's Weight for the party level (LevelMin inclusive, LevelMax exclusive), 0 for none.</summary>
+		double CostWeight(int partyLv)
+		{
+			double weight = 0;
+			foreach (JsonData row in tables.Rows("BonusCostWeight"))
+			{
+				if (J.Int(row, "LevelMin") <= partyLv && J.Int(row, "LevelMax") > partyLv)
+					weight = Num(row, "Weight");
+			}
+			return weight;
+		}
+
+		/// <summary>A number field that may hold a fraction; 0 when absent.</summary>
+		static double Num(JsonData d, string key)
+		{
+			return !J.Has(d, key) ? 0 : d[key].IsDouble ? (double)d[key] : J.Long(d, key);
 		}
 
 		/// <summary>The planet being played; __not_in_planet when none is.</summary>

@@ -115,8 +115,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The player's ranking (RankDataGet; 0: not ranked, as no rankings are kept here) and for
-		/// PvP (rankType 1) its league and group, whose top list the client reads from the S3 files.
+		/// The player's ranking (RankDataGet; 0: not ranked): for PvP (rankType 1) its league and
+		/// group, whose top list the client reads from the S3 files; for the kingdom (5) its place.
 		/// </summary>
 		void RankDataGet(Call c)
 		{
@@ -126,6 +126,13 @@ namespace GameServer
 				// RankDataGet.PvPAck: the reply type depends on rankType (Apis.cs names the base Ack).
 				c.Reply["league"] = J.Int(J.Child(c.Player.Account, "pvp"), "league");
 				c.Reply["group"] = 0;
+			}
+			else if (c.Int("rankType") == 5)
+			{
+				// The capsule kingdom board: the player's place among the stored accounts.
+				c.Reply["ranking"] = Ranked("capsuleKingdomStage").IndexOf(c.Player) + 1;
+				c.Reply["stageNo"] = J.Int(c.Player.Account, "capsuleKingdomStage");
+				c.Reply["level"] = J.Int(c.Player.Account, "partyLv");
 			}
 		}
 

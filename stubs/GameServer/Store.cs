@@ -71,6 +71,14 @@ namespace GameServer
 				File.WriteAllText(Path.Combine(folder, p.UserKey + ".json"), p.Account.ToJson());
 		}
 
+		/// <summary>Forgets a withdrawn account and its file.</summary>
+		public void Remove(Player p)
+		{
+			players.Remove(p.UserKey);
+			if (folder != null)
+				File.Delete(Path.Combine(folder, p.UserKey + ".json"));
+		}
+
 		public Session NewSession(Session s)
 		{
 			s.Id = Guid.NewGuid().ToString("N");

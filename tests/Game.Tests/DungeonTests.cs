@@ -55,14 +55,14 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A card's enter button loads the lobby scene (DungeonIn); hero 1 is put in the party
-		/// through the select panel unless the stored party has it already.
+		/// A card's enter button (or the gold dungeon's) loads the lobby scene (DungeonIn); hero 1 is
+		/// put in the party through the select panel unless the stored party has it already.
 		/// </summary>
-		static void Lobby(string card)
+		static void Lobby(string card, string enter = "GOEnterBtn", int idx = 1)
 		{
-			GameHost.Click(card + "GOEnterBtn");
+			GameHost.Click(card + enter);
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgPartyPanel") != null && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "DungeonJoin", 5), GameHost.Dump(null));
-			if (Global.Data.User.Dungeons[1].Joins.Contains(1))
+			if (Global.Data.User.Dungeons[idx].Joins.Contains(1))
 				return;
 			GameHost.Click("DgPartyPanel/GOPartyEdit");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgPartyListPanel") != null, 5), GameHost.Dump(null));
@@ -110,6 +110,9 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgForkPanel/GOForkGrid/1") != null, 200), GameHost.Dump(null));
 			Assert.Equal("[101]", HeroTests.Me().Account["dungeons"]["1"]["_c"].ToJson());
 			int arm = (int)d["_rr"]["1"];
+			// Route weapons are of the dungeon's RewardArmInfo grades.
+			var row = Table.Manager.Inst.Reader.DungeonData[1];
+			Assert.Contains(Table.Manager.Inst.Reader.Arms[arm].Grade, new[] { row.RewardArmInfo(0), row.RewardArmInfo(1) });
 			int had = Global.Data.User.WeaponInven.ContainsKey(arm) ? Global.Data.User.WeaponInven[arm]._c : 0;
 			GameHost.Click("DgForkPanel/GOForkGrid/1");
 			Assert.True(GameHost.RunUntil(() => HeroTests.Me().Account["dungeons"]["1"]["_rr"].Count == 1, 200), GameHost.Dump(null));
@@ -150,6 +153,13 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString() == "99", 5), GameHost.Dump(null));
 			Assert.Equal("99", HeroTests.Me().Asset((int)ASSET.DIAMOND).ToString());
 			Assert.Equal(2, HeroTests.Me().Account["dungeons"]["1"]["_rr"].Count);
+			// Its info (DgRewardResetPanel 0) shows the price and re-rolls the same way.
+			GameHost.Click("DgForkPanel/GOForkGrid/DgForkResetItem/Buttons/Info/Button");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgRewardResetPanel/MainPanel/GOResetBtn") != null, 5), GameHost.Dump(null));
+			Assert.Equal("UI_Dungeon_036", HeroTests.Text("DgRewardResetPanel/MainPanel/LBDesc"));
+			Assert.Equal("1", HeroTests.Text("DgRewardResetPanel/MainPanel/LBResetCost"));
+			GameHost.Click("DgRewardResetPanel/MainPanel/GOResetBtn");
+			Assert.True(GameHost.RunUntil(() => HeroTests.Me().Asset((int)ASSET.DIAMOND).ToString() == "98" && GameHost.Find("DgRewardResetPanel/MainPanel") == null, 5), GameHost.Dump(null));
 
 			GameHost.Click("DgForkPanel/GOCloseBtnGrp");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgQuitPanel/MainPanel/LBStageInfo") != null, 5), GameHost.Dump(null));
@@ -167,13 +177,11 @@ namespace Game.Tests
 			Run();
 		}
 
-		// Job 26 (chained runs): after a passed run (state 2) the lobby's chain count (the most of the
-		// keys and AccountLv DungeonCount, 2) sends DungeonLevelUp with continueCnt for two keys; the run
-		// takes its route by itself and ends on DgClearChainPanel with a box and a weapon per run;
-		// the re-roll (DungeonResetReward) keeps the locked weapon for DungeonHold row 2's price;
-		// the quit pays them (DungeonRewardGet) and goes back to the lobby.
-		[Fact]
-		public void DungeonChainedRunPaysEveryRunAndRerollKeepsTheLocked()
+		/// <summary>
+		/// A chained run of the Forest Dungeon to its end on DgClearChainPanel (two runs, two keys of
+		/// five); gives the stored dungeons.
+		/// </summary>
+		static LitJson.JsonData ChainRun()
 		{
 			OpenList();
 			GiveHelper();
@@ -194,8 +202,20 @@ namespace Game.Tests
 			Lobby(Card("Forest Dungeon"));
 			Assert.Equal("2", HeroTests.Text("DgPartyPanel/LBChainCount"));
 			GameHost.Click("DgPartyPanel/GOIsChainBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgClearChainPanel/MainPanel/GOWeaponItemGrid/DGClearWeaponItem") != null, 300), GameHost.Dump(null));
+			return d;
+		}
+
+		// Job 26 (chained runs): after a passed run (state 2) the lobby's chain count (the most of the
+		// keys and AccountLv DungeonCount, 2) sends DungeonLevelUp with continueCnt for two keys; the run
+		// takes its route by itself and ends on DgClearChainPanel with a box and a weapon per run;
+		// the re-roll (DungeonResetReward) keeps the locked weapon for DungeonHold row 2's price;
+		// the quit pays them (DungeonRewardGet) and goes back to the lobby.
+		[Fact]
+		public void DungeonChainedRunPaysEveryRunAndRerollKeepsTheLocked()
+		{
+			var d = ChainRun();
 			string chain = "DgClearChainPanel/MainPanel/";
-			Assert.True(GameHost.RunUntil(() => GameHost.Find(chain + "GOWeaponItemGrid/DGClearWeaponItem") != null, 300), GameHost.Dump(null));
 			Assert.Equal(3, (int)HeroTests.Me().Account["dungeonTicket"]["_c"]);
 			var rwd = HeroTests.Me().Account["dungeons"]["1"]["continueRwd"];
 			Assert.Equal(2, rwd["arms"].Count);
@@ -221,6 +241,116 @@ namespace Game.Tests
 			Global.Data.User.Dungeons[1]._l = 1;
 			Global.Manager.UI.Panel.LoadStageScene(false);
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null, 10), GameHost.Dump(null));
+		}
+
+		// Job 26 (chain-clear panel, info and retry): the info (DgRewardResetPanel 1) shows the
+		// re-roll's price (DungeonHold row 1, nothing locked) and its button is the panel's re-roll;
+		// the retry takes the rewards (DungeonRewardGet) and chains the same runs again
+		// (DungeonLevelUp, continueCnt 2: two more keys), back to the chain panel.
+		[Fact]
+		public void DungeonChainPanelInfoRerollsAndRetryChainsAgain()
+		{
+			var d = ChainRun();
+			string chain = "DgClearChainPanel/MainPanel/";
+			var diamonds = HeroTests.Me().Asset((int)ASSET.DIAMOND);
+			HeroTests.Give(ASSET.DIAMOND, 100);
+			GameHost.Click(chain + "GOInfoBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgRewardResetPanel/MainPanel/GOResetBtn") != null, 5), GameHost.Dump(null));
+			Assert.Equal("UI_Dungeon_037", HeroTests.Text("DgRewardResetPanel/MainPanel/LBDesc"));
+			Assert.Equal("10", HeroTests.Text("DgRewardResetPanel/MainPanel/LBResetCost"));
+			GameHost.Click("DgRewardResetPanel/MainPanel/GOResetBtn");
+			Assert.True(GameHost.RunUntil(() => HeroTests.Me().Asset((int)ASSET.DIAMOND).ToString() == "90", 5), GameHost.Dump(null));
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgRewardResetPanel/MainPanel") == null, 5), GameHost.Dump(null));
+			HeroTests.Give(ASSET.DIAMOND, (long)diamonds);
+
+			int boxes = HeroTests.Me().Map("boxInven").ContainsKey("11") ? (int)HeroTests.Me().Map("boxInven")["11"] : 0;
+			Assert.Equal("3/2", HeroTests.Text(chain + "GORetryBtnGrp/LBRetryCost"));
+			GameHost.Click(chain + "GORetryBtnGrp");
+			Assert.True(GameHost.RunUntil(() => (int)HeroTests.Me().Account["dungeonTicket"]["_c"] == 1, 10), GameHost.Dump(null));
+			Assert.Equal(boxes + 2, (int)HeroTests.Me().Map("boxInven")["11"]);
+			Assert.True(GameHost.RunUntil(() => HeroTests.Me().Account["dungeons"]["1"].ContainsKey("continueRwd") && GameHost.Find(chain + "GOWeaponItemGrid/DGClearWeaponItem") != null, 300), GameHost.Dump(null));
+			Assert.Equal(2, HeroTests.Me().Account["dungeons"]["1"]["continueRwd"]["arms"].Count);
+			Assert.Equal("1/2", HeroTests.Text(chain + "GORetryBtnGrp/LBRetryCost"));
+			Assert.NotNull(GameHost.Find(chain + "GORetryBtnGrp/GORetryBtnCover"));
+
+			GameHost.Click(chain + "GOQuitBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgPartyPanel/GOIsChainBtn") != null, 10), GameHost.Dump(null));
+			d["1"]["_l"] = 1;
+			Global.Data.User.Dungeons[1]._l = 1;
+			HeroTests.Me().Account["dungeonTicket"]["_c"] = 3;
+			Global.Data.User.DungeonTicket._c = 3;
+			Global.Manager.UI.Panel.LoadStageScene(false);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null, 10), GameHost.Dump(null));
+		}
+
+		// Jobs 25/26 (gold dungeon): its info shows the top four RewardArmGrade grades and their odds
+		// (RewardArmRatio, hundredths of a percent); its own enter and start take a gold key; the
+		// fork's re-roll costs the GoldDungeonReroll row of the level and counts against the day's
+		// CONST GoldDungeon_Reroll_Limit_Gem (1): once done, the button is covered and a tap sends
+		// nothing; the ad re-roll shows in place of the info.
+		[Fact]
+		public void GoldDungeonShowsItsOddsAndItsRerollStopsAtTheDayLimit()
+		{
+			OpenList();
+			GiveHelper();
+			GameHost.Click(List + "GoldenDungeon/InfoBtn");
+			string odds = "DgGoldRewardInfoPanel/MainPanel/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(odds + "Reward4/Label") != null, 5), GameHost.Dump(null));
+			Assert.Equal("UI_ArmGradeName_002_02\n70 %", HeroTests.Text(odds + "Reward1/Label"));
+			Assert.Equal("UI_ArmGradeName_005_02\n2.5 %", HeroTests.Text(odds + "Reward4/Label"));
+			Assert.Equal("weapon_grade_05", GameHost.Find(odds + "Reward4/Icon").GetComponent<UISprite>().spriteName);
+			GameHost.Click(odds + "CloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(odds) == null, 5), GameHost.Dump(null));
+			Lobby(List + "GoldenDungeon/", "EnterBtn", 7);
+			int gold = Global.Data.User.GoldDungeonTicket.Count;
+			GameHost.Click("DgPartyPanel/GoldStartBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgForkPanel/GOForkGrid/1") != null, 200), GameHost.Dump(null));
+			Assert.Equal(gold - 1, (int)HeroTests.Me().Account["goldDungeonTicket"]["_c"]);
+			string reset = "DgForkPanel/GOForkGrid/DgForkResetItem/Buttons/";
+			Assert.NotNull(GameHost.Find(reset + "ByAds"));
+			Assert.Null(GameHost.Find(reset + "Info"));
+			var diamonds = HeroTests.Me().Asset((int)ASSET.DIAMOND);
+			HeroTests.Give(ASSET.DIAMOND, 100);
+			Assert.Equal("30", HeroTests.Text(reset + "Reset/Cost"));
+			GameHost.Click(reset + "Reset");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(reset + "Reset/Cover") != null, 5), GameHost.Dump(null));
+			Assert.Equal("70", HeroTests.Me().Asset((int)ASSET.DIAMOND).ToString());
+			Assert.Equal("1", (string)HeroTests.Me().Account["actionLimitCount"]["1"]["count"]);
+			GameHost.Click(reset + "Reset");
+			GameHost.Wait(1);
+			Assert.Equal("70", HeroTests.Me().Asset((int)ASSET.DIAMOND).ToString());
+			HeroTests.Give(ASSET.DIAMOND, (long)diamonds);
+
+			GameHost.Click("DgForkPanel/GOCloseBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgQuitPanel/MainPanel/GOQuitBtnGrp") != null, 5), GameHost.Dump(null));
+			GameHost.Click("DgQuitPanel/MainPanel/GOQuitBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgPartyPanel") != null, 10), GameHost.Dump(null));
+			Global.Manager.UI.Panel.LoadStageScene(false);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null, 10), GameHost.Dump(null));
+		}
+
+		// Job 25 (reward info): a card's reward icon opens DgRewardInfoPanel with the dungeon's two
+		// weapon grades (RewardArmInfo) and its box (FinalRewardBoxID at RewardBoxInfo), each with
+		// its odds at the card's level (ratio plus increment per level above 1, hundredths of a %).
+		[Fact]
+		public void DungeonRewardInfoShowsGradesAndBoxWithOdds()
+		{
+			OpenList();
+			string card = Card("Forest Dungeon");
+			Assert.Equal("1", HeroTests.Text(card + "LBLevelInfo"));
+			GameHost.Click(card + "SPRewardIcon");
+			string info = "DgRewardInfoPanel/MainPanel/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(info + "GOCloseBtn") != null, 5), GameHost.Dump(null));
+			Assert.Equal("dg_thumb_01", GameHost.Find(info + "SPBossIcon").GetComponent<UISprite>().spriteName);
+			Assert.Equal("weapon_grade_01", GameHost.Find(info + "SPRewardIcon_1").GetComponent<UISprite>().spriteName);
+			Assert.Equal("UI_ArmGradeName_001_02\n90 %", HeroTests.Text(info + "LBRewardDesc_1"));
+			Assert.Equal("UI_ArmGradeName_002_02\n10 %", HeroTests.Text(info + "LBRewardDesc_2"));
+			Assert.Equal("icon_box02", GameHost.Find(info + "SPRewardIcon_3").GetComponent<UISprite>().spriteName);
+			Assert.Equal("Box_Battle\n100 %", HeroTests.Text(info + "LBRewardDesc_3"));
+			GameHost.Click(info + "GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(info) == null, 5), GameHost.Dump(null));
+			GameHost.Click(List + "GOCloseBtn");
+			GameHost.Wait(1);
 		}
 
 		// Keys (DgKeyBuyPanel): too few diamonds covers the buy button and a tap does nothing; with

@@ -107,5 +107,85 @@ namespace Game.Tests
 			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.STARTDASH_PANEL)?.EndPanel();
 			GameHost.Wait(1);
 		}
+
+		// Job 44: the payment event the server runs (EventItem 1, weekend group: purchases worth 10,000
+		// give 100 diamonds) shows on its tab with the purchases counted so far and its help; its row's
+		// info lists the reward.
+		[Fact]
+		public void PaymentEventShowsTheCountedPurchasesAndItsReward()
+		{
+			GameHost.Start();
+			LitJson.JsonData join = J.Obj();
+			join["idx"] = 1;
+			join["value"] = 3000;
+			join["state"] = 1;
+			Me().Account["eventJoin"] = J.Arr();
+			Me().Account["eventJoin"].Add(join);
+			OpenEvents();
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("SmallConnectPanel") == null && GameHost.Find("OneDayEventGrp") != null, 10), GameHost.Dump(null));
+			UICamera.Click(GameHost.Find("EventPanel/MainPanel/GOEventBtnGrid").transform.GetChild((int)EventPanel.EventType.WeekendsPaymentEvent).gameObject);
+			const string row = "PaymentEventGrp/GORewardGrid/1/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(row + "LBPaymentCnt") != null, 10), GameHost.Dump(null));
+			Assert.Equal(3000.ToString("n0") + "/" + 10000.ToString("n0"), GameHost.Find(row + "LBPaymentCnt").GetComponent<UILabel>().text);
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_Event_7"), GameHost.Find(row + "LBPaymentCheck").GetComponent<UILabel>().text);
+			GameHost.Click("PaymentEventGrp/GOInfoBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PaymentInfoPanel/MainPanel/LBInfoContent") != null, 5), GameHost.Dump(null));
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_Event_9"), GameHost.Find("PaymentInfoPanel/MainPanel/LBInfoContent").GetComponent<UILabel>().text);
+			GameHost.Click("PaymentInfoPanel/MainPanel/GOCloseBtn");
+
+			GameHost.Click(row + "GOInfoBtnGrp");
+			const string info = "EventRewardInfoPanel/MainPanel/GOInBoxInfo/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(info + "1/Label") != null, 10), GameHost.Dump(null));
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_ETC_057") + " 100", GameHost.Find(info + "1/Label").GetComponent<UILabel>().text);
+			Assert.Null(GameHost.Find(info + "2/Label"));
+
+			((System.Collections.IDictionary)Me().Account).Remove("eventJoin");
+			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.EVENT_REWARD_INFO_PANEL)?.EndPanel();
+			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.EVENT_PANEL)?.EndPanel();
+			GameHost.Wait(1);
+		}
+
+		// Job 44: the alphabet collection (AlphabetEvent 1: A, B, C) with every letter held opens
+		// first, its info shows box 701's items; the claim trades one of each for the box (100
+		// diamonds) on the box panel, and the letters count down until the button is covered.
+		[Fact]
+		public void AlphabetSetIsTradedForItsBox()
+		{
+			GameHost.Start();
+			LitJson.JsonData e = J.Obj();
+			e["eventIndex"] = 1;
+			e["count"] = "[1,2,1]";
+			e["rewardCount"] = 0;
+			e["exitDate"] = "2099-12-31 00:00:00";
+			Me().Account["alphabetEvent"] = e;
+			Me().SetAsset((int)ASSET.DIAMOND, 0);
+			Global.Data.User.Assets[ASSET.DIAMOND].SetCost("0");
+			OpenEvents();
+			const string btn = "CollectTypeEventGrp/BtnGrp/GORewardGetBtn";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("SmallConnectPanel") == null && GameHost.Find(btn + "/FirstGrp") != null, 10), GameHost.Dump(null));
+			Assert.Null(GameHost.Find(btn + "/CoverGrp"));
+			GameHost.Click("CollectTypeEventGrp/BtnGrp/GOInfoBtnGrp");
+			const string info = "CollectTypeEventInfoPanel/MainPanel/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(info + "GOInBoxInfo/1/Label") != null, 5), GameHost.Dump(null));
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_APB_REWARD_1"), GameHost.Find(info + "LBTitle").GetComponent<UILabel>().text);
+			Assert.Equal("x100", GameHost.Find(info + "GOInBoxInfo/1/Label").GetComponent<UILabel>().text);
+			GameHost.Click(info + "GOCloseBtn");
+
+			GameHost.Click(btn);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("BoxOpenPanel") != null, 10), GameHost.Dump(null));
+			Assert.Equal(new System.Numerics.BigInteger(100), Me().Asset((int)ASSET.DIAMOND));
+			Assert.Equal("100", Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString());
+			Assert.Equal("[0,1,0]", J.Str(Me().Account["alphabetEvent"]["count"]));
+			Assert.NotNull(GameHost.Find(btn + "/CoverGrp"));
+			string counts = "";
+			foreach (UnityEngine.Transform letter in GameHost.Find("CollectTypeEventGrp/GOCollectType/GOItemGrid1").transform)
+				counts += letter.Find("LBCollectType").GetComponent<UILabel>().text + letter.Find("LBCount").GetComponent<UILabel>().text;
+			Assert.Equal("Ax0Bx1Cx0", counts);
+
+			((System.Collections.IDictionary)Me().Account).Remove("alphabetEvent");
+			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.BOX_OPEN_PANEL)?.EndPanel();
+			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.EVENT_PANEL)?.EndPanel();
+			GameHost.Wait(1);
+		}
 	}
 }

@@ -120,6 +120,42 @@ namespace Game.Tests
 		}
 	
 
+		// Job 34, the edit: the settings button on the guild home opens the form on the guild's
+		// notice; the master's new notice and join type go out (GuildInfoEdit) and show at home.
+		[Fact]
+		public void EditTheGuild()
+		{
+			GameHost.Start();
+			Leave();
+			HoldDiamonds(1000);
+			App.Net.GuildOpen.Req open = new App.Net.GuildOpen.Req();
+			open.name = "Edits";
+			open.notice = "old";
+			open.joinType = 1;
+			open.emblem = new App.Net.Guild.Emblem();
+			Global.Data.Guild.OpenReq(open, delegate(System.Exception e, App.Net.AckBase a) { });
+			Assert.True(GameHost.RunUntil(() => Global.Data.Guild.Data != null, 10));
+			OpenChat();
+			GameHost.Click("GOGuildInfoBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp") != null, 10), GameHost.Dump(null));
+
+			GameHost.Click("GuildInfoGrp/GOSettingBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GOEditBtn") != null, 10), GameHost.Dump(null));
+			Assert.Equal("Edits", GameHost.Find("LBHoldGuildName").GetComponent<UILabel>().text);
+			Assert.Equal("old", GameHost.Find("GOContextInput").GetComponent<UIInput>().value);
+			GameHost.Find("GOContextInput").GetComponent<UIInput>().value = "Welcome all";
+			GameHost.Click("GOTypeNextBtn");
+			GameHost.Click("GOEditBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GOEditBtn") == null, 10), GameHost.Dump(null));
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp/LBGulidDesc").GetComponent<UILabel>().text == "Welcome all", 10), GameHost.Dump(null));
+			string guild = Send(new Session { Player = Me() }, "{\"api\":\"_guild_get\",\"tid\":1}");
+			Assert.Contains("\"notice\":\"Welcome all\"", guild);
+			Assert.Contains("\"joinType\":2", guild);
+			GameHost.Click("GuildPanel/MainPanel/GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildPanel") == null, 10), GameHost.Dump(null));
+			Leave();
+		}
+
 		/// <summary>The client joins another player's new public guild through the game's own request.</summary>
 		static Session JoinOthersGuild(string name)
 		{
@@ -271,7 +307,8 @@ namespace Game.Tests
 		}
 
 		// Job 38: the donation tab lists the heroes and the chosen hero's weapons, today's donations
-		// against CONST WeaponDonation and the guild gold each grade gives (GuildGold rows 6-12).
+		// against CONST WeaponDonation and the guild gold each grade gives (GuildGold rows 6-12); a
+		// weapon picked there, confirmed, goes to the guild (GuildArmDonation).
 		[Fact]
 		public void GuildDonationTab()
 		{
@@ -288,10 +325,194 @@ namespace Game.Tests
 			Assert.Equal(Core.Utils.Singleton<Table.Manager>.Inst.Reader.GuildGold[12].GuildGoldValue.ToString(), GameHost.Find("DonationGrp/LBHolyGCNum").GetComponent<UILabel>().text);
 			Assert.NotEqual(0, GameHost.Find("DonationGrp/GOCharSelecter/GOItemGrid").transform.childCount);
 
+			// The hero's sword picked: at most what today's points leave (1 a sword) goes to the guild.
+			Me().Map("weaponInven")["101"]["_c"] = 3;
+			Global.Data.User.WeaponInven["101"].SetCount(3);
+			GameHost.Click("GuildPanel/MainPanel/GOTabMain");
+			GameHost.Click("GuildPanel/MainPanel/GOTabDonation");
+			GameHost.Click("DonationGrp/GOWeaponSeleter/WeaponItemGrp/WeaponItemList/WeaponItemGrid/WeaponItemGroup/1/101");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DonationDetailGrp/GODonationBtn") != null, 10), GameHost.Dump(null));
+			int max = (int)Core.Utils.Singleton<Table.Manager>.Inst.Reader.CONST["WeaponDonation"].Value;
+			int count = System.Math.Min(3, max);
+			Assert.Equal(count.ToString(), GameHost.Find("DonationDetailGrp/LBDonationNum").GetComponent<UILabel>().text);
+			GameHost.Click("DonationDetailGrp/GODonationBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GOYesBtnGrpReverse") != null, 10), GameHost.Dump(null));
+			GameHost.Click("GOYesBtnGrpReverse");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DonationDetailGrp") == null && GameHost.Find("SmallConnectPanel") == null, 10), GameHost.Dump(null));
+			Assert.Equal(3 - count, J.Int(Me().Map("weaponInven")["101"], "_c"));
+			Assert.StartsWith(count + " / " + max, GameHost.Find("DonationGrp/LBDonationNum").GetComponent<UILabel>().text);
+
 			GameHost.Click("GuildPanel/MainPanel/GOTabMain");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp") != null, 10), GameHost.Dump(null));
 			GameHost.Click("GuildPanel/MainPanel/GOCloseBtn");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildPanel") == null, 10), GameHost.Dump(null));
+			Leave();
+		}
+
+		/// <summary>
+		/// The season as the client holds it: the server's (always collecting here) comes back with
+		/// every stage begin, so a test sets it right before the click that reads it.
+		/// </summary>
+		static void SeasonState(GUILD_SEASON_STATE state)
+		{
+			Global.Data.Guild.Season.state = (int)state;
+		}
+
+		/// <summary>The guild home's shop tab, opened from the side panel in the season state given.</summary>
+		static void OpenShop(GUILD_SEASON_STATE state)
+		{
+			OpenChat();
+			GameHost.Click("GOGuildInfoBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp") != null, 10), GameHost.Dump(null));
+			SeasonState(state);
+			GameHost.Click("GuildPanel/MainPanel/GOTabShop");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildShopGrp/GOMasterShop") != null && GameHost.Find("SmallConnectPanel") == null, 10), GameHost.Dump(null));
+		}
+
+		static void CloseShop()
+		{
+			GameHost.Click("GuildShopGrp/Tabs/GOMasterTab");
+			GameHost.Click("GuildPanel/MainPanel/GOTabMain");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp") != null && GameHost.Find("SmallConnectPanel") == null, 10), GameHost.Dump(null));
+			GameHost.Click("GuildPanel/MainPanel/GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildPanel") == null, 10), GameHost.Dump(null));
+			Leave();
+		}
+
+		// Job 37: while the season is calculating the shop shows the golden bell tab (Goldenbell
+		// rows); a member buys a bell for Price diamonds in GOLDEN_BELL_BUY_PANEL (GuildGoldenBell),
+		// the bell rings and its row shows the buyer; the member's one diamond bell covers the rest.
+		[Fact]
+		public void BuyAGoldenBell()
+		{
+			GameHost.Start();
+			JoinOthersGuild("Bell");
+			HoldDiamonds(1000);
+			OpenShop(GUILD_SEASON_STATE.CALCULATING);
+			SeasonState(GUILD_SEASON_STATE.CALCULATING);
+			GameHost.Click("GuildShopGrp/Tabs/GOGoldenBellTab");
+			UnityEngine.Transform grid = GameHost.Find("GOGoldenBellItemGrid").transform;
+			Assert.Equal(2, grid.childCount);
+			UICamera.Click(grid.GetChild(0).Find("GOBuyBtn").gameObject);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GoldenBuyPanel/MainPanel/GOBuyDiaBtnGrpNormal") != null, 10), GameHost.Dump(null));
+			Assert.Equal("500", GameHost.Find("GoldenBuyPanel/MainPanel/GOBuyDiaBtnGrpNormal/LBDiaCostNormal").GetComponent<UILabel>().text);
+			Assert.Null(GameHost.Find("GoldenBuyPanel/MainPanel/GOBuyGuildGoldBtnGrp"));
+
+			GameHost.Click("GoldenBuyPanel/MainPanel/GOBuyDiaBtnGrpNormal");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GoldenBuyPanel") == null && grid.GetChild(0).Find("GOSoldOutGrp").gameObject.activeSelf, 10), GameHost.Dump(null));
+			Assert.Equal(500, (int)Me().Asset((int)ASSET.DIAMOND));
+			Assert.Equal(Global.Data.User.Nick, grid.GetChild(0).Find("GOSoldOutGrp/LBAccountName").GetComponent<UILabel>().text);
+			Assert.True(grid.GetChild(1).Find("GOBuyBtn/SPBuyBtnCover").gameObject.activeSelf);
+			CloseShop();
+		}
+	
+		// Job 37, the master shop: a member the master made a leader (grade 2; the guild home
+		// reloads the guild) buys a master shop row for guild gold in BUY_PACKAGE_INFO_PANEL
+		// (GuildShopBuy); the row counts today's buy and covers its button.
+		[Fact]
+		public void LeaderBuysFromTheMasterShop()
+		{
+			GameHost.Start();
+			Session master = JoinOthersGuild("Leaders");
+			Assert.Contains("success", Send(master, "{\"api\":\"_guild_mem_edit\",\"tid\":5,\"grade\":2,\"uuid\":\"" + Global.Data.User.Uid + "\"}"));
+			Api api = (Api)typeof(Server).GetField("api", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameHost.Server);
+			var golds = (System.Collections.Generic.Dictionary<long, System.Numerics.BigInteger>)typeof(Api).GetField("guildGolds", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(api);
+			golds[Global.Data.User.Guild] = 150;
+			OpenShop(GUILD_SEASON_STATE.COLLECT);
+			Assert.Equal(2, Global.Data.Guild.Data.joins.Find(j => j.uuid == Global.Data.User.GuildUUID).grade);
+
+			UnityEngine.Transform row = GameHost.Find("GuildShopGrp/GOMasterShop/List/GOMasterItemGrid").transform.GetChild(0);
+			Assert.True(GameHost.RunUntil(() => !row.Find("GOBuyBtn/GOBuyBtnCover").gameObject.activeSelf, 10), GameHost.Dump(null));
+			UICamera.Click(row.Find("GOBuyBtn").gameObject);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("BuyPackageInfoPanel/MainPanel/GOShopBuyBtnGrp") != null, 10), GameHost.Dump(null));
+			GameHost.Click("BuyPackageInfoPanel/MainPanel/GOShopBuyBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PopupPanel/MainPanel/GOAlertBtn") != null, 10), GameHost.Dump(null));
+			Assert.Equal("UI_ETC_280", GameHost.Find("PopupPanel/MainPanel/LBMsg").GetComponent<UILabel>().text);
+			Assert.Equal(50, (int)golds[Global.Data.User.Guild]);
+			Assert.Equal("0 / 1", row.Find("LBBuyCount").GetComponent<UILabel>().text);
+			Assert.True(row.Find("GOBuyBtn/GOBuyBtnCover").gameObject.activeSelf);
+			GameHost.Click("PopupPanel/MainPanel/GOAlertBtn");
+			CloseShop();
+		}
+	
+		// Job 39, the season news: a rebirth's stage begin in a guild, with a season the device has
+		// not seen, queues MIMIC_NOTIFY in SYSTEM_POPUP_PANEL, which shows MIMICEVENT_POPUP_PANEL
+		// with the collecting season's text; it closes itself after CONST Event_Notify_LifeTime.
+		[Fact]
+		public void NewSeasonShowsTheMimicNews()
+		{
+			GameHost.Start();
+			JoinOthersGuild("News");
+			GameHost.Wait(1);
+			Global.Info.MimicSeason = 0;
+			((App.Game.Scenario)Global.Manager.Battle.Now).SendScenarioBegin(true);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MimicEventPopupPanel") != null, 10), GameHost.Dump(null));
+			Assert.Equal(Global.Data.Guild.Season.idx, Global.Info.MimicSeason);
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_GUILD_128"), GameHost.Find("MimicEventPopupPanel/MainPanel/LBPopupTitle").GetComponent<UILabel>().text);
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_GUILD_129"), GameHost.Find("LBMimicBubble").GetComponent<UILabel>().text);
+			float life = Core.Utils.Singleton<Table.Manager>.Inst.Reader.CONST["Event_Notify_LifeTime"].Value;
+			// (The system popup, its own MainPanel hidden for the mimic, closes with its close tween
+			// never played: its object stays there, hidden.)
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MimicEventPopupPanel") == null && !Global.Manager.UI.Panel.IsActive(UI_PANEL.SYSTEM_POPUP_PANEL), life + 5), GameHost.Dump(null));
+			Leave();
+		}
+	
+		// Job 39, the ore challenge: in the season's reward period the goal button of the guild home
+		// opens GUILD_CANDY_CHALLENGE_PANEL with the goals above the best record (CandyReward); the
+		// challenge on a picked goal (OreChallengeSet) costs CONST OreChallenge_EntryFee diamonds,
+		// and in the collecting season the home shows the goal.
+		[Fact]
+		public void SetAnOreChallenge()
+		{
+			GameHost.Start();
+			JoinOthersGuild("Ores");
+			HoldDiamonds(1000);
+			OpenChat();
+			GameHost.Click("GOGuildInfoBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp") != null, 10), GameHost.Dump(null));
+			Assert.True(GameHost.RunUntil(() => { SeasonState(GUILD_SEASON_STATE.REWARD); return GameHost.Find("GuildInfoGrp/GOGoalBtn") != null; }, 5), GameHost.Dump(null));
+			GameHost.Click("GuildInfoGrp/GOGoalBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildGoalInfoPanel/MainPanel/BtnChallenge") != null, 10), GameHost.Dump(null));
+			UnityEngine.Transform grid = GameHost.Find("GuildGoalInfoPanel/MainPanel/List/Grid").transform;
+			Assert.Equal(3, grid.childCount);
+			Assert.NotNull(GameHost.Find("BtnChallenge/DisabledCover"));
+			UICamera.Click(grid.GetChild(1).gameObject);
+			Assert.Null(GameHost.Find("BtnChallenge/DisabledCover"));
+
+			GameHost.Click("GuildGoalInfoPanel/MainPanel/BtnChallenge");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildGoalInfoPanel") == null, 10), GameHost.Dump(null));
+			long fee = (long)Core.Utils.Singleton<Table.Manager>.Inst.Reader.CONST["OreChallenge_EntryFee"].Value;
+			Assert.Equal(1000 - fee, (long)Me().Asset((int)ASSET.DIAMOND));
+			Assert.Equal(2, J.Int(Me().Account["oreChallenge"], "goalIndex"));
+			Assert.True(GameHost.RunUntil(() => { SeasonState(GUILD_SEASON_STATE.COLLECT); return GameHost.Find("GOGoalDisableGrp/Label") != null && GameHost.Find("GOGoalDisableGrp/Label").GetComponent<UILabel>().text == "Goal: 300 candies"; }, 5), GameHost.Dump(null));
+			GameHost.Click("GuildPanel/MainPanel/GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildPanel") == null, 10), GameHost.Dump(null));
+			Leave();
+		}
+	
+		// Job 39, the season's info: the mimic of the chat side panel (MimicJoins) opens
+		// GUILD_REWARD_INFO_PANEL on the mimic's pages, which its button turns; the find tab shows
+		// the player's candies of the season.
+		[Fact]
+		public void CandySeasonInfo()
+		{
+			GameHost.Start();
+			JoinOthersGuild("Candy");
+			OpenChat();
+			GameHost.Click("GOCharacterGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildRewardInfoPanel/MainPanel/GOMimicInfoGrp") != null, 10), GameHost.Dump(null));
+			UILabel desc = GameHost.Find("GOMimicInfoGrp/LBMimicDesc").GetComponent<UILabel>();
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_GUILD_035"), GameHost.Find("GuildRewardInfoPanel/MainPanel/LBTitle").GetComponent<UILabel>().text);
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_GUILD_111"), desc.text);
+			GameHost.Click("GOMimicInfoGrp/GOMimicDescBtn");
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_GUILD_112"), desc.text);
+
+			GameHost.Click("GuildRewardInfoPanel/MainPanel/GOFindInfoBtn");
+			Assert.Null(GameHost.Find("GuildRewardInfoPanel/MainPanel/GOMimicInfoGrp"));
+			Assert.StartsWith(Global.Manager.UI.Util.UIText("UI_GUILD_044") + " 0 ", GameHost.Find("GORewardInfoGrp/LBCandy1NowCnt").GetComponent<UILabel>().text);
+			GameHost.Click("GuildRewardInfoPanel/MainPanel/GOBoxInfoBtn");
+			GameHost.Click("GuildRewardInfoPanel/MainPanel/GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildRewardInfoPanel") == null, 10), GameHost.Dump(null));
 			Leave();
 		}
 	}

@@ -88,6 +88,62 @@ namespace Game.Tests
 			}
 		}
 
+		// Job 30, fail and heal: the stage 3 boss wipes the party; KingdomFail keeps the fallen
+		// hero at hp 0 and the result shows the loss with the stage unchanged. The party panel's
+		// recover mode heals the hero for Kingdom_Heal_Cost diamonds (KingdomCureCharacter), not
+		// by an ad (none to watch).
+		[Fact]
+		public void KingdomFailKeepsTheFallenHeroUntilHealed()
+		{
+			GameHost.Start();
+			int lv = Global.Data.User.PartyLv;
+			int cleared = J.Int(Me().Account, "capsuleKingdomStage");
+			PartyLv(100);
+			KingdomStage(2);
+			HoldDiamonds(5);
+			try
+			{
+				GameHost.Click("MainPanel/Container/MenuGrp/CapsuleKingdom");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("CKPanel/Anchor_CtMid/GOContainer_Left") != null, 10), GameHost.Dump(null));
+				GameHost.Click("CKPanel/Anchor_CtMid/GOContainer_Left/GOPartyEditBtn");
+				GameHost.Click("CKPartyListPanel/GOCharGrid/NMCKPartyListItem");
+				GameHost.Click("CKPartyListPanel/GOBtnConfirm");
+				GameHost.Click("CKPanel/Anchor_CtMid/GOContainer_Right/GOCKBattleBtn");
+				GameHost.Click("CKRewardConfirmPanel/GOStartRaidBtn");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("CKResultPanel") != null, 400), GameHost.Dump(null));
+				Assert.Equal(Global.Manager.UI.Util.UIText("UI_Kindom_10"), Text("CKResultPanel/LBClear"));
+				Assert.Equal(2, J.Int(Me().Account, "capsuleKingdomStage"));
+				LitJson.JsonData hero = J.Child(Me().Account, "kingdom")["characters"][0];
+				Assert.Equal("0", hero["hpRatio"].ToString());
+				GameHost.Click("CKResultPanel/GOQuitBtnGrp");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("CKPanel/Anchor_CtMid/GOContainer_Left") != null && GameHost.Find("MainPanel") != null, 120), GameHost.Dump(null));
+
+				GameHost.Click("CKPanel/Anchor_CtMid/GOContainer_Left/GOPartyEditBtn");
+				GameHost.Click("CKPartyListPanel/BtnRecoverMode");
+				GameHost.Click("CKPartyListPanel/GOCharGrid/NMCKPartyListItem");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("CKHealBuyPanel") != null, 10), GameHost.Dump(null));
+				Assert.Equal("1", Text("CKHealBuyPanel/BtnGems/LBCost"));
+				// The ad heal: the ad network has no ad, so the no-ad notice shows and nothing heals.
+				GameHost.Click("CKHealBuyPanel/BtnAds");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("FreeADPanel") != null, 10), GameHost.Dump(null));
+				Assert.Equal("0", hero["hpRatio"].ToString());
+				GameHost.Click("FreeADPanel/MainPanel/GOQuiteBtn");
+				GameHost.Click("CKHealBuyPanel/BtnGems");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("CKHealBuyPanel") == null, 10), GameHost.Dump(null));
+				Assert.Equal(4, Me().Asset((int)ASSET.DIAMOND));
+				Assert.Equal("1", hero["hpRatio"].ToString());
+				Assert.Null(GameHost.Find("CKPartyListPanel/GOCharGrid/NMCKPartyListItem/GODeadGrp"));
+				GameHost.Click("CKPartyListPanel/GOCloseBtn");
+				GameHost.Click("CKPanel/Anchor_CtMid/GOCloseBtn");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("CKPanel") == null && GameHost.Find("CKPartyListPanel") == null, 10), GameHost.Dump(null));
+			}
+			finally
+			{
+				PartyLv(lv);
+				KingdomStage(cleared);
+			}
+		}
+
 		// CKPanel: the reward slots are spun again for ContentPrice[13].PriceMax diamonds (KingdomReset);
 		// then, short of that, the reset button is covered and does nothing.
 		[Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Text.RegularExpressions;
 using App.Enum;
 using Core.BigInt;
@@ -53,6 +54,42 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => J.Int(GameHost.Account.Account, "stage") > stage, 400), "no stage end request reached the server");
 		}
 
+		// Job 4, stage jump: the sheep knight (1007) joins the party with its gauge one short of full
+		// (Active 100705: rate 1, +1 a use, full at 10, a jump of 2); its jump skill fills the gauge
+		// and jumps: the stage begin and the skill use go out, the server moves the stage on by 2 (the
+		// knight jumps only below the highest stage reached), the jump plays and the landed stage
+		// loads; the server keeps the emptied gauge on the hero.
+		[Fact]
+		public void SheepKnightJumpsStagesWhenItsGaugeIsFull()
+		{
+			MainScreen();
+			App.Net.Account account = (App.Net.Account)typeof(App.Data.User).GetField("account", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Global.Data.User);
+			int maxLv = account.maxLv;
+			account.maxLv = 20;
+			GameHost.Account.Account["maxLv"] = 20;
+			if (!GameHost.Account.Map("characters").ContainsKey("1007"))
+				GameHost.Account.Map("characters")["1007"] = JsonMapper.ToObject("{\"idx\":1007,\"grade\":1,\"level\":1,\"costume\":0,\"active\":{},\"passive\":{},\"standby\":{},\"weapon\":0,\"param\":\"\",\"petSlotUnlockCount\":0}");
+			Global.Data.User.AddPC(1007);
+			Global.Data.User.AddPartyUnit(1007);
+			Global.Data.User.PC[1007].Param = "{\"_g\":9,\"_s\":0}";
+			try
+			{
+				Assert.True(GameHost.RunUntil(() => Global.Manager.Battle.Now.IsJumping, 200), "no jump:\n" + GameHost.Dump(null));
+				int stage = Global.Manager.Battle.Now.StageNo;
+				Assert.True(GameHost.RunUntil(() => !Global.Manager.Battle.Now.IsJumping && Global.Manager.Battle.Now.StageNo == stage + 2, 20), "no landing on " + (stage + 2) + ":\n" + GameHost.Dump("AssetPanel"));
+				Assert.Equal(stage + 2, J.Int(GameHost.Account.Account, "stage"));
+				Regex shown = new Regex("\n +NormalStageSet\n +Stage \"" + (stage + 2) + "\"\n");
+				Assert.True(GameHost.RunUntil(() => shown.IsMatch(GameHost.Dump("AssetPanel")), 10), GameHost.Dump("AssetPanel"));
+				Assert.Equal(0, J.Int(JsonMapper.ToObject(J.Str(GameHost.Account.Map("characters")["1007"]["param"])), "_g"));
+			}
+			finally
+			{
+				Global.Data.User.DelPartyUnit(1007);
+				account.maxLv = System.Math.Max(maxLv, Global.Data.User.Stage);
+				GameHost.Account.Account["maxLv"] = account.maxLv;
+			}
+		}
+
 		// Job 5: a tap on the hero's button levels the hero up, takes the cost shown on the button
 		// and shows the new level; the level reaches the server with the next gold sync.
 		[Fact]
@@ -96,6 +133,37 @@ namespace Game.Tests
 			Assert.True(Gold() < new BigInteger(1000000000000), "no gold taken");
 			GameHost.Wait(1);
 			Assert.Equal(held, pc.Level);
+		}
+
+		// Job 5, auto-level: while the auto level-up buff (Shop 17, its TTL read as the end time)
+		// runs, the main panel levels the heroes up on its own (the helper first) as far as the gold
+		// goes, with no tap; once the buff is gone, no more.
+		[Fact]
+		public void AutoLevelUpBuffLevelsTheHeroesWithoutATap()
+		{
+			MainScreen();
+			Func<int> levels = () => Global.Manager.UI.Data.Unit[1].Base.Level + Global.Manager.UI.Data.Unit[3001].Base.Level;
+			int before = levels();
+			BigInteger cost = Global.Manager.Battle.Now.GetLevelUpCost(1, Global.Data.User.PC[1].Level);
+			SetGold(long.Parse((cost * new BigInteger(3)).ToString()));
+			App.Net.Shop buff = new App.Net.Shop(17);
+			buff.SetLevel(1);
+			buff.SetTTL(Global.Utils.Secs() + 600);
+			Global.Data.User.Shops["17"] = buff;
+			try
+			{
+				Assert.True(GameHost.RunUntil(() => levels() > before, 10), "no auto level-up:\n" + GameHost.Dump(HeroBtn));
+				Assert.True(Gold() < cost * new BigInteger(3), "no gold taken");
+			}
+			finally
+			{
+				Global.Data.User.Shops.Remove("17");
+			}
+			// Without the buff the gold the battle brings in stays unspent.
+			GameHost.Wait(2);
+			int auto = levels();
+			GameHost.Wait(5);
+			Assert.Equal(auto, levels());
 		}
 
 		// A tap without the gold for the next level changes nothing.

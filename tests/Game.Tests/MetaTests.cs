@@ -227,6 +227,47 @@ namespace Game.Tests
 			GameHost.Wait(1);
 		}
 
+		// Job 46: the pop list switches the rank panel to its other boards, each read from its own
+		// file: the capsule kingdom board lists the player at its cleared stage (on the high track from
+		// Kingdom_Difficulty_Change_Stage 1); the defense board and the candy boards show theirs.
+		[Fact]
+		public void RankPanelSwitchesToItsOtherBoards()
+		{
+			GameHost.Start();
+			Reborn();
+			if (string.IsNullOrEmpty(Global.Data.User.Nick))
+			{
+				Me().Account["nick"] = "Ranker";
+				Global.Data.User.UpdateNick("Ranker");
+			}
+			Me().Account["capsuleKingdomStage"] = 3;
+			object cache = typeof(App.Data.Ranking).GetField("topRankMap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Global.Data.Ranking);
+			((System.Collections.IDictionary)cache).Clear();
+			Open("AssetPanel/Container/UtilGrp/RankBtnGrp", "RankInfoPanel");
+			string[,] boards = { { "LBCKRank", "UserCKGrp", "UI_Kindom_13" }, { "LBDefModeRank", "UserDefModeGrp", "UI_DefMod_074" }, { "LBUserRank", "UserCandyGrp", "UI_RANKING_02" }, { "LBGuildRank", "GuildCandyGrp", "UI_RANKING_03" } };
+			for (int i = 0; i < 4; i++)
+			{
+				GameHost.Click("RankInfoPanel/MainPanel/BtnGrp/GORankSeleteBtn");
+				GameHost.Click("RankInfoPanel/MainPanel/BtnGrp/GORankPoplist/" + boards[i, 0]);
+				string grid = boards[i, 1] + "/GOItemGrid";
+				// The files come by plain HTTP, which the game-time frames do not wait for.
+				for (int n = 0; n < 100 && (GameHost.Find(grid) == null || GameHost.Find("SmallConnectPanel") != null); n++)
+				{
+					GameHost.Wait(0.1f);
+					System.Threading.Thread.Sleep(20);
+				}
+				Assert.True(GameHost.Find(grid) != null && GameHost.Find("SmallConnectPanel") == null, GameHost.Dump(null));
+				Assert.Equal(UIText(boards[i, 2]), Text("RankInfoPanel/MainPanel/BtnGrp/GORankSeleteBtn/LBRankSelecteName"));
+				if (i == 0)
+					Assert.Equal("3", Text(grid + "/" + Global.Data.User.Nick + "/GOHighRankGrp/LBHighRank"));
+			}
+			// The panel opens next on the board it shows last: the stage board, as at first.
+			GameHost.Click("RankInfoPanel/MainPanel/BtnGrp/GORankSeleteBtn");
+			GameHost.Click("RankInfoPanel/MainPanel/BtnGrp/GORankPoplist/LBStageRank");
+			GameHost.Click("RankInfoPanel/MainPanel/BtnGrp/GOCloseBtn");
+			GameHost.Wait(1);
+		}
+
 		// Job 48: the back key on the main screen asks before quitting (the quit itself would end
 		// the shared game loop, so the question is closed).
 		[Fact]
@@ -320,6 +361,34 @@ namespace Game.Tests
 			Assert.NotNull(GameHost.Find("OneDayEventGrp/GORewardGetBtn/SPGetBtnCover"));
 			Close(UI_PANEL.REWARD_INFO_PANEL);
 			Close(UI_PANEL.EVENT_PANEL);
+		}
+
+		// Job 48: the account reset asks first; its yes withdraws the account (the server forgets
+		// it) and the app quits. The account and the running app are put back for the next tests.
+		[Fact]
+		public void AccountResetWithdrawsTheAccountAndQuits()
+		{
+			GameHost.Start();
+			GameServer.Player me = Me();
+			GameServer.Session session = null;
+			foreach (GameServer.Session s in GameHost.Server.Store.Sessions)
+				session = s.Player == me ? s : session;
+			Open("AssetPanel/Container/UtilGrp/OptionBtnGrp", "OptionPanel");
+			GameHost.Click("OptionPanel/MainPanel/GOResetBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ConfirmPanel") != null, 5), GameHost.Dump(null));
+			Assert.Equal(UIText("UI_ETC_143"), Text("ConfirmPanel/MainPanel/LBMsg"));
+
+			GameHost.Click("ConfirmPanel/MainPanel/GOBtnGrp/GOYesBtnGrp");
+			bool quit = GameHost.RunUntil(() => !UnityEngine.Engine.Running, 10);
+			lock (GameHost.Server.Store.Sync)
+			{
+				Assert.Null(Me());
+				((System.Collections.IDictionary)typeof(Store).GetField("players", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameHost.Server.Store))[me.UserKey] = me;
+				session.Player = me;
+			}
+			UnityEngine.Engine.Running = true;
+			Assert.True(quit, "the app did not quit");
+			Close(UI_PANEL.OPTION_PANEL);
 		}
 	}
 }

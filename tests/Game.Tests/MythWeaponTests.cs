@@ -35,9 +35,8 @@ namespace Game.Tests
 			GameHost.Click(HeroTests.Info + "TabGrp/GOTabCharacter");
 			GameHost.Click(HeroTests.Info + "TabGrp/GOTabWeapon");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find(Info + "WeaponInfo") != null, 5), GameHost.Dump(null));
-			// What a tap on its row does (the list's myth row needs a second group row; the test
-			// tables have too few weapons for one).
-			Global.Manager.UI.Panel.SetWeaponInfo(Myth);
+			// The myth row follows the normal rows (its own group row).
+			GameHost.Click("1/" + Myth);
 			Assert.Equal("Myth Sword", HeroTests.Text(Info + "Info/NameGrp/NameLabelGrp/Label"));
 			GameHost.Click(Info + "MythWeaponGainGrp/GainBtnGrp");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find(Panel + "BtnGrp") != null, 5), GameHost.Dump(null));
@@ -108,6 +107,37 @@ namespace Game.Tests
 			Assert.Equal(point, Point());
 			Assert.Equal("0", HeroTests.Me().Asset((int)ASSET.MAGIC_STONE).ToString());
 			GameHost.Click("MythWeaponCompletePanel/MainPanel/ConfirmBtn");
+			GameHost.Wait(1);
+			CloseAll();
+		}
+
+		// INFO and HELP of the materials panel: the myth weapon's title and its equip and collection
+		// stats (ArmsPassive); the help turns its pages with Next.
+		[Fact]
+		public void InfoAndHelpOfTheMythWeapon()
+		{
+			GameHost.Start();
+			GiveWeapon(Myth, 0);
+			OpenMaterials();
+			GameHost.Click(Panel + "InfoGrp/InfoBtn");
+			const string info = "MythWeaponInfoPanel/MainPanel/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(info + "BtnGrp/CloseBtn") != null, 5), GameHost.Dump(null));
+			Assert.Equal("Myth Sword", HeroTests.Text(info + "TitleGrp/LBWpTitleName"));
+			Assert.NotEqual("-", HeroTests.Text(info + "DetailInfoGrp/EquipStats/DescGrp/1/Upgrade/Label"));
+			Assert.Equal("-", HeroTests.Text(info + "DetailInfoGrp/EquipStats/DescGrp/2/Upgrade/Label"));
+			Assert.NotEqual("-", HeroTests.Text(info + "DetailInfoGrp/ColletionStats/DescGrp/1/Upgrade/Label"));
+			GameHost.Click(info + "BtnGrp/CloseBtn");
+			GameHost.Wait(1);
+
+			GameHost.Click(Panel + "BtnGrp/HelpBtn");
+			const string help = "MythWeaponHelpPanel/MainPanel/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(help + "BtnGrp/GOCloseBtn") != null, 5), GameHost.Dump(null));
+			string title = HeroTests.Text(help + "Title/Label");
+			Assert.Contains(title, new[] { "UI_ArmsMyth_11", "UI_ArmsMyth_13" });
+			GameHost.Click(help + "ContentGrp/DescGrp/InfoGrp/GOInfoContentNextBtnGrp");
+			Assert.Equal(title == "UI_ArmsMyth_11" ? "UI_ArmsMyth_13" : "UI_ArmsMyth_11", HeroTests.Text(help + "Title/Label"));
+			Assert.Equal(title == "UI_ArmsMyth_11" ? "UI_ArmsMyth_14" : "UI_ArmsMyth_12", HeroTests.Text(help + "ContentGrp/DescGrp/InfoGrp/LBInfoContent"));
+			GameHost.Click(help + "BtnGrp/GOCloseBtn");
 			GameHost.Wait(1);
 			CloseAll();
 		}

@@ -43,11 +43,37 @@ namespace Game.Tests
 			UICamera.Click(GameHost.Find(Grid).transform.GetChild(i).gameObject);
 		}
 
+		/// <summary>The info panel's go button (PlanetIn) and the Planet scene with its main panel.</summary>
+		static void Go()
+		{
+			GameHost.Click("PlanetInfoPanel/MainPanel/GoBtn");
+			Assert.True(GameHost.RunUntil(() => SceneManager.GetActiveScene().name == "Planet" && GameHost.Find("MainPanel") != null, 30), GameHost.Dump(null));
+		}
+
+		/// <summary>
+		/// With the best stage at the reborn minimum, the planet's return button takes the rebirth
+		/// out (PlanetGameReborn) to the stage scene's RETRUNED_PANEL, which is closed (fuel back to 5).
+		/// </summary>
+		static void LeaveThroughRebirth()
+		{
+			JsonData account = HeroTests.Me().Account;
+			account["planets"][0]["nowMax"] = Global.Info.RebornMinStage - 1;
+			ClientAccount().planets[0].nowMax = Global.Info.RebornMinStage - 1;
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel/Container/RBBtnGrp/PlanetReturnBtn") != null, 120), "no planet return button:\n" + GameHost.Dump(null));
+			GameHost.Click("MainPanel/Container/RBBtnGrp/PlanetReturnBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ReturnPanel") != null, 5), GameHost.Dump(null));
+			GameHost.Click("ReturnPanel/MainPanel/BtnGrp/GORetrunBtn");
+			Assert.True(GameHost.RunUntil(() => SceneManager.GetActiveScene().name == "Scenario" && GameHost.Find("ReturnedPanel") != null, 60), GameHost.Dump(null));
+			account["planetFuel"]["_c"] = 5;
+			Global.Data.User.PlanetFuel._c = 5;
+			GameHost.Click("ReturnedPanel/MainPanel/GONomalGrp/BtnGrp/ConfirmBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ReturnedPanel") == null && GameHost.Find("MainPanel") != null, 5), GameHost.Dump(null));
+		}
+
 		/// <summary>
 		/// Selection -> info -> go: PlanetIn takes the planet's fuel and stores the run; the Planet
-		/// scene's idle battle clears stages (PlanetBegin/PlanetEnd store them); with the best stage
-		/// at the reborn minimum its return button takes the rebirth out of the planet
-		/// (PlanetGameReborn): karma, the run gone, back on the stage scene.
+		/// scene's idle battle clears stages (PlanetBegin/PlanetEnd store them); the rebirth out of
+		/// the planet gives karma and ends the run.
 		/// </summary>
 		[Fact]
 		public void PlanetRunIsFoughtAndLeftThroughRebirth()
@@ -60,8 +86,7 @@ namespace Game.Tests
 			Assert.Equal("1", HeroTests.Text("PlanetInfoPanel/MainPanel/FuelGrp/Need"));
 			JsonData account = HeroTests.Me().Account;
 			string karma = HeroTests.Me().Asset((int)ASSET.KARMA).ToString();
-			GameHost.Click("PlanetInfoPanel/MainPanel/GoBtn");
-			Assert.True(GameHost.RunUntil(() => SceneManager.GetActiveScene().name == "Planet" && GameHost.Find("MainPanel") != null, 30), GameHost.Dump(null));
+			Go();
 			Assert.Equal(1, (int)account["planets"][0]["planetIndex"]);
 			Assert.Equal(4, (int)account["planetFuel"]["_c"]);
 			// The reply as the client keeps it (its Count also refills by the game clock, which runs
@@ -69,39 +94,82 @@ namespace Game.Tests
 			Assert.Equal(4, Global.Data.User.PlanetFuel._c);
 			Assert.True(GameHost.RunUntil(() => (int)account["planets"][0]["stage"] > 1, 120), "no planet stage stored:\n" + GameHost.Dump(null));
 
-			account["planets"][0]["nowMax"] = Global.Info.RebornMinStage - 1;
-			ClientAccount().planets[0].nowMax = Global.Info.RebornMinStage - 1;
-			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel/Container/RBBtnGrp/PlanetReturnBtn") != null, 120), "no planet return button:\n" + GameHost.Dump(null));
-			GameHost.Click("MainPanel/Container/RBBtnGrp/PlanetReturnBtn");
-			Assert.True(GameHost.RunUntil(() => GameHost.Find("ReturnPanel") != null, 5), GameHost.Dump(null));
-			GameHost.Click("ReturnPanel/MainPanel/BtnGrp/GORetrunBtn");
-			Assert.True(GameHost.RunUntil(() => SceneManager.GetActiveScene().name == "Scenario" && GameHost.Find("ReturnedPanel") != null, 60), GameHost.Dump(null));
+			LeaveThroughRebirth();
 			Assert.Equal((int)PLANET_STATE_TYPE.NONE, (int)account["planets"][0]["state"]);
 			Assert.False(Global.Data.User.IsPlayingPlanet);
 			Assert.NotEqual(karma, HeroTests.Me().Asset((int)ASSET.KARMA).ToString());
-
-			account["planetFuel"]["_c"] = 5;
-			Global.Data.User.PlanetFuel._c = 5;
-			GameHost.Click("ReturnedPanel/MainPanel/GONomalGrp/BtnGrp/ConfirmBtnGrp");
-			Assert.True(GameHost.RunUntil(() => GameHost.Find("ReturnedPanel") == null && GameHost.Find("MainPanel") != null, 5), GameHost.Dump(null));
 		}
 
 		/// <summary>
-		/// Sleep mode: GOODNIGHT_SHOP_PANEL's sleep button -> SleepBegin -> the Goodnight scene, whose
-		/// controller shows GOODNIGHT_PANEL with the SleepGet reply -> wake-up (GOODNIGHT_OUT_PANEL)
-		/// -> the normal collect (SleepEnd) -> back on the stage with RETRUNED_PANEL.
+		/// The helper's dance in the planet battle: with the dance shop buff (Shop 9, rate 1) every
+		/// stage rolls a dance; taps on the dancer count, and when it ends its reward goes out
+		/// (PlanetHelperDanceReward) and today's dance record comes back.
+		/// </summary>
+		[Fact]
+		public void HelperDanceInThePlanetSendsItsReward()
+		{
+			OpenSelection();
+			JsonData shop = JsonMapper.ToObject("{\"_i\":9,\"_l\":1,\"_t\":0,\"_c\":0}");
+			HeroTests.Me().Map("shops")["9"] = shop;
+			Global.Data.User.Shops[9] = NJson.Decode<App.Net.Shop>(shop.ToJson());
+			Global.Data.User.ResetShopBuff();
+			JsonData daily = HeroTests.Me().Map("danceReward");
+			daily["_d"] = "2000-1-1";
+			ClickPlanet(1);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PlanetInfoPanel") != null, 5), GameHost.Dump(null));
+			Go();
+			Assert.True(GameHost.RunUntil(() => Global.Manager.Battle.Now.State == STAGE_STATE.DANCE, 60), "no dance:\n" + GameHost.Dump(null));
+			for (int i = 0; i < 3; i++)
+			{
+				UnityEngine.Input.mouseButtonsDown.Add(0);
+				GameHost.Wait(0.1f);
+			}
+			Assert.True(GameHost.RunUntil(() => GameServer.J.Str(daily["_d"]) != "2000-1-1" && GameServer.J.Str(daily["_d"]) == Global.Data.User.DanceReward._d, 30), "no dance reward sent");
+			Assert.True(GameServer.J.Int(daily, "_c") > 0, daily.ToJson());
+			Assert.NotEqual(STAGE_STATE.DANCE, Global.Manager.Battle.Now.State);
+
+			HeroTests.Me().Map("shops").Remove("9");
+			Global.Data.User.Shops.Remove(9);
+			Global.Data.User.ResetShopBuff();
+			LeaveThroughRebirth();
+		}
+
+		/// <summary>
+		/// Sleep mode: the shop's buff tab offers it from party level SleepMode_Level_Limit with
+		/// stage and karma rates -> GOODNIGHT_SHOP_PANEL's sleep button -> SleepBegin -> the Goodnight
+		/// scene, whose controller shows GOODNIGHT_PANEL with the SleepGet reply -> wake-up
+		/// (GOODNIGHT_OUT_PANEL) -> the normal collect (SleepEnd) -> back on the stage with RETRUNED_PANEL.
 		/// </summary>
 		[Fact]
 		public void SleepBeginsShowsTheSleepAndWakesUpToTheStage()
 		{
 			GameHost.Start();
-			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.GOODNIGHT_SHOP_PANEL);
+			int partyLv = ClientAccount().partyLv;
+			ClientAccount().partyLv = 100;
+			Global.Data.User.ScenarioReborn.stagePerMin = 1;
+			Global.Data.User.ScenarioReborn.karmaPerMin = 1;
+			GameHost.Click("AssetPanel/Container/AssetGrp/DiaPlusBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ShopPanel") != null, 10), GameHost.Dump(null));
+			GameHost.Click("ShopPanel/MainPanel/SelecterGrp/BuffShopBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("BuffShopGrp/GoodSleepGrp/GOBtnGrp") != null, 5), GameHost.Dump(null));
+			GameHost.Click("BuffShopGrp/GoodSleepGrp/GOBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GoodnightShopPanel") != null, 5), GameHost.Dump(null));
+			ClientAccount().partyLv = partyLv;
+			Global.Data.User.ScenarioReborn.stagePerMin = 0;
+			Global.Data.User.ScenarioReborn.karmaPerMin = 0;
+			GameHost.Click("ShopPanel/MainPanel/PanelTopGrp/Close");
 			GameHost.Click("GoodnightShopPanel/MainPanel/GOsleepBtn");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GoodnightPanel") != null, 10), GameHost.Dump(null));
 			Assert.Equal("Goodnight", SceneManager.GetActiveScene().name);
 			JsonData sleep = HeroTests.Me().Account["sleep"];
 			Assert.Equal(1, (int)sleep["state"]);
 			Assert.Equal(1, Global.Data.User.Sleep.state);
+
+			// GOODNIGHT_INFO_PANEL: the rules from CONST (rebirths, stage and karma rates, hours).
+			GameHost.Click("GoodnightPanel/MainPanel/GOInfoBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GoodnightInfoPanel") != null, 5), GameHost.Dump(null));
+			Assert.Equal("Up to 1 rebirth, 100% of a stage a minute, 100% karma a minute, 8 to 8 h of sleep.", HeroTests.Text("GoodnightInfoPanel/MainPanel/LBDesc"));
+			GameHost.Click("GoodnightInfoPanel/MainPanel/GOCloseBtn");
 
 			GameHost.Click("GoodnightPanel/MainPanel/GOgoBattleBtn");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GoodnightOutPanel") != null, 5), GameHost.Dump(null));
@@ -111,6 +179,141 @@ namespace Game.Tests
 			Assert.Equal(0, Global.Data.User.Sleep.state);
 			GameHost.Click("ReturnedPanel/MainPanel/GOGoodnightGrp/BtnGrp/ConfirmBtnGrp");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("ReturnedPanel") == null && GameHost.Find("MainPanel") != null, 5), GameHost.Dump(null));
+		}
+
+		/// <summary>
+		/// The bonus collect of a sleep of an hour (karmaPerMin 5): GOODNIGHT_OUT_PANEL shows the
+		/// karma and its bonus (CONST Sleep_EXPReward_Bonus 2) and the price in diamonds or goodnight
+		/// tickets; the button pays that price and the account gets the bonus karma (SleepEnd).
+		/// </summary>
+		[Theory]
+		[InlineData("GOBonusRewardBtnGrp", "LBDiaCost", ASSET.DIAMOND)]
+		[InlineData("GOBonusTicketBtnGrp", "LBTicketCost", ASSET.GOODNIGHT_TICKET)]
+		public void SleepBonusCollectPaysForTheDoubledKarma(string button, string price, ASSET asset)
+		{
+			const string Out = "GoodnightOutPanel/MainPanel/";
+			GameHost.Start();
+			HeroTests.Give(asset, 100);
+			JsonData reborn = HeroTests.Me().Map("reborn");
+			reborn["karmaPerMin"] = 5;
+			Global.Data.User.ScenarioReborn.karmaPerMin = 5;
+			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.GOODNIGHT_SHOP_PANEL);
+			GameHost.Click("GoodnightShopPanel/MainPanel/GOsleepBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GoodnightPanel") != null, 10), GameHost.Dump(null));
+			// Asleep an hour and a half minute by either clock (the game's runs behind the server's).
+			JsonData sleep = HeroTests.Me().Account["sleep"];
+			sleep["begin"] = GameServer.Call.Now() - 3630;
+			sleep["usedTimeMinute"] = 0;
+			Global.Data.User.Sleep.begin = Global.Utils.Secs() - 3630;
+			Global.Data.User.Sleep.usedTimeMinute = 0;
+			string karma = HeroTests.Me().Asset((int)ASSET.KARMA).ToString();
+
+			GameHost.Click("GoodnightPanel/MainPanel/GOgoBattleBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GoodnightOutPanel") != null, 5), GameHost.Dump(null));
+			Assert.Equal("300", HeroTests.Text(Out + "LBBaseKarmaLabel"));
+			Assert.Equal("600", HeroTests.Text(Out + "LBUpgradeKarmaLabel"));
+			int cost = int.Parse(HeroTests.Text(Out + button + "/" + price));
+			Assert.True(cost > 0);
+			GameHost.Click(Out + button);
+			Assert.True(GameHost.RunUntil(() => SceneManager.GetActiveScene().name == "Scenario" && GameHost.Find("ReturnedPanel") != null, 10), GameHost.Dump(null));
+			Assert.Equal(100 - cost, (int)HeroTests.Me().Asset((int)asset));
+			Assert.Equal((System.Numerics.BigInteger.Parse(karma) + 600).ToString(), HeroTests.Me().Asset((int)ASSET.KARMA).ToString());
+			Assert.Equal(0, (int)sleep["state"]);
+
+			reborn["karmaPerMin"] = 0;
+			Global.Data.User.ScenarioReborn.karmaPerMin = 0;
+			GameHost.Click("ReturnedPanel/MainPanel/GOGoodnightGrp/BtnGrp/ConfirmBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ReturnedPanel") == null && GameHost.Find("MainPanel") != null, 5), GameHost.Dump(null));
+		}
+
+		/// <summary>
+		/// A login with the account asleep (the app started again: Logo with its tables still to
+		/// load) goes straight to the Goodnight scene and its GOODNIGHT_PANEL; waking up leads back
+		/// to the stage.
+		/// </summary>
+		[Fact]
+		public void LoginWhileAsleepOpensTheGoodnightScene()
+		{
+			GameHost.Start();
+			JsonData sleep = HeroTests.Me().Account["sleep"];
+			sleep["state"] = 1;
+			sleep["begin"] = GameServer.Call.Now();
+			GameHost.SetTables(new Table.Manager());
+			SceneManager.LoadScene("Logo");
+			Assert.True(GameHost.RunUntil(() => SceneManager.GetActiveScene().name == "Goodnight" && GameHost.Find("GoodnightPanel") != null, 300), GameHost.Dump(null));
+			Assert.Equal(1, Global.Data.User.Sleep.state);
+
+			GameHost.Click("GoodnightPanel/MainPanel/GOgoBattleBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GoodnightOutPanel") != null, 5), GameHost.Dump(null));
+			GameHost.Click("GoodnightOutPanel/MainPanel/GORetrunBtnGrp");
+			Assert.True(GameHost.RunUntil(() => SceneManager.GetActiveScene().name == "Scenario" && GameHost.Find("ReturnedPanel") != null, 10), GameHost.Dump(null));
+			Assert.Equal(0, (int)sleep["state"]);
+			GameHost.Click("ReturnedPanel/MainPanel/GOGoodnightGrp/BtnGrp/ConfirmBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ReturnedPanel") == null && GameHost.Find("MainPanel") != null, 5), GameHost.Dump(null));
+		}
+
+		/// <summary>
+		/// Party select: PlanetInfoPanel's party button opens PARTY_SELECT_PANEL on the planet's
+		/// party; a second hero picked and confirmed joins it (the button's count).
+		/// </summary>
+		[Fact]
+		public void PartySelectAddsAHeroToThePlanetParty()
+		{
+			OpenSelection();
+			if (!HeroTests.Me().Map("characters").ContainsKey("1001"))
+				HeroTests.Me().Map("characters")["1001"] = JsonMapper.ToObject("{\"idx\":1001,\"grade\":1,\"level\":1,\"active\":{},\"passive\":{},\"standby\":{},\"weapon\":0,\"param\":\"\"}");
+			Global.Data.User.AddPC(1001);
+			int party = Global.Data.User.GetPlanetSlots(1).Count;
+			Assert.DoesNotContain(1001, Global.Data.User.GetPlanetSlots(1));
+			ClickPlanet(1);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PlanetInfoPanel") != null, 5), GameHost.Dump(null));
+			GameHost.Click("PlanetInfoPanel/MainPanel/PartyBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PartyListPanel") != null, 5), GameHost.Dump(null));
+			Assert.Equal("Party : " + party + " / 4", HeroTests.Text("PartyListPanel/MainPanel/LBPartyCapacity"));
+			foreach (Transform item in GameHost.Find("PartyListPanel/MainPanel/GOCharGrid").transform)
+			{
+				if (item.GetComponent<DgPartyListItem>().NowIdx == 1001)
+					UICamera.Click(item.gameObject);
+			}
+			Assert.Equal("Party : " + (party + 1) + " / 4", HeroTests.Text("PartyListPanel/MainPanel/LBPartyCapacity"));
+			GameHost.Click("PartyListPanel/MainPanel/GOBtnConfirm");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PartyListPanel") == null, 5), GameHost.Dump(null));
+			Assert.Equal("Party : " + (party + 1) + "/4", HeroTests.Text("PlanetInfoPanel/MainPanel/PartyBtn/Title"));
+
+			GameHost.Click("PlanetInfoPanel/MainPanel/CloseBtn");
+			GameHost.Click("PlanetSelectionPanel/Container/CloseBtn");
+			GameHost.Wait(1);
+		}
+
+		/// <summary>
+		/// Fuel buy: the selection's fuel button opens PLANET_FUEL_BUY_PANEL; its buy button takes
+		/// ContentPrice 8's price (10 diamonds, 10 more per buy of the day) for one fuel (PlanetFuelBuy).
+		/// </summary>
+		[Fact]
+		public void FuelBuyTakesDiamondsForOneFuel()
+		{
+			OpenSelection();
+			HeroTests.Give(ASSET.DIAMOND, 1000);
+			JsonData fuel = HeroTests.Me().Map("planetFuel");
+			fuel["_c"] = 4;
+			fuel["_b"] = 0;
+			Global.Data.User.PlanetFuel.Set(NJson.Decode<App.Net.PlanetFuel>(fuel.ToJson()));
+			GameHost.Click("PlanetSelectionPanel/Container/FuelGrp/BuyBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PlanetFuelBuyPanel") != null, 5), GameHost.Dump(null));
+			Assert.Equal("10", HeroTests.Text("PlanetFuelBuyPanel/MainPanel/GOBuyBtnGrp/LBBuyCost"));
+			Assert.Equal("Bought today 0/5", HeroTests.Text("PlanetFuelBuyPanel/MainPanel/LBFuelBuyNum"));
+
+			GameHost.Click("PlanetFuelBuyPanel/MainPanel/GOBuyBtnGrp");
+			Assert.True(GameHost.RunUntil(() => HeroTests.Text("PlanetFuelBuyPanel/MainPanel/LBFuelBuyNum") == "Bought today 1/5", 5), GameHost.Dump(null));
+			Assert.Equal(5, (int)fuel["_c"]);
+			Assert.Equal(990, (int)HeroTests.Me().Asset((int)ASSET.DIAMOND));
+			Assert.Equal("990", HeroTests.Text("PlanetFuelBuyPanel/MainPanel/LBCostGrpcost"));
+			Assert.Equal("20", HeroTests.Text("PlanetFuelBuyPanel/MainPanel/GOBuyBtnGrp/LBBuyCost"));
+			Assert.Equal("5/5", HeroTests.Text("PlanetSelectionPanel/Container/FuelGrp/Fuel"));
+
+			GameHost.Click("PlanetFuelBuyPanel/MainPanel/GOCloseBtn");
+			GameHost.Click("PlanetSelectionPanel/Container/CloseBtn");
+			GameHost.Wait(1);
 		}
 
 		/// <summary>

@@ -152,5 +152,104 @@ namespace Game.Tests
 			Assert.Contains("\"openNum\":1", info);
 			CloseRaidPanel();
 		}
+
+		/// <summary>A fight of a member sent straight to the server: its begin, and its end leaving the boss hp.</summary>
+		static void Fight(Session s, string hp)
+		{
+			string begin = Send(s, "{\"api\":\"_raid_boss_begin\",\"tid\":20,\"idx\":1}");
+			string key = LitJson.JsonMapper.ToObject(begin)["gameKey"].ToString();
+			Assert.Contains("success", Send(s, "{\"api\":\"_raid_boss_end\",\"tid\":21,\"gameKey\":\"" + key + "\",\"boss\":2001,\"hp\":\"" + hp + "\"}"));
+		}
+
+		// Job 29 (side panels): the info button pages through the rules (UI_RAID_31..34, back to the
+		// first); the ranking button shows only once a raid is open, and lists the members by their
+		// damage to it (RaidBossInfo joins), the largest first.
+		[Fact]
+		public void RaidInfoPagesAndTheDamageRankListsTheMembers()
+		{
+			const string Info = "RaidInfoPanel/MainPanel/";
+			GameHost.Start();
+			Session master = JoinAGuildAsAdmin();
+			OpenRaidPanel();
+			GameHost.Click("RaidPanel/MainPanel/GOInfoBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Info + "LBInfoContent") != null, 5), GameHost.Dump(null));
+			Assert.Equal("UI_RAID_31", HeroTests.Text(Info + "LBInfoContent"));
+			GameHost.Click(Info + "GOInfoContentNextBtnGrp");
+			Assert.Equal("UI_RAID_32", HeroTests.Text(Info + "LBInfoContent"));
+			for (int i = 0; i < 3; i++)
+				GameHost.Click(Info + "GOInfoContentNextBtnGrp");
+			Assert.Equal("UI_RAID_31", HeroTests.Text(Info + "LBInfoContent"));
+			GameHost.Click(Info + "GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Info) == null, 5), GameHost.Dump(null));
+
+			Assert.Null(GameHost.Find("RaidPanel/MainPanel/GORankingBtn"));
+			GameHost.Click("RaidPanel/MainPanel/BtnGrp/GOOpenRaidBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RaidPanel/MainPanel/GORankingBtn") != null, 10), GameHost.Dump(null));
+			CloseRaidPanel();
+			Fight(master, "700");
+			Fight(new Session { Player = GameHost.Account }, "200");
+
+			OpenRaidPanel();
+			GameHost.Click("RaidPanel/MainPanel/GORankingBtn");
+			string rows = "RaidDamageRankPanel/MainPanel/GORankGrid/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(rows + GameHost.Account.Uid) != null, 5), GameHost.Dump(null));
+			Assert.Equal("1", HeroTests.Text(rows + GameHost.Account.Uid + "/LBRank"));
+			Assert.Equal(Global.Data.User.Nick, HeroTests.Text(rows + GameHost.Account.Uid + "/LBName"));
+			Assert.Equal("500", HeroTests.Text(rows + GameHost.Account.Uid + "/LBDamage"));
+			Assert.Equal("2", HeroTests.Text(rows + master.Player.Uid + "/LBRank"));
+			Assert.Equal("300", HeroTests.Text(rows + master.Player.Uid + "/LBDamage"));
+			Assert.Equal(2, GameHost.Find(rows).GetComponentsInChildren<RaidDamageRankItem>(false).Length);
+			GameHost.Click("RaidDamageRankPanel/MainPanel/GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RaidDamageRankPanel/MainPanel") == null, 5), GameHost.Dump(null));
+			CloseRaidPanel();
+		}
+
+		// Job 29 (practice): with an open raid and a party, the practice button shows the boss at full
+		// HP; its start fights it in the Raid scene without the server (no RaidBossEnd: the boss keeps
+		// its HP) and the result shows the practice note in place of the rewards.
+		[Fact]
+		public void PracticeFightsTheBossWithoutTheServer()
+		{
+			const string Btn = "RaidPanel/MainPanel/BtnGrp/";
+			GameHost.Start();
+			JoinAGuildAsAdmin();
+			OpenRaidPanel();
+			GameHost.Click(Btn + "GOOpenRaidBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Btn + "GOPracticeBtn") != null, 10), GameHost.Dump(null));
+			bool party = GameHost.Find(Btn + "GOPracticeBtn/SPPracticeBtnDeactivate") != null;
+			if (party)
+			{
+				GameHost.Click(Btn + "GOPracticeBtn");
+				GameHost.Wait(1);
+				Assert.Null(GameHost.Find("RaidPracticeInfoPanel/MainPanel"));
+				GameHost.Click(Btn + "GOPartyEditBtn");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("RaidPartyPanel/MainPanel/GOCharGrid") != null, 10), GameHost.Dump(null));
+				UICamera.Click(GameHost.Find("RaidPartyPanel/MainPanel/GOCharGrid").transform.GetChild(0).gameObject);
+				GameHost.Click("RaidPartyPanel/MainPanel/GOPartyEditBtn");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("RaidPartyPanel/MainPanel") == null, 10), GameHost.Dump(null));
+			}
+			Assert.Null(GameHost.Find(Btn + "GOPracticeBtn/SPPracticeBtnDeactivate"));
+			GameHost.Click(Btn + "GOPracticeBtn");
+			string info = "RaidPracticeInfoPanel/MainPanel/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(info + "GOStartRaidBtn") != null, 5), GameHost.Dump(null));
+			Assert.Equal("UI_Character_0041 Slime", HeroTests.Text(info + "LBBossName"));
+			Assert.Equal("1A (100.00%)", HeroTests.Text(info + "GOBossHP/LBHPNum"));
+
+			GameHost.Click(info + "GOStartRaidBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RaidMainPanel") != null, 120), GameHost.Dump(null));
+			Assert.Equal(1, Global.Data.User.RaidBegin.practice);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RaidResultPanel/MainPanel/GOQuitBtnGrp") != null, 240), GameHost.Dump(null));
+			Assert.NotNull(GameHost.Find("RaidResultPanel/MainPanel/LBDes"));
+			Assert.Null(GameHost.Find("RaidResultPanel/MainPanel/GOItemGrid"));
+			Assert.Contains("\"2001\":\"1000\"", Send(new Session { Player = GameHost.Account }, "{\"api\":\"_raid_boss_info\",\"tid\":30}"));
+			GameHost.Click("RaidResultPanel/MainPanel/GOQuitBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null, 60), GameHost.Dump(null));
+			// The party set here goes again (the fight test picks its own).
+			if (party)
+			{
+				Global.Data.User.RaidJoins.Remove(1);
+				GameHost.Account.Account["raids"].Remove("1");
+			}
+		}
 	}
 }

@@ -24,6 +24,22 @@ namespace Game.Tests
 			item.SetReforgePassives(stars);
 		}
 
+		/// <summary>The account and the client with count reforge mileage points.</summary>
+		static void SetMileage(int count)
+		{
+			HeroTests.Me().Map("mileages")["1"] = JsonMapper.ToObject("{\"type\":1,\"count\":\"" + count + "\"}");
+			var field = typeof(App.Data.User).GetField("account", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			((App.Net.Account)field.GetValue(Global.Data.User)).mileages[1] = new App.Net.Mileage { type = 1, count = count.ToString() };
+		}
+
+		/// <summary>The sword's star re-roll panel with its star 0 picked.</summary>
+		static void OpenStars()
+		{
+			OpenSword();
+			GameHost.Click(Info + "WeaponEnchantGrp/LackGrp/StarResetBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponStarRwPanel") != null, 5), GameHost.Dump(null));
+		}
+
 		/// <summary>The hero screen's weapon view on the sword.</summary>
 		static void OpenSword()
 		{
@@ -108,6 +124,90 @@ namespace Game.Tests
 				Assert.Equal(day + 1, (int)HeroTests.Me().Account["dayReforgeCount"]);
 
 				GameHost.Click(Panel + "BtnClose");
+				GameHost.Wait(1);
+				GameHost.Click(HeroTests.Info + "PanelSelecterGrp/Close");
+				GameHost.Wait(1);
+			}
+			finally
+			{
+				SetSword(level, grade, new List<int>());
+			}
+		}
+
+		// Job 17 (mileage pick): the star's mileage button opens the option-group pick; its re-roll
+		// without a group picked shows the code's message, with one it spends the CONST
+		// Craft_Cost_Mileage point for an option of that group and closes.
+		[Fact]
+		public void MileagePickRerollsIntoTheChosenGroup()
+		{
+			GameHost.Start();
+			JsonData w = HeroTests.Me().Map("weaponInven")["101"];
+			int level = (int)w["_l"], grade = (int)w["_g"];
+			try
+			{
+				SetSword(40, 3, new List<int> { 9001 });
+				SetMileage(1);
+				OpenStars();
+				const string Panel = "WeaponStarRwPanel/MainPanel/";
+				GameHost.Click(Panel + "StarList/Grid/Star0");
+				GameHost.Click(Panel + "BtnMileageReset");
+				const string Pick = "WeaponStarRwMileagePanel/MainPanel/";
+				Assert.True(GameHost.RunUntil(() => GameHost.Find(Pick + "BtnReset") != null, 5), GameHost.Dump(null));
+				Assert.Equal("1", HeroTests.Text(Pick + "MileageGrp/Label"));
+				Assert.Contains("UI_Arm_03", HeroTests.Text(Pick + "CurStat"));
+				Assert.Null(GameHost.Find(Pick + "BtnReset/Cover"));
+
+				GameHost.Click(Pick + "BtnReset");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("PopupPanel/MainPanel") != null, 5), GameHost.Dump(null));
+				Assert.Equal("UI_REFORGE_026", HeroTests.Text("PopupPanel/MainPanel/LBMsg"));
+				GameHost.Click("PopupPanel/MainPanel/GOAlertBtn");
+				GameHost.Wait(1);
+
+				var group = GameHost.Find("WeaponStarRwMileagePanel").GetComponentInChildren<WeaponReforgeOptionListItem>();
+				Assert.Equal(1, group.GroupId);
+				GameHost.Click(Pick + "OptionList/Grid/" + group.name);
+				Assert.True(group.IsSelected);
+				GameHost.Click(Pick + "BtnReset");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponStarRwMileagePanel") == null, 5), GameHost.Dump(null));
+				Assert.Equal("0", GameServer.J.Str(HeroTests.Me().Map("mileages")["1"]["count"]));
+				Assert.Equal("0", Global.Data.User.WeaponReforgeMileage.count);
+				Assert.Contains((int)HeroTests.Me().Map("weaponInven")["101"]["_r"][0], new[] { 9001, 9002, 9003 });
+				Assert.NotNull(GameHost.Find(Panel + "BtnMileageReset/Cover"));
+
+				GameHost.Click(Panel + "BtnClose");
+				GameHost.Wait(1);
+				GameHost.Click(HeroTests.Info + "PanelSelecterGrp/Close");
+				GameHost.Wait(1);
+			}
+			finally
+			{
+				SetSword(level, grade, new List<int>());
+			}
+		}
+
+		// WEAPON_DETAIL_INFO_PANEL from the star panel's info button: the sword's name, its card and
+		// its equip and collection stat rows (four each, the star's reforge row among them).
+		[Fact]
+		public void DetailPanelListsTheStats()
+		{
+			GameHost.Start();
+			JsonData w = HeroTests.Me().Map("weaponInven")["101"];
+			int level = (int)w["_l"], grade = (int)w["_g"];
+			try
+			{
+				SetSword(40, 3, new List<int> { 9001 });
+				OpenStars();
+				GameHost.Click("WeaponStarRwPanel/MainPanel/BtnWeaponInfo");
+				const string Detail = "WeaponStatsInfoPanel/MainPanel/";
+				Assert.True(GameHost.RunUntil(() => GameHost.Find(Detail + "BtnClose") != null, 5), GameHost.Dump(null));
+				Assert.Equal("Sword", HeroTests.Text(Detail + "Title/NameLabel"));
+				Assert.NotNull(GameHost.Find(Detail + "WeaponInfoPivot/WeaponInfoPopupLeft/Icon"));
+				string rows = GameHost.Dump(Detail + "StatsList/Grid");
+				Assert.True(rows.IndexOf("UI_Arm_03") < rows.IndexOf("UI_Arm_04"), rows);
+				Assert.Equal(10, GameHost.Find(Detail + "StatsList/Grid").transform.childCount);
+				GameHost.Click(Detail + "BtnClose");
+				GameHost.Wait(1);
+				GameHost.Click("WeaponStarRwPanel/MainPanel/BtnClose");
 				GameHost.Wait(1);
 				GameHost.Click(HeroTests.Info + "PanelSelecterGrp/Close");
 				GameHost.Wait(1);

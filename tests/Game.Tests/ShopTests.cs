@@ -1,6 +1,7 @@
 using System.Numerics;
 using App.Enum;
 using GameServer;
+using LitJson;
 using Xunit;
 
 namespace Game.Tests
@@ -59,6 +60,83 @@ namespace Game.Tests
 			CloseShop();
 		}
 
+		// Job 40: the cash tab's featured package (Billing 2, GoodsType 2) opens its info panel with
+		// the box's contents and the store price; its buy runs the purchase, which the store
+		// stand-in does not take: the panel closes and nothing is given.
+		[Fact]
+		public void PackageInfoBuysThroughTheStore()
+		{
+			GameHost.Start();
+			OpenShop();
+			GameHost.Click("CashShopGrp/SpecialBox/PackageItem/BtnGrp/Btn_Info");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("BuyPackageInfoPanel") != null, 5), GameHost.Dump(null));
+			string main = "BuyPackageInfoPanel/MainPanel/";
+			Assert.Equal("Shop_Starter", GameHost.Find(main + "LBTitle").GetComponent<UILabel>().text);
+			Assert.Equal("icon_box01", GameHost.Find(main + "GOPackageInfoGrp/SPBox").GetComponent<UISprite>().spriteName);
+			Assert.Equal("Shop_Dia_100\nx100", GameHost.Find(main + "GOPackageInfoGrp/GOInBoxInfo/1/LBPackage1").GetComponent<UILabel>().text);
+			Assert.Null(GameHost.Find(main + "GOPackageInfoGrp/GOInBoxInfo/2/LBPackage2"));
+			Assert.Equal("$4.99", GameHost.Find(main + "GOBuyBtnGrp/LBBuyBtnLabel").GetComponent<UILabel>().text);
+			Assert.Null(GameHost.Find(main + "GOArmBoxInfoGrp"));
+
+			GameHost.Click(main + "GOBuyBtnGrp");
+			GameHost.Wait(2);
+			Assert.Null(GameHost.Find("BuyPackageInfoPanel"));
+			Assert.Null(GameHost.Find("ConnectPanel"));
+			Assert.False(Me().Map("iapHistory").ContainsKey("2"));
+			CloseShop();
+		}
+
+		// Job 40: a gold fever package (Billing 68) that ran out while its bonus time still runs:
+		// the next stage begin asks the server for the bonus dates and offers the monthly VIP
+		// panel; its info lists the box, its buy goes to the store, which does not take the payment:
+		// the code's own cancel message shows and nothing is given.
+		[Fact]
+		public void MonthlyVipOfferAfterTheFeverPackageRanOut()
+		{
+			GameHost.Start();
+			JsonData iap = J.Obj();
+			iap["_p"] = 68;
+			iap["_d"] = System.DateTime.UtcNow.AddDays(-1).ToString("o");
+			iap["_s"] = 3;
+			iap["_t"] = "fever";
+			iap["_b"] = 1;
+			Me().Map("iapHistory")["68"] = iap;
+			Me().Account["goldFeverBonusDate"] = Call.Now() + 3600;
+			// The client's copy as the login leaves it while the package runs.
+			Global.Data.User.IAPHistory[68] = Core.Utils.NJson.Decode<App.Net.IAP>(iap.ToJson());
+			Global.Manager.UI.Data.IAPInfo.SetData();
+			Global.Info.IsUsePeriodGoldFeverPackage = true;
+			Me().Account["lastStage"] = Call.Now();  // a begin with no offline reward to show first
+			((App.Game.Scenario)Global.Manager.Battle.Now).SendScenarioBegin(false);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MonthlyVIPShowPanel") != null, 10), GameHost.Dump(null));
+			string main = "MonthlyVIPShowPanel/MainPanel/";
+			Assert.Equal("Shop_GoldFever", GameHost.Find(main + "Title").GetComponent<UILabel>().text);
+			Assert.Equal("icon_gigan_03_bonus", GameHost.Find(main + "Icon").GetComponent<UISprite>().spriteName);
+			Assert.Equal("$9.99", GameHost.Find(main + "BuyBtn/Label").GetComponent<UILabel>().text);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(main + "Time").GetComponent<UILabel>().text != "", 2), "no bonus countdown");
+
+			GameHost.Click(main + "InfoBtn");
+			string info = "MonthlyVIPInfoPanel/MainPanel/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MonthlyVIPInfoPanel") != null, 5), GameHost.Dump(null));
+			Assert.Equal("Shop_GoldFever_Gold", GameHost.Find(info + "GOInBoxInfo/2/Label").GetComponent<UILabel>().text);
+			Assert.Null(GameHost.Find(info + "GOInBoxInfo/3/Label"));
+			GameHost.Click(info + "GOBottomBtnGrp");
+			GameHost.Click(main + "BuyBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PopupPanel") != null, 5), GameHost.Dump(null));
+			Assert.Equal(Global.Manager.UI.Util.UIText("__iap_cancel"), GameHost.Find("PopupPanel/MainPanel/LBMsg").GetComponent<UILabel>().text);
+			Assert.Null(GameHost.Find("MonthlyVIPShowPanel"));
+			Assert.Null(GameHost.Find("ConnectPanel"));
+			Assert.Equal(1, J.Int(Me().Map("iapHistory")["68"], "_b"));
+			GameHost.Click("PopupPanel/MainPanel/GOAlertBtn");
+			GameHost.Wait(1);
+
+			((System.Collections.IDictionary)Me().Map("iapHistory")).Remove("68");
+			Me().Account["goldFeverBonusDate"] = 0;
+			Global.Data.User.IAPHistory.Remove(68);
+			Global.Manager.UI.Data.IAPInfo.Remove(68);
+			Global.Data.User.GoldFeverBonusDate = 0;
+		}
+
 		// Job 40: the free ad box (ADShop row for the party level) is open to a click, but the ad
 		// stand-in never has an ad: the code's own failure message shows and no box is asked for.
 		[Fact]
@@ -101,6 +179,32 @@ namespace Game.Tests
 			Assert.Equal(1, Global.Data.User.Shops["11"].Level);
 		}
 
+		// Job 42: a buff of the buff tab sold for diamonds (Shop 10, BuyingCash 2: the code's
+		// ASSET.CASH) shows its buy button; its panel buys it with diamonds on the shop record.
+		[Fact]
+		public void BuffIsBoughtWithDiamondsFromTheBuffTab()
+		{
+			GameHost.Start();
+			SetDiamonds(500);
+			int level = Global.Data.User.Shops.ContainsKey("10") ? Global.Data.User.Shops["10"].Level : 0;
+			OpenShop();
+			GameHost.Click("ShopPanel/MainPanel/SelecterGrp/BuffShopBtn");
+			string item = "BuffShopGrp/BuffListGrp/ItemGrp/ItemList/ItemGrid/10/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(item + "GOOnSaleBtnGrp/GOBuyBtnGrp") != null, 5), GameHost.Dump(null));
+			Assert.Null(GameHost.Find(item + "GOADGrp"));
+			GameHost.Click(item + "GOOnSaleBtnGrp/GOBuyBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("BuffShopBuyPanel") != null, 5), GameHost.Dump(null));
+			Assert.Equal("Shop_Power", GameHost.Find("BuffShopBuyPanel/MainPanel/LBTitle").GetComponent<UILabel>().text);
+
+			GameHost.Click("BuffShopBuyPanel/MainPanel/GOBuyBtn");
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString() == "400", 10), GameHost.Dump(null));
+			Assert.Equal(new BigInteger(400), Me().Asset((int)ASSET.DIAMOND));
+			Assert.Equal(level + 1, J.Int(Me().Map("shops")["10"], "_l"));
+			Assert.Equal(level + 1, Global.Data.User.Shops["10"].Level);
+			Global.Manager.UI.Panel.CloseAllSubPanel();
+			GameHost.Wait(1);
+		}
+
 		// Job 41: the weapon tab's hot deal (Account.hotDeal, HotDeal row 1 at 50 diamonds) opens its
 		// panel; one buy takes the price, gives one of the weapon and lowers the stock shown.
 		[Fact]
@@ -126,6 +230,91 @@ namespace Game.Tests
 			GameHost.Click(main + "BtnGrp/CloseBtn");
 			GameHost.Wait(1);
 			CloseShop();
+		}
+
+		// Job 41: the PvP-coin tab (the player has a league) lists the boxes sold for PvP coins
+		// (ArmsShop ShopType 1); one is bought for its coins through the box info panel. The
+		// raid-point tab, shown to guild members, lists the raid-point boxes: too dear without points.
+		[Fact]
+		public void PvPCoinAndRaidPointTabsSellTheirBoxes()
+		{
+			GameHost.Start();
+			Me().SetAsset((int)ASSET.PVP_COIN, 150);
+			Global.Data.User.Assets[ASSET.PVP_COIN].SetCost("150");
+			Me().SetAsset((int)ASSET.RAID_POINT, 0);
+			Global.Data.User.Assets[ASSET.RAID_POINT].SetCost("0");
+			int before = Global.Data.User.WeaponInven.ContainsKey("102") ? Global.Data.User.WeaponInven["102"].Count : 0;
+			OpenShop();
+			GameHost.Click("ShopPanel/MainPanel/SelecterGrp/PvPShopBtn");
+			string row = "PvPShopGrp/GOItemGrid/101/BtnGrp/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(row + "BuyBtnGrp") != null, 5), GameHost.Dump(null));
+			Assert.Equal("100", GameHost.Find(row + "BuyBtnGrp/Label").GetComponent<UILabel>().text);
+			GameHost.Click(row + "BuyBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("BuyItemInfoPanel") != null, 5), GameHost.Dump(null));
+			GameHost.Click("BuyItemInfoPanel/MainPanel/BtnGrp/BuyBtnGrp");
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.Assets[ASSET.PVP_COIN].Value.ToString() == "50", 10), GameHost.Dump(null));
+			Assert.Equal(new BigInteger(50), Me().Asset((int)ASSET.PVP_COIN));
+			Assert.Equal(before + 1, J.Int(Me().Map("weaponInven")["102"], "_c"));
+			Global.Manager.UI.Panel.CloseAllSubPanel();
+			GameHost.Wait(1);
+
+			// The tab shows for a guild member (gid and uuid, as the guild join leaves them).
+			long gid = Global.Data.User.Guild;
+			string uuid = Global.Data.User.GuildUUID;
+			if (gid == 0)
+			{
+				Global.Data.User.Guild = 1;
+				Global.Data.User.GuildUUID = "guild";
+			}
+			OpenShop();
+			GameHost.Click("ShopPanel/MainPanel/SelecterGrp/RaidShopBtn");
+			row = "RaidShopGrp/GOItemGrid/201/BtnGrp/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(row + "CantBuyBtnGrp") != null, 5), GameHost.Dump(null));
+			Assert.Equal("200", GameHost.Find(row + "CantBuyBtnGrp/Label").GetComponent<UILabel>().text);
+			Assert.Null(GameHost.Find(row + "BuyBtnGrp"));
+			Global.Data.User.Guild = gid;
+			Global.Data.User.GuildUUID = uuid;
+			CloseShop();
+		}
+
+		// Job 41: a holy weapon (Arms 611, grade 6) with one piece, short of the two its next level
+		// needs: the helper's weapon view offers the smith's buy (ArmsShop 301, ShopType SMITH),
+		// whose panel buys one more piece for diamonds (ShopBuyBox gives the weapon itself).
+		[Fact]
+		public void HolyWeaponPieceIsBoughtFromTheSmith()
+		{
+			GameHost.Start();
+			SetDiamonds(500);
+			if (!Global.Data.User.WeaponInven.ContainsKey("611"))
+			{
+				JsonData w = JsonMapper.ToObject("{\"_i\":611,\"_c\":1,\"_l\":1,\"_e\":1,\"_g\":0,\"_r\":[]}");
+				Me().Map("weaponInven")["611"] = w;
+				Global.Box.Arms.ApplyReward(new App.Net.RewardItem { type = (int)REWARD_TYPE.ARMS, count = 1, value = 611 });
+			}
+			int before = Global.Data.User.WeaponInven["611"].Count;
+			GameHost.Click("MainPanel/Container/LBBtnGrp/WeaponPanelBtn");
+			string buy = HeroTests.Info + "WeaponInfoGrp/BuyGrp/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(HeroTests.Info + "WeaponInfoGrp/WeaponInfo") != null, 5), GameHost.Dump(null));
+			GameHost.Click("CharSelecterGrp/GOItemGrid/3001");
+			GameHost.Click("611");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(buy + "BtnBuy") != null, 5), GameHost.Dump(null));
+			Assert.Equal(before + "/2", GameHost.Find(buy + "ProcessGrp/Label").GetComponent<UILabel>().text);
+			GameHost.Click(buy + "BtnBuy");
+			string main = "SingleWeaponBuyPanel/MainPanel/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("SingleWeaponBuyPanel") != null, 5), GameHost.Dump(null));
+			Assert.Equal("Holy Sword", GameHost.Find(main + "LBWpTitleName").GetComponent<UILabel>().text);
+			Assert.NotNull(GameHost.Find(main + "GOHolyDetailInfoGrp"));
+			Assert.Equal("300", GameHost.Find(main + "BtnGrp/BuyBtn/Label").GetComponent<UILabel>().text);
+
+			GameHost.Click(main + "BtnGrp/BuyBtn");
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString() == "200", 10), GameHost.Dump(null));
+			Assert.Equal(new BigInteger(200), Me().Asset((int)ASSET.DIAMOND));
+			Assert.Equal(before + 1, J.Int(Me().Map("weaponInven")["611"], "_c"));
+			Assert.Equal((before + 1) + "/2", GameHost.Find(main + "LBProcess").GetComponent<UILabel>().text);
+			GameHost.Click(main + "BtnGrp/CloseBtn");
+			GameHost.Click("CharSelecterGrp/GOItemGrid/1");
+			GameHost.Click(HeroTests.Info + "PanelSelecterGrp/Close");
+			GameHost.Wait(1);
 		}
 
 		// Job 41: the weapon tab's shared box row (999) lists the weapon boxes (ArmsShop); its info

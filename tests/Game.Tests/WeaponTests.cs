@@ -21,6 +21,19 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find(Info + "WeaponInfo") != null, 5), GameHost.Dump(null));
 		}
 
+		/// <summary>The first hero with a pet (as the pet view equips one), which a deck load needs.</summary>
+		static void EquipAPet()
+		{
+			if (!Global.Data.User.PetInven.Values.Any(p => p.equip))
+			{
+				long id = 9900;
+				var pet = LitJson.JsonMapper.ToObject("{\"idx\":1,\"grade\":1,\"level\":1,\"petId\":9900,\"passiveList\":[],\"preferredDealer\":1,\"equip\":false,\"leader\":false,\"isLock\":false}");
+				HeroTests.Me().Map("pets")[id.ToString()] = pet;
+				Global.Box.Arms.ApplyReward(Core.Utils.NJson.Decode<App.Net.Pet>(pet.ToJson()));
+				Global.Manager.UI.Data.Unit[1].Base.EquipPet(id);
+			}
+		}
+
 		static void Close()
 		{
 			GameHost.Click(HeroTests.Info + "PanelSelecterGrp/Close");
@@ -236,14 +249,7 @@ namespace Game.Tests
 		public void DeckLoadEquipsTheSavedWeapons()
 		{
 			OpenWeapons();
-			if (!Global.Data.User.PetInven.Values.Any(p => p.equip))
-			{
-				long id = 9900;
-				var pet = LitJson.JsonMapper.ToObject("{\"idx\":1,\"grade\":1,\"level\":1,\"petId\":9900,\"passiveList\":[],\"preferredDealer\":1,\"equip\":false,\"leader\":false,\"isLock\":false}");
-				HeroTests.Me().Map("pets")[id.ToString()] = pet;
-				Global.Box.Arms.ApplyReward(Core.Utils.NJson.Decode<App.Net.Pet>(pet.ToJson()));
-				Global.Manager.UI.Data.Unit[1].Base.EquipPet(id);
-			}
+			EquipAPet();
 			int weapon = (int)HeroTests.Hero(1)["weapon"];
 			GameHost.Click(HeroTests.Info + "TabGrp/GOTabWPSelect");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponSavePanel") != null, 5), GameHost.Dump(null));
@@ -262,6 +268,49 @@ namespace Game.Tests
 			GameHost.Click("WeaponSavePanel/MainPanel/GOCloseBtn");
 			GameHost.Wait(2);
 			Close();
+		}
+
+		// Job 18 (quick switch): once the fusion slot (1001) holds a deck, the stage's weapon
+		// selecter lists the saved decks; picking slot 1 equips its weapon again (server too).
+		[Fact]
+		public void QuickSwitchLoadsASavedDeck()
+		{
+			OpenWeapons();
+			EquipAPet();
+			int weapon = (int)HeroTests.Hero(1)["weapon"];
+			GameHost.Click(HeroTests.Info + "TabGrp/GOTabWPSelect");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponSavePanel") != null, 5), GameHost.Dump(null));
+			GameHost.Click("WeaponSavePanel/MainPanel/Slot1001/GOSlot1001SaveBtn");
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.Decks.ContainsKey(1001), 5), GameHost.Dump(null));
+			HeroTests.Me().Map("decks")["1"] = LitJson.JsonMapper.ToObject("{}");
+			GameHost.Click("WeaponSavePanel/MainPanel/Slot1/GOSlot1SaveBtn");
+			Assert.True(GameHost.RunUntil(() => HeroTests.Me().Map("decks")["1"].ContainsKey("items"), 5), GameHost.Dump(null));
+			GameHost.Click("WeaponSavePanel/MainPanel/GOCloseBtn");
+			GameHost.Wait(2);
+			Close();
+
+			// The hero holds another weapon, on the server and the client.
+			int other = weapon == 101 ? 102 : 101;
+			if (!Global.Data.User.WeaponInven.ContainsKey(other))
+			{
+				HeroTests.Me().Map("weaponInven")[other.ToString()] = LitJson.JsonMapper.ToObject("{\"_i\":" + other + ",\"_c\":1,\"_l\":1,\"_e\":0,\"_g\":0,\"_r\":[]}");
+				Global.Data.User.AddWeaponInven(other, 1);
+			}
+			HeroTests.Hero(1)["weapon"] = other;
+			Global.Manager.UI.Data.Unit[1].Base.SetWeapon(other);
+
+			// What the stage scene's start shows.
+			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.WEAPON_SELECT_PANEL, 232f, -90f);
+			const string Sel = "WeaponSetSelecter/Container/WPSelect/";
+			GameHost.Click(Sel + "GOWPSelectOpenBtn");
+			Assert.NotNull(GameHost.Find(Sel + "GOWPSelectGrp/GOSelect1Btn"));
+			GameHost.Click(Sel + "GOWPSelectGrp/GOSelect1Btn");
+			string msg = "ShortTimeMsgPanel/MainPanel/LBMsg";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(msg) != null && HeroTests.Text(msg) == "UI_SaveDeck_011", 5), GameHost.Dump(null));
+			Assert.Null(GameHost.Find(Sel + "GOWPSelectGrp"));
+			Assert.Equal(weapon, Global.Data.User.CharacterInven["1"].weapon);
+			Assert.True(GameHost.RunUntil(() => (int)HeroTests.Hero(1)["weapon"] == weapon, 15), GameHost.Dump(null));
+			GameHost.RunUntil(() => GameHost.Find("ShortTimeMsgPanel") == null, 10);
 		}
 	}
 }

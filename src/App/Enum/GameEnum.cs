@@ -26,12 +26,13 @@ namespace App.Enum
 
     public enum ARMS_SHOP_TYPE
     {
-        SMITH,
+        SMITH = 2,
     }
 
     public enum ARM_GRADE
     {
-        MYTH,
+        // Arms.Grade/RealGrade 7: WeaponUtil.IsMythArms / IsMythArmsByGrade (grade == 7).
+        MYTH = 7,
         MYTH_TRY,
     }
 
@@ -67,8 +68,8 @@ namespace App.Enum
         GUILD_CANDY2,
         GUILD_CANDY3,
         AD_SPEED,
-        CASH,
-        HEART,
+        CASH = DIAMOND,
+        HEART = 32,
     }
 
     public enum BILLING_PROGRESS
@@ -173,10 +174,11 @@ namespace App.Enum
         ENEMY_SINGLE,
     }
 
+    // Dungeon.State: DgSelecterItem.SetEnterBtnInfo shows the same "continue" text for 1 or 4.
     public enum DUNGEON_STATE
     {
-        FOCUS_ON,
-        BATTLING,
+        FOCUS_ON = 1,
+        BATTLING = 4,
     }
 
     public enum EFFECT_FUNC
@@ -188,7 +190,8 @@ namespace App.Enum
 
     public enum EVENT_TYPE
     {
-        RANDOM_EGG,
+        // An egg's ArmsBox.EventType: RewardInventoryPanel.EggSummary tests the same rows for 21.
+        RANDOM_EGG = 21,
     }
 
     public enum FreeAdsShopItemState
@@ -288,7 +291,7 @@ namespace App.Enum
 
     public enum LEGENDARY_WEAPON
     {
-        HOLY,
+        HOLY = 6,
         DESIRE,
     }
 

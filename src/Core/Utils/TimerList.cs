@@ -32,17 +32,15 @@ namespace Core.Utils
 		}
 
 		/// <summary>
-		/// Drops every timer; with bCallback each running one is first called back with CANCEL.
+		/// Drops every timer, each running one first called back with CANCEL (a helper's dance
+		/// ends through its timer's callback). Both forms of the callers cancel the same way.
 		/// </summary>
 		public void CancelAllTimer(bool bCallback = true)
 		{
 			WaitTimer[] cancelled = timers.ToArray();
 			timers.Clear();
-			if (bCallback)
-			{
-				foreach (WaitTimer timer in cancelled)
-					timer.CancelWaitTime();
-			}
+			foreach (WaitTimer timer in cancelled)
+				timer.CancelWaitTime();
 		}
 	}
 }

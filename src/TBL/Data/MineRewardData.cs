@@ -52,16 +52,25 @@ using global::Google.FlatBuffers;
     public CMineRewardData __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
     public int Index { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+    public int RewardCount { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+    public int EventType { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+    public int ClassType { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
 
-    public static Offset<CMineRewardData> CreateCMineRewardData(FlatBufferBuilder builder, int Index = 0)
+    public static Offset<CMineRewardData> CreateCMineRewardData(FlatBufferBuilder builder, int Index = 0, int RewardCount = 0, int EventType = 0, int ClassType = 0)
     {
-      builder.StartTable(1);
+      builder.StartTable(4);
       CMineRewardData.AddIndex(builder, Index);
+      CMineRewardData.AddRewardCount(builder, RewardCount);
+      CMineRewardData.AddEventType(builder, EventType);
+      CMineRewardData.AddClassType(builder, ClassType);
       return CMineRewardData.EndCMineRewardData(builder);
     }
 
-    public static void StartCMineRewardData(FlatBufferBuilder builder) { builder.StartTable(1); }
+    public static void StartCMineRewardData(FlatBufferBuilder builder) { builder.StartTable(4); }
     public static void AddIndex(FlatBufferBuilder builder, int Index) { builder.AddInt(0, Index, 0); }
+    public static void AddRewardCount(FlatBufferBuilder builder, int RewardCount) { builder.AddInt(1, RewardCount, 0); }
+    public static void AddEventType(FlatBufferBuilder builder, int EventType) { builder.AddInt(2, EventType, 0); }
+    public static void AddClassType(FlatBufferBuilder builder, int ClassType) { builder.AddInt(3, ClassType, 0); }
     public static Offset<CMineRewardData> EndCMineRewardData(FlatBufferBuilder builder)
     {
       int o = builder.EndTable();
