@@ -17,6 +17,8 @@ namespace GameServer
 		// Each guild's gold and its master shop buys of today (idx -> {idx, count, date}).
 		readonly Dictionary<long, BigInteger> guildGolds = new Dictionary<long, BigInteger>();
 		readonly Dictionary<long, JsonData> guildShops = new Dictionary<long, JsonData>();
+		// The members ("gid/uid") who took their mimic reward.
+		readonly HashSet<string> mimicRewards = new HashSet<string>();
 
 		void RegisterGuild()
 		{
@@ -41,8 +43,10 @@ namespace GameServer
 			handlers["_guild_golden_bell"] = GuildGoldenBell;
 			handlers["_ore_challenge_set"] = OreChallengeSet;
 			handlers["_user_summary"] = UserSummary;
-			// The season as at login; no candy has been gathered here.
-			handlers["_guild_mimic_candy"] = delegate(Call c) { MyGuild(c.Player); c.Set("candy", J.Obj()); c.Set("join", J.Obj()); c.Set("season", Season()); };
+			handlers["_guild_mimic_candy"] = GuildMimicCandy;
+			// The members new in the season's recruiting time: the stand-in keeps no join times, so all.
+			handlers["_guild_mimic_joins"] = delegate(Call c) { c.Set("count", MyGuild(c.Player)["joins"].Count); };
+			handlers["_guild_mimic_reward"] = GuildMimicReward;
 		}
 
 		/// <summary>Account.guild.gid: 0 outside a guild.</summary>
@@ -109,6 +113,7 @@ namespace GameServer
 			c.Set("uuid", c.Player.Uid);
 			// The guild the player gathers mimic candy for: its own.
 			c.Set("mimicGid", J.Long(g, "gid"));
+			c.Set("bReward", mimicRewards.Contains(J.Long(g, "gid") + "/" + c.Player.Uid) ? 1 : 0);
 			c.Set("version", J.Long(g, "version"));
 		}
 
@@ -590,6 +595,108 @@ namespace GameServer
 			Member(g, p.Uid)["oreChallengeGoalIdx"] = c.Int("goalIndex");
 			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, fee));
 			c.Set("oreChallenge", ore);
+		}
+
+		/// <summary>
+		/// A stage begin of a guild member while the season collects: the first stage above the
+		/// account's best that a StageReward2 row names (StageMin, then every EverynStage up to
+		/// StageMax; the first row naming it) carries the candy of the GuildCandy row in that row's
+		/// place, in the account's stageReward (_m), unless it has its entry already.
+		/// </summary>
+		void CandyStage(Player p)
+		{
+			if (GuildId(p) == 0 || J.Int(Season(), "state") != (int)GUILD_SEASON_STATE.COLLECT)
+				return;
+			JsonData rows = tables.Rows("StageReward2");
+			JsonData candies = tables.Rows("GuildCandy");
+			JsonData map = p.Map("stageReward");
+			int last = 0;
+			for (int i = 0; i < rows.Count; i++)
+				last = Math.Max(last, J.Int(rows[i], "StageMax"));
+			for (int stage = J.Int(p.Account, "nowMax") + 1; stage <= last; stage++)
+			{
+				for (int i = 0; i < rows.Count && i < candies.Count; i++)
+				{
+					int min = J.Int(rows[i], "StageMin"), every = J.Int(rows[i], "EverynStage");
+					if (stage < min || stage > J.Int(rows[i], "StageMax") || every <= 0 || (stage - min) % every != 0)
+						continue;
+					if (!map.ContainsKey(stage.ToString()))
+					{
+						JsonData r = J.Obj();
+						r["_m"] = J.Int(candies[i], "CandyID");
+						r["_b"] = 0;
+						map[stage.ToString()] = r;
+					}
+					return;
+				}
+			}
+		}
+
+		/// <summary>
+		/// A cleared stage's candy (its stageReward _m, then gone): one more of that asset on the
+		/// account, on the member's and on the guild's candy counts; null when it has none.
+		/// </summary>
+		JsonData GatherCandy(Player p, int stageNo)
+		{
+			JsonData map = p.Map("stageReward");
+			string key = stageNo.ToString();
+			if (!map.ContainsKey(key))
+				return null;
+			int candy = J.Int(map[key], "_m");
+			((System.Collections.IDictionary)map).Remove(key);
+			if (candy == 0 || !guilds.ContainsKey(GuildId(p)))
+				return null;
+			JsonData g = guilds[GuildId(p)];
+			foreach (JsonData counts in new JsonData[] { J.Child(Member(g, p.Uid), "candy"), J.Child(g, "candy") })
+				counts[candy.ToString()] = J.Int(counts, candy.ToString()) + 1;
+			p.AddAsset(candy, 1);
+			return p.AssetAck(candy, 1);
+		}
+
+		/// <summary>The guild's candy counts, the member's own and the season.</summary>
+		void GuildMimicCandy(Call c)
+		{
+			JsonData g = MyGuild(c.Player);
+			c.Set("candy", J.Child(g, "candy"));
+			c.Set("join", J.Child(Member(g, c.Player.Uid), "candy"));
+			c.Set("season", Season());
+		}
+
+		/// <summary>
+		/// The member's mimic reward, once (the client offers it in the season's reward period; the
+		/// stand-in's season always collects, so that is not checked here): for each candy, as the
+		/// guild's reward info shows it, the Index of the last CandyReward row whose count it reaches
+		/// (GUILD_CANDY1: Epic, grade 3; GUILD_CANDY2: Legendry, grade 4; GUILD_CANDY3: Artifact,
+		/// grade 5) of the guild weapon (Arms Guild 1) of that grade.
+		/// </summary>
+		void GuildMimicReward(Call c)
+		{
+			Player p = c.Player;
+			JsonData m = Member(MyGuild(p), p.Uid);
+			JsonData candy = J.Child(m, "candy");
+			if (candy.Count == 0 || !mimicRewards.Add(GuildId(p) + "/" + p.Uid))
+				throw new ApiError("__invalid_param");
+			string[] column = { "Epic", "Legendry", "Artifact" };
+			JsonData gains = J.Obj();
+			for (int k = 0; k < column.Length; k++)
+			{
+				int have = J.Int(candy, ((int)ASSET.GUILD_CANDY1 + k).ToString());
+				int count = 0;
+				JsonData rows = tables.Rows("CandyReward");
+				for (int i = 0; have > 0 && i < rows.Count && have >= J.Int(rows[i], column[k]); i++)
+					count = J.Int(rows[i], "Index");
+				JsonData arms = tables.Rows("Arms");
+				for (int i = 0; count > 0 && i < arms.Count; i++)
+				{
+					if (J.Int(arms[i], "Grade") != 3 + k || J.Int(arms[i], "Guild") != 1)
+						continue;
+					AddWeapon(p, J.Int(arms[i], "ID"), count);
+					gains[J.Int(arms[i], "ID").ToString()] = count;
+					break;
+				}
+			}
+			c.Set("gains", gains);
+			c.Set("bestCandyRecord", J.Int(p.Account, "bestCandyRecord"));
 		}
 	}
 }

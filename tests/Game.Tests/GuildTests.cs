@@ -515,5 +515,80 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildRewardInfoPanel") == null, 10), GameHost.Dump(null));
 			Leave();
 		}
+		/// <summary>The best stage passed, on the account and on the client (the mimic shows above it).</summary>
+		static void SetNowMax(int stage)
+		{
+			Me().Account["nowMax"] = stage;
+			((App.Net.Account)typeof(App.Data.User).GetField("account", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Global.Data.User)).nowMax = stage;
+		}
+
+		/// <summary>The first candy on the account and on the client.</summary>
+		static void HoldCandy(int count)
+		{
+			Me().SetAsset((int)ASSET.GUILD_CANDY1, count);
+			Global.Data.User.Assets[ASSET.GUILD_CANDY1].SetCost(count.ToString());
+		}
+
+		// Job 39, the mimic in battle: a member's stage begin in the collecting season puts the next
+		// StageReward2 stage's candy (stage 5: GuildCandy row 1) in the stage rewards; on that new
+		// stage the mimic runs to the candy, and the clear, reported at once, gathers it.
+		[Fact]
+		public void MimicGathersAStagesCandy()
+		{
+			GameHost.Start();
+			JoinOthersGuild("Mimic");
+			int nowMax = Global.Data.User.NowMax;
+			HoldCandy(0);
+			SetNowMax(3);
+			Global.Manager.Battle.Scenario.LoadForce(4);
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.StageReward.ContainsKey(5) && Global.Data.User.StageReward[5].MimicCandy == (int)ASSET.GUILD_CANDY1, 30), GameHost.Dump(null));
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.Stage == 5 && GameHost.Find("Guild_mascot") != null, 120), GameHost.Dump(null));
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.Assets[ASSET.GUILD_CANDY1].Value.ToString() == "1", 120), GameHost.Dump(null));
+			Assert.Equal(1, (int)Me().Asset((int)ASSET.GUILD_CANDY1));
+			Assert.Contains("\"join\":{\"" + (int)ASSET.GUILD_CANDY1 + "\":1}", Send(new Session { Player = Me() }, "{\"api\":\"_guild_mimic_candy\",\"tid\":1}"));
+
+			// No candy left behind: out of the guild, the stage rewards and the candy gone.
+			Leave();
+			GameHost.Wait(1);
+			((System.Collections.IDictionary)Me().Map("stageReward")).Clear();
+			Global.Data.User.StageReward.Clear();
+			SetNowMax(System.Math.Max(nowMax, Global.Data.User.NowMax));
+			HoldCandy(0);
+		}
+		// Job 39, the mimic reward: with a candy gathered, in the season's reward period the guild
+		// home's mimic shows its open button; the reward (GuildMimicReward) is the guild weapon (Arms
+		// Guild 1) of the candy's grade, as many as the CandyReward rows reached (row 1: Epic 1), in
+		// BOX_OPEN_PANEL, and the button goes.
+		[Fact]
+		public void MimicRewardForTheGatheredCandy()
+		{
+			GameHost.Start();
+			JoinOthersGuild("Reward");
+			Api api = (Api)typeof(Server).GetField("api", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameHost.Server);
+			LitJson.JsonData joins = ((LitJson.JsonData)typeof(Api).GetMethod("MyGuild", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(api, new object[] { Me() }))["joins"];
+			for (int i = 0; i < joins.Count; i++)
+				J.Child(joins[i], "candy")[((int)ASSET.GUILD_CANDY1).ToString()] = J.Str(joins[i]["uuid"]) == Me().Uid ? 1 : 0;
+			bool done = false;
+			Global.Data.Guild.MimicCandy(delegate(System.Exception e, App.Net.AckBase a) { done = true; });
+			Assert.True(GameHost.RunUntil(() => done, 10));
+			SeasonState(GUILD_SEASON_STATE.REWARD);
+			OpenChat();
+			GameHost.Click("GOGuildInfoBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp/GOMimicOpenBtn") != null, 10), GameHost.Dump(null));
+
+			GameHost.Click("GuildInfoGrp/GOMimicOpenBtn");
+			string item = "BoxOpenPanel/MainPanel/GOItemList/GOItemGrid/301/LBItemCount";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(item) != null, 10), GameHost.Dump(null));
+			Assert.Equal("1", GameHost.Find(item).GetComponent<UILabel>().text);
+			Assert.Equal(1, Global.Data.User.WeaponInven["301"].Count);
+			Assert.Equal(1, J.Int(Me().Map("weaponInven")["301"], "_c"));
+			Assert.Null(GameHost.Find("GuildInfoGrp/GOMimicOpenBtn"));
+			GameHost.Click("BoxOpenPanel/MainPanel/GOCloseBtn");
+			GameHost.Click("GuildPanel/MainPanel/GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildPanel") == null && GameHost.Find("BoxOpenPanel") == null, 10), GameHost.Dump(null));
+			((System.Collections.IDictionary)Me().Map("weaponInven")).Remove("301");
+			Global.Data.User.WeaponInven.Remove("301");
+			Leave();
+		}
 	}
 }

@@ -394,7 +394,8 @@ namespace App.Data
 		}
 
 		/// <summary>
-		/// Setting the stage also raises NowMax and MaxLv when it goes past them.
+		/// Setting the stage also raises MaxLv when it goes past it, and NowMax (the best stage
+		/// passed: the stages at or below it show no guild mimic) to the stage before it.
 		/// </summary>
 		public int Stage
 		{
@@ -409,13 +410,13 @@ namespace App.Data
 				if (planet != null)
 				{
 					planet.stage = value;
-					if (planet.nowMax < value) planet.nowMax = value;
+					if (planet.nowMax < value - 1) planet.nowMax = value - 1;
 					if (planet.maxLv < value) planet.maxLv = value;
 				}
 				else
 				{
 					account.stage = value;
-					if (account.nowMax < value) account.nowMax = value;
+					if (account.nowMax < value - 1) account.nowMax = value - 1;
 					if (account.maxLv < value) account.maxLv = value;
 				}
 			}

@@ -250,7 +250,8 @@ namespace App.Enum
         EDIT_MEM,
         EDIT_INFO,
         APPROVE,
-        DONATION_ARMS,
+        // The chat filter leaves out DONATION_ARMS in GuildChatingPanel and type 15 in GuildMainGrp.
+        DONATION_ARMS = 15,
         DONATION_ARMS_REQ,
         GOLDEN_BELL,
         POTION_REQ,
@@ -269,23 +270,29 @@ namespace App.Enum
     {
         HERO01 = 1,
         HERO02,
-        HERO03,
+        // GameMode.JumpOffReward gives HERO03 the sheep knight's jump; Global.AllocPC: 1007 is the sheep knight.
+        HERO03 = 1007,
     }
 
+    // IAP.State of a running period purchase: GameSpeed.IsPeriodSpd makes the same check as
+    // GameMode's IAP_STATE.Consumption, and MainPanel.SetFoodBuffData reads it as 3.
     public enum IAP_RECEIPT
     {
-        PURCHASE,
+        PURCHASE = 3,
     }
 
+    // IAP.State: Panel.ConfirmIAP looks for 2; a running dated purchase is 3 (MainPanel.SetFoodBuffData).
     public enum IAP_STATE
     {
-        CONFIRM,
+        CONFIRM = 2,
         Consumption,
     }
 
+    // VALUE_PACK is an IAP.State: a record in state 2 shows the reward button, which buys again
+    // (CashShopList.SetPackageBtn, CashShopItem), so Util.CheckSalePeriod/CheckHistoryBuy let it through.
     public enum IAP_TYPE
     {
-        VALUE_PACK = 1,
+        VALUE_PACK = 2,
         UNION,
     }
 
@@ -311,7 +318,8 @@ namespace App.Enum
     {
         OPER01 = 1,
         OPER02,
-        OPER03,
+        // GameMode.GetLevelUpCost prices OPER03 as the helper, whose unit idx is 3001 (MainPanel.AutoLevelUp).
+        OPER03 = 3001,
     }
 
     public enum PANEL_STATE
@@ -430,18 +438,21 @@ namespace App.Enum
         INSTANT_GOLD,
         GOLD_BUY,
         TIME_UP,
-        TIME_SCALE_UP,
-        FOR_5_MINUTES,
+        PEACOCK_DANCE_COOLTIME_DOWN,
+        FREE_RANDOM_UPGRADE,
         MON_LVL_DOWN,
         DANCE_TIME_DOWN,
         DANCE_RATE_UP,
         DANCE_MAX_JEM,
-        PEACOCK_DANCE_COOLTIME_DOWN,
-        FREE_RANDOM_UPGRADE,
+        // 11: the speed rows (GameSpdSalePanel, BuffShopBuyPanel Type 11); 12: the speed-3 row
+        // (BuffShopBuyPanel ID 12 and BuffShopItem FOR_5_MINUTES both skip the cooldown close).
+        TIME_SCALE_UP,
+        FOR_5_MINUTES,
         DISCOUNT_RANDOM_UPGRADE,
         DISCOUNT_RANDOM_UPGRADE_TWO,
         LEVEL_ACCUMULATE,
-        CHAR_LVL_UP,
+        // 16: BuffShopItem.SetData gives Type 16 (paid with BuyingCash 4) the sleep button.
+        GOODNIGHT_SLEEPMODE,
         AUTO_LEVEL_UP,
         RAGE_TIME_UP,
         RAGE_TIME_UP_SCENARIO,
@@ -451,7 +462,7 @@ namespace App.Enum
         KARMA_UP,
         REBORN_TICKET,
         GOOD_NIGHT,
-        GOODNIGHT_SLEEPMODE,
+        CHAR_LVL_UP,
     }
 
     public enum SHOP_EVENT
