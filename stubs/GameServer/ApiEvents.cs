@@ -150,7 +150,7 @@ namespace GameServer
 			JsonData dash = p.Map("startDash");
 			string key = mapId.ToString();
 			int step = J.Has(dash, key) ? J.Int(dash[key], "step") : 0;
-			int userType = J.Int(p.Account, "accountState") + 1;
+			int userType = J.Int(p.Account, "accountState");
 			var steps = new System.Collections.Generic.List<JsonData>();
 			JsonData rows = tables.Rows("StartDash");
 			for (int i = 0; i < rows.Count; i++)

@@ -34,9 +34,9 @@ namespace GameServer
 			handlers["_guild_mem_edit"] = GuildMemEdit;
 			handlers["_guild_chat_send"] = GuildChatSend;
 			handlers["_guild_chat_list"] = GuildChatList;
-			handlers["_guild_inbox_send"] = delegate(Call c) { RequireGrade(c.Player, (int)GUILD_MEM_GRD.MASTER); };
-			handlers["_guild_vote"] = delegate(Call c) { MyGuild(c.Player); };
-			handlers["_guild_contribution"] = delegate(Call c) { MyGuild(c.Player); c.Set("season", 0); c.Set("data", J.Obj()); };
+			handlers["_guild_inbox_send"] = GuildInboxSend;
+			handlers["_guild_vote"] = GuildVote;
+			handlers["_guild_contribution"] = GuildContribution;
 			handlers["_guild_shop_info"] = GuildShopInfo;
 			handlers["_guild_shop_buy"] = GuildShopBuy;
 			handlers["_guild_arm_donation"] = GuildArmDonation;
@@ -82,7 +82,7 @@ namespace GameServer
 			return null;
 		}
 
-		/// <summary>The member's grade (App.Enum.GUILD_MEM_GRD: 0 normal .. 3 master); a lower one is refused.</summary>
+		/// <summary>The member's grade (App.Enum.GUILD_MEM_GRD: 1 master .. 4 normal); a lower one is refused.</summary>
 		void RequireGrade(Player p, int grade)
 		{
 			JsonData m = Member(MyGuild(p), p.Uid);
@@ -114,6 +114,7 @@ namespace GameServer
 			// The guild the player gathers mimic candy for: its own.
 			c.Set("mimicGid", J.Long(g, "gid"));
 			c.Set("bReward", mimicRewards.Contains(J.Long(g, "gid") + "/" + c.Player.Uid) ? 1 : 0);
+			c.Set("impeach", J.Long(Member(g, c.Player.Uid), "impeach"));
 			c.Set("version", J.Long(g, "version"));
 		}
 
@@ -143,8 +144,8 @@ namespace GameServer
 
 		/// <summary>
 		/// A public guild (joinType 0) with room (CONST Guild_Max_Member) takes the player at once
-		/// as a member (grade 0) and answers GUILD_MEM_GRD.APPROVE; any other guild keeps the
-		/// request waiting for its master (a JOIN_REQ chat line; answered with grade 0).
+		/// as a member (GUILD_MEM_GRD.NORMAL) and answers APPROVE; any other guild keeps the
+		/// request waiting for its master (a JOIN_REQ chat line; answered with NORMAL).
 		/// </summary>
 		void GuildJoin(Call c)
 		{
@@ -241,7 +242,49 @@ namespace GameServer
 			c.Set("boss", J.Obj());
 			c.Set("openDate", 0L);
 			c.Set("openNum", 0);
-			c.Set("golds", 0L);
+			c.Set("golds", (long)GuildGold(c.Player));
+		}
+
+		/// <summary>
+		/// A guild mail (title, body; from the sender's nick) into the inbox of every member; the
+		/// client offers it to every grade but the plain member's.
+		/// </summary>
+		void GuildInboxSend(Call c)
+		{
+			JsonData g = MyGuild(c.Player);
+			if (J.Int(Member(g, c.Player.Uid), "grade") == (int)GUILD_MEM_GRD.NORMAL)
+				throw new ApiError("__guild_not_permission");
+			foreach (JsonData m in g["joins"])
+			{
+				Player to = PlayerByUid(J.Str(m["uuid"]));
+				if (to == null)
+					continue;
+				SendMail(to, 0, c.Str("title") ?? string.Empty, c.Str("body") ?? string.Empty, J.Arr());
+				JsonData inbox = Inbox(to);
+				inbox[inbox.Count - 1]["name"] = Nick(c.Player);
+			}
+		}
+
+		/// <summary>The member's vote (idx, value) on the master, kept with its time (GuildGet's impeach).</summary>
+		void GuildVote(Call c)
+		{
+			JsonData m = Member(MyGuild(c.Player), c.Player.Uid);
+			J.Child(m, "votes")[c.Int("idx").ToString()] = c.Int("value");
+			m["impeach"] = Call.Now();
+		}
+
+		/// <summary>
+		/// Each member's contribution of this week (prevIdx 0) by kind (1 candy, 2 raid, 3 return,
+		/// 4 weapon), as the members keep it; none is kept for the weeks before.
+		/// </summary>
+		void GuildContribution(Call c)
+		{
+			JsonData g = MyGuild(c.Player);
+			JsonData data = J.Obj();
+			foreach (JsonData m in g["joins"])
+				data[J.Str(m["uuid"])] = c.Int("prevIdx") == 0 ? J.Child(m, "contribution") : J.Obj();
+			c.Set("season", J.Int(Season(), "idx") - c.Int("prevIdx"));
+			c.Set("data", data);
 		}
 
 		/// <summary>
@@ -264,7 +307,7 @@ namespace GameServer
 					if (J.Str(line["mid"]) == uuid && J.Int(line, "type") == (int)GUILD_MSG_TYPE.JOIN_REQ)
 						req = line;
 				}
-				Player joiner = req != null ? Online(J.Str(req["uuid"])) : null;
+				Player joiner = req != null ? PlayerByUid(J.Str(req["uuid"])) : null;
 				if (joiner == null || GuildId(joiner) != 0)
 					throw new ApiError("__guild_not_member");
 				g["joins"].Add(NewMember(joiner, (int)GUILD_MEM_GRD.NORMAL));
@@ -290,7 +333,7 @@ namespace GameServer
 					joins.Add(other);
 			}
 			g["joins"] = joins;
-			Player quit = Online(uuid);
+			Player quit = PlayerByUid(uuid);
 			if (quit != null)
 			{
 				J.Child(quit.Account, "guild")["gid"] = 0;
@@ -299,13 +342,13 @@ namespace GameServer
 			}
 		}
 
-		/// <summary>A player known to this server run, by uid (their sessions hold them).</summary>
-		Player Online(string uid)
+		/// <summary>A stored player, by uid.</summary>
+		Player PlayerByUid(string uid)
 		{
-			foreach (Session s in store.Sessions)
+			foreach (Player p in store.Players)
 			{
-				if (s.Player != null && s.Player.Uid == uid)
-					return s.Player;
+				if (p.Uid == uid)
+					return p;
 			}
 			return null;
 		}
@@ -388,21 +431,22 @@ namespace GameServer
 			c.Set("chats", chats);
 		}
 
-		/// <summary>A player's card, by nick, among the players known to this server run.</summary>
+		/// <summary>A player's card, by nick, among the stored players.</summary>
 		void UserSummary(Call c)
 		{
 			Player p = null;
-			foreach (Session s in store.Sessions)
+			foreach (Player q in store.Players)
 			{
-				if (s.Player != null && Nick(s.Player) == c.Str("nick"))
-					p = s.Player;
+				if (Nick(q) == c.Str("nick"))
+					p = q;
 			}
 			if (p == null)
 				throw new ApiError("__user_not_found");
 			c.Set("nick", Nick(p));
 			c.Set("reborn", J.Int(J.Child(p.Account, "reborn"), "count"));
 			c.Set("assets", J.Child(p.Account, "_assets"));
-			c.Set("lastAccess", Call.Now());
+			// The last stage begin (the idle battle runs while the player is on); now without one.
+			c.Set("lastAccess", J.Has(p.Account, "lastStage") ? J.Long(p.Account, "lastStage") : Call.Now());
 			c.Set("stats", J.Obj());
 			c.Set("partyLv", J.Int(p.Account, "partyLv"));
 			c.Set("maxLv", J.Int(p.Account, "maxLv"));
@@ -507,6 +551,8 @@ namespace GameServer
 				throw new ApiError("__donation_limit");
 			inven[key]["_c"] = J.Int(inven[key], "_c") - count;
 			guildGolds[GuildId(p)] = GuildGold(p) + J.Int(gold, "GuildGoldValue") * count;
+			JsonData given = J.Child(Member(MyGuild(p), p.Uid), "contribution");
+			given["4"] = J.Int(given, "4") + J.Int(gold, "GuildGoldValue") * count;
 			long stone = (long)J.Int(gold, "StoneValue") * count;
 			p.AddAsset((int)ASSET.STONE, stone);
 			donation["count"] = points;

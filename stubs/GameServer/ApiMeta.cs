@@ -124,7 +124,7 @@ namespace GameServer
 
 		/// <summary>
 		/// The events this stand-in runs: one payment event (EventItem 1: category 2 shop event,
-		/// group 1 the weekend one, from yesterday for 30 days), whose rewards wait for purchases
+		/// the weekend group, from yesterday for 30 days), whose rewards wait for purchases
 		/// worth its value.
 		/// </summary>
 		void EventGet(Call c)
@@ -136,7 +136,7 @@ namespace GameServer
 			payment["begin"] = today - 86400;
 			payment["end"] = today + 30 * 86400;
 			payment["category"] = 2;
-			payment["group"] = 1;
+			payment["group"] = (int)PAYMENT_EVENT_GROUP_TYPE.WEEKENDS;
 			payment["value"] = 10000;
 			payment["image"] = 1;
 			payment["rewards"] = J.Arr();

@@ -47,6 +47,9 @@ namespace GameServer
 		/// <summary>The known sessions (for pushes to the players of a guild).</summary>
 		public IEnumerable<Session> Sessions { get { return sessions.Values; } }
 
+		/// <summary>The stored accounts (a guild's members, a player's card by nick).</summary>
+		public IEnumerable<Player> Players { get { return players.Values; } }
+
 		public Player Find(string userKey)
 		{
 			Player p;

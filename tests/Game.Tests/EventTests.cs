@@ -187,5 +187,38 @@ namespace Game.Tests
 			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.EVENT_PANEL)?.EndPanel();
 			GameHost.Wait(1);
 		}
+
+		// Job 44: the attendance info (EVENT_ONEDAY_INFO_PANEL) lists the days of the group
+		// (CapsuleAttend group 2: days 1 and 2) with their rewards; on day 2, day 1 shows as taken.
+		[Fact]
+		public void AttendanceInfoListsTheGroupsDaysWithTheTakenOnes()
+		{
+			GameHost.Start();
+			LitJson.JsonData a = J.Obj();
+			a["group"] = 2;
+			a["dayNum"] = 2;
+			a["isReward"] = 0;
+			a["reset"] = 0;
+			a["rewards"] = J.Arr();
+			a["date"] = GameServer.Call.Now() / 86400;
+			Me().Account["attend"] = a;
+			OpenEvents();
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("SmallConnectPanel") == null && GameHost.Find("OneDayEventGrp/GOInfoBtn") != null, 10), GameHost.Dump(null));
+			GameHost.Click("OneDayEventGrp/GOInfoBtn");
+			const string info = "OneDayInfoPanel/MainPanel/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(info + "LBTitle") != null, 5), GameHost.Dump(null));
+			Assert.Equal("UI_Event_11", GameHost.Find(info + "LBTitle").GetComponent<UILabel>().text);
+			Assert.Equal("UI_Event_17", GameHost.Find(info + "LBInfoContent").GetComponent<UILabel>().text);
+			string days = "";
+			foreach (UnityEngine.Transform day in GameHost.Find(info + "ScrollView/GORewardGrid").transform)
+				if (day.gameObject.activeSelf)
+					days += day.Find("LBDay").GetComponent<UILabel>().text + (day.Find("GOCompleteGrp").gameObject.activeSelf ? "+" : "-") + day.Find("GORewardGrid").childCount + " ";
+			string suffix = Global.Manager.UI.Util.UIText("UI_ETC_121");
+			Assert.Equal("1" + suffix + "+1 2" + suffix + "-1 ", days);
+			GameHost.Click(info + "GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("OneDayInfoPanel") == null, 5), GameHost.Dump(null));
+			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.EVENT_PANEL)?.EndPanel();
+			GameHost.Wait(1);
+		}
 	}
 }

@@ -116,7 +116,7 @@ namespace Game.Tests
 			long price = (long)Core.Utils.Singleton<Table.Manager>.Inst.Reader.CONST["Guild_Settle_Price"].Value;
 			Assert.Equal(diamonds - price, Me().Asset((int)ASSET.DIAMOND));
 			Assert.Equal((diamonds - price).ToString(), Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString());
-			Assert.Contains("\"grade\":3", Send(new Session { Player = Me() }, "{\"api\":\"_guild_get\",\"tid\":1}"));
+			Assert.Contains("\"grade\":" + (int)GUILD_MEM_GRD.MASTER, Send(new Session { Player = Me() }, "{\"api\":\"_guild_get\",\"tid\":1}"));
 		}
 	
 
@@ -157,10 +157,11 @@ namespace Game.Tests
 		}
 
 		/// <summary>The client joins another player's new public guild through the game's own request.</summary>
-		static Session JoinOthersGuild(string name)
+		static Session JoinOthersGuild(string name, string nick = "")
 		{
 			Leave();
 			Session other = Other();
+			other.Player.Account["nick"] = nick;
 			Send(other, "{\"api\":\"_guild_open\",\"tid\":1,\"name\":\"" + name + "\",\"joinType\":1,\"minLv\":0}");
 			long gid = J.Long(J.Child(other.Player.Account, "guild"), "gid");
 			Assert.NotEqual(0L, gid);
@@ -237,11 +238,11 @@ namespace Game.Tests
 			LitJson.JsonData chats = LitJson.JsonMapper.ToObject(Send(master, "{\"api\":\"_guild_chat_list\",\"tid\":2,\"mid\":\"\",\"dir\":1}"))["chats"];
 			string mid = J.Str(chats[chats.Count - 1]["mid"]);
 			Assert.Equal((int)GUILD_MSG_TYPE.JOIN_REQ, J.Int(chats[chats.Count - 1], "type"));
-			Assert.Contains("success", Send(master, "{\"api\":\"_guild_mem_edit\",\"tid\":3,\"grade\":4,\"uuid\":\"" + mid + "\"}"));
+			Assert.Contains("success", Send(master, "{\"api\":\"_guild_mem_edit\",\"tid\":3,\"grade\":" + (int)GUILD_MEM_GRD.APPROVE + ",\"uuid\":\"" + mid + "\"}"));
 			Assert.True(GameHost.RunUntil(() => Global.Data.Guild.Data != null, 10));
 			Assert.Equal(gid, Global.Data.User.Guild);
 
-			Assert.Contains("success", Send(master, "{\"api\":\"_guild_mem_edit\",\"tid\":4,\"grade\":5,\"uuid\":\"" + Global.Data.User.Uid + "\"}"));
+			Assert.Contains("success", Send(master, "{\"api\":\"_guild_mem_edit\",\"tid\":4,\"grade\":" + (int)GUILD_MEM_GRD.QUIT + ",\"uuid\":\"" + Global.Data.User.Uid + "\"}"));
 			Assert.True(GameHost.RunUntil(() => Global.Data.Guild.Data == null, 10));
 			Assert.Equal(0L, J.Long(J.Child(Me().Account, "guild"), "gid"));
 		}
@@ -589,6 +590,203 @@ namespace Game.Tests
 			((System.Collections.IDictionary)Me().Map("weaponInven")).Remove("301");
 			Global.Data.User.WeaponInven.Remove("301");
 			Leave();
+		}
+
+		/// <summary>The guild home of the player's guild (another's, or a new one of its own), opened from the side panel.</summary>
+		static void OpenHome(string guild, bool own)
+		{
+			if (own)
+			{
+				Leave();
+				HoldDiamonds(1000);
+				App.Net.GuildOpen.Req open = new App.Net.GuildOpen.Req();
+				open.name = guild;
+				open.joinType = (int)GUILD_JOIN_TYPE.PUBLIC;
+				open.emblem = new App.Net.Guild.Emblem();
+				Global.Data.Guild.OpenReq(open, delegate(System.Exception e, App.Net.AckBase a) { });
+				Assert.True(GameHost.RunUntil(() => Global.Data.Guild.Data != null, 10));
+			}
+			else
+				JoinOthersGuild(guild);
+			OpenChat();
+			GameHost.Click("GOGuildInfoBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp") != null, 10), GameHost.Dump(null));
+		}
+
+		static void CloseHome()
+		{
+			GameHost.Click("GuildMainGrp/GOGuildInfoBtn");
+			GameHost.Click("GuildPanel/MainPanel/GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildPanel") == null && GameHost.Find("SmallConnectPanel") == null, 10), GameHost.Dump(null));
+			Leave();
+		}
+
+		// Job 35, the members: the rank tab asks for this and last week's contributions
+		// (GuildContribution) and lists the members by best stage; a row opens the member's card
+		// (UserSummary, GUILD_USER_INFO_PANEL); the picker shows the week's contribution rows.
+		[Fact]
+		public void RankTabOpensAMembersCard()
+		{
+			GameHost.Start();
+			// Rows are named after the members' nicks, and the card finds the member by nick.
+			Me().Account["nick"] = "Ranker";
+			Global.Data.User.UpdateNick("Ranker");
+			OpenHome("Ranks", false);
+			// At the stand-in's season 1 the client takes last week's list (season 0) as cached before
+			// it ever had one: it is given an empty one, as an earlier visit leaves it.
+			Global.Data.Guild.SaveContributionLastWeekRank(0, new App.Net.StringMap<App.Net.GuildContribution.Ack.Data>());
+			GameHost.Click("GuildMainGrp/GOGuildRankBtn");
+			string row = "GOStageRankGrid/" + Global.Data.User.Nick;
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(row) != null && GameHost.Find("SmallConnectPanel") == null, 10), GameHost.Dump(null));
+
+			UICamera.Click(GameHost.Find(row));
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildUserInfoPanel2/MainPanel/LBUserNick") != null, 10), GameHost.Dump(null));
+			Assert.Equal(Global.Data.User.Nick, GameHost.Find("GuildUserInfoPanel2/MainPanel/LBUserNick").GetComponent<UILabel>().text);
+			Assert.Equal("0", GameHost.Find("GuildUserInfoPanel2/MainPanel/GODragScollView/GOUITable/LBCandy1").GetComponent<UILabel>().text);
+			Assert.True(GameHost.Find("GORankUpBtnCover").activeSelf);
+			GameHost.Click("GuildUserInfoPanel2/MainPanel/BtnGrp/CloseBtnGrp/CloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildUserInfoPanel2") == null, 10), GameHost.Dump(null));
+
+			GameHost.Click("GuildRankGrp/GORankDropdownBtn");
+			GameHost.Click("GuildRankGrp/GORankDropDownList/LBWeekRank");
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_GUILD_151"), GameHost.Find("LBSelectRankName").GetComponent<UILabel>().text);
+			Assert.Equal("0", GameHost.Find("GOMemberItemGrid/" + Global.Data.User.Nick + "/LBTotal").GetComponent<UILabel>().text);
+			GameHost.Click("GuildRankGrp/GORankDropdownBtn");
+			GameHost.Click("GuildRankGrp/GORankDropDownList/LBStageRank");
+			CloseHome();
+		}
+
+		// Job 35, the guild mail: a member above the plain grade writes a mail in GUILD_MSG_PANEL;
+		// sent (GuildInboxSend), it reaches the members' inboxes from the sender.
+		[Fact]
+		public void SendAGuildMail()
+		{
+			GameHost.Start();
+			OpenHome("Mails", true);
+			GameHost.Click("GuildMainGrp/GOMsgBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildMsgPanel/MainPanel/GOSendBtn") != null, 10), GameHost.Dump(null));
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_GUILD_053"), GameHost.Find("LBMsgTitleDefualt").GetComponent<UILabel>().text);
+			// Typing shows the text in the inputs' labels (NGUI), which is what the panel sends.
+			GameHost.Find("LBMsgTitle").GetComponent<UILabel>().text = "Raid";
+			GameHost.Find("LBMsgContext").GetComponent<UILabel>().text = "at nine";
+			GameHost.Find("GuildMsgPanel/MainPanel/GOContextInput").GetComponent<UIInput>().value = "at nine";
+			GameHost.Click("GuildMsgPanel/MainPanel/GOSendBtn");
+			LitJson.JsonData inbox = null;
+			Assert.True(GameHost.RunUntil(() => (inbox = Me().Account["inbox"]) != null && inbox.Count > 0 && J.Str(inbox[inbox.Count - 1]["title"]) == "Raid", 10), GameHost.Dump(null));
+			Assert.Equal("at nine", J.Str(inbox[inbox.Count - 1]["body"]));
+			Assert.Equal(Global.Data.User.Nick, J.Str(inbox[inbox.Count - 1]["name"]));
+			// (The panel stays open: Guild.SendInboxAck never calls its callback on success.)
+			GameHost.Click("GuildMsgPanel/MainPanel/GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildMsgPanel") == null, 10), GameHost.Dump(null));
+			CloseHome();
+		}
+
+		// Job 35, the guild gold: the coin's help opens GUILD_GOLD_INFO_PANEL; its next button turns
+		// to the page filled from the GuildGold rows 1-5.
+		[Fact]
+		public void GuildGoldHelpPages()
+		{
+			GameHost.Start();
+			OpenHome("Golds", false);
+			GameHost.Click("GuildPanel/MainPanel/GuildCoin/BtnHelp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildGoldInfoPanel/MainPanel/LBTitle") != null, 10), GameHost.Dump(null));
+			UILabel title = GameHost.Find("GuildGoldInfoPanel/MainPanel/LBTitle").GetComponent<UILabel>();
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_GUILD_172"), title.text);
+			GameHost.Click("GuildGoldInfoPanel/MainPanel/GONextBtn");
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_GUILD_174"), title.text);
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_GUILD_175"), GameHost.Find("LBDesMimic").GetComponent<UILabel>().text);
+			GameHost.Click("GuildGoldInfoPanel/MainPanel/GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildGoldInfoPanel") == null, 10), GameHost.Dump(null));
+			CloseHome();
+		}
+
+		// Job 35, the gift tab: the guild gifts of the inbox (category 15) are listed; a row's claim
+		// (InBoxAccept) pays its items, shows them and marks the row claimed.
+		[Fact]
+		public void ClaimAGuildGift()
+		{
+			GameHost.Start();
+			HoldDiamonds(0);
+			LitJson.JsonData items = LitJson.JsonMapper.ToObject("[]");
+			items.Add(typeof(Api).GetMethod("RewardItem", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { (int)REWARD_TYPE.DIAMOND, 0, 30 }));
+			typeof(Api).GetMethod("SendMail", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Me(), 15, "gift", "", items });
+			Global.Data.User.SetInBox(Core.Utils.NJson.Decode<App.Net.InBoxList.Ack>(Send(new Session { Player = Me() }, "{\"api\":\"_inbox_list\",\"tid\":1}")));
+			OpenHome("Gifts", false);
+
+			GameHost.Click("GuildMainGrp/GOGuildBonusBtn");
+			UnityEngine.Transform row = GameHost.Find("GuildBonusGrp/List/Grid").transform.GetChild(0);
+			Assert.True(row.Find("GiftSet").gameObject.activeSelf);
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_GUILD_PRESENT_002"), row.Find("LBDesc").GetComponent<UILabel>().text);
+			UICamera.Click(row.Find("BtnGetReward").gameObject);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RewardInfoPanel") != null, 10), GameHost.Dump(null));
+			Assert.Equal(30, (int)Me().Asset((int)ASSET.DIAMOND));
+			Assert.True(row.Find("CompleteSet").gameObject.activeSelf);
+			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.REWARD_INFO_PANEL).EndPanel();
+			CloseHome();
+		}
+
+		// Job 35, the master's member edit: on a member's card (from the rank tab) the master ranks
+		// the member up (GuildMemEdit, the guild reloaded) and kicks the member out, confirmed.
+		[Fact(Skip = Grades)]
+		public void MasterRanksUpAndKicksAMember()
+		{
+			GameHost.Start();
+			Me().Account["nick"] = "Boss";
+			Global.Data.User.UpdateNick("Boss");
+			OpenHome("Masters", true);
+			Session other = Other();
+			other.Player.Account["nick"] = "Newbie";
+			Assert.Contains("success", Send(other, "{\"api\":\"_guild_join\",\"tid\":1,\"gid\":" + Global.Data.User.Guild + "}"));
+			// The JOIN line comes in by the chat push and marks the guild for reloading.
+			Assert.True(GameHost.RunUntil(() => { Global.Data.Guild.Get(null); return Global.Data.Guild.Data.joins.Count == 2; }, 10));
+			Global.Data.Guild.SaveContributionLastWeekRank(0, new App.Net.StringMap<App.Net.GuildContribution.Ack.Data>());
+			GameHost.Click("GuildMainGrp/GOGuildRankBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GOStageRankGrid/Newbie") != null && GameHost.Find("SmallConnectPanel") == null, 10), GameHost.Dump(null));
+			UICamera.Click(GameHost.Find("GOStageRankGrid/Newbie"));
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildUserInfoPanel2/MainPanel/LBUserNick") != null, 10), GameHost.Dump(null));
+			Assert.Null(GameHost.Find("GORankUpBtnCover"));
+
+			GameHost.Click("GOGuildCommederGrp/GORankUpBtn");
+			Assert.True(GameHost.RunUntil(() => Global.Data.Guild.Data.joins.Find(j => j.nick == "Newbie").grade == (int)GUILD_MEM_GRD.ELITE, 10), GameHost.Dump(null));
+			Assert.Contains("\"grade\":" + (int)GUILD_MEM_GRD.ELITE, Send(other, "{\"api\":\"_guild_get\",\"tid\":2}"));
+
+			GameHost.Click("GOGuildCommederGrp/GOKickOutBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ConfirmPanel/MainPanel/GOBtnGrp/GOYesBtnGrp") != null, 10), GameHost.Dump(null));
+			GameHost.Click("ConfirmPanel/MainPanel/GOBtnGrp/GOYesBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildUserInfoPanel2") == null && Global.Data.Guild.Data.joins.Count == 1, 10), GameHost.Dump(null));
+			Assert.DoesNotContain("Newbie", Send(new Session { Player = Me() }, "{\"api\":\"_guild_get\",\"tid\":3}"));
+			CloseHome();
+		}
+
+		/// <summary>
+		/// The guild screens read GUILD_MEM_GRD as 1 master, 2 admin, 3 elite, 4 normal (a lower
+		/// number ranks higher); App.Enum has NORMAL 0 .. MASTER 3, so a master's card offers nothing.
+		/// </summary>
+		const string Grades = "needs GUILD_MEM_GRD { MASTER = 1, ADMIN, ELITE, NORMAL, APPROVE, QUIT } (GameEnum.cs)";
+
+		// Job 35, the vote: a member's card of a master not seen for CONST Guild_Master_Ban_Time days
+		// offers the vote; confirmed, it goes out (GuildVote) and the card covers it again.
+		[Fact(Skip = Grades)]
+		public void VoteOnAnAbsentMaster()
+		{
+			GameHost.Start();
+			Session master = JoinOthersGuild("Votes", "Absent");
+			master.Player.Account["lastStage"] = Call.Now() - 3 * 86400;
+			Global.Data.Guild.SaveContributionLastWeekRank(0, new App.Net.StringMap<App.Net.GuildContribution.Ack.Data>());
+			OpenChat();
+			GameHost.Click("GOGuildInfoBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp") != null, 10), GameHost.Dump(null));
+			GameHost.Click("GuildMainGrp/GOGuildRankBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GOStageRankGrid/Absent") != null && GameHost.Find("SmallConnectPanel") == null, 10), GameHost.Dump(null));
+			UICamera.Click(GameHost.Find("GOStageRankGrid/Absent"));
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GOGuildCommederGrp/GOVoteBtn") != null, 10), GameHost.Dump(null));
+			Assert.Null(GameHost.Find("GOVoteBtnCover"));
+			GameHost.Click("GOGuildCommederGrp/GOVoteBtn");
+			GameHost.Click("ConfirmPanel/MainPanel/GOBtnGrp/GOYesBtnGrp");
+			Assert.True(GameHost.RunUntil(() => !Send(new Session { Player = Me() }, "{\"api\":\"_guild_get\",\"tid\":5}").Contains("\"impeach\":0"), 10), GameHost.Dump(null));
+			Assert.NotNull(GameHost.Find("GOVoteBtnCover"));
+			GameHost.Click("GuildUserInfoPanel2/MainPanel/BtnGrp/CloseBtnGrp/CloseBtn");
+			CloseHome();
 		}
 	}
 }

@@ -390,5 +390,35 @@ namespace Game.Tests
 			Assert.True(quit, "the app did not quit");
 			Close(UI_PANEL.OPTION_PANEL);
 		}
+
+		// The shared help (COMMON_HELP_PANEL; the dungeon's gold key info, the kingdom and guild info
+		// buttons): the pages of Help group 34 in order with their image, the title icon only where the
+		// page has one; Next wraps back to the first page.
+		[Fact]
+		public void CommonHelpShowsItsGroupsPagesAndWraps()
+		{
+			GameHost.Start();
+			string help = "CommonHelpPanel/MainPanel/";
+			if (GameHost.Find("DgPanel/MainPanel/GoldenDungeon/KeyInfoBtn") == null)
+			{
+				Global.Data.User.ScenarioReborn.count = 1;
+				((MainPanel)Global.Manager.UI.Panel.Control[UI_PANEL.MAIN_PANEL]).SetRetrunBtnDisplay(Global.Data.User.Stage);
+				Open("MainPanel/Container/MenuGrp/Dungeon", "DgPanel/MainPanel/GoldenDungeon/KeyInfoBtn");
+			}
+			Open("DgPanel/MainPanel/GoldenDungeon/KeyInfoBtn", help + "LBPageDesc");
+			Assert.Equal("UI_Help_Title_34", Text(help + "LBTitle"));
+			Assert.Equal(UIText("UI_Help_34_1"), Text(help + "LBPageDesc"));
+			Assert.NotNull(GameHost.Find(help + "LBPageTitle/SPIcon"));
+			Assert.NotNull(GameHost.Find(help + "ImagePivot/Help_GoldenKey"));
+			GameHost.Click(help + "BtnNext");
+			Assert.Equal(UIText("UI_Help_34_2"), Text(help + "LBPageDesc"));
+			Assert.Null(GameHost.Find(help + "LBPageTitle/SPIcon"));
+			GameHost.Click(help + "BtnNext");
+			Assert.Equal(UIText("UI_Help_34_1"), Text(help + "LBPageDesc"));
+			GameHost.Click(help + "BtnClose");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("CommonHelpPanel") == null, 5), GameHost.Dump(null));
+			GameHost.Click("DgPanel/MainPanel/GOCloseBtn");
+			GameHost.Wait(1);
+		}
 	}
 }

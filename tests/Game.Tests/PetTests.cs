@@ -583,5 +583,43 @@ namespace Game.Tests
 			ClosePets();
 			HideInventory();
 		}
+
+		// Job 22 (mileage help): the pet mileage panel's info button opens PET_MILEAGE_INFO_PANEL, two
+		// pages that Next steps through and wraps.
+		[Fact]
+		public void PetMileageHelpStepsThroughItsTwoPages()
+		{
+			GameHost.Start();
+			HeroTests.Me().Account["capsuleKingdomStage"] = 2;
+			PlanetTests.ClientAccount().capsuleKingdomStage = 2;
+			JsonData mileage = new JsonData();
+			mileage["planetIndex"] = 1;
+			mileage["mileage"] = 0;
+			HeroTests.Me().Map("petMileages")["1"] = mileage;
+			Global.Data.User.PetMileageMap = NJson.Decode<App.Net.PetMileageMap>(HeroTests.Me().Map("petMileages").ToJson());
+			Global.Manager.UI.Panel.loadedPanel[UI_PANEL.MAIN_PANEL].GetComponent<MainPanel>().SetRetrunBtnDisplay(Global.Manager.Battle.Now.StageNo);
+			GameHost.Click("MainPanel/Container/MenuGrp/Planet");
+			const string planets = "PlanetSelectionPanel/Container/ScrollView/Grid";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(planets) != null, 5), GameHost.Dump(null));
+			UICamera.Click(GameHost.Find(planets).transform.GetChild(1).gameObject);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PlanetInfoPanel/MainPanel/MileageGrp/DetailBtn") != null, 5), GameHost.Dump(null));
+			GameHost.Click("PlanetInfoPanel/MainPanel/MileageGrp/DetailBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PetMileagePanel/MainPanel/InfoBtn") != null, 5), GameHost.Dump(null));
+			GameHost.Click("PetMileagePanel/MainPanel/InfoBtn");
+			const string help = "PetMileageInfoPanel/MainPanel/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(help + "LBTitle") != null, 5), GameHost.Dump(null));
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_PetPoint_8"), HeroTests.Text(help + "LBTitle"));
+			Assert.StartsWith(Global.Manager.UI.Util.UIText("UI_PetPoint_10") + "\n\n", HeroTests.Text(help + "LBDesMimic"));
+			GameHost.Click(help + "GONextBtn");
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_PetPoint_14"), HeroTests.Text(help + "LBTitle"));
+			GameHost.Click(help + "GONextBtn");
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_PetPoint_8"), HeroTests.Text(help + "LBTitle"));
+			GameHost.Click(help + "GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PetMileageInfoPanel") == null, 5), GameHost.Dump(null));
+			GameHost.Click("PetMileagePanel/MainPanel/CloseBtn");
+			GameHost.Click("PlanetInfoPanel/MainPanel/CloseBtn");
+			GameHost.Click("PlanetSelectionPanel/Container/CloseBtn");
+			GameHost.Wait(1);
+		}
 	}
 }

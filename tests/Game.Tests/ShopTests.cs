@@ -363,5 +363,49 @@ namespace Game.Tests
 			Global.Manager.UI.Panel.CloseAllSubPanel();
 			GameHost.Wait(1);
 		}
+
+		// Job 41 (a high-grade box card): the raid-point box (ArmsShop 201, box 22) gives the holy
+		// sword (Arms 611, grade 6, season 1); its card in the box opening has the holy glow and the
+		// season mark tinted from the UI colour list (UIDatabase.holySeasonColor).
+		[Fact]
+		public void RaidBoxOpensItsHolyWeaponWithGlowAndSeasonMark()
+		{
+			GameHost.Start();
+			if (!Global.Data.User.WeaponInven.ContainsKey("611"))
+			{
+				Me().Map("weaponInven")["611"] = JsonMapper.ToObject("{\"_i\":611,\"_c\":1,\"_l\":1,\"_e\":1,\"_g\":0,\"_r\":[]}");
+				Global.Box.Arms.ApplyReward(new App.Net.RewardItem { type = (int)REWARD_TYPE.ARMS, count = 1, value = 611 });
+			}
+			int before = Global.Data.User.WeaponInven["611"].Count;
+			Me().SetAsset((int)ASSET.RAID_POINT, 200);
+			Global.Data.User.Assets[ASSET.RAID_POINT].SetCost("200");
+			long gid = Global.Data.User.Guild;
+			string uuid = Global.Data.User.GuildUUID;
+			if (gid == 0)
+			{
+				Global.Data.User.Guild = 1;
+				Global.Data.User.GuildUUID = "guild";
+			}
+			OpenShop();
+			GameHost.Click("ShopPanel/MainPanel/SelecterGrp/RaidShopBtn");
+			string row = "RaidShopGrp/GOItemGrid/201/BtnGrp/BuyBtnGrp";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(row) != null, 5), GameHost.Dump(null));
+			GameHost.Click(row);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("BuyItemInfoPanel") != null, 5), GameHost.Dump(null));
+			GameHost.Click("BuyItemInfoPanel/MainPanel/BtnGrp/BuyBtnGrp");
+			string card = "BoxOpenPanel/MainPanel/GOItemList/GOItemGrid/611/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("BoxOpenPanel/MainPanel/GOReopenBtnGrp") != null, 10), GameHost.Dump(null));
+			Assert.Equal(before + 1, J.Int(Me().Map("weaponInven")["611"], "_c"));
+			Assert.NotNull(GameHost.Find(card + "GOEffectGrp/eff_item_holy"));
+			Assert.Equal("Icon_HolyS01", GameHost.Find(card + "GOHolySeasonGrp/SPHolySeason").GetComponent<UISprite>().spriteName);
+			Assert.Equal(new UnityEngine.Color(1f, 0.8f, 0.2f, 1f), GameHost.Find(card + "GOHolySeasonGrp/SPHolySeasonBg").GetComponent<UISprite>().color);
+
+			Me().Map("weaponInven")["611"]["_c"] = before;
+			Global.Data.User.AddWeaponInven(611, -1);
+			Global.Data.User.Guild = gid;
+			Global.Data.User.GuildUUID = uuid;
+			Global.Manager.UI.Panel.CloseAllSubPanel();
+			GameHost.Wait(1);
+		}
 	}
 }

@@ -312,5 +312,26 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => (int)HeroTests.Hero(1)["weapon"] == weapon, 15), GameHost.Dump(null));
 			GameHost.RunUntil(() => GameHost.Find("ShortTimeMsgPanel") == null, 10);
 		}
+
+		// Job 18 (deck help): the deck panel's info button opens WEAPON_SAVE_INFO_PANEL; its withdraw
+		// button closes it like its close button, also when opened again.
+		[Fact]
+		public void DeckHelpClosesByEitherButton()
+		{
+			OpenWeapons();
+			GameHost.Click(HeroTests.Info + "TabGrp/GOTabWPSelect");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponSavePanel/MainPanel/GOInfoBtn") != null, 5), GameHost.Dump(null));
+			foreach (string button in new[] { "GOWithdrawBtn", "GOCloseBtn" })
+			{
+				GameHost.Click("WeaponSavePanel/MainPanel/GOInfoBtn");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponSaveInfoPanel/MainPanel/" + button) != null, 5), GameHost.Dump(null));
+				GameHost.Click("WeaponSaveInfoPanel/MainPanel/" + button);
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponSaveInfoPanel") == null, 5), GameHost.Dump(null));
+			}
+			Assert.NotNull(GameHost.Find("WeaponSavePanel"));
+			GameHost.Click("WeaponSavePanel/MainPanel/GOCloseBtn");
+			GameHost.Wait(2);
+			Close();
+		}
 	}
 }

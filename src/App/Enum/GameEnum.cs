@@ -1,8 +1,10 @@
 namespace App.Enum
 {
+    // The ConditionUserType of the tables: StartDashAlarmPanel reads 1 as NORMAL, 2 NEW_USER,
+    // 3 RETURN_USER; EventUtil takes 0 as no condition.
     public enum ACCOUNT_STATE
     {
-        NORMAL,
+        NORMAL = 1,
         NEW_USER,
         RETURN_USER,
     }
@@ -19,9 +21,11 @@ namespace App.Enum
         SKIPPED,
     }
 
+    // ArmsBox.EventType 25, the holy stone (RaidPanel counts ITEM_25 rows as HolyStone_Name_01;
+    // CKRewardItem shows the holy stone icon for reward type 25).
     public enum ARMBOX_EVENT_TYPE
     {
-        ITEM_25,
+        ITEM_25 = 25,
     }
 
     public enum ARMS_SHOP_TYPE
@@ -228,12 +232,14 @@ namespace App.Enum
         PRIVATE,
     }
 
+    // GuildUserInfoPanel: the vote button for grade 1 (the master), demotion only below 4, rank-up
+    // is grade - 1; Util's grade names UI_GUILD_018..021 run from the master down.
     public enum GUILD_MEM_GRD
     {
-        NORMAL,
-        ELITE,
+        MASTER = 1,
         ADMIN,
-        MASTER,
+        ELITE,
+        NORMAL,
         APPROVE,
         QUIT,
     }
@@ -334,9 +340,10 @@ namespace App.Enum
         SUB_PAGE,
     }
 
+    // Events.GetIAPEvent asks for group 1 by default and folds group-0 events into it.
     public enum PAYMENT_EVENT_GROUP_TYPE
     {
-        ORDINARY_TIMES,
+        ORDINARY_TIMES = 1,
         WEEKENDS,
         HOLIDAY,
     }
@@ -344,7 +351,8 @@ namespace App.Enum
     public enum PET_GRADE
     {
         Normal = 1,
-        B,
+        // RewardInventoryPanel.GetEggInfoString names the ratios of grades 5, 4, 3 (Ratio(4), (3), (2)) S, A, B.
+        B = 3,
         A,
         S,
         Unique,
@@ -380,6 +388,8 @@ namespace App.Enum
         NONE,
     }
 
+    // CHARACTER 6: BoxOpenPanel refreshes the hero of a type-6 reward; HOLY_STONE 25: the holy
+    // stone icon of CKRewardItem / CKResultItem is shown for type 25.
     public enum REWARD_TYPE
     {
         GOLD = 1,
@@ -387,7 +397,7 @@ namespace App.Enum
         STONE,
         DUNGEON_TICKET,
         DUNGEON_GOLD_KEY,
-        PVP_TICKET,
+        CHARACTER,
         PVP_COIN,
         RAID_POINT,
         SHOP_BUFF,
@@ -406,12 +416,12 @@ namespace App.Enum
         PET_EGG_SILVER,
         PET_EGG_GOLD,
         PET_EGG_POTION,
-        PET,
+        HOLY_STONE,
         BAG_PET,
         EGG_BOX,
         CHANGE_DRUG,
         MAGIC_STONE,
-        HOLY_STONE,
+        PET,
         MINE_TICKET,
         MINE_REVIVAL,
         DRAGON_FOOD,
@@ -421,7 +431,7 @@ namespace App.Enum
         ARMS,
         WEAPON,
         COSTUME,
-        CHARACTER,
+        PVP_TICKET,
         ASSET,
         CHALLENGE_POINT,
         ALPHABET_COLLECTIBLE,
@@ -474,14 +484,17 @@ namespace App.Enum
         CONTENTS,
     }
 
+    // The diamond-plus buttons open SHOP_PANEL with this as ShopPanel.PANEL_TYPE: 2 is CASH, as
+    // AssetPanel.DiaBtnClick passes.
     public enum SHOP_SUB_TYPE
     {
-        OTHERS,
+        OTHERS = 2,
     }
 
+    // As SHOP_SUB_TYPE: ShopPanel.PANEL_TYPE.CASH (AssetPanel.DiaBtnClick passes 2).
     public enum SHOP_TAP
     {
-        DIAMOND,
+        DIAMOND = 2,
     }
 
     public enum SKILL_BUFF
@@ -531,23 +544,25 @@ namespace App.Enum
     }
 
     /// <summary>
-    /// Stat codes, also the StatType of the Buff table: HP 3, CRIT 4, CPOW 5, HIT 8, DOD 9,
-    /// ATTDELAY 10. The buff-code enums of the game modes use the same numbers.
+    /// Stat codes, also the StatType of the Buff table. HP 1, ATK 2, DEF 3: MineBonusChar.StatIdx,
+    /// named by STATS in DefenseBattlePanel, is "1 is hp, 2 is atk, 3 is def" in DefenseBattle;
+    /// HIT 6, DOD 7: DefenseBattle's buff codes; HP..MOVSPD 1..9: UI_StatName_001..009 (UI.Data).
+    /// The buff-code enums of the game modes use the same numbers.
     /// </summary>
     public enum STATS
     {
         NONE = 0,
+        HP,
         ATK,
         DEF,
-        HP,
         CRIT,
         CPOW,
-        EVD_CRIT,
-        CPOW_DEF,
         HIT,
         DOD,
         ATTDELAY,
         MOVSPD,
+        EVD_CRIT,
+        CPOW_DEF,
         MOVSPD_NON,
         BASE_ATK,
         BASE_DEF,
