@@ -723,10 +723,11 @@ namespace GameServer
 			if (candy.Count == 0 || !mimicRewards.Add(GuildId(p) + "/" + p.Uid))
 				throw new ApiError("__invalid_param");
 			string[] column = { "Epic", "Legendry", "Artifact" };
+			ASSET[] kinds = { ASSET.GUILD_CANDY1, ASSET.GUILD_CANDY2, ASSET.GUILD_CANDY3 };
 			JsonData gains = J.Obj();
 			for (int k = 0; k < column.Length; k++)
 			{
-				int have = J.Int(candy, ((int)ASSET.GUILD_CANDY1 + k).ToString());
+				int have = J.Int(candy, ((int)kinds[k]).ToString());
 				int count = 0;
 				JsonData rows = tables.Rows("CandyReward");
 				for (int i = 0; have > 0 && i < rows.Count && have >= J.Int(rows[i], column[k]); i++)

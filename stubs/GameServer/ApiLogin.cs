@@ -97,13 +97,13 @@ namespace GameServer
 			c.Set("boxID", 0);
 		}
 
-		/// <summary>The guild season: one running week (state 1), the same for everyone.</summary>
+		/// <summary>The guild season: the running week (state 1, numbered from 1970), the same for everyone.</summary>
 		static JsonData Season()
 		{
 			long now = Call.Now();
 			long begin = now - now % 604800;
 			JsonData s = J.Obj();
-			s["idx"] = 1;
+			s["idx"] = (int)(now / 604800);
 			s["begin"] = begin;
 			s["end"] = begin + 604800;
 			s["mimic"] = begin;

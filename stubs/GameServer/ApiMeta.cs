@@ -104,12 +104,16 @@ namespace GameServer
 			Player p = c.Player;
 			long gid = c.Long("gid");
 			bool all = c.Int("bEntire") == 1;
+			// Group 2 (the guild gift tab's claim-all) takes only the guild gifts and points (categories 15, 16).
+			bool guild = c.Int("group") == 2;
 			JsonData inbox = Inbox(p);
 			JsonData list = J.Arr();
 			for (int i = 0; i < inbox.Count; i++)
 			{
 				JsonData mail = inbox[i];
 				if ((!all && J.Long(mail, "gid") != gid) || J.Int(mail, "state") != 1)
+					continue;
+				if (guild && J.Int(mail, "category") != 15 && J.Int(mail, "category") != 16)
 					continue;
 				mail["state"] = 2;
 				JsonData reward = J.Obj();

@@ -727,7 +727,7 @@ namespace Game.Tests
 
 		// Job 35, the master's member edit: on a member's card (from the rank tab) the master ranks
 		// the member up (GuildMemEdit, the guild reloaded) and kicks the member out, confirmed.
-		[Fact(Skip = Grades)]
+		[Fact]
 		public void MasterRanksUpAndKicksAMember()
 		{
 			GameHost.Start();
@@ -758,15 +758,9 @@ namespace Game.Tests
 			CloseHome();
 		}
 
-		/// <summary>
-		/// The guild screens read GUILD_MEM_GRD as 1 master, 2 admin, 3 elite, 4 normal (a lower
-		/// number ranks higher); App.Enum has NORMAL 0 .. MASTER 3, so a master's card offers nothing.
-		/// </summary>
-		const string Grades = "needs GUILD_MEM_GRD { MASTER = 1, ADMIN, ELITE, NORMAL, APPROVE, QUIT } (GameEnum.cs)";
-
 		// Job 35, the vote: a member's card of a master not seen for CONST Guild_Master_Ban_Time days
 		// offers the vote; confirmed, it goes out (GuildVote) and the card covers it again.
-		[Fact(Skip = Grades)]
+		[Fact]
 		public void VoteOnAnAbsentMaster()
 		{
 			GameHost.Start();

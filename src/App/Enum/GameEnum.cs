@@ -68,10 +68,11 @@ namespace App.Enum
         DRAGON_FOOD,
         TIME_STONE,
         GIFT_POINT,
-        GUILD_CANDY1,
-        GUILD_CANDY2,
-        GUILD_CANDY3,
-        AD_SPEED,
+        // The guild's candy totals are keyed 7010, 7020, 7030 (GuildInfoGrp.SetCandyCost, the rank items).
+        GUILD_CANDY1 = 7010,
+        GUILD_CANDY2 = 7020,
+        GUILD_CANDY3 = 7030,
+        AD_SPEED = 30,
         CASH = DIAMOND,
         HEART = 32,
     }
@@ -247,8 +248,9 @@ namespace App.Enum
     public enum GUILD_MSG_TYPE
     {
         TEXT,
-        CHAT,
-        JOIN_REQ,
+        // A member's chat line: GuildChat formats it as TEXT, GuildChatItem gives it the nick as CHAT.
+        CHAT = TEXT,
+        JOIN_REQ = 2,
         JOIN,
         OUT,
         QUIT,
