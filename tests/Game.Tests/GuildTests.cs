@@ -725,6 +725,40 @@ namespace Game.Tests
 			CloseHome();
 		}
 
+		// Job 35, the gift tab's claim-all (InBoxAccept group 2): the guild gift and guild points
+		// (categories 15, 16) are paid and shown as one claim, both rows claimed; an ordinary mail stays new.
+		[Fact]
+		public void ClaimAllGuildGifts()
+		{
+			GameHost.Start();
+			HoldDiamonds(0);
+			Me().Account["inbox"] = LitJson.JsonMapper.ToObject("[]");
+			MethodInfo send = typeof(Api).GetMethod("SendMail", BindingFlags.NonPublic | BindingFlags.Static);
+			MethodInfo item = typeof(Api).GetMethod("RewardItem", BindingFlags.NonPublic | BindingFlags.Static);
+			foreach (int[] mail in new[] { new[] { 15, 30 }, new[] { 1, 100 }, new[] { 16, 20 } })
+			{
+				LitJson.JsonData items = LitJson.JsonMapper.ToObject("[]");
+				items.Add(item.Invoke(null, new object[] { (int)REWARD_TYPE.DIAMOND, 0, mail[1] }));
+				send.Invoke(null, new object[] { Me(), mail[0], "gift", "", items });
+			}
+			Global.Data.User.SetInBox(Core.Utils.NJson.Decode<App.Net.InBoxList.Ack>(Send(new Session { Player = Me() }, "{\"api\":\"_inbox_list\",\"tid\":1}")));
+			OpenHome("Gift Box", false);
+
+			GameHost.Click("GuildMainGrp/GOGuildBonusBtn");
+			GameHost.Click("GuildBonusGrp/BtnClaimAll");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RewardInfoPanel") != null, 10), GameHost.Dump(null));
+			Assert.Equal(50, (int)Me().Asset((int)ASSET.DIAMOND));
+			Assert.Equal(new[] { 2, 1, 2 }, new[] { J.Int(Me().Account["inbox"][0], "state"), J.Int(Me().Account["inbox"][1], "state"), J.Int(Me().Account["inbox"][2], "state") });
+			Assert.Equal(1, Global.Data.User.InboxList.Find(m => m.category == 1).state);
+			// One panel titled for the whole group (category -1) lists both rewards.
+			Assert.Equal("UI_ETC_263", GameHost.Find("RewardInfoPanel/MainPanel/LBTitle").GetComponent<UILabel>().text);
+			Assert.Matches("x30\n.*x20", GameHost.Find("RewardInfoPanel/MainPanel/LBRewardShort").GetComponent<UILabel>().text);
+			UnityEngine.Transform grid = GameHost.Find("GuildBonusGrp/List/Grid").transform;
+			Assert.True(grid.GetChild(0).Find("CompleteSet").gameObject.activeSelf && grid.GetChild(1).Find("CompleteSet").gameObject.activeSelf);
+			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.REWARD_INFO_PANEL).EndPanel();
+			CloseHome();
+		}
+
 		// Job 35, the master's member edit: on a member's card (from the rank tab) the master ranks
 		// the member up (GuildMemEdit, the guild reloaded) and kicks the member out, confirmed.
 		[Fact]

@@ -61,7 +61,8 @@ namespace Game.Tests
 			((AssetPanel)Global.Manager.UI.Panel.Control[UI_PANEL.ASSET_PANEL]).SetData();
 		}
 
-		// Job 48: the option panel's music switch goes off and the server keeps it.
+		// Job 48: the option panel's music switch goes off and the server keeps it; the account link
+		// needs a platform sign-in.
 		[Fact]
 		public void OptionsKeepTheMusicSwitch()
 		{
@@ -74,6 +75,13 @@ namespace Game.Tests
 
 			Assert.Equal(UIText(before == 1 ? "UI_ETC_029" : "UI_ETC_028"), Text("LBMusicSwitch"));
 			Assert.Equal(1 - before, J.Int(J.Child(Me().Account, "option"), "_b"));
+
+			// The account link: the sign-in stand-in never signs in, so nothing is linked.
+			string link = Text("LBMarketConnect");
+			GameHost.Click("OptionPanel/MainPanel/GOMarketBtn");
+			GameHost.Wait(1);
+			Assert.Equal(link, Text("LBMarketConnect"));
+			Assert.Equal(0, Global.Data.User.Platforms.Count);
 			GameHost.Click("OptionPanel/MainPanel/GOCloseBtnGrp/CloseBtn");
 			GameHost.Wait(1);
 			Assert.Null(GameHost.Find("OptionPanel"));

@@ -313,6 +313,41 @@ namespace Game.Tests
 			GameHost.RunUntil(() => GameHost.Find("ShortTimeMsgPanel") == null, 10);
 		}
 
+		// Job 18 (deck name): a name typed in slot 1's input goes out on its submit (the return key);
+		// the slot's label and the account then hold it. An empty name sends nothing.
+		[Fact]
+		public void DeckNameSubmitNamesTheSlot()
+		{
+			OpenWeapons();
+			GameHost.Click(HeroTests.Info + "TabGrp/GOTabWPSelect");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponSavePanel") != null, 5), GameHost.Dump(null));
+			LitJson.JsonData decks = HeroTests.Me().Map("decks");
+			LitJson.JsonData saved = decks.ContainsKey("1") ? decks["1"] : null;
+			System.Func<App.Net.Deck> deck = () => Global.Data.User.Decks.ContainsKey(1) ? Global.Data.User.Decks[1] : null;
+			App.Net.Deck before = deck();
+			UIInput input = GameHost.Find("WeaponSavePanel/MainPanel/Slot1/GOSlot1NameInput").GetComponent<UIInput>();
+			input.Submit();
+			GameHost.Wait(1);
+			Assert.Same(before, deck());
+			input.value = "Boss Set";
+			input.Submit();
+			Assert.True(GameHost.RunUntil(() => HeroTests.Text("WeaponSavePanel/MainPanel/Slot1/LBSlot1Name") == "Boss Set", 5), GameHost.Dump(null));
+			Assert.Equal("Boss Set", (string)decks["1"]["name"]);
+			Assert.Equal(string.Empty, input.value);
+
+			if (saved == null)
+				((System.Collections.IDictionary)decks).Remove("1");
+			else
+				decks["1"] = saved;
+			if (before == null)
+				Global.Data.User.Decks.Remove("1");
+			else
+				Global.Data.User.AddDeck(1, before);
+			GameHost.Click("WeaponSavePanel/MainPanel/GOCloseBtn");
+			GameHost.Wait(2);
+			Close();
+		}
+
 		// Job 18 (deck help): the deck panel's info button opens WEAPON_SAVE_INFO_PANEL; its withdraw
 		// button closes it like its close button, also when opened again.
 		[Fact]
