@@ -377,8 +377,8 @@ public class GuildRankGrp
 			sortList.Add(item);
 		}
 
-		// Sorts by maxLv, highest first. nowItems is also the index target for joinRank in the
-		// contribution lists.
+		// Sorts by maxLv, highest first. sortList keeps the join order, the index target for
+		// joinRank in the contribution lists.
 		nowItems = sortList.OrderByDescending
 		(
 			x => (int)x.maxLv
@@ -468,12 +468,12 @@ public class GuildRankGrp
 			// rebind them through the wrap callback.
 			for (var i = 0; i < ListItemCountMax; i++)
 			{
-				// Each ranked entry points back into nowItems through joinRank, so nowItems must
+				// Each ranked entry points back into sortList through joinRank, so sortList must
 				// already be filled by a stage-rank visit before this runs.
 				if (nowContributionItems.Count > i)
 				{
 					var data = nowContributionItems[Mathf.Abs(i)];
-					var listItem = nowItems[data.joinRank];
+					var listItem = sortList[data.joinRank];
 
 					if (contributionItems.ContainsKey(data.uuid))
 					{
@@ -506,7 +506,7 @@ public class GuildRankGrp
 		if (nowContributionItems.Count > realIndex)
 		{
 			var data = nowContributionItems[Mathf.Abs(realIndex)];
-			var listItem = nowItems[data.joinRank];
+			var listItem = sortList[data.joinRank];
 			GuildContribution.Ack.Data value = null;
 			if (contributionItems.ContainsKey(data.uuid))
 			{
@@ -579,7 +579,7 @@ public class GuildRankGrp
 				if (nowContributionLastWeekItems.Count > i)
 				{
 					var data = nowContributionLastWeekItems[Mathf.Abs(i)];
-					var listItem = nowItems[data.joinRank];
+					var listItem = sortList[data.joinRank];
 
 					if (contributionLastWeekItems.ContainsKey(data.uuid))
 					{
@@ -612,7 +612,7 @@ public class GuildRankGrp
 		if (nowContributionLastWeekItems.Count > realIndex)
 		{
 			var data = nowContributionLastWeekItems[Mathf.Abs(realIndex)];
-			var listItem = nowItems[data.joinRank];
+			var listItem = sortList[data.joinRank];
 			GuildContribution.Ack.Data value = null;
 			if (contributionLastWeekItems.ContainsKey(data.uuid))
 			{
@@ -667,7 +667,7 @@ public class GuildRankGrp
 					}
 				}
 				tempMember.totalContribution = tempContribution;
-				// joinRank is the member's position in joins, which nowItems reuses by index.
+				// joinRank is the member's position in joins, which sortList keeps by index.
 				tempMember.joinRank = index;
 
 				index++;

@@ -1455,7 +1455,7 @@ public class RewardInventoryPanel : TSBasePanel
 			var invItem = inventoryEggs[list[i]];
 			// Every claimed slot gets the first reward's box id.
 			invItem.idx = ack.rewardList[0].value;
-			var itemObj = eggScrollView.GetItem(i);
+			var itemObj = eggScrollView.GetItem(list[i]);
 
 			if (null != itemObj && itemObj && itemObj.activeSelf)
 			{

@@ -635,6 +635,15 @@ namespace Game.Tests
 			// At the stand-in's season 1 the client takes last week's list (season 0) as cached before
 			// it ever had one: it is given an empty one, as an earlier visit leaves it.
 			Global.Data.Guild.SaveContributionLastWeekRank(0, new App.Net.StringMap<App.Net.GuildContribution.Ack.Data>());
+			// I have 5 candies given this week; the best stages rise along the join order (the stage
+			// list is the join order reversed).
+			Api api = (Api)typeof(Server).GetField("api", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameHost.Server);
+			foreach (LitJson.JsonData m in ((LitJson.JsonData)typeof(Api).GetMethod("MyGuild", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(api, new object[] { Me() }))["joins"])
+				J.Child(m, "contribution")["1"] = J.Str(m["uuid"]) == Me().Uid ? 5 : 0;
+			Global.Data.Guild.GuildContributionListRefresh = true;
+			int lv = 0;
+			foreach (App.Net.Guild.Join j in Global.Data.Guild.Data.joins)
+				j.maxLv = ++lv;
 			GameHost.Click("GuildMainGrp/GOGuildRankBtn");
 			string row = "GOStageRankGrid/" + Global.Data.User.Nick;
 			Assert.True(GameHost.RunUntil(() => GameHost.Find(row) != null && GameHost.Find("SmallConnectPanel") == null, 10), GameHost.Dump(null));
@@ -650,7 +659,7 @@ namespace Game.Tests
 			GameHost.Click("GuildRankGrp/GORankDropdownBtn");
 			GameHost.Click("GuildRankGrp/GORankDropDownList/LBWeekRank");
 			Assert.Equal(Global.Manager.UI.Util.UIText("UI_GUILD_151"), GameHost.Find("LBSelectRankName").GetComponent<UILabel>().text);
-			Assert.Equal("0", GameHost.Find("GOMemberItemGrid/" + Global.Data.User.Nick + "/LBTotal").GetComponent<UILabel>().text);
+			Assert.Equal("5", GameHost.Find("GOMemberItemGrid/" + Global.Data.User.Nick + "/LBTotal").GetComponent<UILabel>().text);
 			GameHost.Click("GuildRankGrp/GORankDropdownBtn");
 			GameHost.Click("GuildRankGrp/GORankDropDownList/LBStageRank");
 			CloseHome();
@@ -675,8 +684,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => (inbox = Me().Account["inbox"]) != null && inbox.Count > 0 && J.Str(inbox[inbox.Count - 1]["title"]) == "Raid", 10), GameHost.Dump(null));
 			Assert.Equal("at nine", J.Str(inbox[inbox.Count - 1]["body"]));
 			Assert.Equal(Global.Data.User.Nick, J.Str(inbox[inbox.Count - 1]["name"]));
-			// (The panel stays open: Guild.SendInboxAck never calls its callback on success.)
-			GameHost.Click("GuildMsgPanel/MainPanel/GOCloseBtn");
+			// Sent, the panel closes itself (RecvSendMail).
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildMsgPanel") == null, 10), GameHost.Dump(null));
 			CloseHome();
 		}

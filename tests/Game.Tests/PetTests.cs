@@ -1,3 +1,4 @@
+using System.Linq;
 using App.Enum;
 using Core.Utils;
 using LitJson;
@@ -480,9 +481,12 @@ namespace Game.Tests
 			Assert.Equal(gold + 1, Eggs(502));
 
 			HeroTests.Give(ASSET.PET_EGG_POTION, 2);
+			// The burst plays on the two graded-up slots: the first two 501 rows.
+			var graded = GameHost.Find(Inv + "AnchorBottomMid/EggSet/ScrollView/Grid").GetComponentsInChildren<RewardInventoryItem>().Where(r => r.Index == 501).Take(2).ToList();
 			GameHost.Click(Inv + "AnchorBottomMid/EggSet/AllUpgrade");
 			Assert.True(GameHost.RunUntil(() => Eggs(502) == gold + 3, 5), GameHost.Dump("RewardInventoryPanel"));
 			GameHost.Wait(1);
+			Assert.All(graded, r => Assert.NotNull(r.transform.Find("eff_Donation")));
 			Assert.Equal(eggs - 3, Eggs(501));
 			Assert.Equal(eggs - 3, Global.Data.User.BoxInven[501]);
 			Assert.Equal(gold + 3, Global.Data.User.BoxInven[502]);
