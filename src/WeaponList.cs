@@ -413,7 +413,7 @@ public class WeaponList
 		}
 		else
 		{
-			realIndex = Mathf.RoundToInt(curWeaponList.Count / (float)WeaponUtil.WeaponGroupItemCount) - Mathf.Abs (realIndex);
+			realIndex = Mathf.CeilToInt(curWeaponList.Count / (float)WeaponUtil.WeaponGroupItemCount) - Mathf.Abs (realIndex);
 			startIndex = Mathf.Abs (realIndex) * itemCount;
 
 			UpdateWeaponItem (curMythWeaponList, group, itemCount, startIndex);

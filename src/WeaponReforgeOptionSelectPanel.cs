@@ -99,7 +99,7 @@ public class WeaponReforgeOptionSelectPanel : TSBasePanel {
 		// The count is kept as a string; Convert.ToInt32 throws if it is not numeric or is beyond
 		// int range.
 		int costMileage = Convert.ToInt32(curMileage);
-		int mileageMax = (int)Singleton<Table.Manager>.Inst.Reader.CONST["Craft_Cost_Mileage"].Value;
+		int mileageMax = (int)Singleton<Table.Manager>.Inst.Reader.CONST[this.isHoly ? "Craft_Cost_Holy_Mileage" : "Craft_Cost_Mileage"].Value;
 
 		// Despite its name, costMileage holds the current balance and mileageMax the cost, so the
 		// labels show balance and cost in that order.
@@ -158,7 +158,7 @@ public class WeaponReforgeOptionSelectPanel : TSBasePanel {
 			}
 		}
 		int costMileage = Convert.ToInt32(curMileage);
-		int mileageMax = (int)Singleton<Table.Manager>.Inst.Reader.CONST["Craft_Cost_Mileage"].Value;
+		int mileageMax = (int)Singleton<Table.Manager>.Inst.Reader.CONST[this.isHoly ? "Craft_Cost_Holy_Mileage" : "Craft_Cost_Mileage"].Value;
 
 		return costMileage >= mileageMax;
 	}

@@ -111,6 +111,50 @@ namespace Game.Tests
 			CloseAll();
 		}
 
+		/// <summary>A test-only Arms row: a plain grade 1 weapon of the sword hero's type.</summary>
+		static TBL.Data.CArms Row(int id)
+		{
+			var b = new Google.FlatBuffers.FlatBufferBuilder(128);
+			var icon = b.CreateString("Arm_104");
+			var atlas = b.CreateString("Arms");
+			var name = b.CreateString("Test " + id);
+			b.Finish(TBL.Data.CArms.CreateCArms(b, id, 1, atlas, icon, name, 1f, 1, 1f, 1f, 1, 0, 0, icon).Value);
+			return TBL.Data.CArms.GetRootAsCArms(b.DataBuffer);
+		}
+
+		// With 5 normal weapons of the hero's type (2 rows of 4) the myth weapon takes the third
+		// row; the row is mapped back into the myth list the way SortList counted it. Nine normal
+		// weapons first make the list pool its third group row.
+		[Fact]
+		public void MythRowFollowsAPartlyFilledNormalRow()
+		{
+			GameHost.Start();
+			var arms = Table.Manager.Inst.Reader.Arms;
+			try
+			{
+				for (int id = 105; id <= 109; id++)
+					arms[id] = Row(id);
+				if (GameHost.Find("GameInfoPanel") == null)
+					GameHost.Click("MainPanel/Container/LBBtnGrp/WeaponPanelBtn");
+				GameHost.Click(HeroTests.Info + "TabGrp/GOTabCharacter");
+				GameHost.Click(HeroTests.Info + "TabGrp/GOTabWeapon");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("1/109") != null, 5), GameHost.Dump(null));
+				for (int id = 106; id <= 109; id++)
+					arms.Remove(id);
+				GameHost.Click(HeroTests.Info + "TabGrp/GOTabCharacter");
+				GameHost.Click(HeroTests.Info + "TabGrp/GOTabWeapon");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("1/105") != null, 5), GameHost.Dump(null));
+				Assert.True(GameHost.Find("1/" + Myth) != null, GameHost.Dump(null));
+			}
+			finally
+			{
+				for (int id = 105; id <= 109; id++)
+					arms.Remove(id);
+			}
+			GameHost.Click(HeroTests.Info + "PanelSelecterGrp/Close");
+			GameHost.Wait(1);
+		}
+
 		// INFO and HELP of the materials panel: the myth weapon's title and its equip and collection
 		// stats (ArmsPassive); the help turns its pages with Next.
 		[Fact]

@@ -185,6 +185,48 @@ namespace Game.Tests
 			}
 		}
 
+		// The mileage pick of a holy weapon (Arms 611, grade 6) shows the holy mileage and, like the
+		// star panel that opens it, checks it against Craft_Cost_Holy_Mileage. It is opened the way
+		// the star panel opens it (the data has no holy star rows to reach a holy star); the normal
+		// cost is raised to 2 in the client's table for this test only, so a wrong constant shows.
+		[Fact]
+		public void HolyMileagePickCostsTheHolyMileage()
+		{
+			GameHost.Start();
+			if (!Global.Data.User.WeaponInven.ContainsKey("611"))
+			{
+				HeroTests.Me().Map("weaponInven")["611"] = JsonMapper.ToObject("{\"_i\":611,\"_c\":1,\"_l\":1,\"_e\":1,\"_g\":0,\"_r\":[]}");
+				Global.Box.Arms.ApplyReward(new App.Net.RewardItem { type = (int)REWARD_TYPE.ARMS, count = 1, value = 611 });
+			}
+			HeroTests.Me().Map("mileages")["2"] = JsonMapper.ToObject("{\"type\":2,\"count\":\"1\"}");
+			var field = typeof(App.Data.User).GetField("account", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			((App.Net.Account)field.GetValue(Global.Data.User)).mileages[2] = new App.Net.Mileage { type = 2, count = "1" };
+			var consts = Table.Manager.Inst.Reader.CONST;
+			var normal = consts["Craft_Cost_Mileage"];
+			var b = new Google.FlatBuffers.FlatBufferBuilder(64);
+			b.Finish(TBL.Data.CCONST.CreateCCONST(b, b.CreateString("Craft_Cost_Mileage"), 2f).Value);
+			try
+			{
+				consts["Craft_Cost_Mileage"] = TBL.Data.CCONST.GetRootAsCCONST(b.DataBuffer);
+				App.Stats stats = Global.Pool.Stats.GetObject(null);
+				stats.Init(Table.Manager.Inst.Reader.ArmsPassive[9001], 1);
+				System.Action<int> picked = r => { };
+				Global.Manager.UI.Panel.ShowPanel(UI_PANEL.WEAPON_REFORGE_CHANGE_STAT_LIST_PANEL, 611, WEAPON_APPLY.EQUIP, stats, picked);
+				const string Pick = "WeaponStarRwMileagePanel/MainPanel/";
+				Assert.True(GameHost.RunUntil(() => GameHost.Find(Pick + "BtnReset") != null, 5), GameHost.Dump(null));
+				Assert.Equal("1", HeroTests.Text(Pick + "MileageGrp/Label"));
+				Assert.Equal("1", HeroTests.Text(Pick + "BtnReset/CostLabel"));
+				Assert.Null(GameHost.Find(Pick + "BtnReset/Cover"));
+			}
+			finally
+			{
+				consts["Craft_Cost_Mileage"] = normal;
+				if (GameHost.Find("WeaponStarRwMileagePanel/MainPanel/BtnClose") != null)
+					GameHost.Click("WeaponStarRwMileagePanel/MainPanel/BtnClose");
+				GameHost.Wait(1);
+			}
+		}
+
 		// WEAPON_DETAIL_INFO_PANEL from the star panel's info button: the sword's name, its card and
 		// its equip and collection stat rows (four each, the star's reforge row among them).
 		[Fact]
