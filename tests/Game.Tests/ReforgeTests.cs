@@ -185,10 +185,10 @@ namespace Game.Tests
 			}
 		}
 
-		// The mileage pick of a holy weapon (Arms 611, grade 6) shows the holy mileage and, like the
-		// star panel that opens it, checks it against Craft_Cost_Holy_Mileage. It is opened the way
-		// the star panel opens it (the data has no holy star rows to reach a holy star); the normal
-		// cost is raised to 2 in the client's table for this test only, so a wrong constant shows.
+		// The mileage pick of a holy weapon (Arms 611, grade 6) from the helper's weapon view: its star
+		// panel's mileage button opens the pick with the holy mileage, checked against
+		// Craft_Cost_Holy_Mileage (the normal cost is raised to 2 for this test, so a wrong constant
+		// shows); a picked group's re-roll spends the holy mileage point.
 		[Fact]
 		public void HolyMileagePickCostsTheHolyMileage()
 		{
@@ -198,6 +198,13 @@ namespace Game.Tests
 				HeroTests.Me().Map("weaponInven")["611"] = JsonMapper.ToObject("{\"_i\":611,\"_c\":1,\"_l\":1,\"_e\":1,\"_g\":0,\"_r\":[]}");
 				Global.Box.Arms.ApplyReward(new App.Net.RewardItem { type = (int)REWARD_TYPE.ARMS, count = 1, value = 611 });
 			}
+			// One piece of two (the shop test may have bought one more), so the view shows its buy group.
+			JsonData holy = HeroTests.Me().Map("weaponInven")["611"];
+			int count = (int)holy["_c"];
+			holy["_c"] = 1;
+			holy["_r"] = JsonMapper.ToObject("[9001]");
+			Global.Data.User.WeaponInven[611].SetCount(1);
+			Global.Data.User.WeaponInven[611].SetReforgePassives(new List<int> { 9001 });
 			HeroTests.Me().Map("mileages")["2"] = JsonMapper.ToObject("{\"type\":2,\"count\":\"1\"}");
 			var field = typeof(App.Data.User).GetField("account", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 			((App.Net.Account)field.GetValue(Global.Data.User)).mileages[2] = new App.Net.Mileage { type = 2, count = "1" };
@@ -208,22 +215,37 @@ namespace Game.Tests
 			try
 			{
 				consts["Craft_Cost_Mileage"] = TBL.Data.CCONST.GetRootAsCCONST(b.DataBuffer);
-				App.Stats stats = Global.Pool.Stats.GetObject(null);
-				stats.Init(Table.Manager.Inst.Reader.ArmsPassive[9001], 1);
-				System.Action<int> picked = r => { };
-				Global.Manager.UI.Panel.ShowPanel(UI_PANEL.WEAPON_REFORGE_CHANGE_STAT_LIST_PANEL, 611, WEAPON_APPLY.EQUIP, stats, picked);
+				GameHost.Click("MainPanel/Container/LBBtnGrp/WeaponPanelBtn");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find(Info + "WeaponInfo") != null, 5), GameHost.Dump(null));
+				GameHost.Click("CharSelecterGrp/GOItemGrid/3001");
+				GameHost.Click("611");
+				GameHost.Click(Info + "BuyGrp/StarResetBtnGrp");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponStarRwPanel") != null, 5), GameHost.Dump(null));
+				GameHost.Click("WeaponStarRwPanel/MainPanel/StarList/Grid/Star0");
+				GameHost.Click("WeaponStarRwPanel/MainPanel/BtnMileageReset");
 				const string Pick = "WeaponStarRwMileagePanel/MainPanel/";
 				Assert.True(GameHost.RunUntil(() => GameHost.Find(Pick + "BtnReset") != null, 5), GameHost.Dump(null));
 				Assert.Equal("1", HeroTests.Text(Pick + "MileageGrp/Label"));
 				Assert.Equal("1", HeroTests.Text(Pick + "BtnReset/CostLabel"));
 				Assert.Null(GameHost.Find(Pick + "BtnReset/Cover"));
+				GameHost.Click(Pick + "OptionList/Grid/" + GameHost.Find("WeaponStarRwMileagePanel").GetComponentInChildren<WeaponReforgeOptionListItem>().name);
+				GameHost.Click(Pick + "BtnReset");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponStarRwMileagePanel") == null, 5), GameHost.Dump(null));
+				Assert.Equal("0", GameServer.J.Str(HeroTests.Me().Map("mileages")["2"]["count"]));
 			}
 			finally
 			{
 				consts["Craft_Cost_Mileage"] = normal;
-				if (GameHost.Find("WeaponStarRwMileagePanel/MainPanel/BtnClose") != null)
-					GameHost.Click("WeaponStarRwMileagePanel/MainPanel/BtnClose");
-				GameHost.Wait(1);
+				holy["_c"] = count;
+				holy["_r"] = JsonMapper.ToObject("[]");
+				Global.Data.User.WeaponInven[611].SetCount(count);
+				Global.Data.User.WeaponInven[611].SetReforgePassives(new List<int>());
+				foreach (string close in new[] { "WeaponStarRwMileagePanel/MainPanel/BtnClose", "WeaponStarRwPanel/MainPanel/BtnClose", "CharSelecterGrp/GOItemGrid/1", HeroTests.Info + "PanelSelecterGrp/Close" })
+					if (GameHost.Find(close) != null)
+					{
+						GameHost.Click(close);
+						GameHost.Wait(1);
+					}
 			}
 		}
 
