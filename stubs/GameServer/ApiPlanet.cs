@@ -49,7 +49,7 @@ namespace GameServer
 			reborn["count"] = 0;
 			planet["reborn"] = reborn;
 			planet["stage"] = 1;
-			planet["nowMax"] = 1;
+			planet["nowMax"] = 0;
 			planet["maxLv"] = 1;
 			planet["slots"] = joins;
 			planet["rage"] = J.Obj();
