@@ -102,26 +102,15 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Rebirth out of the planet: the karma reward the client computed (twice with bDouble for
-		/// price diamonds, a rebirth ticket with bTicket), back to the campaign stage the account had.
+		/// Rebirth out of the planet: the karma reward (PayRebornReward), back to the campaign stage
+		/// the account had.
 		/// </summary>
 		void PlanetGameReborn(Call c)
 		{
 			Player p = c.Player;
 			JsonData acc = p.Account;
 			JsonData planet = Playing(p);
-			BigInteger reward = J.Big(c.Str("reward"));
-			BigInteger price = 0;
-			if (c.Int("bDouble") == 1)
-			{
-				reward *= 2;
-				price = J.Big(c.Str("price"));
-				Spend(p, (int)ASSET.DIAMOND, price);
-			}
-			if (c.Int("bTicket") == 1)
-				Spend(p, (int)ASSET.REBORN_TICKET, 1);
-			p.AddAsset((int)ASSET.KARMA, reward);
-			p.AddAsset((int)ASSET.KARMA_ACCUM, reward);
+			PayRebornReward(c);
 			// The run ends; the planet's record (best stage, for warps) stays.
 			planet["state"] = (int)PLANET_STATE_TYPE.NONE;
 			JsonData earth = J.Child(acc, "earthLevels");
@@ -151,10 +140,6 @@ namespace GameServer
 				u["level"] = J.Int(p.Map("helpers")[key], "level");
 				helpers.Add(u);
 			}
-			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, price));
-			c.Set("karma", p.AssetAck((int)ASSET.KARMA, reward));
-			c.Set("accum", p.AssetAck((int)ASSET.KARMA_ACCUM, reward));
-			c.Set("ticket", p.AssetAck((int)ASSET.REBORN_TICKET, c.Int("bTicket")));
 			c.Set("gold", p.AssetAck((int)ASSET.GOLD, 0));
 			c.Set("stageNo", J.Int(acc, "stage"));
 			c.Set("scenarioStageReward", p.Map("stageReward"));
