@@ -113,7 +113,7 @@ public class ReturnUserRewardGrp
         Global.Box.Arms.ApplyRewardList(ack.rewards);
 
         UI_PANEL panel = Global.Manager.UI.Panel.IsActivePanel(UI_PANEL.EVENT_PANEL);
-        // A LAYER_0 result means the event panel is not open, so there is nothing to refresh.
+        // A NONE result means the event panel is not open, so there is nothing to refresh.
         if (panel != UI_PANEL.NONE)
         {
           GameObject eventObj = Global.Manager.UI.Panel.GetPanel(UI_PANEL.EVENT_PANEL);

@@ -441,7 +441,7 @@ public class WeaponSavePanel : TSBasePanel
                     }
 
                     // Global.Data.User.Pets의 첫번째 값을 대표로 설정
-                    Global.Data.User.PetInven.Where(pair => pair.Value.petId != 0 && pair.Value.equip == true).FirstOrDefault().Value.SetLeader(true);
+                    Global.Data.User.PetInven.Where(pair => pair.Value.petId != 0 && pair.Value.equip == true).FirstOrDefault().Value?.SetLeader(true);
 
                     AppLogger.Debug("No LeaderPet", Global.Data.User.Uid, Global.Data.User.Nick + ",WeaponSelect");
                 }

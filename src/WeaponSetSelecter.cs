@@ -203,8 +203,8 @@ public class WeaponSetSelecter : BasePanel
                     Pet petLeader = Global.Data.User.PetInven.Values.FirstOrDefault(p => p.leader);
                     if (petLeader != null) petLeader.SetLeader(false);
                     // FirstOrDefault on an empty match yields a default pair whose Value is null,
-                    // so this throws when no pet is equipped.
-                    Global.Data.User.PetInven.Where(item => item.Value.petId != 0 && item.Value.equip == true).FirstOrDefault().Value.SetLeader(true);
+                    // so no pet becomes leader when none is equipped.
+                    Global.Data.User.PetInven.Where(item => item.Value.petId != 0 && item.Value.equip == true).FirstOrDefault().Value?.SetLeader(true);
                     Core.Utils.AppLogger.Debug("No LeaderPet", Global.Data.User.Uid, Global.Data.User.Nick + ",WeaponSelect");
                 }
             }

@@ -6,8 +6,8 @@
 // these; not delegates, dictionaries or interfaces), and a field typed object that holds such a value (NGUI's
 // EventDelegate.Parameter value, set by a prefab binding). References to objects or components inside the copied
 // tree point to their copies, others stay as they are; arrays and List<> get new arrays/lists;
-// [Serializable] classes are copied the same way, field by field. Properties are not copied (their
-// backing fields are not serialized).
+// [Serializable] classes are copied the same way, field by field; a serialized string field left null
+// gets "", as Unity's serializer gives it. Properties are not copied (their backing fields are not serialized).
 // The engine's own components here copy all their fields. A field that is not serialized gets the copy only
 // when it refers into the tree (a prefab binding); otherwise it keeps what the constructor gave it.
 // Awake/OnEnable run after the whole copy is built and parented.
@@ -98,6 +98,8 @@ namespace UnityEngine
 					if (f.IsInitOnly || f.IsLiteral)
 						continue;
 					object v = f.GetValue(from);
+					if (v == null && f.FieldType == typeof(string) && Serialized(f))
+						v = "";   // as Unity gives a serialized string field the prefab leaves unset
 					Type vt = f.FieldType == typeof(object) && v != null ? v.GetType() : f.FieldType;
 					if (engine || (Serialized(f) && Serializable(vt, true)))
 						f.SetValue(to, Copy(v, map, depth));

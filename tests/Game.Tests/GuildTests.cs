@@ -271,6 +271,25 @@ namespace Game.Tests
 			Assert.Equal(0L, J.Long(J.Child(Me().Account, "guild"), "gid"));
 		}
 
+		// Job 33 after a relaunch: the login loads the account's guild, so the side panel opens on
+		// the member view (the way to the guild home and its leave).
+		[Fact]
+		public void RelaunchedMemberSeesTheGuild()
+		{
+			GameHost.Start();
+			JoinOthersGuild("Again");
+			// A new run keeps no guild in memory; GameManager.Reload logs in again from the Logo scene.
+			Global.Data.Guild = new App.Data.Guild();
+			Global.Data.User.GuildUUID = string.Empty;
+			GameManager.Inst.Reload();
+			Assert.True(GameHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Scenario" && GameHost.Find("MainPanel") != null, 60), GameHost.Dump(null));
+			OpenChat();
+			Assert.NotNull(GameHost.Find("GOChatingGrp"));
+			Assert.Null(GameHost.Find("GOJoinGrp"));
+			Assert.Equal("Again", Global.Data.Guild.Data.name);
+			Leave();
+		}
+
 		// Job 37: the shop tab asks for the shop info and the guild gold and opens on the master
 		// list (no golden bell tab outside the season's calculating time); the gift tab swaps lists.
 		[Fact]

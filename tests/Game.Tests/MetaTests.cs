@@ -141,8 +141,6 @@ namespace Game.Tests
 			SetDiamonds(0);
 			Open("AssetPanel/Container/UtilGrp/PostBtnGrp", "RewardPanel");
 			Open("RewardPanel/MainPanel/GOQuizGrp", "QuizPanel");
-			// Unity's serializer gives an unset string field "", the engine stand-in leaves it null.
-			GameHost.Find("QuizPanel").GetComponent<QuizPanel>().eff = string.Empty;
 
 			GameHost.Find("QuizPanel/MainPanel/GOInputBox").GetComponent<UIInput>().value = "test$12$";
 			GameHost.Click("QuizPanel/MainPanel/GOUseCouponBtn");

@@ -164,6 +164,11 @@ namespace Game.Tests
 			JsonData sleep = HeroTests.Me().Account["sleep"];
 			Assert.Equal(1, (int)sleep["state"]);
 			Assert.Equal(1, Global.Data.User.Sleep.state);
+			// The clock (the Shop row of the sleep type): the time left counts down.
+			string left = "";
+			Assert.True(GameHost.RunUntil(() => (left = HeroTests.Text("GoodnightPanel/MainPanel/LBTime2")) != "", 1), GameHost.Dump(null));
+			GameHost.Wait(2);
+			Assert.NotEqual(left, HeroTests.Text("GoodnightPanel/MainPanel/LBTime2"));
 
 			// GOODNIGHT_INFO_PANEL: the rules from CONST (rebirths, stage and karma rates, hours).
 			GameHost.Click("GoodnightPanel/MainPanel/GOInfoBtn");

@@ -21,7 +21,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find(Info + "WeaponInfo") != null, 5), GameHost.Dump(null));
 		}
 
-		/// <summary>The first hero with a pet (as the pet view equips one), which a deck load needs.</summary>
+		/// <summary>The first hero with a pet (as the pet view equips one), which a deck load makes the leader.</summary>
 		static void EquipAPet()
 		{
 			if (!Global.Data.User.PetInven.Values.Any(p => p.equip))
@@ -267,6 +267,39 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => (int)HeroTests.Hero(1)["weapon"] == weapon, 15), GameHost.Dump(null));
 			GameHost.Click("WeaponSavePanel/MainPanel/GOCloseBtn");
 			GameHost.Wait(2);
+			Close();
+		}
+
+		// Job 18 (load) as on a new account, with no pet at all: the saved deck loads and names itself.
+		[Fact]
+		public void DeckLoadWithoutAPet()
+		{
+			OpenWeapons();
+			var pets = Global.Data.User.PetInven.ToList();
+			var units = Global.Data.User.CharacterInven.Values.Concat<App.Net.Character>(Global.Data.User.HelperInven.Values).ToDictionary(c => c, c => c.equipPetId);
+			Global.Data.User.PetInven.Clear();
+			foreach (var c in units.Keys)
+				c.equipPetId = 0;
+			try
+			{
+				GameHost.Click(HeroTests.Info + "TabGrp/GOTabWPSelect");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponSavePanel") != null, 5), GameHost.Dump(null));
+				GameHost.Click("WeaponSavePanel/MainPanel/Slot1/GOSlot1SaveBtn");
+				Assert.True(GameHost.RunUntil(() => Global.Data.User.IsAbleUseDeck(1), 5), GameHost.Dump(null));
+				GameHost.RunUntil(() => GameHost.Find("ShortTimeMsgPanel") == null, 10);
+				GameHost.Click("WeaponSavePanel/MainPanel/Slot1/GOSlot1LoadBtn");
+				string msg = "ShortTimeMsgPanel/MainPanel/LBMsg";
+				Assert.True(GameHost.RunUntil(() => GameHost.Find(msg) != null && HeroTests.Text(msg) == "UI_SaveDeck_011", 5), GameHost.Dump(null));
+				GameHost.Click("WeaponSavePanel/MainPanel/GOCloseBtn");
+				GameHost.Wait(2);
+			}
+			finally
+			{
+				foreach (var kv in pets)
+					Global.Data.User.PetInven[kv.Key] = kv.Value;
+				foreach (var kv in units)
+					kv.Key.equipPetId = kv.Value;
+			}
 			Close();
 		}
 

@@ -239,6 +239,9 @@ namespace App.Data
 			backLines = null;
 			ModifyStats();
 			IsLoaded = true;
+			// A member's guild is loaded at login (the panels tell membership by GuildUUID, which its reply sets).
+			if (account.guild.gid != 0)
+				Global.Data.Guild.Get(null);
 		}
 
 		// Account ================================================================================

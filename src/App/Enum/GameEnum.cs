@@ -208,7 +208,8 @@ namespace App.Enum
 
     public enum GAMEITEM
     {
-        SLEEP,
+        // The sleep row's Shop Type: BuffShopItem and BuffShopList read it as 16 (SHOP_BUFF.GOODNIGHT_SLEEPMODE).
+        SLEEP = 16,
     }
 
     public enum GAME_MODE
