@@ -73,13 +73,12 @@ namespace GameServer
 			c.Set("planet", planet);
 		}
 
-		/// <summary>The planet stage the client enters, with the gold it reports.</summary>
+		/// <summary>The planet stage the client enters (its golds is the stage's gold rate; the balance comes with the end's goldSync).</summary>
 		void PlanetBegin(Call c)
 		{
 			Player p = c.Player;
 			JsonData planet = Playing(p);
 			SetStage(planet, c.Int("stageNo"));
-			if (c.Str("golds") != null) p.SetAsset((int)ASSET.GOLD, J.Big(c.Str("golds")));
 			int stone = c.Int("gainStone");
 			p.AddAsset((int)ASSET.STONE, stone);
 			c.Set("stageReward", J.Child(planet, "stageReward"));

@@ -62,16 +62,25 @@ namespace GameServer
 			string key = Guid.NewGuid().ToString("N");
 			JsonData account = JsonMapper.ToObject(Template());
 			account["uid"] = (++nextUid).ToString();
+			// The start of the first run (the rebirth's rates count from it while reborn.last is 0).
+			account["created"] = Call.Now();
 			Player p = new Player(key, account);
 			players[key] = p;
 			Save(p);
 			return p;
 		}
 
+		/// <summary>
+		/// Writes the account file. Through a JsonWriter: JsonData.ToJson() keeps its last text until
+		/// a key of the account itself is set, so changes inside its members would not reach the file.
+		/// </summary>
 		public void Save(Player p)
 		{
-			if (folder != null)
-				File.WriteAllText(Path.Combine(folder, p.UserKey + ".json"), p.Account.ToJson());
+			if (folder == null)
+				return;
+			JsonWriter writer = new JsonWriter();
+			p.Account.ToJson(writer);
+			File.WriteAllText(Path.Combine(folder, p.UserKey + ".json"), writer.ToString());
 		}
 
 		/// <summary>Forgets a withdrawn account and its file.</summary>

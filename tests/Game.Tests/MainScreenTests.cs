@@ -254,6 +254,36 @@ namespace Game.Tests
 			Close("ReturnedPanel/MainPanel/GONomalGrp/BtnGrp/ConfirmBtnGrp", "ReturnedPanel");
 		}
 
+		// Job 7, rates: a rebirth after a run of 10 minutes (since the last rebirth) stores the run's
+		// rates as the return panel shows them: the karma earned per minute and the best stage per
+		// whole minute (49 / 10); with them the buff tab offers sleep mode (party level 100).
+		[Fact]
+		public void RebirthStoresTheRunsRatesAndTheShopOffersSleep()
+		{
+			MainScreen();
+			JsonData reborn = GameHost.Account.Map("reborn");
+			reborn["last"] = Call.Now() - 600;
+			System.Numerics.BigInteger karma = GameHost.Account.Asset((int)ASSET.KARMA);
+			Return();
+			double reward = (double)(GameHost.Account.Asset((int)ASSET.KARMA) - karma);
+			Assert.InRange((double)reborn["karmaPerMin"], reward * 60 / 610, reward * 60 / 599);
+			Assert.Equal(4, J.Int(reborn, "stagePerMin"));
+			Assert.Equal(4f, Global.Data.User.ScenarioReborn.stagePerMin);
+			Close("ReturnedPanel/MainPanel/GONomalGrp/BtnGrp/ConfirmBtnGrp", "ReturnedPanel");
+
+			App.Net.Account account = PlanetTests.ClientAccount();
+			int partyLv = account.partyLv;
+			account.partyLv = 100;
+			GameHost.Click("AssetPanel/Container/AssetGrp/DiaPlusBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("ShopPanel") != null, 10), GameHost.Dump(null));
+			GameHost.Click("ShopPanel/MainPanel/SelecterGrp/BuffShopBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("BuffShopGrp/GoodSleepGrp/GOBtnGrp") != null, 5), GameHost.Dump("ShopPanel"));
+			account.partyLv = partyLv;
+			reborn["karmaPerMin"] = reborn["stagePerMin"] = 0;
+			Global.Data.User.ScenarioReborn.karmaPerMin = Global.Data.User.ScenarioReborn.stagePerMin = 0;
+			Close("ShopPanel/MainPanel/PanelTopGrp/Close", "ShopPanel");
+		}
+
 		/// <summary>Opens the return panel from the main screen (best stage at REBORN_MIN_STAGE - 1).</summary>
 		static void OpenReturnPanel()
 		{
@@ -430,6 +460,56 @@ namespace Game.Tests
 			api.Reconnect();
 			Global.Manager.Battle.Now.Resume();
 			Assert.True(GameHost.RunUntil(() => api.IsReady && GameHost.Find("PopupPanel") == null, 30), "no session again:\n" + GameHost.Dump(null));
+		}
+
+		// Job 4, gold: the stage begin carries the stage's gold rate (golds), not the balance; the
+		// stored gold stays what the syncs made it.
+		[Fact]
+		public void StageBeginKeepsTheStoredGold()
+		{
+			MainScreen();
+			SetGold(5000);
+			GameHost.Account.Account["lastStage"] = Call.Now();
+			bool answered = false;
+			Global.Manager.Battle.Scenario.SendScenarioBegin(false, () => answered = true);
+			Assert.True(GameHost.RunUntil(() => answered, 10), "no begin answer");
+			Assert.True(GameHost.Account.Asset((int)ASSET.GOLD) >= 5000, "gold " + GameHost.Account.Asset((int)ASSET.GOLD));
+		}
+
+		// Job 6, jump: past the sheep knight's conditions (best stage 100, a rebirth) the offline
+		// reward of 10 minutes away at stagePerMin 1 offers a jump of 10 stages (up to the last
+		// StageData row); its bonus jumps there, on screen and on the account.
+		[Fact]
+		public void OfflineRewardJumpMovesTheStage()
+		{
+			MainScreen();
+			GameHost.Account.SetAsset((int)ASSET.DIAMOND, 1000);
+			Global.Data.User.Assets[ASSET.DIAMOND].SetCost("1000");
+			int maxLv = SetMaxLv(100);
+			int count = Global.Data.User.ScenarioReborn.count;
+			Global.Data.User.ScenarioReborn.count = 1;
+			int rebornCount = J.Int(GameHost.Account.Map("reborn"), "count");
+			GameHost.Account.Map("reborn")["count"] = 1;
+			GameHost.Account.Map("reborn")["stagePerMin"] = 1;
+			try
+			{
+				Global.Manager.Battle.Scenario.LoadForce(3);
+				Assert.True(GameHost.RunUntil(() => Global.Data.User.Stage == 3 && Global.Manager.Battle.Now.State == STAGE_STATE.BATTLE, 60), "no stage 3");
+				GameHost.Account.Account["lastStage"] = Call.Now() - 630;
+				Global.Manager.Battle.Scenario.SendScenarioBegin(false);
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("OfflineRewardPanel/MainPanel/JumpGrp") != null, 60), "no jump offer:\n" + GameHost.Dump(null));
+				Assert.Equal("13 (+10)", GameHost.Find("OfflineRewardPanel/MainPanel/JumpGrp/LBJumpStage").GetComponent<UILabel>().text);
+				Close("OfflineRewardPanel/MainPanel/JumpGrp/GOBonusBtn", "OfflineRewardPanel");
+				Assert.True(GameHost.RunUntil(() => Global.Manager.Battle.Now.StageNo == 13 && Global.Manager.Battle.Now.State == STAGE_STATE.BATTLE, 30), "no landing on 13:\n" + GameHost.Dump("AssetPanel"));
+				Assert.Equal(13, J.Int(GameHost.Account.Account, "stage"));
+			}
+			finally
+			{
+				Global.Data.User.ScenarioReborn.count = count;
+				GameHost.Account.Map("reborn")["stagePerMin"] = 0;
+				GameHost.Account.Map("reborn")["count"] = rebornCount;
+				SetMaxLv(System.Math.Max(maxLv, Global.Data.User.Stage));
+			}
 		}
 
 		// Job 6: a stage begin after OFFLINE_REWARD_DELAY away brings the offline reward panel with

@@ -180,7 +180,8 @@ namespace Game.Tests
 		}
 
 		// Job 42: a buff of the buff tab sold for diamonds (Shop 10, BuyingCash 2: the code's
-		// ASSET.CASH) shows its buy button; its panel buys it with diamonds on the shop record.
+		// ASSET.CASH) shows its buy button; its panel buys it with diamonds on the shop record,
+		// which the account file written after it holds (a server with an accounts folder).
 		[Fact]
 		public void BuffIsBoughtWithDiamondsFromTheBuffTab()
 		{
@@ -196,11 +197,22 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("BuffShopBuyPanel") != null, 5), GameHost.Dump(null));
 			Assert.Equal("Shop_Power", GameHost.Find("BuffShopBuyPanel/MainPanel/LBTitle").GetComponent<UILabel>().text);
 
+			// The file as written after the last request, the stage requests held off by a paused battle.
+			Global.Manager.Battle.Now.Pause();
+			GameHost.Wait(1);
+			string folder = System.IO.Path.Combine(GameHost.DataPath, "accounts");
+			Store store = new Store(folder);
+			store.Save(Me());
 			GameHost.Click("BuffShopBuyPanel/MainPanel/GOBuyBtn");
 			Assert.True(GameHost.RunUntil(() => Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString() == "400", 10), GameHost.Dump(null));
 			Assert.Equal(new BigInteger(400), Me().Asset((int)ASSET.DIAMOND));
 			Assert.Equal(level + 1, J.Int(Me().Map("shops")["10"], "_l"));
 			Assert.Equal(level + 1, Global.Data.User.Shops["10"].Level);
+			store.Save(Me());
+			GameServer.Player stored = new Store(folder).Find(Me().UserKey);
+			Assert.Equal(new BigInteger(400), stored.Asset((int)ASSET.DIAMOND));
+			Assert.Equal(level + 1, J.Int(stored.Map("shops")["10"], "_l"));
+			Global.Manager.Battle.Now.Resume();
 			Global.Manager.UI.Panel.CloseAllSubPanel();
 			GameHost.Wait(1);
 		}

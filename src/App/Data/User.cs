@@ -496,7 +496,8 @@ namespace App.Data
 		/// <summary>
 		/// Applies the offline reward of a begin or double-reward reply: gold, boxes, candies and
 		/// stage rewards; it stays in Global.Data.OffRewards for the reward panel, which is opened
-		/// when bShow is set.
+		/// when bShow is set. A double-reward reply's stage is where the bonus's jump lands
+		/// (OnJumpEnd loads User.Stage).
 		/// </summary>
 		public void ApplyOffReward(App.Net.CheckOffReward.Ack offs, bool bShow)
 		{
@@ -517,6 +518,8 @@ namespace App.Data
 					assets[(App.Enum.ASSET)offs.candyList[i].idx].SetCost(offs.candyList[i].value);
 			}
 			ApplyStageReward(offs.stageReward);
+			if (!bShow && offs.stageNo > Stage)
+				Stage = offs.stageNo;
 			Global.Data.OffRewards = rewards;
 
 			if (bShow && rewards.offTime > 0)
