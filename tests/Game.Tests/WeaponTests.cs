@@ -284,11 +284,12 @@ namespace Game.Tests
 			{
 				GameHost.Click(HeroTests.Info + "TabGrp/GOTabWPSelect");
 				Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponSavePanel") != null, 5), GameHost.Dump(null));
+				string msg = "ShortTimeMsgPanel/MainPanel/LBMsg";
+				GameHost.RunUntil(() => GameHost.Find("ShortTimeMsgPanel") == null, 10);
 				GameHost.Click("WeaponSavePanel/MainPanel/Slot1/GOSlot1SaveBtn");
-				Assert.True(GameHost.RunUntil(() => Global.Data.User.IsAbleUseDeck(1), 5), GameHost.Dump(null));
+				Assert.True(GameHost.RunUntil(() => GameHost.Find(msg) != null && HeroTests.Text(msg) == "UI_SaveDeck_007", 5), GameHost.Dump(null));
 				GameHost.RunUntil(() => GameHost.Find("ShortTimeMsgPanel") == null, 10);
 				GameHost.Click("WeaponSavePanel/MainPanel/Slot1/GOSlot1LoadBtn");
-				string msg = "ShortTimeMsgPanel/MainPanel/LBMsg";
 				Assert.True(GameHost.RunUntil(() => GameHost.Find(msg) != null && HeroTests.Text(msg) == "UI_SaveDeck_011", 5), GameHost.Dump(null));
 				GameHost.Click("WeaponSavePanel/MainPanel/GOCloseBtn");
 				GameHost.Wait(2);
