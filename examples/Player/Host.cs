@@ -66,7 +66,8 @@ namespace Player
 		/// <summary>
 		/// An active object by path: "UI Root/..." or a root object's name first, else the first
 		/// active object under UI Root that the path leads to (panels made in the Logo scene have
-		/// no name: the game's pool gives them none there).
+		/// no name: the game's pool gives them none there). A part "Name#n" is the n-th active child
+		/// of that name (grids name all their items alike); a plain part is the first of that name.
 		/// </summary>
 		public static GameObject FindActive(string path)
 		{
@@ -75,7 +76,7 @@ namespace Player
 			GameObject root = parts[0] == "UI Root" ? ui : GameObject.Find(parts[0]);
 			Transform t = null;
 			if (root != null)
-				t = parts.Length == 1 ? root.transform : root.transform.Find(parts[1]);
+				t = parts.Length == 1 ? root.transform : Walk(root.transform, parts[1]);
 			if (t == null && ui != null)
 				t = FindBelow(ui.transform, path);
 			return t != null && t.gameObject.activeInHierarchy ? t.gameObject : null;
@@ -83,7 +84,7 @@ namespace Player
 
 		static Transform FindBelow(Transform parent, string path)
 		{
-			Transform t = parent.Find(path);
+			Transform t = Walk(parent, path);
 			if (t != null && t.gameObject.activeInHierarchy)
 				return t;
 			foreach (Transform child in parent)
@@ -95,6 +96,32 @@ namespace Player
 					return t;
 			}
 			return null;
+		}
+
+		static Transform Walk(Transform t, string path)
+		{
+			foreach (string part in path.Split('/'))
+			{
+				int hash = part.LastIndexOf('#');
+				int n;
+				if (hash <= 0 || !int.TryParse(part.Substring(hash + 1), out n))
+					t = t.Find(part);
+				else
+				{
+					string name = part.Substring(0, hash);
+					Transform nth = null;
+					foreach (Transform child in t)
+						if (child.name == name && child.gameObject.activeSelf && --n == 0)
+						{
+							nth = child;
+							break;
+						}
+					t = nth;
+				}
+				if (t == null)
+					return null;
+			}
+			return t;
 		}
 
 		/// <summary>The active tree under go with label texts, sprite names and slider/toggle/input values.</summary>

@@ -2,6 +2,8 @@
 // The host's entry for a touch on an object:
 //   UICamera.Click(go)         a tap: OnPress(true), OnPress(false), then OnClick
 //   UICamera.Press(go, bool)   touch down / up only (hold buttons)
+//   UICamera.Drag(go, value)   a drag along a slider: OnPress(true), the slider's value follows the
+//                              finger to value (no layout to measure), OnDragEnd, OnPress(false)
 // Each message goes, as NGUI's message path does, to every enabled MonoBehaviour on that object that
 // has a method of that name (UIEventListener, UIButton, UIEventTrigger, UIToggle and the game's own
 // scripts). Nothing happens when the object is missing or inactive in the hierarchy, or its collider
@@ -22,6 +24,16 @@ public class UICamera : MonoBehaviour
 	public static void Press(GameObject go, bool pressed)
 	{
 		Notify(go, "OnPress", pressed);
+	}
+
+	public static void Drag(GameObject go, float value)
+	{
+		if (!Touchable(go))
+			return;
+		Press(go, true);
+		go.GetComponent<UIProgressBar>().value = value;
+		Notify(go, "OnDragEnd", null);
+		Press(go, false);
 	}
 
 	// A touch lands only on an active object whose collider (if any) is on and whose button (if any) is
