@@ -198,20 +198,6 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => J.Int(GameHost.Account.Account["rage"], "count") == 0, 5), "the server kept the charge");
 		}
 	
-		// Job 4, speed: at speed 1 the speed button opens the game-speed shop with its boosts
-		// (Shop rows of Type 11) and their diamond price; its close button shuts it.
-		[Fact]
-		public void SpeedButtonAtSpeedOneOpensTheSpeedShop()
-		{
-			MainScreen();
-			GameHost.Click("MainPanel/Container/LTGrp/GameSpd");
-			string shop = GameHost.Dump("GameSpdSalePanel");
-			Assert.Matches(new Regex("\n +LBLFTitle \"Shop_Speed_2x\"\n"), shop);
-			Assert.Matches(new Regex("\n +LBLFTitle \"Shop_Speed_3x\"\n"), shop);
-			Assert.Matches(new Regex("\n +LBSaleCost \"100\"\n"), shop);
-			Close("GameSpdSalePanel/MainPanel/GOCloseBtnGrp", "GameSpdSalePanel");
-		}
-
 		/// <summary>The best stage on the account and on the client (as after the clears).</summary>
 		static void SetNowMax(int stage)
 		{

@@ -66,9 +66,13 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("PvPResultPanel") != null, 240), GameHost.Dump(null));
 			LitJson.JsonData pvp = HeroTests.Me().Account["pvp"];
 			Assert.Equal(1, (int)pvp["win"] + (int)pvp["lose"] + (int)pvp["tie"]);
+			// The player's team has its stat bonuses, the opponent's copy none (AccountLv PvP adjusts): a win.
+			Assert.Equal(1, (int)pvp["win"]);
 			Assert.Equal(Global.Data.User.PvP.win + Global.Data.User.PvP.lose + Global.Data.User.PvP.tie, 1);
 			GameHost.Click("PvPResultPanel/GOQuitBtnGrp");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null, 10), GameHost.Dump(null));
+			// The match paid time on the x3 speed buff: the other tests run at speed 1.
+			ShopTests.NoSpeedBuff();
 		}
 	
 

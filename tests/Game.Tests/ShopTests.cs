@@ -161,14 +161,18 @@ namespace Game.Tests
 			CloseShop();
 		}
 
-		// Job 42: the main screen's speed button opens the speed shop (Shop rows of type 11); a
-		// speed buff bought with diamonds runs on the server's shop record and costs its price.
+		// Jobs 42 and 4: at speed 1 the main screen's speed button opens the speed shop (Shop rows
+		// of type 11); a speed buff bought with diamonds runs on the server's shop record and costs its
+		// price, and the battle runs at its ShopPar (CONST Game_Speed_2). The speed button then
+		// toggles the bought speed off (speed 1 and its icon) and on again.
 		[Fact]
-		public void SpeedBuffIsBoughtWithDiamonds()
+		public void SpeedBuffIsBoughtWithDiamondsAndToggled()
 		{
 			GameHost.Start();
 			SetDiamonds(500);
-			GameHost.Click("MainPanel/Container/LTGrp/GameSpd");
+			NoSpeedBuff();
+			string button = "MainPanel/Container/LTGrp/GameSpd";
+			GameHost.Click(button);
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GameSpdSalePanel") != null, 10), GameHost.Dump(null));
 			Assert.Equal("Shop_Speed_2x", GameHost.Find("GameSpdSalePanel/MainPanel/GOGoodsGrp/GameSpdSaleItem/LBLFTitle").GetComponent<UILabel>().text);
 
@@ -177,6 +181,34 @@ namespace Game.Tests
 			Assert.Equal(new BigInteger(400), Me().Asset((int)ASSET.DIAMOND));
 			Assert.Equal(1, J.Int(Me().Map("shops")["11"], "_l"));
 			Assert.Equal(1, Global.Data.User.Shops["11"].Level);
+			UISprite icon = GameHost.Find(button + "/SPGameSpdIcon").GetComponent<UISprite>();
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GameSpdSalePanel") == null, 5), GameHost.Dump(null));
+			Assert.Equal("icon_speed_02", icon.spriteName);
+			Assert.Equal(2f, Global.Manager.Battle.Now.TimeScale);
+
+			GameHost.Click(button);
+			Assert.Null(GameHost.Find("GameSpdSalePanel"));
+			Assert.Equal("icon_speed_01", icon.spriteName);
+			Assert.Equal(1f, Global.Manager.Battle.Now.TimeScale);
+			GameHost.Click(button);
+			Assert.Equal("icon_speed_02", icon.spriteName);
+			Assert.Equal(2f, Global.Manager.Battle.Now.TimeScale);
+			// The other tests run at speed 1.
+			NoSpeedBuff();
+		}
+
+		/// <summary>No speed buff on the account and the client (a PvP match pays time on the x3 one): speed 1.</summary>
+		internal static void NoSpeedBuff()
+		{
+			foreach (string shop in new[] { "11", "12" })
+			{
+				if (Me().Map("shops").ContainsKey(shop))
+					Me().Map("shops").Remove(shop);
+				Global.Data.User.Shops.Remove(shop);
+			}
+			Global.Data.User.ResetShopBuff();
+			Global.Manager.Battle.Now.IgnoreTimeBuff = false;
+			Global.Manager.UI.Panel.UpdateGameSpdBuff();
 		}
 
 		// Job 42: a buff of the buff tab sold for diamonds (Shop 10, BuyingCash 2: the code's
