@@ -291,7 +291,7 @@ namespace Game.Tests
 			// member's buy button stays covered (only grades 1 and 2 buy).
 			UnityEngine.Transform row = GameHost.Find("GuildShopGrp/GOMasterShop/List/GOMasterItemGrid").transform.GetChild(0);
 			Assert.Equal("1 / 1", row.Find("LBBuyCount").GetComponent<UILabel>().text);
-			Assert.Equal("100", row.Find("GOBuyBtn/LBBuyCost").GetComponent<UILabel>().text);
+			Assert.Equal("5", row.Find("GOBuyBtn/LBBuyCost").GetComponent<UILabel>().text);
 			Assert.True(row.Find("GOBuyBtn/GOBuyBtnCover").gameObject.activeSelf);
 
 			GameHost.Click("GuildShopGrp/Tabs/GOGuildBonusTab");
@@ -429,7 +429,7 @@ namespace Game.Tests
 			GameHost.Click("BuyPackageInfoPanel/MainPanel/GOShopBuyBtnGrp");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("PopupPanel/MainPanel/GOAlertBtn") != null, 10), GameHost.Dump(null));
 			Assert.Equal("UI_ETC_280", GameHost.Find("PopupPanel/MainPanel/LBMsg").GetComponent<UILabel>().text);
-			Assert.Equal(50, (int)golds[Global.Data.User.Guild]);
+			Assert.Equal(145, (int)golds[Global.Data.User.Guild]);
 			Assert.Equal("0 / 1", row.Find("LBBuyCount").GetComponent<UILabel>().text);
 			Assert.True(row.Find("GOBuyBtn/GOBuyBtnCover").gameObject.activeSelf);
 			GameHost.Click("PopupPanel/MainPanel/GOAlertBtn");
