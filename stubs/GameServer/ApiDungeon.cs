@@ -126,8 +126,8 @@ namespace GameServer
 			int count = Math.Max(1, c.Int("count"));
 			JsonData price = tables.Row("ContentPrice", "Index", priceRow);
 			JsonData ticket = J.Child(p.Account, member);
-			// Buys count on the (local) day of the last buy only, as the client's BuyCount.
-			bool today = DateTimeOffset.FromUnixTimeSeconds(J.Long(ticket, "_d2")).LocalDateTime.Date == DateTime.Now.Date;
+			// Buys count on the day of the last buy only, as the client's BuyCount (its days: UTC+9).
+			bool today = (J.Long(ticket, "_d2") + 32400) / 86400 == (Call.Now() + 32400) / 86400;
 			int bought = today ? J.Int(ticket, "_b") : 0;
 			BigInteger cost = 0;
 			for (int i = 0; i < count; i++)
@@ -157,8 +157,10 @@ namespace GameServer
 
 		/// <summary>
 		/// A stage cleared (gameKey of its begin): the stage joins the cleared ones and the run
-		/// goes on at next. A stage that ends its route (RewardArm 1) clears the route and pays
-		/// its reward weapon (_rr) and the dungeon's box; the last route ends the run (state 3).
+		/// goes on at next. A stage that ends its route (RewardArm 1) clears the route (state 2),
+		/// raises the level as the client's Dungeon.AddClear does and pays its reward weapon (_rr)
+		/// and the dungeon's box; the clears left are those of the cleared routes, and with no
+		/// route reward left the run ends (state 3, no cleared route).
 		/// </summary>
 		void DungeonClear(Call c)
 		{
@@ -219,11 +221,29 @@ namespace GameServer
 					JsonData inven = p.Map("boxInven");
 					inven[box.ToString()] = J.Int(inven, box.ToString()) + 1;
 				}
-				d["_t"] = rr.Count > 0 ? 2 : 3;
-				if (J.Int(d, "_t") == 3 && J.Int(d, "_l") == J.Int(d, "_l2") && J.Int(d, "_l") < J.Int(DungeonRow(idx), "MaxDungeonLevel"))
+				d["_t"] = 2;
+				if (J.Int(d, "_l") < DungeonMaxLevel(p, idx) && J.Int(d, "_l") == J.Int(d, "_l2"))
 				{
 					d["_l"] = J.Int(d, "_l") + 1;
 					d["_l2"] = J.Int(d, "_l");
+				}
+				if (rr.Count == 0)
+				{
+					d["_t"] = 3;
+					d["_cr"] = J.Arr();
+				}
+				else
+				{
+					JsonData clears = J.Arr();
+					for (int id = idx * 100 + 1; ; id++)
+					{
+						JsonData row = tables.Row("DungeonLevelData", "ID", id);
+						if (row == null || J.Int(row, "DungeonID") != idx)
+							break;
+						if (InList(d["_cr"], J.Int(row, "Route")))
+							clears.Add(id);
+					}
+					d["_c"] = clears;
 				}
 			}
 			if (c.Int("next") > 0)
@@ -267,6 +287,20 @@ namespace GameServer
 			RollRouteRewards(d, idx);
 			c.Set("remain", p.AssetAck((int)ASSET.DIAMOND, cost));
 			c.Set("dungeon", d);
+		}
+
+		/// <summary>
+		/// The dungeon's top level (DungeonUtil.GetDungeonMaxLevel): its MaxDungeonLevel; the gold
+		/// dungeon's grows with the party level (CONST GoldDungeon_MaxLV_Default, _Possible_PartyLV,
+		/// _MaxLV_Div_Par).
+		/// </summary>
+		int DungeonMaxLevel(Player p, int idx)
+		{
+			JsonData row = DungeonRow(idx);
+			if (J.Int(row, "DungeonType") != 1)
+				return J.Int(row, "MaxDungeonLevel");
+			double div = Num(tables.Row("CONST", "Const", "GoldDungeon_MaxLV_Div_Par"), "Value");
+			return (int)(Const("GoldDungeon_MaxLV_Default") + (J.Int(p.Account, "partyLv") - Const("GoldDungeon_Possible_PartyLV")) / div);
 		}
 
 		/// <summary>The GoldDungeonReroll row's Cost for a level (LevelMin up to, not with, LevelMax).</summary>

@@ -234,14 +234,18 @@ namespace GameServer
 			g["version"] = J.Long(g, "version") + 1;
 		}
 
-		/// <summary>The guild raid's state: no raid opened here (grade 0, no boss).</summary>
+		/// <summary>
+		/// The guild raid as stored (RaidBossOpen): the open raid's grade and its bosses' HP (grade
+		/// 0, no boss when none is being fought), the last open's date and the opens of that day.
+		/// </summary>
 		void GuildInfoGet(Call c)
 		{
-			MyGuild(c.Player);
-			c.Set("grade", 0);
-			c.Set("boss", J.Obj());
-			c.Set("openDate", 0L);
-			c.Set("openNum", 0);
+			JsonData g = MyGuild(c.Player);
+			bool active = RaidActive(g);
+			c.Set("grade", active ? J.Int(g["raidBoss"], "grade") : 0);
+			c.Set("boss", active ? g["raidBoss"]["boss"] : J.Obj());
+			c.Set("openDate", J.Long(g, "raidOpenDate"));
+			c.Set("openNum", J.Int(g, "raidOpenNum"));
 			c.Set("golds", (long)GuildGold(c.Player));
 		}
 
@@ -709,8 +713,7 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The member's mimic reward, once (the client offers it in the season's reward period; the
-		/// stand-in's season always collects, so that is not checked here): for each candy, as the
+		/// The member's mimic reward, once, in the season's reward period: for each candy, as the
 		/// guild's reward info shows it, the Index of the last CandyReward row whose count it reaches
 		/// (GUILD_CANDY1: Epic, grade 3; GUILD_CANDY2: Legendry, grade 4; GUILD_CANDY3: Artifact,
 		/// grade 5) of the guild weapon (Arms Guild 1) of that grade.
@@ -720,6 +723,8 @@ namespace GameServer
 			Player p = c.Player;
 			JsonData m = Member(MyGuild(p), p.Uid);
 			JsonData candy = J.Child(m, "candy");
+			if (J.Int(Season(), "state") != (int)GUILD_SEASON_STATE.REWARD)
+				throw new ApiError("__guild_not_reward_period");
 			if (candy.Count == 0 || !mimicRewards.Add(GuildId(p) + "/" + p.Uid))
 				throw new ApiError("__invalid_param");
 			string[] column = { "Epic", "Legendry", "Artifact" };

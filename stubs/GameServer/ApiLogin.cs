@@ -1,4 +1,5 @@
 // Stand-in for the game server (online service): session, login and account apis.
+using App.Enum;
 using App.Net;
 using LitJson;
 
@@ -56,12 +57,32 @@ namespace GameServer
 			c.Set("serverTime", Call.Now());
 		}
 
+		/// <summary>
+		/// The new mail since the account's last heartbeat (inboxSeen: the last mail gid answered):
+		/// its count (the client then shows the mail badge), and whether a guild gift (category 15,
+		/// 16) is among it (the client then reloads the inbox).
+		/// </summary>
 		void HeartBeat(Call c)
 		{
+			int count = 0;
+			bool gift = false;
+			if (c.Session.Player != null)
+			{
+				JsonData acc = c.Session.Player.Account;
+				long seen = J.Long(acc, "inboxSeen");
+				foreach (JsonData mail in Inbox(c.Session.Player))
+				{
+					if (J.Long(mail, "gid") <= seen || J.Int(mail, "state") != 1)
+						continue;
+					count++;
+					gift |= J.Int(mail, "category") == 15 || J.Int(mail, "category") == 16;
+				}
+				acc["inboxSeen"] = J.Long(acc, "nextMail");
+			}
 			c.Set("serverTime", Call.Now());
-			c.Set("inbox", 0);
+			c.Set("inbox", count);
 			c.Set("eventVersion", EventVersion);
-			c.Set("guildGiftInboxCheck", false);
+			c.Set("guildGiftInboxCheck", gift);
 		}
 
 		/// <summary>_device_login and _user_login: a new account, bound to this session at once.</summary>
@@ -97,18 +118,26 @@ namespace GameServer
 			c.Set("boxID", 0);
 		}
 
-		/// <summary>The guild season: the running week (state 1, numbered from 1970), the same for everyone.</summary>
-		static JsonData Season()
+		/// <summary>
+		/// The guild season: the running week (numbered from 1970, the same for everyone; it ends
+		/// at end). It collects candy for CONST Guild_Season_Collect_Time seconds from its begin,
+		/// calculates for Guild_Season_Calc_Time seconds more and pays its rewards until its end.
+		/// next is the time the state changes next (the client counts down to it while collecting
+		/// and calculating, and to end in the reward time).
+		/// </summary>
+		JsonData Season()
 		{
 			long now = Call.Now();
 			long begin = now - now % 604800;
+			long calc = begin + Const("Guild_Season_Collect_Time");
+			long reward = calc + Const("Guild_Season_Calc_Time");
 			JsonData s = J.Obj();
 			s["idx"] = (int)(now / 604800);
 			s["begin"] = begin;
 			s["end"] = begin + 604800;
 			s["mimic"] = begin;
-			s["next"] = begin + 604800;
-			s["state"] = 1;
+			s["next"] = now < calc ? calc : (now < reward ? reward : begin + 604800);
+			s["state"] = (int)(now < calc ? GUILD_SEASON_STATE.COLLECT : (now < reward ? GUILD_SEASON_STATE.CALCULATING : GUILD_SEASON_STATE.REWARD));
 			return s;
 		}
 	}

@@ -87,7 +87,12 @@ namespace GameServer
 			c.Set("season", Season());
 		}
 
-		/// <summary>A planet stage fought: the gold sync it carries, and the next stage after a clear.</summary>
+		/// <summary>
+		/// A planet stage fought: the gold sync it carries, and the next stage after a clear. A
+		/// cleared stage with a box in PlanetStageReward (the row of the planet's rebirth count,
+		/// else the stage's default row, Reborn 0, as the client's GetPlanetReward picks it) puts
+		/// the box in the inventory and answers it as the reward list (isOpen 0: applied at once).
+		/// </summary>
 		void PlanetEnd(Call c)
 		{
 			Player p = c.Player;
@@ -96,9 +101,27 @@ namespace GameServer
 				ApplyGold(p, c.Request["goldSync"]);
 			int stageNo = c.Int("stageNo");
 			SetStage(planet, c.Int("bClear") == 1 ? stageNo + 1 : stageNo);
-			c.Set("boxID", 0);
+			int box = 0;
+			foreach (JsonData row in tables.Rows("PlanetStageReward"))
+			{
+				if (c.Int("bClear") != 1 || J.Int(row, "Stage") != stageNo)
+					continue;
+				if (J.Int(row, "Reborn") == J.Int(J.Child(planet, "reborn"), "count") || (J.Int(row, "Reborn") == 0 && box == 0))
+					box = J.Int(row, "BoxID");
+			}
+			JsonData list = J.Arr();
+			if (box != 0)
+			{
+				AddBoxes(p, box, 1);
+				JsonData r = J.Obj();
+				r["type"] = (int)REWARD_TYPE.ARMS_BOX;
+				r["value"] = box;
+				r["count"] = 1;
+				list.Add(r);
+			}
+			c.Set("boxID", box);
 			c.Set("isOpen", 0);
-			c.Set("rewardList", J.Arr());
+			c.Set("rewardList", list);
 		}
 
 		/// <summary>

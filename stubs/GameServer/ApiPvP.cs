@@ -20,9 +20,13 @@ namespace GameServer
 			handlers["_rank_data_get"] = RankDataGet;
 		}
 
-		/// <summary>Tickets for diamonds, priced from ContentPrice 2 (see BuyTickets).</summary>
+		/// <summary>
+		/// Tickets for diamonds, priced from ContentPrice 2 (see BuyTickets). The lobby counts the
+		/// day's buys by the ticket's _g, so the buy sets it to now.
+		/// </summary>
 		void PvPTicketBuy(Call c)
 		{
+			J.Child(c.Player.Account, "pvpTicket")["_g"] = Call.Now();
 			BuyTickets(c, "pvpTicket", 2);
 		}
 
@@ -73,12 +77,14 @@ namespace GameServer
 			stats["pets"] = J.Obj();
 			c.Set("stats", stats);
 			c.Set("ticket", ticket);
-			c.Set("ranking", 0);
+			c.Set("ranking", PvPRanking(p));
 		}
 
 		/// <summary>
 		/// The match ends: win (1) when every opponent hero is down and a player hero stands, loss
-		/// (2) when every player hero is down, else a draw (3). The record keeps the count.
+		/// (2) when every player hero is down, else a draw (3). The record keeps the count, the
+		/// points move by the result (PvPPoints), and the box is the PvPReward row's of the
+		/// player's league and new ranking.
 		/// </summary>
 		void PvPGameEnd(Call c)
 		{
@@ -92,6 +98,10 @@ namespace GameServer
 			int result = playerUp && !opponentUp ? 1 : (!playerUp ? 2 : 3);
 			string field = result == 1 ? "win" : (result == 2 ? "lose" : "tie");
 			pvp[field] = J.Int(pvp, field) + 1;
+			// The opponent is the account's own team here: its points are the player's own.
+			int before = J.Int(pvp, "points");
+			pvp["points"] = PvPPoints(before, before, result);
+			int ranking = PvPRanking(p);
 
 			// The match also pays time on the x3 game speed buff (Shop 12): CONST
 			// PvP_Reward_Speedx3_time minutes more on its TTL (seconds).
@@ -102,16 +112,59 @@ namespace GameServer
 			if (!J.Has(buff, "_c")) buff["_c"] = 0;
 			if (!J.Has(buff, "time")) buff["time"] = 0;
 			c.Set("pvpResult", result);
-			c.Set("point", 0);
+			c.Set("point", J.Int(pvp, "points") - before);
 			c.Set("pvp", pvp);
 			c.Set("diamond", p.AssetAck((int)ASSET.DIAMOND, 0));
-			// Every match pays a box: the stand-in's battle box (ArmsBox / ArmsBoxDesc 11).
-			int box = 11;
+			int box = PvPBox(J.Int(pvp, "league"), ranking);
 			JsonData inven = p.Map("boxInven");
 			inven[box.ToString()] = J.Int(inven, box.ToString()) + 1;
 			c.Set("boxID", box);
 			c.Set("buff", buff);
-			c.Set("ranking", 0);
+			c.Set("ranking", ranking);
+		}
+
+		/// <summary>
+		/// The points after a match (the Elo rule, factor 32): the result's score (win 1, draw
+		/// 1/2, loss 0) less the expected one for the two players' points; never below 0.
+		/// </summary>
+		static int PvPPoints(int own, int opponent, int result)
+		{
+			double score = result == 1 ? 1 : (result == 2 ? 0 : 0.5);
+			double expected = 1 / (1 + Math.Pow(10, (opponent - own) / 400.0));
+			return Math.Max(0, own + (int)Math.Round(32 * (score - expected)));
+		}
+
+		/// <summary>The player's PvP place among the stored accounts: 1 + those with more points.</summary>
+		int PvPRanking(Player p)
+		{
+			int points = J.Int(J.Child(p.Account, "pvp"), "points");
+			int ranking = 1;
+			foreach (Player q in store.Players)
+			{
+				if (J.Int(J.Child(q.Account, "pvp"), "points") > points)
+					ranking++;
+			}
+			return ranking;
+		}
+
+		/// <summary>
+		/// The first box (RewardBox) of the league's PvPReward row whose RankMin..RankMax holds the
+		/// ranking; below every row, the league's last row's.
+		/// </summary>
+		int PvPBox(int league, int ranking)
+		{
+			JsonData last = null;
+			foreach (JsonData row in tables.Rows("PvPReward"))
+			{
+				if (J.Int(row, "League") != league)
+					continue;
+				last = row;
+				if (J.Int(row, "RankMin") <= ranking && ranking <= J.Int(row, "RankMax"))
+					break;
+			}
+			if (last == null)
+				throw new ApiError("__invalid_param");
+			return J.Int(last["RewardBox"][0]);
 		}
 
 		/// <summary>

@@ -101,8 +101,9 @@ namespace Game.Tests
 
 		// Job 26: the first stage cleared (DungeonBegin, DungeonClear) opens the fork with a reward
 		// weapon per route (_rr); a route's card goes on to it; clearing its last stage pays that
-		// weapon and its box and shows them; the clear panel goes back to the lobby, where the run
-		// passed its route (state 2) starts anew (no continue).
+		// weapon and its box and shows them, and raises the dungeon's level (as Dungeon.AddClear);
+		// the clear panel goes back to the lobby, where the run passed its route (state 2) starts
+		// anew (no continue), and a level below the top one offers a chained run.
 		static void Run()
 		{
 			LitJson.JsonData d = HeroTests.Me().Account["dungeons"]["1"];
@@ -119,6 +120,8 @@ namespace Game.Tests
 			d = HeroTests.Me().Account["dungeons"]["1"];
 			Assert.Equal("[1]", d["_cr"].ToJson());
 			Assert.Equal(2, (int)d["_t"]);
+			Assert.Equal(2, (int)d["_l"]);
+			Assert.Equal(2, (int)d["_l2"]);
 			Assert.Equal(had + 1, (int)HeroTests.Me().Map("weaponInven")[arm.ToString()]["_c"]);
 
 			// The route's end shows the clear panel with the weapon; its quit goes back to the lobby.
@@ -128,7 +131,17 @@ namespace Game.Tests
 			GameHost.Click("DgClearPanel/MainPanel/GOQuitBtnGrp");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgPartyPanel/GOIsChainBtn") != null, 10), GameHost.Dump(null));
 			Assert.Null(GameHost.Find("DgPartyPanel/GOContinueBtn"));
+			Assert.Equal(2, Global.Data.User.Dungeons[1].MaxLevel);
+			HeroTests.Me().Account["dungeonTicket"]["_c"] = 5;
+			Global.Data.User.DungeonTicket._c = 5;
+			GameHost.Click("DgPartyPanel/GOLvlDown");
+			Assert.Equal("2", HeroTests.Text("DgPartyPanel/LBChainCount"));
+			Assert.NotNull(GameHost.Find("DgPartyPanel/GOChainDownBtn"));
 
+			d["_l"] = 1;
+			d["_l2"] = 1;
+			Global.Data.User.Dungeons[1]._l = 1;
+			Global.Data.User.Dungeons[1]._l2 = 1;
 			Global.Manager.UI.Panel.LoadStageScene(false);
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null, 10), GameHost.Dump(null));
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using App.Enum;
 using Core.Utils;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -61,6 +62,7 @@ namespace Game.Tests
 				return;
 			}
 			Server = GameServer.Server.Start("127.0.0.1", 0, null, null);
+			SeasonSchedule(GUILD_SEASON_STATE.COLLECT);
 			SetTables(new Table.Manager());
 			Global.Data.User = new App.Data.User();
 			Player.Host.Setup(DataPath, Server.SocketUrl, Server.HttpBase, null);
@@ -84,6 +86,19 @@ namespace Game.Tests
 			branch = Global.Info.Branch;
 			language = Global.Info.Language;
 			tableVersion = Global.Info.TableVersion;
+		}
+
+		/// <summary>
+		/// The server's guild season schedule (CONST Guild_Season_Collect_Time and _Calc_Time, in
+		/// the server's rows) set so that the whole week is in the state given: the tests run in
+		/// the collecting time, whatever the hour of the week, unless one sets another.
+		/// </summary>
+		public static void SeasonSchedule(GUILD_SEASON_STATE state)
+		{
+			object api = typeof(GameServer.Server).GetField("api", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Server);
+			GameServer.Tables rows = (GameServer.Tables)api.GetType().GetField("tables", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(api);
+			rows.Row("CONST", "Const", "Guild_Season_Collect_Time")["Value"] = state == GUILD_SEASON_STATE.COLLECT ? 604800 : 0;
+			rows.Row("CONST", "Const", "Guild_Season_Calc_Time")["Value"] = state == GUILD_SEASON_STATE.CALCULATING ? 604800 : 0;
 		}
 
 		static bool MainScreen()

@@ -198,6 +198,31 @@ namespace Game.Tests
 		}
 	
 
+		// Job 35, the guild mail without a relaunch: the master's mail (GuildInboxSend) reaches the
+		// member's inbox, and the member's next heartbeat counts it as new (the mail badge lights);
+		// a guild gift (category 15) arrived since makes the next heartbeat reload the inbox.
+		[Fact]
+		public void GuildMailAndGiftsShowOnTheNextHeartbeat()
+		{
+			GameHost.Start();
+			Session master = JoinOthersGuild("Mailers");
+			UnityEngine.GameObject badge = GameHost.Find("AssetPanel").transform.Find("Container/UtilGrp/PostBtnGrp/Noti").gameObject;
+			GameHost.Wait(6);
+			badge.SetActive(false);
+			Assert.Contains("success", Send(master, "{\"api\":\"_guild_inbox_send\",\"tid\":2,\"title\":\"Raid\",\"body\":\"at nine\"}"));
+			Assert.True(GameHost.RunUntil(() => badge.activeSelf, 10), "no new mail shown");
+			Assert.Equal(J.Long(Me().Account, "nextMail"), J.Long(Me().Account, "inboxSeen"));
+			GameHost.Wait(6);
+			badge.SetActive(false);
+			GameHost.Wait(6);
+			Assert.False(badge.activeSelf);
+
+			typeof(Api).GetMethod("SendMail", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Me(), 15, "Gift", "", LitJson.JsonMapper.ToObject("[]") });
+			long gift = J.Long(Me().Account, "nextMail");
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.InboxList != null && Global.Data.User.InboxList.Exists(m => m.gid == gift && m.category == 15), 10), "no inbox reload");
+			Leave();
+		}
+
 		// Job 34, its own message: a name under two characters is refused in the form, unsent.
 		[Fact]
 		public void CreateRefusesAShortName()
@@ -351,27 +376,32 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The season as the client holds it: the server's (always collecting here) comes back with
-		/// every stage begin, so a test sets it right before the click that reads it.
+		/// The guild home, opened from the side panel with the server's season in the state given
+		/// (its schedule set so), which the game's candy request (GuildMimicCandy) brings first.
 		/// </summary>
-		static void SeasonState(GUILD_SEASON_STATE state)
+		static void OpenHomeInSeason(GUILD_SEASON_STATE state)
 		{
-			Global.Data.Guild.Season.state = (int)state;
+			GameHost.SeasonSchedule(state);
+			bool done = false;
+			Global.Data.Guild.MimicCandy(delegate(System.Exception e, App.Net.AckBase a) { done = true; });
+			Assert.True(GameHost.RunUntil(() => done, 10));
+			Assert.Equal((int)state, Global.Data.Guild.Season.state);
+			OpenChat();
+			GameHost.Click("GOGuildInfoBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp") != null, 10), GameHost.Dump(null));
 		}
 
 		/// <summary>The guild home's shop tab, opened from the side panel in the season state given.</summary>
 		static void OpenShop(GUILD_SEASON_STATE state)
 		{
-			OpenChat();
-			GameHost.Click("GOGuildInfoBtn");
-			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp") != null, 10), GameHost.Dump(null));
-			SeasonState(state);
+			OpenHomeInSeason(state);
 			GameHost.Click("GuildPanel/MainPanel/GOTabShop");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildShopGrp/GOMasterShop") != null && GameHost.Find("SmallConnectPanel") == null, 10), GameHost.Dump(null));
 		}
 
 		static void CloseShop()
 		{
+			GameHost.SeasonSchedule(GUILD_SEASON_STATE.COLLECT);
 			GameHost.Click("GuildShopGrp/Tabs/GOMasterTab");
 			GameHost.Click("GuildPanel/MainPanel/GOTabMain");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp") != null && GameHost.Find("SmallConnectPanel") == null, 10), GameHost.Dump(null));
@@ -380,9 +410,10 @@ namespace Game.Tests
 			Leave();
 		}
 
-		// Job 37: while the season is calculating the shop shows the golden bell tab (Goldenbell
-		// rows); a member buys a bell for Price diamonds in GOLDEN_BELL_BUY_PANEL (GuildGoldenBell),
-		// the bell rings and its row shows the buyer; the member's one diamond bell covers the rest.
+		// Job 37: while the server's season is calculating (by its schedule) the shop shows the golden
+		// bell tab (Goldenbell rows); a member buys a bell for Price diamonds in GOLDEN_BELL_BUY_PANEL
+		// (GuildGoldenBell), the bell rings and its row shows the buyer; the member's one diamond
+		// bell covers the rest.
 		[Fact]
 		public void BuyAGoldenBell()
 		{
@@ -390,7 +421,6 @@ namespace Game.Tests
 			JoinOthersGuild("Bell");
 			HoldDiamonds(1000);
 			OpenShop(GUILD_SEASON_STATE.CALCULATING);
-			SeasonState(GUILD_SEASON_STATE.CALCULATING);
 			GameHost.Click("GuildShopGrp/Tabs/GOGoldenBellTab");
 			UnityEngine.Transform grid = GameHost.Find("GOGoldenBellItemGrid").transform;
 			Assert.Equal(2, grid.childCount);
@@ -458,20 +488,18 @@ namespace Game.Tests
 			Leave();
 		}
 	
-		// Job 39, the ore challenge: in the season's reward period the goal button of the guild home
-		// opens GUILD_CANDY_CHALLENGE_PANEL with the goals above the best record (CandyReward); the
-		// challenge on a picked goal (OreChallengeSet) costs CONST OreChallenge_EntryFee diamonds,
-		// and in the collecting season the home shows the goal.
+		// Job 39, the ore challenge: in the server's season reward period (by its schedule) the goal
+		// button of the guild home opens GUILD_CANDY_CHALLENGE_PANEL with the goals above the best
+		// record (CandyReward); the challenge on a picked goal (OreChallengeSet) costs CONST
+		// OreChallenge_EntryFee diamonds and is the next season's, which the home then shows.
 		[Fact]
 		public void SetAnOreChallenge()
 		{
 			GameHost.Start();
 			JoinOthersGuild("Ores");
 			HoldDiamonds(1000);
-			OpenChat();
-			GameHost.Click("GOGuildInfoBtn");
-			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp") != null, 10), GameHost.Dump(null));
-			Assert.True(GameHost.RunUntil(() => { SeasonState(GUILD_SEASON_STATE.REWARD); return GameHost.Find("GuildInfoGrp/GOGoalBtn") != null; }, 5), GameHost.Dump(null));
+			OpenHomeInSeason(GUILD_SEASON_STATE.REWARD);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp/GOGoalBtn") != null, 5), GameHost.Dump(null));
 			GameHost.Click("GuildInfoGrp/GOGoalBtn");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildGoalInfoPanel/MainPanel/BtnChallenge") != null, 10), GameHost.Dump(null));
 			UnityEngine.Transform grid = GameHost.Find("GuildGoalInfoPanel/MainPanel/List/Grid").transform;
@@ -485,7 +513,9 @@ namespace Game.Tests
 			long fee = (long)Core.Utils.Singleton<Table.Manager>.Inst.Reader.CONST["OreChallenge_EntryFee"].Value;
 			Assert.Equal(1000 - fee, (long)Me().Asset((int)ASSET.DIAMOND));
 			Assert.Equal(2, J.Int(Me().Account["oreChallenge"], "goalIndex"));
-			Assert.True(GameHost.RunUntil(() => { SeasonState(GUILD_SEASON_STATE.COLLECT); return GameHost.Find("GOGoalDisableGrp/Label") != null && GameHost.Find("GOGoalDisableGrp/Label").GetComponent<UILabel>().text == "Goal: 300 candies"; }, 5), GameHost.Dump(null));
+			Assert.Equal(Global.Data.Guild.Season.idx + 1, J.Int(Me().Account["oreChallenge"], "seasonIdx"));
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GOGoalDisableGrp/Label") != null && GameHost.Find("GOGoalDisableGrp/Label").GetComponent<UILabel>().text == "Goal: 300 candies", 5), GameHost.Dump(null));
+			GameHost.SeasonSchedule(GUILD_SEASON_STATE.COLLECT);
 			GameHost.Click("GuildPanel/MainPanel/GOCloseBtn");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildPanel") == null, 10), GameHost.Dump(null));
 			Leave();
@@ -569,12 +599,7 @@ namespace Game.Tests
 			LitJson.JsonData joins = ((LitJson.JsonData)typeof(Api).GetMethod("MyGuild", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(api, new object[] { Me() }))["joins"];
 			for (int i = 0; i < joins.Count; i++)
 				J.Child(joins[i], "candy")[((int)ASSET.GUILD_CANDY1).ToString()] = J.Str(joins[i]["uuid"]) == Me().Uid ? 1 : 0;
-			bool done = false;
-			Global.Data.Guild.MimicCandy(delegate(System.Exception e, App.Net.AckBase a) { done = true; });
-			Assert.True(GameHost.RunUntil(() => done, 10));
-			SeasonState(GUILD_SEASON_STATE.REWARD);
-			OpenChat();
-			GameHost.Click("GOGuildInfoBtn");
+			OpenHomeInSeason(GUILD_SEASON_STATE.REWARD);
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp/GOMimicOpenBtn") != null, 10), GameHost.Dump(null));
 
 			GameHost.Click("GuildInfoGrp/GOMimicOpenBtn");
@@ -589,6 +614,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildPanel") == null && GameHost.Find("BoxOpenPanel") == null, 10), GameHost.Dump(null));
 			((System.Collections.IDictionary)Me().Map("weaponInven")).Remove("301");
 			Global.Data.User.WeaponInven.Remove("301");
+			GameHost.SeasonSchedule(GUILD_SEASON_STATE.COLLECT);
 			Leave();
 		}
 

@@ -72,8 +72,9 @@ namespace Game.Tests
 
 		/// <summary>
 		/// Selection -> info -> go: PlanetIn takes the planet's fuel and stores the run; the Planet
-		/// scene's idle battle clears stages (PlanetBegin/PlanetEnd store them); the rebirth out of
-		/// the planet gives karma and ends the run.
+		/// scene's idle battle clears stages (PlanetBegin/PlanetEnd store them), the first clear
+		/// reported (stage 1) paying its PlanetStageReward box; the rebirth out of the planet gives
+		/// karma and ends the run.
 		/// </summary>
 		[Fact]
 		public void PlanetRunIsFoughtAndLeftThroughRebirth()
@@ -86,6 +87,9 @@ namespace Game.Tests
 			Assert.Equal("1", HeroTests.Text("PlanetInfoPanel/MainPanel/FuelGrp/Need"));
 			JsonData account = HeroTests.Me().Account;
 			string karma = HeroTests.Me().Asset((int)ASSET.KARMA).ToString();
+			int boxes = Global.Data.User.BoxInven.ContainsKey(11) ? Global.Data.User.BoxInven[11] : 0;
+			int stored = GameServer.J.Int(HeroTests.Me().Map("boxInven"), "11");
+			App.Net.PlanetEnd.count = 0;
 			Go();
 			Assert.Equal(1, (int)account["planets"][0]["planetIndex"]);
 			Assert.Equal(4, (int)account["planetFuel"]["_c"]);
@@ -93,6 +97,8 @@ namespace Game.Tests
 			// behind the server's wall clock in the tests).
 			Assert.Equal(4, Global.Data.User.PlanetFuel._c);
 			Assert.True(GameHost.RunUntil(() => (int)account["planets"][0]["stage"] > 1, 120), "no planet stage stored:\n" + GameHost.Dump(null));
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.BoxInven.ContainsKey(11) && Global.Data.User.BoxInven[11] == boxes + 1, 10), "no stage box:\n" + GameHost.Dump(null));
+			Assert.Equal(stored + 1, (int)HeroTests.Me().Map("boxInven")["11"]);
 
 			LeaveThroughRebirth();
 			Assert.Equal((int)PLANET_STATE_TYPE.NONE, (int)account["planets"][0]["state"]);

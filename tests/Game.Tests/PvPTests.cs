@@ -73,7 +73,8 @@ namespace Game.Tests
 	
 
 		// Tickets (PvPTicketBuyPanel, from the lobby): too few diamonds covers the buy button; with
-		// diamonds one ticket costs ContentPrice 2's Price and the account holds one more.
+		// diamonds one ticket costs the price shown (ContentPrice 2's Price, PriceInc more for each
+		// buy of the day) and the account holds one more; the next buy shows and costs PriceInc more.
 		[Fact]
 		public void PvPTicketsCostDiamonds()
 		{
@@ -104,11 +105,79 @@ namespace Game.Tests
 			Assert.Equal((100 - cost).ToString(), HeroTests.Me().Asset((int)ASSET.DIAMOND).ToString());
 			Assert.Equal((100 - cost).ToString("n0"), HeroTests.Text(Buy + "LBCostGrpcost"));
 			GameHost.Click(Buy + "GOCloseBtnGrp");
+			GameHost.Wait(1);
+
+			var price = Table.Manager.Inst.Reader.ContentPrice[2];
+			GameHost.Click(Lobby + "ContentDescGrp/GOAddTicketBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Buy + "GOBuyBtnGrp/GOBuyBtnCover") == null, 5), GameHost.Dump(null));
+			int next = (int)System.Math.Min(cost + price.PriceInc, price.PriceMax);
+			Assert.Equal(next.ToString(), HeroTests.Text(Buy + "GOBuyBtnGrp/LBCost"));
+			GameHost.Click(Buy + "GOBuyBtnGrp");
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.PvPTicket._c == tickets + 2, 5), GameHost.Dump(null));
+			Assert.Equal((100 - cost - next).ToString(), HeroTests.Me().Asset((int)ASSET.DIAMOND).ToString());
+			GameHost.Click(Buy + "GOCloseBtnGrp");
 			GameHost.Click(Lobby + "BtnGrp/GOCloseBtn");
 			HeroTests.Give(ASSET.DIAMOND, (long)diamonds);
 			GameHost.Wait(1);
 		}
 	
+
+		/// <summary>
+		/// A match from the main screen's start button, ended in the PvP scene by the game's own end
+		/// (its units' hp as the dead leave them: every opponent down for a win, every hero for a
+		/// loss); gives the result panel's point change and rank.
+		/// </summary>
+		static string[] Match(bool win)
+		{
+			GameHost.Click("MainPanel/Container/PvPBtnGrp/GOPvPStartGrp");
+			Assert.True(GameHost.RunUntil(() => Global.Manager.Battle.Now is App.Game.PvP && ((App.Game.PvP)Global.Manager.Battle.Now).State == STAGE_STATE.BATTLE, 120), GameHost.Dump(null));
+			App.Game.PvP pvp = (App.Game.PvP)Global.Manager.Battle.Now;
+			var side = win ? pvp.Info.opponent : pvp.Info.player;
+			foreach (string key in new System.Collections.Generic.List<string>(side.Keys))
+				side[key] = "0";
+			pvp.State = win ? STAGE_STATE.END : STAGE_STATE.FAIL;
+
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("PvPResultPanel") != null, 30), GameHost.Dump(null));
+			string[] shown = { HeroTests.Text("PvPResultPanel/LBPointCnt"), HeroTests.Text("PvPResultPanel/LBNowRank") };
+			GameHost.Click("PvPResultPanel/GOQuitBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null, 10), GameHost.Dump(null));
+			return shown;
+		}
+
+		// Job 28, the match's result: a win gains points by the Elo rule against the opponent's
+		// (here the player's own: +16) and a loss takes them; the ranking is the place among the
+		// stored accounts' points (another account holds 10), and the box is the PvPReward row's of
+		// the league and that place.
+		[Fact]
+		public void PvPWinAndLossMovePointsAndRanking()
+		{
+			GameHost.Start();
+			string record = HeroTests.Me().Account["pvp"].ToJson();
+			HeroTests.Me().Account["pvp"]["team"] = LitJson.JsonMapper.ToObject("[1]");
+			HeroTests.Me().Account["pvp"]["points"] = 0;
+			Global.Data.User.SetPvPTeam(new System.Collections.Generic.List<int> { 1 });
+			HeroTests.Me().Account["pvpTicket"]["_c"] = 5;
+			Global.Data.User.PvPTicket._c = 5;
+			GameServer.Player rival = GameHost.Server.Store.Create();
+			rival.Account["pvp"]["points"] = 10;
+			int boxes = GameServer.J.Int(HeroTests.Me().Map("boxInven"), "11");
+
+			string[] won = Match(true);
+			Assert.Equal(16, (int)HeroTests.Me().Account["pvp"]["points"]);
+			Assert.Equal("+16", won[0]);
+			Assert.Equal("UI_PVP_012:1 (▲ 1) ", won[1]);
+			Assert.Equal(boxes + 1, (int)HeroTests.Me().Map("boxInven")["11"]);
+
+			string[] lost = Match(false);
+			Assert.Equal(0, (int)HeroTests.Me().Account["pvp"]["points"]);
+			Assert.Equal("-16", lost[0]);
+			Assert.Equal("UI_PVP_012:2 (▼ 1) ", lost[1]);
+			rival.Account["pvp"]["points"] = 0;
+			HeroTests.Me().Account["pvp"] = LitJson.JsonMapper.ToObject(record);
+			Global.Data.User.PvP.Set(Core.Utils.NJson.Decode<App.Net.PvP>(record));
+			HeroTests.Me().Account["pvpTicket"]["_c"] = 5;
+			Global.Data.User.PvPTicket._c = 5;
+		}
 
 		// Rank and reward tabs: no ranking yet shows "-" and hides the own reward row; the reward
 		// list holds the PvPReward rows of the player's league with their coins, gems and boxes.

@@ -153,6 +153,30 @@ namespace Game.Tests
 			CloseRaidPanel();
 		}
 
+		// Job 35 (the guild home's raid): after an ADMIN's open from the raid panel, the guild home
+		// (GuildInfoGet: the stored raid) shows the raid on with its boss's grade, and the day's one
+		// open spent (its ticket gone).
+		[Fact]
+		public void GuildHomeShowsTheOpenRaidAndTheDaysOpens()
+		{
+			GameHost.Start();
+			JoinAGuildAsAdmin();
+			OpenRaidPanel();
+			GameHost.Click("RaidPanel/MainPanel/BtnGrp/GOOpenRaidBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("RaidPanel/MainPanel/BtnGrp/GORaidEndBtn") != null, 10), GameHost.Dump(null));
+			CloseRaidPanel();
+
+			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.GUILD_CHATING_PANEL);
+			GameHost.Wait(1);
+			GameHost.Click("GOGuildInfoBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildInfoGrp/GORaidOnGrp") != null, 10), GameHost.Dump(null));
+			Assert.Null(GameHost.Find("GuildInfoGrp/GORaidOffGrp"));
+			Assert.Equal("Lv.1", GameHost.Find("GuildInfoGrp/GORaidOnGrp/LBRaidLevel").GetComponent<UILabel>().text);
+			Assert.Null(GameHost.Find("GuildInfoGrp/SPOpenTicket01"));
+			GameHost.Click("GuildPanel/MainPanel/GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildPanel") == null, 10), GameHost.Dump(null));
+		}
+
 		/// <summary>A fight of a member sent straight to the server: its begin, and its end leaving the boss hp.</summary>
 		static void Fight(Session s, string hp)
 		{

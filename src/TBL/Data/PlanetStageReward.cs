@@ -56,24 +56,27 @@ using global::Google.FlatBuffers;
     public int DialogueID { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
     public int ImageID { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
     public int Stage { get { int o = __p.__offset(12); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+    public int BoxID { get { int o = __p.__offset(14); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
 
-    public static Offset<CPlanetStageReward> CreateCPlanetStageReward(FlatBufferBuilder builder, int Index = 0, int Reborn = 0, int DialogueID = 0, int ImageID = 0, int Stage = 0)
+    public static Offset<CPlanetStageReward> CreateCPlanetStageReward(FlatBufferBuilder builder, int Index = 0, int Reborn = 0, int DialogueID = 0, int ImageID = 0, int Stage = 0, int BoxID = 0)
     {
-      builder.StartTable(5);
+      builder.StartTable(6);
       CPlanetStageReward.AddIndex(builder, Index);
       CPlanetStageReward.AddReborn(builder, Reborn);
       CPlanetStageReward.AddDialogueID(builder, DialogueID);
       CPlanetStageReward.AddImageID(builder, ImageID);
       CPlanetStageReward.AddStage(builder, Stage);
+      CPlanetStageReward.AddBoxID(builder, BoxID);
       return CPlanetStageReward.EndCPlanetStageReward(builder);
     }
 
-    public static void StartCPlanetStageReward(FlatBufferBuilder builder) { builder.StartTable(5); }
+    public static void StartCPlanetStageReward(FlatBufferBuilder builder) { builder.StartTable(6); }
     public static void AddIndex(FlatBufferBuilder builder, int Index) { builder.AddInt(0, Index, 0); }
     public static void AddReborn(FlatBufferBuilder builder, int Reborn) { builder.AddInt(1, Reborn, 0); }
     public static void AddDialogueID(FlatBufferBuilder builder, int DialogueID) { builder.AddInt(2, DialogueID, 0); }
     public static void AddImageID(FlatBufferBuilder builder, int ImageID) { builder.AddInt(3, ImageID, 0); }
     public static void AddStage(FlatBufferBuilder builder, int Stage) { builder.AddInt(4, Stage, 0); }
+    public static void AddBoxID(FlatBufferBuilder builder, int BoxID) { builder.AddInt(5, BoxID, 0); }
     public static Offset<CPlanetStageReward> EndCPlanetStageReward(FlatBufferBuilder builder)
     {
       int o = builder.EndTable();
