@@ -58,7 +58,7 @@ namespace GameServer
 			pvp["gameKey"] = Guid.NewGuid().ToString("N");
 			c.Set("gameKey", J.Str(pvp["gameKey"]));
 			c.Set("ttl", Call.Now() + 3600);
-			c.Set("account", JsonMapper.ToObject(p.Account.ToJson()));
+			c.Set("account", JsonMapper.ToObject(J.Json(p.Account)));
 			// GameStats.Result of the opponent's team: no stat bonuses on top of the heroes' own.
 			JsonData stats = J.Obj();
 			JsonData chars = J.Obj();

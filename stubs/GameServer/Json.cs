@@ -42,7 +42,18 @@ namespace GameServer
 		/// <summary>A JSON value as the client's type, through NJson.</summary>
 		public static T To<T>(JsonData d)
 		{
-			return NJson.Decode<T>(d == null ? "null" : d.ToJson());
+			return NJson.Decode<T>(d == null ? "null" : Json(d));
+		}
+
+		/// <summary>
+		/// The JSON text, through a JsonWriter: JsonData.ToJson() keeps its last text until a key of
+		/// that object itself is set, so changes inside its members would not show.
+		/// </summary>
+		public static string Json(JsonData d)
+		{
+			JsonWriter writer = new JsonWriter();
+			d.ToJson(writer);
+			return writer.ToString();
 		}
 
 		/// <summary>The member, made an empty object when absent or null.</summary>
@@ -62,7 +73,7 @@ namespace GameServer
 		{
 			if (d == null) return null;
 			if (d.IsString) return (string)d;
-			return d.ToJson();
+			return Json(d);
 		}
 
 		public static long Long(JsonData d)

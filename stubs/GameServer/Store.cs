@@ -70,17 +70,11 @@ namespace GameServer
 			return p;
 		}
 
-		/// <summary>
-		/// Writes the account file. Through a JsonWriter: JsonData.ToJson() keeps its last text until
-		/// a key of the account itself is set, so changes inside its members would not reach the file.
-		/// </summary>
+		/// <summary>Writes the account file (through J.Json: changes inside its members must reach it).</summary>
 		public void Save(Player p)
 		{
-			if (folder == null)
-				return;
-			JsonWriter writer = new JsonWriter();
-			p.Account.ToJson(writer);
-			File.WriteAllText(Path.Combine(folder, p.UserKey + ".json"), writer.ToString());
+			if (folder != null)
+				File.WriteAllText(Path.Combine(folder, p.UserKey + ".json"), J.Json(p.Account));
 		}
 
 		/// <summary>Forgets a withdrawn account and its file.</summary>
