@@ -108,19 +108,7 @@ namespace GameServer
 				if (J.Int(row, "Reborn") == J.Int(J.Child(planet, "reborn"), "count") || (J.Int(row, "Reborn") == 0 && box == 0))
 					box = J.Int(row, "BoxID");
 			}
-			JsonData list = J.Arr();
-			if (box != 0)
-			{
-				AddBoxes(p, box, 1);
-				JsonData r = J.Obj();
-				r["type"] = (int)REWARD_TYPE.ARMS_BOX;
-				r["value"] = box;
-				r["count"] = 1;
-				list.Add(r);
-			}
-			c.Set("boxID", box);
-			c.Set("isOpen", 0);
-			c.Set("rewardList", list);
+			StageEndBox(c, p, box);
 		}
 
 		/// <summary>
