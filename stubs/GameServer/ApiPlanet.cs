@@ -89,7 +89,7 @@ namespace GameServer
 		/// <summary>
 		/// A planet stage fought: the gold sync it carries, and the next stage after a clear. A
 		/// cleared stage with a box in PlanetStageReward (the row of the planet's rebirth count,
-		/// else the stage's default row, Reborn 0, as the client's GetPlanetReward picks it) puts
+		/// else the stage's row for every rebirth count, Reborn -1, as the client's GetPlanetReward picks it) puts
 		/// the box in the inventory and answers it as the reward list (isOpen 0: applied at once).
 		/// </summary>
 		void PlanetEnd(Call c)
@@ -105,7 +105,7 @@ namespace GameServer
 			{
 				if (c.Int("bClear") != 1 || J.Int(row, "Stage") != stageNo)
 					continue;
-				if (J.Int(row, "Reborn") == J.Int(J.Child(planet, "reborn"), "count") || (J.Int(row, "Reborn") == 0 && box == 0))
+				if (J.Int(row, "Reborn") == J.Int(J.Child(planet, "reborn"), "count") || (J.Int(row, "Reborn") == (int)REBORN_REWARD.DEFAULT && box == 0))
 					box = J.Int(row, "BoxID");
 			}
 			StageEndBox(c, p, box);

@@ -383,7 +383,8 @@ namespace App.Enum
 
     public enum REBORN_REWARD
     {
-        DEFAULT,
+        // The row for every rebirth count: AssetPanel reads StageReward's Reborn -1 so.
+        DEFAULT = -1,
     }
 
     public enum REWARD_INFO_TYPE
