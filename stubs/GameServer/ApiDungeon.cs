@@ -127,7 +127,7 @@ namespace GameServer
 			JsonData price = tables.Row("ContentPrice", "Index", priceRow);
 			JsonData ticket = J.Child(p.Account, member);
 			// Buys count on the day of the last buy only, as the client's BuyCount (its days: UTC+9).
-			bool today = (J.Long(ticket, "_d2") + 32400) / 86400 == (Call.Now() + 32400) / 86400;
+			bool today = MineDay(J.Long(ticket, "_d2")) == MineDay(Call.Now());
 			int bought = today ? J.Int(ticket, "_b") : 0;
 			BigInteger cost = 0;
 			for (int i = 0; i < count; i++)
