@@ -76,7 +76,7 @@ namespace GameServer
 			JsonData ticket = J.Child(p.Account, gold ? "goldDungeonTicket" : "dungeonTicket");
 			// A chained run (level up with continueCnt) takes a key per run.
 			int runs = Math.Max(1, c.Int("continueCnt"));
-			if (J.Int(ticket, "_c") < runs)
+			if (TicketCount(ticket, gold ? 14 : 1) < runs)
 				throw new ApiError("__not_enough_ticket");
 			for (int i = 0; i < runs; i++)
 				SpendTicket(ticket, gold ? 14 : 1);
@@ -96,18 +96,38 @@ namespace GameServer
 				c.Set("ticket", ticket);
 		}
 
-		/// <summary>
-		/// One ticket (TicketBase _c count, _g last refill). A full stack starts its refill clock
-		/// now, as the client's TicketBase counts refills from _g up to ContentPrice[type].Max.
-		/// </summary>
+		/// <summary>One ticket (TicketBase _c count, _g last refill), of the count after its refill (TicketCount).</summary>
 		void SpendTicket(JsonData ticket, int priceType)
 		{
-			int count = J.Int(ticket, "_c");
+			int count = TicketCount(ticket, priceType);
 			if (count <= 0)
 				throw new ApiError("__not_enough_ticket");
-			if (count >= J.Int(tables.Row("ContentPrice", "Index", priceType), "Max"))
-				ticket["_g"] = Call.Now();
 			ticket["_c"] = count - 1;
+		}
+
+		/// <summary>
+		/// The count of a ticket refilled as the client's TicketBase.Count: one per
+		/// ContentPrice[type].RecoverTime seconds since _g up to Max, _g moved by the refills (at
+		/// Max pinned to now, so a full stack starts its refill clock now); RecoverTime 0 refills none.
+		/// </summary>
+		int TicketCount(JsonData ticket, int priceType)
+		{
+			JsonData row = tables.Row("ContentPrice", "Index", priceType);
+			int max = J.Int(row, "Max");
+			long recover = J.Long(row, "RecoverTime");
+			long now = Call.Now();
+			int have = J.Int(ticket, "_c");
+			if (recover == 0)
+				return have;
+			if (have >= max)
+				ticket["_g"] = now;
+			else
+			{
+				long gen = (now - J.Long(ticket, "_g")) / recover;
+				ticket["_c"] = have = (int)Math.Min(max, have + gen);
+				ticket["_g"] = have >= max ? now : J.Long(ticket, "_g") + gen * recover;
+			}
+			return have;
 		}
 
 		/// <summary>Keys for diamonds, priced from ContentPrice 1 (see BuyTickets).</summary>

@@ -359,25 +359,13 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Fuel refills one per ContentPrice[8].RecoverTime seconds since _g up to Max (the client's
-		/// PlanetFuel.Count does the same); __not_enough_fuel when less than count is left.
+		/// Fuel refills as a ticket (TicketCount, ContentPrice[8]; the client's PlanetFuel.Count does
+		/// the same); __not_enough_fuel when less than count is left.
 		/// </summary>
 		void SpendFuel(Player p, int count)
 		{
 			JsonData fuel = p.Map("planetFuel");
-			JsonData row = tables.Row("ContentPrice", "Index", FuelContentPrice);
-			int max = J.Int(row, "Max");
-			long recover = J.Long(row, "RecoverTime");
-			long now = Call.Now();
-			int have = J.Int(fuel, "_c");
-			if (have >= max)
-				fuel["_g"] = now;
-			else if (recover > 0)
-			{
-				long gen = (now - J.Long(fuel, "_g")) / recover;
-				fuel["_c"] = have = (int)System.Math.Min(max, have + gen);
-				fuel["_g"] = have >= max ? now : J.Long(fuel, "_g") + gen * recover;
-			}
+			int have = TicketCount(fuel, FuelContentPrice);
 			if (have < count)
 				throw new ApiError("__not_enough_fuel");
 			fuel["_c"] = have - count;

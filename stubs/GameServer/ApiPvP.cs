@@ -34,7 +34,7 @@ namespace GameServer
 		void PvPNextGet(Call c)
 		{
 			Player p = c.Player;
-			if (J.Int(J.Child(p.Account, "pvpTicket"), "_c") <= 0)
+			if (TicketCount(J.Child(p.Account, "pvpTicket"), 2) <= 0)
 				throw new ApiError("__not_enough_ticket");
 			if (!J.Has(J.Child(p.Account, "pvp"), "team") || p.Account["pvp"]["team"].Count == 0)
 				throw new ApiError("__not_set_pvp_team");

@@ -196,7 +196,9 @@ namespace Game.Tests
 			Global.Data.User.SetDefenseBattleFrontLines(new[] { 1, 0, 0, 0 });
 			Global.Data.User.SetDefenseBattleBackLines(new[] { 1001, 0, 0, 0 });
 			J.Child(Me().Account, "mineRevivalTicket")["_c"] = 1;
+			J.Child(Me().Account, "mineRevivalTicket")["_g"] = Global.Utils.Secs();
 			Global.Data.User.MineRevivalTicket._c = 1;
+			Global.Data.User.MineRevivalTicket._g = Global.Utils.Secs();
 			try
 			{
 				GameHost.Click("MainPanel/Container/MenuGrp/DefenseBattle");

@@ -72,16 +72,22 @@ namespace Game.Tests
 
 		// Job 25: the list shows the dungeons (DungeonData) and the keys; a card's enter button keeps
 		// the dungeon and level and loads the lobby scene (DungeonIn), where the party is chosen and
-		// the start (DungeonOpen) takes a key and loads the run.
+		// the start (DungeonOpen) takes a key and loads the run: here the one key refilled since the
+		// last was spent 31 minutes ago (ContentPrice 1 RecoverTime 1800, as TicketBase.Count).
 		[Fact]
 		public void DungeonLobbyStartsARunAndTheRunPaysTheChosenRoute()
 		{
+			GameHost.Start();
+			HeroTests.Me().Account["dungeonTicket"]["_c"] = 0;
+			HeroTests.Me().Account["dungeonTicket"]["_g"] = Global.Utils.Secs() - 31 * 60;
+			Global.Data.User.DungeonTicket._c = 0;
+			Global.Data.User.DungeonTicket._g = Global.Utils.Secs() - 31 * 60;
 			OpenList();
 			GiveHelper();
 			string card = Card("Forest Dungeon");
 			Assert.NotNull(card);
 			Assert.Equal("1", HeroTests.Text(card + "LBLevelInfo"));
-			Assert.Equal(Global.Data.User.DungeonTicket.Count + "/5", HeroTests.Text(List + "DungeonKey/Amount"));
+			Assert.Equal("1/5", HeroTests.Text(List + "DungeonKey/Amount"));
 			// The gold dungeon (DungeonType 1) is shown apart, not in the list.
 			Assert.Equal("Gold Dungeon", HeroTests.Text(List + "GoldenDungeon/Title"));
 
