@@ -168,8 +168,9 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The player's ranking (RankDataGet; 0: not ranked): for PvP (rankType 1) its league and
-		/// group, whose top list the client reads from the S3 files; for the kingdom (5) its place.
+		/// The player's ranking (RankDataGet; 0: not ranked): for PvP (rankType 1) its place once it
+		/// has played (PvPRanking, as the match results say), its league and group, whose top list
+		/// the client reads from the S3 files; for the kingdom (5) its place.
 		/// </summary>
 		void RankDataGet(Call c)
 		{
@@ -177,7 +178,10 @@ namespace GameServer
 			if (c.Int("rankType") == (int)App.Net.RankDataGet.Req.RankType.PvP)
 			{
 				// RankDataGet.PvPAck: the reply type depends on rankType (Apis.cs names the base Ack).
-				c.Reply["league"] = J.Int(J.Child(c.Player.Account, "pvp"), "league");
+				JsonData pvp = J.Child(c.Player.Account, "pvp");
+				if (J.Int(pvp, "win") + J.Int(pvp, "lose") + J.Int(pvp, "tie") > 0)
+					c.Reply["ranking"] = PvPRanking(c.Player);
+				c.Reply["league"] = J.Int(pvp, "league");
 				c.Reply["group"] = 0;
 			}
 			else if (c.Int("rankType") == 5)

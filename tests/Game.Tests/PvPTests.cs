@@ -183,11 +183,16 @@ namespace Game.Tests
 			Global.Data.User.PvPTicket._c = 5;
 		}
 
-		// Rank and reward tabs: no ranking yet shows "-" and hides the own reward row; the reward
-		// list holds the PvPReward rows of the player's league with their coins, gems and boxes.
+		// Rank and reward tabs: no match played yet shows "-" and hides the own reward row; the reward
+		// list holds the PvPReward rows of the player's league with their coins, gems and boxes. Once
+		// played, both show the player's place among the stored accounts' points (RankDataGet).
 		[Fact]
-		public void PvPRankAndRewardTabsWithoutARanking()
+		public void PvPRankAndRewardTabsShowThePlaceOncePlayed()
 		{
+			GameHost.Start();
+			string record = HeroTests.Me().Account["pvp"].ToJson();
+			foreach (string field in new[] { "win", "lose", "tie" })
+				HeroTests.Me().Account["pvp"][field] = 0;
 			OpenLobby();
 			GameHost.Click(Lobby + "BtnGrp/GOSwapGrp/GORankBtn");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find(Lobby + "ContentRankGrp/GOMyRank") != null, 5), GameHost.Dump(null));
@@ -207,6 +212,21 @@ namespace Game.Tests
 			Assert.Equal("X 3", grid.GetChild(0).Find("GOReward_3/LBCost_3").GetComponent<UILabel>().text);
 			Assert.False(grid.GetChild(0).Find("GOReward_4").gameObject.activeSelf);
 			GameHost.Click(Lobby + "BtnGrp/GOCloseBtn");
+			GameHost.Wait(1);
+
+			HeroTests.Me().Account["pvp"]["win"] = 1;
+			HeroTests.Me().Account["pvp"]["points"] = 1000;
+			OpenLobby();
+			GameHost.Click(Lobby + "BtnGrp/GOSwapGrp/GORankBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Lobby + "ContentRankGrp/GOMyRank") != null, 5), GameHost.Dump(null));
+			Assert.Equal("1", HeroTests.Text(Lobby + "ContentRankGrp/GOMyRank/LBRanking"));
+			GameHost.Click(Lobby + "BtnGrp/GOSwapGrp/GORewardBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(Lobby + "ContentRewardInfoGrp/GOMyReward") != null, 5), GameHost.Dump(null));
+			Assert.Equal("1", HeroTests.Text(Lobby + "ContentRewardInfoGrp/GOMyReward/LBRanking"));
+			// The lobby opens again on the tab it closed on: back to its description.
+			GameHost.Click(Lobby + "BtnGrp/GOSwapGrp/GOInfoBtn");
+			GameHost.Click(Lobby + "BtnGrp/GOCloseBtn");
+			HeroTests.Me().Account["pvp"] = LitJson.JsonMapper.ToObject(record);
 			GameHost.Wait(1);
 		}
 	}
