@@ -118,7 +118,12 @@ namespace GameServer
 			c.Set("version", J.Long(g, "version"));
 		}
 
-		/// <summary>The guilds whose name holds the text asked for, 20 a page (pageNo from 1).</summary>
+		/// <summary>
+		/// The guilds whose name holds the text asked for, 20 a page (pageNo from 1). A search that
+		/// finds none answers __guild_no_rows (GuildJoinListPanel shows UI_GUILD_006); the plain
+		/// list (no text: GuildChatingPanel's join button, which takes any error for a failure) is
+		/// answered even when empty.
+		/// </summary>
 		void GuildList(Call c)
 		{
 			string name = c.Str("name") ?? string.Empty;
@@ -139,6 +144,8 @@ namespace GameServer
 				item["points"] = g["points"];
 				list.Add(item);
 			}
+			if (list.Count == 0 && name.Length > 0)
+				throw new ApiError("__guild_no_rows");
 			c.Set("iList", list);
 		}
 

@@ -77,6 +77,10 @@ namespace Game.Tests
 
 			GameHost.Click("GOGuildJoinBtn");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("LBGulidName") != null, 10), GameHost.Dump(null));
+			// A name no guild has: the search answers __guild_no_rows, which the panel shows as UI_GUILD_006.
+			GameHost.Find("GOSearchInput").GetComponent<UIInput>().value = "Nobody";
+			GameHost.Click("GOSearchBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("LBSearchName").GetComponent<UILabel>().text == "UI_GUILD_006", 10), GameHost.Dump(null));
 			GameHost.Find("GOSearchInput").GetComponent<UIInput>().value = "Rivals";
 			GameHost.Click("GOSearchBtn");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("LBGulidName").GetComponent<UILabel>().text == "Rivals", 10), GameHost.Dump(null));
