@@ -224,6 +224,47 @@ namespace Game.Tests
 			}
 		}
 
+		// Issue 37: hero 1001 as the server makes a new hero (its grade-1 active skill at level 1),
+		// held by the client as the login gives it, joins the front line with a tap (its Active row
+		// shows in the skill info) and alone fights the run past wave 1 (its SkillSeq).
+		[Fact]
+		public void DealerJoinsTheDefensePartyAndFights()
+		{
+			GameHost.Start();
+			string nick = Global.Data.User.Nick;
+			Nick("Hero");
+			HoldTickets(1);
+			LitJson.JsonData dealer = LitJson.JsonMapper.ToObject("{\"idx\":1001,\"grade\":1,\"level\":1,\"costume\":0,\"active\":{\"1\":{\"idx\":1,\"level\":1}},\"passive\":{},\"standby\":{},\"weapon\":0,\"param\":\"\",\"petSlotUnlockCount\":0}");
+			Me().Map("characters")["1001"] = dealer;
+			App.Net.Character pc = Core.Utils.NJson.Decode<App.Net.Character>(dealer.ToJson());
+			pc.SetTag(new App.Data.PC(pc));
+			PlanetTests.ClientAccount().characters["1001"] = pc;
+			Global.Data.User.AddPC(1001);
+			try
+			{
+				GameHost.Click("MainPanel/Container/MenuGrp/DefenseBattle");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePanel") != null, 10), GameHost.Dump(null));
+				GameHost.Click("DefenseBattlePanel/MainPanel/BtnParty");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattlePartyPanel") != null, 10), GameHost.Dump(null));
+				foreach (UnityEngine.Transform item in GameHost.Find("DefenseBattlePartyPanel/MainPanel/CharGrid").transform)
+				{
+					if (item.GetComponent<DgPartyListItem>().NowIdx == 1001)
+						UICamera.Click(item.gameObject);
+				}
+				Assert.Equal("1/4", Text("DefenseBattlePartyPanel/MainPanel/LBFrontNums"));
+				Assert.Equal("Dealer", Text("DefenseBattlePartyPanel/MainPanel/SkillInfo/LBName"));
+				GameHost.Click("DefenseBattlePartyPanel/MainPanel/BtnGo");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("DefenseBattleResultPanel") != null, 600), GameHost.Dump(null));
+				Assert.True(int.Parse(Text("DefenseBattleResultPanel/MainPanel/LBWave")) > 1, GameHost.Dump("DefenseBattleResultPanel"));
+				CloseResult();
+			}
+			finally
+			{
+				Nick(nick);
+				ClearParty();
+			}
+		}
+
 		// Job 32, hero enhance: with auto mode off, a tap on the front hero's face levels it up for
 		// its MineCharEnhance gold out of the run's gold (DefenseBattle.LevelUpCharacter); with less
 		// gold than that the tap changes nothing.
