@@ -463,8 +463,9 @@ namespace Game.Tests
 		}
 
 		// Job 6, jump: past the sheep knight's conditions (best stage 100, a rebirth) the offline
-		// reward of 10 minutes away at stagePerMin 1 offers a jump of 10 stages (up to the last
-		// StageData row); its bonus jumps there, on screen and on the account.
+		// reward of 10 minutes away at stagePerMin 1 moves the stage on 10 stages and offers a jump
+		// of 10 more (up to the last StageData row); its bonus jumps there, on screen and on the
+		// account.
 		[Fact]
 		public void OfflineRewardJumpMovesTheStage()
 		{
@@ -484,10 +485,13 @@ namespace Game.Tests
 				GameHost.Account.Account["lastStage"] = Call.Now() - 630;
 				Global.Manager.Battle.Scenario.SendScenarioBegin(false);
 				Assert.True(GameHost.RunUntil(() => GameHost.Find("OfflineRewardPanel/MainPanel/JumpGrp") != null, 60), "no jump offer:\n" + GameHost.Dump(null));
-				Assert.Equal("13 (+10)", GameHost.Find("OfflineRewardPanel/MainPanel/JumpGrp/LBJumpStage").GetComponent<UILabel>().text);
+				Assert.Equal("13 (+10)", GameHost.Find("OfflineRewardPanel/MainPanel/JumpGrp/LBStage").GetComponent<UILabel>().text);
+				Assert.Equal("23 (+10)", GameHost.Find("OfflineRewardPanel/MainPanel/JumpGrp/LBJumpStage").GetComponent<UILabel>().text);
+				Assert.True(GameHost.RunUntil(() => Global.Manager.Battle.Now.StageNo == 13 && J.Int(GameHost.Account.Account, "stage") == 13, 30), "no move to 13");
+				GameHost.Wait(0.5f); // past the stage's 0.2 s start (Load's readyEvt), as a player clicks
 				Close("OfflineRewardPanel/MainPanel/JumpGrp/GOBonusBtn", "OfflineRewardPanel");
-				Assert.True(GameHost.RunUntil(() => Global.Manager.Battle.Now.StageNo == 13 && Global.Manager.Battle.Now.State == STAGE_STATE.BATTLE, 30), "no landing on 13:\n" + GameHost.Dump("AssetPanel"));
-				Assert.Equal(13, J.Int(GameHost.Account.Account, "stage"));
+				Assert.True(GameHost.RunUntil(() => Global.Manager.Battle.Now.StageNo == 23 && Global.Manager.Battle.Now.State == STAGE_STATE.BATTLE, 30), "no landing on 23:\n" + GameHost.Dump("AssetPanel"));
+				Assert.Equal(23, J.Int(GameHost.Account.Account, "stage"));
 			}
 			finally
 			{
