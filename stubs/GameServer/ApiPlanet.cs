@@ -266,16 +266,20 @@ namespace GameServer
 			else if (c.Int("bDouble") == 1)
 				cost = (long)System.Math.Ceiling((float)(ratio * TableConstF("Sleep_BoxReward_Price")));
 			Spend(p, asset, cost);
-			// Karma: the account's reborn karmaPerMin for each minute slept, up to CONST
-			// Sleep_AvailableTime_Default minutes less those already used, times
-			// Sleep_EXPReward_Default (and Sleep_EXPReward_Bonus when doubled or by ticket).
+			// Karma as GoodnightPanel.GetRewards shows it (in floats, rounded): the account's reborn
+			// karmaPerMin for each minute slept, up to CONST Sleep_AvailableTime_Default minutes less
+			// those already used, times Sleep_EXPReward_Default, plus each late minute past them (up
+			// to Sleep_LateSleep_Max) at Sleep_LateSleep_Penalty_EXP, both times 1 + the SLEEP_KARMA
+			// stat the stage begin reported; doubled or by ticket, that figure times
+			// Sleep_EXPReward_Bonus (GoodnightOutPanel).
 			long minutes = (Call.Now() - J.Long(sleep, "begin")) / 60;
 			long allowed = System.Math.Max(0, TableConst("Sleep_AvailableTime_Default") - J.Long(sleep, "usedTimeMinute"));
+			long late = System.Math.Min(System.Math.Max(0, J.Long(sleep, "usedTimeMinute") + minutes - TableConst("Sleep_AvailableTime_Default")), TableConst("Sleep_LateSleep_Max"));
 			JsonData rb = J.Child(acc, "reborn");
-			double karma = Num(rb, "karmaPerMin") * System.Math.Min(minutes, allowed) * TableConstF("Sleep_EXPReward_Default");
-			if (c.Int("bDouble") == 1)
-				karma *= TableConstF("Sleep_EXPReward_Bonus");
-			BigInteger gained = new BigInteger(System.Math.Floor(karma));
+			float sleepKarma = 1f + (float)Num(J.Child(acc, "stats"), "SLEEP_KARMA");
+			long karma = System.Convert.ToInt64((float)Num(rb, "karmaPerMin") * System.Math.Min(minutes, allowed) * (float)TableConstF("Sleep_EXPReward_Default") * sleepKarma)
+				+ System.Convert.ToInt64((float)Num(rb, "karmaPerMin") * late * (float)TableConstF("Sleep_LateSleep_Penalty_EXP") * sleepKarma);
+			BigInteger gained = c.Int("bDouble") == 1 ? new BigInteger(karma * (float)TableConstF("Sleep_EXPReward_Bonus")) : karma;
 			p.AddAsset((int)ASSET.KARMA, gained);
 			p.AddAsset((int)ASSET.KARMA_ACCUM, gained);
 			sleep["state"] = 0;

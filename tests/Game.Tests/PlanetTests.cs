@@ -193,9 +193,10 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The bonus collect of a sleep of an hour (karmaPerMin 5): GOODNIGHT_OUT_PANEL shows the
-		/// karma and its bonus (CONST Sleep_EXPReward_Bonus 2) and the price in diamonds or goodnight
-		/// tickets; the button pays that price and the account gets the bonus karma (SleepEnd).
+		/// The bonus collect of a sleep of an hour (karmaPerMin 5.01): GOODNIGHT_OUT_PANEL shows the
+		/// karma rounded (300.6 to 301) and its bonus on that (CONST Sleep_EXPReward_Bonus 2) and the
+		/// price in diamonds or goodnight tickets; the button pays that price and the account gets
+		/// the bonus karma the panel shows (SleepEnd).
 		/// </summary>
 		[Theory]
 		[InlineData("GOBonusRewardBtnGrp", "LBDiaCost", ASSET.DIAMOND)]
@@ -206,8 +207,8 @@ namespace Game.Tests
 			GameHost.Start();
 			HeroTests.Give(asset, 100);
 			JsonData reborn = HeroTests.Me().Map("reborn");
-			reborn["karmaPerMin"] = 5;
-			Global.Data.User.ScenarioReborn.karmaPerMin = 5;
+			reborn["karmaPerMin"] = 5.01;
+			Global.Data.User.ScenarioReborn.karmaPerMin = 5.01f;
 			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.GOODNIGHT_SHOP_PANEL);
 			GameHost.Click("GoodnightShopPanel/MainPanel/GOsleepBtn");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GoodnightPanel") != null, 10), GameHost.Dump(null));
@@ -221,14 +222,14 @@ namespace Game.Tests
 
 			GameHost.Click("GoodnightPanel/MainPanel/GOgoBattleBtn");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GoodnightOutPanel") != null, 5), GameHost.Dump(null));
-			Assert.Equal("300", HeroTests.Text(Out + "LBBaseKarmaLabel"));
-			Assert.Equal("600", HeroTests.Text(Out + "LBUpgradeKarmaLabel"));
+			Assert.Equal("301", HeroTests.Text(Out + "LBBaseKarmaLabel"));
+			Assert.Equal("602", HeroTests.Text(Out + "LBUpgradeKarmaLabel"));
 			int cost = int.Parse(HeroTests.Text(Out + button + "/" + price));
 			Assert.True(cost > 0);
 			GameHost.Click(Out + button);
 			Assert.True(GameHost.RunUntil(() => SceneManager.GetActiveScene().name == "Scenario" && GameHost.Find("ReturnedPanel") != null, 10), GameHost.Dump(null));
 			Assert.Equal(100 - cost, (int)HeroTests.Me().Asset((int)asset));
-			Assert.Equal((System.Numerics.BigInteger.Parse(karma) + 600).ToString(), HeroTests.Me().Asset((int)ASSET.KARMA).ToString());
+			Assert.Equal((System.Numerics.BigInteger.Parse(karma) + 602).ToString(), HeroTests.Me().Asset((int)ASSET.KARMA).ToString());
 			Assert.Equal(0, (int)sleep["state"]);
 
 			reborn["karmaPerMin"] = 0;
