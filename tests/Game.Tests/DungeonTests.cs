@@ -122,8 +122,10 @@ namespace Game.Tests
 			Assert.Contains(Table.Manager.Inst.Reader.Arms[arm].Grade, new[] { row.RewardArmInfo(0), row.RewardArmInfo(1) });
 			int had = Global.Data.User.WeaponInven.ContainsKey(arm) ? Global.Data.User.WeaponInven[arm]._c : 0;
 			GameHost.Click("DgForkPanel/GOForkGrid/1");
-			Assert.True(GameHost.RunUntil(() => HeroTests.Me().Account["dungeons"]["1"]["_rr"].Count == 1, 200), GameHost.Dump(null));
+			// The client's record takes the clear's reply, sent once the server has stored it all.
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.Dungeons[1]._t == 2, 200), GameHost.Dump(null));
 			d = HeroTests.Me().Account["dungeons"]["1"];
+			Assert.Equal(1, d["_rr"].Count);
 			Assert.Equal("[1]", d["_cr"].ToJson());
 			Assert.Equal(2, (int)d["_t"]);
 			Assert.Equal(2, (int)d["_l"]);
