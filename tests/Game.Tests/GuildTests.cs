@@ -431,8 +431,8 @@ namespace Game.Tests
 
 		// Job 37: while the server's season is calculating (by its schedule) the shop shows the golden
 		// bell tab (Goldenbell rows); a member buys a bell for Price diamonds in GOLDEN_BELL_BUY_PANEL
-		// (GuildGoldenBell), the bell rings and its row shows the buyer; the member's one diamond
-		// bell covers the rest.
+		// (GuildGoldenBell), the bell rings, the top bar shows the diamonds left and its row shows
+		// the buyer; the member's one diamond bell covers the rest.
 		[Fact]
 		public void BuyAGoldenBell()
 		{
@@ -451,6 +451,8 @@ namespace Game.Tests
 			GameHost.Click("GoldenBuyPanel/MainPanel/GOBuyDiaBtnGrpNormal");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GoldenBuyPanel") == null && grid.GetChild(0).Find("GOSoldOutGrp").gameObject.activeSelf, 10), GameHost.Dump(null));
 			Assert.Equal(500, (int)Me().Asset((int)ASSET.DIAMOND));
+			// The reply's remain (ASSET.HEART: the diamond the bell buttons send) shows in the top bar.
+			Assert.Equal("500", GameHost.Find("AssetPanel/Container/AssetGrp/Cash").GetComponent<UILabel>().text);
 			Assert.Equal(Global.Data.User.Nick, grid.GetChild(0).Find("GOSoldOutGrp/LBAccountName").GetComponent<UILabel>().text);
 			Assert.True(grid.GetChild(1).Find("GOBuyBtn/SPBuyBtnCover").gameObject.activeSelf);
 			CloseShop();

@@ -41,7 +41,7 @@ namespace Game.Tests
 			user.AssetEvt += (type, value) => seen.Add(type + "=" + value.ToNet());
 			user.Assets[ASSET.DIAMOND].Calculator("-50");
 			user.Assets[ASSET.STONE].SetCost("7");
-			Assert.Equal(new[] { "DIAMOND=200", "STONE=7" }, seen);
+			Assert.Equal(new[] { ASSET.DIAMOND + "=200", ASSET.STONE + "=7" }, seen);
 			user.ResetEvent();
 		}
 	}

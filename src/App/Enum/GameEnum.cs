@@ -74,7 +74,7 @@ namespace App.Enum
         GUILD_CANDY3 = 7030,
         AD_SPEED = 30,
         CASH = DIAMOND,
-        HEART = 32,
+        HEART = DIAMOND,
     }
 
     public enum BILLING_PROGRESS
