@@ -621,8 +621,8 @@ public class GuildInfoGrp
 				var key = g.Key;
 				var value = g.Value;
 				RewardItem t = new RewardItem();
-				// Each gain becomes a reward item of type 2, keyed by its id converted to an int.
-				t.type = 2;
+				// Each gain is a weapon: a reward item of type ARMS, keyed by its id converted to an int.
+				t.type = (int)REWARD_TYPE.ARMS;
 				t.value = Convert.ToInt32( key );
 				t.count = value;
 				rewards.Add( t );

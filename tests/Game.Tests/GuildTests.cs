@@ -609,8 +609,8 @@ namespace Game.Tests
 		}
 		// Job 39, the mimic reward: with a candy gathered, in the season's reward period the guild
 		// home's mimic shows its open button; the reward (GuildMimicReward) is the guild weapon (Arms
-		// Guild 1) of the candy's grade, as many as the CandyReward rows reached (row 1: Epic 1), in
-		// BOX_OPEN_PANEL, and the button goes.
+		// Guild 1) of the candy's grade, as many as the CandyReward rows reached (row 1: Epic 1), drawn
+		// as that weapon in BOX_OPEN_PANEL, and the button goes.
 		[Fact]
 		public void MimicRewardForTheGatheredCandy()
 		{
@@ -627,6 +627,7 @@ namespace Game.Tests
 			string item = "BoxOpenPanel/MainPanel/GOItemList/GOItemGrid/301/LBItemCount";
 			Assert.True(GameHost.RunUntil(() => GameHost.Find(item) != null, 10), GameHost.Dump(null));
 			Assert.Equal("1", GameHost.Find(item).GetComponent<UILabel>().text);
+			Assert.StartsWith("Guild Blade", GameHost.Find("BoxOpenPanel/MainPanel/GOItemList/GOItemGrid/301/LBTitle").GetComponent<UILabel>().text);
 			Assert.Equal(1, Global.Data.User.WeaponInven["301"].Count);
 			Assert.Equal(1, J.Int(Me().Map("weaponInven")["301"], "_c"));
 			Assert.Null(GameHost.Find("GuildInfoGrp/GOMimicOpenBtn"));
