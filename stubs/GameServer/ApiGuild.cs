@@ -491,7 +491,7 @@ namespace GameServer
 		/// <summary>
 		/// A master shop item (ArmsShop ShopType 4) bought by the guild's leaders (GUILD_MEM_GRD 1, 2,
 		/// as the client checks) with guild gold (Price), DayLimit a day; answers the gold left and
-		/// today's count.
+		/// today's count. Its box contents go to every member as a guild gift mail (category 15).
 		/// </summary>
 		void GuildShopBuy(Call c)
 		{
@@ -516,6 +516,12 @@ namespace GameServer
 			item["count"] = count + 1;
 			item["date"] = Call.Now();
 			shops[idx.ToString()] = item;
+			foreach (JsonData m in MyGuild(p)["joins"])
+			{
+				Player to = PlayerByUid(J.Str(m["uuid"]));
+				if (to != null)
+					SendMail(to, 15, J.Str(row["Name"]), string.Empty, BoxItems(row));
+			}
 			JsonData golds = J.Obj();
 			golds["idx"] = (int)ASSET.GUILD_GOLD;
 			golds["value"] = gold.ToString();

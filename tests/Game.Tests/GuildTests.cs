@@ -460,7 +460,8 @@ namespace Game.Tests
 	
 		// Job 37, the master shop: a member the master made a leader (grade 2; the guild home
 		// reloads the guild) buys a master shop row for guild gold in BUY_PACKAGE_INFO_PANEL
-		// (GuildShopBuy); the row counts today's buy and covers its button.
+		// (GuildShopBuy); the row counts today's buy and covers its button, and each member gets
+		// the row's box as a guild gift mail.
 		[Fact]
 		public void LeaderBuysFromTheMasterShop()
 		{
@@ -481,6 +482,15 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("PopupPanel/MainPanel/GOAlertBtn") != null, 10), GameHost.Dump(null));
 			Assert.Equal("UI_ETC_280", GameHost.Find("PopupPanel/MainPanel/LBMsg").GetComponent<UILabel>().text);
 			Assert.Equal(145, (int)golds[Global.Data.User.Guild]);
+			// The row's box (ArmsBox 21: one weapon 102) goes to each member as a guild gift mail.
+			foreach (GameServer.Player member in new[] { master.Player, Me() })
+			{
+				LitJson.JsonData mail = member.Account["inbox"][member.Account["inbox"].Count - 1];
+				Assert.Equal(15, J.Int(mail, "category"));
+				Assert.Equal("[{\"type\":" + (int)REWARD_TYPE.ARMS + ",\"value\":102,\"count\":1}]", mail["items"].ToJson());
+				((System.Collections.IList)member.Account["inbox"]).Remove(mail);
+			}
+			Global.Data.User.SetInBox(Core.Utils.NJson.Decode<App.Net.InBoxList.Ack>(Send(new Session { Player = Me() }, "{\"api\":\"_inbox_list\",\"tid\":1}")));
 			Assert.Equal("0 / 1", row.Find("LBBuyCount").GetComponent<UILabel>().text);
 			Assert.True(row.Find("GOBuyBtn/GOBuyBtnCover").gameObject.activeSelf);
 			GameHost.Click("PopupPanel/MainPanel/GOAlertBtn");
