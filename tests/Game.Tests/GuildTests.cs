@@ -435,8 +435,8 @@ namespace Game.Tests
 
 		// Job 37: while the server's season is calculating (by its schedule) the shop shows the golden
 		// bell tab (Goldenbell rows); a member buys a bell for Price diamonds in GOLDEN_BELL_BUY_PANEL
-		// (GuildGoldenBell), the bell rings and its row shows the buyer; the member's one diamond
-		// bell covers the rest.
+		// (GuildGoldenBell), the bell rings, the top bar shows the diamonds left and its row shows
+		// the buyer; the member's one diamond bell covers the rest.
 		[Fact]
 		public void BuyAGoldenBell()
 		{
@@ -455,6 +455,8 @@ namespace Game.Tests
 			GameHost.Click("GoldenBuyPanel/MainPanel/GOBuyDiaBtnGrpNormal");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GoldenBuyPanel") == null && grid.GetChild(0).Find("GOSoldOutGrp").gameObject.activeSelf, 10), GameHost.Dump(null));
 			Assert.Equal(500, (int)Me().Asset((int)ASSET.DIAMOND));
+			// The reply's remain (ASSET.HEART: the diamond the bell buttons send) shows in the top bar.
+			Assert.Equal("500", GameHost.Find("AssetPanel/Container/AssetGrp/Cash").GetComponent<UILabel>().text);
 			Assert.Equal(Global.Data.User.Nick, grid.GetChild(0).Find("GOSoldOutGrp/LBAccountName").GetComponent<UILabel>().text);
 			Assert.True(grid.GetChild(1).Find("GOBuyBtn/SPBuyBtnCover").gameObject.activeSelf);
 			CloseShop();
@@ -462,7 +464,8 @@ namespace Game.Tests
 	
 		// Job 37, the master shop: a member the master made a leader (grade 2; the guild home
 		// reloads the guild) buys a master shop row for guild gold in BUY_PACKAGE_INFO_PANEL
-		// (GuildShopBuy); the row counts today's buy and covers its button.
+		// (GuildShopBuy); the row counts today's buy and covers its button, and each member gets
+		// the row's box as a guild gift mail.
 		[Fact]
 		public void LeaderBuysFromTheMasterShop()
 		{
@@ -483,6 +486,15 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("PopupPanel/MainPanel/GOAlertBtn") != null, 10), GameHost.Dump(null));
 			Assert.Equal("UI_ETC_280", GameHost.Find("PopupPanel/MainPanel/LBMsg").GetComponent<UILabel>().text);
 			Assert.Equal(145, (int)golds[Global.Data.User.Guild]);
+			// The row's box (ArmsBox 21: one weapon 102) goes to each member as a guild gift mail.
+			foreach (GameServer.Player member in new[] { master.Player, Me() })
+			{
+				LitJson.JsonData mail = member.Account["inbox"][member.Account["inbox"].Count - 1];
+				Assert.Equal(15, J.Int(mail, "category"));
+				Assert.Equal("[{\"type\":" + (int)REWARD_TYPE.ARMS + ",\"value\":102,\"count\":1}]", mail["items"].ToJson());
+				((System.Collections.IList)member.Account["inbox"]).Remove(mail);
+			}
+			Global.Data.User.SetInBox(Core.Utils.NJson.Decode<App.Net.InBoxList.Ack>(Send(new Session { Player = Me() }, "{\"api\":\"_inbox_list\",\"tid\":1}")));
 			Assert.Equal("0 / 1", row.Find("LBBuyCount").GetComponent<UILabel>().text);
 			Assert.True(row.Find("GOBuyBtn/GOBuyBtnCover").gameObject.activeSelf);
 			GameHost.Click("PopupPanel/MainPanel/GOAlertBtn");
@@ -611,8 +623,8 @@ namespace Game.Tests
 		}
 		// Job 39, the mimic reward: with a candy gathered, in the season's reward period the guild
 		// home's mimic shows its open button; the reward (GuildMimicReward) is the guild weapon (Arms
-		// Guild 1) of the candy's grade, as many as the CandyReward rows reached (row 1: Epic 1), in
-		// BOX_OPEN_PANEL, and the button goes.
+		// Guild 1) of the candy's grade, as many as the CandyReward rows reached (row 1: Epic 1), drawn
+		// as that weapon in BOX_OPEN_PANEL, and the button goes.
 		[Fact]
 		public void MimicRewardForTheGatheredCandy()
 		{
@@ -629,6 +641,7 @@ namespace Game.Tests
 			string item = "BoxOpenPanel/MainPanel/GOItemList/GOItemGrid/301/LBItemCount";
 			Assert.True(GameHost.RunUntil(() => GameHost.Find(item) != null, 10), GameHost.Dump(null));
 			Assert.Equal("1", GameHost.Find(item).GetComponent<UILabel>().text);
+			Assert.StartsWith("Guild Blade", GameHost.Find("BoxOpenPanel/MainPanel/GOItemList/GOItemGrid/301/LBTitle").GetComponent<UILabel>().text);
 			Assert.Equal(1, Global.Data.User.WeaponInven["301"].Count);
 			Assert.Equal(1, J.Int(Me().Map("weaponInven")["301"], "_c"));
 			Assert.Null(GameHost.Find("GuildInfoGrp/GOMimicOpenBtn"));
