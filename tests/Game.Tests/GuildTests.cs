@@ -642,6 +642,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find(item) != null, 10), GameHost.Dump(null));
 			Assert.Equal("1", GameHost.Find(item).GetComponent<UILabel>().text);
 			Assert.StartsWith("Guild Blade", GameHost.Find("BoxOpenPanel/MainPanel/GOItemList/GOItemGrid/301/LBTitle").GetComponent<UILabel>().text);
+			Assert.Equal("1/1", GameHost.Find("BoxOpenPanel/MainPanel/GOItemList/GOItemGrid/301/GOProcessGrp/LBNowCount").GetComponent<UILabel>().text);
 			Assert.Equal(1, Global.Data.User.WeaponInven["301"].Count);
 			Assert.Equal(1, J.Int(Me().Map("weaponInven")["301"], "_c"));
 			Assert.Null(GameHost.Find("GuildInfoGrp/GOMimicOpenBtn"));
