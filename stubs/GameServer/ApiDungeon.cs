@@ -291,7 +291,7 @@ namespace GameServer
 			if (!ad)
 				cost = gold ? GoldRerollCost(J.Int(d, "_l2")) : Const("Dungeon_Reward_Reset_Price");
 			JsonData limit = gold ? J.Child(J.Child(p.Account, "actionLimitCount"), ad ? "2" : "1") : null;
-			string today = DateTime.Now.ToString("yyyy-MM-dd");
+			string today = MineDay(Call.Now());
 			int done = J.Has(limit, "date") && J.Str(limit["date"]) == today ? J.Int(limit, "count") : 0;
 			if (gold && done >= Const(ad ? "GoldDungeon_Reroll_Limit_Ads" : "GoldDungeon_Reroll_Limit_Gem"))
 				throw new ApiError("__limit_count_over");

@@ -215,7 +215,7 @@ namespace GameServer
 			c.Set("remainTicket", t);
 		}
 
-		/// <summary>The day of a time as the client names its boards (yyyy-MM-dd at its UTC+9).</summary>
+		/// <summary>The day of a time as the client names its boards and counts its daily limits (yyyy-MM-dd at its UTC+9).</summary>
 		static string MineDay(long secs)
 		{
 			return DateTimeOffset.FromUnixTimeSeconds(secs).UtcDateTime.AddHours(9).ToString("yyyy-MM-dd");
