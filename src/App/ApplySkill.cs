@@ -252,6 +252,17 @@ namespace App
             }
 
             _IsSkill = owner.IsSkill == 1;
+
+            _AirGround = new List<UNIT_TYPE_AIRGROUND>();
+            if (owner.AirGround == 3)
+            {
+                _AirGround.Add(UNIT_TYPE_AIRGROUND.AIR);
+                _AirGround.Add(UNIT_TYPE_AIRGROUND.GROUD);
+            }
+            else
+            {
+                _AirGround.Add((UNIT_TYPE_AIRGROUND)owner.AirGround);
+            }
             _DamagedSound = data.DamagedSound;
             _Value_Level = owner.ValueLevel;
             FillAlpha = 1f;
