@@ -101,7 +101,7 @@ namespace App
 
         ~BuffList()
         {
-            Clear();
+            base.Clear();
         }
 
         /// <summary>
@@ -160,14 +160,14 @@ namespace App
         }
 
         /// <summary>
-        /// Returns 0 when the list is empty, but the passed-in value when no buff matches. Modes 1
+        /// Returns the passed-in value when the list is empty or no buff matches. Modes 1
         /// and 3 multiply; modes 2 and 4 add.
         /// </summary>
         public float GetBuffValue(int stats, float value = 0f)
         {
             if (this.Count == 0)
             {
-                return 0f;
+                return value;
             }
 
             for (int i = 0; i < this.Count; ++i)
@@ -220,18 +220,18 @@ namespace App
                     continue;
                 }
 
-                // The buff value is rounded to an int first, so a factor such as 1.4 becomes 1.
-                int v = Mathf.RoundToInt(buff.Desc.ApplyValue + (buff.Desc.ApplyLevel * (buff.Level - 1)));
+                // The buff value is kept as a float, so a factor such as 1.4 scales the stat.
+                float v = buff.Desc.ApplyValue + (buff.Desc.ApplyLevel * (buff.Level - 1));
 
                 switch (buff.Desc.ApplyCalc)
                 {
                     case 1:
                     case 3:
-                        value *= v;
+                        value = Mathf.RoundToInt(value * v);
                         break;
                     case 2:
                     case 4:
-                        value += v;
+                        value += Mathf.RoundToInt(v);
                         break;
                 }
             }
