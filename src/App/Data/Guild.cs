@@ -1156,7 +1156,7 @@ namespace App.Data
 			// Last week's ranks are cached as season index minus one. They are reused only while
 			// the member count still matches the cached entry count.
 			int nExpectedLastWeekSeason = Global.Data.Guild.Season.idx - 1;
-			if(nExpectedLastWeekSeason == contributionRankSeason && Data.joins.Count == contributionLastWeekRanks.Count)
+			if(nExpectedLastWeekSeason == contributionRankSeason && contributionLastWeekRanks != null && Data.joins.Count == contributionLastWeekRanks.Count)
 			{
 				Net.GuildContribution.Ack ack = new App.Net.GuildContribution.Ack();
 				ack.season = nExpectedLastWeekSeason;
@@ -1224,7 +1224,7 @@ namespace App.Data
 			}
 			// The list is refetched on a manual refresh, on a season change, after 600 seconds, or
 			// when the member count differs from the cached ranks.
-			if (bRefresh || now - lastRequestTime >= 600.0f || Data.joins.Count != contributionNowRanks.Count)
+			if (bRefresh || now - lastRequestTime >= 600.0f || contributionNowRanks == null || Data.joins.Count != contributionNowRanks.Count)
 			{
 				// The season and timer are updated before the reply arrives, so a failed request
 				// still waits for the next trigger.
