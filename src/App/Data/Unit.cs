@@ -38,8 +38,8 @@ namespace App.Data
         /// </summary>
         private int pGrade;
         /// <summary>
-        /// Cached multiplier for the current Grade only; it stays 1 until SetGrade or OnGradeUp
-        /// recomputes it.
+        /// Cached multiplier for the current Grade only; set by the constructors and recomputed by
+        /// SetGrade or OnGradeUp.
         /// </summary>
         protected float gradeParam = 1f;
         protected Dictionary<int, CActive> active;
@@ -142,6 +142,7 @@ namespace App.Data
             // pGrade is captured after the skills are built, so a later grade rise unlocks only
             // grades above the one received from the server.
             pGrade = unit.grade.ToInt();
+            gradeParam = Mathf.Pow(Table.Manager.Inst.Reader.CONST["CHAR_GRADEUP_INC_PAR1"].Value, Grade);
         }
 
         public Unit(int npc, int level, App.Enum.UNIT_GROUP eGrp)
@@ -163,6 +164,7 @@ namespace App.Data
             iBase.level.SetValue(level);
             // NPCs are fixed at grade 1 and never set pGrade, so it stays 0.
             iBase.grade.SetValue(1);
+            gradeParam = Mathf.Pow(Table.Manager.Inst.Reader.CONST["CHAR_GRADEUP_INC_PAR1"].Value, Grade);
             desc = Global.Pool.UnitDesc.GetObject();
             desc.Init(dex);
             active = new Dictionary<int, CActive>();
@@ -204,6 +206,7 @@ namespace App.Data
                 active[kv.Value.idx].Init(Idx, kv.Value);
             }
             pGrade = helper.grade.ToInt();
+            gradeParam = Mathf.Pow(Table.Manager.Inst.Reader.CONST["CHAR_GRADEUP_INC_PAR1"].Value, Grade);
         }
 
         public Unit(App.Net.Pet pet)
@@ -230,6 +233,7 @@ namespace App.Data
                 active[kv.Value.idx].Init(Idx, kv.Value);
             }
             pGrade = pet.grade.ToInt();
+            gradeParam = Mathf.Pow(Table.Manager.Inst.Reader.CONST["CHAR_GRADEUP_INC_PAR1"].Value, Grade);
         }
 
         public int Idx { get { return iBase.idx; } }
@@ -261,17 +265,6 @@ namespace App.Data
                 return Global.Data.User.GameStats.chars[Idx].stats;
             }
             return new App.Net.Stats();
-        }
-
-        /// <summary>
-        /// Returns pooled skills and desc when the object is collected; after Free, active is null,
-        /// so only desc is released here.
-        /// </summary>
-        ~Unit()
-        {
-            if (active != null)
-                foreach (var kv in active) Global.Pool.ActiveSkill.ReleaseObject(kv.Value);
-            Global.Pool.UnitDesc.ReleaseObject(desc);
         }
 
         public int Type { get { return type; } }
