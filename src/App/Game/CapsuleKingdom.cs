@@ -600,7 +600,7 @@ namespace App.Game
             // time of 35000 ms gives 1, the count rises by one and 5000 ms carries over.
             var recv = (int) Mathf.Floor((float) (rage.time / 1000 / t));
             if(recv < 1) return rage.count;
-            if(recv > 1) return rage.count;
+            if(recv > 1) recv = 1;
 
             rage.count += recv;
             rage.time  -= recv * t * 1000;
@@ -670,8 +670,8 @@ namespace App.Game
 
             }
     
-            // Entries stored from earlier fights whose idx is not already in the list are carried
-            // over, so heroes keep their saved ratio. Fresh values always win over stored ones.
+            // Entries stored from earlier fights for heroes not in this fight are carried over, so
+            // heroes keep their saved ratio. Fresh values always win over stored ones.
             var remainList = Global.Data.User.KingdomCharacters;
             if(remainList != null)
             {
@@ -686,7 +686,7 @@ namespace App.Game
                             break;
                         }
                     }
-                    if (!flag)
+                    if (!flag && !ids.Contains(remainList[i].idx))
                         list.Add(remainList[i]);
                 }
             }
