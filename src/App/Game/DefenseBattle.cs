@@ -2102,7 +2102,7 @@ namespace App.Game
             if (tick < 1)
                 return rage.count;
             if (tick > 1)
-                return rage.count;
+                tick = Mathf.Min(tick, capa - rage.count);
 
             rage.count += tick;
             rage.time -= tick * charge * 1000;
