@@ -478,8 +478,8 @@ namespace App.Game
 			{
 				if (result != "success")
 				{
-					// A failed clear is thrown into the catch below, which only logs it, so OnEnd
-					// is not called.
+					// A failed clear is thrown into the catch below, which logs it and ends the
+					// stage as not cleared.
 					throw new Exception(result);
 				}
 
@@ -506,6 +506,7 @@ namespace App.Game
 			catch (Exception e)
 			{
 				AppLogger.OnException(e);
+				OnEnd(pLevel.ID, false);
 			}
 		}
 
@@ -582,11 +583,12 @@ namespace App.Game
 				return dungeon.rage.count;
 			}
 
-			// When two or more charges have built up, the count is returned unchanged and the
-			// stored time is left as it is.
+			// When two or more charges have built up, all of them are granted and their time is
+			// removed.
 			if (inc > 1)
 			{
-				return dungeon.rage.count;
+				dungeon.rage.count += inc;
+				dungeon.rage.time -= (inc * term * 1000);
 			}
 			else
 			{
