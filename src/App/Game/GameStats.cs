@@ -492,8 +492,10 @@ namespace App.Game
 				if (Table.Manager.Inst.Reader.Character.ContainsKey(id))
 				{
 					var unitType = Table.Manager.Inst.Reader.Character[id].UnitType;
-					// The indexer throws if no weapon of this unit type produced a passive.
-					var w = stats.weaponMap[unitType];
+					// An empty entry is used if no weapon of this unit type produced a passive.
+					Result.Weapon w;
+					if (!stats.weaponMap.TryGetValue(unitType, out w))
+						w = new Result.Weapon();
 
 					var targetGroup = w.collection;
 					if (targetGroup.ContainsKey(App.Enum.STAT_TARGET.UNIT))
