@@ -326,8 +326,6 @@ namespace App.Game
 			int add = Mathf.FloorToInt((float)(this.rage.time / 1000 / recover));
 			if (add < 1)
 				return this.rage.count;
-			else if (add > 1)
-				return this.rage.count;
 
 			this.rage.count += add;
 			this.rage.time -= (add * recover * 1000);
