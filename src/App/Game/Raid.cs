@@ -621,11 +621,11 @@ namespace App.Game
 			{
 				return this.rage.count;
 			}
-			// More than one tick since the last grant adds nothing and keeps the stored time, so
-			// only exactly one charge can be added per call.
+			// More than one tick since the last grant adds one charge and keeps the rest of the
+			// stored time, so only exactly one charge can be added per call.
 			if (rageTickCount > 1)
 			{
-				return this.rage.count;
+				rageTickCount = 1;
 			}
 
 			this.rage.count += rageTickCount;
