@@ -52,8 +52,8 @@ public class Global
 
 		/// <summary>
 		/// Reads saved local data and the guild map from persistent storage, then picks a language
-		/// code. Any exception aborts the rest silently, so a failed read can leave Language unset
-		/// and guildMap null.
+		/// code. Any exception aborts the rest silently, and the catch then supplies defaults for
+		/// Language, Events and guildMap.
 		/// </summary>
 		public CInfo()
 		{
@@ -117,6 +117,18 @@ public class Global
 			}
 			catch(Exception)
 			{
+				if(guildMap == null)
+				{
+					guildMap = new StringMap<string>();
+				}
+				if(Events == null)
+				{
+					Events = new EventMap();
+				}
+				if(Language == null)
+				{
+					Language = "EN";
+				}
 			}
 		}
 
@@ -719,15 +731,16 @@ public class Global
 
 		public void ReleasePC(App.Unit.PC pc)
 		{
-			// Routes by Data.Idx, and 41010 and 41012 have no cases here, so they fall to the
-			// generic PC pool. Alloc and release pick pools by different rules for those ids.
+			// Routes by Data.Idx, using the same id-to-pool rules as AllocPC.
 			switch(pc.Data.Idx)
 			{
 			case 1006: Shaman.ReleaseObject((App.Unit.Shaman)pc); break;
 			case 1007: SheepKnight.ReleaseObject((App.Unit.SheepKnight)pc); break;
-			case 1010: Mudo.ReleaseObject((App.Unit.MudoUnit)pc); break;
+			case 1010:
+			case 41010: Mudo.ReleaseObject((App.Unit.MudoUnit)pc); break;
 			case 1011: Dwarf.ReleaseObject((App.Unit.DwarfUnit)pc); break;
-			case 1012: IronPrince.ReleaseObject((App.Unit.IronPrinceUnit)pc); break;
+			case 1012:
+			case 41012: IronPrince.ReleaseObject((App.Unit.IronPrinceUnit)pc); break;
 			case 1014: DinoUnit.ReleaseObject((App.Unit.DinoUnit)pc); break;
 			case 1015: Gambler.ReleaseObject((App.Unit.GamblerUnit)pc); break;
 			default: PC.ReleaseObject(pc);break;
