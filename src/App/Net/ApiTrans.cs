@@ -427,7 +427,13 @@ namespace App.Net
                     }
                 }
             }
-            catch(Exception) {}
+            catch(Exception ex)
+            {
+                if (!isReady)
+                    QuitByServer ("OnRecvMessage", ex);
+                else
+                    AppLogger.OnException (ex, false);
+            }
         }
 
         protected void OnParseForAck(WaitMsg wait, AckBase ack, string reply)
@@ -746,15 +752,18 @@ namespace App.Net
         void OnRecvWaitQueue(string result, string reply, ReqBase reqBase)
         {
             var pReq = (QueueProcess.Req)reqBase;
-            var ack = NJson.Decode<QueueProcess.Ack> (reply);
-            if (ack == null) return;
+            var ack = string.IsNullOrEmpty(reply) ? null : NJson.Decode<QueueProcess.Ack> (reply);
             for(int i=0; i<pReq.pList.Count; ++i)
             {
                 var req = pReq.pList [i];
                 if (waitAsync.ContainsKey(req.tid))
                 {
                     try {
-                        if (ack.pAck.ContainsKey(req.tid))
+                        if (ack == null)
+                        {
+                            waitAsync[req.tid](result, null, req);
+                        }
+                        else if (ack.pAck.ContainsKey(req.tid))
                         {
                             waitAsync[req.tid](result, ack.pAck[req.tid], req);
                         }
