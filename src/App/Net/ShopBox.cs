@@ -276,8 +276,9 @@ namespace App.Net
             while (_p.MoveNext() == true)
             {
                 KeyValuePair<string, Costume> _pair = _p.Current;
-                // Throws if a stored costume idx is missing from the Costume table.
-                if(Singleton<Table.Manager>.Inst.Reader.Costume[_pair.Value.idx].Character != charIdx)
+                // Costumes missing from the Costume table are skipped.
+                if(Singleton<Table.Manager>.Inst.Reader.Costume.ContainsKey(_pair.Value.idx) == false ||
+                   Singleton<Table.Manager>.Inst.Reader.Costume[_pair.Value.idx].Character != charIdx)
                 {
                     continue;
                 }
