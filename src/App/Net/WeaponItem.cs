@@ -269,14 +269,18 @@ namespace App.Net
         }
 
         /// <summary>
-        /// Orders by the OpenSequence of the CArmsBox in Tag. An item with no Tag always sorts
-        /// first, and obj.Tag is assumed to be set.
+        /// Orders by the OpenSequence of the CArmsBox in Tag. An item with no Tag sorts before
+        /// one with a Tag, and two items with no Tag compare equal.
         /// </summary>
         public int CompareTo(RewardItem obj)
         {
             if (this.Tag == null)
             {
-                return -1;
+                return obj.Tag == null ? 0 : -1;
+            }
+            if (obj.Tag == null)
+            {
+                return 1;
             }
 
             CArmsBox self   = (CArmsBox)this.Tag;
