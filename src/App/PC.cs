@@ -192,7 +192,7 @@ namespace App
             {
                 pWeapon = idx;
                 
-                Global.Data.User.WeaponInven[character.weapon].SetEquip(false);
+                if ( 0 < character.weapon ) { Global.Data.User.WeaponInven[character.weapon].SetEquip(false); }
                 Global.Data.User.WeaponInven[pWeapon].SetEquip(true);
                 ModifyStats();
                 ApplyGameStats();
@@ -202,7 +202,7 @@ namespace App
             public void RestoreTempWeapon()
             {
                 Global.Data.User.WeaponInven[pWeapon].SetEquip(false);
-                Global.Data.User.WeaponInven[character.weapon].SetEquip(true);
+                if ( 0 < character.weapon ) { Global.Data.User.WeaponInven[character.weapon].SetEquip(true); }
                 // Cleared after flags are restored, since the line above still needs the temporary
                 // index.
                 pWeapon = 0;
