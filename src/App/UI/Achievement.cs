@@ -17,8 +17,8 @@ namespace App.UI
 
         public void GetAchiReward(int idx, nextDelegate next)
         {
-            // Blocks a second claim while one is in flight. isReq is cleared only after a
-            // successful reply.
+            // Blocks a second claim while one is in flight. isReq is cleared once any
+            // reply arrives.
             if (isReq)
                 return;
             isReq = true;
@@ -34,8 +34,8 @@ namespace App.UI
             var m = Global.Manager.UI.Panel.LoadPanel(App.Enum.UI_PANEL.SMALL_CONNECTING_PANEL);
             var panel_base = m.GetComponent<SubBasePanel>();
             panel_base.EndPanel();
-            // For these two result codes the method returns before isReq is reset, so later claims
-            // on this instance are ignored.
+            isReq = false;
+            // For these two result codes the method returns without applying any rewards.
             if (result == "__achieve_max" || result == "__achieve_value")
                 return;
 
