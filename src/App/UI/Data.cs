@@ -1123,7 +1123,9 @@ namespace App.UI {
                     // The server's shop record replaces the local one, and the diamond balance is
                     // set to the server's remaining value rather than reduced locally.
                     Global.Data.User.Shops[ack.shop.Index] = ack.shop;
-                    Global.Data.User.Assets[App.@Enum.ASSET.DIAMOND].SetCost(ack.remain.value);
+                    if (ack.remain != null) {
+                        Global.Data.User.Assets[App.@Enum.ASSET.DIAMOND].SetCost(ack.remain.value);
+                    }
                     // Shop buffs are recomputed before the switch, so TIME_SCALE_UP reads the new
                     // ShopBuff value.
                     Global.Data.User.ResetShopBuff();
