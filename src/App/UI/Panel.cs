@@ -1296,7 +1296,7 @@ namespace App.UI
         public void SetAchiNoti()
         {
             if (IsActivePanel(UI_PANEL.ASSET_PANEL) != UI_PANEL.NONE)
-                loadedPanel[UI_PANEL.ASSET_PANEL].GetComponent<GameInfoPanel>().RefrashWeapon(0, true);
+                loadedPanel[UI_PANEL.ASSET_PANEL].GetComponent<AssetPanel>().SetAchiNotify();
         }
 
         private void SetNextStage(bool isView)
