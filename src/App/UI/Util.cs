@@ -85,7 +85,7 @@ namespace App.UI
         {
             byte[] colors = new byte[4] { 0, 0, 0, 255 };
 
-            for (int index = 0; index < 4; index++)
+            for (int index = 0; index < 4 && index * 2 + 2 <= str.Length; index++)
             {
                 colors[index] = Convert.ToByte(str.Substring(index * 2, 2), 16);
             }
