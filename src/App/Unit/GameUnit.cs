@@ -2530,7 +2530,7 @@ namespace App.Unit
 			{
 				float cr = sender.CritValue() / 100f;
 				float evdCri = manager.EVD_CRIT(this.Data, buffs);
-				float crt = manager.CRIT(sender.Data, buffs, evdCri);
+				float crt = manager.CRIT(sender.Data, sender.Buffs, evdCri);
 				float c = 0f;
 				//Critical BuffList
 				crt = CalcTriggerBuff(crt, 4, apply.BuffList);
