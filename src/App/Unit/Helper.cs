@@ -754,9 +754,9 @@ namespace App.Unit
                 int count = touchCount - nowCount;
                 nowCount = touchCount;
 
-                // With a diamond or stone bonus pending, the gold is split into maxCount - 1
-                // parts, since one payout slot goes to the bonus.
-                int maxTouchCount = addedRewards > 0 ? maxCount - 1 : maxCount;
+                // The gold is split into maxCount parts, one for each touch, whether or not a
+                // diamond or stone bonus is pending.
+                int maxTouchCount = maxCount;
 
                 // Pays only the touches made since the last frame. For example, 1000 gold over 10
                 // parts with 3 new touches pays 300.
