@@ -346,9 +346,9 @@ public class AssetPanel : BasePanel
     public override void Init(UI_PANEL panel, params object[] data)
     {
         base.Init(panel, data);
-        // A null googleBtn marks the first Init. Lookups and the StageDP build run only once, so
+        // A null postBtn marks the first Init. Lookups and the StageDP build run only once, so
         // repeated Init calls don't duplicate the generated line points.
-        if (googleBtn == null)
+        if (postBtn == null)
         {
             panelType = PANEL_TYPE.SUB_PAGE;
             stageDP = new StageDP(StageDpGrp);
@@ -380,12 +380,12 @@ public class AssetPanel : BasePanel
 
     public void SetData()
     {
-        googleBtn.gameObject.SetActive(false);
+        if (googleBtn != null) googleBtn.gameObject.SetActive(false);
         NotifyAchienement(false, false);
 
         // The debug button is only shown on the test, dev and qa branches. Everywhere else it
         // stays hidden by the line above.
-        if (Global.Info.Branch == "test" || Global.Info.Branch == "dev" || Global.Info.Branch == "qa")
+        if (googleBtn != null && (Global.Info.Branch == "test" || Global.Info.Branch == "dev" || Global.Info.Branch == "qa"))
         {
             googleBtn.gameObject.SetActive(true);
         }
@@ -409,7 +409,7 @@ public class AssetPanel : BasePanel
         eventBtn.gameObject.SetActive(true);
         blackoutBtn.gameObject.SetActive(true);
         startdashBtn.gameObject.SetActive(true);
-        communityBtn.gameObject.SetActive(false);
+        communityBtn.gameObject.SetActive(true);
 
         // Mail and achievements open only after the first rebirth.
         if (Global.Data.User.ScenarioReborn.count < 1)
@@ -503,7 +503,7 @@ public class AssetPanel : BasePanel
     {
         // Every button routes to EventController, which dispatches on GameObject name. Renaming a
         // button object in the scene silently stops its click from working.
-        UIEventListener.Get(googleBtn.gameObject).onClick = EventController;
+        if (googleBtn != null) UIEventListener.Get(googleBtn.gameObject).onClick = EventController;
         UIEventListener.Get(accouontIconGrp.gameObject).onClick = EventController;
         UIEventListener.Get(planetIconGrp.gameObject).onClick = EventController;
         UIEventListener.Get(achiBtn.gameObject).onClick = EventController;
