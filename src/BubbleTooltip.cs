@@ -55,11 +55,11 @@ public class BubbleTooltip : MonoBehaviour {
 		for (int i = 0; i < 4; ++i)
 		{
 			Vector3 v = corners[i];
-			v = transform.InverseTransformPoint(v);
+			v = transform.parent != null ? transform.parent.InverseTransformPoint(v) : v;
 			corners[i] = v;
 		}
 
-		Quaternion rotation = new Quaternion(0, 0, 0, 0);
+		Quaternion rotation = Quaternion.identity;
         // If the bubble would cross the right edge, it moves left by its width and up by its
         // height, and is mirrored.
         if (pos.x + bgSize.x > corners[2].x)
