@@ -289,7 +289,7 @@ public class BuffShopBuyPanel : TSBasePanel
             return;
         }
         nodes["GOEventIcon"].GameObject.SetActive(true);
-        eventEndTime = Global.Info.Events.GetEventEndTime(global::App.Enum.SHOP_EVENT.TICKET, info.ID);
+        eventEndTime = Global.Info.Events.GetEventEndTime(global::App.Enum.SHOP_EVENT.GOODS, info.ID);
     }
     
     private void ResetEventIcon()
