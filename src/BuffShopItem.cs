@@ -94,10 +94,9 @@ public class BuffShopItem : MonoBehaviour {
         if (info.Iconarrowcolor != string.Empty) {
             arrow.gameObject.SetActive(true);
             arrow.color = Global.Manager.UI.Util.ConvertColor(info.Iconarrowcolor);
-            // This sets the raw quaternion z component to 0 or 180 and is not an Euler angle; any
-            // nonzero value here is normalized by Unity to a half-turn about z.
+            // The arrow is rotated about z by 0 or 180 degrees; 180 gives a half-turn about z.
             float angle = info.Iconarrowdirection == 1 ? 0 : 180;
-            arrow.transform.rotation = new Quaternion(0, 0, angle, 0);
+            arrow.transform.rotation = Quaternion.Euler(0, 0, angle);
             buffIcon.transform.localPosition = new Vector3(-20, 5, 0);
         } else {
             arrow.gameObject.SetActive(false);
@@ -491,6 +490,8 @@ public class BuffShopItem : MonoBehaviour {
         nodes["LBNotBuyDesc"].Label.text = info.Name; // 바로숙면
 
         nodes["LBRegeonTitle"].Label.text = Table.Manager.Inst.Reader.UIText["UI_Shop_007"].Text; // 즉시구매
+
+        UIEventListener.Get(nodes["GONotBuyBtnGrp"].GameObject).onClick = BtnClick;
 
         nodes["GONotBuyGrp"].GameObject.SetActive(true);
     }
