@@ -71,7 +71,7 @@ public class BuffShopList {
             CShop cShop = shopItem.Value;
             // Only entries with Visible 1 go into the list.
             if (cShop.Visible == 1) { //숨김 모드가 1이라면 리스트에 표출하지 않는다.
-                if (cShop.ID == (int)SHOP_BUFF.GOODNIGHT_SLEEPMODE) { // 숙면
+                if (cShop.Type == (int)SHOP_BUFF.GOODNIGHT_SLEEPMODE) { // 숙면
                     int limitLv = (int)Table.Manager.Inst.Reader.CONST["SleepMode_Level_Limit"].Value;
                     int nowLv = Global.Data.User.PartyLv;
                     // Sleep mode appears only from SleepMode_Level_Limit on, and never while on a
