@@ -348,8 +348,12 @@ public class CKPartyListPanel : TSBasePanel
 	}
 	public void OnClickConfirmBtn()
 	{
-		// KingdomInfo.joins is cleared and refilled, so it must already exist; only here does the
+		// KingdomInfo.joins is created if missing, then cleared and refilled; only here does the
 		// edited party replace the saved one.
+		if (Global.Data.User.KingdomInfo.joins == null)
+		{
+			Global.Data.User.KingdomInfo.joins = new List<int>();
+		}
 		Global.Data.User.KingdomInfo.joins.Clear();
 		for (int i = 0; i < this.joinTemp.Count; i++)
 		{
