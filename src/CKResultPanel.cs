@@ -262,7 +262,7 @@ public class CKResultPanel : TSBasePanel {
         baseRewardItem.Init(rewardItem_1, true);
 
         int k = 0;
-        // Slots beyond randList.Count keep their previous active state and data.
+        // Slots beyond randList.Count are hidden.
         for(int j = 0; j < this.resultData.randList.Count; j++) {
             if(rewardItems.Count <= k) {
                 continue;
@@ -271,6 +271,9 @@ public class CKResultPanel : TSBasePanel {
             RewardItem rewardItem_2 = this.resultData.randList[j];
             rewardItems[k].Init(rewardItem_2, false);
             k++;
+        }
+        for(; k < rewardItems.Count; k++) {
+            rewardItems[k].SetActive(false);
         }
 
         nodes["GORewardItemGrid"].GameObject.GetComponent<UIGrid>().Reposition();
