@@ -457,7 +457,7 @@ public class CashShopList
 		// ttl is midnight counted as if local time were UTC, so the time zone offset is subtracted
 		// to compare it with the real clock.
 		long num = ttl - Global.Utils.Secs() - Global.Utils.TzBySec;
-		if (num > 86400 && num < 0)
+		if (num > 86400)
 		{
 			return;
 		}
@@ -465,6 +465,7 @@ public class CashShopList
 		component.text = Global.Manager.UI.Util.ConvertSecToTimeString(num, 1);
 		if (num <= 0)
 		{
+			ttl = 0L;
 			SetSpecialBox();
 		}
 	}
