@@ -73,11 +73,11 @@ public class CharIcon
 	}
 
 	/// <summary>
-	/// Entries are only ever appended here, so every call adds the full set again on top of what
-	/// nowList already holds.
+	/// nowList is cleared first, so every call rebuilds the full set from the tables.
 	/// </summary>
 	private void SetList()
 	{
+		this.nowList.Clear();
 		// A shop list starts with a single box entry in place of the helper entries; helpers and
 		// the box always come before characters.
 		if (this.isShopList)
