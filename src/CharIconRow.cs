@@ -73,8 +73,8 @@ public class CharIconRow : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Unlocks a slot after the character is obtained. The party mark is switched on whenever the
-	/// unit exists, whether or not it is in the party.
+	/// Unlocks a slot after the character is obtained. The party mark is shown only when the unit
+	/// exists and is in the party.
 	/// </summary>
 	public void OpenCharFace(int charIdx)
 	{
@@ -83,7 +83,7 @@ public class CharIconRow : MonoBehaviour
 		this.SetGrade(charIdx);
 		if (Global.Manager.UI.Data.Unit.ContainsKey(charIdx))
 		{
-			this.SetInParty(charIdx, true);
+			this.SetInParty(charIdx, Global.Manager.UI.Data.SortedPC.Find((int x) => x == charIdx) != 0 || (Global.Data.User.Helper != null && Global.Data.User.Helper.Idx == charIdx));
 		}
 	}
 
