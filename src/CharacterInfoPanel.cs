@@ -593,8 +593,8 @@ public class CharacterInfoPanel : TSBasePanel {
     }
 
     void SetPartyStatList() {
-        // The helper path does not reset this counter. It writes party rows starting from whatever
-        // value was left by an earlier pass.
+        // The counter is reset here, as on the helper path, so party rows start from the first
+        // pooled slot.
         unitListObejctCount = 0;
         // 캐릭터 스텟
         SetPartyListObject(unitListObejctCount, STAT_TARGET.UNIT, STATS.BASE_ATK, App.UI.Data.STATS_UNIT_TYPE.CHAR, this.GetStatValue(STATS.BASE_ATK));
@@ -644,6 +644,7 @@ public class CharacterInfoPanel : TSBasePanel {
     /// Helpers show only the party group, limited to the price-related rows and movement speed.
     /// </summary>
     void SetHelperStatList() {
+        unitListObejctCount = 0;
         for(int i = 0; i < BaseStatObjects.Count; i++) {
             BaseStatObjects[i].SetActive(false);
         }
