@@ -91,7 +91,7 @@ private void updateUserData(UserAlphabetEvent userData)
 
 	GameObject leftTimeLBGo = gameObject.transform.Find("EventTitleGrp/LBLeftTime").gameObject;
 	System.TimeSpan span = userData.getEndDate() - Global.Utils.ToLocalTime();
-	leftTimeLBGo.GetComponent<UILabel>().text = Global.Manager.UI.Util.UIText("UI_APB_REMAINTIME");
+	leftTimeLBGo.GetComponent<UILabel>().text = string.Format(Global.Manager.UI.Util.UIText("UI_APB_REMAINTIME"), span.Days, span.Hours, span.Minutes);
 
 	bool canCollect = true;
 	// The reward box index is 0 before the first claim and 1 after any claim. It is read from the
