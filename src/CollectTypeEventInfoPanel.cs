@@ -100,6 +100,7 @@ public class CollectTypeEventInfoPanel : TSBasePanel
         component.gameObject.SetActive(true);
         component2.gameObject.SetActive(true);
         component3.gameObject.SetActive(false);
+        component.atlas = Global.Manager.UI.Data.AtlasPool.Get(atlas);
         component.spriteName = iconName;
         component2.text = rewardTxt;
     }
