@@ -105,7 +105,11 @@ public class CommonHelpPanel : TSBasePanel
             return;
         }
 
-        // A replaced image is not released here; only the latest one is released on the next Init.
+        // A replaced image is released before the next one is loaded.
+        if (null != this.leftImageObj)
+        {
+            Global.Manager.Resource.Release(leftImageObj, false);
+        }
         GameObject obj = Global.Manager.Resource.LoadUiResource("UI/Help/Images/" + data.LeftImagePrefab, true);
         Global.Manager.UI.Util.SetChild(this.imagePivot.gameObject, obj, -1);
 
@@ -122,6 +126,11 @@ public class CommonHelpPanel : TSBasePanel
         if (null != this.leftSpeechBubblesPbj && leftSpeechBubblesPbj.name == data.LeftSpeechBubblePrefab)
         {
             return;
+        }
+
+        if (null != this.leftSpeechBubblesPbj)
+        {
+            Global.Manager.Resource.Release(leftSpeechBubblesPbj, false);
         }
 
         GameObject obj = Global.Manager.Resource.LoadUiResource("UI/Help/SpeechBubbles/" + data.LeftSpeechBubblePrefab, true);
