@@ -64,14 +64,15 @@ public class DEFModeAdsCapsule : MonoBehaviour
 
         for ( var i = 0; i < list.Count; i++ )
         {
-            // The draw is compared with each row's own Rate, not with a running sum. With 10, 30
-            // and 60, a draw of 45 picks 60 and a draw of 5 picks 10.
+            // The draw is compared with a running sum of Rates. With 10, 30 and 60, a draw of 5
+            // picks 10, a draw of 25 picks 30 and a draw of 45 picks 60.
             var rateVal = randomValue;
             if(rateVal < list[i].Rate)
             {
                 data = list[i];
                 break;
             }
+            randomValue -= list[i].Rate;
         }
 
         // A ByteBuffer that is still null means no table row was chosen, so the capsule falls back
