@@ -430,15 +430,14 @@ public class DefenseBattlePanel : TSBasePanel
             if (now.Hour <= start - 1)
             {
                 genPvPStartTime = new DateTime(now.Year, now.Month, now.Day, start - 1, min, 0);
-                // The end time is at minute 0 of the same hour as the start time, so with any
-                // positive min the end comes before the start.
-                genPvPEndTime = new DateTime(now.Year, now.Month, now.Day, start - 1, 0, 0);
+                // The end time is at minute 0 of the hour after the start time, when PvP begins.
+                genPvPEndTime = genPvPStartTime.Date.AddHours(start);
             }
             else
             {
                 DateTime tomorrow = now.AddDays(1);
                 genPvPStartTime = new DateTime(tomorrow.Year, tomorrow.Month, tomorrow.Day, start - 1, min, 0);
-                genPvPEndTime = new DateTime(tomorrow.Year, tomorrow.Month, tomorrow.Day, start - 1, 0, 0);
+                genPvPEndTime = genPvPStartTime.Date.AddHours(start);
             }
 
             genPvPEndHour = now.Hour;
