@@ -503,11 +503,11 @@ public class DefenseBattlePartyPanel : TSBasePanel {
 		
 			if(current.Hour <= valStartTime - 1) {
 				genPvPStartTime = new DateTime(current.Year, current.Month, current.Day, valStartTime - 1, valMinutes, 0);
-				genPvPEndTime = new DateTime(current.Year, current.Month, current.Day, valStartTime - 1, 0, 0);
+				genPvPEndTime = new DateTime(current.Year, current.Month, current.Day, valStartTime - 1, 0, 0).AddHours(1);
 			} else {
 				DateTime nextDay = current.AddDays(1);
 				genPvPStartTime = new DateTime(nextDay.Year, nextDay.Month, nextDay.Day, valStartTime - 1, valMinutes, 0);
-				genPvPEndTime = new DateTime(nextDay.Year, nextDay.Month, nextDay.Day, valStartTime - 1, 0, 0);
+				genPvPEndTime = new DateTime(nextDay.Year, nextDay.Month, nextDay.Day, valStartTime - 1, 0, 0).AddHours(1);
 			}
 			
 			genPvPEndHour = current.Hour;
