@@ -363,9 +363,11 @@ public class DgClearChainPanel : TSBasePanel
         Global.Manager.UI.Panel.ShowPanel(App.Enum.UI_PANEL.SMALL_CONNECTING_PANEL);
         Singleton<App.Net.ApiTrans>.Inst.Push(req, (string result, string reply, App.Net.ReqBase reqBase) =>
         {
-            // GetRewardResp catches and logs its own failures, so the code after it runs even when
-            // the claim failed.
+            // GetRewardResp catches and logs its own failures, so the result is checked here
+            // before going on.
             GetRewardResp(result, reply, reqBase);
+            if (result != "success")
+                return;
 
             App.Net.Dungeon dng = Global.Data.User.GetDungeon(Global.Manager.UI.Data.Dungeon.idx);
             Global.Manager.UI.Data.Dungeon.level = dng.NowLevel;
