@@ -81,8 +81,8 @@ public class DgForkPanel : BasePanel
 		// 아니면 다음 스테이지 버튼을 달아준다.
 		else
 		{
-			SetForkNextIcon();
 			nodes["GONextGrp"].GameObject.SetActive(true);
+			SetForkNextIcon();
 		}
 	}
 
@@ -218,6 +218,7 @@ public class DgForkPanel : BasePanel
 		}
 		else
 		{
+			nextStageBtn.SetActive(true);
 			DgForkNextItemBase dgForkNextItem = nextStageBtn.GetComponent<DgForkNextItemBase>();
 			dgForkNextItem.NextAutoTime();
 		}
