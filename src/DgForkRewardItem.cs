@@ -66,7 +66,7 @@ public class DgForkRewardItem : DgForkNextItemBase
 		nodes["SPIcon"].transform.localScale = new Vector3(item.SelectIconSize, item.SelectIconSize, 0);
 
 		// 등급에 따른
-		string key = "UI_ArmGradeName_00" + item.Grade;
+		string key = "UI_ArmGradeName_" + item.Grade.ToString("000");
 
 		nodes["LBGradeName"].Label.text = '[' + Singleton<Table.Manager>.Inst.Reader.UIText[key].Text + ']';
 		nodes["LBGradeName"].Label.color = gradeColor[item.Grade].name;
