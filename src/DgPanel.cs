@@ -348,9 +348,12 @@ public class DgPanel : TSBasePanel
             int maxCount = Table.Manager.Inst.Reader.ContentPrice[14].Max;
             if (Global.Data.User.GoldDungeonTicket.Count < maxCount && Global.Utils.Secs() > goldKeyRegenTime)
             {
-                // The next regen is one day (86400 s) after the previous due time rather than
-                // after now. This keeps the daily schedule fixed even when the check runs late.
-                Global.Data.User.SetGoldDungeonTicketRegenTime(goldKeyRegenTime + (long)new TimeSpan(1, 0, 0, 0).TotalSeconds);//1day
+                // The next regen is the first whole-day (86400 s) step after the previous due time
+                // that lies in the future. This keeps the daily schedule fixed even when the check runs late.
+                long oneDay = (long)new TimeSpan(1, 0, 0, 0).TotalSeconds;//1day
+                long nextRegenTime = goldKeyRegenTime + oneDay;
+                while (Global.Utils.Secs() >= nextRegenTime) nextRegenTime += oneDay;
+                Global.Data.User.SetGoldDungeonTicketRegenTime(nextRegenTime);
                 goldKeyRegenTime = Global.Data.User.GetGoldDungeonTicketRegenTime();
 
                 // The refill tops keys up to the maximum instead of adding a fixed count.
