@@ -63,6 +63,7 @@ public class DgPartyListItem : MonoBehaviour
         // Index 0 shows a locked slot; nowIdx and unit keep their earlier values.
         if (charIdx == 0)
         {
+            GetComponent<UIButton>().onClick.Clear();
             this.SetLock();
             return;
         }
@@ -271,6 +272,10 @@ public class DgPartyListItem : MonoBehaviour
         if (this.UnOwnedGrp)
         {
             this.UnOwnedGrp.SetActive(false);
+        }
+        if (this.UnOwnedLableGrp)
+        {
+            this.UnOwnedLableGrp.SetActive(false);
         }
     }
 
