@@ -62,6 +62,8 @@ public class DgPartySelecterItem : MonoBehaviour
             nodes["GODisCheck"].GameObject.SetActive(true);
             return;
         }
+        nodes["GOCheckBoxGrp"].GameObject.SetActive(true);
+        nodes["GODisCheck"].GameObject.SetActive(false);
         // Find returns 0 when the idx is absent, so any nonzero value means the unit is in the
         // party.
         var debug = dungeon.Joins.Find(x => x == unit.Base.Idx);
