@@ -231,8 +231,8 @@ public class DgSelecterItem : MonoBehaviour
     /// </summary>
     private void ResetEventIcon()
     {
-        // A value of 0 means no event was seen. Once an event was seen, eventEndTime is not
-        // cleared again, so after it expires SetData runs every frame.
+        // A value of 0 means no event was seen. Once the end time passes, eventEndTime is
+        // cleared before the card is rebuilt.
         if (this.eventEndTime == 0L)
         {
             return;
@@ -242,6 +242,7 @@ public class DgSelecterItem : MonoBehaviour
         var utcNow = Global.Utils.ToLocalTime();
         if (DateTime.Compare(utcNow, endTime) > 0)
         {
+            this.eventEndTime = 0L;
             this.SetData();
         }
     }
