@@ -49,8 +49,8 @@ public class EventListItem
     }
 
     /// <summary>
-    /// This is the only Init that shows a countdown. The timer key is fixed, so starting it here
-    /// stops the timer of any other item that started one before.
+    /// This is the only Init that shows a countdown. The timer key is unique to this item's GameObject,
+    /// so starting it here only replaces a timer this item started before.
     /// </summary>
     public void Init(EventPanel.EventType eventType, long endTime)
     {
@@ -60,8 +60,8 @@ public class EventListItem
         this.nodes["GOTimeGrp"].GameObject.SetActive(true);
         this.SetTime();
 
-        Global.Manager.UI.Panel.CoroutineManager.Del("EventListItem_Timer");
-        Global.Manager.UI.Panel.CoroutineManager.Add("EventListItem_Timer", this.EventTimer());
+        Global.Manager.UI.Panel.CoroutineManager.Del("EventListItem_Timer" + this.parent.GetInstanceID());
+        Global.Manager.UI.Panel.CoroutineManager.Add("EventListItem_Timer" + this.parent.GetInstanceID(), this.EventTimer());
     }
 
     public void Init(EventPanel.EventType eventType, int shop_package_idx)

@@ -53,6 +53,11 @@ namespace UnityEngine
 			return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
 		}
 
+		public int GetInstanceID()
+		{
+			return GetHashCode();
+		}
+
 		public static implicit operator bool(Object o)
 		{
 			return !ReferenceEquals(o, null) && !o.destroyed;
