@@ -458,6 +458,7 @@ public class EventPanel : TSBasePanel
 					if (leftMinute < 0)
 					{
 						// 새로고침
+						paymentEventEndTime = 0;
 						SetData();
 					}
 				}
