@@ -186,12 +186,12 @@ public class EventRewardInfoPanel : TSBasePanel
                 break;
             case REWARD_TYPE.ARMS_BOX:
                 // Box rewards show boxIcon instead of icon. The atlas is left unchanged and the
-                // sprite name is still written to the hidden icon, not to boxIcon.
+                // sprite name is written to boxIcon.
                 icon.gameObject.SetActive(false);
                 boxIcon.gameObject.SetActive(true);
 
                 var weaponBoxData = Core.Utils.Singleton<Table.Manager>.Inst.GenData.ArmsBoxDesc[reward.value];
-                icon.spriteName = weaponBoxData.SmallIconSprite;
+                boxIcon.spriteName = weaponBoxData.SmallIconSprite;
                 name = weaponBoxData.Name + " " + reward.count;
                 break;
             case REWARD_TYPE.PET_FOOD_COMMON:
