@@ -119,14 +119,15 @@ public class TSBasePanel : BasePanel
     }
     public override void EndPanel()
     {
-        // With a tween, hiding is deferred until the reverse play finishes; without one the base
-        // close leaves the object active.
+        // With a tween, hiding is deferred until the reverse play finishes; without one the object
+        // is hidden right after the base close.
         if (ts != null)
         {
             CloseTweenAni();
         }
         else {
             base.EndPanel();
+            transform.gameObject.SetActive(false);
         }
     }
     private void ConvertBackground()
