@@ -355,7 +355,7 @@ public class GameInfoPanel : TSBasePanel
 				weaponInfo.Init(nowIdx, nowWeaponIdx, true);
 				return;
 			}
-			weaponInfo.Init(nowIdx, Global.Manager.UI.Data.Unit[charIdx].Base.Weapon, false);
+			weaponInfo.Init(charIdx, Global.Manager.UI.Data.Unit[charIdx].Base.Weapon, false);
 		}
 		nowIdx = charIdx;
 		charIcon.SelectIcon(charIdx);
