@@ -79,10 +79,10 @@ public class GamePlatform : MonoBehaviour
                 return;
             }
 
-            // When already authenticated, the stored callback receives false, not true, and is
+            // When already authenticated, the stored callback receives true and is
             // then cleared.
             if (cbResult != null)
-                cbResult(false);
+                cbResult(true);
 
             cbResult = null;
         }
