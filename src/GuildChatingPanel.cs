@@ -445,8 +445,8 @@ public class GuildChatingPanel : VerticalBasePanel
     private void SetCandyInfo()
     {
         var itr = Singleton<Table.Manager>.Inst.Reader.GuildCandy.GetEnumerator();
-        // Assumes the join entry exists; if no join matches the current GuildUUID, reading candy
-        // throws. A null candy dictionary or a missing key shows 0.
+        // If no join matches the current GuildUUID, every label shows 0. A null candy dictionary
+        // or a missing key also shows 0.
         var guildJoins = Global.Data.Guild.Data.joins.Find(x => x.uuid == Global.Data.User.GuildUUID);
 
         // Labels are numbered from 1 in table enumeration order, so the nth GuildCandy row fills
@@ -456,7 +456,7 @@ public class GuildChatingPanel : VerticalBasePanel
         {
             int key = itr.Current.Key;
 
-            var candyDic = guildJoins.candy;
+            var candyDic = guildJoins != null ? guildJoins.candy : null;
             float cnt = candyDic != null && candyDic.ContainsKey(key) ? candyDic[key] : 0;
 
             nodes["LBCandy" + i++].Label.text = new BigInteger(cnt).ToString("n0");
@@ -502,7 +502,7 @@ public class GuildChatingPanel : VerticalBasePanel
     {
         // The wrap may ask for more indices than there are messages; those slots are hidden. Only
         // JOIN_REQ rows get the click that opens the request panel.
-        if (pList.Count > realIndex)
+        if (pList.Count > Mathf.Abs(realIndex))
         {
             App.UI.GuildChat.Item obj = pList[Mathf.Abs(realIndex)];
             GuildChatItem item = go.GetComponent<GuildChatItem>();
