@@ -112,7 +112,7 @@ public class GuildGiftGrp : MonoBehaviour
     {
         // Rows with no entry behind them are hidden, so a list shorter than six shows only as many
         // rows as it has entries.
-        if (inBoxList.Count > realIndex)
+        if (inBoxList.Count > UnityEngine.Mathf.Abs(realIndex))
         {
             InBox inBoxitem = this.inBoxList[UnityEngine.Mathf.Abs(realIndex)];
             GuildGiftListItem guildGiftListItem = go.GetComponent<GuildGiftListItem>();
