@@ -52,7 +52,7 @@ public class GuildInfoGrp
 		if(Global.Data.Guild == null || Global.Data.Guild.Data == null )
 		{
 			parentPanel.EndPanel();
-			mimicAni.OnStop();
+			if ( mimicAni != null ) mimicAni.OnStop();
 			return;
 		}
 		List<App.Net.Guild.Join> joinList = Global.Data.Guild.Data.joins;
@@ -64,7 +64,7 @@ public class GuildInfoGrp
 		if(item == null)
 		{
 			parentPanel.EndPanel();
-			mimicAni.OnStop();
+			if ( mimicAni != null ) mimicAni.OnStop();
 			return;
 		}
 
@@ -500,7 +500,7 @@ public class GuildInfoGrp
 		switch ( Data.Guild.GetSeasonState() )
 		{
 			case GUILD_SEASON_STATE.COLLECT:
-				if ( Data.Guild.Data.candy.ContainsKey( 7030 ) )
+				if ( Data.Guild.Data.candy != null && Data.Guild.Data.candy.ContainsKey( 7030 ) )
 				{
 					int guildCandy = Data.Guild.Data.candy[7030];
 					var CandyReward = Singleton<Table.Manager>.Inst.Reader.CandyReward[ 1 ];
