@@ -62,6 +62,8 @@ public class GuildMsgPanel : TSBasePanel {
 		// 인풋 초기화
 		nodes ["GOContextInput"].transform.GetComponent<UIInput> ().value = string.Empty;
 		nodes ["GOTitleInput"].transform.GetComponent<UIInput> ().value = string.Empty;
+		nodes ["LBMsgTitleDefualt"].GameObject.SetActive (true);
+		nodes ["LBMsgContextDefault"].GameObject.SetActive (true);
 
 		// The key "SPCoverBg " ends with a space and must match the node name exactly; the other
 		// handlers use the same spelling.
