@@ -116,7 +116,7 @@ public class GuildRankStageItem : MonoBehaviour
 
 			float candyValue = (candyTable != null && candyTable.ContainsKey(candyKey)) ? candyTable[candyKey] : 0;
 
-			if (type != CANDY_TYPE.SEASON && item.candy.ContainsKey(candyKey))
+			if (type != CANDY_TYPE.SEASON && item.candy != null && item.candy.ContainsKey(candyKey))
 				candyValue += item.candy[candyKey];
 
 			// Labels are numbered from 1 in table enumeration order, so the row needs one
