@@ -727,7 +727,7 @@ public class GuildRewardInfoPanel : TSBasePanel
     /// </summary>
     public void OnInitializeItem(GameObject go, int wrapIndex, int realIndex)
     {
-        if (nowItems.Count > realIndex)
+        if (nowItems.Count > Mathf.Abs(realIndex))
         {
             var item = nowItems[Mathf.Abs(realIndex)];
             var stageItem = go.GetComponent<GuildRankStageItem>();
