@@ -134,6 +134,7 @@ public class GuildUserInfoPanel : TSBasePanel
                 break;
             case VIEW_TYPE.JOIN:
                 chatItem = (Net.GuildChatList.Item)data[1];
+                memberInfo = null;
                 summaryInfo = (Net.UserSummary.Ack)data[2];
                 break;
             case VIEW_TYPE.COMMEND:
