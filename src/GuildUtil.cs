@@ -37,9 +37,10 @@ public static class GuildUtil
 			return Global.Data.User.OreChallenge.seasonIdx == Global.Data.Guild.Season.idx;
 		case GUILD_SEASON_STATE.REWARD:
 		{
-			// Find returns null when the user is not in the joins list, and reading candy would
-			// then throw.
-			StringMap<int> candy = Global.Data.Guild.Data.joins.Find((Guild.Join x) => x.uuid == Global.Data.User.GuildUUID).candy;
+			// Find returns null when the user is not in the joins list, and candy is then
+			// treated as absent.
+			Guild.Join join = Global.Data.Guild.Data.joins.Find((Guild.Join x) => x.uuid == Global.Data.User.GuildUUID);
+			StringMap<int> candy = (join != null) ? join.candy : null;
 			// In the reward phase, if the user holds candy and mimic rewards are unpaid, the
 			// challenge still belongs to the current season. Otherwise the stored season index is
 			// expected to be one ahead.
@@ -203,7 +204,7 @@ public static class GuildUtil
 		while (enumerator.MoveNext())
 		{
 			int key = enumerator.Current.Key;
-			StringMap<int> candy = join.candy;
+			StringMap<int> candy = (join != null) ? join.candy : null;
 			// Candy counts only while the user's mimic equals their guild; otherwise every type
 			// reads as zero.
 			float num3 = ((candy != null && candy.ContainsKey(key)) ? join.candy[key] : 0);
