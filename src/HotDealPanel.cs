@@ -56,6 +56,12 @@ public class HotDealPanel : TSBasePanel
         // weapon.
         nowWeaponIdx = Global.Data.User.HotDeal.Weapon;
 
+        if (!Singleton<Table.Manager>.Inst.Reader.Arms.ContainsKey(nowWeaponIdx))
+        {
+            EndPanel();
+            return;
+        }
+
         SetTitle();
         SetDetailInfo();
         SetIcon();
@@ -70,8 +76,7 @@ public class HotDealPanel : TSBasePanel
     /// </summary>
     void SetTitle()
     {
-        // This indexes Arms before SetDetailInfo checks ContainsKey, so an unknown index throws
-        // here before that check is reached.
+        // SetData has already checked that Arms holds this index before calling here.
         int Grade = Singleton<Table.Manager>.Inst.Reader.Arms[nowWeaponIdx].Grade;
 
         UISprite Title_Icon = nodes["SPWpTitleIcon"].Sprite;
@@ -412,12 +417,11 @@ public class HotDealPanel : TSBasePanel
         int tag = 1;
         GameObject Title;
         GameObject Value;
-        // This loop clears every slot first, but it only ever reads slot "1" because tag is not
-        // advanced. Later slots keep whatever text was drawn before.
+        // This loop clears every slot first, from slot "1" up to the child count.
         for (int sindex = 0; sindex < go.childCount; sindex++)
         {
-            Title = go.Find(tag.ToString()).Find("Title").gameObject;
-            Value = go.Find(tag.ToString()).Find("StatValue").gameObject;
+            Title = go.Find((sindex + 1).ToString()).Find("Title").gameObject;
+            Value = go.Find((sindex + 1).ToString()).Find("StatValue").gameObject;
             Transform titleString = Title.transform.Find("Label");
             titleString.GetComponent<UILabel>().text = string.Empty;
 
