@@ -1590,9 +1590,9 @@ public class MainPanel : BasePanel
 			hotDealAlarm = shopInfoPanelBtn.transform.Find("AlarmGrp").gameObject;
 		}
 		App.Net.HotDeal hotDeal = Global.Data.User.HotDeal;
-		// The alarm starts once when a deal has a TTL that is already past the current time. The
+		// The alarm starts once when a deal has a TTL that is still ahead of the current time. The
 		// state flag keeps the tween from restarting on later calls.
-		if (hotDeal.TTL > 0 && hotDeal.TTL - Global.Utils.Secs() < 0)
+		if (hotDeal.TTL > 0 && hotDeal.TTL - Global.Utils.Secs() > 0)
 		{
 			if (currentHotDealAlarmState)
 			{
