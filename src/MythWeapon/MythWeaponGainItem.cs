@@ -178,8 +178,9 @@ public class MythWeaponGainItem : MonoBehaviour
 
             //StarGrp
             var starIcon = basicItem.transform.Find("StarGrp/StarIcon").GetComponent<UISprite>();
-            var curWeapon = Global.Manager.UI.Data.Weapon.items[this.GainItem.WeaponIndex];
-            int countReforge = curWeapon.Base.ReforgeCount;
+            int countReforge = Global.Manager.UI.Data.Weapon.ContainsKey(this.GainItem.WeaponIndex)
+                ? Global.Manager.UI.Data.Weapon.items[this.GainItem.WeaponIndex].Base.ReforgeCount
+                : 0;
             starIcon.gameObject.SetActive(countReforge >= 1);
             if (countReforge >= 1)
             {
