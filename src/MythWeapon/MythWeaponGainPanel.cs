@@ -189,7 +189,8 @@ namespace MythWeapon
             isPress = state;
             if (state == true)
             {
-                StartCoroutine(ProcessCount(1));
+                if (countRoutine != null) StopCoroutine(countRoutine);
+                countRoutine = StartCoroutine(ProcessCount(1));
             }
         }
 
@@ -198,11 +199,13 @@ namespace MythWeapon
             isPress = state;
             if (state == true)
             {
-                StartCoroutine(ProcessCount(-1));
+                if (countRoutine != null) StopCoroutine(countRoutine);
+                countRoutine = StartCoroutine(ProcessCount(-1));
             }
         }
 
         bool isPress;
+        Coroutine countRoutine;
 
         /// <summary>
         /// Repeats a step while the button is held. The delay halves after each step, 0.5, 0.25,
