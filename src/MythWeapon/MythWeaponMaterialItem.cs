@@ -199,8 +199,8 @@ namespace MythWeapon
                 basicItem.Find("InfoGrp").gameObject.SetActive(isActive);
             }
             /// <summary>
-            /// The label shows the count argument as given, so calls without an argument display
-            /// -1.
+            /// The label shows the count argument as given; calls without an argument display the
+            /// weapon's stored count.
             /// </summary>
             protected void SetProgress(int count = -1)
             {
@@ -212,7 +212,7 @@ namespace MythWeapon
                 var wItem = Global.Manager.UI.Data.Weapon.items[GainItem.WeaponIndex];
                 var needCount = wItem.Base.Count;
 
-                label.text = $"{count}";
+                label.text = count == -1 ? $"{needCount}" : $"{count}";
             }
             /// <summary>
             /// Placeholder progress for weapons the user does not own.
