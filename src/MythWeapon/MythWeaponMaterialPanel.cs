@@ -197,7 +197,10 @@ namespace MythWeapon
                     obtainMythWeaponCallbak(string.IsNullOrEmpty(result));
                 }
 
-                Global.Manager.UI.Panel.ShowPanel(UI_PANEL.MYTHWEAPON_COMPLETE_PANEL, mythWeaponIndex);
+                if (string.IsNullOrEmpty(result))
+                {
+                    Global.Manager.UI.Panel.ShowPanel(UI_PANEL.MYTHWEAPON_COMPLETE_PANEL, mythWeaponIndex);
+                }
 
             });
         }
