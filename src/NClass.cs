@@ -272,6 +272,12 @@ public class DonationDetailGrp : MonoBehaviour {
 
         float leftDonationValue = maxPoint - donationValue;
 
+        // A grade without a rate row allows no donation.
+        if (pointPerPoint == 0)
+        {
+            return 0;
+        }
+
         // The cast binds to leftDonationValue only, so this is integer division. With a cap of
         // 100, 35 donated today and 20 per weapon, it gives 65 / 20 = 3. pointPerPoint must be
         // nonzero here.
