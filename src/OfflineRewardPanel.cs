@@ -244,7 +244,8 @@ public class OfflineRewardPanel : TSBasePanel
         if (Global.Data.User.IsPlayingPlanet)
         {
             var ack = NJson.Decode<App.Net.PlanetDoubleOffReward.Ack>(reply);
-            Global.Data.User.Assets[ASSET.DIAMOND].SetCost(ack.remain.value);
+            if (ack.remain != null)
+                Global.Data.User.Assets[ASSET.DIAMOND].SetCost(ack.remain.value);
             Global.Data.User.ApplyOffReward(ack, false);
             if (ack.remain != null)
             {
@@ -256,7 +257,8 @@ public class OfflineRewardPanel : TSBasePanel
         else
         {
             var ack = NJson.Decode<App.Net.DoubleOffReward.Ack>(reply);
-            Global.Data.User.Assets[ASSET.DIAMOND].SetCost(ack.remain.value);
+            if (ack.remain != null)
+                Global.Data.User.Assets[ASSET.DIAMOND].SetCost(ack.remain.value);
             Global.Data.User.ApplyOffReward(ack, false);
             if (ack.remain != null)
             {
