@@ -342,10 +342,11 @@ public class OptionPanel : TSBasePanel
         UIEventListener.Get(nodes["GOInquiryBtn"].GameObject).onClick = ClickInquiryBtn;
 
         // 커뮤니티 버튼
-        if (Singleton<Table.Manager>.Inst.Reader.Language[Global.Info.Language].Community == string.Empty)
+        TBL.Data.CLanguage communityLang;
+        if (Global.Info.Language == null || !Singleton<Table.Manager>.Inst.Reader.Language.TryGetValue(Global.Info.Language, out communityLang) || communityLang.Community == string.Empty)
         {
             // A community URL that is exactly empty disables the button and shows its cover. A
-            // missing language key throws when the table is indexed.
+            // missing language key is treated the same way.
             UIEventListener.Get(nodes["GOCommnityBtn"].GameObject).onClick = null;
 
             nodes["GOCommnityBtn"].transform.Find("Cover").gameObject.SetActive(true);
