@@ -20,6 +20,8 @@ public class PartyListPanel : TSBasePanel
 	public List<DgPartyItem> partyCharObjList = null;
 	public List<DgPartyListItem> invenCharObjList = null;
 	public DgPartyItem penguinPartyItem = null;
+	private List<Transform> partySlotTransList = new List<Transform>();
+	private Transform penguinSlotTrans = null;
 	private Dictionary<string, App.UI.UnityNode> nodesGrp = null;
 	public class UIData
 	{
@@ -252,12 +254,23 @@ public class PartyListPanel : TSBasePanel
 	
 	private void SetPartyList()
 	{				
-		// Slots already exist from an earlier open, so they are only refilled.
-		if (0 < partyCharObjList.Count)
+		// Slots from an earlier open that still match the slot count and helper flag are only refilled.
+		if (0 < partyCharObjList.Count && partyCharObjList.Count == uiData.partySlotCount && uiData.showHelper == (null != penguinPartyItem))
 		{
 			ResetParty();
 			return;
 		}
+		foreach (var slotTrans in partySlotTransList)
+		{
+			slotTrans.SetParent(null);
+			Destroy(slotTrans.gameObject);
+		}
+		partySlotTransList.Clear();
+		partyCharObjList.Clear();
+		if (null != penguinSlotTrans)
+			Destroy(penguinSlotTrans.gameObject);
+		penguinSlotTrans = null;
+		penguinPartyItem = null;
 		
 		for (int i = 0; i < uiData.partySlotCount; i++)
 		{
@@ -273,6 +286,7 @@ public class PartyListPanel : TSBasePanel
 			DgPartyItem dgParty = new DgPartyItem();
 			dgParty.Init(0, partyItem.transform);
 			partyCharObjList.Add(dgParty);
+			partySlotTransList.Add(partyItem.transform);
 		}		
 		int inven_index = 0;
 		
@@ -300,6 +314,7 @@ public class PartyListPanel : TSBasePanel
 
 			penguinPartyItem = new DgPartyItem();
 			penguinPartyItem.Init(Global.Data.User.Helper.Idx, partyItem.transform);
+			penguinSlotTrans = partyItem.transform;
 		}
 	}
 	
