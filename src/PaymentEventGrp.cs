@@ -159,7 +159,7 @@ public class PaymentEventGrp
 
   void SetTitle()
   {
-    App.Net.EventItem sameBuyEvent = events[0];
+    App.Net.EventItem sameBuyEvent = null;
 
     if (events.Count > 0)
     {
@@ -201,9 +201,12 @@ public class PaymentEventGrp
     }
 
     // 기간 (start ~ end)
-    DateTime beginTime = Global.Utils.ToLocalTime(sameBuyEvent.begin);
-    DateTime endTime = Global.Utils.ToLocalTime(sameBuyEvent.end);
-    nodes["LBEventDate"].Label.text = beginTime.ToString("yyyy-MM-dd HH:mm") + " ~ " + endTime.ToString("yyyy-MM-dd HH:mm");
+    if (sameBuyEvent != null)
+    {
+      DateTime beginTime = Global.Utils.ToLocalTime(sameBuyEvent.begin);
+      DateTime endTime = Global.Utils.ToLocalTime(sameBuyEvent.end);
+      nodes["LBEventDate"].Label.text = beginTime.ToString("yyyy-MM-dd HH:mm") + " ~ " + endTime.ToString("yyyy-MM-dd HH:mm");
+    }
 
     // 현재 결제 횟수 (10,000,000)
     nodes["LBPaymentCnt"].Label.text = maxValue.ToString("n0");
