@@ -337,7 +337,7 @@ public class PetHatchPanel : TSBasePanel
 
                 HatchResult hatchResult = new HatchResult()
                 {
-                    isUpgraded = PetUtil.IsNormalEgg(eggId),
+                    isUpgraded = !PetUtil.IsNormalEgg(eggId),
                     petId = hatchingResult.petList[j].petId,
                     released = null,
                 };
@@ -355,7 +355,7 @@ public class PetHatchPanel : TSBasePanel
 
                 HatchResult hatchResult = new HatchResult()
                 {
-                    isUpgraded = PetUtil.IsNormalEgg(eggId),
+                    isUpgraded = !PetUtil.IsNormalEgg(eggId),
                     petId = -1,
                     released = new EggOpenReleasedPetInfo
                     {
