@@ -75,8 +75,8 @@ public class PetMileageDetailPanel : TSBasePanel
             false);
 
         labelBaseEffectTitle.text = Singleton<Manager>.Inst.Reader.UIText["UI_Equip_Effect"].Text;
-        // Here the table lookup has no guard, so an unknown base passive id throws.
-        SetEffectDescObjects(pet.passiveList.Where(passive => passive.baseSkill && Singleton<Manager>.Inst.Reader.PetsPassive[passive.id].IsLeader == 0), objBaseEffects, false);
+        // Base effects also skip passives missing from the table before the lookup.
+        SetEffectDescObjects(pet.passiveList.Where(passive => passive.baseSkill && Singleton<Manager>.Inst.Reader.PetsPassive.ContainsKey(passive.id) && Singleton<Manager>.Inst.Reader.PetsPassive[passive.id].IsLeader == 0), objBaseEffects, false);
 
         labelAdditionalEffectTitle.text = Singleton<Manager>.Inst.Reader.UIText["UI_Add_Equip_Effect"].Text;
         SetEffectDescObjects(pet.passiveList.Where(passive => !passive.baseSkill), objAdditionalEffects, true);
