@@ -135,7 +135,8 @@ public class PlanetFuelBuyPanel : TSBasePanel
                 return;
 
             // Server values overwrite the local diamonds, server time and fuel.
-            Global.Data.User.Assets[ASSET.DIAMOND].SetCost(ack.remain.value);
+            if (ack.remain != null)
+                Global.Data.User.Assets[ASSET.DIAMOND].SetCost(ack.remain.value);
             Global.Utils.ServerTime = ack.serverTime;
             Global.Data.User.PlanetFuel.Set(ack.ticket);
 
