@@ -295,9 +295,8 @@ public class PlanetWarpPanel : TSBasePanel
     public void RefreshData()
     {
         labelList[5].text = Global.Data.User.PlanetFuel.Count.ToString();
-        // Sets the count to every owned ticket; SetFuelValue rejects it when that is above the
-        // limit.
-        currentFuelCount = Global.Data.User.PlanetFuel.Count;
+        // Sets the count to the owned tickets, capped at the per-warp limit.
+        SetProgress();
         SetFuelValue(currentFuelCount);
     }
 
