@@ -21,6 +21,7 @@ public class PopupPanel : TSBasePanel
     Action action;
     bool autoAction = false;
     bool isClick;
+    Coroutine autoActionRoutine;
 
     public PopupPanel() : base() { }
 
@@ -35,6 +36,11 @@ public class PopupPanel : TSBasePanel
 
         base.Init(panel, data);
         isClick = false;
+        if (autoActionRoutine != null)
+        {
+            StopCoroutine(autoActionRoutine);
+            autoActionRoutine = null;
+        }
         SetTitle((string)data[0]);
         SetMsg((string)data[1]);
         
@@ -56,10 +62,10 @@ public class PopupPanel : TSBasePanel
         SetEvent();
 
 
-        // With autoAction set, the action runs after 60 seconds whether or not it was clicked. It
+        // With autoAction set, the action runs after 60 seconds unless it was already clicked. It
         // needs a non-null action.
         if (autoAction)
-            StartCoroutine(CRAutoAction());
+            autoActionRoutine = StartCoroutine(CRAutoAction());
     }
 
     private void SetEvent()
@@ -121,6 +127,13 @@ public class PopupPanel : TSBasePanel
     {
         yield return new WaitForSeconds(60);
 
+        autoActionRoutine = null;
+        if (isClick == true)
+        {
+            yield break;
+        }
+
+        isClick = true;
         action();
     }
 }
