@@ -100,9 +100,8 @@ public class PostItem : MonoBehaviour
                     guildRaidId9 = comeback9["idx"];
                 var bossName9 = string.Empty;
                 var bossId = 0;
-                // Convert.ToInt32 of an empty string throws, so a body without "idx" fails here
-                // rather than leaving bossName9 empty.
-                if (Table.Manager.Inst.Reader.Guild_Raid.ContainsKey(Convert.ToInt32(guildRaidId9)) == true)
+                // A body without "idx" skips the raid lookup and leaves bossId at 0.
+                if (string.IsNullOrEmpty(guildRaidId9) == false && Table.Manager.Inst.Reader.Guild_Raid.ContainsKey(Convert.ToInt32(guildRaidId9)) == true)
                 {
                     var d9 = Table.Manager.Inst.Reader.Guild_Raid[Convert.ToInt32(guildRaidId9)];
                     bossId = d9.BossID;
