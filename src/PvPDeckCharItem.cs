@@ -23,9 +23,9 @@ public class PvPDeckCharItem : MonoBehaviour
         }
 
         this.charIdx = charIdx;
-        // Find returns the matching index or 0 when none matches, so a character index of 0 always
-        // counts as out of the party.
-        if (Manager.UI.Data.PvP.SaveTeam.Find( x => x == charIdx) > 0)
+        // Exists reports whether the character is in the saved team, so a character index of 0 is
+        // handled like any other.
+        if (Manager.UI.Data.PvP.SaveTeam.Exists( x => x == charIdx))
             isParty = true;
         else
             isParty = false;
