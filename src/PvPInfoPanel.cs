@@ -437,9 +437,11 @@ public class PvPInfoPanel : TSBasePanel {
 	/// <param name="reply"> 리턴 데이터 </param>
 	/// <param name="reqBase"> 쏜 패킷 데이터 </param>
 	void OnRecvRankListInfo(string result, string reply, ReqBase reqBase) {
-		// On failure this returns before OnRecvRankList runs, and the connecting panel opened
-		// above is left open.
+		// On failure this returns before OnRecvRankList runs, so the connecting panel opened
+		// above is closed here.
 		if(result != "success") {
+			GameObject conPopup = Global.Manager.UI.Panel.LoadPanel(App.Enum.UI_PANEL.SMALL_CONNECTING_PANEL);
+			conPopup.GetComponent<SubBasePanel>().EndPanel();
 			Global.Manager.UI.Panel.ShowPanel(App.Enum.UI_PANEL.POPUP_PANEL, new object[]{ Global.Manager.UI.Util.UIText("UI_ETC_140"), Global.Manager.UI.Util.UIText(result) });
 			return;
 		}
@@ -592,13 +594,13 @@ public class PvPInfoPanel : TSBasePanel {
 			// to the same times tomorrow.
 			if(cTime.Hour <= endTime - 1) {
 				genPvPStartTime = new DateTime(cTime.Year, cTime.Month, cTime.Day, endTime - 1, min, 0);
-				// The end time is on the hour while the start time is min past it, so the start is
-				// later than the end whenever min is above zero.
-				genPvPEndTime = new DateTime(cTime.Year, cTime.Month, cTime.Day, endTime - 1, 0, 0);
+				// The end time is on the hour after the start hour, so the start, min past that
+				// hour, comes before the end.
+				genPvPEndTime = new DateTime(cTime.Year, cTime.Month, cTime.Day, endTime - 1, 0, 0).AddHours(1);
 			}else {
 				DateTime nextDay = cTime.AddDays(1);
 				genPvPStartTime = new DateTime(nextDay.Year, nextDay.Month, nextDay.Day, endTime - 1, min, 0);
-				genPvPEndTime = new DateTime(nextDay.Year, nextDay.Month, nextDay.Day, endTime - 1, 0, 0);
+				genPvPEndTime = new DateTime(nextDay.Year, nextDay.Month, nextDay.Day, endTime - 1, 0, 0).AddHours(1);
 			}
 			genPvPEndHour = cTime.Hour;
 		}
@@ -769,11 +771,15 @@ public class PvPInfoPanel : TSBasePanel {
 		rwInfoNode["GOMyReward"].GameObject.SetActive(true);
 		rwInfoNode["LBRanking"].Label.text = rank.ToString();
 
-		// Find returns null when no tier in this league covers the rank, and the lines below read
-		// info without checking.
+		// Find returns an empty entry when no tier in this league covers the rank, and then the
+		// personal reward row is hidden.
 		CPvPReward info = nowRwInfoItem.Find(x => {
 			return rank >= x.RankMin && rank <= x.RankMax;
 		});
+		if(info.ByteBuffer == null) {
+			rwInfoNode["GOMyReward"].GameObject.SetActive(false);
+			return;
+		}
 
 		// Slots 1 and 2 hold the coin and gem amounts; slots 3 and 4 map to box indexes 0 and 1,
 		// and a box index of 0 hides that slot.
