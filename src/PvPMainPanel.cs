@@ -117,10 +117,9 @@ public class PvPMainPanel : BasePanel
         // order, not team order.
         foreach (int idx in guildSort)
         {
-            // Find returns 0 when idx is not in the team, so a unit index of 0 is never shown as a
-            // team member.
-            int resultCnt = myPartyData.Find(x => x == idx);
-            if (resultCnt != 0)
+            // Membership is checked directly, so a unit index of 0 is shown like any other team
+            // member.
+            if (myPartyData.Contains(idx))
             {
                 var tmp = prefabs[num].GetComponent<PvPCharItem>();
                 tmp.Init(Global.Manager.UI.Data.Unit[idx]);
