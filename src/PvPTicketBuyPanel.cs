@@ -130,9 +130,11 @@ public class PvPTicketBuyPanel : TSBasePanel
             }
 
             PvPTicketBuy.Ack ack = NJson.Decode<PvPTicketBuy.Ack>(reply);
-            // ack.remain is dereferenced here before the null check below, so a null remain throws
-            // before analytics is reached.
-            Global.Data.User.Assets[ASSET.DIAMOND].SetCost(ack.remain.value);
+            // The diamond balance is only updated when the reply carries a remain object.
+            if (ack.remain != null)
+            {
+                Global.Data.User.Assets[ASSET.DIAMOND].SetCost(ack.remain.value);
+            }
             Global.Utils.ServerTime = ack.serverTime;
             Global.Data.User.PvPTicket.Set(ack.ticket);
 
