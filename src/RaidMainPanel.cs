@@ -240,7 +240,10 @@ public class RaidMainPanel : BasePanel
 			{
 				var item = charItem[i].GetComponent<RaidCharItem>();
 				if (idx == 0)
+				{
+					--length;
 					continue;
+				}
 
 				item.Init(Global.Manager.UI.Data.Unit[idx], false, length + 1);
 				charItem[length].name = idx.ToString();
