@@ -329,9 +329,8 @@ public class RaidPanel : TSBasePanel
 		if (Singleton<Table.Manager>.Inst.GenData.GuildRaid.ContainsKey(this.raidTableInfo.RaidGrade + 1))
 		{
 			// Grade up is allowed only as far as maxLv + 1, one grade past the highest cleared.
-			// This reads raidBossInfo without a null check, so it throws when the raid info is
-			// null and the next grade exists.
-			if(this.raidBossInfo.maxLv + 1 < this.raidTableInfo.RaidGrade + 1)
+			// With no raid info, grade up stays hidden.
+			if(this.raidBossInfo == null || this.raidBossInfo.maxLv + 1 < this.raidTableInfo.RaidGrade + 1)
 			{
 				this.nodesGrp["GOGradeUpBtn"].GameObject.SetActive(false);
             }
