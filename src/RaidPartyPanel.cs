@@ -784,6 +784,18 @@ public class RaidPartyPanel : TSBasePanel
     }
 
     /// <summary>
+    /// Pads the packed lists back to selectItemNum slots when the panel stays open after a request.
+    /// </summary>
+    void RestoreEmptyItem()
+    {
+        while (mainPartyLists.Count < selectItemNum)
+            mainPartyLists.Add(0);
+        while (subPartyLists.Count < selectItemNum)
+            subPartyLists.Add(0);
+        RefreshItem();
+    }
+
+    /// <summary>
     /// 파티 저장하기
     /// </summary>
     void OnClickSaveBtn()
@@ -821,6 +833,8 @@ public class RaidPartyPanel : TSBasePanel
         }
         else
         {
+            RestoreEmptyItem();
+
             Global.Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL, Global.Manager.UI.Util.UIText("UI_ETC_140"), Global.Manager.UI.Util.UIText(result));
             return;
         }
@@ -896,6 +910,7 @@ public class RaidPartyPanel : TSBasePanel
                 {
                     raidBossInfo.now = bossBeginAck.battle;
 
+                    RestoreEmptyItem();
                     SetRaidAlarm();
                     RaidPanel raidPanel = Global.Manager.UI.Panel.loadedPanel[UI_PANEL.RAID_PANEL].GetComponent<RaidPanel>();
                     if (raidPanel)
@@ -913,6 +928,7 @@ public class RaidPartyPanel : TSBasePanel
             }
             else
             {
+                RestoreEmptyItem();
                 Global.Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL, Global.Manager.UI.Util.UIText("UI_ETC_140"), Global.Manager.UI.Util.UIText(result));
                 return;
             }
