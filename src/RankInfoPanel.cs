@@ -132,7 +132,7 @@ public class RankInfoPanel : TSBasePanel
 			this.SetEvent();
 			this.SetLabel();
 		}
-		if (data != null)
+		if (data != null && data.Length > 0)
 		{
 			// data[0] must be a RankInfoPanel.TYPE. It overrides the current type on every Init,
 			// not only the first.
@@ -378,6 +378,7 @@ public class RankInfoPanel : TSBasePanel
 				Global.Manager.UI.Util.UIText("UI_ETC_140"),
 				Global.Manager.UI.Util.UIText(result)
 			});
+			Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL).GetComponent<SubBasePanel>().EndPanel();
 			return;
 		}
 		// The user's own row comes from this reply. The top list is fetched next, and only when
@@ -396,10 +397,10 @@ public class RankInfoPanel : TSBasePanel
 				Global.Manager.UI.Util.UIText("UI_ETC_140"),
 				Global.Manager.UI.Util.UIText(ex.Message)
 			});
+			Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL).GetComponent<SubBasePanel>().EndPanel();
 			return;
 		}
-		// The connecting panel is closed only on success. On the error path it stays open behind
-		// the popup.
+		// The connecting panel is closed on both the error path and the success path.
 		GameObject gameObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
 		SubBasePanel component = gameObject.GetComponent<SubBasePanel>();
 		component.EndPanel();
@@ -550,6 +551,7 @@ public class RankInfoPanel : TSBasePanel
 				Global.Manager.UI.Util.UIText("UI_ETC_140"),
 				Global.Manager.UI.Util.UIText(result)
 			});
+			Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL).GetComponent<SubBasePanel>().EndPanel();
 			return;
 		}
 		RankDataGet.CandyAck candyAck = NJson.Decode<RankDataGet.CandyAck>(reply);
@@ -579,7 +581,7 @@ public class RankInfoPanel : TSBasePanel
 			// wrap's item count and indices therefore refer to the filtered list only.
 			candyGuildAck.ranker.RemoveAll((CandyGuildAck.Summary rank) => string.IsNullOrEmpty(rank.guildName) || rank.guildEmblem == null);
 		}
-		this.nowGuildCandyList = candyGuildAck.ranker;
+		this.nowGuildCandyList = (candyGuildAck != null && candyGuildAck.ranker != null) ? candyGuildAck.ranker : new List<CandyGuildAck.Summary>();
 		this.SetGuildCandyInfoList();
 		this.GuildCandySortList();
 	}
@@ -719,6 +721,7 @@ public class RankInfoPanel : TSBasePanel
 				Global.Manager.UI.Util.UIText("UI_ETC_140"),
 				Global.Manager.UI.Util.UIText(ex.Message)
 			});
+			Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL).GetComponent<SubBasePanel>().EndPanel();
 			return;
 		}
 		GameObject gameObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
