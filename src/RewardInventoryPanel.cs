@@ -988,7 +988,7 @@ public class RewardInventoryPanel : TSBasePanel
 				// Relies on curItemIndex still pointing at the egg that was sent, because the
 				// single-hatch path keeps the list unchanged while the request is pending.
 				var invItem = inventoryEggs[curItemIndex];
-				invItem.petId = ack.pet.petId;
+				invItem.petId = ack.pet != null ? ack.pet.petId : -1;
 
 				eggScrollView.Refresh2();
 				curFocusedPetId = invItem.petId;
@@ -1001,7 +1001,7 @@ public class RewardInventoryPanel : TSBasePanel
 					rii.SetData(-1, nowBoxIdx, 0);
 					var boxDesc = Singleton<Manager>.Inst.GenData.ArmsBoxDesc[nowBoxIdx];
 
-					rii.OpenItem(ack.pet.petId);
+					rii.OpenItem(ack.pet != null ? ack.pet.petId : -1);
 					if (boxDesc.OpenEffect == 0)
 					{
 						isSender = false;
