@@ -89,7 +89,7 @@ public class RewardPanel : TSBasePanel
         nowItems.Clear();
         var itemList = Global.Data.User.InboxList;
 
-        for (int i = 0; i < itemList.Count; i++)
+        for (int i = 0; itemList != null && i < itemList.Count; i++)
         {
             // Messages of category 15 or 16 are left out of the list, so they are never
             // auto-accepted and never affect the claim-all button.
@@ -249,7 +249,7 @@ public class RewardPanel : TSBasePanel
 
         foreach (var inbox in Global.Data.User.InboxList)
         {
-            for (int i = 0; i < ack.rewardList.Count; i++)
+            for (int i = 0; ack.rewardList != null && i < ack.rewardList.Count; i++)
             {
                 // The reward gid is converted to double before it is compared with the inbox gid.
                 if (Convert.ToDouble(ack.rewardList[i].gid) == inbox.gid)
@@ -260,7 +260,7 @@ public class RewardPanel : TSBasePanel
         }
 
         List<RewardList> rewardLists = new List<RewardList>();
-        for (int i = 0; i < ack.rewardList.Count; i++)
+        for (int i = 0; ack.rewardList != null && i < ack.rewardList.Count; i++)
             rewardLists.Add(ack.rewardList[i].items);
 
         Manager.UI.Panel.ShowPanel(UI_PANEL.REWARD_INFO_PANEL, new object[]{ -1, rewardLists });
