@@ -91,7 +91,7 @@ public class ShopPanel : TSBasePanel
 
         // data[0] must be a PANEL_TYPE (or its int value) and data[1], when present, an int; any
         // other boxed type throws InvalidCastException.
-        if ( data != null )
+        if ( data != null && data.Length > 0 )
         {
             nowPanel = (PANEL_TYPE)data[0];
             // Reset before reading data[1] so a previous open's character index does not leak into
