@@ -275,8 +275,8 @@ public class SingleWeaponBuyPanel : TSBasePanel
 
 		for(int i = 0; i < go.childCount; ++i)
 		{
-			titlego = go.Find( index.ToString()).Find("Title").gameObject;
-			valuego = go.Find( index.ToString()).Find("StatValue").gameObject;
+			titlego = go.Find( (i + 1).ToString()).Find("Title").gameObject;
+			valuego = go.Find( (i + 1).ToString()).Find("StatValue").gameObject;
 
 			var titleText = titlego.transform.Find("Label");
 			titleText.GetComponent<UILabel>().text = string.Empty; 
