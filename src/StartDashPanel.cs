@@ -401,9 +401,8 @@ public class StartDashPanel : TSBasePanel
             int activeCount = itemList.FindAll(x => x.gameObject.activeInHierarchy == true).Count;
             if (dashList.Count > activeCount)
             {
-                // Starts one below the active count, so with no active items the first index is
-                // -1.
-                for (int i = activeCount - 1; i < dashList.Count; i++)
+                // Starts at the active count, so with no active items the first index is 0.
+                for (int i = activeCount; i < dashList.Count; i++)
                 {
                     itemList[i].gameObject.SetActive(true);
                 }
