@@ -47,6 +47,10 @@ public class SystemPopupPanel : TSBasePanel
         // and the panel stays open.
         if (data.Length == 0)
         {
+            if (popupList.Count == 0)
+            {
+                SystemPopupDeltaTiem = 0.0f;
+            }
             return;
         }
 
@@ -56,12 +60,18 @@ public class SystemPopupPanel : TSBasePanel
         {
             int param = (int)data[1];
             InsertSystemPopup(popupType, param);
-            SetLable(popupType, param);
+            if (popupList.Count == 1)
+            {
+                SetLable(popupType, param);
+            }
         }
         else
         {
             InsertSystemPopup(popupType, 0);
-            SetLable(popupType, 0);
+            if (popupList.Count == 1)
+            {
+                SetLable(popupType, 0);
+            }
         }
     }
     #endregion
