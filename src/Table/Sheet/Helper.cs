@@ -75,15 +75,15 @@ namespace Table.Sheet
 			}
 
 			public float MOVSPD {
-				get { return (float)Convert.ToDouble (_items [6]); }
+				get { return (float)Convert.ToDouble (_items [6], System.Globalization.CultureInfo.InvariantCulture); }
 			}
 
 			public float Height {
-				get { return (float)Convert.ToDouble (_items [7]); }
+				get { return (float)Convert.ToDouble (_items [7], System.Globalization.CultureInfo.InvariantCulture); }
 			}
 
 			public float Width {
-				get { return (float)Convert.ToDouble (_items [8]); }
+				get { return (float)Convert.ToDouble (_items [8], System.Globalization.CultureInfo.InvariantCulture); }
 			}
 
 			public int isSale {
