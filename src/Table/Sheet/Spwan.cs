@@ -59,19 +59,19 @@ namespace Table.Sheet {
 
             public float posX
             {
-                // Coordinates are parsed with the current culture, so a comma decimal separator
+                // Coordinates are parsed with the invariant culture, since a comma decimal separator
                 // would clash with the field separator.
-                get { return (float)System.Convert.ToDouble(_items[3]); }
+                get { return (float)System.Convert.ToDouble(_items[3], System.Globalization.CultureInfo.InvariantCulture); }
             }
 
             public float posY
             {
-                get { return (float)System.Convert.ToDouble(_items[4]); }
+                get { return (float)System.Convert.ToDouble(_items[4], System.Globalization.CultureInfo.InvariantCulture); }
             }
 
             public float posZ
             {
-                get { return (float)System.Convert.ToDouble(_items[5]); }
+                get { return (float)System.Convert.ToDouble(_items[5], System.Globalization.CultureInfo.InvariantCulture); }
             }
 
         }
