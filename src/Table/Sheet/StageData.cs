@@ -11,10 +11,11 @@ namespace Table.Sheet {
 
         public StageData(string body)
         {
-            // Split on line feed; a trailing blank line becomes an empty row and throws in Key.
+            // Split on line feed; blank rows such as a trailing blank line are skipped.
             var rows = body.Split((char)0x0A);
             foreach (var i in rows)
             {
+                if (string.IsNullOrWhiteSpace(i)) continue;
                 var item = new Item(i);
                 // Later rows with the same Stage overwrite earlier ones.
                 items[item.Key] = item;
@@ -72,29 +73,28 @@ namespace Table.Sheet {
 
             public float dec_CRIT
             {
-                // Floats go through double and the current culture, so a locale with comma
-                // decimals misreads them.
-                get { return (float)System.Convert.ToDouble(_items[5]); }
+                // Floats go through double and the invariant culture, independent of device locale.
+                get { return (float)System.Convert.ToDouble(_items[5], System.Globalization.CultureInfo.InvariantCulture); }
             }
 
             public float dec_CPOW
             {
-                get { return (float)System.Convert.ToDouble(_items[6]); }
+                get { return (float)System.Convert.ToDouble(_items[6], System.Globalization.CultureInfo.InvariantCulture); }
             }
 
             public float dec_ATTDELAY
             {
-                get { return (float)System.Convert.ToDouble(_items[7]); }
+                get { return (float)System.Convert.ToDouble(_items[7], System.Globalization.CultureInfo.InvariantCulture); }
             }
 
             public float dec_MOVSPD
             {
-                get { return (float)System.Convert.ToDouble(_items[8]); }
+                get { return (float)System.Convert.ToDouble(_items[8], System.Globalization.CultureInfo.InvariantCulture); }
             }
 
             public float GRASSRatePenalty
             {
-                get { return (float)System.Convert.ToDouble(_items[9]); }
+                get { return (float)System.Convert.ToDouble(_items[9], System.Globalization.CultureInfo.InvariantCulture); }
             }
 
             public int GRASSPenalty
