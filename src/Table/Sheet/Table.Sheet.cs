@@ -108,9 +108,9 @@ namespace Table.Sheet
             {
                 get
                 {
-                    // Parsed with the current thread culture, so "1.5" reads correctly only where
-                    // '.' is the decimal separator. The double is then narrowed to float.
-                    return ((float)Convert.ToDouble(this._items[1]));
+                    // Parsed with the invariant culture, so '.' is always the decimal
+                    // separator. The double is then narrowed to float.
+                    return ((float)Convert.ToDouble(this._items[1], System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
             
@@ -502,7 +502,7 @@ namespace Table.Sheet
             {
                 get
                 {
-                    return ((float)Convert.ToDouble(this._items[9]));
+                    return ((float)Convert.ToDouble(this._items[9], System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
 
@@ -510,7 +510,7 @@ namespace Table.Sheet
             {
                 get
                 {
-                    return ((float)Convert.ToDouble(this._items[10]));
+                    return ((float)Convert.ToDouble(this._items[10], System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
 
@@ -518,7 +518,7 @@ namespace Table.Sheet
             {
                 get
                 {
-                    return ((float)Convert.ToDouble(this._items[11]));
+                    return ((float)Convert.ToDouble(this._items[11], System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
 
@@ -540,7 +540,7 @@ namespace Table.Sheet
             {
                 get
                 {
-                    return ((float)Convert.ToDouble(this._items[13]));
+                    return ((float)Convert.ToDouble(this._items[13], System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
 
@@ -551,7 +551,7 @@ namespace Table.Sheet
             {
                 get
                 {
-                    return ((float)Convert.ToDouble(this._items[14]));
+                    return ((float)Convert.ToDouble(this._items[14], System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
 
@@ -671,7 +671,7 @@ namespace Table.Sheet
                 get
                 {
                     // Columns 25 and 26 are read as floats, not ints.
-                    return ((float)Convert.ToDouble(this._items[25]));
+                    return ((float)Convert.ToDouble(this._items[25], System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
 
@@ -679,7 +679,7 @@ namespace Table.Sheet
             {
                 get
                 {
-                    return ((float)Convert.ToDouble(this._items[26]));
+                    return ((float)Convert.ToDouble(this._items[26], System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
 
@@ -1085,8 +1085,8 @@ namespace Table.Sheet
             {
                 get
                 {
-                    // Parsed with the current thread culture and narrowed to float.
-                    return ((float)Convert.ToDouble(this._items[5]));
+                    // Parsed with the invariant culture and narrowed to float.
+                    return ((float)Convert.ToDouble(this._items[5], System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
 
@@ -1097,7 +1097,7 @@ namespace Table.Sheet
             {
                 get
                 {
-                    return ((float)Convert.ToDouble(this._items[6]));
+                    return ((float)Convert.ToDouble(this._items[6], System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
 
@@ -1108,7 +1108,7 @@ namespace Table.Sheet
             {
                 get
                 {
-                    return ((float)Convert.ToDouble(this._items[7]));
+                    return ((float)Convert.ToDouble(this._items[7], System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
             
