@@ -333,7 +333,7 @@ namespace Table
 			// && binds tighter than ||, so an end level without a next quest row is priced by the
 			// increment branch using startQuest.
 			if (isStartLv || isEndLv && endQuest.ByteBuffer != null) {
-				if(isEndLv)
+				if(isEndLv && endQuest.ByteBuffer != null)
 					curQuest = endQuest;
 				
 				// 퀘스트 코스트
