@@ -47,6 +47,10 @@ public class TermsPanel : TSBasePanel
 	{
 		nodes["GOTerms1Chk"].GameObject.SetActive(false);
 		nodes["GOTerms2Chk"].GameObject.SetActive(false);
+		terms1 = false;
+		terms2 = false;
+		UIEventListener.Get(nodes["GOConfirmBtn"].GameObject).onClick = null;
+		nodes["SPConfirmCover"].GameObject.SetActive(true);
 	}
 
 	void SetEvent()
@@ -67,8 +71,8 @@ public class TermsPanel : TSBasePanel
 		{
 			case "GOTerms1ChkBtnGrp":
 				chk = "GOTerms1Chk";
-				// The flags are not reset in SetData, so after reopening they can disagree with
-				// the checkmarks, which always start hidden.
+				// The flags are reset in SetData together with the checkmarks, which always
+				// start hidden.
 				terms1 = terms1 ? false : true;
 				break;
 
