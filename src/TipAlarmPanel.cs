@@ -169,7 +169,7 @@ public class TipAlarmPanel : MonoBehaviour
     }
     public void GetCurrentTipIndex()
     {
-        if (currentTipIdx >= Core.Utils.Singleton<Table.Manager>.Inst.Reader.Tutorial.Count || Global.Data.User.IsPlayingPlanet == true)
+        if (currentTipIdx > Core.Utils.Singleton<Table.Manager>.Inst.Reader.Tutorial.Count || Global.Data.User.IsPlayingPlanet == true)
             return;
 
         // Before the first rebirth, only row 1 is used.
