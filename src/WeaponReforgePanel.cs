@@ -129,9 +129,9 @@ public class WeaponReforgePanel : TSBasePanel {
 
 	private void OnClickBtnReforge() {
 		App.UI.WeaponItem weaponItem = Global.Manager.UI.Data.Weapon.items[this.weaponIdx];
-		// Strict greater-than: a weapon whose count equals Reforge_Count_Max still passes this
+		// A weapon whose count has reached Reforge_Count_Max stops at this
 		// check.
-		if (weaponItem.Base.ReforgeCount > (int)Singleton<Table.Manager>.Inst.Reader.CONST["Reforge_Count_Max"].Value) {
+		if (weaponItem.Base.ReforgeCount >= (int)Singleton<Table.Manager>.Inst.Reader.CONST["Reforge_Count_Max"].Value) {
 			return;
 		}
 
@@ -178,6 +178,8 @@ public class WeaponReforgePanel : TSBasePanel {
 			}
 			else {
 				// 실패
+				Global.Manager.UI.Panel.EndSmallConnectingPanel();
+				this.isAction = 0;
 				Global.Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL, Global.Manager.UI.Util.UIText("UI_ETC_140"), Global.Manager.UI.Util.UIText(result));
 			}
 		});
