@@ -170,7 +170,7 @@ public class WeaponShop
     void FinishScrollView()
     {
         float height = (this.grid.GetComponent<UIGrid>().cellHeight * this.grid.childCount);
-        float panelHeight = this.panel.transform.GetComponent<UIPanel>().baseClipRegion.z;
+        float panelHeight = this.panel.transform.GetComponent<UIPanel>().baseClipRegion.w;
 
         if (height < panelHeight)
         {
