@@ -542,14 +542,17 @@ public class DgPartyPanel : TopMainBasePanel
 		}
 
 		// Zero means no golden regen time is known. Once the time has passed and tickets are below
-		// max, the time moves forward one day (86400 s) and tickets are filled up to max, not by
-		// one.
+		// max, the time moves forward by whole days (86400 s) to the first one in the future and
+		// tickets are filled up to max, not by one.
 		if (this.goldKeyRegenTime != 0) {
 			int maxTicket = Singleton<Manager>.Inst.Reader.ContentPrice [14].Max;
 
 			if (Global.Data.User.GoldDungeonTicket.Count < maxTicket) {
 				if (Global.Utils.Secs () > goldKeyRegenTime) {
-					Global.Data.User.SetGoldDungeonTicketRegenTime (this.goldKeyRegenTime + (long)new System.TimeSpan (1, 0, 0, 0).TotalSeconds);
+					long oneDay = (long)new System.TimeSpan (1, 0, 0, 0).TotalSeconds;
+					long nextRegenTime = this.goldKeyRegenTime + oneDay;
+					while (Global.Utils.Secs () >= nextRegenTime) nextRegenTime += oneDay;
+					Global.Data.User.SetGoldDungeonTicketRegenTime (nextRegenTime);
 					this.goldKeyRegenTime = Global.Data.User.GetGoldDungeonTicketRegenTime ();
 					var regenCount = maxTicket - Global.Data.User.GoldDungeonTicket.Count;
 					Global.Data.User.GoldDungeonTicket.AddTicket (regenCount);
