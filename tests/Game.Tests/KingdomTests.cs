@@ -73,6 +73,12 @@ namespace Game.Tests
 				GameHost.Click("CKRewardConfirmPanel/GOStartRaidBtn");
 				Assert.True(GameHost.RunUntil(() => GameHost.Find("CKResultPanel") != null, 400), GameHost.Dump(null));
 				Assert.Equal(Global.Manager.UI.Util.UIText("UI_Kindom_9"), Text("CKResultPanel/LBClear"));
+				// One random reward (the reward's one type-2 row): one of the three slots shows, the others are hidden.
+				UnityEngine.Transform slots = GameHost.Find("CKResultPanel/GOReward/GORewardItemGrid").transform;
+				int shown = 0;
+				for (int i = 0; i < slots.childCount; i++)
+					shown += slots.GetChild(i).gameObject.activeSelf ? 1 : 0;
+				Assert.Equal(1, shown);
 				Assert.Equal(stage, J.Int(Me().Account, "capsuleKingdomStage"));
 				Assert.Equal(diamonds + 10, Me().Asset((int)ASSET.DIAMOND));
 				// Back on the stage the lobby opens again (stackPanel) at the next stage.
