@@ -345,7 +345,7 @@ public class GoodnightOutPanel : TSBasePanel
 			return;
 		}
 		nodesGrp["GOEventIcon"].GameObject.SetActive(true);
-		eventEndTime = Global.Info.Events.GetEventEndTime(SHOP_EVENT.TICKET, 0);
+		eventEndTime = Global.Info.Events.GetEventEndTime(SHOP_EVENT.KARMA, 0);
 	}
 
 
