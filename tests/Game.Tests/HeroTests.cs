@@ -139,6 +139,26 @@ namespace Game.Tests
 			GameHost.Click(Info + "TabGrp/GOTabCharacter");
 			Close();
 		}
+
+		// Job 12: a held costume the Costume table no longer lists (9001) is passed over: the
+		// COSTUME view still lists the hero's costume 101.
+		[Fact]
+		public void CostumeViewSkipsAHeldCostumeTheTableLacks()
+		{
+			OpenHeroes();
+			Global.Data.User.CostumeMap.Set(new App.Net.Costume { idx = 9001, ttl = Global.Utils.Secs() + 3600 });
+			try
+			{
+				GameHost.Click(Info + "TabGrp/GOTabCostume");
+				Assert.NotNull(GameHost.Find(Info + "CostumeSelecterGrp/Grid/101"));
+			}
+			finally
+			{
+				Global.Data.User.CostumeMap.Remove("9001");
+			}
+			GameHost.Click(Info + "TabGrp/GOTabCharacter");
+			Close();
+		}
 		const int Second = 1001;
 
 		/// <summary>A second hero on the account and the client, as a weapon box's hero reward gives it
