@@ -418,9 +418,10 @@ public class AssetPanel : BasePanel
             achiBtn.gameObject.SetActive(false);
         }
 
-        // An empty community link for the current language keeps that button hidden.
-        // CommunityBtnClick opens this same string.
-        if (Singleton<Table.Manager>.Inst.Reader.Language[Global.Info.Language].Community == string.Empty)
+        // An empty community link for the current language keeps that button hidden, as does a
+        // missing language. CommunityBtnClick opens this same string.
+        TBL.Data.CLanguage communityLang;
+        if (Global.Info.Language == null || !Singleton<Table.Manager>.Inst.Reader.Language.TryGetValue(Global.Info.Language, out communityLang) || communityLang.Community == string.Empty)
         {
             communityBtn.gameObject.SetActive(false);
         }
