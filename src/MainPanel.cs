@@ -1963,7 +1963,7 @@ public class MainPanel : BasePanel
 			return;
 		}
 		List<InBox> inboxList = Global.Data.User.InboxList;
-		for (int i = 0; i < inboxList.Count; i++)
+		for (int i = 0; inboxList != null && i < inboxList.Count; i++)
 		{
 			if (inboxList[i].category == 15 || inboxList[i].category == 16)
 			{
