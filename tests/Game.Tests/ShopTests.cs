@@ -276,6 +276,34 @@ namespace Game.Tests
 			CloseShop();
 		}
 
+		// Job 41: a running hot deal (the new account's lasts until 2100) puts the alarm on the main
+		// screen's shop button at the alarm refresh of a stage begin; an expired one takes it off.
+		[Fact]
+		public void RunningHotDealShowsTheShopButtonsAlarm()
+		{
+			GameHost.Start();
+			const string alarm = "MainPanel/Container/LBBtnGrp/ShopInfoBtn/AlarmGrp";
+			App.Net.HotDeal deal = Global.Data.User.HotDeal;
+			long ttl = deal.TTL;
+			bool goodnight = Global.Info.GoodnightAlarmActive;
+			try
+			{
+				// The goodnight alarm shares the object: it is off, as after a look at the buff tab.
+				Global.Info.GoodnightAlarmActive = false;
+				Global.Manager.UI.Panel.RefreshMainPanelAlarm();
+				Assert.NotNull(GameHost.Find(alarm));
+				deal.TTL = Global.Utils.Secs() - 1;
+				Global.Manager.UI.Panel.RefreshMainPanelAlarm();
+				Assert.Null(GameHost.Find(alarm));
+			}
+			finally
+			{
+				deal.TTL = ttl;
+				Global.Info.GoodnightAlarmActive = goodnight;
+				Global.Manager.UI.Panel.RefreshMainPanelAlarm();
+			}
+		}
+
 		// Job 41: the PvP-coin tab (the player has a league) lists the boxes sold for PvP coins
 		// (ArmsShop ShopType 1); one is bought for its coins through the box info panel. The
 		// raid-point tab, shown to guild members, lists the raid-point boxes: too dear without points.
