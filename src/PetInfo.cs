@@ -236,7 +236,7 @@ public class PetInfo : StateBehaviour<PetInfo>
 
             // Basic Skill
             SetStatsTitle("UI_Equip_Effect");
-            PopulateEffectDescObjTillCount(pet.passiveList.Where(passive => passive.baseSkill && Singleton<Table.Manager>.Inst.Reader.PetsPassive[passive.id].IsLeader == 0), 2);
+            PopulateEffectDescObjTillCount(pet.passiveList.Where(passive => passive.baseSkill && Singleton<Table.Manager>.Inst.Reader.PetsPassive.ContainsKey(passive.id) && Singleton<Table.Manager>.Inst.Reader.PetsPassive[passive.id].IsLeader == 0), 2);
 
             // Added Effect
             SetStatsTitle("UI_Add_Equip_Effect");
