@@ -95,6 +95,41 @@ namespace Game.Tests
 			}
 		}
 
+		// Job 17 (refused): the stones were spent elsewhere, so the server refuses the reforge; after
+		// its message the waiting panel is gone and the reforge panel closes again.
+		[Fact]
+		public void RefusedReforgeLeavesThePanelUsable()
+		{
+			GameHost.Start();
+			JsonData w = HeroTests.Me().Map("weaponInven")["101"];
+			int level = (int)w["_l"], grade = (int)w["_g"];
+			try
+			{
+				SetSword(40, 3, new List<int>());
+				HeroTests.Give(ASSET.TIME_STONE, 150);
+				OpenSword();
+				GameHost.Click(Info + "WeaponEnchantGrp/LackGrp/StarReworkBtnGrp");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponStarOpenPanel") != null, 5), GameHost.Dump(null));
+				HeroTests.Me().SetAsset((int)ASSET.TIME_STONE, 0);
+
+				GameHost.Click("WeaponStarOpenPanel/MainPanel/BtnReforge");
+				Assert.True(GameHost.RunUntil(() => GameHost.Find("PopupPanel/MainPanel") != null, 5), GameHost.Dump(null));
+				GameHost.Click("PopupPanel/MainPanel/GOAlertBtn");
+				GameHost.Wait(1);
+				Assert.Null(GameHost.Find("SmallConnectPanel"));
+				GameHost.Click("WeaponStarOpenPanel/MainPanel/BtnClose");
+				GameHost.Wait(1);
+				Assert.Null(GameHost.Find("WeaponStarOpenPanel"));
+				Assert.Equal(0, HeroTests.Me().Map("weaponInven")["101"]["_r"].Count);
+				GameHost.Click(HeroTests.Info + "PanelSelecterGrp/Close");
+				GameHost.Wait(1);
+			}
+			finally
+			{
+				SetSword(level, grade, new List<int>());
+			}
+		}
+
 		// Job 17 (re-roll): the star of a reforged sword, picked on its own, is re-rolled for the
 		// CONST Craft_Cost_Normal time stone; the account keeps one star and gains a mileage point
 		// and a re-roll of the day.
