@@ -111,6 +111,37 @@ namespace Game.Tests
 			CloseAll();
 		}
 
+		// Job 16 (refused): with the 20 points but the magic stones spent elsewhere the server refuses
+		// the obtain; no completion screen shows and the account gains no myth weapon.
+		[Fact]
+		public void RefusedObtainShowsNoCompletion()
+		{
+			GameHost.Start();
+			GiveWeapon(Myth, 0);
+			int myths = (int)HeroTests.Me().Map("weaponInven")[Myth.ToString()]["_c"];
+			int point = Point();
+			HeroTests.Me().Map("mythWeaponPoint")[Myth.ToString()] = LitJson.JsonMapper.ToObject("{\"idx\":" + Myth + ",\"exp\":20}");
+			Global.Data.User.MythWeaponPoint[Myth] = new App.Net.MythWeaponPoint { idx = Myth, exp = 20 };
+			HeroTests.Give(ASSET.MAGIC_STONE, 50);
+			HeroTests.Me().SetAsset((int)ASSET.MAGIC_STONE, 0);
+			try
+			{
+				OpenMaterials();
+				Assert.Equal("UI_ArmsMyth_2", HeroTests.Text(Panel + "BtnGrp/ObtainBtn/Label"));
+				GameHost.Click(Panel + "BtnGrp/ObtainBtn");
+				GameHost.Wait(2);
+				Assert.Null(GameHost.Find("MythWeaponCompletePanel"));
+				Assert.Equal(myths, (int)HeroTests.Me().Map("weaponInven")[Myth.ToString()]["_c"]);
+				CloseAll();
+			}
+			finally
+			{
+				HeroTests.Me().Map("mythWeaponPoint")[Myth.ToString()]["exp"] = point;
+				Global.Data.User.MythWeaponPoint[Myth].exp = point;
+				HeroTests.Give(ASSET.MAGIC_STONE, 0);
+			}
+		}
+
 		/// <summary>A test-only Arms row: a plain grade 1 weapon of the sword hero's type.</summary>
 		static TBL.Data.CArms Row(int id)
 		{
