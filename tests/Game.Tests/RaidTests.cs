@@ -262,6 +262,17 @@ namespace Game.Tests
 			GameHost.Click(info + "GOStartRaidBtn");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("RaidMainPanel") != null, 120), GameHost.Dump(null));
 			Assert.Equal(1, Global.Data.User.RaidBegin.practice);
+			// Rage: a charge spent on the hero comes back after one frame longer than two recovery
+			// periods (Raid_Rage_Recover 1 s), as after a busy device.
+			App.Game.Raid raid = (App.Game.Raid)Global.Manager.Battle.Now;
+			Assert.True(GameHost.RunUntil(() => raid.State == STAGE_STATE.BATTLE && raid.RageCount == 1, 30), GameHost.Dump(null));
+			GameHost.Click("RaidMainPanel/GOPartyGrp/1/GOFaceIconGrp");
+			Assert.Equal(0, raid.RageCount);
+			float step = UnityEngine.Engine.FrameStep;
+			UnityEngine.Engine.FrameStep = 3;
+			UnityEngine.Engine.Step();
+			UnityEngine.Engine.FrameStep = step;
+			Assert.True(GameHost.RunUntil(() => raid.RageCount == 1, 5), "the spent rage charge did not come back");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("RaidResultPanel/MainPanel/GOQuitBtnGrp") != null, 240), GameHost.Dump(null));
 			Assert.NotNull(GameHost.Find("RaidResultPanel/MainPanel/LBDes"));
 			Assert.Null(GameHost.Find("RaidResultPanel/MainPanel/GOItemGrid"));
