@@ -61,6 +61,18 @@ namespace Game.Tests
 			Assert.Equal(tickets - 1, Global.Data.User.PvPTicket.Count);
 			Assert.Equal(tickets - 1, (int)HeroTests.Me().Account["pvpTicket"]["_c"]);
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("PvPMainPanel") != null, 5), GameHost.Dump(null));
+			// Rage: a charge spent on the hero comes back after one frame longer than two recovery
+			// periods (PvP_Rage_Recover 1 s), as after a busy device.
+			App.Game.PvP match = (App.Game.PvP)Global.Manager.Battle.Now;
+			Assert.True(GameHost.RunUntil(() => match.State == STAGE_STATE.BATTLE && match.RageCount == 1, 30), GameHost.Dump(null));
+			GameHost.Wait(0.1f);
+			GameHost.Click("PvPMainPanel/GOPartyGrp/1/GOFaceIconGrp");
+			Assert.Equal(0, match.RageCount);
+			float step = UnityEngine.Engine.FrameStep;
+			UnityEngine.Engine.FrameStep = 3;
+			UnityEngine.Engine.Step();
+			UnityEngine.Engine.FrameStep = step;
+			Assert.True(GameHost.RunUntil(() => match.RageCount == 1, 5), "the spent rage charge did not come back");
 
 			// The match ends (PvPGameEnd) in the result panel; its quit button goes back to the stage.
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("PvPResultPanel") != null, 240), GameHost.Dump(null));
