@@ -81,7 +81,7 @@ namespace Table.Sheet
 		public int Key { get { return this.Grade; } }
 		
 		public int Grade { get { return Convert.ToInt32(this._items[(int)ArmsLvUpLabel.Grade]); } }
-		public float ValueInc_per_Lv { get { return (float)Convert.ToDouble(this._items[(int)ArmsLvUpLabel.ValueInc_per_Lv]); } }
+		public float ValueInc_per_Lv { get { return (float)Convert.ToDouble(this._items[(int)ArmsLvUpLabel.ValueInc_per_Lv], System.Globalization.CultureInfo.InvariantCulture); } }
 		
 		public List<int> Lv_Cap { get { return m_Lv_Cap.obj; } }
 		public List<int> ArmsCost { get { return m_ArmsCost.obj; } }
