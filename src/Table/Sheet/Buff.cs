@@ -47,13 +47,13 @@ namespace Table.Sheet
 		public int Stat_Type { get { return Convert.ToInt32(this._items[(int)BuffLabel.Stat_Type]); } }
 		public int Apply_Calc { get { return Convert.ToInt32(this._items[(int)BuffLabel.Apply_Calc]); } }
 		/// <summary>
-		/// The float columns are parsed through double with the current culture, then narrowed to
+		/// The float columns are parsed through double with the invariant culture, then narrowed to
 		/// float.
 		/// </summary>
-		public float Apply_Value { get { return (float)Convert.ToDouble(this._items[(int)BuffLabel.Apply_Value]); } }
-		public float Apply_Time { get { return (float)Convert.ToDouble(this._items[(int)BuffLabel.Apply_Time]); } }
-		public float Apply_Level { get { return (float)Convert.ToDouble(this._items[(int)BuffLabel.Apply_Level]); } }
-		public float Period { get { return (float)Convert.ToDouble(this._items[(int)BuffLabel.Period]); } }
+		public float Apply_Value { get { return (float)Convert.ToDouble(this._items[(int)BuffLabel.Apply_Value], System.Globalization.CultureInfo.InvariantCulture); } }
+		public float Apply_Time { get { return (float)Convert.ToDouble(this._items[(int)BuffLabel.Apply_Time], System.Globalization.CultureInfo.InvariantCulture); } }
+		public float Apply_Level { get { return (float)Convert.ToDouble(this._items[(int)BuffLabel.Apply_Level], System.Globalization.CultureInfo.InvariantCulture); } }
+		public float Period { get { return (float)Convert.ToDouble(this._items[(int)BuffLabel.Period], System.Globalization.CultureInfo.InvariantCulture); } }
 		public int Buff_Group { get { return Convert.ToInt32(this._items[(int)BuffLabel.Buff_Group]); } }
 		public int Trigger { get { return Convert.ToInt32(this._items[(int)BuffLabel.Trigger]); } }
 		public int Trigger_Value { get { return Convert.ToInt32(this._items[(int)BuffLabel.Trigger_Value]); } }
@@ -62,7 +62,7 @@ namespace Table.Sheet
 		/// Fill_Color and Icon are Base64 UTF-8 text. All other columns are numeric.
 		/// </summary>
 		public string Fill_Color { get { return System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(this._items[(int)BuffLabel.Fill_Color])); } }
-		public float Fill_Alpha { get { return (float)Convert.ToDouble(this._items[(int)BuffLabel.Fill_Alpha]); } }
+		public float Fill_Alpha { get { return (float)Convert.ToDouble(this._items[(int)BuffLabel.Fill_Alpha], System.Globalization.CultureInfo.InvariantCulture); } }
 		public int Effect { get { return Convert.ToInt32(this._items[(int)BuffLabel.Effect]); } }
 		public string Icon { get { return System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(this._items[(int)BuffLabel.Icon])); } }
 	}
