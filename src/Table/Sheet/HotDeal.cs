@@ -63,11 +63,11 @@ namespace Table.Sheet
 			}
 
 			public float Min_Count {
-				get { return (float)Convert.ToDouble (_items [5]); }
+				get { return (float)Convert.ToDouble (_items [5], System.Globalization.CultureInfo.InvariantCulture); }
 			}
 
 			public float Max_Count {
-				get { return (float)Convert.ToDouble (_items [6]); }
+				get { return (float)Convert.ToDouble (_items [6], System.Globalization.CultureInfo.InvariantCulture); }
 			}
 
 			public int Lifetime {
