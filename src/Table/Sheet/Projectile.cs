@@ -109,23 +109,23 @@ namespace Table.Sheet
 			}
 
 			public float PosX {
-				get { return (float)Convert.ToDouble (_items [4]); }
+				get { return (float)Convert.ToDouble (_items [4], System.Globalization.CultureInfo.InvariantCulture); }
 			}
 
 			public float PosY {
-				get { return (float)Convert.ToDouble (_items [5]); }
+				get { return (float)Convert.ToDouble (_items [5], System.Globalization.CultureInfo.InvariantCulture); }
 			}
 
 			public float PosZ {
-				get { return (float)Convert.ToDouble (_items [6]); }
+				get { return (float)Convert.ToDouble (_items [6], System.Globalization.CultureInfo.InvariantCulture); }
 			}
 
 			public float Height {
-				get { return (float)Convert.ToDouble (_items [7]); }
+				get { return (float)Convert.ToDouble (_items [7], System.Globalization.CultureInfo.InvariantCulture); }
 			}
 
 			public float Velocity {
-				get { return (float)Convert.ToDouble (_items [8]); }
+				get { return (float)Convert.ToDouble (_items [8], System.Globalization.CultureInfo.InvariantCulture); }
 			}
 
 			public int Buff {
@@ -158,7 +158,7 @@ namespace Table.Sheet
 			}
 
 			public float AtkRate {
-				get { return (float)Convert.ToDouble (_items [14]); }
+				get { return (float)Convert.ToDouble (_items [14], System.Globalization.CultureInfo.InvariantCulture); }
 			}
 
 			public int DamagedEffect {
