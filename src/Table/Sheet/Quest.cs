@@ -51,7 +51,7 @@ namespace Table.Sheet
             {
                 get
                 {
-                    return (float)Convert.ToDouble(_items[2]);
+                    return (float)Convert.ToDouble(_items[2], System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             // #. 도약 상승 증가치 (Unitymath.Lerp((int)CurrLevelCost, Target number, Delta) 으로 필요한 수치를 구해서 쓰시면 됩니다.) ﻿n
@@ -68,7 +68,7 @@ namespace Table.Sheet
             {
                 get
                 {
-                    return (float)Convert.ToDouble(_items[4]);
+                    return (float)Convert.ToDouble(_items[4], System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             // #. 퀘스트 해금 조건 변수(퀘스트 유형에 따라 사용) ﻿n
@@ -76,7 +76,7 @@ namespace Table.Sheet
             {
                 get
                 {
-                    return (float)Convert.ToDouble(_items[5]);
+                    return (float)Convert.ToDouble(_items[5], System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             // #. 퀘스트 달성 보상 수치 ﻿n
@@ -84,7 +84,7 @@ namespace Table.Sheet
             {
                 get
                 {
-                    return (float)Convert.ToDouble(_items[6]);
+                    return (float)Convert.ToDouble(_items[6], System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             // #. 퀘스트 쿨타임(초) ﻿n
@@ -92,7 +92,7 @@ namespace Table.Sheet
             {
                 get
                 {
-                    return (float)Convert.ToDouble(_items[7]);
+                    return (float)Convert.ToDouble(_items[7], System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             // #. 퀘스트 서버 캐릭터 비용 비율 ﻿n
@@ -100,7 +100,7 @@ namespace Table.Sheet
             {
                 get
                 {
-                    return (float)Convert.ToDouble(_items[8]);
+                    return (float)Convert.ToDouble(_items[8], System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             // [Key]
