@@ -73,7 +73,7 @@ namespace Table.Sheet {
 
             public double coolTime
             {
-                get { return System.Convert.ToDouble(_items[4]); }
+                get { return System.Convert.ToDouble(_items[4], System.Globalization.CultureInfo.InvariantCulture); }
             }
 
         }
