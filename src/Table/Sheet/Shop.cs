@@ -98,12 +98,12 @@ namespace Table.Sheet {
             public float Reward_Init
             {
                 // Parsed as double then narrowed to float, so precision beyond float is lost.
-                get { return (float)System.Convert.ToDouble(_items[6]); }
+                get { return (float)System.Convert.ToDouble(_items[6], System.Globalization.CultureInfo.InvariantCulture); }
             }
 
             public float Reward_Inc
             {
-                get { return (float)System.Convert.ToDouble(_items[7]); }
+                get { return (float)System.Convert.ToDouble(_items[7], System.Globalization.CultureInfo.InvariantCulture); }
             }
             /// <summary>
             /// Wrapper type because JsonUtility cannot deserialize a bare JSON array at the top
@@ -134,7 +134,7 @@ namespace Table.Sheet {
 
             public float Shop_Par
             {
-                get { return (float)System.Convert.ToDouble(_items[11]); }
+                get { return (float)System.Convert.ToDouble(_items[11], System.Globalization.CultureInfo.InvariantCulture); }
             }
 
             public int BuyingCash
