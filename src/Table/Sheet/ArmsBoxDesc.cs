@@ -17,14 +17,14 @@ namespace Table.Sheet
 	
 	/// <summary>
 	/// Splits only on line feed, so a trailing carriage return stays on the last field of each
-	/// line. An empty line, including one after a final newline, still becomes an Item and will
-	/// throw when its fields are parsed.
+	/// line. An empty line, including one after a final newline, is skipped.
 	/// </summary>
 	public ArmsBoxDesc(string body)
 	{
 		string[] lines = body.Split('\x0a');
 		foreach(string line in lines)
 		{
+			if (string.IsNullOrWhiteSpace(line)) continue;
 			Item item = new Item(line);
 			items[item.Key] = item;
 		}
