@@ -12,13 +12,14 @@ namespace Table.Sheet
 	protected readonly Dictionary<int, Item> items = new Dictionary<int, Item>();
 	
 	/// <summary>
-	/// Loads one record per line, keyed by Grade. An empty line throws.
+	/// Loads one record per line, keyed by Grade. An empty line is skipped.
 	/// </summary>
 	public ArmsTranscendence(string body)
 	{
 		string[] lines = body.Split('\x0a');
 		foreach(string line in lines)
 		{
+			if (string.IsNullOrWhiteSpace(line)) continue;
 			Item item = new Item(line);
 			items[item.Key] = item;
 		}
