@@ -11,13 +11,14 @@ namespace Table.Sheet
 	protected readonly Dictionary<int, Item> items = new Dictionary<int, Item>();
 	
 	/// <summary>
-	/// Loads one record per line, keyed by Index. An empty line throws when Key is read.
+	/// Loads one record per line, keyed by Index. An empty line is skipped.
 	/// </summary>
 	public CandyReward(string body)
 	{
 		string[] lines = body.Split('\x0a');
 		foreach(string line in lines)
 		{
+			if (string.IsNullOrWhiteSpace(line)) continue;
 			Item item = new Item(line);
 			items[item.Key] = item;
 		}
