@@ -19,6 +19,7 @@ namespace Table.Sheet
 		string[] lines = body.Split('\x0a');
 		foreach(string line in lines)
 		{
+			if (string.IsNullOrWhiteSpace(line)) continue;
 			Item item = new Item(line);
 			items[item.Key] = item;
 		}
