@@ -19,13 +19,14 @@ namespace Table.Sheet
         protected readonly Dictionary<int, Item> items = new Dictionary<int, Item>();
 
 		/// <summary>
-		/// Every row becomes an Item, including an empty one after a trailing newline, so each row
-		/// needs at least 30 cells or this throws. A repeated ID keeps the last row.
+		/// Every non-blank row becomes an Item (an empty one after a trailing newline is skipped), so
+		/// each row needs at least 30 cells or this throws. A repeated ID keeps the last row.
 		/// </summary>
 		public Character(string body)
         {
             string[] rows = body.Split('\n');
 			foreach (string row in rows) {
+                if (string.IsNullOrWhiteSpace(row)) continue;
                 Item item = new Item(row);
 				items [item.Key] = item;
 			}
