@@ -16,12 +16,13 @@ namespace Table.Sheet
 
         /// <summary>
         /// Rows are only split here, and every cell but the key is parsed on read. A blank row
-        /// throws when its key is read, and a repeated idx keeps the last row.
+        /// is skipped, and a repeated idx keeps the last row.
         /// </summary>
         public Dialogue(string body)
         {
             string[] rows = body.Split('\n');
 			foreach (string row in rows) {
+                if (string.IsNullOrWhiteSpace(row)) continue;
                 Item item = new Item(row);
 				items [item.Key] = item;
 			}
