@@ -18,10 +18,11 @@ namespace Table.Sheet
 
 		public Helper (string body)
 		{
-			// Every line must start with an integer, including an empty line after a trailing
-			// newline. Reading Key parses column 0 and throws otherwise.
+			// Every non-blank line must start with an integer; an empty line after a trailing
+			// newline is skipped. Reading Key parses column 0 and throws otherwise.
 			var strs = body.Split ('\n');
 			foreach (string str in strs) {
+				if (string.IsNullOrWhiteSpace (str)) continue;
 				var item = new Item (str);
 				items [item.Key] = item;
 			}
