@@ -16,6 +16,7 @@ namespace Table.Sheet
             // 각 row 별로 처리
             var rows = body.Split(new char[]{'\n'});
             foreach(var row in rows) {
+                if (string.IsNullOrWhiteSpace(row)) continue;
                 MimicEvent.Item item = new MimicEvent.Item(row);
                 items[item.Key] = item;
 }            }
