@@ -16,6 +16,7 @@ namespace Table.Sheet
             // 각 row 별로 처리
             var rows = body.Split(new char[]{'\n'});
             foreach(var row in rows) {
+                if (string.IsNullOrWhiteSpace(row)) continue;
                 Passive.Item item = new Passive.Item(row);
                 items[item.Key] = item;
 }            }
