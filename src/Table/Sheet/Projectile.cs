@@ -16,6 +16,7 @@ namespace Table.Sheet
 		{
 			var strs = body.Split ('\n');
 			foreach (string str in strs) {
+				if (string.IsNullOrWhiteSpace (str)) continue;
 				var item = new Item (str);
 				items [item.Key] = item;
 			}
