@@ -15,6 +15,7 @@ namespace Table.Sheet
             // 각 row 별로 처리
             var rows = body.Split(new char[]{'\n'});
             foreach(var row in rows) {
+                if (string.IsNullOrWhiteSpace(row)) continue;
                 Quest.Item item = new Quest.Item(row);
                 items[item.Key] = item;
 }            }
