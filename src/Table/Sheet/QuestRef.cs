@@ -14,6 +14,7 @@ namespace Table.Sheet {
             var rows = body.Split((char)0x0A);
             foreach (var i in rows)
             {
+                if (string.IsNullOrWhiteSpace(i)) continue;
                 var item = new Item(i);
                 // Indexer assignment, so a repeated level overwrites the earlier row instead of
                 // throwing.
