@@ -9,11 +9,12 @@ namespace Table.Sheet {
 
         public RandDialogue(string body)
         {
-            // Splitting on line feed keeps any carriage return, and a blank final line still
-            // reaches the Item constructor.
+            // Splitting on line feed keeps any carriage return, and a blank final line is
+            // skipped.
             var rows = body.Split((char)0x0A);
             foreach (var i in rows)
             {
+                if (string.IsNullOrWhiteSpace(i)) continue;
                 var item = new Item(i);
                 // A duplicate idx replaces the previous row silently.
                 items[item.Key] = item;
