@@ -9,11 +9,12 @@ namespace Table.Sheet {
 
         public Reborn(string body)
         {
-            // Each line feed starts a row; empty lines are not skipped, so an empty body or
-            // trailing newline produces a row that fails on parse.
+            // Each line feed starts a row; empty lines, such as one after a trailing newline, are
+            // skipped.
             var rows = body.Split((char)0x0A);
             foreach (var i in rows)
             {
+                if (string.IsNullOrWhiteSpace(i)) continue;
                 var item = new Item(i);
                 // Later rows with the same grade overwrite earlier ones.
                 items[item.Key] = item;
