@@ -10,10 +10,11 @@ namespace Table.Sheet {
 
         public SkillLvUp(string body)
         {
-            // Blank lines are not filtered and reach the Item constructor.
+            // Blank lines are skipped before the Item constructor.
             var rows = body.Split((char)0x0A);
             foreach (var i in rows)
             {
+                if (string.IsNullOrWhiteSpace(i)) continue;
                 var item = new Item(i);
                 items[item.Key] = item;
             }
