@@ -9,11 +9,11 @@ namespace Table.Sheet {
 
         public Sound(string body)
         {
-            // Rows split on line feed; a trailing newline yields an empty row whose Key parse
-            // throws.
+            // Rows split on line feed; the empty row after a trailing newline is skipped.
             var rows = body.Split((char)0x0A);
             foreach (var i in rows)
             {
+                if (string.IsNullOrWhiteSpace(i)) continue;
                 var item = new Item(i);
                 // Duplicate Idx values overwrite, so the last row wins.
                 items[item.Key] = item;
