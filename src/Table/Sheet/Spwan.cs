@@ -9,10 +9,11 @@ namespace Table.Sheet {
 
         public Spwan(string body)
         {
-            // Empty lines are not skipped; each becomes an Item whose Key conversion throws.
+            // Empty lines are skipped, so none becomes an Item whose Key conversion throws.
             var rows = body.Split((char)0x0A);
             foreach (var i in rows)
             {
+                if (string.IsNullOrWhiteSpace(i)) continue;
                 var item = new Item(i);
                 // A repeated Idx replaces the earlier spawn point.
                 items[item.Key] = item;
