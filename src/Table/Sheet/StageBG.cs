@@ -15,6 +15,7 @@ namespace Table.Sheet {
             var rows = body.Split((char)0x0A);
             foreach (var i in rows)
             {
+                if (string.IsNullOrWhiteSpace(i)) continue;
                 var item = new Item(i);
                 // A duplicate MapID replaces the previous entry silently.
                 items[item.Key] = item;
