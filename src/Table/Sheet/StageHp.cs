@@ -9,10 +9,11 @@ namespace Table.Sheet {
 
         public StageHp(string body)
         {
-            // No blank-line filtering; an empty row throws when its Key is parsed.
+            // Blank lines are skipped, so no empty row reaches the Key parse.
             var rows = body.Split((char)0x0A);
             foreach (var i in rows)
             {
+                if (string.IsNullOrWhiteSpace(i)) continue;
                 var item = new Item(i);
                 // Duplicate Idx values overwrite without error.
                 items[item.Key] = item;
