@@ -14,6 +14,7 @@ namespace Table.Sheet {
             var rows = body.Split((char)0x0A);
             foreach (var i in rows)
             {
+                if (string.IsNullOrWhiteSpace(i)) continue;
                 var item = new Item(i);
                 // A repeated ID replaces the earlier reward row.
                 items[item.Key] = item;
