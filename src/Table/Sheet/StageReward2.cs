@@ -11,10 +11,11 @@ namespace Table.Sheet {
 
         public StageReward2(string body)
         {
-            // Blank lines are not skipped and make the constructor throw.
+            // Blank lines are skipped.
             var rows = body.Split((char)0x0A);
             foreach (var i in rows)
             {
+                if (string.IsNullOrWhiteSpace(i)) continue;
                 var item = new Item(i);
                 // Duplicate IDs overwrite silently.
                 items[item.Key] = item;
