@@ -13,6 +13,7 @@ namespace Table.Sheet {
             var rows = body.Split((char)0x0A);
             foreach (var i in rows)
             {
+                if (string.IsNullOrWhiteSpace(i)) continue;
                 var item = new Item(i);
                 // Later rows with the same idx replace earlier ones.
                 items[item.Key] = item;
