@@ -24,11 +24,12 @@ namespace Table.Sheet
         /// <param name="body">Read body</param>
         public CONST(string body)
         {
-            // Each '\n'-separated line becomes one row, and a blank line is parsed like any other.
+            // Each '\n'-separated line becomes one row, and a blank line is skipped.
             // A '\r' left by CRLF line endings stays on the last value of the row.
             var rows = body.Split('\n');
             foreach (var row in rows)
             {
+                if (string.IsNullOrWhiteSpace(row)) continue;
                 var item = new CONST.Item(row);
                 // The indexer assignment makes a repeated key replace the earlier row instead of
                 // throwing, so the last row with a given constant name wins.
@@ -137,6 +138,7 @@ namespace Table.Sheet
             var rows = body.Split('\n');
             foreach (var row in rows)
             {
+                if (string.IsNullOrWhiteSpace(row)) continue;
                 var item = new ContentPrice.Item(row);
                 // A repeated Index replaces the earlier row without error.
                 items[item.Key] = item;
@@ -285,6 +287,7 @@ namespace Table.Sheet
             var rows = body.Split('\n');
             foreach (var row in rows)
             {
+                if (string.IsNullOrWhiteSpace(row)) continue;
                 var item = new DungeonData.Item(row);
                 // A repeated ID replaces the earlier row. Any decode failure in a row's
                 // constructor aborts building the whole table.
@@ -774,6 +777,7 @@ namespace Table.Sheet
             var rows = body.Split('\n');
             foreach (var row in rows)
             {
+                if (string.IsNullOrWhiteSpace(row)) continue;
                 var item = new DungeonLevelData.Item(row);
                 // A repeated ID replaces the earlier row without error.
                 items[item.Key] = item;
@@ -971,6 +975,7 @@ namespace Table.Sheet
             var rows = body.Split('\n');
             foreach (var row in rows)
             {
+                if (string.IsNullOrWhiteSpace(row)) continue;
                 var item = new Effects.Item(row);
                 // A repeated Idx replaces the earlier row without error.
                 items[item.Key] = item;
@@ -1135,6 +1140,7 @@ namespace Table.Sheet
             var rows = body.Split('\n');
             foreach (var row in rows)
             {
+                if (string.IsNullOrWhiteSpace(row)) continue;
                 var item = new FacebookShare.Item(row);
                 // A repeated Index replaces the earlier row without error.
                 items[item.Key] = item;
@@ -1250,6 +1256,7 @@ namespace Table.Sheet
             var rows = body.Split('\n');
             foreach (var row in rows)
             {
+                if (string.IsNullOrWhiteSpace(row)) continue;
                 var item = new Goldenbell.Item(row);
                 // A repeated ItemID replaces the earlier row. A bad list cell in any row aborts
                 // building the whole table.
@@ -1461,6 +1468,7 @@ namespace Table.Sheet
             var rows = body.Split('\n');
             foreach (var row in rows)
             {
+                if (string.IsNullOrWhiteSpace(row)) continue;
                 var item = new GoogleAchv.Item(row);
                 // A repeated ID replaces the earlier row without error.
                 items[item.Key] = item;
@@ -1579,6 +1587,7 @@ namespace Table.Sheet
             var rows = body.Split('\n');
             foreach (var row in rows)
             {
+                if (string.IsNullOrWhiteSpace(row)) continue;
                 var item = new GuildCandy.Item(row);
                 // A repeated CandyID replaces the earlier row without error.
                 items[item.Key] = item;
