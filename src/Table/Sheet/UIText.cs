@@ -14,6 +14,7 @@ namespace Table.Sheet {
             var rows = body.Split((char)0x0A);
             foreach (var i in rows)
             {
+                if (string.IsNullOrWhiteSpace(i)) continue;
                 var item = new Item(i);
                 // Key is Base64-decoded here, so a bad id fails the load, and a repeated id
                 // overwrites.
