@@ -186,6 +186,13 @@ namespace Game.Tests
 			Open("AssetPanel/Container/UtilGrp/AchiBtnGrp", "AchiPanel");
 			Assert.Equal("3/1", Text("AchiPanel/MainPanel/GOItemGrid/1/LBProgress"));
 
+			// A claim the server turns down (its count is still behind) does not block the next one.
+			Me().Map("achieves")["1"]["value"] = 0;
+			GameHost.Click("AchiPanel/MainPanel/GOItemGrid/1/GORewardBtn");
+			GameHost.Wait(1);
+			Assert.Equal(0, J.Int(Me().Map("achieves")["1"], "level"));
+			Me().Map("achieves")["1"]["value"] = 3;
+
 			GameHost.Click("AchiPanel/MainPanel/GOItemGrid/1/GORewardBtn");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("RewardInfoPanel") != null, 10), GameHost.Dump(null));
 			Assert.Equal(1, J.Int(Me().Map("achieves")["1"], "level"));
