@@ -185,6 +185,12 @@ namespace Game.Tests
 			GameHost.Click("DgForkPanel/GOCloseBtnGrp");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgQuitPanel/MainPanel/LBStageInfo") != null, 5), GameHost.Dump(null));
 			Assert.Equal("Forest Dungeon UI_Character_002 1", HeroTests.Text("DgQuitPanel/MainPanel/LBDungeonInfo"));
+			// Its close button hides it again and the fork stays.
+			GameHost.Click("DgQuitPanel/MainPanel/GOCloseBtnGrp");
+			GameHost.Wait(1);
+			Assert.Null(GameHost.Find("DgQuitPanel"));
+			GameHost.Click("DgForkPanel/GOCloseBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgQuitPanel/MainPanel/GOQuitBtnGrp") != null, 5), GameHost.Dump(null));
 			GameHost.Click("DgQuitPanel/MainPanel/GOQuitBtnGrp");
 			Assert.True(GameHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "DungeonJoin" && GameHost.Find("DgPartyPanel") != null, 10), GameHost.Dump(null));
 			Assert.Null(GameHost.Find("DgForkPanel"));
