@@ -64,7 +64,7 @@ namespace App.UI
 
         public BigInteger ConvertStringToBigInteger(string num)
         {
-            return new BigInteger(Convert.ToDouble(num));
+            return new BigInteger(Convert.ToDouble(num, System.Globalization.CultureInfo.InvariantCulture));
         }
         public string ConvertStringToDisplay(string num)
         {
