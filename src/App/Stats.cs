@@ -141,11 +141,12 @@ namespace App
         }
 
         /// <summary>
-        /// The finalizer returns any Stats still held to the pool.
+        /// The finalizer only empties the list; it runs on the finalizer thread, so it leaves the
+        /// pool alone.
         /// </summary>
         ~StatsList()
         {
-            Clear();
+            base.Clear();
         }
 
         /// <summary>
