@@ -462,6 +462,46 @@ namespace Game.Tests
 			Assert.True(GameHost.Account.Asset((int)ASSET.GOLD) >= 5000, "gold " + GameHost.Account.Asset((int)ASSET.GOLD));
 		}
 
+		// Job 4, helper dance: with the dance shop buff (Shop 9) the helper dances after a clear;
+		// its taps pay the dance gold in STAGE_BOX_TOUCH_MAX parts, one a tap, also while a diamond
+		// bonus waits (so the taps pay the gold once, not more).
+		[Fact]
+		public void HelperDanceTapsPayTheDanceGoldOnce()
+		{
+			MainScreen();
+			JsonData shop = JsonMapper.ToObject("{\"_i\":9,\"_l\":1,\"_t\":0,\"_c\":0}");
+			GameHost.Account.Map("shops")["9"] = shop;
+			Global.Data.User.Shops[9] = Core.Utils.NJson.Decode<App.Net.Shop>(shop.ToJson());
+			Global.Data.User.ResetShopBuff();
+			// No diamonds taken today yet, on the account and on the client, so the bonus waits.
+			GameHost.Account.Map("danceReward")["_d"] = "2000-1-1";
+			Global.Data.User.DanceReward.Set(new App.Net.DanceReward { _d = "2000-1-1" });
+			Global.Info.IgnoreFever = 0;
+			Assert.True(GameHost.RunUntil(() => Global.Manager.Battle.Now.State == STAGE_STATE.DANCE, 120), "no dance:\n" + GameHost.Dump(null));
+			App.Unit.Helper helper = Global.Manager.Battle.Now.Helper;
+			Func<string, object> field = name => typeof(App.Unit.Helper).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(helper);
+			BigInteger gold = (BigInteger)field("goldRewards");
+			int taps = (int)field("maxCount");
+			var paid = new System.Collections.Generic.HashSet<App.Net.AssetApplyGold.Req.Action>();
+			Assert.True(GameHost.RunUntil(() =>
+			{
+				foreach (var a in App.Net.AssetApplyGold.Inst.actions)
+					if (a.type == 3) paid.Add(a);
+				UnityEngine.Input.mouseButtonsDown.Add(0);
+				return (int)field("nowCount") == taps;
+			}, 10), "the taps were not counted");
+			BigInteger sum = 0;
+			foreach (var a in paid)
+				sum += new BigInteger(a.value);
+			// Each payout is rounded, so the sum may miss the gold by half a unit a tap.
+			Assert.InRange((sum - gold).ToFloat(), -taps / 2f, taps / 2f);
+
+			GameHost.Account.Map("shops").Remove("9");
+			Global.Data.User.Shops.Remove(9);
+			Global.Data.User.ResetShopBuff();
+			Assert.True(GameHost.RunUntil(() => Global.Data.User.DanceReward._d != "2000-1-1", 30), "no dance reward answered");
+		}
+
 		// Job 6, jump: past the sheep knight's conditions (best stage 100, a rebirth) the offline
 		// reward of 10 minutes away at stagePerMin 1 moves the stage on 10 stages and offers a jump
 		// of 10 more (up to the last StageData row); its bonus jumps there, on screen and on the
