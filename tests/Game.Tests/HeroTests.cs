@@ -113,6 +113,34 @@ namespace Game.Tests
 			GameHost.Wait(1);
 			Close();
 		}
+		// Job 11: a hero's grade multiplier is CHAR_GRADEUP_INC_PAR1 to the power of its grade as
+		// the hero comes from the server, not only after a grade-up (own rows: PAR1 2, grade 3).
+		[Fact]
+		public void HeroFromTheServerHasItsGradeMultiplier()
+		{
+			var b = new Google.FlatBuffers.FlatBufferBuilder(256);
+			var hero = new[] { TBL.Data.CCharacter.CreateCCharacter(b, ID: 1, Ani: 1) };
+			byte[] character = Tables.Finish(b, TBL.Data.Character.CreateCharacter(b, TBL.Data.Character.CreateRowsVector(b, hero)).Value);
+			b = new Google.FlatBuffers.FlatBufferBuilder(256);
+			byte[] ani = Tables.Finish(b, TBL.Data.Ani.CreateAni(b, TBL.Data.Ani.CreateRowsVector(b, new[] { TBL.Data.CAni.CreateCAni(b, Idx: 1) })).Value);
+			b = new Google.FlatBuffers.FlatBufferBuilder(256);
+			var par = new[] { TBL.Data.CCONST.CreateCCONST(b, b.CreateString("CHAR_GRADEUP_INC_PAR1"), 2f) };
+			byte[] consts = Tables.Finish(b, TBL.Data.CONST.CreateCONST(b, TBL.Data.CONST.CreateRowsVector(b, par)).Value);
+			var manager = new Table.Manager();
+			GameHost.SetTables(manager);
+			try
+			{
+				Tables.Load(manager, new System.Collections.Generic.Dictionary<string, byte[]> { { "Character", character }, { "Ani", ani }, { "CONST", consts } });
+				var unit = new App.Data.Unit(Core.Utils.NJson.Decode<App.Net.Character>("{\"idx\":1,\"grade\":\"3\",\"level\":\"1\"}"));
+				Assert.Equal(8f, unit.GetGradeParam(unit.Grade));
+			}
+			finally
+			{
+				// The game's own tables back for the next test.
+				GameHost.Start();
+			}
+		}
+
 		// Job 12: the COSTUME view's costume is bought with its price (Costume row) and then worn.
 		[Fact]
 		public void CostumeIsBoughtThenWorn()
