@@ -288,7 +288,8 @@ public class GuildInfoGrp
 				thief_next = Global.Data.Guild.Season.end;
 				thief_nextTime = Global.Utils.ToLocalTime( thief_next );
 
-				var candy = Global.Data.Guild.Data.joins.Find(x => x.uuid == Global.Data.User.GuildUUID).candy;
+				var myJoin = Global.Data.Guild.Data.joins.Find(x => x.uuid == Global.Data.User.GuildUUID);
+				var candy = myJoin != null ? myJoin.candy : null;
 				// The claim is still pending only when the reward is not yet taken, the member has
 				// collected candy, and the Mimic value matches the guild. This same condition
 				// appears in SetMimic, which turns on the open button, so both must change
@@ -462,7 +463,7 @@ public class GuildInfoGrp
 		while ( iterator.MoveNext() )
 		{
 			var candyId = iterator.Current.Key;
-			var candyMap = item.candy;
+			var candyMap = item != null ? item.candy : null;
 			float candyCnt = candyMap != null && candyMap.ContainsKey(candyId) ? candyMap[candyId] : 0;
 
 			// When the user's Mimic value differs from their guild, their own candy shows 0.
@@ -534,7 +535,8 @@ public class GuildInfoGrp
 				nodes["LBCandyBubble"].Label.text = Manager.UI.Util.UIText( "UI_GUILD_148" );
 				break;
 			case GUILD_SEASON_STATE.REWARD:
-				var candy = Data.Guild.Data.joins.Find(x => x.uuid == Data.User.GuildUUID).candy;
+				var myJoin = Data.Guild.Data.joins.Find(x => x.uuid == Data.User.GuildUUID);
+				var candy = myJoin != null ? myJoin.candy : null;
 				if ( Data.Guild.IsMimicReward == false && candy != null && candy.Count > 0 && Data.User.Mimic == Data.User.Guild )
 				{
 					var boxMimicAni = Singleton<Table.Manager>.Inst.Reader.MimicBoxAni[ 1 ];
