@@ -297,7 +297,7 @@ public class GuildRewardInfoPanel : TSBasePanel
         string subItemText = Singleton<Table.Manager>.Inst.Reader.UIText["UI_GUILD_045"].Text;
 
         var guildJoinData = Global.Data.Guild.Data.joins.Find(x => x.uuid == Global.Data.User.GuildUUID);
-        var candy = guildJoinData.candy;
+        var candy = guildJoinData != null && guildJoinData.candy != null ? guildJoinData.candy : new App.Net.StringMap<int>();
 
         // Row 1 shows GUILD_CANDY3, row 3 shows GUILD_CANDY1, matching the grade names 005, 004
         // and 003 used below. A missing key counts as 0 candy.
@@ -684,11 +684,11 @@ public class GuildRewardInfoPanel : TSBasePanel
 
     /// <summary>
     /// Adds zero entries for a missing type into the member's candy and accum dictionaries, so
-    /// later lookups always find the key.
+    /// later lookups always find the key. A member without a candy dictionary counts 0 candy.
     /// </summary>
     private int GetSumAccumCandy(Join join, ASSET type)
     {
-        if (!join.candy.ContainsKey((int)type))
+        if (join.candy != null && !join.candy.ContainsKey((int)type))
         {
             join.candy[(int)type] = 0;
         }
@@ -698,7 +698,7 @@ public class GuildRewardInfoPanel : TSBasePanel
             join.accum[(int)type] = 0;
         }
 
-        return join.candy[(int)type] + join.accum[(int)type];
+        return (join.candy != null ? join.candy[(int)type] : 0) + join.accum[(int)type];
     }
 
     private void AllcateIcon(Join item, int num)
