@@ -152,7 +152,7 @@ public class GuildInfoPanel : TSBasePanel {
 	}
 	public void OnInitializeItem(GameObject go, int wrapIndex, int realIndex) {
 		// Indices at or beyond the member count hide the row, which covers an empty member list.
-		if( nowItems.Count > realIndex )
+		if( nowItems.Count > Mathf.Abs(realIndex) )
 		{
 			var item = nowItems[Mathf.Abs(realIndex)];
 			GuildSummaryItem script = go.GetComponent<GuildSummaryItem>();
