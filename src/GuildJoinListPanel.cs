@@ -142,7 +142,7 @@ public class GuildJoinListPanel : TSBasePanel {
 	
 	void OnInitializeItem(GameObject go, int wrapIndex, int realIndex) {
 		// Real indices at or beyond the result count hide the row; names the row after the guild.
-		if( nowItems.Count > realIndex )
+		if( nowItems.Count > Mathf.Abs(realIndex) )
 		{
 			var item = nowItems[Mathf.Abs(realIndex)];
 			GuildJoinListItem script = go.GetComponent<GuildJoinListItem>();
