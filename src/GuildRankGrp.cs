@@ -394,7 +394,7 @@ public class GuildRankGrp
 
 	void StageRankOnInitializeItem(GameObject go, int wrapIndex, int realIndex)
 	{
-		if (nowItems.Count > realIndex)
+		if (nowItems.Count > Mathf.Abs(realIndex))
 		{
 			// realIndex is passed through Mathf.Abs, so a negative index from the wrap maps to a
 			// row from the top.
@@ -503,7 +503,7 @@ public class GuildRankGrp
 
 	void ContributionOnInitializeItem(GameObject go, int wrapIndex, int realIndex)
 	{
-		if (nowContributionItems.Count > realIndex)
+		if (nowContributionItems.Count > Mathf.Abs(realIndex))
 		{
 			var data = nowContributionItems[Mathf.Abs(realIndex)];
 			var listItem = sortList[data.joinRank];
@@ -609,7 +609,7 @@ public class GuildRankGrp
 
 	public void ContributionLastWeekOnInitializeItem(GameObject go, int wrapIndex, int realIndex)
 	{
-		if (nowContributionLastWeekItems.Count > realIndex)
+		if (nowContributionLastWeekItems.Count > Mathf.Abs(realIndex))
 		{
 			var data = nowContributionLastWeekItems[Mathf.Abs(realIndex)];
 			var listItem = sortList[data.joinRank];
