@@ -115,7 +115,7 @@ public class GuildShopMasterList
     void OnInitializeItem(GameObject go, int wrapIndex, int realIndex)
     {
         // Indexes past the end of the list hide the recycled row.
-        if (masterShopItems.Count > realIndex)
+        if (masterShopItems.Count > Mathf.Abs(realIndex))
         {
             var item = masterShopItems[Mathf.Abs(realIndex)];
             GuildMasterShopItem itc = go.GetComponent<GuildMasterShopItem>();
