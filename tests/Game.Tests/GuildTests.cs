@@ -749,6 +749,13 @@ namespace Game.Tests
 			Assert.Equal(Global.Data.User.Nick, J.Str(inbox[inbox.Count - 1]["name"]));
 			// Sent, the panel closes itself (RecvSendMail).
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildMsgPanel") == null, 10), GameHost.Dump(null));
+			// Opened again, the emptied fields show their hints.
+			GameHost.Click("GuildMainGrp/GOMsgBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildMsgPanel/MainPanel/GOSendBtn") != null, 10), GameHost.Dump(null));
+			Assert.NotNull(GameHost.Find("LBMsgTitleDefualt"));
+			Assert.NotNull(GameHost.Find("LBMsgContextDefault"));
+			GameHost.Click("GuildMsgPanel/MainPanel/GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GuildMsgPanel") == null, 10), GameHost.Dump(null));
 			CloseHome();
 		}
 
