@@ -139,6 +139,14 @@ namespace Game.Tests
 			Assert.Equal(Global.Manager.UI.Util.UIText("UI_ETC_057") + " 100", GameHost.Find(info + "1/Label").GetComponent<UILabel>().text);
 			Assert.Null(GameHost.Find(info + "2/Label"));
 
+			// A box reward shows the box's picture on its box icon.
+			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.EVENT_REWARD_INFO_PANEL).EndPanel();
+			Global.Info.Events["1"].rewards.Add(new App.Net.RewardItem { type = (int)REWARD_TYPE.ARMS_BOX, value = 701, count = 1 });
+			GameHost.Click(row + "GOInfoBtnGrp");
+			Global.Info.Events["1"].rewards.RemoveAt(1);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(info + "2/BoxIcon") != null, 10), GameHost.Dump(null));
+			Assert.Equal(Core.Utils.Singleton<Table.Manager>.Inst.GenData.ArmsBoxDesc[701].SmallIconSprite, GameHost.Find(info + "2/BoxIcon").GetComponent<UISprite>().spriteName);
+
 			((System.Collections.IDictionary)Me().Account).Remove("eventJoin");
 			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.EVENT_REWARD_INFO_PANEL)?.EndPanel();
 			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.EVENT_PANEL)?.EndPanel();
