@@ -177,6 +177,8 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find(info + "GOInBoxInfo/1/Label") != null, 5), GameHost.Dump(null));
 			Assert.Equal(Global.Manager.UI.Util.UIText("UI_APB_REWARD_1"), GameHost.Find(info + "LBTitle").GetComponent<UILabel>().text);
 			Assert.Equal("x100", GameHost.Find(info + "GOInBoxInfo/1/Label").GetComponent<UILabel>().text);
+			// The item's icon is drawn from the box's atlas.
+			Assert.Same(Global.Manager.UI.Data.AtlasPool.Get("Atlas/Common/Shop Icon"), GameHost.Find(info + "GOInBoxInfo/1/Icon").GetComponent<UISprite>().atlas);
 			GameHost.Click(info + "GOCloseBtn");
 
 			GameHost.Click(btn);
