@@ -185,7 +185,7 @@ public class BoxOpenPanel : TSBasePanel
     /// </summary>
     public void OnInitializeItem(GameObject go, int wrapIndex, int realIndex)
     {
-        if (nowList.Count > realIndex)
+        if (nowList.Count > Mathf.Abs(realIndex))
         {
             OpenBoxGoodsItem item = go.GetComponent<OpenBoxGoodsItem>();
             BoxGoods slot = nowList[Mathf.Abs(realIndex)];
