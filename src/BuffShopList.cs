@@ -136,7 +136,7 @@ public class BuffShopList {
 
     //Init의 Delegate로 Array List를 순회하며 풀링활용
     public void OnInitializeItem(GameObject go, int wrapIndex, int realIndex) {
-        if (nowBuffShopList.Count > realIndex) {
+        if (nowBuffShopList.Count > Mathf.Abs(realIndex)) {
             BuffShopItem item = go.GetComponent<BuffShopItem>();
             // realIndex can be negative when the wrap scrolls backward, so its absolute value is
             // used as the list index.
