@@ -261,7 +261,7 @@ public class CashShopList
 	public void OnInitializeItem(GameObject go, int wrapIndex, int realIndex)
 	{
 		// Rows past the end of the list hide the recycled object instead of binding it.
-		if (nowBillingList.Count > realIndex)
+		if (nowBillingList.Count > Mathf.Abs(realIndex))
 		{
 			CashShopItem component = go.GetComponent<CashShopItem>();
 			component.Init(Mathf.Abs(realIndex));
