@@ -182,7 +182,7 @@ public class CharIcon
 	/// </summary>
 	private void OnInitializeItem(GameObject go, int wrapIndex, int realIndex)
 	{
-		if (this.nowList.Count > realIndex)
+		if (this.nowList.Count > Mathf.Abs(realIndex))
 		{
 			CharSelectIcon component = go.GetComponent<CharSelectIcon>();
 			CharIcon.Unit unit = this.nowList[Mathf.Abs(realIndex)];
