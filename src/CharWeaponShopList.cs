@@ -227,7 +227,7 @@ public class CharWeaponShopList
     {
         // realIndex beyond the list hides the recycled row; Abs guards against negative indices
         // the wrap may pass when scrolling backwards.
-        if (nowCharWeaponShops.Count > realIndex)
+        if (nowCharWeaponShops.Count > Mathf.Abs(realIndex))
         {
             CharWeaponItemInfo item = nowCharWeaponShops[Mathf.Abs(realIndex)];
             CharWeaponShopItem shopItem = go.GetComponent<CharWeaponShopItem>();
