@@ -310,7 +310,7 @@ public class DefenseBattleRankInfoRankGroup : MonoBehaviour
         if (curPanelType != PanelType.Yesterday)
             return;
 
-        if (prevRankingList.Count > realIndex)
+        if (prevRankingList.Count > Mathf.Abs(realIndex))
         {
             MineRanking itemData = prevRankingList[(Mathf.Abs(realIndex))];
             var item = go.GetComponent<DefenseBattleRankListItem>();
@@ -327,7 +327,7 @@ public class DefenseBattleRankInfoRankGroup : MonoBehaviour
         if (curPanelType != PanelType.Today)
             return;
 
-        if (currRankingList.Count > realIndex)
+        if (currRankingList.Count > Mathf.Abs(realIndex))
         {
             MineRanking itemData = currRankingList[(Mathf.Abs(realIndex))];
             var item = go.GetComponent<DefenseBattleRankListItem>();
