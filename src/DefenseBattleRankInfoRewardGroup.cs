@@ -93,7 +93,7 @@ public class DefenseBattleRankInfoRewardGroup : MonoBehaviour
     {
         // As in the ranking list, a negative realIndex maps to the same tier as its absolute
         // value.
-        if (dataList.Count > realIndex)
+        if (dataList.Count > Mathf.Abs(realIndex))
         {
             var itemData = dataList[(Mathf.Abs(realIndex))];
             var item = go.GetComponent<DefenseBattleRankInfoRewardGroupListItem>();
