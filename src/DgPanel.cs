@@ -296,7 +296,7 @@ public class DgPanel : TSBasePanel
     public void OnInitializeItem(GameObject go, int wrapIndex, int realIndex)
     {
         // Indexes past the item count deactivate the object, so spare pooled items stay hidden.
-        if (nowItems.Count > realIndex)
+        if (nowItems.Count > UnityEngine.Mathf.Abs(realIndex))
         {
             CDungeonData data = nowItems[UnityEngine.Mathf.Abs(realIndex)];
             DgSelecterItem comp = go.GetComponent<DgSelecterItem>();
