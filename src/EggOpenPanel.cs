@@ -247,7 +247,7 @@ public class EggOpenPanel : TSBasePanel
     /// the slot.
     /// </summary>
     public void OnInitializeItem (GameObject go, int wrapIndex, int realIndex) {
-        if ( nowList.Count > realIndex ) {
+        if ( nowList.Count > Mathf.Abs(realIndex) ) {
             OpenEggGoodsItem eggRewardItem = go.GetComponent<OpenEggGoodsItem>();
             BoxGoods data = nowList[Mathf.Abs(realIndex)];
             eggRewardItem.Init( data );
