@@ -358,7 +358,7 @@ public class GuildMainGrp
     /// </summary>
     private void ChatOnInitializeItem(GameObject go, int wrapIndex, int realIndex)
     {
-        if (pList.Count > realIndex)
+        if (pList.Count > Mathf.Abs(realIndex))
         {
             Item item = pList[Mathf.Abs(realIndex)];
             GuildChatItem itemBase = go.GetComponent<GuildChatItem>();
