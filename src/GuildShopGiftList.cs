@@ -123,7 +123,7 @@ public class GuildShopGiftList : MonoBehaviour
 
     public void OnInitializeItem(GameObject go, int wrapIndex, int realIndex)
     {
-        if (shopItems.Count > realIndex)
+        if (shopItems.Count > Mathf.Abs(realIndex))
         {
             var item = shopItems[Mathf.Abs(realIndex)];
             var shopItem = go.GetComponent<GuildGiftShopItem>();
