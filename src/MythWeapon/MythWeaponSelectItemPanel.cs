@@ -90,7 +90,7 @@ namespace MythWeapon
         {
             // realIndex can be negative while scrolling; a negative value passes this test and Abs
             // maps it onto an entry, e.g. -2 shows entry 2.
-            if (curWeaponList.Count > realIndex)
+            if (curWeaponList.Count > Mathf.Abs(realIndex))
             {
                 var item = go.GetComponent<MythWeaponGainItem>();
                 var arms = curWeaponList[Mathf.Abs(realIndex)];
