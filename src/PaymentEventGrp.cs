@@ -299,7 +299,7 @@ public class PaymentEventGrp
   void OnInitializeItem(GameObject go, int wrapIndex, int realIndex)
   {
     // A negative realIndex passes this check and is mirrored by Mathf.Abs, so -2 reads events[2].
-    if (events.Count > realIndex)
+    if (events.Count > Mathf.Abs(realIndex))
     {
       App.Net.EventItem eventItem = events[Mathf.Abs(realIndex)];
       PaymentEventItem paymentEventInfo = go.GetComponent<PaymentEventItem>();
