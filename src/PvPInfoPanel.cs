@@ -333,7 +333,7 @@ public class PvPInfoPanel : TSBasePanel {
 	public void DeckOnInitializeItem(GameObject go, int wrapIndex, int realIndex) {
 		// Only indexes below the item count get data; the rest are hidden. Mathf.Abs turns a
 		// negative realIndex into a valid list index.
-		if(nowDeckItem.Count > realIndex) {
+		if(nowDeckItem.Count > Mathf.Abs(realIndex)) {
 			int wrapIdx = nowDeckItem[Mathf.Abs(realIndex)];
 
 			PvPDeckCharItem script = go.GetComponent<PvPDeckCharItem>();
@@ -515,7 +515,7 @@ public class PvPInfoPanel : TSBasePanel {
 	/// <param name="wrapIndex"> go의 index </param>
 	/// <param name="realIndex"> 실제 index </param>
 	public void RankOnInitializeItem(GameObject go, int wrapIndex, int realIndex) {
-		if(nowRankList.Count > realIndex) {
+		if(nowRankList.Count > Mathf.Abs(realIndex)) {
 			var item = nowRankList[Mathf.Abs(realIndex)];
 
 			PvPRankItem script = go.GetComponent<PvPRankItem>();
@@ -735,7 +735,7 @@ public class PvPInfoPanel : TSBasePanel {
 	/// <param name="wrapIndex"> go의 index </param>
 	/// <param name="realIndex"> 실제 index </param>
 	public void RwInfoOnInitializeItem(GameObject go, int wrapIndex, int realIndex) {
-		if(nowRwInfoItem.Count > realIndex) {
+		if(nowRwInfoItem.Count > Mathf.Abs(realIndex)) {
 			CPvPReward item = nowRwInfoItem[Mathf.Abs(realIndex)];
 
 			PvPRewardInfoItem script = go.GetComponent<PvPRewardInfoItem>();
