@@ -90,7 +90,7 @@ public class PvPShopList
 
     private void OnInitializeItem(GameObject go, int wrapIndex, int realIndex)
     {
-        if (nowList.Count > realIndex)
+        if (nowList.Count > Mathf.Abs(realIndex))
         {
             CArmsShop item = nowList[Mathf.Abs(realIndex)];
             go.GetComponent<PvPShopItem>().Init(item);
