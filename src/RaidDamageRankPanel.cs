@@ -150,7 +150,7 @@ public class RaidDamageRankPanel : TSBasePanel
         if (this.guildRanks == null)
             return;
 
-        if (this.guildRanks.Count > realIndex)
+        if (this.guildRanks.Count > Mathf.Abs(realIndex))
         {
             var join = this.guildRanks[Mathf.Abs(realIndex)];
             var item = go.GetComponent<RaidDamageRankItem>();
