@@ -291,7 +291,7 @@ public class RaidPartyPanel : TSBasePanel
     /// </summary>
     public void PartyOnInitializeItem(GameObject go, int warpIndex, int realIndex)
     {
-        if (partyListItems.Count > realIndex)
+        if (partyListItems.Count > Mathf.Abs(realIndex))
         {
             int charIdx = partyListItems[Mathf.Abs(realIndex)];
 
