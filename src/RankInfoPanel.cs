@@ -467,10 +467,9 @@ public class RankInfoPanel : TSBasePanel
 
 	private void UserCandyOnInitializeItem(GameObject go, int wrapIndex, int realIndex)
 	{
-		if (this.nowUserCandyList.Count > realIndex)
+		if (this.nowUserCandyList.Count > Math.Abs(realIndex))
 		{
-			// A negative realIndex also passes the Count check above. Math.Abs turns it into a
-			// non-negative list index.
+			// Math.Abs turns a negative realIndex into a non-negative list index.
 			CandyUserAck.Summary item = this.nowUserCandyList[Math.Abs(realIndex)];
 			UserCandyRankItem component = go.GetComponent<UserCandyRankItem>();
 			component.Init(item);
@@ -644,10 +643,9 @@ public class RankInfoPanel : TSBasePanel
 
 	private void GuildCandyOnInitializeItem(GameObject go, int wrapIndex, int realIndex)
 	{
-		if (this.nowGuildCandyList.Count > realIndex)
+		if (this.nowGuildCandyList.Count > Math.Abs(realIndex))
 		{
-			// A negative realIndex passes the Count check. Math.Abs maps it to a non-negative
-			// index.
+			// Math.Abs maps a negative realIndex to a non-negative index.
 			CandyGuildAck.Summary item = this.nowGuildCandyList[Math.Abs(realIndex)];
 			GuildCandyRankItem component = go.GetComponent<GuildCandyRankItem>();
 			component.Init(item);
@@ -963,10 +961,9 @@ public class RankInfoPanel : TSBasePanel
 
 	private void UserCKOnInitializeItem(GameObject go, int wrapIndex, int realIndex)
 	{
-		if (this.nowUserCKList.Count > realIndex)
+		if (this.nowUserCKList.Count > Math.Abs(realIndex))
 		{
-			// A negative realIndex passes the Count check. Math.Abs maps it to a non-negative
-			// index.
+			// Math.Abs maps a negative realIndex to a non-negative index.
 			KingdomAck.Summary item = this.nowUserCKList[Math.Abs(realIndex)];
 			UserCKRankItem component = go.GetComponent<UserCKRankItem>();
 			component.Init(item);
@@ -1145,7 +1142,7 @@ public class RankInfoPanel : TSBasePanel
 
 	private void UserDefModOnInitializeItem(GameObject go, int wrapIndex, int realIndex)
 	{
-		if (this.prevRankingList.Count > realIndex)
+		if (this.prevRankingList.Count > Mathf.Abs(realIndex))
 		{
 			// A negative realIndex passes the Count check. Mathf.Abs maps it to a non-negative
 			// index.
