@@ -131,7 +131,7 @@ public class RewardPanel : TSBasePanel
     {
         // An index past the end hides the row. A negative index passes this check and reads the
         // item at its absolute value, e.g. -2 reads item 2.
-        if(nowItems.Count > realIndex)
+        if(nowItems.Count > Mathf.Abs(realIndex))
         {
             var inboxData  = nowItems[Mathf.Abs(realIndex)];
             var logic       = go.GetComponent< PostItem >();
