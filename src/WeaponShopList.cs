@@ -106,7 +106,7 @@ public class WeaponShopList {
     public void OnInitializeItem(GameObject go, int wrapIndex, int realIndex) {
         // Indices at or beyond the list length hide the recycled item. Abs maps a negative
         // realIndex from wrapped scrolling onto a list position.
-        if (nowWpShopList.Count > realIndex) {
+        if (nowWpShopList.Count > Mathf.Abs(realIndex)) {
 
             WeaponShopItem script = go.GetComponent<WeaponShopItem>();
             CArmsShop boxInfo = nowWpShopList[Mathf.Abs(realIndex)];
