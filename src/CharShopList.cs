@@ -139,12 +139,11 @@ public class CharShopList
     public void OnInitializeItem(GameObject go, int wrapIndex, int realIndex)
     {
         //Show or hide items based on index
-        if (nowList.Count > realIndex)
+        if (nowList.Count > Mathf.Abs(realIndex))
         {
             CharShopItem charItem = go.GetComponent<CharShopItem>();
             
-            // Abs maps a negative realIndex to its positive counterpart. The guard above checks
-            // only the upper bound.
+            // Abs maps a negative realIndex to its positive counterpart.
             int charIdx = nowList[Mathf.Abs(realIndex)].charIdx;
             charItem.Init(charIdx);
             go.name = charIdx.ToString();
