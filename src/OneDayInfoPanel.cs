@@ -135,7 +135,7 @@ public class OneDayInfoPanel : TSBasePanel
     void OnInitializeItem(GameObject go, int wrapIndex, int realIndex)
     {
         // Indices past the last day hide the item, which also covers the day-0 padding items.
-        if (days.Count > realIndex)
+        if (days.Count > Mathf.Abs(realIndex))
         {
             go.SetActive(true);
             OneDayInfoItem item = go.GetComponent<OneDayInfoItem>();
