@@ -309,14 +309,14 @@ namespace App
             {
                 FillAlpha = data.FillAlpha;
 
-                // FillColor is expected as three comma-separated numbers, for example "1,0.5,0".
-                // Fewer than three parts, or a part that is not a number, throws.
+                // FillColor is expected as three comma-separated numbers, for example "1,0.5,0", read
+                // in the invariant culture. Fewer than three parts, or a part that is not a number, throws.
                 string[] vals = data.FillColor.Split(',');
                 FillColor = new Color
                 (
-                    (float)System.Convert.ToDouble(vals[0]),
-                    (float)System.Convert.ToDouble(vals[1]),
-                    (float)System.Convert.ToDouble(vals[2])
+                    (float)System.Convert.ToDouble(vals[0], System.Globalization.CultureInfo.InvariantCulture),
+                    (float)System.Convert.ToDouble(vals[1], System.Globalization.CultureInfo.InvariantCulture),
+                    (float)System.Convert.ToDouble(vals[2], System.Globalization.CultureInfo.InvariantCulture)
                 );
             }
         }
