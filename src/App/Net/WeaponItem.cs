@@ -312,16 +312,12 @@ namespace App.Net
         }
 
         /// <summary>
-        /// Hands remaining items back to the RewardItem pool when the list is collected by the
-        /// finalizer.
+        /// The finalizer only empties the list; it runs on the finalizer thread, so it leaves the
+        /// RewardItem pool alone.
         /// </summary>
         ~RewardList()
         {
-            while (base.Count > 0)
-            {
-                Global.Pool.RewardItem.ReleaseObject(base[0]);
-                base.RemoveAt(0);
-            }
+            base.Clear();
         }
     } // class end
 
