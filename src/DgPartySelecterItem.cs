@@ -80,7 +80,7 @@ public class DgPartySelecterItem : MonoBehaviour
         else
         {
             nodes["SPBg"].Sprite.color = new Color32(59, 89, 122, 255);
-            nodes["SPBg"].transform.rotation = new Quaternion(0, 0, 0, 0);
+            nodes["SPBg"].transform.rotation = Quaternion.identity;
             nodes["SPBg"].Sprite.SetDimensions(117, 168);
             nodes["SPCheckMark"].GameObject.SetActive(false);
             nodes["GOButtonGrp"].TweenPosition.PlayReverse();
