@@ -252,7 +252,7 @@ public class GuildChatingPanel : VerticalBasePanel
                 nowAni.OnStop();
                 Global.Manager.UI.Panel.CoroutineManager.Del("GuildChatingPanel_CRCandyUpdate");
                 nodes["GOChatPanel"].TweenPosition.PlayReverse();
-                nodes["GOOpenArrow"].transform.rotation = new Quaternion(0f, 0f, 0f, 0);
+                nodes["GOOpenArrow"].transform.rotation = Quaternion.identity;
                 nodes["GOOpenArrow"].transform.localPosition = new Vector3(0, 0, 0);    
 
                 UI_PANEL invenPanel = Global.Manager.UI.Panel.IsActivePanel(UI_PANEL.REWARD_INVENTORY_PANEL);
