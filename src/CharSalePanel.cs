@@ -93,9 +93,9 @@ public class CharSalePanel : TSBasePanel
 		App.Net.PcShopBuy.Ack ack = NJson.Decode<App.Net.PcShopBuy.Ack>(reply);
 		// The server's remaining balance replaces the local value rather than subtracting the
 		// price here.
-		Global.Data.User.Assets[(App.Enum.ASSET)ack.remain.idx].SetCost(ack.remain.value);
 		if (ack.remain != null)
 		{
+			Global.Data.User.Assets[(App.Enum.ASSET)ack.remain.idx].SetCost(ack.remain.value);
 			FirebaseLogEventUtil.LogEvent_EventSpendVirtualCurrency(ack.remain, "PcShopBuy");
 		}
 		Global.Data.User.AddPC(ack.pc.idx);
