@@ -284,9 +284,8 @@ public class CostumeInfoPanel : TSBasePanel
                 // Ownership is stored before the refresh so the refreshed costume list shows the
                 // new costume as owned.
                 Global.Data.User.CostumeMap.Set(ack.costume);
-                // ack.remain is dereferenced here before the null check further down, so the later
-                // check only guards the analytics call.
-                Global.Data.User.Assets[(ASSET)ack.remain.idx].SetCost(ack.remain.value);
+                if (ack.remain != null)
+                    Global.Data.User.Assets[(ASSET)ack.remain.idx].SetCost(ack.remain.value);
                 Global.Manager.UI.Panel.RefreshCostumePanelInfo();
                 Global.Manager.UI.Panel.PartyFlags = true;
                 ClosePanel();
