@@ -1,4 +1,4 @@
-// Stand-in for the game server (online service): the event apis of job 44 beyond the attendance
+// Stand-in for the game server (online service): the event apis beyond the attendance
 // take (ApiMeta.cs): the attendance reset, the welcome / returning user reward, the start-dash step,
 // the alphabet collection.
 using System;

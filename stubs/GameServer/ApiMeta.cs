@@ -1,4 +1,4 @@
-// Stand-in for the game server (online service): the meta apis (issue 24 and the inbox of issue 23):
+// Stand-in for the game server (online service): the meta apis:
 // nickname, options, coupons, inbox, events, achievements, rankings, share reward.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
-// Stand-in for the game server (online service): the other apis, in the order of the jobs
-// (shared/notes/jobs.md). Apis without a handler answer "success" with their Ack's defaults.
+// Stand-in for the game server (online service): the other apis.
+// Apis without a handler answer "success" with their Ack's defaults.
 using LitJson;
 
 namespace GameServer

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The defense battle run (issue 21, job 32) as the Player drives it from the main screen.</summary>
+	/// <summary>The defense battle run as the Player drives it from the main screen.</summary>
 	[Collection("Game")]
 	public class DefenseTests
 	{
@@ -94,7 +94,7 @@ namespace Game.Tests
 			Global.Data.User.SetDefenseBattleBackLines(new int[4]);
 		}
 
-		// Job 32: with a nickname and a hero put in the front line (party panel), Go takes an entry
+		// With a nickname and a hero put in the front line (party panel), Go takes an entry
 		// ticket (MineIn) and opens the DefenseBattle scene and its HUD; the waves are fought until
 		// the run ends. MineReward pays the MineRewardData row of each wave reached (one
 		// diamond at waves 1 and 3, 100 gold at wave 2, listed on the result panel), keeps the best
@@ -179,7 +179,7 @@ namespace Game.Tests
 			return null;
 		}
 
-		// Job 32, revival: hero 1 in front and hero 1001 behind; when the front hero falls the back
+		// Revival: hero 1 in front and hero 1001 behind; when the front hero falls the back
 		// hero takes its place, and the fallen hero's face (now in the back line) opens
 		// DEFENSE_REVIVAL_POPUP_PANEL: Revive (MineCharacterRevival) takes the revival ticket and
 		// brings it back. Quit (pause panel) ends the run.
@@ -226,7 +226,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Issue 37: hero 1001 as the server makes a new hero (its grade-1 active skill at level 1),
+		// Hero 1001 as the server makes a new hero (its grade-1 active skill at level 1),
 		// held by the client as the login gives it, joins the front line with a tap (its Active row
 		// shows in the skill info) and alone fights the run past wave 1 (its SkillSeq).
 		[Fact]
@@ -267,7 +267,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 32, hero enhance: with auto mode off, a tap on the front hero's face levels it up for
+		// Hero enhance: with auto mode off, a tap on the front hero's face levels it up for
 		// its MineCharEnhance gold out of the run's gold (DefenseBattle.LevelUpCharacter); with less
 		// gold than that the tap changes nothing.
 		[Fact]
@@ -306,7 +306,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 32, penguin and ad capsule: at wave 1 (Mine.AdRate 10000) the penguin drops the ad
+		// Penguin and ad capsule: at wave 1 (Mine.AdRate 10000) the penguin drops the ad
 		// capsule; a tap on it pauses the run and asks (UI_DefMod_068). Yes asks the ad network,
 		// which has no ad: the no-ad notice (AD_FREE_PANEL) shows, the run goes on, the capsule stays.
 		[Fact]

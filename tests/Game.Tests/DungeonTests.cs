@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The dungeon jobs (issue 19) from the main screen's Dungeon menu.</summary>
+	/// <summary>The dungeon jobs from the main screen's Dungeon menu.</summary>
 	[Collection("Game")]
 	public class DungeonTests
 	{
@@ -70,7 +70,7 @@ namespace Game.Tests
 			GameHost.Click("DgPartyListPanel/GOBtnConfirm");
 		}
 
-		// Job 25: the list shows the dungeons (DungeonData) and the keys; a card's enter button keeps
+		// The list shows the dungeons (DungeonData) and the keys; a card's enter button keeps
 		// the dungeon and level and loads the lobby scene (DungeonIn), where the party is chosen and
 		// the start (DungeonOpen) takes a key and loads the run: here the one key refilled since the
 		// last was spent 31 minutes ago (ContentPrice 1 RecoverTime 1800, as TicketBase.Count).
@@ -105,7 +105,7 @@ namespace Game.Tests
 			Run();
 		}
 
-		// Job 26: the first stage cleared (DungeonBegin, DungeonClear) opens the fork with a reward
+		// The first stage cleared (DungeonBegin, DungeonClear) opens the fork with a reward
 		// weapon per route (_rr); a route's card goes on to it; clearing its last stage pays that
 		// weapon and its box and shows them, and raises the dungeon's level (as Dungeon.AddClear);
 		// the clear panel goes back to the lobby, where the run passed its route (state 2) starts
@@ -155,7 +155,7 @@ namespace Game.Tests
 		}
 
 
-		// Job 26 (fork side panels): the re-roll (DungeonReset) draws the route rewards again for CONST
+		// Fork side panels: the re-roll (DungeonReset) draws the route rewards again for CONST
 		// Dungeon_Reward_Reset_Price diamonds; the fork's close asks first (DgQuitPanel, dungeon, level
 		// and stage) and its quit goes back to the lobby, where the run goes on (continue).
 		[Fact]
@@ -233,7 +233,7 @@ namespace Game.Tests
 			return d;
 		}
 
-		// Job 26 (chained runs): after a passed run (state 2) the lobby's chain count (the most of the
+		// Chained runs: after a passed run (state 2) the lobby's chain count (the most of the
 		// keys and AccountLv DungeonCount, 2) sends DungeonLevelUp with continueCnt for two keys; the run
 		// takes its route by itself and ends on DgClearChainPanel with a box and a weapon per run;
 		// the re-roll (DungeonResetReward) keeps the locked weapon for DungeonHold row 2's price;
@@ -270,7 +270,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null, 10), GameHost.Dump(null));
 		}
 
-		// Job 26 (chain-clear panel, info and retry): the info (DgRewardResetPanel 1) shows the
+		// Chain-clear panel, info and retry: the info (DgRewardResetPanel 1) shows the
 		// re-roll's price (DungeonHold row 1, nothing locked) and its button is the panel's re-roll;
 		// the retry takes the rewards (DungeonRewardGet) and chains the same runs again
 		// (DungeonLevelUp, continueCnt 2: two more keys), back to the chain panel.
@@ -356,7 +356,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null, 10), GameHost.Dump(null));
 		}
 
-		// Job 25 (reward info): a card's reward icon opens DgRewardInfoPanel with the dungeon's two
+		// Reward info: a card's reward icon opens DgRewardInfoPanel with the dungeon's two
 		// weapon grades (RewardArmInfo) and its box (FinalRewardBoxID at RewardBoxInfo), each with
 		// its odds at the card's level (ratio plus increment per level above 1, hundredths of a %).
 		[Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The event panel's parts of job 44 beyond the attendance take (MetaTests).</summary>
+	/// <summary>The event panel's parts beyond the attendance take (MetaTests).</summary>
 	[Collection("Game")]
 	public class EventTests
 	{
@@ -21,7 +21,7 @@ namespace Game.Tests
 			GameHost.Click("AssetPanel/Container/UtilGrp/EventBtnGrp");
 		}
 
-		// Job 44: the attendance reset spins the reels for ContentPrice 7's diamonds (10, then 20);
+		// The attendance reset spins the reels for ContentPrice 7's diamonds (10, then 20);
 		// the server counts the reset and the button shows the next cost.
 		[Fact]
 		public void AttendanceResetCostsDiamondsAndRaisesTheCost()
@@ -47,7 +47,7 @@ namespace Game.Tests
 			GameHost.Wait(1);
 		}
 
-		// Job 44: a new user's welcome reward (AccountReward rows of NEW_USER: 100 diamonds) opens
+		// A new user's welcome reward (AccountReward rows of NEW_USER: 100 diamonds) opens
 		// first in the event panel, is taken once, and its tab goes away.
 		[Fact]
 		public void WelcomeRewardIsTakenOnce()
@@ -75,7 +75,7 @@ namespace Game.Tests
 			GameHost.Wait(1);
 		}
 
-		// Job 44: start-dash: the first step of the scenario world (StartDash 1, stage 1) reached and
+		// Start-dash: the first step of the scenario world (StartDash 1, stage 1) reached and
 		// a rebirth past its snapshot is claimed from its reward panel: box 601 gives 50 diamonds,
 		// the server's step moves on and the row shows complete.
 		[Fact]
@@ -108,7 +108,7 @@ namespace Game.Tests
 			GameHost.Wait(1);
 		}
 
-		// Job 44: the payment event the server runs (EventItem 1, weekend group: purchases worth 10,000
+		// The payment event the server runs (EventItem 1, weekend group: purchases worth 10,000
 		// give 100 diamonds) shows on its tab with the purchases counted so far and its help; its row's
 		// info lists the reward.
 		[Fact]
@@ -153,7 +153,7 @@ namespace Game.Tests
 			GameHost.Wait(1);
 		}
 
-		// Job 44: the alphabet collection (AlphabetEvent 1: A, B, C) with every letter held opens
+		// The alphabet collection (AlphabetEvent 1: A, B, C) with every letter held opens
 		// first, its info shows box 701's items; the claim trades one of each for the box (100
 		// diamonds) on the box panel, and the letters count down until the button is covered.
 		[Fact]
@@ -198,7 +198,7 @@ namespace Game.Tests
 			GameHost.Wait(1);
 		}
 
-		// Job 44: the attendance info (EVENT_ONEDAY_INFO_PANEL) lists the days of the group
+		// The attendance info (EVENT_ONEDAY_INFO_PANEL) lists the days of the group
 		// (CapsuleAttend group 2: days 1 and 2) with their rewards; on day 2, day 1 shows as taken.
 		[Fact]
 		public void AttendanceInfoListsTheGroupsDaysWithTheTakenOnes()

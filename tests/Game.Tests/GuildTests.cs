@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The guild jobs (issue 22) as the Player drives them from the guild chat side panel.</summary>
+	/// <summary>The guild jobs as the Player drives them from the guild chat side panel.</summary>
 	[Collection("Game")]
 	public class GuildTests
 	{
@@ -64,7 +64,7 @@ namespace Game.Tests
 			Global.Manager.UI.Panel.ResetChating(false);
 		}
 
-		// Job 33: the join button lists the guilds, a row opens the guild's summary, join makes
+		// The join button lists the guilds, a row opens the guild's summary, join makes
 		// the account a member and the confirmation opens.
 		[Fact]
 		public void FindAndJoinAGuild()
@@ -100,7 +100,7 @@ namespace Game.Tests
 		}
 
 
-		// Job 34: the create button opens the form; a name and the create button open the guild
+		// The create button opens the form; a name and the create button open the guild
 		// for CONST Guild_Settle_Price diamonds, with the player as its master.
 		[Fact]
 		public void CreateAGuild()
@@ -124,7 +124,7 @@ namespace Game.Tests
 		}
 	
 
-		// Job 34, the edit: the settings button on the guild home opens the form on the guild's
+		// The edit: the settings button on the guild home opens the form on the guild's
 		// notice; the master's new notice and join type go out (GuildInfoEdit) and show at home.
 		[Fact]
 		public void EditTheGuild()
@@ -180,7 +180,7 @@ namespace Game.Tests
 			return GameHost.Dump(null).Contains("\"" + text + "\"");
 		}
 
-		// Job 36: a line typed in the side panel goes to the guild; another member's line comes
+		// A line typed in the side panel goes to the guild; another member's line comes
 		// in through the server's _guild_chat_notify push.
 		[Fact]
 		public void ChatInTheGuild()
@@ -202,7 +202,7 @@ namespace Game.Tests
 		}
 	
 
-		// Job 35, the guild mail without a relaunch: the master's mail (GuildInboxSend) reaches the
+		// The guild mail without a relaunch: the master's mail (GuildInboxSend) reaches the
 		// member's inbox, and the member's next heartbeat counts it as new (the mail badge lights);
 		// a guild gift (category 15) arrived since makes the next heartbeat reload the inbox.
 		[Fact]
@@ -227,7 +227,7 @@ namespace Game.Tests
 			Leave();
 		}
 
-		// Job 34, its own message: a name under two characters is refused in the form, unsent.
+		// Its own message: a name under two characters is refused in the form, unsent.
 		[Fact]
 		public void CreateRefusesAShortName()
 		{
@@ -277,7 +277,7 @@ namespace Game.Tests
 		}
 	
 
-		// Job 35 (and 33's leaving): the info button opens the guild home (GuildInfoGet) on its
+		// The guild home and leaving: the info button opens the guild home (GuildInfoGet) on its
 		// info tab; leave there, confirmed, takes the player out (GuildOut) and closes the home.
 		[Fact]
 		public void GuildHomeAndLeave()
@@ -300,7 +300,7 @@ namespace Game.Tests
 			Assert.Equal(0L, J.Long(J.Child(Me().Account, "guild"), "gid"));
 		}
 
-		// Job 33 after a relaunch: the login loads the account's guild, so the side panel opens on
+		// After a relaunch: the login loads the account's guild, so the side panel opens on
 		// the member view (the way to the guild home and its leave).
 		[Fact]
 		public void RelaunchedMemberSeesTheGuild()
@@ -319,7 +319,7 @@ namespace Game.Tests
 			Leave();
 		}
 
-		// Job 37: the shop tab asks for the shop info and the guild gold and opens on the master
+		// The shop tab asks for the shop info and the guild gold and opens on the master
 		// list (no golden bell tab outside the season's calculating time); the gift tab swaps lists.
 		[Fact]
 		public void GuildShopTabs()
@@ -355,7 +355,7 @@ namespace Game.Tests
 			Leave();
 		}
 
-		// Job 38: the donation tab lists the heroes and the chosen hero's weapons, today's donations
+		// The donation tab lists the heroes and the chosen hero's weapons, today's donations
 		// against CONST WeaponDonation and the guild gold each grade gives (GuildGold rows 6-12); a
 		// weapon picked there, confirmed, goes to the guild (GuildArmDonation).
 		[Fact]
@@ -433,7 +433,7 @@ namespace Game.Tests
 			Leave();
 		}
 
-		// Job 37: while the server's season is calculating (by its schedule) the shop shows the golden
+		// While the server's season is calculating (by its schedule) the shop shows the golden
 		// bell tab (Goldenbell rows); a member buys a bell for Price diamonds in GOLDEN_BELL_BUY_PANEL
 		// (GuildGoldenBell), the bell rings, the top bar shows the diamonds left and its row shows
 		// the buyer; the member's one diamond bell covers the rest.
@@ -462,7 +462,7 @@ namespace Game.Tests
 			CloseShop();
 		}
 	
-		// Job 37, the master shop: a member the master made a leader (grade 2; the guild home
+		// The master shop: a member the master made a leader (grade 2; the guild home
 		// reloads the guild) buys a master shop row for guild gold in BUY_PACKAGE_INFO_PANEL
 		// (GuildShopBuy); the row counts today's buy and covers its button, and each member gets
 		// the row's box as a guild gift mail.
@@ -501,7 +501,7 @@ namespace Game.Tests
 			CloseShop();
 		}
 	
-		// Job 39, the season news: a rebirth's stage begin in a guild, with a season the device has
+		// The season news: a rebirth's stage begin in a guild, with a season the device has
 		// not seen, queues MIMIC_NOTIFY in SYSTEM_POPUP_PANEL, which shows MIMICEVENT_POPUP_PANEL
 		// with the collecting season's text; it closes itself after CONST Event_Notify_LifeTime.
 		[Fact]
@@ -523,7 +523,7 @@ namespace Game.Tests
 			Leave();
 		}
 	
-		// Job 39, the ore challenge: in the server's season reward period (by its schedule) the goal
+		// The ore challenge: in the server's season reward period (by its schedule) the goal
 		// button of the guild home opens GUILD_CANDY_CHALLENGE_PANEL with the goals above the best
 		// record (CandyReward); the challenge on a picked goal (OreChallengeSet) costs CONST
 		// OreChallenge_EntryFee diamonds and is the next season's, which the home then shows.
@@ -556,7 +556,7 @@ namespace Game.Tests
 			Leave();
 		}
 	
-		// Job 39, the season's info: the mimic of the chat side panel (MimicJoins) opens
+		// The season's info: the mimic of the chat side panel (MimicJoins) opens
 		// GUILD_REWARD_INFO_PANEL on the mimic's pages, which its button turns; the find tab shows
 		// the player's candies of the season.
 		[Fact]
@@ -595,7 +595,7 @@ namespace Game.Tests
 			Global.Data.User.Assets[ASSET.GUILD_CANDY1].SetCost(count.ToString());
 		}
 
-		// Job 39, the mimic in battle: a member's stage begin in the collecting season puts the next
+		// The mimic in battle: a member's stage begin in the collecting season puts the next
 		// StageReward2 stage's candy (stage 5: GuildCandy row 1) in the stage rewards; on that new
 		// stage the mimic runs to the candy, and the clear, reported at once, gathers it.
 		[Fact]
@@ -621,7 +621,7 @@ namespace Game.Tests
 			SetNowMax(System.Math.Max(nowMax, Global.Data.User.NowMax));
 			HoldCandy(0);
 		}
-		// Job 39, the mimic reward: with a candy gathered, in the season's reward period the guild
+		// The mimic reward: with a candy gathered, in the season's reward period the guild
 		// home's mimic shows its open button; the reward (GuildMimicReward) is the guild weapon (Arms
 		// Guild 1) of the candy's grade, as many as the CandyReward rows reached (row 1: Epic 1), drawn
 		// as that weapon in BOX_OPEN_PANEL, and the button goes.
@@ -684,7 +684,7 @@ namespace Game.Tests
 			Leave();
 		}
 
-		// Job 35, the members: the rank tab asks for this and last week's contributions
+		// The members: the rank tab asks for this and last week's contributions
 		// (GuildContribution) and lists the members by best stage; a row opens the member's card
 		// (UserSummary, GUILD_USER_INFO_PANEL); the picker shows the week's contribution rows.
 		[Fact]
@@ -728,7 +728,7 @@ namespace Game.Tests
 			CloseHome();
 		}
 
-		// Job 35, the guild mail: a member above the plain grade writes a mail in GUILD_MSG_PANEL;
+		// The guild mail: a member above the plain grade writes a mail in GUILD_MSG_PANEL;
 		// sent (GuildInboxSend), it reaches the members' inboxes from the sender.
 		[Fact]
 		public void SendAGuildMail()
@@ -759,7 +759,7 @@ namespace Game.Tests
 			CloseHome();
 		}
 
-		// Job 35, the guild gold: the coin's help opens GUILD_GOLD_INFO_PANEL; its next button turns
+		// The guild gold: the coin's help opens GUILD_GOLD_INFO_PANEL; its next button turns
 		// to the page filled from the GuildGold rows 1-5.
 		[Fact]
 		public void GuildGoldHelpPages()
@@ -778,7 +778,7 @@ namespace Game.Tests
 			CloseHome();
 		}
 
-		// Job 35, the gift tab: the guild gifts of the inbox (category 15) are listed; a row's claim
+		// The gift tab: the guild gifts of the inbox (category 15) are listed; a row's claim
 		// (InBoxAccept) pays its items, shows them and marks the row claimed.
 		[Fact]
 		public void ClaimAGuildGift()
@@ -803,7 +803,7 @@ namespace Game.Tests
 			CloseHome();
 		}
 
-		// Job 35, the gift tab's claim-all (InBoxAccept group 2): the guild gift and guild points
+		// The gift tab's claim-all (InBoxAccept group 2): the guild gift and guild points
 		// (categories 15, 16) are paid and shown as one claim, both rows claimed; an ordinary mail stays new.
 		[Fact]
 		public void ClaimAllGuildGifts()
@@ -837,7 +837,7 @@ namespace Game.Tests
 			CloseHome();
 		}
 
-		// Job 35, the master's member edit: on a member's card (from the rank tab) the master ranks
+		// The master's member edit: on a member's card (from the rank tab) the master ranks
 		// the member up (GuildMemEdit, the guild reloaded) and kicks the member out, confirmed.
 		[Fact]
 		public void MasterRanksUpAndKicksAMember()
@@ -870,7 +870,7 @@ namespace Game.Tests
 			CloseHome();
 		}
 
-		// Job 35, the vote: a member's card of a master not seen for CONST Guild_Master_Ban_Time days
+		// The vote: a member's card of a master not seen for CONST Guild_Master_Ban_Time days
 		// offers the vote; confirmed, it goes out (GuildVote) and the card covers it again.
 		[Fact]
 		public void VoteOnAnAbsentMaster()

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The hero jobs (issue 15) from the main screen's hero button.</summary>
+	/// <summary>The hero jobs from the main screen's hero button.</summary>
 	[Collection("Game")]
 	public class HeroTests
 	{
@@ -58,7 +58,7 @@ namespace Game.Tests
 			return passive.ContainsKey("10001") ? (int)passive["10001"]["level"] : 0;
 		}
 
-		// Job 10: a skill row's level-up button pays its karma (SkillLvUp) and the server keeps the level.
+		// A skill row's level-up button pays its karma (SkillLvUp) and the server keeps the level.
 		[Fact]
 		public void SkillLevelUpPaysKarma()
 		{
@@ -76,7 +76,7 @@ namespace Game.Tests
 			Close();
 		}
 
-		// Job 10 (stats): the hero's face opens its stats panel with its name and stat rows.
+		// Stats: the hero's face opens its stats panel with its name and stat rows.
 		[Fact]
 		public void FaceOpensTheStatsPanel()
 		{
@@ -91,7 +91,7 @@ namespace Game.Tests
 			Close();
 		}
 
-		// Job 11: the grade-up panel pays the next grade's karma (Reborn.Cost) and shows the new grade.
+		// The grade-up panel pays the next grade's karma (Reborn.Cost) and shows the new grade.
 		[Fact]
 		public void GradeUpPaysKarma()
 		{
@@ -113,7 +113,7 @@ namespace Game.Tests
 			GameHost.Wait(1);
 			Close();
 		}
-		// Job 11: a hero's grade multiplier is CHAR_GRADEUP_INC_PAR1 to the power of its grade as
+		// A hero's grade multiplier is CHAR_GRADEUP_INC_PAR1 to the power of its grade as
 		// the hero comes from the server, not only after a grade-up (own rows: PAR1 2, grade 3).
 		[Fact]
 		public void HeroFromTheServerHasItsGradeMultiplier()
@@ -141,7 +141,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 12: the COSTUME view's costume is bought with its price (Costume row) and then worn.
+		// The COSTUME view's costume is bought with its price (Costume row) and then worn.
 		[Fact]
 		public void CostumeIsBoughtThenWorn()
 		{
@@ -168,7 +168,7 @@ namespace Game.Tests
 			Close();
 		}
 
-		// Job 12: a held costume the Costume table no longer lists (9001) is passed over: the
+		// A held costume the Costume table no longer lists (9001) is passed over: the
 		// COSTUME view still lists the hero's costume 101.
 		[Fact]
 		public void CostumeViewSkipsAHeldCostumeTheTableLacks()
@@ -201,7 +201,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => Text(Info + "CharInfoGrp/LBCharName") == "Dealer", 5));
 		}
 
-		// Job 10 (party): a second hero joins the party (check mark on its icon, the stage begin
+		// Party: a second hero joins the party (check mark on its icon, the stage begin
 		// stores the slots) and leaves it again, which offers its karma reset.
 		[Fact]
 		public void SecondHeroJoinsAndLeavesTheParty()
@@ -221,7 +221,7 @@ namespace Game.Tests
 			Close();
 		}
 
-		// Job 11 (karma reset): a hero out of the party gives its grades' karma back for the diamonds
+		// Karma reset: a hero out of the party gives its grades' karma back for the diamonds
 		// of its grade (Reborn.KarmaInitPrice); the server puts it back to grade 0.
 		[Fact]
 		public void KarmaResetOfAHeroOutOfTheParty()

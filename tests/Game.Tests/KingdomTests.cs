@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The capsule kingdom and defense battle jobs (issue 21) as the Player drives them from the main screen.</summary>
+	/// <summary>The capsule kingdom and defense battle jobs as the Player drives them from the main screen.</summary>
 	[Collection("Game")]
 	public class KingdomTests
 	{
@@ -47,7 +47,7 @@ namespace Game.Tests
 			Global.Data.User.KingdomInfo = null;
 		}
 
-		// Job 30: at KingdomOpenLevel the menu opens the kingdom (KingdomGet); a hero is put in the
+		// At KingdomOpenLevel the menu opens the kingdom (KingdomGet); a hero is put in the
 		// party, the stage is confirmed (KingdomBegin), the CapsuleKingdom scene fights the boss and
 		// KingdomClear pays the base reward and moves the account to the next stage.
 		[Fact]
@@ -94,7 +94,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 30, fail and heal: the stage 3 boss wipes the party; KingdomFail keeps the fallen
+		// Fail and heal: the stage 3 boss wipes the party; KingdomFail keeps the fallen
 		// hero at hp 0 and the result shows the loss with the stage unchanged. The party panel's
 		// recover mode heals the hero for Kingdom_Heal_Cost diamonds (KingdomCureCharacter), not
 		// by an ad (none to watch).
@@ -184,7 +184,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 31: the menu opens the lobby with the account's tickets (MineWaveGet); an entry
+		// The menu opens the lobby with the account's tickets (MineWaveGet); an entry
 		// ticket bought there costs ContentPrice[11].Price diamonds and shows at once.
 		[Fact]
 		public void DefenseLobbyAndTicketBuy()

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The main-screen jobs (issue 14): the idle stage battle, rage and hero level-up.</summary>
+	/// <summary>The main-screen jobs: the idle stage battle, rage and hero level-up.</summary>
 	[Collection("Game")]
 	public class MainScreenTests
 	{
@@ -34,7 +34,7 @@ namespace Game.Tests
 			Global.Data.User.Assets[ASSET.GOLD].SetCost(value.ToString());
 		}
 
-		// Job 4: the hero fights the stage's monsters on its own; a clear loads the next stage
+		// The hero fights the stage's monsters on its own; a clear loads the next stage
 		// (shown on the asset panel), and every ScenarioEndDelay clears the end request tells the
 		// server, which stores the next stage.
 		[Fact]
@@ -54,7 +54,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => J.Int(GameHost.Account.Account, "stage") > stage, 400), "no stage end request reached the server");
 		}
 
-		// Job 4, stage jump: the sheep knight (1007) joins the party with its gauge one short of full
+		// Stage jump: the sheep knight (1007) joins the party with its gauge one short of full
 		// (Active 100705: rate 1, +1 a use, full at 10, a jump of 2); its jump skill fills the gauge
 		// and jumps: the stage begin and the skill use go out, the server moves the stage on by 2 (the
 		// knight jumps only below the highest stage reached), the jump plays and the landed stage
@@ -90,7 +90,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 5: a tap on the hero's button levels the hero up, takes the cost shown on the button
+		// A tap on the hero's button levels the hero up, takes the cost shown on the button
 		// and shows the new level; the level reaches the server with the next gold sync.
 		[Fact]
 		public void TapOnTheHeroButtonLevelsUpAndTheSyncStoresTheLevel()
@@ -113,7 +113,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => J.Int(GameHost.Account.Map("characters")["1"], "level") == level + 1, 400), "the level did not reach the server");
 		}
 
-		// Job 5, hold: a held hero button keeps levelling up, faster the longer it is held, and
+		// Hold: a held hero button keeps levelling up, faster the longer it is held, and
 		// stops on release.
 		[Fact]
 		public void HoldOnTheHeroButtonLevelsUpSeveralTimes()
@@ -135,7 +135,7 @@ namespace Game.Tests
 			Assert.Equal(held, pc.Level);
 		}
 
-		// Job 5, auto-level: while the auto level-up buff (Shop 17, its TTL read as the end time)
+		// Auto-level: while the auto level-up buff (Shop 17, its TTL read as the end time)
 		// runs, the main panel levels the heroes up on its own (the helper first) as far as the gold
 		// goes, with no tap; once the buff is gone, no more.
 		[Fact]
@@ -179,7 +179,7 @@ namespace Game.Tests
 			Assert.Equal(level, pc.Level);
 		}
 
-		// Job 4, rage: with a charge, the rage button puts the heroes in rage mode, spends the
+		// Rage: with a charge, the rage button puts the heroes in rage mode, spends the
 		// charge and tells the server.
 		[Fact]
 		public void RageButtonPutsTheHeroesInRageMode()
@@ -220,7 +220,7 @@ namespace Game.Tests
 			return karma;
 		}
 
-		// Job 7: once the best stage reaches REBORN_MIN_STAGE the return button shows; its panel's
+		// Once the best stage reaches REBORN_MIN_STAGE the return button shows; its panel's
 		// return sends the stage begin and the rebirth: karma on the account, back to stage 1 with
 		// the heroes at level 1, and the returned panel shows the karma earned.
 		[Fact]
@@ -240,7 +240,7 @@ namespace Game.Tests
 			Close("ReturnedPanel/MainPanel/GONomalGrp/BtnGrp/ConfirmBtnGrp", "ReturnedPanel");
 		}
 
-		// Job 7, rates: a rebirth after a run of 10 minutes (since the last rebirth) stores the run's
+		// Rates: a rebirth after a run of 10 minutes (since the last rebirth) stores the run's
 		// rates as the return panel shows them: the karma earned per minute and the best stage per
 		// whole minute (49 / 10); with them the buff tab offers sleep mode (party level 100).
 		[Fact]
@@ -280,7 +280,7 @@ namespace Game.Tests
 			Assert.NotNull(GameHost.Find("ReturnPanel"));
 		}
 
-		// Job 7, reservation: with a rebirth ticket the return panel's reservation button opens the
+		// Reservation: with a rebirth ticket the return panel's reservation button opens the
 		// reservation panel (best stage up to MaxEnableLv); its reservation books MaxEnableLv and
 		// closes both panels.
 		[Fact]
@@ -316,7 +316,7 @@ namespace Game.Tests
 			return old;
 		}
 
-		// Job 7, bonus return: with AUTO_CHECK_REBORN_AREATYPE 1 the bonus button asks for the
+		// Bonus return: with AUTO_CHECK_REBORN_AREATYPE 1 the bonus button asks for the
 		// shown number first; the right button sends the doubled return, paid in diamonds.
 		[Fact]
 		public void BonusReturnAsksTheNumberThenRebornsDoubled()
@@ -345,7 +345,7 @@ namespace Game.Tests
 				Close("ReturnedPanel/MainPanel/GONomalGrp/BtnGrp/ConfirmBtnGrp", "ReturnedPanel");
 		}
 
-		// Job 4, box: a cleared stage with a StageReward box (stage 3, box 11, every rebirth) is
+		// Box: a cleared stage with a StageReward box (stage 3, box 11, every rebirth) is
 		// reported and the server's answer puts the box in the account's and the client's inventory.
 		[Fact]
 		public void StageClearWithARewardRowGivesItsBox()
@@ -368,7 +368,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find(panel) == null, 5), panel + " still open");
 		}
 
-		// Job 9: the battery saver (shown from the first rebirth on) covers the screen with the
+		// The battery saver (shown from the first rebirth on) covers the screen with the
 		// clock and the stage; swiping the slider past the middle unlocks it.
 		[Fact]
 		public void BlackoutButtonLocksTheScreenUntilSwiped()
@@ -397,7 +397,7 @@ namespace Game.Tests
 			return typeof(App.Net.ApiTrans).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Core.Utils.Singleton<App.Net.ApiTrans>.Inst);
 		}
 
-		// Job 3: the heartbeat goes out every 5 seconds and is answered; a socket the server
+		// The heartbeat goes out every 5 seconds and is answered; a socket the server
 		// drops is connected again with the session's reconnect, and the heartbeat goes on.
 		[Fact]
 		public void HeartbeatIsAnsweredAndADroppedSocketReconnects()
@@ -416,7 +416,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => !(bool)Net("waitHeartBeat"), 10), "no heartbeat answer after the reconnect");
 		}
 
-		// Job 3: a forced exit result (tried at the client's check of results) pauses the game,
+		// A forced exit result (tried at the client's check of results) pauses the game,
 		// ends the session and shows its panel with the result's text; its button quits the app.
 		// Afterwards the session is opened again for the next tests.
 		[Theory]
@@ -448,7 +448,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => api.IsReady && GameHost.Find("PopupPanel") == null, 30), "no session again:\n" + GameHost.Dump(null));
 		}
 
-		// Job 4, gold: the stage begin carries the stage's gold rate (golds), not the balance; the
+		// Gold: the stage begin carries the stage's gold rate (golds), not the balance; the
 		// stored gold stays what the syncs made it.
 		[Fact]
 		public void StageBeginKeepsTheStoredGold()
@@ -462,7 +462,7 @@ namespace Game.Tests
 			Assert.True(GameHost.Account.Asset((int)ASSET.GOLD) >= 5000, "gold " + GameHost.Account.Asset((int)ASSET.GOLD));
 		}
 
-		// Job 4, helper dance: with the dance shop buff (Shop 9) the helper dances after a clear;
+		// Helper dance: with the dance shop buff (Shop 9) the helper dances after a clear;
 		// its taps pay the dance gold in STAGE_BOX_TOUCH_MAX parts, one a tap, also while a diamond
 		// bonus waits (so the taps pay the gold once, not more).
 		[Fact]
@@ -502,7 +502,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => Global.Data.User.DanceReward._d != "2000-1-1", 30), "no dance reward answered");
 		}
 
-		// Job 6, jump: past the sheep knight's conditions (best stage 100, a rebirth) the offline
+		// Jump: past the sheep knight's conditions (best stage 100, a rebirth) the offline
 		// reward of 10 minutes away at stagePerMin 1 moves the stage on 10 stages and offers a jump
 		// of 10 more (up to the last StageData row); its bonus jumps there, on screen and on the
 		// account.
@@ -542,7 +542,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 6: a stage begin after OFFLINE_REWARD_DELAY away brings the offline reward panel with
+		// A stage begin after OFFLINE_REWARD_DELAY away brings the offline reward panel with
 		// the gold earned; its diamond bonus doubles the gold on the account.
 		[Fact]
 		public void OfflineRewardShowsAfterAPauseAndTheBonusDoublesIt()

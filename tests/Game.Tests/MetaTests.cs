@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The inbox and the meta jobs (issues 23 and 24) as the Player drives them from the top bar.</summary>
+	/// <summary>The inbox and the meta jobs as the Player drives them from the top bar.</summary>
 	[Collection("Game")]
 	public class MetaTests
 	{
@@ -61,7 +61,7 @@ namespace Game.Tests
 			((AssetPanel)Global.Manager.UI.Panel.Control[UI_PANEL.ASSET_PANEL]).SetData();
 		}
 
-		// Job 48: the option panel's music switch goes off and the server keeps it; the account link
+		// The option panel's music switch goes off and the server keeps it; the account link
 		// needs a platform sign-in.
 		[Fact]
 		public void OptionsKeepTheMusicSwitch()
@@ -87,7 +87,7 @@ namespace Game.Tests
 			Assert.Null(GameHost.Find("OptionPanel"));
 		}
 
-		// Job 47: account info -> nickname; the first nickname is free, a later one costs
+		// Account info -> nickname; the first nickname is free, a later one costs
 		// CONST NickName_Price diamonds, and without them the button is covered.
 		[Fact]
 		public void FirstNicknameIsFreeTheNextCostsDiamonds()
@@ -131,7 +131,7 @@ namespace Game.Tests
 			Close(UI_PANEL.ACCOUNT_INFO_PANEL);
 		}
 
-		// Job 43: the mail button lists the inbox; a coupon sends a mail, its claim gives the
+		// The mail button lists the inbox; a coupon sends a mail, its claim gives the
 		// diamonds and shows what came; a used or unknown code shows the quiz panel's messages.
 		[Fact]
 		public void CouponMailIsClaimedFromTheInbox()
@@ -167,7 +167,7 @@ namespace Game.Tests
 			Close(UI_PANEL.REWARD_PANEL);
 		}
 
-		// Job 45: an achievement whose goal is reached shows its reward button; the claim raises
+		// An achievement whose goal is reached shows its reward button; the claim raises
 		// its level on the server and in the list, and the next goal is not reached yet.
 		[Fact]
 		public void ReachedAchievementIsClaimed()
@@ -203,7 +203,7 @@ namespace Game.Tests
 			Close(UI_PANEL.ACHI_PANEL);
 		}
 
-		// Job 46: the rank button opens the daily stage board, read from the S3 ranking file the
+		// The rank button opens the daily stage board, read from the S3 ranking file the
 		// server stand-in writes from its accounts; the player's own row shows its rank.
 		[Fact]
 		public void StageRankingListsThePlayer()
@@ -240,7 +240,7 @@ namespace Game.Tests
 			GameHost.Wait(1);
 		}
 
-		// Job 46: the pop list switches the rank panel to its other boards, each read from its own
+		// The pop list switches the rank panel to its other boards, each read from its own
 		// file: the capsule kingdom board lists the player at its cleared stage (on the high track from
 		// Kingdom_Difficulty_Change_Stage 1); the defense board and the candy boards show theirs.
 		[Fact]
@@ -281,7 +281,7 @@ namespace Game.Tests
 			GameHost.Wait(1);
 		}
 
-		// Job 48: the back key on the main screen asks before quitting (the quit itself would end
+		// The back key on the main screen asks before quitting (the quit itself would end
 		// the shared game loop, so the question is closed).
 		[Fact]
 		public void BackKeyAsksToQuit()
@@ -327,7 +327,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 49: the share offer after a party-level milestone (as Scenario's rebirth shows it):
+		// The share offer after a party-level milestone (as Scenario's rebirth shows it):
 		// the Facebook stand-in never signs in, so share posts nothing and the offer stays; "not
 		// today" closes it and keeps later offers away.
 		[Fact]
@@ -353,7 +353,7 @@ namespace Game.Tests
 			Global.Info.LocalOption.FBShareEveryDeny = deny;
 		}
 
-		// Job 44: the event button opens the event panel on today's attendance; its reward is
+		// The event button opens the event panel on today's attendance; its reward is
 		// taken once (the server counts it for today), a second take is refused by the cover.
 		[Fact]
 		public void AttendanceRewardIsTakenOncePerDay()
@@ -376,7 +376,7 @@ namespace Game.Tests
 			Close(UI_PANEL.EVENT_PANEL);
 		}
 
-		// Job 48: the account reset asks first; its yes withdraws the account (the server forgets
+		// The account reset asks first; its yes withdraws the account (the server forgets
 		// it) and the app quits. The account and the running app are put back for the next tests.
 		[Fact]
 		public void AccountResetWithdrawsTheAccountAndQuits()

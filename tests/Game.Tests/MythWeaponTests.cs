@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The myth weapon job (issue 16): points from spare weapons, then the myth weapon itself.</summary>
+	/// <summary>The myth weapon job: points from spare weapons, then the myth weapon itself.</summary>
 	[Collection("Game")]
 	public class MythWeaponTests
 	{
@@ -56,7 +56,7 @@ namespace Game.Tests
 			return points.ContainsKey(Myth.ToString()) ? (int)points[Myth.ToString()]["exp"] : 0;
 		}
 
-		// Job 16: two axes put in a material slot become 20 myth points (ArmsMythGain MaterialExp 10);
+		// Two axes put in a material slot become 20 myth points (ArmsMythGain MaterialExp 10);
 		// without the 50 magic stones the obtain button says so; with them the myth weapon is obtained.
 		[Fact]
 		public void MaterialsGainPointsAndObtainTheMythWeapon()
@@ -111,7 +111,7 @@ namespace Game.Tests
 			CloseAll();
 		}
 
-		// Job 16 (refused): with the 20 points but the magic stones spent elsewhere the server refuses
+		// Refused: with the 20 points but the magic stones spent elsewhere the server refuses
 		// the obtain; no completion screen shows and the account gains no myth weapon.
 		[Fact]
 		public void RefusedObtainShowsNoCompletion()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The pet jobs (issue 17) from the main screen's Pet menu.</summary>
+	/// <summary>The pet jobs from the main screen's Pet menu.</summary>
 	[Collection("Game")]
 	public class PetTests
 	{
@@ -588,7 +588,7 @@ namespace Game.Tests
 			HideInventory();
 		}
 
-		// Job 22 (mileage help): the pet mileage panel's info button opens PET_MILEAGE_INFO_PANEL, two
+		// Mileage help: the pet mileage panel's info button opens PET_MILEAGE_INFO_PANEL, two
 		// pages that Next steps through and wraps.
 		[Fact]
 		public void PetMileageHelpStepsThroughItsTwoPages()

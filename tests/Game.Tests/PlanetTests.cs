@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The planet jobs (issue 18) from the main screen's Planet menu.</summary>
+	/// <summary>The planet jobs from the main screen's Planet menu.</summary>
 	[Collection("Game")]
 	public class PlanetTests
 	{

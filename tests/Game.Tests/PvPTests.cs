@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The PvP jobs (issue 20) from the main screen's PvP menu.</summary>
+	/// <summary>The PvP jobs from the main screen's PvP menu.</summary>
 	[Collection("Game")]
 	public class PvPTests
 	{
@@ -17,7 +17,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find(Lobby + "ContentTitleGrp") != null, 5), GameHost.Dump(null));
 		}
 
-		// Job 27: the lobby opens on its description with the tickets; the deck tab lists the heroes,
+		// The lobby opens on its description with the tickets; the deck tab lists the heroes,
 		// a tap puts one in the team and the save sends it (PvPTeamSet), which the account keeps.
 		[Fact]
 		public void PvPLobbySavesTheTeamChosenOnTheDeckTab()
@@ -43,7 +43,7 @@ namespace Game.Tests
 			GameHost.Wait(1);
 		}
 	
-		// Job 28: the start button (tickets left) asks for an opponent (PvPNextGet); the next stage
+		// The start button (tickets left) asks for an opponent (PvPNextGet); the next stage
 		// load goes to the PvP scene, whose start (PvPGameStart) spends a ticket and opens the HUD; the end
 		// (PvPGameEnd) shows the result and the record keeps it.
 		[Fact]
@@ -160,7 +160,7 @@ namespace Game.Tests
 			return shown;
 		}
 
-		// Job 28, the match's result: a win gains points by the Elo rule against the opponent's
+		// The match's result: a win gains points by the Elo rule against the opponent's
 		// (here the player's own: +16) and a loss takes them; the ranking is the place among the
 		// stored accounts' points (another account holds 10), and the box is the PvPReward row's of
 		// the league and that place.

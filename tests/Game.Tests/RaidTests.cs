@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The guild raid (job 29) as the Player drives it from the guild chat side panel's raid button.</summary>
+	/// <summary>The guild raid as the Player drives it from the guild chat side panel's raid button.</summary>
 	[Collection("Game")]
 	public class RaidTests
 	{
@@ -72,7 +72,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => Global.Manager.UI.Panel.GetPanelEnabled(UI_PANEL.RAID_PANEL) == null, 10), GameHost.Dump(null));
 		}
 
-		// Job 29: the raid button shows the guild's first boss at full HP; an ADMIN's open button
+		// The raid button shows the guild's first boss at full HP; an ADMIN's open button
 		// opens grade 1 on the guild (one of the day's opens); the party is set and saved; the
 		// fight in the Raid scene kills the boss (the grade is cleared) and the result goes back to the stage.
 		[Fact]
@@ -153,7 +153,7 @@ namespace Game.Tests
 			CloseRaidPanel();
 		}
 
-		// Job 35 (the guild home's raid): after an ADMIN's open from the raid panel, the guild home
+		// The guild home's raid: after an ADMIN's open from the raid panel, the guild home
 		// (GuildInfoGet: the stored raid) shows the raid on with its boss's grade, and the day's one
 		// open spent (its ticket gone).
 		[Fact]
@@ -185,7 +185,7 @@ namespace Game.Tests
 			Assert.Contains("success", Send(s, "{\"api\":\"_raid_boss_end\",\"tid\":21,\"gameKey\":\"" + key + "\",\"boss\":2001,\"hp\":\"" + hp + "\"}"));
 		}
 
-		// Job 29 (side panels): the info button pages through the rules (UI_RAID_31..34, back to the
+		// Side panels: the info button pages through the rules (UI_RAID_31..34, back to the
 		// first); the ranking button shows only once a raid is open, and lists the members by their
 		// damage to it (RaidBossInfo joins), the largest first.
 		[Fact]
@@ -228,7 +228,7 @@ namespace Game.Tests
 			CloseRaidPanel();
 		}
 
-		// Job 29 (practice): with an open raid and a party, the practice button shows the boss at full
+		// Practice: with an open raid and a party, the practice button shows the boss at full
 		// HP; its start fights it in the Raid scene without the server (no RaidBossEnd: the boss keeps
 		// its HP) and the result shows the practice note in place of the rewards.
 		[Fact]

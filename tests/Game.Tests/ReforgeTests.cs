@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The weapon reforge job (issue 16, job 17) from the weapon view's star button.</summary>
+	/// <summary>The weapon reforge job from the weapon view's star button.</summary>
 	[Collection("Game")]
 	public class ReforgeTests
 	{
@@ -51,7 +51,7 @@ namespace Game.Tests
 			GameHost.Click("1/101");
 		}
 
-		// Job 17: a sword at its max level (transcended 3 times, level 40) shows the star button; the
+		// A sword at its max level (transcended 3 times, level 40) shows the star button; the
 		// reforge panel spins its reels, takes the Reforgable row's time stones and the result panel
 		// shows the sword with its new star, which the account holds.
 		[Fact]
@@ -95,7 +95,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 17 (refused): the stones were spent elsewhere, so the server refuses the reforge; after
+		// Refused: the stones were spent elsewhere, so the server refuses the reforge; after
 		// its message the waiting panel is gone and the reforge panel closes again.
 		[Fact]
 		public void RefusedReforgeLeavesThePanelUsable()
@@ -130,7 +130,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 17 (re-roll): the star of a reforged sword, picked on its own, is re-rolled for the
+		// Re-roll: the star of a reforged sword, picked on its own, is re-rolled for the
 		// CONST Craft_Cost_Normal time stone; the account keeps one star and gains a mileage point
 		// and a re-roll of the day.
 		[Fact]
@@ -169,7 +169,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 17 (mileage pick): the star's mileage button opens the option-group pick; its re-roll
+		// Mileage pick: the star's mileage button opens the option-group pick; its re-roll
 		// without a group picked shows the code's message, with one it spends the CONST
 		// Craft_Cost_Mileage point for an option of that group and closes.
 		[Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The shop jobs (issue 23) as the Player drives them from the top bar's diamond button.</summary>
+	/// <summary>The shop jobs as the Player drives them from the top bar's diamond button.</summary>
 	[Collection("Game")]
 	public class ShopTests
 	{
@@ -33,7 +33,7 @@ namespace Game.Tests
 			GameHost.Wait(1);
 		}
 
-		// Job 40: the cash tab lists the diamond pack (Billing 1) with its store price; the store
+		// The cash tab lists the diamond pack (Billing 1) with its store price; the store
 		// stand-in does not take the payment, so nothing is given and the connecting panel closes.
 		// A purchase the test itself marks paid runs the server's three steps and gives the diamonds.
 		[Fact]
@@ -60,7 +60,7 @@ namespace Game.Tests
 			CloseShop();
 		}
 
-		// Job 40: the cash tab's featured package (Billing 2, GoodsType 2) opens its info panel with
+		// The cash tab's featured package (Billing 2, GoodsType 2) opens its info panel with
 		// the box's contents and the store price; its buy runs the purchase, which the store
 		// stand-in does not take: the panel closes and nothing is given.
 		[Fact]
@@ -86,7 +86,7 @@ namespace Game.Tests
 			CloseShop();
 		}
 
-		// Job 40: a gold fever package (Billing 68) that ran out while its bonus time still runs:
+		// A gold fever package (Billing 68) that ran out while its bonus time still runs:
 		// the next stage begin asks the server for the bonus dates and offers the monthly VIP
 		// panel; its info lists the box, its buy goes to the store, which does not take the payment:
 		// the code's own cancel message shows and nothing is given.
@@ -137,7 +137,7 @@ namespace Game.Tests
 			Global.Data.User.GoldFeverBonusDate = 0;
 		}
 
-		// Job 40: the free ad box (ADShop row for the party level) is open to a click, but the ad
+		// The free ad box (ADShop row for the party level) is open to a click, but the ad
 		// stand-in never has an ad: the code's own failure message shows and no box is asked for.
 		[Fact]
 		public void FreeAdBoxWithoutAnAdGivesNothing()
@@ -211,7 +211,7 @@ namespace Game.Tests
 			Global.Manager.UI.Panel.UpdateGameSpdBuff();
 		}
 
-		// Job 42: a buff of the buff tab sold for diamonds (Shop 10, BuyingCash 2: the code's
+		// A buff of the buff tab sold for diamonds (Shop 10, BuyingCash 2: the code's
 		// ASSET.CASH) shows its buy button; its panel buys it with diamonds on the shop record,
 		// which the account file written after it holds (a server with an accounts folder).
 		[Fact]
@@ -249,7 +249,7 @@ namespace Game.Tests
 			GameHost.Wait(1);
 		}
 
-		// Job 41: the weapon tab's hot deal (Account.hotDeal, HotDeal row 1 at 50 diamonds) opens its
+		// The weapon tab's hot deal (Account.hotDeal, HotDeal row 1 at 50 diamonds) opens its
 		// panel; one buy takes the price, gives one of the weapon and lowers the stock shown.
 		[Fact]
 		public void HotDealWeaponIsBought()
@@ -276,7 +276,7 @@ namespace Game.Tests
 			CloseShop();
 		}
 
-		// Job 41: a running hot deal (the new account's lasts until 2100) puts the alarm on the main
+		// A running hot deal (the new account's lasts until 2100) puts the alarm on the main
 		// screen's shop button at the alarm refresh of a stage begin; an expired one takes it off.
 		[Fact]
 		public void RunningHotDealShowsTheShopButtonsAlarm()
@@ -304,7 +304,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 41: the PvP-coin tab (the player has a league) lists the boxes sold for PvP coins
+		// The PvP-coin tab (the player has a league) lists the boxes sold for PvP coins
 		// (ArmsShop ShopType 1); one is bought for its coins through the box info panel. The
 		// raid-point tab, shown to guild members, lists the raid-point boxes: too dear without points.
 		[Fact]
@@ -349,7 +349,7 @@ namespace Game.Tests
 			CloseShop();
 		}
 
-		// Job 41: a holy weapon (Arms 611, grade 6) with one piece, short of the two its next level
+		// A holy weapon (Arms 611, grade 6) with one piece, short of the two its next level
 		// needs: the helper's weapon view offers the smith's buy (ArmsShop 301, ShopType SMITH),
 		// whose panel buys one more piece for diamonds (ShopBuyBox gives the weapon itself).
 		[Fact]
@@ -389,7 +389,7 @@ namespace Game.Tests
 			GameHost.Wait(1);
 		}
 
-		// Job 41: the weapon tab's shared box row (999) lists the weapon boxes (ArmsShop); its info
+		// The weapon tab's shared box row (999) lists the weapon boxes (ArmsShop); its info
 		// panel buys one for its price (ShopBuyBox), and the box's weapon is in both inventories.
 		// With too few diamonds the can't-buy button shows instead.
 		[Fact]
@@ -436,7 +436,7 @@ namespace Game.Tests
 			GameHost.Wait(1);
 		}
 
-		// Job 41 (a high-grade box card): the raid-point box (ArmsShop 201, box 22) gives the holy
+		// A high-grade box card: the raid-point box (ArmsShop 201, box 22) gives the holy
 		// sword (Arms 611, grade 6, season 1); its card in the box opening has the holy glow and the
 		// season mark tinted from the UI colour list (UIDatabase.holySeasonColor).
 		[Fact]

@@ -6,7 +6,7 @@ namespace Game.Tests
 	[Collection("Game")]
 	public class StartTests
 	{
-		// Issue 13: a new device from the Logo scene: tables from the CDN, device login, the new
+		// A new device from the Logo scene: tables from the CDN, device login, the new
 		// account, the terms panel agreed by its two checks and confirm, the Scenario main screen.
 		[Fact]
 		public void NewDeviceAgreesToTheTermsAndReachesTheMainScreen()

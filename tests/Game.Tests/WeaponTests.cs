@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The weapon jobs (issue 16) from the main screen's weapon button.</summary>
+	/// <summary>The weapon jobs from the main screen's weapon button.</summary>
 	[Collection("Game")]
 	public class WeaponTests
 	{
@@ -40,7 +40,7 @@ namespace Game.Tests
 			GameHost.Wait(1);
 		}
 
-		// Job 13: the weapon view shows the hero's weapon, its stats and its mark in the list; a tap on
+		// The weapon view shows the hero's weapon, its stats and its mark in the list; a tap on
 		// the list selects a weapon.
 		[Fact]
 		public void WeaponViewShowsTheEquippedWeapon()
@@ -66,7 +66,7 @@ namespace Game.Tests
 			Close();
 		}
 
-		// Job 13 (equip): a second weapon picked in the list and equipped from its upgrade panel is
+		// Equip: a second weapon picked in the list and equipped from its upgrade panel is
 		// the hero's weapon, also on the server (the equip goes in the wait queue).
 		[Fact]
 		public void EquipAnotherWeapon()
@@ -97,7 +97,7 @@ namespace Game.Tests
 			Close();
 		}
 
-		// Job 14: the upgrade panel takes the level's stones and pieces (ArmsLvUp) for one level more.
+		// The upgrade panel takes the level's stones and pieces (ArmsLvUp) for one level more.
 		[Fact]
 		public void UpgradeTakesStonesAndPieces()
 		{
@@ -125,7 +125,7 @@ namespace Game.Tests
 			Close();
 		}
 
-		// Job 15: from party level 100 the list's transcendence button opens the daily draw; the first
+		// From party level 100 the list's transcendence button opens the daily draw; the first
 		// draw of the day is free and deals held weapons as cards with their raise price.
 		[Fact]
 		public void TranscendenceDrawDealsHeldWeapons()
@@ -164,7 +164,7 @@ namespace Game.Tests
 			Close();
 		}
 
-		// Job 15 (buy): a drawn card opens the raise panel at the card's price; the buy raises the
+		// Buy: a drawn card opens the raise panel at the card's price; the buy raises the
 		// weapon's grade on the account for the diamonds, the card leaves the draw and the panel
 		// redraws in its after state (success bubble, no buy button).
 		[Fact]
@@ -226,7 +226,7 @@ namespace Game.Tests
 			Close();
 		}
 
-		// Job 18: the deck panel saves each hero's weapon in slot 1; the slot then has a deck to load.
+		// The deck panel saves each hero's weapon in slot 1; the slot then has a deck to load.
 		[Fact]
 		public void DeckSaveKeepsTheWeapons()
 		{
@@ -243,7 +243,7 @@ namespace Game.Tests
 			Close();
 		}
 
-		// Job 18 (load): a saved deck puts its weapons back on the heroes and names itself; the hero's
+		// Load: a saved deck puts its weapons back on the heroes and names itself; the hero's
 		// pet (equipped here as the pet view does) becomes the leader.
 		[Fact]
 		public void DeckLoadEquipsTheSavedWeapons()
@@ -270,7 +270,7 @@ namespace Game.Tests
 			Close();
 		}
 
-		// Job 18 (load) as on a new account, with no pet at all: the saved deck loads and names itself.
+		// Load as on a new account, with no pet at all: the saved deck loads and names itself.
 		[Fact]
 		public void DeckLoadWithoutAPet()
 		{
@@ -304,7 +304,7 @@ namespace Game.Tests
 			Close();
 		}
 
-		// Job 18 (quick switch): once the fusion slot (1001) holds a deck, the stage's weapon
+		// Quick switch: once the fusion slot (1001) holds a deck, the stage's weapon
 		// selecter lists the saved decks; picking slot 1 equips its weapon again (server too).
 		[Fact]
 		public void QuickSwitchLoadsASavedDeck()
@@ -347,7 +347,7 @@ namespace Game.Tests
 			GameHost.RunUntil(() => GameHost.Find("ShortTimeMsgPanel") == null, 10);
 		}
 
-		// Job 18 (deck name): a name typed in slot 1's input goes out on its submit (the return key);
+		// Deck name: a name typed in slot 1's input goes out on its submit (the return key);
 		// the slot's label and the account then hold it. An empty name sends nothing.
 		[Fact]
 		public void DeckNameSubmitNamesTheSlot()
@@ -382,7 +382,7 @@ namespace Game.Tests
 			Close();
 		}
 
-		// Job 18 (deck help): the deck panel's info button opens WEAPON_SAVE_INFO_PANEL; its withdraw
+		// Deck help: the deck panel's info button opens WEAPON_SAVE_INFO_PANEL; its withdraw
 		// button closes it like its close button, also when opened again.
 		[Fact]
 		public void DeckHelpClosesByEitherButton()
