@@ -32,7 +32,6 @@ namespace UnityEngine
 			foreach (KeyValuePair<Component, Component> p in pairs)
 				CopyFields(p.Key, p.Value, map, 0);
 			Engine.SetAsset(copy, false);
-			bool was = false;
 			if (parent != null)
 			{
 				copy.transform.parentTr = parent;
@@ -49,7 +48,7 @@ namespace UnityEngine
 				copy.transform.position = st.position;
 				copy.transform.rotation = st.rotation;
 			}
-			Engine.HierarchyActiveChanged(copy, was);
+			Engine.HierarchyActiveChanged(copy, false);
 			return copy;
 		}
 
