@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (host program): WWW, a real HTTP request (HttpClient): GET, or POST when a
-// body is given. A coroutine that yields it resumes once it is done. Unless Engine.RealTime is set (tests,
-// which run frames as fast as they can), the request completes before the constructor returns, so frame
+// body is given. A coroutine that yields it resumes once it is done. Without Engine.RealTime (the tests,
+// which run frames as fast as they can) the request completes before the constructor returns, so frame
 // time never runs ahead of the network.
 using System;
 using System.Collections.Generic;
