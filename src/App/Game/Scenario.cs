@@ -911,23 +911,23 @@ namespace App.Game
             // just cleared counts.
             if (stage + 1 < Global.Info.RebornMinStage)
                 return (BigInteger)0f;
-            float _par2     = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR1"].Value;
-            float _par3     = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR2"].Value;
-            float _par4     = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR3"].Value;
-            float _par5     = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR4"].Value;
+            float _par1     = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR1"].Value;
+            float _par2     = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR2"].Value;
+            float _par3     = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR3"].Value;
+            float _par4     = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR4"].Value;
             // The main stages use the stage itself; the planet version scales it and divides the
             // result by its own constants.
             float _stage    = (float)(stage + 1);
             // The power curve's input is capped at PAR4. Any part above the cap is added by a
             // second curve below, using the *_1 constants on the excess (_stage - PAR4_1).
-            double _result  = _par2 + (_par3 * Mathf.Pow((_stage > _par5) ? _par5 : _stage, (float)_par4));
-            if (_par5 < _stage)
+            double _result  = _par1 + (_par2 * Mathf.Pow((_stage > _par4) ? _par4 : _stage, (float)_par3));
+            if (_par4 < _stage)
             {
-                _par2 = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR1_1"].Value;
-                _par3 = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR2_1"].Value;
-                _par4 = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR3_1"].Value;
-                _par5 = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR4_1"].Value;
-                _result += _par2 + (_par3 * Mathf.Pow(_stage - _par5, (float)_par4));
+                _par1 = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR1_1"].Value;
+                _par2 = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR2_1"].Value;
+                _par3 = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR3_1"].Value;
+                _par4 = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR4_1"].Value;
+                _result += _par1 + (_par2 * Mathf.Pow(_stage - _par4, (float)_par3));
             }
             _result += _stage * Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR0"].Value;
 
