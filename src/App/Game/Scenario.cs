@@ -917,17 +917,17 @@ namespace App.Game
             float _par4     = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR4"].Value;
             // The main stages use the stage itself; the planet version scales it and divides the
             // result by its own constants.
-            float _stage    = (float)(stage + 1);
+            float _stage    = stage + 1;
             // The power curve's input is capped at PAR4. Any part above the cap is added by a
             // second curve below, using the *_1 constants on the excess (_stage - PAR4_1).
-            double _result  = _par1 + (_par2 * Mathf.Pow((_stage > _par4) ? _par4 : _stage, (float)_par3));
+            double _result  = _par1 + (_par2 * Mathf.Pow((_stage > _par4) ? _par4 : _stage, _par3));
             if (_par4 < _stage)
             {
                 _par1 = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR1_1"].Value;
                 _par2 = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR2_1"].Value;
                 _par3 = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR3_1"].Value;
                 _par4 = Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR4_1"].Value;
-                _result += _par1 + (_par2 * Mathf.Pow(_stage - _par4, (float)_par3));
+                _result += _par1 + (_par2 * Mathf.Pow(_stage - _par4, _par3));
             }
             _result += _stage * Singleton<Table.Manager>.Inst.Reader.CONST["REBORN_REWARD_PAR0"].Value;
 
@@ -949,7 +949,7 @@ namespace App.Game
             {
                 _result *= 2;
             }
-            return new BigInteger((BigInteger)_result);
+            return new BigInteger(_result);
         }
 
         public override void PCLevelUpEvent(int charIdx, int level, int type)
@@ -1217,7 +1217,7 @@ namespace App.Game
                 return;
 
             remainRageTime = Singleton<Table.Manager>.Inst.Reader.CONST["RAGEMODE_DURATION"].Value;
-            remainRageTime += (float)Global.Data.User.ShopBuff[SHOP_BUFF.RAGE_TIME_UP_SCENARIO];
+            remainRageTime += Global.Data.User.ShopBuff[SHOP_BUFF.RAGE_TIME_UP_SCENARIO];
 
             int _success_count = 0;
             Rage _rage = Global.Data.User.Rage;
