@@ -1180,12 +1180,12 @@ namespace App.Game
             // Whole charges are earned from the stored seconds, and the remainder is kept. For
             // example, 250 s with a 100 s cooldown gives 2 charges and leaves 50 s. A shop buff
             // that brings the cooldown to 0 or below would break this division.
-            int _sec = Mathf.FloorToInt((long)_rage.time / _cool_time);
-            if (_sec < 1)
+            int _charges = Mathf.FloorToInt((long)_rage.time / _cool_time);
+            if (_charges < 1)
                 return _rage.count;
 
-            _rage.count += _sec;
-            _rage.time -= _sec * _cool_time;
+            _rage.count += _charges;
+            _rage.time -= _charges * _cool_time;
 
             if (_rage.count >= _max_rage)
             {
