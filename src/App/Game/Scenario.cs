@@ -300,7 +300,7 @@ namespace App.Game
                 Global.Data.Guild.Season = _ack.season;
                 if (Global.Data.User.Guild != 0 && Global.Data.User.GuildUUID != string.Empty)
                 {
-                    if (_ack.season.state == 3 && Global.Info.MimicReward == false && Global.Data.Guild.EnableMimicReward)
+                    if (_ack.season.state == (int)GUILD_SEASON_STATE.REWARD && Global.Info.MimicReward == false && Global.Data.Guild.EnableMimicReward)
                     {
                         Global.Info.MimicReward = true;
                         if (forReborn == true)
@@ -308,9 +308,9 @@ namespace App.Game
                             Global.Manager.Battle.Now.OnSystemPopup(SYSTEMPOPUP_TYPE.MIMIC_REWARD, 0);
                         }
                     }
-                    // When a new guild season starts (one whose state is not 3), every guild candy
+                    // When a new guild season starts (one whose state is not REWARD), every guild candy
                     // asset is reset to "0".
-                    if (Global.Info.MimicSeason != _ack.season.idx && _ack.season.state != 3)
+                    if (Global.Info.MimicSeason != _ack.season.idx && _ack.season.state != (int)GUILD_SEASON_STATE.REWARD)
                     {
                         Global.Info.MimicSeason = _ack.season.idx;
                         if (forReborn == true)
