@@ -552,11 +552,11 @@ namespace App.Game
                         continue;
 
                     CStandby _st = Singleton<Table.Manager>.Inst.Reader.Standby[t_standby.idx];
-                	// A type 3 standby always joins, with no roll. The exception is character
-                	// 1007, which is left out once the stage has reached MaxEnableLv.
+                	// A type 3 standby always joins, with no roll. The exception is the sheep
+                	// knight (HERO03), which is left out once the stage has reached MaxEnableLv.
                 	if (_st.Type == 3)
                     {
-                        if (_st.CharIdx == 1007)
+                        if (_st.CharIdx == (int)HERO.HERO03)
                         {
                             if(Global.Data.User.Stage >= Global.Info.MaxEnableLv)
                             {
@@ -1019,9 +1019,9 @@ namespace App.Game
                 for (int i = 0; i < _dialog.Count; i++)
                 {
                     CDialogue _d = _dialog[i];
-                    // A line spoken by 3001 is exempt while a helper is present. Any other speaker
-                    // who is not in the party cancels the whole dialogue.
-                    if (_d.CharacterID == 3001 && Global.Data.User.Helper != null) // special condidtion
+                    // A line spoken by the helper (OPER03) is exempt while a helper is present. Any
+                    // other speaker who is not in the party cancels the whole dialogue.
+                    if (_d.CharacterID == (int)OPER.OPER03 && Global.Data.User.Helper != null) // special condidtion
                         continue;
 
                     if (Global.Data.User.PC.ContainsKey(_d.CharacterID) == false)
