@@ -173,7 +173,6 @@ namespace App.Game
             // quest
             if (Global.Data.User.Helper != null)
             {
-                int _lv = Global.Data.User.Helper.Level;
                 scenarioBegin.quest = QuestReward.ToString().Split('.')[0];
                 scenarioBegin.coolTime = QuestCoolTime;
                 scenarioBegin.speed = Singleton<Table.Manager>.Inst.Reader.CONST["STAGE_PROGRESS_SPEED"].Value;
@@ -643,9 +642,7 @@ namespace App.Game
 
         private bool GetStillImageView()
         {
-            int _pref = PlayerPrefs.GetInt("StillImageView");
-            bool ret = _pref == 1;
-            return ret;
+            return PlayerPrefs.GetInt("StillImageView") == 1;
         }
 
         protected override IEnumerator GetNextTick()
@@ -1534,8 +1531,7 @@ namespace App.Game
                 _val = Singleton<Table.Manager>.Inst.Reader.CONST["GrassValueMax"].Value;
             }
 
-            int _ret = (int)Mathf.Ceil(_val);
-            return _ret;
+            return (int)Mathf.Ceil(_val);
         }
         public override float GamblerRate(App.Data.Unit unit, bool bPanelty = true)
         {
