@@ -117,7 +117,7 @@ namespace App.Game
             App.Data.Asset asset = Global.Data.User.Assets[type];
             if (string.IsNullOrEmpty(reward._result))
             {
-                asset.Calculator(new Core.BigInt.BigInteger((long)reward.count));
+                asset.Calculator(new Core.BigInt.BigInteger(reward.count));
             }
             else
             {
@@ -128,7 +128,7 @@ namespace App.Game
         private void ApplyTicket(App.Net.TicketBase ticket, ASSET type, int count)
         {
             ticket.AddTicket(count);
-            Global.Data.User.OnAsset(type, new Core.BigInt.BigInteger((long)ticket.Count));
+            Global.Data.User.OnAsset(type, new Core.BigInt.BigInteger(ticket.Count));
         }
     }
 }
