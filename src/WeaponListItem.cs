@@ -146,7 +146,7 @@ public class WeaponListItem : MonoBehaviour
         string nextCount = isMaxLv ? "-" : needCount.ToString();
 
         // 0 / 0 at max level gives NaN, shown as a full bar.
-        float fillAmount = (float)baseInfo.Count / (float)needCount;
+        float fillAmount = (float)baseInfo.Count / needCount;
         fillAmount = fillAmount > 1 ? 1 : fillAmount;
         if (Single.IsNaN(fillAmount)) fillAmount = 1;
         nodes["SPFront"].Sprite.transform.localScale = new Vector3(fillAmount, 1, 0);
