@@ -212,7 +212,7 @@ namespace Game.Tests
 		{
 			OpenList();
 			GiveHelper();
-			// A run passed (state 2) on both sides, as the job-26 run leaves it, with level 2 reached
+			// A run passed (state 2) on both sides, as a dungeon run leaves it, with level 2 reached
 			// and level 1 chosen (the top level reached runs alone).
 			var d = HeroTests.Me().Map("dungeons");
 			var net = Global.Data.User.GetDungeon(1);
@@ -310,7 +310,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null, 10), GameHost.Dump(null));
 		}
 
-		// Jobs 25/26 (gold dungeon): its info shows the top four RewardArmGrade grades and their odds
+		// The gold dungeon: its info shows the top four RewardArmGrade grades and their odds
 		// (RewardArmRatio, hundredths of a percent); its own enter and start take a gold key; the
 		// fork's re-roll costs the GoldDungeonReroll row of the level and counts against the day's
 		// CONST GoldDungeon_Reroll_Limit_Gem (1): once done, the button is covered and a tap sends

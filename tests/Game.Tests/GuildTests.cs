@@ -246,7 +246,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("GOGuildNameInput") == null, 10));
 		}
 
-		// Jobs 33 and 36: a guild that is not public keeps the request waiting (a JOIN_REQ line in
+		// A guild that is not public keeps the request waiting (a JOIN_REQ line in
 		// its chat); the master's approval reaches the player as a _guild_mem_notify push that
 		// loads the guild, and the master's kick (QUIT) as one that clears it.
 		[Fact]

@@ -296,8 +296,8 @@ namespace Game.Tests
 			Assert.Null(GameHost.Find("GameQuitPanel"));
 		}
 
-		// Job C: the cheat button shows on a test branch only; its panel's send does what the
-		// first commit's empty SubmitInput does: nothing.
+		// The cheat button shows on a test branch only; its panel's send does what the empty
+		// SubmitInput does: nothing.
 		[Fact]
 		public void CheatPanelOnlyOnATestBranch()
 		{

@@ -161,7 +161,7 @@ namespace Game.Tests
 			CloseShop();
 		}
 
-		// Jobs 42 and 4: at speed 1 the main screen's speed button opens the speed shop (Shop rows
+		// At speed 1 the main screen's speed button opens the speed shop (Shop rows
 		// of type 11); a speed buff bought with diamonds runs on the server's shop record and costs its
 		// price, and the battle runs at its ShopPar (CONST Game_Speed_2). The speed button then
 		// toggles the bought speed off (speed 1 and its icon) and on again.
