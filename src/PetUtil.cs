@@ -68,7 +68,7 @@ public static class PetUtil
     /// </summary>
     public static string GetStatValueString(STAT_TARGET target, STATS stat, float value)
     {
-        string unit = Global.Manager.UI.Data.StatsUnitInfo.Get(target, stat, App.UI.Data.STATS_UNIT_TYPE.WEAPON, (Core.BigInt.BigInteger)0);
+        string unit = Global.Manager.UI.Data.StatsUnitInfo.Get(target, stat, App.UI.Data.STATS_UNIT_TYPE.WEAPON, 0);
         if (unit == "%")
         {
             return (value * 100f).ToString("0.##") + "%";
@@ -121,7 +121,7 @@ public static class PetUtil
         {
             return false;
         }
-        return Global.Data.User.Assets[ASSET.PET_FOOD].Value >= (Core.BigInt.BigInteger)cost;
+        return Global.Data.User.Assets[ASSET.PET_FOOD].Value >= cost;
     }
 
     /// <summary>
@@ -145,7 +145,7 @@ public static class PetUtil
         {
             return false;
         }
-        return Global.Data.User.Assets[ASSET.CHANGE_DRUG].Value >= (Core.BigInt.BigInteger)cost;
+        return Global.Data.User.Assets[ASSET.CHANGE_DRUG].Value >= cost;
     }
 
     /// <summary>
