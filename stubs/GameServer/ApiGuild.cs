@@ -1,4 +1,4 @@
-// Stand-in for the game server (online service): the guild apis (jobs 33-39). The guilds are kept
+// Stand-in for the game server (online service): the guild apis. The guilds are kept
 // in memory for the server's life, as the JSON of the client's App.Net.Guild with its chat list;
 // the account keeps its guild id (account.guild.gid).
 using System;

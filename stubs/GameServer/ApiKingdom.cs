@@ -1,5 +1,5 @@
-// Stand-in for the game server (online service): the capsule kingdom apis (jobs 30) and the
-// defense battle ("mine") apis (jobs 31, 32). The kingdom state is kept in the stored account as
+// Stand-in for the game server (online service): the capsule kingdom apis and the
+// defense battle ("mine") apis. The kingdom state is kept in the stored account as
 // "kingdom" (an App.Net.Kingdom; the client ignores the member in the account it reads).
 using System;
 using System.Collections.Generic;
