@@ -45,7 +45,7 @@ namespace GameServer
 				d["_l2"] = 1;
 				map[key] = d;
 				DungeonRestart(d);
-				d["_t"] = 0;
+				d["_t"] = (int)EDungeonState.None;
 			}
 			return map[key];
 		}
@@ -53,7 +53,7 @@ namespace GameServer
 		/// <summary>A new run: nothing cleared, no route, no route rewards.</summary>
 		static void DungeonRestart(JsonData d)
 		{
-			d["_t"] = 1;
+			d["_t"] = (int)EDungeonState.Progress;
 			d["_c"] = J.Arr();
 			d["_r"] = 0;
 			d["_rr"] = J.Obj();
@@ -165,7 +165,7 @@ namespace GameServer
 		void DungeonBegin(Call c)
 		{
 			JsonData d = DungeonRecord(c.Player, c.Int("idx"));
-			d["_t"] = 1;
+			d["_t"] = (int)EDungeonState.Progress;
 			d["_s"] = c.Int("stageNo");
 			if (c.Int("level") > 0)
 				d["_l2"] = c.Int("level");
@@ -218,7 +218,7 @@ namespace GameServer
 					rwd["count"] = 1;
 					d["continueRwd"] = rwd;
 					d["_rr"] = J.Obj();
-					d["_t"] = (int)EDungeonStateLastBossClear;
+					d["_t"] = (int)EDungeonState.LastBossClear;
 					if (c.Int("next") > 0)
 						d["_s"] = c.Int("next");
 					c.Set("item", d);
@@ -241,7 +241,7 @@ namespace GameServer
 					JsonData inven = p.Map("boxInven");
 					inven[box.ToString()] = J.Int(inven, box.ToString()) + 1;
 				}
-				d["_t"] = 2;
+				d["_t"] = (int)EDungeonState.PassedWMidBoss;
 				if (J.Int(d, "_l") < DungeonMaxLevel(p, idx) && J.Int(d, "_l") == J.Int(d, "_l2"))
 				{
 					d["_l"] = J.Int(d, "_l") + 1;
@@ -249,7 +249,7 @@ namespace GameServer
 				}
 				if (rr.Count == 0)
 				{
-					d["_t"] = 3;
+					d["_t"] = (int)EDungeonState.PassedNotBoss;
 					d["_cr"] = J.Arr();
 				}
 				else
@@ -375,9 +375,6 @@ namespace GameServer
 			return i > 0 ? J.Int(row["FinalRewardBoxID"][i - 1]) : 0;
 		}
 
-		/// <summary>State LastBossClear (the client's EDungeonState 4): a chained run ended, its rewards not taken.</summary>
-		const int EDungeonStateLastBossClear = 4;
-
 		/// <summary>
 		/// The run's rewards taken: a chained run's continueRwd is paid (boxes, count of each
 		/// weapon) and the record goes back to no run.
@@ -393,7 +390,7 @@ namespace GameServer
 			for (int i = 0; i < rwd["arms"].Count; i++)
 				AddWeapon(p, J.Int(rwd["arms"][i]), J.Int(rwd, "count"));
 			DungeonRestart(d);
-			d["_t"] = 0;
+			d["_t"] = (int)EDungeonState.None;
 			c.Set("dungeon", d);
 			c.Set("rewards", rwd);
 		}
