@@ -76,10 +76,10 @@ namespace GameServer
 			JsonData ticket = J.Child(p.Account, gold ? "goldDungeonTicket" : "dungeonTicket");
 			// A chained run (level up with continueCnt) takes a key per run.
 			int runs = Math.Max(1, c.Int("continueCnt"));
-			if (TicketCount(ticket, gold ? 14 : 1) < runs)
+			if (TicketCount(ticket, (int)(gold ? CONTENT_PRICE_TYPE.DUNGEON_GOLD : CONTENT_PRICE_TYPE.DUNGEON)) < runs)
 				throw new ApiError("__not_enough_ticket");
 			for (int i = 0; i < runs; i++)
-				SpendTicket(ticket, gold ? 14 : 1);
+				SpendTicket(ticket, (int)(gold ? CONTENT_PRICE_TYPE.DUNGEON_GOLD : CONTENT_PRICE_TYPE.DUNGEON));
 
 			JsonData d = DungeonRecord(p, idx);
 			DungeonRestart(d);
@@ -133,7 +133,7 @@ namespace GameServer
 		/// <summary>Keys for diamonds, priced from ContentPrice 1 (see BuyTickets).</summary>
 		void DungeonTicketBuy(Call c)
 		{
-			BuyTickets(c, "dungeonTicket", 1);
+			BuyTickets(c, "dungeonTicket", (int)CONTENT_PRICE_TYPE.DUNGEON);
 		}
 
 		/// <summary>

@@ -10,7 +10,7 @@ namespace GameServer
 {
 	public partial class Api
 	{
-		const int FuelContentPrice = 8;
+		const int FuelContentPrice = (int)CONTENT_PRICE_TYPE.PLANET;
 
 		void RegisterPlanet()
 		{

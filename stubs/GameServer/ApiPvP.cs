@@ -27,14 +27,14 @@ namespace GameServer
 		void PvPTicketBuy(Call c)
 		{
 			J.Child(c.Player.Account, "pvpTicket")["_g"] = Call.Now();
-			BuyTickets(c, "pvpTicket", 2);
+			BuyTickets(c, "pvpTicket", (int)CONTENT_PRICE_TYPE.PVP);
 		}
 
 		/// <summary>An opponent for a player with a ticket and a team: the account itself.</summary>
 		void PvPNextGet(Call c)
 		{
 			Player p = c.Player;
-			if (TicketCount(J.Child(p.Account, "pvpTicket"), 2) <= 0)
+			if (TicketCount(J.Child(p.Account, "pvpTicket"), (int)CONTENT_PRICE_TYPE.PVP) <= 0)
 				throw new ApiError("__not_enough_ticket");
 			if (!J.Has(J.Child(p.Account, "pvp"), "team") || p.Account["pvp"]["team"].Count == 0)
 				throw new ApiError("__not_set_pvp_team");
@@ -53,7 +53,7 @@ namespace GameServer
 			if (uid != p.Uid)
 				throw new ApiError("__invalid_param");
 			JsonData ticket = J.Child(p.Account, "pvpTicket");
-			SpendTicket(ticket, 2);
+			SpendTicket(ticket, (int)CONTENT_PRICE_TYPE.PVP);
 			JsonData pvp = J.Child(p.Account, "pvp");
 			pvp["gameKey"] = Guid.NewGuid().ToString("N");
 			c.Set("gameKey", J.Str(pvp["gameKey"]));
