@@ -508,7 +508,7 @@ namespace GameServer
 			if (row == null || J.Int(row, "ShopType") != 4)
 				throw new ApiError("__invalid_param");
 			int grade = J.Int(Member(MyGuild(p), p.Uid), "grade");
-			if (grade != 1 && grade != 2)
+			if (grade != (int)GUILD_MEM_GRD.MASTER && grade != (int)GUILD_MEM_GRD.ADMIN)
 				throw new ApiError("__guild_not_permission");
 			JsonData shops = GuildShopToday(p);
 			JsonData item = shops.ContainsKey(idx.ToString()) ? shops[idx.ToString()] : J.Obj();
@@ -610,7 +610,7 @@ namespace GameServer
 			else if (asset == 10)
 			{
 				int grade = J.Int(Member(g, p.Uid), "grade");
-				if (grade != 1 && grade != 2)
+				if (grade != (int)GUILD_MEM_GRD.MASTER && grade != (int)GUILD_MEM_GRD.ADMIN)
 					throw new ApiError("__guild_not_permission");
 				BigInteger price = J.Long(row, "GuildGoldPrice");
 				BigInteger gold = GuildGold(p);
