@@ -138,7 +138,7 @@ namespace GameServer
 			int g = J.Int(weapon, "_g");
 			if (g >= prices.Count)
 				throw new ApiError("__max_level");
-			int asset = grade == 6 ? (int)ASSET.HOLY_STONE : (int)ASSET.DIAMOND;
+			int asset = grade == (int)WEAPON_GRADE.Holy ? (int)ASSET.HOLY_STONE : (int)ASSET.DIAMOND;
 			BigInteger cost = J.Int(prices[g]);
 			Spend(p, asset, cost);
 			weapon["_g"] = g + 1;
