@@ -127,10 +127,10 @@ namespace GameServer
 			JsonData pets = p.Map("pets");
 			string key = petId.ToString();
 			if (!pets.ContainsKey(key))
-				return 1;
+				return (int)App.Net.PetRelease.ResultCode.NOT_FIND_PET;
 			JsonData pet = pets[key];
 			if (J.Has(pet, "equip") && (bool)pet["equip"])
-				return 2;
+				return (int)App.Net.PetRelease.ResultCode.FAIL_EQUIPED_PET;
 			pets.Remove(key);
 			JsonData row = tables.Row("PetReleaseReward", "Level", J.Int(pet, "level"));
 			int drug = row == null ? 0 : Column(row, "ChangeDrugReward", J.Int(pet, "grade") - 1);
@@ -139,7 +139,7 @@ namespace GameServer
 				p.AddAsset((int)ASSET.CHANGE_DRUG, drug);
 				rewards.Add(Reward((int)REWARD_TYPE.CHANGE_DRUG, drug, 0));
 			}
-			return 0;
+			return (int)App.Net.PetRelease.ResultCode.SUCCESS;
 		}
 
 		void PetLockUnlock(Call c)
@@ -152,11 +152,11 @@ namespace GameServer
 			c.Set("isLock", isLock);
 			if (!pets.ContainsKey(petId.ToString()))
 			{
-				c.Set("resultCode", 1);
+				c.Set("resultCode", (int)App.Net.PetLockUnlock.ResultCode.NOT_FIND_PET);
 				return;
 			}
 			pets[petId.ToString()]["isLock"] = isLock;
-			c.Set("resultCode", 0);
+			c.Set("resultCode", (int)App.Net.PetLockUnlock.ResultCode.SUCCESS);
 		}
 
 		/// <summary>
@@ -230,13 +230,13 @@ namespace GameServer
 			JsonData pet = NewPet(p, boxID);
 			if (pet == null)
 			{
-				c.Set("hatchingResult", 1);
+				c.Set("hatchingResult", (int)App.Net.EggHatching.Ack.EggHatchingResult.PET_SLOT_FULL);
 				c.Set("count", Boxes(p, boxID));
 				return;
 			}
 			int left = TakeBoxes(p, boxID, 1);
 			p.Map("pets")[J.Str(pet["petId"])] = pet;
-			c.Set("hatchingResult", 0);
+			c.Set("hatchingResult", (int)App.Net.EggHatching.Ack.EggHatchingResult.SUCCESS);
 			c.Set("pet", pet);
 			c.Set("count", left);
 		}
@@ -335,7 +335,7 @@ namespace GameServer
 			c.Set("releasedRewardList", J.Arr());
 			if (pet == null)
 			{
-				c.Set("hatchingResult", 1);
+				c.Set("hatchingResult", (int)App.Net.PetMileageExchangePet.Ack.EggHatchingResult.PET_SLOT_FULL);
 				return;
 			}
 			// The pet goes to its own hero (Pets.CharacterType[0]) when the account has it.
@@ -346,7 +346,7 @@ namespace GameServer
 			pet["idx"] = petIdx;
 			pet["birthPlanetIndex"] = planet;
 			p.Map("pets")[J.Str(pet["petId"])] = pet;
-			c.Set("hatchingResult", 0);
+			c.Set("hatchingResult", (int)App.Net.PetMileageExchangePet.Ack.EggHatchingResult.SUCCESS);
 			c.Set("gainPet", pet);
 		}
 
