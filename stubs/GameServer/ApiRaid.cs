@@ -53,7 +53,7 @@ namespace GameServer
 			int grade = c.Int("idx");
 			bool today = MineDay(J.Long(g, "raidOpenDate")) == MineDay(Call.Now());
 			int opened = today ? J.Int(g, "raidOpenNum") : 0;
-			if (RaidActive(g) || opened >= (long)J.Long(tables.Row("CONST", "Const", "Raid_Open_Count"), "Value") || grade > J.Int(g, "raidMaxLv") + 1)
+			if (RaidActive(g) || opened >= J.Long(tables.Row("CONST", "Const", "Raid_Open_Count"), "Value") || grade > J.Int(g, "raidMaxLv") + 1)
 				throw new ApiError("__raid_not_open");
 			JsonData boss = J.Obj();
 			foreach (JsonData row in tables.Rows("Guild_Raid"))
