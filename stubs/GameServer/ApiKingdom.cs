@@ -71,8 +71,8 @@ namespace GameServer
 			BigInteger cost = 0;
 			if (J.Has(c.Request, "useAds") && c.Request["useAds"].IsBoolean && (bool)c.Request["useAds"])
 				throw new ApiError("__not_watched_ads");
-			int price = J.Int(k, "idx") >= Const("Kingdom_Difficulty_Change_Stage") ? 13 : 6;
-			JsonData row = tables.Row("ContentPrice", "Index", price);
+			int priceRow = J.Int(k, "idx") >= Const("Kingdom_Difficulty_Change_Stage") ? 13 : 6;
+			JsonData row = tables.Row("ContentPrice", "Index", priceRow);
 			if (row != null)
 				cost = J.Int(row, "PriceMax");
 			Spend(p, (int)ASSET.DIAMOND, cost);
