@@ -156,7 +156,7 @@ namespace GameServer
 			for (int i = 0; i < rows.Count; i++)
 			{
 				int type = J.Int(rows[i], "ConditionUserType");
-				if (J.Int(rows[i], "MapID") == mapId && (type < 1 || type > 3 || type == userType))
+				if (J.Int(rows[i], "MapID") == mapId && (type < (int)ACCOUNT_STATE.NORMAL || type > (int)ACCOUNT_STATE.RETURN_USER || type == userType))
 					steps.Add(rows[i]);
 			}
 			steps.Sort((a, b) => J.Int(a, "Stage").CompareTo(J.Int(b, "Stage")));
