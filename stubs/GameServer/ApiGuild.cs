@@ -150,7 +150,7 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A public guild (joinType 0) with room (CONST Guild_Max_Member) takes the player at once
+		/// A public guild (GUILD_JOIN_TYPE.PUBLIC) with room (CONST Guild_Max_Member) takes the player at once
 		/// as a member (GUILD_MEM_GRD.NORMAL) and answers APPROVE; any other guild keeps the
 		/// request waiting for its master (a JOIN_REQ chat line; answered with NORMAL).
 		/// </summary>
