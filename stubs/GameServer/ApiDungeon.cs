@@ -147,7 +147,7 @@ namespace GameServer
 			JsonData price = tables.Row("ContentPrice", "Index", priceRow);
 			JsonData ticket = J.Child(p.Account, member);
 			// Buys count on the day of the last buy only, as the client's BuyCount (its days: UTC+9).
-			bool today = MineDay(J.Long(ticket, "_d2")) == MineDay(Call.Now());
+			bool today = ClientDay(J.Long(ticket, "_d2")) == ClientDay(Call.Now());
 			int bought = today ? J.Int(ticket, "_b") : 0;
 			BigInteger cost = 0;
 			for (int i = 0; i < count; i++)
@@ -291,7 +291,7 @@ namespace GameServer
 			if (!ad)
 				cost = gold ? GoldRerollCost(J.Int(d, "_l2")) : Const("Dungeon_Reward_Reset_Price");
 			JsonData limit = gold ? J.Child(J.Child(p.Account, "actionLimitCount"), ad ? "2" : "1") : null;
-			string today = MineDay(Call.Now());
+			string today = ClientDay(Call.Now());
 			int done = J.Has(limit, "date") && J.Str(limit["date"]) == today ? J.Int(limit, "count") : 0;
 			if (gold && done >= Const(ad ? "GoldDungeon_Reroll_Limit_Ads" : "GoldDungeon_Reroll_Limit_Gem"))
 				throw new ApiError("__limit_count_over");

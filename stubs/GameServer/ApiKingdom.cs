@@ -198,11 +198,11 @@ namespace GameServer
 			if (J.Has(p.Account, "mineData"))
 			{
 				JsonData day = J.Has(p.Account, "mineDay") ? p.Account["mineDay"] : null;
-				if (day == null || J.Str(day["day"]) != MineDay(Call.Now()) || wave > J.Int(day, "idx"))
+				if (day == null || J.Str(day["day"]) != ClientDay(Call.Now()) || wave > J.Int(day, "idx"))
 				{
 					JsonData d = p.Account["mineData"];
 					day = J.Obj();
-					day["day"] = MineDay(Call.Now());
+					day["day"] = ClientDay(Call.Now());
 					day["idx"] = wave;
 					day["playTime"] = J.Int(d, "playTime");
 					day["playList"] = List(d, "playList");
@@ -216,7 +216,7 @@ namespace GameServer
 		}
 
 		/// <summary>The day of a time as the client names its boards and counts its daily limits (yyyy-MM-dd at its UTC+9).</summary>
-		static string MineDay(long secs)
+		static string ClientDay(long secs)
 		{
 			return DateTimeOffset.FromUnixTimeSeconds(secs).UtcDateTime.AddHours(9).ToString("yyyy-MM-dd");
 		}

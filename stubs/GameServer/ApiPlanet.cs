@@ -201,7 +201,7 @@ namespace GameServer
 		void PlanetFuelBuy(Call c)
 		{
 			JsonData fuel = c.Player.Map("planetFuel");
-			bool today = MineDay(J.Long(fuel, "_d2")) == MineDay(Call.Now());
+			bool today = ClientDay(J.Long(fuel, "_d2")) == ClientDay(Call.Now());
 			bool limit = today && J.Int(fuel, "_b") >= J.Int(tables.Row("ContentPrice", "Index", FuelContentPrice), "BuyMax");
 			c.Set("maximumBuyLimit", limit);
 			if (!limit)

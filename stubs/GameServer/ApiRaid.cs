@@ -51,7 +51,7 @@ namespace GameServer
 			JsonData g = MyGuild(c.Player);
 			RequireRaidGrade(g, c.Player);
 			int grade = c.Int("idx");
-			bool today = MineDay(J.Long(g, "raidOpenDate")) == MineDay(Call.Now());
+			bool today = ClientDay(J.Long(g, "raidOpenDate")) == ClientDay(Call.Now());
 			int opened = today ? J.Int(g, "raidOpenNum") : 0;
 			if (RaidActive(g) || opened >= J.Long(tables.Row("CONST", "Const", "Raid_Open_Count"), "Value") || grade > J.Int(g, "raidMaxLv") + 1)
 				throw new ApiError("__raid_not_open");
