@@ -148,6 +148,15 @@ namespace Game.Tests
 			RunUntil(() => false, seconds);
 		}
 
+		/// <summary>One frame that many seconds long, as on a busy device.</summary>
+		public static void LongFrame(float seconds)
+		{
+			float step = Engine.FrameStep;
+			Engine.FrameStep = seconds;
+			Engine.Step();
+			Engine.FrameStep = step;
+		}
+
 		static readonly FieldInfo[] net = Array.ConvertAll(new[] { "bTerminated", "_st", "isReady", "waitHeartBeat", "waitMap", "waitList" },
 			name => typeof(App.Net.ApiTrans).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance));
 

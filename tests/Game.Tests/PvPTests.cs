@@ -68,10 +68,7 @@ namespace Game.Tests
 			GameHost.Wait(0.1f);
 			GameHost.Click("PvPMainPanel/GOPartyGrp/1/GOFaceIconGrp");
 			Assert.Equal(0, match.RageCount);
-			float step = UnityEngine.Engine.FrameStep;
-			UnityEngine.Engine.FrameStep = 3;
-			UnityEngine.Engine.Step();
-			UnityEngine.Engine.FrameStep = step;
+			GameHost.LongFrame(3);
 			Assert.True(GameHost.RunUntil(() => match.RageCount == 1, 5), "the spent rage charge did not come back");
 
 			// The match ends (PvPGameEnd) in the result panel; its quit button goes back to the stage.

@@ -268,10 +268,7 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => raid.State == STAGE_STATE.BATTLE && raid.RageCount == 1, 30), GameHost.Dump(null));
 			GameHost.Click("RaidMainPanel/GOPartyGrp/1/GOFaceIconGrp");
 			Assert.Equal(0, raid.RageCount);
-			float step = UnityEngine.Engine.FrameStep;
-			UnityEngine.Engine.FrameStep = 3;
-			UnityEngine.Engine.Step();
-			UnityEngine.Engine.FrameStep = step;
+			GameHost.LongFrame(3);
 			Assert.True(GameHost.RunUntil(() => raid.RageCount == 1, 5), "the spent rage charge did not come back");
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("RaidResultPanel/MainPanel/GOQuitBtnGrp") != null, 240), GameHost.Dump(null));
 			Assert.NotNull(GameHost.Find("RaidResultPanel/MainPanel/LBDes"));

@@ -51,6 +51,16 @@ namespace Game.Tests
 			GameHost.Click("1/101");
 		}
 
+		/// <summary>The sword at its max level with 150 time stones, its reforge panel open.</summary>
+		static void OpenReforge()
+		{
+			SetSword(40, 3, new List<int>());
+			HeroTests.Give(ASSET.TIME_STONE, 150);
+			OpenSword();
+			GameHost.Click(Info + "WeaponEnchantGrp/LackGrp/StarReworkBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponStarOpenPanel") != null, 5), GameHost.Dump(null));
+		}
+
 		// A sword at its max level (transcended 3 times, level 40) shows the star button; the
 		// reforge panel spins its reels, takes the Reforgable row's time stones and the result panel
 		// shows the sword with its new star, which the account holds.
@@ -62,11 +72,7 @@ namespace Game.Tests
 			int level = (int)w["_l"], grade = (int)w["_g"];
 			try
 			{
-				SetSword(40, 3, new List<int>());
-				HeroTests.Give(ASSET.TIME_STONE, 150);
-				OpenSword();
-				GameHost.Click(Info + "WeaponEnchantGrp/LackGrp/StarReworkBtnGrp");
-				Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponStarOpenPanel") != null, 5), GameHost.Dump(null));
+				OpenReforge();
 				Assert.Equal("100", HeroTests.Text("WeaponStarOpenPanel/MainPanel/BtnReforge/CostLabel"));
 				GameHost.Click("WeaponStarOpenPanel/MainPanel/BtnHelp");
 				Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponStarInfoPanel") != null, 5), GameHost.Dump(null));
@@ -105,11 +111,7 @@ namespace Game.Tests
 			int level = (int)w["_l"], grade = (int)w["_g"];
 			try
 			{
-				SetSword(40, 3, new List<int>());
-				HeroTests.Give(ASSET.TIME_STONE, 150);
-				OpenSword();
-				GameHost.Click(Info + "WeaponEnchantGrp/LackGrp/StarReworkBtnGrp");
-				Assert.True(GameHost.RunUntil(() => GameHost.Find("WeaponStarOpenPanel") != null, 5), GameHost.Dump(null));
+				OpenReforge();
 				HeroTests.Me().SetAsset((int)ASSET.TIME_STONE, 0);
 
 				GameHost.Click("WeaponStarOpenPanel/MainPanel/BtnReforge");
