@@ -372,13 +372,13 @@ namespace App.Game
                 penguinAnim = null;
             }
 
-            GameObject res = Global.Manager.Resource.LoadResource("PC/mine", true);
-            if (null != res)
+            GameObject mineObj = Global.Manager.Resource.LoadResource("PC/mine", true);
+            if (null != mineObj)
             {
-                res.transform.position = new Vector3(-11f, -0.88f, -0.1f);
-                res.transform.localScale = Vector3.one;
+                mineObj.transform.position = new Vector3(-11f, -0.88f, -0.1f);
+                mineObj.transform.localScale = Vector3.one;
 
-                penguinAnim = res.GetComponent<DEFModePenguin>();
+                penguinAnim = mineObj.GetComponent<DEFModePenguin>();
                 penguinAnim.Init(ShowAdsCapsule);
             }
         }
@@ -423,11 +423,11 @@ namespace App.Game
 
                     if (summon.IsSummon == true)
                     {
-                        Summon unit2 = null;
-                        unit2 = summon as Summon;
-                        if (null != unit2)
+                        Summon summonedUnit = null;
+                        summonedUnit = summon as Summon;
+                        if (null != summonedUnit)
                         {
-                            unit2.ResetClearStage();
+                            summonedUnit.ResetClearStage();
                         }
                     }
                 }
@@ -503,12 +503,12 @@ namespace App.Game
             List<TBL.Data.CMineLevelData> monsterList = Table.Manager.Inst.GenData.MineLevelData[w.levelId];
             monsterList.Sort((xData, yData) =>
             {
-                int num = 0;
+                int order = 0;
 
-                num = xData.Timeline.CompareTo(yData.Timeline);
-                if (num != 0) { return num; }
+                order = xData.Timeline.CompareTo(yData.Timeline);
+                if (order != 0) { return order; }
 
-                return num;
+                return order;
             });
 
             for (int i = 0; i < monsterList.Count; i++)
@@ -624,20 +624,20 @@ namespace App.Game
                         // have to start after other setting
                         unit.SetAni(UNIT_ANI.RUN);
 
-                        PC unit2 = null;
-                        unit2 = (PC)this.ctrlList.GetPC(unit.Data.Idx);
-                        if (null != unit2)
+                        PC pcUnit = null;
+                        pcUnit = (PC)this.ctrlList.GetPC(unit.Data.Idx);
+                        if (null != pcUnit)
                         {
-                            unit2.ResetBattle();
+                            pcUnit.ResetBattle();
                         }
 
                         if (unit.IsSummon == true)
                         {
-                            Summon unit3 = null;
-                            unit3 = unit as Summon;
-                            if (null != unit3)
+                            Summon summonedUnit = null;
+                            summonedUnit = unit as Summon;
+                            if (null != summonedUnit)
                             {
-                                unit3.ResetBattle();
+                                summonedUnit.ResetBattle();
                             }
                         }
 
@@ -894,15 +894,15 @@ namespace App.Game
             }
             else // NPC
             {
-                NPC unit2 = unit as NPC;
-                if (null != unit2)
+                NPC npcUnit = unit as NPC;
+                if (null != npcUnit)
                 {
                     for (int i = 0; i < waveInfoList.Count; i++)
                     {
                         WaveInfo wave = waveInfoList[i];
-                        if (wave.units.Contains(unit2))
+                        if (wave.units.Contains(npcUnit))
                         {
-                            wave.units.Remove(unit2);
+                            wave.units.Remove(npcUnit);
 
                             this.curUserGold += wave.goldPerUnit;
 
@@ -939,10 +939,10 @@ namespace App.Game
                     bool is_change = false;
                     for (int i = 0; i < backLines.Length; i++) // find whether there are PC who can be change
                     {
-                        BattleUnit tmp = GetBattleUnit(backLines[i]);
-                        if ((tmp != null) && 
-                            (tmp.unit.NowHP > 0) && 
-                            (tmp.changeCoolTime <= 0))
+                        BattleUnit backLineUnit = GetBattleUnit(backLines[i]);
+                        if ((backLineUnit != null) && 
+                            (backLineUnit.unit.NowHP > 0) && 
+                            (backLineUnit.changeCoolTime <= 0))
                         {
                             ChangeCharactersAutomatically(backLines[i], frontLines[i]);
                             is_change = true;
@@ -1559,15 +1559,15 @@ namespace App.Game
                                 idx = GetProperUnitIdxFromBackLine(false, true);
                                 if (idx > 0)
                                 {
-                                    BattleUnit tmp = GetBattleUnit(idx);
-                                    if (tmp != null)
+                                    BattleUnit candidate = GetBattleUnit(idx);
+                                    if (candidate != null)
                                     {
-                                        if (tmp.unit.Data.Grade > battleUnit.unit.Data.Grade)
+                                        if (candidate.unit.Data.Grade > battleUnit.unit.Data.Grade)
                                         {
                                             ChangeCharactersAutomatically(idx, battleUnit.charIdx);
                                         }
-                                        else if (tmp.unit.Data.Grade == battleUnit.unit.Data.Grade &&
-                                            tmp.level > battleUnit.level)
+                                        else if (candidate.unit.Data.Grade == battleUnit.unit.Data.Grade &&
+                                            candidate.level > battleUnit.level)
                                         {
                                             ChangeCharactersAutomatically(idx, battleUnit.charIdx);
                                         }
@@ -1587,15 +1587,15 @@ namespace App.Game
                                 idx = GetProperUnitIdxFromBackLine(false);
                                 if (idx > 0)
                                 {
-                                    BattleUnit tmp = GetBattleUnit(idx);
-                                    if (tmp != null)
+                                    BattleUnit candidate = GetBattleUnit(idx);
+                                    if (candidate != null)
                                     {
-                                        if (tmp.unit.Data.Grade > battleUnit.unit.Data.Grade)
+                                        if (candidate.unit.Data.Grade > battleUnit.unit.Data.Grade)
                                         {
                                             ChangeCharactersAutomatically(idx, battleUnit.charIdx);
                                         }
-                                        else if (tmp.unit.Data.Grade == battleUnit.unit.Data.Grade &&
-                                            tmp.level > battleUnit.level)
+                                        else if (candidate.unit.Data.Grade == battleUnit.unit.Data.Grade &&
+                                            candidate.level > battleUnit.level)
                                         {
                                             ChangeCharactersAutomatically(idx, battleUnit.charIdx);
                                         }
@@ -1668,17 +1668,17 @@ namespace App.Game
             // grade is first priority, level is second priority
             targetBattleUnitList.Sort((x, y) =>
             {
-                int num = 0;
+                int order = 0;
 
                 int xGrade = x.unit.Data.Grade;
                 int yGrade = y.unit.Data.Grade;
-                num = -1 * xGrade.CompareTo(yGrade);
-                if (num != 0) { return num; }
+                order = -1 * xGrade.CompareTo(yGrade);
+                if (order != 0) { return order; }
 
-                num = -1 * x.level.CompareTo(y.level);
-                if (num != 0) { return num; }
+                order = -1 * x.level.CompareTo(y.level);
+                if (order != 0) { return order; }
 
-                return num;
+                return order;
             });
 
             if (targetBattleUnitList.Count > 0)
@@ -1713,8 +1713,8 @@ namespace App.Game
                 return;
             }
 
-            bool ret = LevelUpCharacter(charIdx, levelUpCount);
-            if (ret == true)
+            bool leveledUp = LevelUpCharacter(charIdx, levelUpCount);
+            if (leveledUp == true)
             {
                 GameObject go = Global.Manager.UI.Panel.GetPanelEnabled(UI_PANEL.DEFENSE_MAIN_PANEL);
                 if (null != go)
@@ -1756,17 +1756,17 @@ namespace App.Game
                 {
                     cpList.Sort((x, y) =>
                     {
-                        int num = 0;
+                        int order = 0;
 
                         int xGrade = x.unit.Data.Grade;
                         int yGrade = y.unit.Data.Grade;
-                        num = -1 * xGrade.CompareTo(yGrade);
-                        if (num != 0) { return num; }
+                        order = -1 * xGrade.CompareTo(yGrade);
+                        if (order != 0) { return order; }
 
-                        num = -1 * x.level.CompareTo(y.level);
-                        if (num != 0) { return num; }
+                        order = -1 * x.level.CompareTo(y.level);
+                        if (order != 0) { return order; }
 
-                        return num;
+                        return order;
                     });
 
                     return cpList[0].charIdx;
@@ -1803,17 +1803,17 @@ namespace App.Game
                 {
                     cpList.Sort((x, y) =>
                     {
-                        int num = 0;
+                        int order = 0;
 
                         int xGrade = x.unit.Data.Grade;
                         int yGrade = y.unit.Data.Grade;
-                        num = -1 * xGrade.CompareTo(yGrade);
-                        if (num != 0) { return num; }
+                        order = -1 * xGrade.CompareTo(yGrade);
+                        if (order != 0) { return order; }
 
-                        num = -1 * x.level.CompareTo(y.level);
-                        if (num != 0) { return num; }
+                        order = -1 * x.level.CompareTo(y.level);
+                        if (order != 0) { return order; }
 
-                        return num;
+                        return order;
                     });
                     return cpList[0].charIdx;
                 }
@@ -2047,8 +2047,8 @@ namespace App.Game
             if (buffs != null && buffs.Count > 0)
             {
                 // from DefineType tabel
-                BigInteger tmp = new BigInteger(output);
-                output = buffs.ApplyBuff(tmp, 7).ToFloat();
+                BigInteger outputValue = new BigInteger(output);
+                output = buffs.ApplyBuff(outputValue, 7).ToFloat();
             }
 
             // PC
@@ -2197,13 +2197,13 @@ namespace App.Game
         {
             DestroyAdsCapsule();
 
-            GameObject res = Global.Manager.Resource.LoadResource("PC/DEFModeAdsCapsule", true);
-            if (null != res)
+            GameObject adsCapsuleObj = Global.Manager.Resource.LoadResource("PC/DEFModeAdsCapsule", true);
+            if (null != adsCapsuleObj)
             {
-                res.transform.position = new Vector3(-6.58f, -0.96f, -1);
-                res.transform.localScale = Vector3.one;
+                adsCapsuleObj.transform.position = new Vector3(-6.58f, -0.96f, -1);
+                adsCapsuleObj.transform.localScale = Vector3.one;
 
-                adsCapsule = res.GetComponent<DEFModeAdsCapsule>();
+                adsCapsule = adsCapsuleObj.GetComponent<DEFModeAdsCapsule>();
                 adsCapsule.Init();
                 adsData = adsCapsule.EffectData;
             }
