@@ -639,8 +639,8 @@ namespace App.Game
         private bool GetStillImageView()
         {
             int _pref = PlayerPrefs.GetInt("StillImageView");
-            bool ret = _pref == 1;
-            return ret;
+            bool hasViewed = _pref == 1;
+            return hasViewed;
         }
 
         protected override IEnumerator GetNextTick()
