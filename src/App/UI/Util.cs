@@ -137,26 +137,26 @@ namespace App.UI
             int min = ((int)sec % 3600) / 60;
             int s = ((int)sec % 3600) % 60;
 
-            string str = string.Empty;
+            string timeText = string.Empty;
 
             if (day > 0)
             {
-                str = string.Concat(day, " ", Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_148));
+                timeText = string.Concat(day, " ", Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_148));
             }
             else if (hour > 0)
             {
-                str = string.Concat(hour, " ", Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_149));
+                timeText = string.Concat(hour, " ", Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_149));
             }
             else if (min > 0)
             {
-                str = string.Concat(min, " ", Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_150));
+                timeText = string.Concat(min, " ", Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_150));
             }
             else
             {
-                str = string.Concat(s, " ", Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_151));
+                timeText = string.Concat(s, " ", Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_151));
             }
 
-            return str;
+            return timeText;
         }
 
         public string ConvertSecToTimeTypeString(long sec, int type)
@@ -165,43 +165,43 @@ namespace App.UI
             long hour = sec / 3600;
             long min = (sec % 3600) / 60;
 
-            string str = string.Empty;
+            string timeText = string.Empty;
 
             switch (type)
             {
                 case 1:
                     if (day > 0)
                     {
-                        str += day + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_121);
+                        timeText += day + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_121);
                         // When days are shown, hours are recomputed as the remainder within the
                         // day. For example, 90000 seconds gives 1 day and 1 hour.
                         hour = (sec % 86400) / 3600;
-                        str += hour + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_122);
+                        timeText += hour + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_122);
                     }
                     else if (hour > 0)
                     {
-                        str += hour + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_122);
-                        str += min + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_123);
+                        timeText += hour + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_122);
+                        timeText += min + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_123);
                     }
                     else
-                        str = min + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_123);
+                        timeText = min + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_123);
                     break;
                 case 2:
                     if (day > 0)
-                        str = day + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_121);
+                        timeText = day + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_121);
                     else if (hour > 0)
-                        str = hour + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_122);
+                        timeText = hour + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_122);
                     else
-                        str = min + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_123);
+                        timeText = min + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_123);
                     break;
             }
 
-            return str;
+            return timeText;
         }
 
         public string ConvertSecToTimeTypeString(DateTime date, int type)
         {
-            string str = string.Empty;
+            string timeText = string.Empty;
 
             // A date already in the past gives a negative TimeSpan. No branch is positive, so
             // negative minutes are shown.
@@ -212,33 +212,33 @@ namespace App.UI
                 case 1:
                     if (t.Days > 0)
                     {
-                        str += t.Days + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_121);
-                        str += t.Hours + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_122);
+                        timeText += t.Days + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_121);
+                        timeText += t.Hours + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_122);
                     }
                     else if (t.Hours > 0)
                     {
-                        str += t.Hours + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_122);
-                        str += t.Minutes + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_123);
+                        timeText += t.Hours + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_122);
+                        timeText += t.Minutes + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_123);
                     }
                     else
-                        str = t.Minutes + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_123);
+                        timeText = t.Minutes + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_123);
                     break;
                 case 2:
                     if (t.Days > 0)
-                        str = t.Days + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_121);
+                        timeText = t.Days + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_121);
                     else if (t.Hours > 0)
-                        str = t.Hours + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_122);
+                        timeText = t.Hours + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_122);
                     else
-                        str = t.Minutes + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_123);
+                        timeText = t.Minutes + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_123);
                     break;
             }
 
-            return str;
+            return timeText;
         }
 
         public string ConvertTimeToLang(DateTime now, DateTime prev, bool isDisplay = true)
         {
-            string str = string.Empty;
+            string timeText = string.Empty;
 
             TimeSpan t = now - prev;
 
@@ -248,43 +248,43 @@ namespace App.UI
             {
                 if (t.Days > 0)
                 {
-                    str += t.Days + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_121) + " ";
+                    timeText += t.Days + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_121) + " ";
                 }
 
                 if (t.Hours > 0)
                 {
-                    str += t.Hours + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_122) + " ";
+                    timeText += t.Hours + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_122) + " ";
                 }
 
                 if (t.Minutes > 0)
                 {
-                    str += t.Minutes + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_123) + " ";
+                    timeText += t.Minutes + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_123) + " ";
                 }
 
                 // Seconds are shown only when there are no days, hours or minutes.
-                if (str == string.Empty)
+                if (timeText == string.Empty)
                 {
-                    str += t.Seconds + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_Character_024) + " ";
+                    timeText += t.Seconds + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_Character_024) + " ";
                 }
             }
             else
             {
-                str += 0 + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_Character_024) + " ";
+                timeText += 0 + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_Character_024) + " ";
             }
 
             if (isDisplay)
             {
                 // The suffix is joined with a leading space after the trailing space, which gives
                 // a double space.
-                str += " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_124);
+                timeText += " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_124);
             }
 
-            return str;
+            return timeText;
         }
 
         public string ConvertLaterTimeToLang(DateTime now, DateTime later, bool isDisplay = true)
         {
-            string str = string.Empty;
+            string timeText = string.Empty;
 
             // This is the same layout as ConvertTimeToLang, measured forward from now to later.
             TimeSpan t = later - now;
@@ -293,35 +293,35 @@ namespace App.UI
             {
                 if (t.Days > 0)
                 {
-                    str += t.Days + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_121) + " ";
+                    timeText += t.Days + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_121) + " ";
                 }
 
                 if (t.Hours > 0)
                 {
-                    str += t.Hours + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_122) + " ";
+                    timeText += t.Hours + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_122) + " ";
                 }
 
                 if (t.Minutes > 0)
                 {
-                    str += t.Minutes + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_123) + " ";
+                    timeText += t.Minutes + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_123) + " ";
                 }
 
-                if (str == string.Empty)
+                if (timeText == string.Empty)
                 {
-                    str += t.Seconds + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_Character_024) + " ";
+                    timeText += t.Seconds + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_Character_024) + " ";
                 }
             }
             else
             {
-                str += 0 + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_Character_024) + " ";
+                timeText += 0 + " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_Character_024) + " ";
             }
 
             if (isDisplay)
             {
-                str += " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_124);
+                timeText += " " + Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_124);
             }
 
-            return str;
+            return timeText;
         }
 
 
@@ -459,14 +459,14 @@ namespace App.UI
 
             // -100 means never stored. A miss is cached too, so later PlayerPrefs writes outside
             // this class aren't seen.
-            int ret = -100;
+            int storedValue = -100;
             if (PlayerPrefs.HasKey(tmpKey))
             {
-                ret = PlayerPrefs.GetInt(tmpKey);
+                storedValue = PlayerPrefs.GetInt(tmpKey);
             }
 
-            startDashDic.Add(tmpKey, ret);
-            return ret;
+            startDashDic.Add(tmpKey, storedValue);
+            return storedValue;
         }
 
         public string GetTitleLoge(string lang)
@@ -566,23 +566,23 @@ namespace App.UI
         /// <returns></returns>
         public string GetStrGuildGrade(int grade)
         {
-            string str = string.Empty;
+            string gradeText = string.Empty;
             switch ((Enum.GUILD_MEM_GRD)grade)
             {
                 case Enum.GUILD_MEM_GRD.MASTER:
-                    str += Global.Manager.UI.Util.UIText(eTEXTID.UI_GUILD_018);
+                    gradeText += Global.Manager.UI.Util.UIText(eTEXTID.UI_GUILD_018);
                     break;
                 case Enum.GUILD_MEM_GRD.ADMIN:
-                    str += Global.Manager.UI.Util.UIText(eTEXTID.UI_GUILD_019);
+                    gradeText += Global.Manager.UI.Util.UIText(eTEXTID.UI_GUILD_019);
                     break;
                 case Enum.GUILD_MEM_GRD.ELITE:
-                    str += Global.Manager.UI.Util.UIText(eTEXTID.UI_GUILD_020);
+                    gradeText += Global.Manager.UI.Util.UIText(eTEXTID.UI_GUILD_020);
                     break;
                 case Enum.GUILD_MEM_GRD.NORMAL:
-                    str += Global.Manager.UI.Util.UIText(eTEXTID.UI_GUILD_021);
+                    gradeText += Global.Manager.UI.Util.UIText(eTEXTID.UI_GUILD_021);
                     break;
             }
-            return str;
+            return gradeText;
         }
 
         public Unit GetUnitByWeapon(int weaponIdx)
@@ -590,11 +590,11 @@ namespace App.UI
             if (!Singleton<Manager>.Inst.Reader.Arms.ContainsKey(weaponIdx))
                 return null;
 
-            string tmp = weaponIdx.ToString();
+            string weaponIdxText = weaponIdx.ToString();
             // This assumes the weapon index's digits, minus the last three, give the character
             // number. For example, 12005 gives "12", so charIdx is 1012. An index with three or
             // fewer digits makes Substring or Convert throw.
-            int charIdx = 1000 + Convert.ToInt32(tmp.Substring(0, tmp.Length - 3));
+            int charIdx = 1000 + Convert.ToInt32(weaponIdxText.Substring(0, weaponIdxText.Length - 3));
             // This indexes Unit directly, so a derived charIdx with no unit throws rather than
             // returning null.
             return Global.Manager.UI.Data.Unit[charIdx];
@@ -607,7 +607,7 @@ namespace App.UI
         /// <returns></returns>
         public string GetCharcterIcon(int charIdx, bool isCloseIcon = false)
         {
-            string str = string.Empty;
+            string iconName = string.Empty;
             if (!Global.Manager.UI.Data.Unit.ContainsKey(charIdx))
                 return string.Empty;
 
@@ -615,45 +615,45 @@ namespace App.UI
             if (unit.Base == null)
             {
                 if (!isCloseIcon)
-                    str = unit.Desc.CharacterIcon;
+                    iconName = unit.Desc.CharacterIcon;
                 else
-                    str = unit.Desc.CharacterIcon_Close;
+                    iconName = unit.Desc.CharacterIcon_Close;
 
-                return str;
+                return iconName;
             }
 
             if (unit.Base.Costume == 0)
             {
                 if (!isCloseIcon)
-                    str = unit.Desc.CharacterIcon;
+                    iconName = unit.Desc.CharacterIcon;
                 else
-                    str = unit.Desc.CharacterIcon_Close;
+                    iconName = unit.Desc.CharacterIcon_Close;
             }
             else
             {
                 CCostume costume = Singleton<Manager>.Inst.Reader.Costume[unit.Base.Costume];
 
                 if (!isCloseIcon)
-                    str = costume.CharacterIcon;
+                    iconName = costume.CharacterIcon;
                 else
-                    str = costume.CharacterIconClose;
+                    iconName = costume.CharacterIconClose;
             }
 
-            return str;
+            return iconName;
         }
 
         public string GetCharacterIconOnly(int charIdx, bool isCloseIcon = false)
         {
-            string str = string.Empty;
+            string iconName = string.Empty;
             if (!Singleton<Manager>.Inst.Reader.Character.ContainsKey(charIdx))
-                return str;
+                return iconName;
 
             if (!isCloseIcon)
-                str = Singleton<Manager>.Inst.Reader.Character[charIdx].CharacterIcon;
+                iconName = Singleton<Manager>.Inst.Reader.Character[charIdx].CharacterIcon;
             else
-                str = Singleton<Manager>.Inst.Reader.Character[charIdx].CharacterIconClose;
+                iconName = Singleton<Manager>.Inst.Reader.Character[charIdx].CharacterIconClose;
 
-            return str;
+            return iconName;
         }
 
         public string GetCharacterBigImage(int charIdx)
@@ -711,13 +711,13 @@ namespace App.UI
             }
 
             // This indexes GenData directly, so a weapon with no passive list throws.
-            ArmsPassiveList list = Singleton<Manager>.Inst.GenData.ArmsPassive[weaponIdx];
-            for (int i = 0; i < list.Count; ++i)
+            ArmsPassiveList passiveList = Singleton<Manager>.Inst.GenData.ArmsPassive[weaponIdx];
+            for (int i = 0; i < passiveList.Count; ++i)
             {
-                if (list[i].OpenLevel > 1)
+                if (passiveList[i].OpenLevel > 1)
                 {
                     var app = Global.Pool.Stats.GetObject();
-                    app.Init(list[i], 0);
+                    app.Init(passiveList[i], 0);
 
                     if (isReforge)
                         app.ReforgeOpenLevel();
@@ -727,7 +727,7 @@ namespace App.UI
                 else
                 {
                     var app = Global.Pool.Stats.GetObject();
-                    app.Init(list[i], 0);
+                    app.Init(passiveList[i], 0);
                     haveList.Add(app);
                 }
             }
@@ -957,7 +957,7 @@ namespace App.UI
 
       public  string GetRewardItemNameText(Net.RewardItem r, int pet_idx = 0)
         {
-            string str = string.Empty;
+            string itemName = string.Empty;
             switch ((Enum.REWARD_TYPE)r.type)
             {
                 case Enum.REWARD_TYPE.ARMS:
@@ -979,7 +979,7 @@ namespace App.UI
                             case 6: StringBuilderManager.Add(gradeColor, "[FFA96AFF]"); gradeTextID = "UI_ArmGradeName_006"; break;
                             case 7: StringBuilderManager.Add(gradeColor, "[FFE400FF]"); gradeTextID = "UI_ArmGradeName_007"; break;
                         }
-                        str = StringBuilderManager.GetStr(
+                        itemName = StringBuilderManager.GetStr(
                                 StringBuilderManager.Add(
                                     StringBuilderManager.Add(gradeColor,
                                         string.Format("[{0}]", Singleton<Manager>.Inst.Reader.UIText[gradeTextID].Text)),
@@ -988,108 +988,108 @@ namespace App.UI
                     break;
                 case Enum.REWARD_TYPE.ARMS_BOX:
                     if (Singleton<Manager>.Inst.GenData.ArmsBoxDesc.ContainsKey(r.value))
-                        str = Singleton<Manager>.Inst.GenData.ArmsBoxDesc[r.value].Name;
+                        itemName = Singleton<Manager>.Inst.GenData.ArmsBoxDesc[r.value].Name;
                     break;
                 case Enum.REWARD_TYPE.STONE:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_056);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_056);
                     break;
                 case Enum.REWARD_TYPE.DIAMOND:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_057);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_057);
                     break;
                 case Enum.REWARD_TYPE.GOLD:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_043);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_043);
                     break;
                 case Enum.REWARD_TYPE.PVP_TICKET:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_182);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_182);
                     break;
                 case Enum.REWARD_TYPE.PVP_COIN:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_181);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_181);
                     break;
                 case Enum.REWARD_TYPE.DUNGEON_TICKET:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_078);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_078);
                     break;
                 case Enum.REWARD_TYPE.DUNGEON_GOLD_KEY:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_GOLDDUNGEON_KEY);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_GOLDDUNGEON_KEY);
                     break;
                 case Enum.REWARD_TYPE.RAID_POINT:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_222);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_222);
                     break;
                 case Enum.REWARD_TYPE.COSTUME:
-                    str = Singleton<Manager>.Inst.Reader.Costume[r.value].Name;
+                    itemName = Singleton<Manager>.Inst.Reader.Costume[r.value].Name;
                     break;
                 case Enum.REWARD_TYPE.GOODNIGHT_TICKET:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_234);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_234);
                     break;
                 case Enum.REWARD_TYPE.WEAPON_TRANS_TICKET:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_236);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_236);
                     break;
                 case Enum.REWARD_TYPE.REBORN_TICKET:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_281);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_281);
                     break;
                 case Enum.REWARD_TYPE.FUEL:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.Fuel);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.Fuel);
                     break;
                 case Enum.REWARD_TYPE.PET_FOOD_COMMON:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.Pet_Food);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.Pet_Food);
                     break;
                 case Enum.REWARD_TYPE.CHANGE_DRUG:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.Change_Drug_Name);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.Change_Drug_Name);
                     break;
                 case Enum.REWARD_TYPE.PET_EGG:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.Pet_Egg_Bronze);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.Pet_Egg_Bronze);
                     break;
                 case Enum.REWARD_TYPE.PET_EGG_SILVER:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.Pet_Egg_Silver);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.Pet_Egg_Silver);
                     break;
                 case Enum.REWARD_TYPE.PET_EGG_GOLD:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.Pet_Egg_Gold);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.Pet_Egg_Gold);
                     break;
                 case Enum.REWARD_TYPE.PET:
                     if (Singleton<Manager>.Inst.Reader.Pets.ContainsKey(pet_idx))
-                        str = Singleton<Manager>.Inst.Reader.Pets[pet_idx].Name;
+                        itemName = Singleton<Manager>.Inst.Reader.Pets[pet_idx].Name;
                     break;
                 case Enum.REWARD_TYPE.PET_EGG_POTION:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_Egg_Potion_Name);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_Egg_Potion_Name);
                     break;
                 case Enum.REWARD_TYPE.REBORN_KARMA_X10_BUFF_ITEM:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_Event_43);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_Event_43);
                     break;
                 case Enum.REWARD_TYPE.RETURN_USER_KARMA:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_015);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_ETC_015);
                     break;
                 case Enum.REWARD_TYPE.MAGIC_STONE:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.MagicStone_Name);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.MagicStone_Name);
                     break;
                 case Enum.REWARD_TYPE.HOLY_STONE:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.HolyStone_Name_01);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.HolyStone_Name_01);
                     break;
                 case Enum.REWARD_TYPE.MINE_TICKET:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_DefMod_050);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_DefMod_050);
                     break;
                 case Enum.REWARD_TYPE.MINE_REVIVAL:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_DefMod_051);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_DefMod_051);
                     break;
                 case Enum.REWARD_TYPE.DRAGON_FOOD:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_DefMod_052);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_DefMod_052);
                     break;
                 case Enum.REWARD_TYPE.TIME_STONE:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_DefMod_053);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_DefMod_053);
                     break;
                 case Enum.REWARD_TYPE.GIFT_POINT:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_GUILD_PRESENT_016);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_GUILD_PRESENT_016);
                     break;
                 case Enum.REWARD_TYPE.WEAPON_TRANS_CHANCE_TICKET:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_ADD_TRANS_TICKET_001);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_ADD_TRANS_TICKET_001);
                     break;
                 case Enum.REWARD_TYPE.SHOP_BUFF:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.ArmsBoxDesc_30002_Desc1_2);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.ArmsBoxDesc_30002_Desc1_2);
                     break;
                 case Enum.REWARD_TYPE.ALPHABET_COLLECTIBLE:
-                    str = Global.Manager.UI.Util.UIText(eTEXTID.UI_APB_RANDOMALPHABET);
+                    itemName = Global.Manager.UI.Util.UIText(eTEXTID.UI_APB_RANDOMALPHABET);
                     break;
             }
 
-            return str;
+            return itemName;
         }
 
         /// <summary>
