@@ -1825,10 +1825,10 @@ namespace App.Unit
 
             try
             {
-                string key2 = string.Format("{0}.{1}", pSkill.Desc.ID, name);
-                if (Table.Manager.Inst.GenData.Effect.ContainsKey(key2))
+                string effectKey = string.Format("{0}.{1}", pSkill.Desc.ID, name);
+                if (Table.Manager.Inst.GenData.Effect.ContainsKey(effectKey))
                 {
-                    var cData = Table.Manager.Inst.GenData.Effect[key2];
+                    var cData = Table.Manager.Inst.GenData.Effect[effectKey];
                     if (cData.IsChild != 2 && target != null)
                     {
                         ApplyEffect(cData, target.Position, null);
@@ -1912,21 +1912,21 @@ namespace App.Unit
                     return null;
                 }
 
-                GameObject obj = Global.Manager.Resource.LoadResource(desc.Prefab, true);
+                GameObject effectObj = Global.Manager.Resource.LoadResource(desc.Prefab, true);
                 // When effects are turned off the object is still created, but hidden unless an
                 // end callback needs it.
-                if (GameOption.ShowEffect || onEndEvt != null) obj.SetActive(true);
-                else obj.SetActive(false);
+                if (GameOption.ShowEffect || onEndEvt != null) effectObj.SetActive(true);
+                else effectObj.SetActive(false);
 
-                obj.transform.position = Vector3.zero;
-                obj.transform.localScale = Vector3.one;
-                var efxCtrl = obj.GetComponent<EFXAttachment>();
+                effectObj.transform.position = Vector3.zero;
+                effectObj.transform.localScale = Vector3.one;
+                var efxCtrl = effectObj.GetComponent<EFXAttachment>();
                 if (null != efxCtrl)
                 {
                     if (null != onEndEvt) efxCtrl.OnEndEvent = onEndEvt;
-                    effects.Add(obj);
+                    effects.Add(effectObj);
                 }
-                var opt = obj.GetComponent<ObjectOption>();
+                var opt = effectObj.GetComponent<ObjectOption>();
                 if (null != opt)
                 {
                     if (opt.RotationY)
@@ -1934,17 +1934,17 @@ namespace App.Unit
                         switch (desc.RotationY)
                         {
                             case 1:
-                                obj.transform.rotation = Quaternion.Euler(new Vector3(0, m > 0 ? 180f : 0, 0));
+                                effectObj.transform.rotation = Quaternion.Euler(new Vector3(0, m > 0 ? 180f : 0, 0));
                                 break;
                             default:
-                                obj.transform.rotation = Quaternion.Euler(new Vector3(0, m < 0 ? 180f : 0, 0));
+                                effectObj.transform.rotation = Quaternion.Euler(new Vector3(0, m < 0 ? 180f : 0, 0));
                                 break;
                         }
                         // After rotating, the sign is flipped so that a ScaleX mirror does not
                         // undo the rotation.
                         m *= -1;
                     }
-                    if (opt.ScaleX) obj.transform.localScale = new Vector3(m < 0 ? -1f : 1f, 1f, 1f);
+                    if (opt.ScaleX) effectObj.transform.localScale = new Vector3(m < 0 ? -1f : 1f, 1f, 1f);
                 }
 
                 switch (desc.IsChild)
@@ -1952,15 +1952,15 @@ namespace App.Unit
                     case 1:
                         //변이 중에는 뷰어에 붙임
                         parent = mutationTime > 0f ? goViewer.transform : parent;
-                        obj.transform.SetParent(parent);
-                        obj.transform.position = obj.transform.parent.TransformPoint(Vector3.zero);
+                        effectObj.transform.SetParent(parent);
+                        effectObj.transform.position = effectObj.transform.parent.TransformPoint(Vector3.zero);
                         // Child effects use the X offset with the sign inverted relative to the
                         // detached default case.
-                        obj.transform.position += new Vector3(desc.PosX * m * -1, desc.PosY, desc.PosZ);
+                        effectObj.transform.position += new Vector3(desc.PosX * m * -1, desc.PosY, desc.PosZ);
                         break;
                     case 3:
                         //x의 위치는 타겟의 x위치와 같음..?
-                        obj.transform.position = new Vector3(pos.x, pos.y, desc.PosZ);
+                        effectObj.transform.position = new Vector3(pos.x, pos.y, desc.PosZ);
                         break;
                     case 4:
                         {
@@ -1968,16 +1968,16 @@ namespace App.Unit
                             // on that axis.
                             float axisX = desc.PosX == 0 ? pos.x : desc.PosX;
                             float axisY = desc.PosY == 0 ? pos.y : desc.PosY;
-                            obj.transform.position = new Vector3(axisX, axisY, desc.PosZ);
+                            effectObj.transform.position = new Vector3(axisX, axisY, desc.PosZ);
                         }
                         break;
                     default:
-                        obj.transform.SetParent(null);
-                        obj.transform.position = goUnit.transform.position;
-                        obj.transform.position += new Vector3(desc.PosX * m, desc.PosY, desc.PosZ);
+                        effectObj.transform.SetParent(null);
+                        effectObj.transform.position = goUnit.transform.position;
+                        effectObj.transform.position += new Vector3(desc.PosX * m, desc.PosY, desc.PosZ);
                         break;
                 }
-                return obj;
+                return effectObj;
             }
             catch (System.Exception ex)
             {
@@ -2256,10 +2256,10 @@ namespace App.Unit
                     break;
                 case Enum.SKILL_RANGE.RANGE_AT_ONCE:
                     tg.OnDamaged(this, apply, atkRate, true);
-                    Game.UnitList list = manager.GetUnitList(AttackGroup);
-                    for (int j = 0; j < list.Count; ++j)
+                    Game.UnitList attackGroupUnits = manager.GetUnitList(AttackGroup);
+                    for (int j = 0; j < attackGroupUnits.Count; ++j)
                     {
-                        var unit = list[j];
+                        var unit = attackGroupUnits[j];
                         if (unit.NowHP <= 0 || unit.Data.UUID == tg.Data.UUID) continue;
                         if (minX <= unit.Position.x && unit.Position.x <= maxX)
                         {
@@ -2316,8 +2316,8 @@ namespace App.Unit
                 // ParamIdx advances once per key event. UseSkill resets it to 0, and so does a
                 // knockback on a non-skill attack.
                 var eventIdx = (pSkill.ParamIdx++);
-                var val = pSkill.Desc.KeyEvent(eventIdx);					
-                if (val > 0)
+                var keyEventValue = pSkill.Desc.KeyEvent(eventIdx);					
+                if (keyEventValue > 0)
                 {
                     if (!CheckUseSkill())
                     {
@@ -2344,13 +2344,13 @@ namespace App.Unit
                     {
                         case Enum.SKILL_TYPE.NEAR:
                         case Enum.SKILL_TYPE.MOVE_ATTACK:
-                            ApplySkillDamage(pSkill.ApplySkill, val);
+                            ApplySkillDamage(pSkill.ApplySkill, keyEventValue);
                             break;
                         case Enum.SKILL_TYPE.SUMMON:
-                            manager.AddSummon(this, (int)val);
+                            manager.AddSummon(this, (int)keyEventValue);
                             break;
                         case Enum.SKILL_TYPE.PROJECTILE:
-                            AddProjectile((int)val);
+                            AddProjectile((int)keyEventValue);
                             break;
                         case Enum.SKILL_TYPE.BUFF: break;
                     }
@@ -2473,10 +2473,10 @@ namespace App.Unit
 				// At most 4 floating numbers are kept. The oldest is released first.
 				if (txtList.Count > maxFloatingValueCount)
 				{
-					var tmp = txtList[0];
-                    if (null != tmp.gameObject)
+					var oldestText = txtList[0];
+                    if (null != oldestText.gameObject)
                     {
-                        Global.Manager.Resource.Release(tmp.gameObject);
+                        Global.Manager.Resource.Release(oldestText.gameObject);
                     }
                     txtList.RemoveAt(0);
 				}
@@ -2598,8 +2598,8 @@ namespace App.Unit
                         }
                     }
 					// Knockback pushes away from the sender by Buff_Par[0].
-					int flag = sender.Position.x < Position.x ? 1 : -1;
-                    float dest = apply.Buff_Par[0] * flag;
+					int pushDirection = sender.Position.x < Position.x ? 1 : -1;
+                    float dest = apply.Buff_Par[0] * pushDirection;
 					if (apply.Buff == Enum.SKILL_BUFF.KNOCK_BACK_FAST)
 					{
 						goViewer.transform.Translate(dest, 0, 0);
@@ -2881,15 +2881,15 @@ namespace App.Unit
 					}).Count;
 					if (count > 0)
 					{
-						var b = buffs.Find(x => (x.Desc.Index == desc.Index) && (x.Desc.SeqNo == desc.SeqNo));
-						b.Remain = desc.ApplyTime;
-						if(null != b.Effect)
+						var existingBuff = buffs.Find(x => (x.Desc.Index == desc.Index) && (x.Desc.SeqNo == desc.SeqNo));
+						existingBuff.Remain = desc.ApplyTime;
+						if(null != existingBuff.Effect)
 						{
-							var efxCtrl = b.Effect.GetComponent<EFXAttachment>();
+							var efxCtrl = existingBuff.Effect.GetComponent<EFXAttachment>();
 							if(null != efxCtrl)
 							{
 								efxCtrl.ResetAccumTime();
-								if (b.Desc.ApplyTime > 0) efxCtrl.fLifeTime = b.Desc.ApplyTime;
+								if (existingBuff.Desc.ApplyTime > 0) efxCtrl.fLifeTime = existingBuff.Desc.ApplyTime;
 							}
 						}
 						return;
@@ -2990,15 +2990,15 @@ namespace App.Unit
 					}).Count;
 					if (count > 0)
 					{
-						var b = buffs.Find(x => (x.Desc.Index == desc.Index) && (x.Desc.SeqNo == desc.SeqNo));
-						b.Remain = desc.ApplyTime;
-						if (null != b.Effect)
+						var existingBuff = buffs.Find(x => (x.Desc.Index == desc.Index) && (x.Desc.SeqNo == desc.SeqNo));
+						existingBuff.Remain = desc.ApplyTime;
+						if (null != existingBuff.Effect)
 						{
-							var efxCtrl = b.Effect.GetComponent<EFXAttachment>();
+							var efxCtrl = existingBuff.Effect.GetComponent<EFXAttachment>();
 							if (null != efxCtrl)
 							{
 								efxCtrl.ResetAccumTime();
-								if (b.Desc.ApplyTime > 0) efxCtrl.fLifeTime = b.Desc.ApplyTime;
+								if (existingBuff.Desc.ApplyTime > 0) efxCtrl.fLifeTime = existingBuff.Desc.ApplyTime;
 							}
 						}
 						return;
@@ -3253,20 +3253,20 @@ namespace App.Unit
 					return currentEffect;
 				}
 
-				GameObject obj = Global.Manager.Resource.LoadResource(desc.Prefab, true);
-				if (GameOption.ShowEffect || onEndEvt != null || onCallbackEvt != null) obj.SetActive(true);
-				else obj.SetActive(false);
-				obj.transform.position = Vector3.zero;
-				obj.transform.localScale = Vector3.one;
-				var efxCtrl2 = obj.GetComponent<EFXAttachment>();
+				GameObject effectObj = Global.Manager.Resource.LoadResource(desc.Prefab, true);
+				if (GameOption.ShowEffect || onEndEvt != null || onCallbackEvt != null) effectObj.SetActive(true);
+				else effectObj.SetActive(false);
+				effectObj.transform.position = Vector3.zero;
+				effectObj.transform.localScale = Vector3.one;
+				var efxCtrl2 = effectObj.GetComponent<EFXAttachment>();
 				if (null != efxCtrl2)
 				{
 					if (buff.ApplyTime > 0) efxCtrl2.fLifeTime = buff.ApplyTime;
 					if (null != onEndEvt) efxCtrl2.OnEndEvent = onEndEvt;
 					if (null != onCallbackEvt) efxCtrl2.OnCallbackEvent = onCallbackEvt;
-					effects.Add(obj);
+					effects.Add(effectObj);
 				}
-				var opt = obj.GetComponent<ObjectOption>();
+				var opt = effectObj.GetComponent<ObjectOption>();
 
 				if (null != opt)
 				{
@@ -3275,44 +3275,44 @@ namespace App.Unit
 						switch (desc.RotationY)
 						{
 							case 1:
-								obj.transform.rotation = Quaternion.Euler(new Vector3(0, m > 0 ? 180f : 0, 0));
+								effectObj.transform.rotation = Quaternion.Euler(new Vector3(0, m > 0 ? 180f : 0, 0));
 								break;
 							default:
-								obj.transform.rotation = Quaternion.Euler(new Vector3(0, m < 0 ? 180f : 0, 0));
+								effectObj.transform.rotation = Quaternion.Euler(new Vector3(0, m < 0 ? 180f : 0, 0));
 								break;
 						}
 						m *= -1;
 					}
-					if (opt.ScaleX) obj.transform.localScale = new Vector3(m < 0 ? -1f : 1f, 1f, 1f);
+					if (opt.ScaleX) effectObj.transform.localScale = new Vector3(m < 0 ? -1f : 1f, 1f, 1f);
 				}
 
 				switch (desc.IsChild)
 				{
 					case 1:
 						//혹시 모르니 해제.
-						obj.transform.SetParent(parent);
-						obj.transform.position = obj.transform.parent.TransformPoint(Vector3.zero);
-						obj.transform.position += new Vector3(desc.PosX * m * -1, desc.PosY, desc.PosZ);
+						effectObj.transform.SetParent(parent);
+						effectObj.transform.position = effectObj.transform.parent.TransformPoint(Vector3.zero);
+						effectObj.transform.position += new Vector3(desc.PosX * m * -1, desc.PosY, desc.PosZ);
 						break;
 					case 3:
 						//x의 위치는 타겟의 x위치와 같음..?
-						obj.transform.position = new Vector3(pos.x, pos.y, desc.PosZ);
+						effectObj.transform.position = new Vector3(pos.x, pos.y, desc.PosZ);
 						break;
 					case 4:
 						{
 							float axisX = desc.PosX == 0 ? pos.x : desc.PosX;
 							float axisY = desc.PosY == 0 ? pos.y : desc.PosY;
-							obj.transform.position = new Vector3(axisX, axisY, desc.PosZ);
+							effectObj.transform.position = new Vector3(axisX, axisY, desc.PosZ);
 						}
 						break;
 					default:
-						obj.transform.SetParent(null);
-						obj.transform.position = goUnit.transform.position;
-						obj.transform.position += new Vector3(desc.PosX * m, desc.PosY, desc.PosZ);
+						effectObj.transform.SetParent(null);
+						effectObj.transform.position = goUnit.transform.position;
+						effectObj.transform.position += new Vector3(desc.PosX * m, desc.PosY, desc.PosZ);
 						break;
 				}
 
-				return obj;
+				return effectObj;
 			}
 			catch (System.Exception ex)
 			{
@@ -3922,15 +3922,15 @@ namespace App.Unit
 					}).Count;
 					if (count > 0)
 					{
-						var b = buffs.Find(x => (x.Desc.Index == desc.Index) && (x.Desc.SeqNo == desc.SeqNo));
-						b.Remain = desc.ApplyTime;
-						if (null != b.Effect)
+						var existingBuff = buffs.Find(x => (x.Desc.Index == desc.Index) && (x.Desc.SeqNo == desc.SeqNo));
+						existingBuff.Remain = desc.ApplyTime;
+						if (null != existingBuff.Effect)
 						{
-							var efxCtrl = b.Effect.GetComponent<EFXAttachment>();
+							var efxCtrl = existingBuff.Effect.GetComponent<EFXAttachment>();
 							if (null != efxCtrl)
 							{
 								efxCtrl.ResetAccumTime();
-								if (b.Desc.ApplyTime > 0) efxCtrl.fLifeTime = b.Desc.ApplyTime;
+								if (existingBuff.Desc.ApplyTime > 0) efxCtrl.fLifeTime = existingBuff.Desc.ApplyTime;
 							}
 						}
 						return;
