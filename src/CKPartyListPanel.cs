@@ -83,7 +83,7 @@ public class CKPartyListPanel : TSBasePanel
 		// has an HP ratio of zero or less.
 		if (this.buttonRecoverMode.gameObject.activeSelf)
 		{
-			bool flag = false;
+			bool hasDownedCharacter = false;
 			List<App.Net.Kingdom.Character> kingdomCharacters = Global.Data.User.KingdomCharacters;
 			if (kingdomCharacters != null)
 			{
@@ -91,24 +91,24 @@ public class CKPartyListPanel : TSBasePanel
 				{
 					if (kingdomCharacters[i].hpRatio <= 0f)
 					{
-						flag = true;
+						hasDownedCharacter = true;
 						break;
 					}
 				}
 			}
-			this.iconButtonRecoverMode.color = ((!flag) ? UnityEngine.Color.white : this.iconButtonRecoverModeActiveColor);
-			UITweener component = this.iconButtonRecoverMode.GetComponent<UITweener>();
-			if (null != component)
+			this.iconButtonRecoverMode.color = ((!hasDownedCharacter) ? UnityEngine.Color.white : this.iconButtonRecoverModeActiveColor);
+			UITweener recoverModeTween = this.iconButtonRecoverMode.GetComponent<UITweener>();
+			if (null != recoverModeTween)
 			{
-				if (flag)
+				if (hasDownedCharacter)
 				{
-					component.enabled = true;
-					component.ResetToBeginning();
-					component.PlayForward();
+					recoverModeTween.enabled = true;
+					recoverModeTween.ResetToBeginning();
+					recoverModeTween.PlayForward();
 				}
 				else
 				{
-					component.enabled = false;
+					recoverModeTween.enabled = false;
 				}
 			}
 		}
@@ -167,11 +167,11 @@ public class CKPartyListPanel : TSBasePanel
 	}
 	private void SetPartyCount()
 	{
-		int num = (int)Singleton<Table.Manager>.Inst.Reader.CONST["Char_Slot_Kingdom"].Value;
+		int slotCount = (int)Singleton<Table.Manager>.Inst.Reader.CONST["Char_Slot_Kingdom"].Value;
 		int count = this.joinTemp.Count;
-		string str = count.ToString() + " / " + num.ToString();
-		string text = Global.Manager.UI.Util.UIText("UI_ETC_146") + " : " + str;
-		this.nodes["LBPartyCapacity"].Label.text = text;
+		string countText = count.ToString() + " / " + slotCount.ToString();
+		string capacityText = Global.Manager.UI.Util.UIText("UI_ETC_146") + " : " + countText;
+		this.nodes["LBPartyCapacity"].Label.text = capacityText;
 	}
 	/// <summary>
 	/// Slot objects are built once, sized to the Char_Slot_Kingdom constant; later calls reuse them
@@ -187,23 +187,23 @@ public class CKPartyListPanel : TSBasePanel
 		int count = (int)Singleton<Table.Manager>.Inst.Reader.CONST["Char_Slot_Kingdom"].Value;
 		for (int i = 0; i < count; i++)
 		{
-			UnityEngine.GameObject gameObject = Global.Manager.Resource.LoadUiResource("UI/Dungeon/DgPartyItem", true);
-			this.partyGrid.AddChild(gameObject.transform);
-			gameObject.transform.localPosition = UnityEngine.Vector3.zero;
-			gameObject.transform.localRotation = UnityEngine.Quaternion.identity;
-			gameObject.transform.localScale = UnityEngine.Vector3.one;
+			UnityEngine.GameObject slotObject = Global.Manager.Resource.LoadUiResource("UI/Dungeon/DgPartyItem", true);
+			this.partyGrid.AddChild(slotObject.transform);
+			slotObject.transform.localPosition = UnityEngine.Vector3.zero;
+			slotObject.transform.localRotation = UnityEngine.Quaternion.identity;
+			slotObject.transform.localScale = UnityEngine.Vector3.one;
 			DgPartyItem dgPartyItem = new DgPartyItem();
-			dgPartyItem.Init(0, gameObject.transform);
+			dgPartyItem.Init(0, slotObject.transform);
 			this.partyCharObjList.Add(dgPartyItem);
 		}
-		int num2 = 0;
+		int placedCount = 0;
 		// Members are placed in SortedCharInven order but filled from the last used slot backward.
 		// Example: with 3 joins, the first sorted member goes to slot 2 and the last to slot 0.
 		// Slots at or above the join count stay empty.
-		int num3 = this.joinTemp.Count - 1;
+		int lastSlotIndex = this.joinTemp.Count - 1;
 		foreach (int current in Global.Manager.UI.Data.SortedCharInven)
 		{
-			if (num2 >= this.joinTemp.Count)
+			if (placedCount >= this.joinTemp.Count)
 			{
 				break;
 			}
@@ -211,9 +211,9 @@ public class CKPartyListPanel : TSBasePanel
 			{
 				// Indexing assumes joinTemp holds no more entries than there are slots.
 				// AddJoinList enforces this, but the saved joins are copied in unchecked.
-				DgPartyItem dgPartyItem2 = this.partyCharObjList[num3 - num2];
-				dgPartyItem2.Init(current, null);
-				num2++;
+				DgPartyItem slotItem = this.partyCharObjList[lastSlotIndex - placedCount];
+				slotItem.Init(current, null);
+				placedCount++;
 			}
 		}
 		this.partyGrid.Reposition();
@@ -226,19 +226,19 @@ public class CKPartyListPanel : TSBasePanel
 			DgPartyItem dgPartyItem = this.partyCharObjList[i];
 			dgPartyItem.Init(0, null);
 		}
-		int num = 0;
-		int num2 = this.joinTemp.Count - 1;
+		int placedCount = 0;
+		int lastSlotIndex = this.joinTemp.Count - 1;
 		foreach (int current in Global.Manager.UI.Data.SortedCharInven)
 		{
-			if (num >= this.joinTemp.Count)
+			if (placedCount >= this.joinTemp.Count)
 			{
 				break;
 			}
 			if (this.joinTemp.Contains(current))
 			{
-				DgPartyItem dgPartyItem2 = this.partyCharObjList[num2 - num];
-				dgPartyItem2.Init(current, null);
-				num++;
+				DgPartyItem slotItem = this.partyCharObjList[lastSlotIndex - placedCount];
+				slotItem.Init(current, null);
+				placedCount++;
 			}
 		}
 		this.partyGrid.Reposition();
@@ -252,7 +252,7 @@ public class CKPartyListPanel : TSBasePanel
 		// The list follows the character table's order. Rows with ID 0 are skipped and create no
 		// item, so the row counter only advances for real characters.
 		Dictionary<int, TBL.Data.CCharacter>.Enumerator enumerator = Singleton<Table.Manager>.Inst.Reader.Character.GetEnumerator();
-		int num = 0;
+		int rowIndex = 0;
 		while (enumerator.MoveNext())
 		{
 			bool isBanned = false;
@@ -268,43 +268,43 @@ public class CKPartyListPanel : TSBasePanel
 					}
 				}
 			}
-			TBL.Data.CCharacter value = enumerator.Current.Value;
-			if (value.ID != 0)
+			TBL.Data.CCharacter charRow = enumerator.Current.Value;
+			if (charRow.ID != 0)
 			{
 				// List items are pooled. New ones are created only beyond the pool size, and
 				// leftover items stay hidden by the loop above.
-				if (this.invenCharObjList.Count <= num)
+				if (this.invenCharObjList.Count <= rowIndex)
 				{
-					UnityEngine.GameObject gameObject = Global.Manager.Resource.LoadUiResource("UI/CapsuleKingdom/NMCKPartyListItem", true);
-					this.charListGrid.AddChild(gameObject.transform);
-					gameObject.transform.localPosition = UnityEngine.Vector3.zero;
-					gameObject.transform.localRotation = UnityEngine.Quaternion.identity;
-					gameObject.transform.localScale = UnityEngine.Vector3.one;
-					CKPartyListItem component = gameObject.GetComponent<CKPartyListItem>();
-					component.isSelectItem = new CKPartyListItem.IsSelectItem(this.IsSelectItem);
-					component.AddPartyList = new CKPartyListItem.EditPartyList(this.AddJoinList);
-					component.RemovePartyList = new CKPartyListItem.EditPartyList(this.RemoveJoinList);
-					component.RecoverCharacter = new CKPartyListItem.EditPartyList(this.RecoverCharacter);
-					component.OnClickPartyItem = new CKPartyListItem.ClickItem(this.ClickPartyItem);
-					component.Init(value.ID, this.curUIType, isBanned);
-					this.invenCharObjList.Add(component);
+					UnityEngine.GameObject itemObject = Global.Manager.Resource.LoadUiResource("UI/CapsuleKingdom/NMCKPartyListItem", true);
+					this.charListGrid.AddChild(itemObject.transform);
+					itemObject.transform.localPosition = UnityEngine.Vector3.zero;
+					itemObject.transform.localRotation = UnityEngine.Quaternion.identity;
+					itemObject.transform.localScale = UnityEngine.Vector3.one;
+					CKPartyListItem listItem = itemObject.GetComponent<CKPartyListItem>();
+					listItem.isSelectItem = new CKPartyListItem.IsSelectItem(this.IsSelectItem);
+					listItem.AddPartyList = new CKPartyListItem.EditPartyList(this.AddJoinList);
+					listItem.RemovePartyList = new CKPartyListItem.EditPartyList(this.RemoveJoinList);
+					listItem.RecoverCharacter = new CKPartyListItem.EditPartyList(this.RecoverCharacter);
+					listItem.OnClickPartyItem = new CKPartyListItem.ClickItem(this.ClickPartyItem);
+					listItem.Init(charRow.ID, this.curUIType, isBanned);
+					this.invenCharObjList.Add(listItem);
 				}
 				else
 				{
-					this.invenCharObjList[num].gameObject.SetActive(true);
-					this.invenCharObjList[num].Init(value.ID, this.curUIType, isBanned);
+					this.invenCharObjList[rowIndex].gameObject.SetActive(true);
+					this.invenCharObjList[rowIndex].Init(charRow.ID, this.curUIType, isBanned);
 				}
-				num++;
+				rowIndex++;
 			}
 		}
 		this.charListGrid.Reposition();
 	}
 	private bool IsSelectItem(int idx)
 	{
-		int num = this.joinTemp.Find((int x) => x == idx);
+		int foundIdx = this.joinTemp.Find((int x) => x == idx);
 		// Find returns 0 when nothing matches, so this only works because 0 is never a valid
 		// character index here.
-		return num != 0;
+		return foundIdx != 0;
 	}
 	private void AddJoinList(int idx)
 	{
@@ -359,10 +359,10 @@ public class CKPartyListPanel : TSBasePanel
 		{
 			Global.Data.User.KingdomInfo.joins.Add(this.joinTemp[i]);
 		}
-		UnityEngine.GameObject gameObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.CK_PANEL);
-		if (gameObject)
+		UnityEngine.GameObject ckPanelObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.CK_PANEL);
+		if (ckPanelObject)
 		{
-			gameObject.GetComponent<CKPanel>().SetStartBtn();
+			ckPanelObject.GetComponent<CKPanel>().SetStartBtn();
 		}
 		base.EndPanel();
 	}
