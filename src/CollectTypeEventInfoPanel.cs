@@ -70,39 +70,39 @@ public class CollectTypeEventInfoPanel : TSBasePanel
         for (int i = 0; i < 6; i++)
         {
             string key = (i + 1).ToString();
-            GameObject gameObject = this.nodes["GOInBoxInfo"].GameObject.transform.Find(key).gameObject;
+            GameObject slotObject = this.nodes["GOInBoxInfo"].GameObject.transform.Find(key).gameObject;
 
             if (desc.ItemDesc1Length <= i)
             {
-                this.SetRewardItem(gameObject, string.Empty, string.Empty, string.Empty);
+                this.SetRewardItem(slotObject, string.Empty, string.Empty, string.Empty);
             }
             else
             {
-                this.SetRewardItem(gameObject, desc.ItemAtlas, desc.ItemIcon(i), desc.ItemDesc1(i));
+                this.SetRewardItem(slotObject, desc.ItemAtlas, desc.ItemIcon(i), desc.ItemDesc1(i));
             }
         }
     }
 
     private void SetRewardItem(GameObject go, string atlas, string iconName, string rewardTxt)
     {
-        UISprite component = go.transform.Find("Icon").GetComponent<UISprite>();
-        UILabel component2 = go.transform.Find("Label").GetComponent<UILabel>();
-        UISprite component3 = go.transform.Find("BoxIcon").GetComponent<UISprite>();
+        UISprite rewardIcon = go.transform.Find("Icon").GetComponent<UISprite>();
+        UILabel rewardLabel = go.transform.Find("Label").GetComponent<UILabel>();
+        UISprite boxIcon = go.transform.Find("BoxIcon").GetComponent<UISprite>();
         // An empty reward text marks an unused slot and hides all three of its parts. BoxIcon is
         // always hidden.
         if (rewardTxt == string.Empty)
         {
-            component.gameObject.SetActive(false);
-            component2.gameObject.SetActive(false);
-            component3.gameObject.SetActive(false);
+            rewardIcon.gameObject.SetActive(false);
+            rewardLabel.gameObject.SetActive(false);
+            boxIcon.gameObject.SetActive(false);
             return;
         }
-        component.gameObject.SetActive(true);
-        component2.gameObject.SetActive(true);
-        component3.gameObject.SetActive(false);
-        component.atlas = Global.Manager.UI.Data.AtlasPool.Get(atlas);
-        component.spriteName = iconName;
-        component2.text = rewardTxt;
+        rewardIcon.gameObject.SetActive(true);
+        rewardLabel.gameObject.SetActive(true);
+        boxIcon.gameObject.SetActive(false);
+        rewardIcon.atlas = Global.Manager.UI.Data.AtlasPool.Get(atlas);
+        rewardIcon.spriteName = iconName;
+        rewardLabel.text = rewardTxt;
     }
 
     private void SetClickEvent()
