@@ -207,30 +207,30 @@ public class DefenseBattlePanel : TSBasePanel
         {
             // A stored run with idx above 0 sets the starting round, and idx - 1 is shown as the
             // last cleared round; with idx 1 the second line is left out.
-            string val = string.Format(Global.Manager.UI.Util.UIText("UI_DefMod_010"), data.idx);  // {0} 라운드부터 보스에게 도전합니다!
+            string startWaveText = string.Format(Global.Manager.UI.Util.UIText("UI_DefMod_010"), data.idx);  // {0} 라운드부터 보스에게 도전합니다!
 
             if (data.idx - 1 > 0)
             {
-                val += "\n";
-                val += string.Format(Global.Manager.UI.Util.UIText("UI_DefMod_067"), data.idx - 1);  // 마지막으로 클리어했던 라운드는 "{0} 라운드" 입니다.
+                startWaveText += "\n";
+                startWaveText += string.Format(Global.Manager.UI.Util.UIText("UI_DefMod_067"), data.idx - 1);  // 마지막으로 클리어했던 라운드는 "{0} 라운드" 입니다.
             }
 
-            labelStartWave.text = val;
+            labelStartWave.text = startWaveText;
         }
         else
         {
             // With no stored run, the starting round comes from DefenseBattleUtil, and the
             // last-cleared line appears only when that round is above 1.
             int waveIdx = DefenseBattleUtil.GetStartWaveIdx();
-            string val = string.Format(Global.Manager.UI.Util.UIText("UI_DefMod_010"), waveIdx);  // {0} 라운드부터 보스에게 도전합니다!
+            string startWaveText = string.Format(Global.Manager.UI.Util.UIText("UI_DefMod_010"), waveIdx);  // {0} 라운드부터 보스에게 도전합니다!
 
             if (waveIdx - 1 > 0)
             {
-                val += "\n";
-                val += string.Format(Global.Manager.UI.Util.UIText("UI_DefMod_067"), waveIdx - 1);  // 마지막으로 클리어했던 라운드는 "{0} 라운드" 입니다.
+                startWaveText += "\n";
+                startWaveText += string.Format(Global.Manager.UI.Util.UIText("UI_DefMod_067"), waveIdx - 1);  // 마지막으로 클리어했던 라운드는 "{0} 라운드" 입니다.
             }
 
-            labelStartWave.text = val;
+            labelStartWave.text = startWaveText;
         }
     }
 
