@@ -97,11 +97,11 @@ public class DgGoldRewardInfoPanel : TSBasePanel {
         SetRewardInfo(3, maxRatingPoint - 1);
     }
 
-    void SetRewardInfo(int num, int pt) {
+    void SetRewardInfo(int slotIndex, int pt) {
         int armGrade = item.RewardArmGrade(pt);
         GradeInfo data = gradeInfo[armGrade];
         string txt = StringBuilderManager.GetStr(StringBuilderManager.Add(StringBuilderManager.Add(StringBuilderManager.AddLine(StringBuilderManager.Str(Core.Utils.Singleton<Table.Manager>.Inst.Reader.UIText[data.armname].Text)), ArmRatio(pt)), " %"));
-        rewards[num].SetInfo(gradeInfo[armGrade].armIcon, txt);
+        rewards[slotIndex].SetInfo(gradeInfo[armGrade].armIcon, txt);
     }
 
 
