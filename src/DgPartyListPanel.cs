@@ -174,13 +174,13 @@ public class DgPartyListPanel : TSBasePanel
         var iter = Singleton<Manager>.Inst.Reader.Character.GetEnumerator();
         while(iter.MoveNext())
         {
-            GameObject obj = Global.Manager.Resource.LoadUiResource("UI/Dungeon/DGPartyListItem", true);
-            charListGrid.AddChild(obj.transform);
-            obj.transform.localPosition = Vector3.zero;
-            obj.transform.localRotation = Quaternion.identity;
-            obj.transform.localScale = Vector3.one;
+            GameObject itemObject = Global.Manager.Resource.LoadUiResource("UI/Dungeon/DGPartyListItem", true);
+            charListGrid.AddChild(itemObject.transform);
+            itemObject.transform.localPosition = Vector3.zero;
+            itemObject.transform.localRotation = Quaternion.identity;
+            itemObject.transform.localScale = Vector3.one;
 
-            DgPartyListItem listItem = obj.GetComponent<DgPartyListItem>();
+            DgPartyListItem listItem = itemObject.GetComponent<DgPartyListItem>();
             CCharacter table = iter.Current.Value;
             listItem.isSelectItem = IsSelectItem;
             listItem.AddPartyList = AddJoinList;
@@ -192,9 +192,9 @@ public class DgPartyListPanel : TSBasePanel
         }
 
         // penguin slot
-        GameObject g = Global.Manager.Resource.LoadUiResource("UI/Dungeon/DGPartyListItem", true);
-        Global.Manager.UI.Util.SetChild(charListGrid.gameObject, g, -1);
-        DgPartyListItem penguinSlotItem = g.GetComponent<DgPartyListItem>();
+        GameObject penguinSlotObject = Global.Manager.Resource.LoadUiResource("UI/Dungeon/DGPartyListItem", true);
+        Global.Manager.UI.Util.SetChild(charListGrid.gameObject, penguinSlotObject, -1);
+        DgPartyListItem penguinSlotItem = penguinSlotObject.GetComponent<DgPartyListItem>();
         penguinSlotItem.Init(Global.Data.User.Helper.Idx, false);
         invenCharObjList.Add(penguinSlotItem);
 
@@ -219,17 +219,17 @@ public class DgPartyListPanel : TSBasePanel
 
         for(int i = 0; i < partyCount; i++)
         {
-            GameObject g = Global.Manager.Resource.LoadUiResource("UI/Dungeon/DgPartyItem", true);
-            partyGrid.AddChild(g.transform);
-            g.transform.localPosition = Vector3.zero;
-            g.transform.localRotation = Quaternion.identity;
-            g.transform.localScale = Vector3.one;
+            GameObject slotObject = Global.Manager.Resource.LoadUiResource("UI/Dungeon/DgPartyItem", true);
+            partyGrid.AddChild(slotObject.transform);
+            slotObject.transform.localPosition = Vector3.zero;
+            slotObject.transform.localRotation = Quaternion.identity;
+            slotObject.transform.localScale = Vector3.one;
 
             // The item is created with new, not taken from the loaded object; Init with the
             // transform binds it to that object.
             DgPartyItem partyItem = new DgPartyItem();
 
-            partyItem.Init(0, g.transform);
+            partyItem.Init(0, slotObject.transform);
             partyCharObjList.Add(partyItem);
         }
 
@@ -272,10 +272,10 @@ public class DgPartyListPanel : TSBasePanel
         int curCount = dungeonJoinTemp.Count;
 
         string countText = curCount.ToString() + " / " + maxCount.ToString();
-        string text = Global.Manager.UI.Util.UIText("UI_ETC_146") + " : " + countText;
+        string capacityText = Global.Manager.UI.Util.UIText("UI_ETC_146") + " : " + countText;
 
         if(partyCountLabel){
-            partyCountLabel.text = text;
+            partyCountLabel.text = capacityText;
         }
     }
 
@@ -296,9 +296,9 @@ public class DgPartyListPanel : TSBasePanel
             dungeon.Joins.Add(dungeonJoinTemp[i]);
         }
 
-        GameObject obj = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.DUNGEON_PARTY_PANEL);
-        if( obj ){
-            DgPartyPanel dgPanel = obj.GetComponent<DgPartyPanel>();
+        GameObject partyPanelObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.DUNGEON_PARTY_PANEL);
+        if( partyPanelObject ){
+            DgPartyPanel dgPanel = partyPanelObject.GetComponent<DgPartyPanel>();
             dgPanel.ResetDgParty();
         }
 
