@@ -618,16 +618,16 @@ public class GuildInfoGrp
 			GuildMimicReward.Ack ack = ( GuildMimicReward.Ack )reqBase;
 			
 			RewardList rewards = new RewardList();
-			foreach( var g in ack.gains )
+			foreach( var gainEntry in ack.gains )
 			{
-				var key = g.Key;
-				var value = g.Value;
-				RewardItem t = new RewardItem();
+				var key = gainEntry.Key;
+				var gainCount = gainEntry.Value;
+				RewardItem rewardItem = new RewardItem();
 				// Each gain is a weapon: a reward item of type ARMS, keyed by its id converted to an int.
-				t.type = (int)REWARD_TYPE.ARMS;
-				t.value = Convert.ToInt32( key );
-				t.count = value;
-				rewards.Add( t );
+				rewardItem.type = (int)REWARD_TYPE.ARMS;
+				rewardItem.value = Convert.ToInt32( key );
+				rewardItem.count = gainCount;
+				rewards.Add( rewardItem );
 			}
 
 			if ( ack.remain != null )
