@@ -75,9 +75,9 @@ public class OneDayEventGrp {
 		List<TBL.Data.CCapsuleAttend> rewards = Core.Utils.Singleton<Table.Manager>.Inst.GenData.AttendEvent.GetList(rewardGroup, rewardDay);
 		for (int i = 0; i < rewards.Count; i++) {
 			if (rewardItems.Count <= i) {
-				GameObject o = Global.Manager.Resource.LoadUiResource("UI/CapsuleKingdom/CKRewardItem", true);
-				Global.Manager.UI.Util.SetChild(nodes["GORewardGrid"].GameObject, o, -1);
-				CKRewardItem rewardItem = new CKRewardItem(o, true);
+				GameObject rewardObject = Global.Manager.Resource.LoadUiResource("UI/CapsuleKingdom/CKRewardItem", true);
+				Global.Manager.UI.Util.SetChild(nodes["GORewardGrid"].GameObject, rewardObject, -1);
+				CKRewardItem rewardItem = new CKRewardItem(rewardObject, true);
 				rewardItems.Add(rewardItem);
 			}
 
@@ -97,9 +97,9 @@ public class OneDayEventGrp {
 
 			// The three reels are built only once; later calls just reset their positions.
 			for (int i = 0; i < 3; i++) {
-				GameObject o = Global.Manager.Resource.LoadUiResource("UI/CapsuleKingdom/CKSlotItem", true);
-				Global.Manager.UI.Util.SetChild(nodes["GOSlotGrid"].GameObject, o, -1);
-				SlotMachineItem slotItem = o.GetComponent<SlotMachineItem>();
+				GameObject slotObject = Global.Manager.Resource.LoadUiResource("UI/CapsuleKingdom/CKSlotItem", true);
+				Global.Manager.UI.Util.SetChild(nodes["GOSlotGrid"].GameObject, slotObject, -1);
+				SlotMachineItem slotItem = slotObject.GetComponent<SlotMachineItem>();
 				slotItem.Init();
 				if (slotPlayCount.Length > i) {
 					slotItem.slotPlayCount = slotPlayCount[i];
