@@ -163,8 +163,8 @@ public class PlanetInfoPanel : TSBasePanel
 
         // Every barred slot is hidden first, then one is shown per barred dealer in order. The
         // barred list must not be longer than these arrays.
-        Array.ForEach<GameObject> (unabledCharacters, obj => {
-            obj.SetActive (false);
+        Array.ForEach<GameObject> (unabledCharacters, characterSlot => {
+            characterSlot.SetActive (false);
         });
         Array.ForEach<UISprite> (unabledCharacterIcons, icon => {
             icon.gameObject.SetActive (false);
