@@ -111,7 +111,7 @@ public class PvPMainPanel : BasePanel
         List<int> guildSort = Global.Manager.UI.Data.SortedCharInven;
         List<int> myPartyData = Global.Data.User.PvP.team;
 
-        int num = 0;
+        int filledCount = 0;
 
         // Walks the sorted inventory rather than the team list, so party slots appear in inventory
         // order, not team order.
@@ -121,17 +121,17 @@ public class PvPMainPanel : BasePanel
             // member.
             if (myPartyData.Contains(idx))
             {
-                var tmp = prefabs[num].GetComponent<PvPCharItem>();
-                tmp.Init(Global.Manager.UI.Data.Unit[idx]);
+                var charItem = prefabs[filledCount].GetComponent<PvPCharItem>();
+                charItem.Init(Global.Manager.UI.Data.Unit[idx]);
                 // The slot is named after the unit index so SetDisplayCharInfo can find it with
                 // transform.Find(key).
-                prefabs[num].name = idx.ToString();
-                prefabs[num].SetActive(true);
-                num++;
+                prefabs[filledCount].name = idx.ToString();
+                prefabs[filledCount].SetActive(true);
+                filledCount++;
             }
         }
 
-        for (int i = num, max = prefabs.Count; i < max; i++)
+        for (int i = filledCount, max = prefabs.Count; i < max; i++)
         {
             prefabs[i].SetActive(false);
         }
