@@ -70,35 +70,35 @@ public class RaidResultPanel : TSBasePanel
 		nodes["SPCharacterIcon"].Sprite.spriteName = cGuild_Raid.CharacterBigIcon;
 		CMonster cMonster = Singleton<Table.Manager>.Inst.Reader.Monster[cGuild_Raid.BossID];
 		nodes["LBBossNameTitle"].Label.text = cMonster.Name + "\n" + Global.Manager.UI.Util.UIText("UI_RAID_19");
-		string text = string.Empty;
+		string raidLevelText = string.Empty;
 		// Raid levels 1 to 3 have their own label; every other level shares the fourth.
 		switch (cGuild_Raid.RaidLevel)
 		{
 		case 1:
-			text = Global.Manager.UI.Util.UIText("UI_RAID_05");
+			raidLevelText = Global.Manager.UI.Util.UIText("UI_RAID_05");
 			break;
 		case 2:
-			text = Global.Manager.UI.Util.UIText("UI_RAID_06");
+			raidLevelText = Global.Manager.UI.Util.UIText("UI_RAID_06");
 			break;
 		case 3:
-			text = Global.Manager.UI.Util.UIText("UI_RAID_07");
+			raidLevelText = Global.Manager.UI.Util.UIText("UI_RAID_07");
 			break;
 		default:
-			text = Global.Manager.UI.Util.UIText("UI_RAID_08");
+			raidLevelText = Global.Manager.UI.Util.UIText("UI_RAID_08");
 			break;
 		}
-		nodes["LBBossNum"].Label.text = text;
+		nodes["LBBossNum"].Label.text = raidLevelText;
 		nodes["LBRaidLV"].Label.text = string.Format(Global.Manager.UI.Util.UIText("UI_RAID_29"), cGuild_Raid.RaidGrade.ToString());
 		App.Game.Raid raid = (App.Game.Raid)Global.Manager.Battle.Now;
-		BigInteger bigInteger = raid.GetBossHp();
+		BigInteger bossHp = raid.GetBossHp();
 		// Full boss HP is the monster's base HP times the raid's HP rate; e.g. 1,000,000 HP at
 		// rate 2 with 500,000 left shows 25.00%.
-		double num = (double)cMonster.HP * (double)cGuild_Raid.HPRate;
-		double num2 = Convert.ToDouble(bigInteger.ToString());
-		double num3 = num2 / num;
-		UISlider component = nodes["GOSliderHp"].GameObject.GetComponent<UISlider>();
-		nodes["LBHPNum"].Label.text = bigInteger.ToDisplay() + " (" + (num3 * 100.0).ToString("0.00") + "%)";
-		component.value = (float)num3;
+		double maxHp = (double)cMonster.HP * (double)cGuild_Raid.HPRate;
+		double remainingHp = Convert.ToDouble(bossHp.ToString());
+		double hpRatio = remainingHp / maxHp;
+		UISlider hpSlider = nodes["GOSliderHp"].GameObject.GetComponent<UISlider>();
+		nodes["LBHPNum"].Label.text = bossHp.ToDisplay() + " (" + (hpRatio * 100.0).ToString("0.00") + "%)";
+		hpSlider.value = (float)hpRatio;
 	}
 
 	private void SetDamageInfo()
@@ -117,9 +117,9 @@ public class RaidResultPanel : TSBasePanel
 			{
 				continue;
 			}
-			BigInteger bigInteger = new BigInteger((BigInteger)current.Value);
-			damageMap.Add(key, bigInteger);
-			totalDamage += bigInteger;
+			BigInteger damage = new BigInteger((BigInteger)current.Value);
+			damageMap.Add(key, damage);
+			totalDamage += damage;
 		}
 		nodes["LBDamageNum"].Label.text = totalDamage.ToDisplay();
 		SetDamageRankList(totalDamage);
@@ -127,39 +127,39 @@ public class RaidResultPanel : TSBasePanel
 
 	private void SetDamageRankList(BigInteger totalDamage)
 	{
-		List<KeyValuePair<int, BigInteger>> list = new List<KeyValuePair<int, BigInteger>>(damageMap);
+		List<KeyValuePair<int, BigInteger>> rankList = new List<KeyValuePair<int, BigInteger>>(damageMap);
 		// Sorted by damage in descending order, so the first three entries are the top dealers.
-		list.Sort((KeyValuePair<int, BigInteger> first, KeyValuePair<int, BigInteger> next) => CompareDamage(first.Value, next.Value));
+		rankList.Sort((KeyValuePair<int, BigInteger> first, KeyValuePair<int, BigInteger> next) => CompareDamage(first.Value, next.Value));
 		// Every pooled row is hidden first; only the rows filled below are shown again, so earlier
 		// results never linger.
 		for (int i = 0; i < damageRankItems.Count; i++)
 		{
 			damageRankItems[i].gameObject.SetActive(false);
 		}
-		List<KeyValuePair<int, BigInteger>>.Enumerator enumerator = list.GetEnumerator();
-		int num = 0;
-		while (enumerator.MoveNext() && num < 3)
+		List<KeyValuePair<int, BigInteger>>.Enumerator enumerator = rankList.GetEnumerator();
+		int rankIndex = 0;
+		while (enumerator.MoveNext() && rankIndex < 3)
 		{
 			// Rows are created only when the pool is short; existing rows are reused and
 			// re-initialised.
-			if (num >= damageRankItems.Count)
+			if (rankIndex >= damageRankItems.Count)
 			{
-				GameObject gameObject = Global.Manager.Resource.LoadUiResource("UI/Raid/RaidResultDamageItem");
-				Global.Manager.UI.Util.SetChild(nodes["GODamageRankGrid"].GameObject, gameObject);
-				damageRankItems.Add(gameObject);
-				RaidResultDamageItem component = gameObject.GetComponent<RaidResultDamageItem>();
+				GameObject newRow = Global.Manager.Resource.LoadUiResource("UI/Raid/RaidResultDamageItem");
+				Global.Manager.UI.Util.SetChild(nodes["GODamageRankGrid"].GameObject, newRow);
+				damageRankItems.Add(newRow);
+				RaidResultDamageItem newItem = newRow.GetComponent<RaidResultDamageItem>();
 				// No boss level is passed, so each row's bar is the character's plain share of
 				// total damage.
-				component.Init(enumerator.Current.Key, num + 1, enumerator.Current.Value, totalDamage);
+				newItem.Init(enumerator.Current.Key, rankIndex + 1, enumerator.Current.Value, totalDamage);
 			}
 			else
 			{
-				GameObject gameObject2 = damageRankItems[num];
-				gameObject2.SetActive(true);
-				RaidResultDamageItem component2 = gameObject2.GetComponent<RaidResultDamageItem>();
-				component2.Init(enumerator.Current.Key, num + 1, enumerator.Current.Value, totalDamage);
+				GameObject rowObject = damageRankItems[rankIndex];
+				rowObject.SetActive(true);
+				RaidResultDamageItem rowItem = rowObject.GetComponent<RaidResultDamageItem>();
+				rowItem.Init(enumerator.Current.Key, rankIndex + 1, enumerator.Current.Value, totalDamage);
 			}
-			num++;
+			rankIndex++;
 		}
 		enumerator.Dispose();
 		// The grid is repositioned after rows are shown or hidden so that the visible rows close
