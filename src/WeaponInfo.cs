@@ -206,23 +206,23 @@ internal class WeaponInfo
 
         nodesHolyGrp["GOHolyCharacterGrp"].GameObject.SetActive(true);
         var unitType = Singleton<Table.Manager>.Inst.Reader.Arms[curWeaponIdx].Type;
-        CCharacter data = new CCharacter(), temp;
+        CCharacter matchedCharacter = new CCharacter(), rowCharacter;
         // If several characters share the unit type, the last one enumerated wins.
         foreach (var row in Singleton<Table.Manager>.Inst.Reader.Character)
         {
-            temp = row.Value;
-            if (temp.UnitType == unitType)
+            rowCharacter = row.Value;
+            if (rowCharacter.UnitType == unitType)
             {
-                data = row.Value;
+                matchedCharacter = row.Value;
             }
         }
 
     	// An ID of 0 means no character matched the weapon's unit type. The group then stays
     	// active with whatever sprites it had before.
-    	if (data.ID == 0) return;
+    	if (matchedCharacter.ID == 0) return;
     	
-        nodesHolyGrp["SPHolyCharacter"].Sprite.spriteName = data.CharacterIcon;
-        nodesHolyGrp["SPHolyCharacterShadow"].Sprite.spriteName = data.CharacterIcon;
+        nodesHolyGrp["SPHolyCharacter"].Sprite.spriteName = matchedCharacter.CharacterIcon;
+        nodesHolyGrp["SPHolyCharacterShadow"].Sprite.spriteName = matchedCharacter.CharacterIcon;
 	}
 
 	private void ToggleDeckIcons(int weaponIdx)
@@ -785,12 +785,12 @@ internal class WeaponInfo
 	{
 		// The upgrade panel receives one list holding charIdx and then the weapon index, in that
 		// order.
-		List<int> l = new List<int>()
+		List<int> panelArgs = new List<int>()
 		{
 			charIdx, curWeaponIdx
 		};
 
-		Manager.UI.Panel.ShowPanel(UI_PANEL.WEAPON_UPGRADE_PANEL, new object[] { l });
+		Manager.UI.Panel.ShowPanel(UI_PANEL.WEAPON_UPGRADE_PANEL, new object[] { panelArgs });
 	}
 
 	// 전승횟수
