@@ -16,7 +16,7 @@ public class WeaponSelecterPopup : MonoBehaviour
     Dictionary<string, UnityNode> nodes;
 
     /// <summary>
-    /// Text keys shown in turn by CRLoopDesc; the index takes num % 2, so the list must hold at
+    /// Text keys shown in turn by CRLoopDesc; the index takes tick % 2, so the list must hold at
     /// least two entries.
     /// </summary>
     private List<string> DeckDesc = new List<string> {"UI_SaveDeck_013", "UI_SaveDeck_014"}; 
@@ -273,15 +273,15 @@ public class WeaponSelecterPopup : MonoBehaviour
 
     /// <summary>
     /// Alternates the description label between the two DeckDesc texts every 1.5 seconds until the
-    /// coroutine is stopped: num 0 shows the first, 1 the second, 2 the first again.
+    /// coroutine is stopped: tick 0 shows the first, 1 the second, 2 the first again.
     /// </summary>
     IEnumerator CRLoopDesc()
     {
-        int num = 0;
+        int tick = 0;
         while (true)
         {
-            nodes["LBDeckDesc"].Label.text = Global.Manager.UI.Util.UIText(DeckDesc[num % 2]);
-            num++;
+            nodes["LBDeckDesc"].Label.text = Global.Manager.UI.Util.UIText(DeckDesc[tick % 2]);
+            tick++;
             yield return new WaitForSeconds(1.5f);
         }
     }
