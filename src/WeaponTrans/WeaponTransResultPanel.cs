@@ -192,8 +192,8 @@ namespace WeaponTrans
             gradeIcon.spriteName = WeaponUtil.GetGradeIconName(grade);
             titleBg.spriteName = WeaponUtil.GetGradeBackground(grade);
             nameLabel.text = Core.Utils.Singleton<Table.Manager>.Inst.Reader.Arms[weaponIdx].Name;
-            string str = Global.Manager.UI.Data.GradeInfo[grade].text;
-            gradeLabel.text = Global.Manager.UI.Util.UIText(str);
+            string gradeTextKey = Global.Manager.UI.Data.GradeInfo[grade].text;
+            gradeLabel.text = Global.Manager.UI.Util.UIText(gradeTextKey);
         }
 
         void SetCategoryTitle(string s)
