@@ -50,9 +50,9 @@ public class WeaponUpPanel : TSBasePanel
 		base.Init(panel, data);
 		// data[0] must be a List<int> holding the character index first and the weapon index
 		// second.
-		List<int> list = (List<int>)data[0];
-		this.charIdx = list[0];
-		this.weaponIdx = list[1];
+		List<int> indexes = (List<int>)data[0];
+		this.charIdx = indexes[0];
+		this.weaponIdx = indexes[1];
 		this.isFirst = true;
 		// The stat rows are held back on open and filled in OpenAniEndEvent once the opening
 		// animation ends.
@@ -92,33 +92,33 @@ public class WeaponUpPanel : TSBasePanel
 	private void SetTitle(int weaponIdx)
 	{
 		int grade = Core.Utils.Singleton<Table.Manager>.Inst.Reader.Arms[weaponIdx].Grade;
-		Transform transform = this.mainPanel.transform.Find("Title");
-		UISprite component = transform.Find("Icon").GetComponent<UISprite>();
-		UISprite component2 = transform.Find("Bg").GetComponent<UISprite>();
-		UILabel component3 = transform.Find("NameLabelGrp").Find("Label").GetComponent<UILabel>();
-		UILabel component4 = transform.Find("GradeLabelGrp").Find("Label").GetComponent<UILabel>();
-		component.spriteName = WeaponUtil.GetGradeIconName(grade);
-		component2.spriteName = WeaponUtil.GetGradeBackground(grade);
-		component3.text = Core.Utils.Singleton<Table.Manager>.Inst.Reader.Arms[weaponIdx].Name;
-		component4.text = Manager.UI.Util.UIText(Manager.UI.Data.GradeInfo[grade].text);
+		Transform titleGrp = this.mainPanel.transform.Find("Title");
+		UISprite gradeIcon = titleGrp.Find("Icon").GetComponent<UISprite>();
+		UISprite gradeBg = titleGrp.Find("Bg").GetComponent<UISprite>();
+		UILabel nameLabel = titleGrp.Find("NameLabelGrp").Find("Label").GetComponent<UILabel>();
+		UILabel gradeLabel = titleGrp.Find("GradeLabelGrp").Find("Label").GetComponent<UILabel>();
+		gradeIcon.spriteName = WeaponUtil.GetGradeIconName(grade);
+		gradeBg.spriteName = WeaponUtil.GetGradeBackground(grade);
+		nameLabel.text = Core.Utils.Singleton<Table.Manager>.Inst.Reader.Arms[weaponIdx].Name;
+		gradeLabel.text = Manager.UI.Util.UIText(Manager.UI.Data.GradeInfo[grade].text);
 		this.SetHolySeasonMark();
 	}
 
 	private void SetHolySeasonMark()
 	{
-		Transform transform = this.mainPanel.transform.Find("GOHolySeasonGrp");
+		Transform holySeasonGrp = this.mainPanel.transform.Find("GOHolySeasonGrp");
 		CArms cArms = Core.Utils.Singleton<Table.Manager>.Inst.Reader.Arms[this.weaponIdx];
 		// Only grade 6 shows the season mark; the sprite name adds the season number after
 		// "Icon_HolyS0", so season 2 gives "Icon_HolyS02".
 		if (cArms.Grade != 6)
 		{
-			transform.gameObject.SetActive(false);
+			holySeasonGrp.gameObject.SetActive(false);
 			return;
 		}
-		transform.gameObject.SetActive(true);
-		Transform transform2 = transform.Find("SPHolySeason");
-		UISprite component = transform2.gameObject.GetComponent<UISprite>();
-		component.spriteName = "Icon_HolyS0" + cArms.HolySeason;
+		holySeasonGrp.gameObject.SetActive(true);
+		Transform seasonMark = holySeasonGrp.Find("SPHolySeason");
+		UISprite seasonSprite = seasonMark.gameObject.GetComponent<UISprite>();
+		seasonSprite.spriteName = "Icon_HolyS0" + cArms.HolySeason;
 	}
 
 	private void SetDetailInfo(int weaponIdx)
@@ -132,64 +132,64 @@ public class WeaponUpPanel : TSBasePanel
 		{
 			this.SetCategoryTitle("UI_Arm_04");
 			StatsList statsList = new StatsList();
-			StatsList statsList2 = new StatsList();
-			Manager.UI.Util.SeparateHolyStat(weaponIdx, ref statsList, ref statsList2);
+			StatsList holyStatsList = new StatsList();
+			Manager.UI.Util.SeparateHolyStat(weaponIdx, ref statsList, ref holyStatsList);
 			this.SetStatList(statsList, level, grade, reforgeCount, false);
 			this.SetCategoryTitle("UI_Arm_12");
-			this.SetStatList(statsList2, level, grade, reforgeCount, true);
+			this.SetStatList(holyStatsList, level, grade, reforgeCount, true);
 		}
 		else
 		{
 			this.SetCategoryTitle("UI_Arm_03");
-			StatsList statList = Manager.UI.Data.Weapon.items[weaponIdx].Base.GetStatList(WEAPON_APPLY.EQUIP);
-			this.SetStatList(statList, level, grade, reforgeCount, false);
+			StatsList equipStatList = Manager.UI.Data.Weapon.items[weaponIdx].Base.GetStatList(WEAPON_APPLY.EQUIP);
+			this.SetStatList(equipStatList, level, grade, reforgeCount, false);
 			this.SetCategoryTitle("UI_Arm_04");
-			StatsList statList2 = Manager.UI.Data.Weapon.items[weaponIdx].Base.GetStatList(WEAPON_APPLY.HAVE);
-			this.SetStatList(statList2, level, grade, reforgeCount, false);
+			StatsList haveStatList = Manager.UI.Data.Weapon.items[weaponIdx].Base.GetStatList(WEAPON_APPLY.HAVE);
+			this.SetStatList(haveStatList, level, grade, reforgeCount, false);
 		}
 		this.itemGrid.Reposition();
 	}
 
 	private void SetIcon(int weaponIdx)
 	{
-		Transform transform = this.mainPanel.transform.Find("InfoGrp").Find("WeaponInfo");
-		UISprite component = transform.Find("Icon").GetComponent<UISprite>();
-		UISprite component2 = transform.Find("EffectGrp").Find("Front").GetComponent<UISprite>();
-		UISprite component3 = transform.Find("EffectGrp").Find("Back").GetComponent<UISprite>();
-		UILabel component4 = transform.Find("LevelLabelGrp").Find("Label").GetComponent<UILabel>();
-		GameObject gameObject = transform.Find("LBMax").gameObject;
+		Transform weaponInfo = this.mainPanel.transform.Find("InfoGrp").Find("WeaponInfo");
+		UISprite weaponIcon = weaponInfo.Find("Icon").GetComponent<UISprite>();
+		UISprite frontEffect = weaponInfo.Find("EffectGrp").Find("Front").GetComponent<UISprite>();
+		UISprite backEffect = weaponInfo.Find("EffectGrp").Find("Back").GetComponent<UISprite>();
+		UILabel levelLabel = weaponInfo.Find("LevelLabelGrp").Find("Label").GetComponent<UILabel>();
+		GameObject maxLabel = weaponInfo.Find("LBMax").gameObject;
 		CArms cArms = Core.Utils.Singleton<Table.Manager>.Inst.Reader.Arms[weaponIdx];
-		CArms cArms2 = Core.Utils.Singleton<Table.Manager>.Inst.Reader.Arms[weaponIdx];
-		component.spriteName = cArms2.ArmIcon;
+		CArms iconArms = Core.Utils.Singleton<Table.Manager>.Inst.Reader.Arms[weaponIdx];
+		weaponIcon.spriteName = iconArms.ArmIcon;
 		// The atlas is swapped only when the icon comes from a different one, which avoids a pool
 		// lookup on each refresh.
-		if (component.atlas.name != cArms2.AtlasName)
+		if (weaponIcon.atlas.name != iconArms.AtlasName)
 		{
-			UIAtlas atlas = Manager.UI.Data.AtlasPool.Get("Atlas/Common/" + cArms2.AtlasName);
-			component.atlas = atlas;
+			UIAtlas atlas = Manager.UI.Data.AtlasPool.Get("Atlas/Common/" + iconArms.AtlasName);
+			weaponIcon.atlas = atlas;
 		}
-		component.transform.localScale = new Vector3(cArms.UpgradeIconSize, cArms.UpgradeIconSize, 0f);
-		component2.color = Manager.UI.Data.GradeInfo[cArms2.Grade].inCir;
-		component3.color = Manager.UI.Data.GradeInfo[cArms2.Grade].outCir;
+		weaponIcon.transform.localScale = new Vector3(cArms.UpgradeIconSize, cArms.UpgradeIconSize, 0f);
+		frontEffect.color = Manager.UI.Data.GradeInfo[iconArms.Grade].inCir;
+		backEffect.color = Manager.UI.Data.GradeInfo[iconArms.Grade].outCir;
 		if (Manager.UI.Data.Weapon.items[weaponIdx].IsMaxLv())
 		{
-			transform.Find("LevelLabelGrp").gameObject.SetActive(false);
-			gameObject.SetActive(true);
+			weaponInfo.Find("LevelLabelGrp").gameObject.SetActive(false);
+			maxLabel.SetActive(true);
 		}
 		else
 		{
-			transform.Find("LevelLabelGrp").gameObject.SetActive(true);
-			gameObject.SetActive(false);
-			component4.text = Manager.UI.Data.Weapon.items[weaponIdx].Base.Level.ToString();
+			weaponInfo.Find("LevelLabelGrp").gameObject.SetActive(true);
+			maxLabel.SetActive(false);
+			levelLabel.text = Manager.UI.Data.Weapon.items[weaponIdx].Base.Level.ToString();
 		}
 		WeaponItem weaponItem = Manager.UI.Data.Weapon.items[weaponIdx];
-		int num = weaponItem.Base.ReforgeCount;
-		this.iconStar.gameObject.SetActive(num >= 1);
-		this.labelStar.gameObject.SetActive(num >= 1);
-		if (num >= 1)
+		int reforgeCount = weaponItem.Base.ReforgeCount;
+		this.iconStar.gameObject.SetActive(reforgeCount >= 1);
+		this.labelStar.gameObject.SetActive(reforgeCount >= 1);
+		if (reforgeCount >= 1)
 		{
-			this.iconStar.spriteName = "icon_star_state_" + num.ToString("00");
-			this.labelStar.text = string.Format(Manager.UI.Util.UIText("UI_REFORGE_003"), num);
+			this.iconStar.spriteName = "icon_star_state_" + reforgeCount.ToString("00");
+			this.labelStar.text = string.Format(Manager.UI.Util.UIText("UI_REFORGE_003"), reforgeCount);
 		}
 	}
 
@@ -202,16 +202,16 @@ public class WeaponUpPanel : TSBasePanel
 			return;
 		}
 		this.effects = new List<ParticleSystem>();
-		GameObject gameObject = this.mainPanel.transform.Find("InfoGrp").Find("WeaponInfo").gameObject;
-		Transform transform = NGUITools.AddChild(gameObject, Manager.Resource.LoadUiResource("Effects/UI/eff_UI_weaponup", true)).transform;
-		this.twLevel = gameObject.transform.Find("LevelLabelGrp").GetComponent<TweenScale>();
-		this.upIcon = gameObject.transform.Find("LevelLabelGrp").Find("UpIcon").gameObject;
-		transform.name = "WeaponUpEffect";
+		GameObject weaponInfo = this.mainPanel.transform.Find("InfoGrp").Find("WeaponInfo").gameObject;
+		Transform effectRoot = NGUITools.AddChild(weaponInfo, Manager.Resource.LoadUiResource("Effects/UI/eff_UI_weaponup", true)).transform;
+		this.twLevel = weaponInfo.transform.Find("LevelLabelGrp").GetComponent<TweenScale>();
+		this.upIcon = weaponInfo.transform.Find("LevelLabelGrp").Find("UpIcon").gameObject;
+		effectRoot.name = "WeaponUpEffect";
 		int i = 0;
-		int childCount = transform.childCount;
+		int childCount = effectRoot.childCount;
 		while (i < childCount)
 		{
-			this.effects.Add(transform.GetChild(i).GetComponent<ParticleSystem>());
+			this.effects.Add(effectRoot.GetChild(i).GetComponent<ParticleSystem>());
 			i++;
 		}
 		// The level tween's end clears isLevelUp and hides the up icon, which lets enhancing run
@@ -225,9 +225,9 @@ public class WeaponUpPanel : TSBasePanel
 
 	private void SetAsset()
 	{
-		Transform transform = this.mainPanel.transform.Find("StoneGrp").Find("LabelGrp");
-		UILabel component = transform.Find("Label").GetComponent<UILabel>();
-		component.text = Global.Data.User.Assets[ASSET.STONE].Value.ToDisplay(false);
+		Transform stoneLabelGrp = this.mainPanel.transform.Find("StoneGrp").Find("LabelGrp");
+		UILabel stoneLabel = stoneLabelGrp.Find("Label").GetComponent<UILabel>();
+		stoneLabel.text = Global.Data.User.Assets[ASSET.STONE].Value.ToDisplay(false);
 	}
 
 	private void SetBtn()
@@ -237,25 +237,25 @@ public class WeaponUpPanel : TSBasePanel
 			this.SetHolyBtn();
 			return;
 		}
-		Transform transform = this.mainPanel.transform.Find("BtnGrp");
-		Transform transform2 = transform.Find("CloseBtn");
-		Transform transform3 = transform.Find("DisableEnchantBtn");
-		Transform transform4 = transform.Find("EnchantBtn");
-		Transform transform5 = transform.Find("MaxEnchantBtn");
-		Transform transform6 = this.mainPanel.transform.Find("HolyBtnGrp");
-		transform6.gameObject.SetActive(false);
-		transform.gameObject.SetActive(true);
+		Transform btnGrp = this.mainPanel.transform.Find("BtnGrp");
+		Transform closeBtn = btnGrp.Find("CloseBtn");
+		Transform disableEnchantBtn = btnGrp.Find("DisableEnchantBtn");
+		Transform enchantBtn = btnGrp.Find("EnchantBtn");
+		Transform maxEnchantBtn = btnGrp.Find("MaxEnchantBtn");
+		Transform holyBtnGrp = this.mainPanel.transform.Find("HolyBtnGrp");
+		holyBtnGrp.gameObject.SetActive(false);
+		btnGrp.gameObject.SetActive(true);
 		int count = Manager.UI.Data.Weapon.items[this.weaponIdx].Base.Count;
-		BigInteger value = Global.Data.User.Assets[ASSET.STONE].Value;
-		UILabel component = transform3.Find("Title").GetComponent<UILabel>();
-		UILabel component2 = transform4.Find("BtnGrp").Find("LabelGrp").Find("Label").GetComponent<UILabel>();
-		UILabel component3 = transform3.Find("BtnGrp").Find("LabelGrp").Find("Label").GetComponent<UILabel>();
-		transform3.gameObject.SetActive(false);
-		transform4.gameObject.SetActive(false);
-		transform5.gameObject.SetActive(false);
+		BigInteger stoneAmount = Global.Data.User.Assets[ASSET.STONE].Value;
+		UILabel disableTitle = disableEnchantBtn.Find("Title").GetComponent<UILabel>();
+		UILabel enchantCostLabel = enchantBtn.Find("BtnGrp").Find("LabelGrp").Find("Label").GetComponent<UILabel>();
+		UILabel disableCostLabel = disableEnchantBtn.Find("BtnGrp").Find("LabelGrp").Find("Label").GetComponent<UILabel>();
+		disableEnchantBtn.gameObject.SetActive(false);
+		enchantBtn.gameObject.SetActive(false);
+		maxEnchantBtn.gameObject.SetActive(false);
 		// Listeners are assigned, not added, so rebuilding the buttons on each refresh never
 		// stacks handlers.
-		UIEventListener.Get(transform2.gameObject).onClick = new UIEventListener.VoidDelegate(this.ClosePanel);
+		UIEventListener.Get(closeBtn.gameObject).onClick = new UIEventListener.VoidDelegate(this.ClosePanel);
 		if (Manager.UI.Data.Weapon.items[this.weaponIdx].Base.Equipped)
 		{
 			this.SetEquipBtn(true);
@@ -266,111 +266,111 @@ public class WeaponUpPanel : TSBasePanel
 		}
 		if (Manager.UI.Data.Weapon.items[this.weaponIdx].IsMaxLv())
 		{
-			transform5.gameObject.SetActive(true);
+			maxEnchantBtn.gameObject.SetActive(true);
 			return;
 		}
 		int levelUpItemCount = Manager.UI.Data.Weapon.items[this.weaponIdx].GetLevelUpItemCount();
 		int levelUpCost = Manager.UI.Data.Weapon.items[this.weaponIdx].GetLevelUpCost();
-		component2.text = levelUpCost.ToString();
-		component3.text = levelUpCost.ToString();
+		enchantCostLabel.text = levelUpCost.ToString();
+		disableCostLabel.text = levelUpCost.ToString();
 		// Stone is a BigInteger, so the int cost is widened before the compare.
-		bool flag = value >= (BigInteger)levelUpCost;
-		bool flag2 = count >= levelUpItemCount;
-		if (flag && flag2)
+		bool hasEnoughStone = stoneAmount >= (BigInteger)levelUpCost;
+		bool hasEnoughItems = count >= levelUpItemCount;
+		if (hasEnoughStone && hasEnoughItems)
 		{
-			transform4.gameObject.SetActive(true);
+			enchantBtn.gameObject.SetActive(true);
 		}
 		else
 		{
-			if (!flag2)
+			if (!hasEnoughItems)
 			{
-				component.text = Manager.UI.Util.UIText("UI_ETC_054");
+				disableTitle.text = Manager.UI.Util.UIText("UI_ETC_054");
 			}
 			// When both stone and materials fall short, this check runs second, so the stone
 			// message is the one shown.
-			if (!flag)
+			if (!hasEnoughStone)
 			{
-				component.text = Manager.UI.Util.UIText("UI_Arm_10");
+				disableTitle.text = Manager.UI.Util.UIText("UI_Arm_10");
 			}
-			transform3.gameObject.SetActive(true);
+			disableEnchantBtn.gameObject.SetActive(true);
 		}
 		// The enchant handler is bound even while the button is hidden; the active state alone
 		// decides whether it can be pressed.
-		UIEventListener.Get(transform4.gameObject).onClick = new UIEventListener.VoidDelegate(this.EchentWeapon);
+		UIEventListener.Get(enchantBtn.gameObject).onClick = new UIEventListener.VoidDelegate(this.EchentWeapon);
 	}
 
 	private void SetHolyBtn()
 	{
-		Transform transform = this.mainPanel.transform.Find("BtnGrp");
-		transform.gameObject.SetActive(false);
-		Transform transform2 = this.mainPanel.transform.Find("HolyBtnGrp");
-		transform2.gameObject.SetActive(true);
-		Transform transform3 = transform2.Find("DisableEnchantBtn");
-		Transform transform4 = transform2.Find("EnchantBtn");
-		Transform transform5 = transform2.Find("MaxEnchantBtn");
-		Transform transform6 = transform2.Find("CloseBtn");
-		UIEventListener.Get(transform6.gameObject).onClick = new UIEventListener.VoidDelegate(this.ClosePanel);
+		Transform btnGrp = this.mainPanel.transform.Find("BtnGrp");
+		btnGrp.gameObject.SetActive(false);
+		Transform holyBtnGrp = this.mainPanel.transform.Find("HolyBtnGrp");
+		holyBtnGrp.gameObject.SetActive(true);
+		Transform disableEnchantBtn = holyBtnGrp.Find("DisableEnchantBtn");
+		Transform enchantBtn = holyBtnGrp.Find("EnchantBtn");
+		Transform maxEnchantBtn = holyBtnGrp.Find("MaxEnchantBtn");
+		Transform closeBtn = holyBtnGrp.Find("CloseBtn");
+		UIEventListener.Get(closeBtn.gameObject).onClick = new UIEventListener.VoidDelegate(this.ClosePanel);
 		int count = Manager.UI.Data.Weapon.items[this.weaponIdx].Base.Count;
-		BigInteger value = Global.Data.User.Assets[ASSET.STONE].Value;
-		UILabel component = transform3.Find("Title").GetComponent<UILabel>();
-		UILabel component2 = transform4.Find("BtnGrp").Find("LabelGrp").Find("Label").GetComponent<UILabel>();
-		UILabel component3 = transform3.Find("BtnGrp").Find("LabelGrp").Find("Label").GetComponent<UILabel>();
-		transform3.gameObject.SetActive(false);
-		transform4.gameObject.SetActive(false);
-		transform5.gameObject.SetActive(false);
+		BigInteger stoneAmount = Global.Data.User.Assets[ASSET.STONE].Value;
+		UILabel disableTitle = disableEnchantBtn.Find("Title").GetComponent<UILabel>();
+		UILabel enchantCostLabel = enchantBtn.Find("BtnGrp").Find("LabelGrp").Find("Label").GetComponent<UILabel>();
+		UILabel disableCostLabel = disableEnchantBtn.Find("BtnGrp").Find("LabelGrp").Find("Label").GetComponent<UILabel>();
+		disableEnchantBtn.gameObject.SetActive(false);
+		enchantBtn.gameObject.SetActive(false);
+		maxEnchantBtn.gameObject.SetActive(false);
 		if (Manager.UI.Data.Weapon.items[this.weaponIdx].IsMaxLv())
 		{
-			transform5.gameObject.SetActive(true);
+			maxEnchantBtn.gameObject.SetActive(true);
 			return;
 		}
 		int levelUpItemCount = Manager.UI.Data.Weapon.items[this.weaponIdx].GetLevelUpItemCount();
 		int levelUpCost = Manager.UI.Data.Weapon.items[this.weaponIdx].GetLevelUpCost();
-		component2.text = levelUpCost.ToString();
-		component3.text = levelUpCost.ToString();
-		bool flag = value >= (BigInteger)levelUpCost;
-		bool flag2 = count >= levelUpItemCount;
-		if (flag && flag2)
+		enchantCostLabel.text = levelUpCost.ToString();
+		disableCostLabel.text = levelUpCost.ToString();
+		bool hasEnoughStone = stoneAmount >= (BigInteger)levelUpCost;
+		bool hasEnoughItems = count >= levelUpItemCount;
+		if (hasEnoughStone && hasEnoughItems)
 		{
-			transform4.gameObject.SetActive(true);
+			enchantBtn.gameObject.SetActive(true);
 		}
 		else
 		{
-			if (!flag2)
+			if (!hasEnoughItems)
 			{
-				component.text = Manager.UI.Util.UIText("UI_ETC_054");
+				disableTitle.text = Manager.UI.Util.UIText("UI_ETC_054");
 			}
-			if (!flag)
+			if (!hasEnoughStone)
 			{
-				component.text = Manager.UI.Util.UIText("UI_Arm_10");
+				disableTitle.text = Manager.UI.Util.UIText("UI_Arm_10");
 			}
-			transform3.gameObject.SetActive(true);
+			disableEnchantBtn.gameObject.SetActive(true);
 		}
-		UIEventListener.Get(transform4.gameObject).onClick = new UIEventListener.VoidDelegate(this.EchentWeapon);
+		UIEventListener.Get(enchantBtn.gameObject).onClick = new UIEventListener.VoidDelegate(this.EchentWeapon);
 	}
 
 	private void SetEquipBtn(bool isSet)
 	{
-		Transform transform = this.mainPanel.transform.Find("BtnGrp");
-		Transform transform2 = transform.Find("UnequipBtn");
-		Transform transform3 = transform.Find("EquipBtn");
+		Transform btnGrp = this.mainPanel.transform.Find("BtnGrp");
+		Transform unequipBtn = btnGrp.Find("UnequipBtn");
+		Transform equipBtn = btnGrp.Find("EquipBtn");
 		if (isSet)
 		{
-			transform3.gameObject.SetActive(false);
-			transform2.gameObject.SetActive(true);
+			equipBtn.gameObject.SetActive(false);
+			unequipBtn.gameObject.SetActive(true);
 		}
 		else
 		{
-			transform3.gameObject.SetActive(true);
-			transform2.gameObject.SetActive(false);
+			equipBtn.gameObject.SetActive(true);
+			unequipBtn.gameObject.SetActive(false);
 		}
-		UIEventListener.Get(transform3.gameObject).onClick = new UIEventListener.VoidDelegate(this.EquipWeapon);
+		UIEventListener.Get(equipBtn.gameObject).onClick = new UIEventListener.VoidDelegate(this.EquipWeapon);
 	}
 
 	private void SetPreNextBtn()
 	{
-		Transform transform = this.mainPanel.transform.Find("NextBtnGrp");
-		Transform transform2 = transform.Find("GONext");
-		Transform transform3 = transform.Find("GOPrev");
+		Transform nextBtnGrp = this.mainPanel.transform.Find("NextBtnGrp");
+		Transform nextBtn = nextBtnGrp.Find("GONext");
+		Transform prevBtn = nextBtnGrp.Find("GOPrev");
 		try
 		{
 			// The neighbour indexes come from the game info panel; if that panel is not loaded the
@@ -380,45 +380,45 @@ public class WeaponUpPanel : TSBasePanel
 			// A negative index means there is no weapon in that direction.
 			if (this.prevIdx < 0)
 			{
-				transform3.gameObject.SetActive(false);
+				prevBtn.gameObject.SetActive(false);
 			}
 			else
 			{
-				transform3.gameObject.SetActive(true);
+				prevBtn.gameObject.SetActive(true);
 			}
 			if (this.nextIdx < 0)
 			{
-				transform2.gameObject.SetActive(false);
+				nextBtn.gameObject.SetActive(false);
 			}
 			else
 			{
-				transform2.gameObject.SetActive(true);
+				nextBtn.gameObject.SetActive(true);
 			}
 			// NGUI onClick lists are added to, so the arrow handlers are bound only on the first
 			// build to avoid duplicates.
 			if (this.isFirst)
 			{
-				transform3.gameObject.GetComponent<UIButton>().onClick.Clear();
-				EventDelegate.Add(transform3.gameObject.GetComponent<UIButton>().onClick, delegate
+				prevBtn.gameObject.GetComponent<UIButton>().onClick.Clear();
+				EventDelegate.Add(prevBtn.gameObject.GetComponent<UIButton>().onClick, delegate
 				{
 					this.OnClickPrevBtn();
 				});
-				transform3.GetComponent<UIEventListener>().onDrag = new UIEventListener.VectorDelegate(this.OnDragPrevBtn);
-				transform3.GetComponent<UIEventListener>().onDragOver = new UIEventListener.VoidDelegate(this.OnDragEndBtns);
-				transform2.gameObject.GetComponent<UIButton>().onClick.Clear();
-				EventDelegate.Add(transform2.gameObject.GetComponent<UIButton>().onClick, delegate
+				prevBtn.GetComponent<UIEventListener>().onDrag = new UIEventListener.VectorDelegate(this.OnDragPrevBtn);
+				prevBtn.GetComponent<UIEventListener>().onDragOver = new UIEventListener.VoidDelegate(this.OnDragEndBtns);
+				nextBtn.gameObject.GetComponent<UIButton>().onClick.Clear();
+				EventDelegate.Add(nextBtn.gameObject.GetComponent<UIButton>().onClick, delegate
 				{
 					this.OnClickNextBtn();
 				});
-				transform2.GetComponent<UIEventListener>().onDrag = new UIEventListener.VectorDelegate(this.OnDragNextBtn);
-				transform2.GetComponent<UIEventListener>().onDragOver = new UIEventListener.VoidDelegate(this.OnDragEndBtns);
+				nextBtn.GetComponent<UIEventListener>().onDrag = new UIEventListener.VectorDelegate(this.OnDragNextBtn);
+				nextBtn.GetComponent<UIEventListener>().onDragOver = new UIEventListener.VoidDelegate(this.OnDragEndBtns);
 				this.isFirst = false;
 			}
 		}
 		catch (Exception)
 		{
-			transform2.gameObject.SetActive(false);
-			transform3.gameObject.SetActive(false);
+			nextBtn.gameObject.SetActive(false);
+			prevBtn.gameObject.SetActive(false);
 		}
 	}
 
@@ -474,14 +474,14 @@ public class WeaponUpPanel : TSBasePanel
 	{
 		// At least four rows are always shown; for example 2 stats give 2 stat rows and 2 empty
 		// rows, which keeps the grid height steady.
-		int num = Mathf.Max(4, statsList.Count);
-		for (int i = 0; i < num; i++)
+		int rowCount = Mathf.Max(4, statsList.Count);
+		for (int i = 0; i < rowCount; i++)
 		{
 			WeaponUpgradeStatsListItem weaponUpgradeStatsListItem = this.CreateWeaponStatsListItem();
 			if (i < statsList.Count)
 			{
 				Stats stats = statsList[i];
-				string text = Manager.UI.Data.StatsName[stats.Target][stats.Type];
+				string statName = Manager.UI.Data.StatsName[stats.Target][stats.Type];
 				string valStr = "-";
 				float value = stats.GetValue(this.weaponIdx, level, grade, reforgeCount);
 				// The BUSTER_SEC stat is kept as a float for display; every other stat is cut to
@@ -498,25 +498,25 @@ public class WeaponUpPanel : TSBasePanel
 				// At max level the next-level column stays "-".
 				if (!Manager.UI.Data.Weapon.items[this.weaponIdx].IsMaxLv(level))
 				{
-					float value2 = stats.GetValue(this.weaponIdx, level + 1, grade, reforgeCount);
+					float nextValue = stats.GetValue(this.weaponIdx, level + 1, grade, reforgeCount);
 					if (stats.Type == STATS.BUSTER_SEC)
 					{
-						valUpStr = Manager.UI.Data.GetStatsStringFloat(stats.Target, stats.Type, App.UI.Data.STATS_UNIT_TYPE.WEAPON, value2, false);
+						valUpStr = Manager.UI.Data.GetStatsStringFloat(stats.Target, stats.Type, App.UI.Data.STATS_UNIT_TYPE.WEAPON, nextValue, false);
 					}
 					else
 					{
-						valUpStr = Manager.UI.Data.GetStatsString(stats.Target, stats.Type, App.UI.Data.STATS_UNIT_TYPE.WEAPON, (BigInteger)value2, false);
+						valUpStr = Manager.UI.Data.GetStatsString(stats.Target, stats.Type, App.UI.Data.STATS_UNIT_TYPE.WEAPON, (BigInteger)nextValue, false);
 					}
 				}
 				if (isLevelFx)
 				{
 					// Here a row is locked while the stat's open level is above the weapon's
 					// current level.
-					weaponUpgradeStatsListItem.SetStats(text, valStr, valUpStr, stats.ReforgeSlotCount, stats.OpenLevel > level, string.Format(Manager.UI.Util.UIText("UI_ETC_231"), stats.OpenLevel));
+					weaponUpgradeStatsListItem.SetStats(statName, valStr, valUpStr, stats.ReforgeSlotCount, stats.OpenLevel > level, string.Format(Manager.UI.Util.UIText("UI_ETC_231"), stats.OpenLevel));
 				}
 				else
 				{
-					weaponUpgradeStatsListItem.SetStats(text, valStr, valUpStr, stats.ReforgeSlotCount, false, string.Empty);
+					weaponUpgradeStatsListItem.SetStats(statName, valStr, valUpStr, stats.ReforgeSlotCount, false, string.Empty);
 				}
 			}
 			else
@@ -530,37 +530,37 @@ public class WeaponUpPanel : TSBasePanel
 	private WeaponUpgradeStatsListItem CreateWeaponStatsListItem()
 	{
 		GameObject original = (GameObject)Resources.Load("UI/Weapon/WeaponUpgradeStatsListItem");
-		WeaponUpgradeStatsListItem component = Core.Utils.SimplePool.Spawn(original, Vector3.zero, Quaternion.identity).GetComponent<WeaponUpgradeStatsListItem>();
-		component.transform.SetParent(this.itemGrid.transform, false);
+		WeaponUpgradeStatsListItem item = Core.Utils.SimplePool.Spawn(original, Vector3.zero, Quaternion.identity).GetComponent<WeaponUpgradeStatsListItem>();
+		item.transform.SetParent(this.itemGrid.transform, false);
 		// Rows are placed last in the grid in creation order, so titles and stats show in the
 		// order they are made.
-		component.transform.SetAsLastSibling();
-		component.gameObject.SetActive(true);
-		return component;
+		item.transform.SetAsLastSibling();
+		item.gameObject.SetActive(true);
+		return item;
 	}
 
 	private List<UILabel> GetStatsLabel(Transform go, string tag, string text)
 	{
-		List<UILabel> list = new List<UILabel>();
+		List<UILabel> labels = new List<UILabel>();
 		go.Find(tag).Find("Title").gameObject.SetActive(true);
-		Transform transform = go.Find(tag).Find("Title").Find("Label");
+		Transform titleLabel = go.Find(tag).Find("Title").Find("Label");
 		if (Core.Utils.Singleton<Table.Manager>.Inst.Reader.UIText.ContainsKey(text))
 		{
-			transform.GetComponent<UILabel>().text = Manager.UI.Util.UIText(text);
+			titleLabel.GetComponent<UILabel>().text = Manager.UI.Util.UIText(text);
 		}
 		else
 		{
-			transform.GetComponent<UILabel>().text = string.Empty;
+			titleLabel.GetComponent<UILabel>().text = string.Empty;
 		}
 		go.Find(tag).Find("Info").gameObject.SetActive(true);
-		UILabel component = go.Find(tag).Find("Info").Find("Label").GetComponent<UILabel>();
-		component.text = "-";
-		list.Add(component);
+		UILabel infoLabel = go.Find(tag).Find("Info").Find("Label").GetComponent<UILabel>();
+		infoLabel.text = "-";
+		labels.Add(infoLabel);
 		go.Find(tag).Find("Upgrade").gameObject.SetActive(true);
-		UILabel component2 = go.Find(tag).Find("Upgrade").Find("Label").GetComponent<UILabel>();
-		component2.text = "-";
-		list.Add(component2);
-		return list;
+		UILabel upgradeLabel = go.Find(tag).Find("Upgrade").Find("Label").GetComponent<UILabel>();
+		upgradeLabel.text = "-";
+		labels.Add(upgradeLabel);
+		return labels;
 	}
 
 	private void EchentWeapon(GameObject go)
@@ -580,15 +580,15 @@ public class WeaponUpPanel : TSBasePanel
 		// Every particle is stopped before it plays, so a new level-up restarts the effect from
 		// the beginning.
 		int i = 0;
-		int count = this.effects.Count;
-		while (i < count)
+		int stopCount = this.effects.Count;
+		while (i < stopCount)
 		{
 			this.effects[i].Stop();
 			i++;
 		}
 		int j = 0;
-		int count2 = this.effects.Count;
-		while (j < count2)
+		int playCount = this.effects.Count;
+		while (j < playCount)
 		{
 			this.effects[j].Play();
 			j++;
@@ -602,83 +602,83 @@ public class WeaponUpPanel : TSBasePanel
 
 	private void SetProcess()
 	{
-		Transform transform = this.mainPanel.transform.Find("ProcessGrp");
-		UILabel component = transform.Find("Label").GetComponent<UILabel>();
-		UISprite component2 = transform.Find("BgGrp").Find("Front").GetComponent<UISprite>();
-		GameObject gameObject = transform.Find("UpIcon").gameObject;
-		int num = 0;
-		int num2 = 0;
-		float num3;
+		Transform processGrp = this.mainPanel.transform.Find("ProcessGrp");
+		UILabel countLabel = processGrp.Find("Label").GetComponent<UILabel>();
+		UISprite barFront = processGrp.Find("BgGrp").Find("Front").GetComponent<UISprite>();
+		GameObject levelUpReadyIcon = processGrp.Find("UpIcon").gameObject;
+		int needCount = 0;
+		int ownedCount = 0;
+		float fillRatio;
 		// A weapon that is not owned shows 0/1 and an empty bar.
 		if (!Manager.UI.Data.Weapon.ContainsKey(this.weaponIdx))
 		{
-			num3 = 0f;
-			component.text = 0 + "/" + 1;
-			gameObject.SetActive(false);
+			fillRatio = 0f;
+			countLabel.text = 0 + "/" + 1;
+			levelUpReadyIcon.SetActive(false);
 		}
 		else if (Manager.UI.Data.Weapon.items[this.weaponIdx].IsMaxLv())
 		{
-			num2 = Manager.UI.Data.Weapon.items[this.weaponIdx].Base.Count;
-			num3 = 1f;
-			component.text = num2 + "/ -";
-			gameObject.SetActive(false);
+			ownedCount = Manager.UI.Data.Weapon.items[this.weaponIdx].Base.Count;
+			fillRatio = 1f;
+			countLabel.text = ownedCount + "/ -";
+			levelUpReadyIcon.SetActive(false);
 		}
 		else
 		{
-			num2 = Manager.UI.Data.Weapon.items[this.weaponIdx].Base.Count;
-			num = Manager.UI.Data.Weapon.items[this.weaponIdx].GetLevelUpItemCount();
+			ownedCount = Manager.UI.Data.Weapon.items[this.weaponIdx].Base.Count;
+			needCount = Manager.UI.Data.Weapon.items[this.weaponIdx].GetLevelUpItemCount();
 			// For example 3 of 5 materials fill 0.6 of the bar; values above 1 are capped below.
-			num3 = (float)num2 / (float)num;
-			component.text = num2 + "/" + num;
-			if (num2 < num)
+			fillRatio = (float)ownedCount / (float)needCount;
+			countLabel.text = ownedCount + "/" + needCount;
+			if (ownedCount < needCount)
 			{
-				gameObject.SetActive(false);
+				levelUpReadyIcon.SetActive(false);
 			}
 			else
 			{
-				gameObject.SetActive(true);
+				levelUpReadyIcon.SetActive(true);
 			}
 		}
-		num3 = ((num3 <= 1f) ? num3 : 1f);
-		component2.transform.localScale = new Vector3(num3, 1f, 0f);
+		fillRatio = ((fillRatio <= 1f) ? fillRatio : 1f);
+		barFront.transform.localScale = new Vector3(fillRatio, 1f, 0f);
 	}
 
 	private void SetWeaponTrans()
 	{
-		Transform transform = this.mainPanel.transform.Find("TransGrp");
+		Transform transGrp = this.mainPanel.transform.Find("TransGrp");
 		int transGrade = Manager.UI.Data.Weapon.items[this.weaponIdx].Base.Grade;
 		// A grade of zero or less hides the whole group; a grade of 1 also shows the label.
 		if (transGrade <= 0)
 		{
-			transform.gameObject.SetActive(false);
+			transGrp.gameObject.SetActive(false);
 			return;
 		}
-		transform.gameObject.SetActive(true);
-		UILabel component = transform.Find("TransLable").GetComponent<UILabel>();
+		transGrp.gameObject.SetActive(true);
+		UILabel transLabel = transGrp.Find("TransLable").GetComponent<UILabel>();
 		if (transGrade > 1)
 		{
-			component.gameObject.SetActive(false);
+			transLabel.gameObject.SetActive(false);
 		}
 		else
 		{
-			component.gameObject.SetActive(true);
-			component.text = Manager.UI.Util.UIText("UI_TRANS_16");
+			transLabel.gameObject.SetActive(true);
+			transLabel.text = Manager.UI.Util.UIText("UI_TRANS_16");
 		}
-		List<GameObject> list = new List<GameObject>();
-		list.Add(transform.Find("TransIcon1").gameObject);
-		list.Add(transform.Find("TransIcon2").gameObject);
-		list.Add(transform.Find("TransIcon3").gameObject);
+		List<GameObject> transIcons = new List<GameObject>();
+		transIcons.Add(transGrp.Find("TransIcon1").gameObject);
+		transIcons.Add(transGrp.Find("TransIcon2").gameObject);
+		transIcons.Add(transGrp.Find("TransIcon3").gameObject);
 		// The first transGrade icons are lit, and at most three icons exist, so a grade above 3
 		// still lights three.
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < transIcons.Count; i++)
 		{
 			if (i < transGrade)
 			{
-				list[i].SetActive(true);
+				transIcons[i].SetActive(true);
 			}
 			else
 			{
-				list[i].SetActive(false);
+				transIcons[i].SetActive(false);
 			}
 		}
 	}
