@@ -40,8 +40,8 @@ public static class MonsterUtil
             BigInteger targetNumber = new BigInteger(1);	//값 보정
             if (limitedBignumMaxHp.Length > 30)
             {
-                int t = limitedBignumMaxHp.Length - 30;
-                for (int i = 0; i < t; i++)
+                int extraDigits = limitedBignumMaxHp.Length - 30;
+                for (int i = 0; i < extraDigits; i++)
                 {
                     targetNumber *= 10;
                 }
@@ -98,23 +98,23 @@ public static class MonsterUtil
         }
         if (step < 80000f)
         {
-            int num = (int)System.Math.Floor(step / 2f);
-            float num2 = step - (float)num;
-            BigInteger bigInteger = new BigInteger((BigInteger)System.Math.Pow(val, (float)num));
-            BigInteger bigInteger2 = new BigInteger((BigInteger)System.Math.Pow(val, num2));
-            return std * (bigInteger * bigInteger2);
+            int firstHalfSteps = (int)System.Math.Floor(step / 2f);
+            float secondHalfSteps = step - (float)firstHalfSteps;
+            BigInteger firstHalfGrowth = new BigInteger((BigInteger)System.Math.Pow(val, (float)firstHalfSteps));
+            BigInteger secondHalfGrowth = new BigInteger((BigInteger)System.Math.Pow(val, secondHalfSteps));
+            return std * (firstHalfGrowth * secondHalfGrowth);
         }
-        BigInteger bigInteger3 = new BigInteger(std);
+        BigInteger scaledValue = new BigInteger(std);
         // Very high steps are split into about step/30000 equal chunks, each of which must fit in
-        // a double. Floor drops the remainder of step / num3.
-        int num3 = (int)System.Math.Round(step / 30000f);
-        int num4 = (int)System.Math.Floor(step / (float)num3);
-        BigInteger bigInteger4 = new BigInteger((BigInteger)System.Math.Pow(val, (float)num4));
-        for (int i = 0; i < num3; i++)
+        // a double. Floor drops the remainder of step / chunkCount.
+        int chunkCount = (int)System.Math.Round(step / 30000f);
+        int chunkSteps = (int)System.Math.Floor(step / (float)chunkCount);
+        BigInteger chunkGrowth = new BigInteger((BigInteger)System.Math.Pow(val, (float)chunkSteps));
+        for (int i = 0; i < chunkCount; i++)
         {
-            bigInteger3 *= bigInteger4;
+            scaledValue *= chunkGrowth;
         }
-        return bigInteger3;
+        return scaledValue;
     }
 
     private static BigInteger GetCalculatedByLevelValueNew(BigInteger std, float val, float step)
@@ -134,10 +134,10 @@ public static class MonsterUtil
             remainNum = 0;
         }
 
-        BigInteger bigInteger = std * (BigInteger)System.Math.Pow(val, remainNum);
+        BigInteger remainderScaledHp = std * (BigInteger)System.Math.Pow(val, remainNum);
 
-        string[] array = bigInteger.ToString().Split('.');
-        string lastHpNumStr = array[0];
+        string[] hpNumParts = remainderScaledHp.ToString().Split('.');
+        string lastHpNumStr = hpNumParts[0];
 
         strBuilder.Length = 0;
         strBuilder.Append(lastHpNumStr);
