@@ -71,12 +71,12 @@ public static class GuildUtil
 		{
 			return 0;
 		}
-		int num = Global.Data.User.OreChallenge.goalIndex;
+		int goalIndex = Global.Data.User.OreChallenge.goalIndex;
 		int result = 0;
 		// First CandyReward row whose Index equals the goal index; 0 when none matches.
 		foreach (KeyValuePair<int, TBL.Data.CCandyReward> item in Table.Manager.Inst.Reader.CandyReward)
 		{
-			if (num == item.Value.Index)
+			if (goalIndex == item.Value.Index)
 			{
 				result = item.Value.Artifact;
 				break;
@@ -93,11 +93,11 @@ public static class GuildUtil
 		{
 			return 0;
 		}
-		int num = join.oreChallengeGoalIdx;
+		int goalIndex = join.oreChallengeGoalIdx;
 		int result = 0;
 		foreach (KeyValuePair<int, TBL.Data.CCandyReward> item in Table.Manager.Inst.Reader.CandyReward)
 		{
-			if (num == item.Value.Index)
+			if (goalIndex == item.Value.Index)
 			{
 				result = item.Value.Artifact;
 				break;
@@ -134,8 +134,8 @@ public static class GuildUtil
 			TBL.Data.COreChallenge cOreChallenge = Table.Manager.Inst.Reader.OreChallenge[target];
 			// Bonus rows are keyed by how far the goal sits above the user's best record. Goals
 			// with no OreChallenge row give 0.
-			int num = Mathf.RoundToInt((float)index * cOreChallenge.ArmsBonusRatio);
-			result = num;
+			int weaponBonus = Mathf.RoundToInt((float)index * cOreChallenge.ArmsBonusRatio);
+			result = weaponBonus;
 		}
 		return result;
 	}
@@ -151,8 +151,8 @@ public static class GuildUtil
 			TBL.Data.COreChallenge cOreChallenge = Table.Manager.Inst.Reader.OreChallenge[target];
 			// Gem bonus is the entry fee scaled by (1 + ratio). A fee of 100 with ratio 0.5 gives
 			// 150.
-			int num = Mathf.RoundToInt((float)Table.Manager.Inst.Reader.CONST["OreChallenge_EntryFee"].Value * (1f + cOreChallenge.DiaBonusRatio));
-			result = num;
+			int gemBonus = Mathf.RoundToInt((float)Table.Manager.Inst.Reader.CONST["OreChallenge_EntryFee"].Value * (1f + cOreChallenge.DiaBonusRatio));
+			result = gemBonus;
 		}
 		return result;
 	}
@@ -170,8 +170,8 @@ public static class GuildUtil
 		if (Table.Manager.Inst.Reader.OreChallenge.ContainsKey(target))
 		{
 			TBL.Data.COreChallenge cOreChallenge = Table.Manager.Inst.Reader.OreChallenge[target];
-			int num = Mathf.RoundToInt((float)index * cOreChallenge.ArmsBonusRatio);
-			result = num;
+			int weaponBonus = Mathf.RoundToInt((float)index * cOreChallenge.ArmsBonusRatio);
+			result = weaponBonus;
 		}
 		return result;
 	}
@@ -189,37 +189,37 @@ public static class GuildUtil
 		if (Table.Manager.Inst.Reader.OreChallenge.ContainsKey(target))
 		{
 			TBL.Data.COreChallenge cOreChallenge = Table.Manager.Inst.Reader.OreChallenge[target];
-			int num = Mathf.RoundToInt((float)Table.Manager.Inst.Reader.CONST["OreChallenge_EntryFee"].Value * (1f + cOreChallenge.DiaBonusRatio));
-			result = num;
+			int gemBonus = Mathf.RoundToInt((float)Table.Manager.Inst.Reader.CONST["OreChallenge_EntryFee"].Value * (1f + cOreChallenge.DiaBonusRatio));
+			result = gemBonus;
 		}
 		return result;
 	}
 
 	public static int GetUserCandyForChallenge()
 	{
-		int num = 0;
+		int userCandy = 0;
 		Dictionary<int, TBL.Data.CGuildCandy>.Enumerator enumerator = Table.Manager.Inst.Reader.GuildCandy.GetEnumerator();
 		Guild.Join join = Global.Data.Guild.Data.joins.Find((Guild.Join x) => x.uuid == Global.Data.User.GuildUUID);
-		int num2 = 0;
+		int candyTypeIndex = 0;
 		while (enumerator.MoveNext())
 		{
 			int key = enumerator.Current.Key;
 			StringMap<int> candy = (join != null) ? join.candy : null;
 			// Candy counts only while the user's mimic equals their guild; otherwise every type
 			// reads as zero.
-			float num3 = ((candy != null && candy.ContainsKey(key)) ? join.candy[key] : 0);
+			float candyAmount = ((candy != null && candy.ContainsKey(key)) ? join.candy[key] : 0);
 			if (Global.Data.User.Mimic != Global.Data.User.Guild)
 			{
-				num3 = 0f;
+				candyAmount = 0f;
 			}
 			// Only the third GuildCandy entry in enumeration order is returned.
-			if (num2 == 2)
+			if (candyTypeIndex == 2)
 			{
-				num = (int)num3;
+				userCandy = (int)candyAmount;
 			}
-			num2++;
+			candyTypeIndex++;
 		}
 		enumerator.Dispose();
-		return num;
+		return userCandy;
 	}
 }
