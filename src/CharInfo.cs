@@ -69,43 +69,43 @@ public class CharInfo
 	{
 		// Level defaults to "1" and the other stats to "-". Real values are computed only for an
 		// owned non-helper, whose CharacterInven tag is used as a PC.
-		string text = "1";
-		string b = "-";
-		string b2 = "-";
-		string b3 = "-";
-		string b4 = "-";
-		string b5 = "-";
-		string b6 = "-";
-		string b7 = "-";
-		string b8 = "-";
-		string b9 = "-";
+		string levelText = "1";
+		string atkText = "-";
+		string defText = "-";
+		string hpText = "-";
+		string critText = "-";
+		string critDamageText = "-";
+		string atkSpeedText = "-";
+		string moveSpeedText = "-";
+		string hitText = "-";
+		string dodgeText = "-";
 		if (Global.Manager.UI.Data.Unit[this.nowIdx].Base != null)
 		{
-			text = Global.Manager.UI.Data.Unit[this.nowIdx].Base.Level.ToString();
+			levelText = Global.Manager.UI.Data.Unit[this.nowIdx].Base.Level.ToString();
 		}
 		if (Global.Manager.UI.Data.Unit[this.nowIdx].isHave && !Global.Manager.UI.Data.Unit[this.nowIdx].isHelper)
 		{
 			App.Data.PC pC = Global.Data.User.CharacterInven[this.nowIdx].Tag as App.Data.PC;
-			b = this.SetStatsString(STAT_TARGET.UNIT, STATS.ATK, App.UI.Data.STATS_UNIT_TYPE.CHAR, Global.Manager.Battle.Now.ATK(pC, 0, 0));
-			b2 = this.SetStatsString(STAT_TARGET.UNIT, STATS.DEF, App.UI.Data.STATS_UNIT_TYPE.CHAR, Global.Manager.Battle.Now.DEF(pC, 0, 0));
-			b3 = this.SetStatsString(STAT_TARGET.UNIT, STATS.HP, App.UI.Data.STATS_UNIT_TYPE.CHAR, Global.Manager.Battle.Now.MaxHP(pC, 0, 0));
-			b4 = this.SetStatsString(STAT_TARGET.UNIT, STATS.CRIT, App.UI.Data.STATS_UNIT_TYPE.CHAR, (BigInteger)Global.Manager.Battle.Now.CRIT(pC, 1));
-			b5 = this.SetStatsString(STAT_TARGET.UNIT, STATS.CPOW, App.UI.Data.STATS_UNIT_TYPE.CHAR, (BigInteger)Global.Manager.Battle.Now.CPOW(pC, 1, null));
-			b6 = this.SetStatsString(STAT_TARGET.UNIT, STATS.ATTDELAY, App.UI.Data.STATS_UNIT_TYPE.CHAR, (BigInteger)Global.Manager.Battle.Now.ATTDELAY(pC, 1, null));
-			b7 = this.SetStatsString(STAT_TARGET.UNIT, STATS.MOVSPD, App.UI.Data.STATS_UNIT_TYPE.CHAR, (BigInteger)Global.Manager.Battle.Now.MOVSPD(pC, 1));
-			b8 = this.SetStatsString(STAT_TARGET.UNIT, STATS.HIT, App.UI.Data.STATS_UNIT_TYPE.CHAR, (BigInteger)Global.Manager.Battle.Now.HIT(pC, null));
-			b9 = this.SetStatsString(STAT_TARGET.UNIT, STATS.DOD, App.UI.Data.STATS_UNIT_TYPE.CHAR, (BigInteger)Global.Manager.Battle.Now.DOD(pC, null));
+			atkText = this.SetStatsString(STAT_TARGET.UNIT, STATS.ATK, App.UI.Data.STATS_UNIT_TYPE.CHAR, Global.Manager.Battle.Now.ATK(pC, 0, 0));
+			defText = this.SetStatsString(STAT_TARGET.UNIT, STATS.DEF, App.UI.Data.STATS_UNIT_TYPE.CHAR, Global.Manager.Battle.Now.DEF(pC, 0, 0));
+			hpText = this.SetStatsString(STAT_TARGET.UNIT, STATS.HP, App.UI.Data.STATS_UNIT_TYPE.CHAR, Global.Manager.Battle.Now.MaxHP(pC, 0, 0));
+			critText = this.SetStatsString(STAT_TARGET.UNIT, STATS.CRIT, App.UI.Data.STATS_UNIT_TYPE.CHAR, (BigInteger)Global.Manager.Battle.Now.CRIT(pC, 1));
+			critDamageText = this.SetStatsString(STAT_TARGET.UNIT, STATS.CPOW, App.UI.Data.STATS_UNIT_TYPE.CHAR, (BigInteger)Global.Manager.Battle.Now.CPOW(pC, 1, null));
+			atkSpeedText = this.SetStatsString(STAT_TARGET.UNIT, STATS.ATTDELAY, App.UI.Data.STATS_UNIT_TYPE.CHAR, (BigInteger)Global.Manager.Battle.Now.ATTDELAY(pC, 1, null));
+			moveSpeedText = this.SetStatsString(STAT_TARGET.UNIT, STATS.MOVSPD, App.UI.Data.STATS_UNIT_TYPE.CHAR, (BigInteger)Global.Manager.Battle.Now.MOVSPD(pC, 1));
+			hitText = this.SetStatsString(STAT_TARGET.UNIT, STATS.HIT, App.UI.Data.STATS_UNIT_TYPE.CHAR, (BigInteger)Global.Manager.Battle.Now.HIT(pC, null));
+			dodgeText = this.SetStatsString(STAT_TARGET.UNIT, STATS.DOD, App.UI.Data.STATS_UNIT_TYPE.CHAR, (BigInteger)Global.Manager.Battle.Now.DOD(pC, null));
 		}
-		this.nodes["LBLevelInfo"].Label.text = text;
-		this.nodes["LBAtkInfo"].Label.text = b;
-		this.nodes["LBDefInfo"].Label.text = b2;
-		this.nodes["LBHpInfo"].Label.text = b3;
-		this.nodes["LBCriInfo"].Label.text = b4;
-		this.nodes["LBCriDInfo"].Label.text = b5;
-		this.nodes["LBAtkSpdInfo"].Label.text = b6;
-		this.nodes["LBMoveSpdInfo"].Label.text = b7;
-		this.nodes["LBHitInfo"].Label.text = b8;
-		this.nodes["LBDodgeInfo"].Label.text = b9;
+		this.nodes["LBLevelInfo"].Label.text = levelText;
+		this.nodes["LBAtkInfo"].Label.text = atkText;
+		this.nodes["LBDefInfo"].Label.text = defText;
+		this.nodes["LBHpInfo"].Label.text = hpText;
+		this.nodes["LBCriInfo"].Label.text = critText;
+		this.nodes["LBCriDInfo"].Label.text = critDamageText;
+		this.nodes["LBAtkSpdInfo"].Label.text = atkSpeedText;
+		this.nodes["LBMoveSpdInfo"].Label.text = moveSpeedText;
+		this.nodes["LBHitInfo"].Label.text = hitText;
+		this.nodes["LBDodgeInfo"].Label.text = dodgeText;
 	}
 
 	/// <summary>
@@ -117,26 +117,26 @@ public class CharInfo
 	private string SetStatsString(STAT_TARGET target, STATS type, App.UI.Data.STATS_UNIT_TYPE unitType, BigInteger value)
 	{
 		CCharacter cCharacter = Singleton<Table.Manager>.Inst.Reader.Character[this.nowIdx];
-		bool flag = false;
+		bool isClamped = false;
 		switch (type)
 		{
 		case STATS.ATTDELAY:
 			if (value.ToFloat() <= cCharacter.MaxATTDELAY)
 			{
 				value = new BigInteger(cCharacter.MaxATTDELAY);
-				flag = true;
+				isClamped = true;
 			}
 			break;
 		case STATS.MOVSPD:
 			if (value.ToFloat() >= cCharacter.MaxMOVSPD)
 			{
 				value = new BigInteger(cCharacter.MaxMOVSPD);
-				flag = true;
+				isClamped = true;
 			}
 			break;
 		}
 		StringBuilder sb = StringBuilderManager.Str(Global.Manager.UI.Data.GetStatsString(target, type, unitType, value, false));
-		if (flag)
+		if (isClamped)
 		{
 			return StringBuilderManager.GetStr(StringBuilderManager.Add(StringBuilderManager.Add(StringBuilderManager.Add(sb, "("), Global.Manager.UI.Util.UIText("UI_ETC_067")), ")"));
 		}
@@ -150,8 +150,8 @@ public class CharInfo
 
 	public void SetGrade()
 	{
-		string text = Global.Manager.UI.Data.Unit[this.nowIdx].Grade.ToString();
-		this.nodes["LBGrade"].Label.text = text;
+		string gradeText = Global.Manager.UI.Data.Unit[this.nowIdx].Grade.ToString();
+		this.nodes["LBGrade"].Label.text = gradeText;
 	}
 
 	public void SetCharName()
@@ -212,13 +212,13 @@ public class CharInfo
 			this.SetBuyTerms();
 			return;
 		}
-		int num = Global.Manager.UI.Data.Unit[this.nowIdx].Grade;
+		int grade = Global.Manager.UI.Data.Unit[this.nowIdx].Grade;
 		// GetGradeCost returns -1 when there is no next grade. That shows "-" and falls through to
 		// the last branch, which uses the UI_ETC_065 title.
-		BigInteger gradeCost = Singleton<Table.Manager>.Inst.GetGradeCost(num + 1);
-		string text = (!(gradeCost == -1)) ? gradeCost.ToDisplay(false) : "-";
-		this.nodes["LBGradeUpCost"].Label.text = text;
-		this.nodes["LBInactiveGradeUpCost"].Label.text = text;
+		BigInteger gradeCost = Singleton<Table.Manager>.Inst.GetGradeCost(grade + 1);
+		string gradeCostText = (!(gradeCost == -1)) ? gradeCost.ToDisplay(false) : "-";
+		this.nodes["LBGradeUpCost"].Label.text = gradeCostText;
+		this.nodes["LBInactiveGradeUpCost"].Label.text = gradeCostText;
 		if (gradeCost != -1 && gradeCost <= Global.Data.User.Assets[ASSET.KARMA].Value)
 		{
 			this.nodes["GOActiveBtn"].GameObject.SetActive(true);
@@ -267,23 +267,23 @@ public class CharInfo
 		}
 		// Below the configured party level, the return option is never shown.
 		int partyLv = Global.Data.User.PartyLv;
-		int num = (int)Singleton<Table.Manager>.Inst.Reader.CONST["Karma_Init_Party_Level"].Value;
-		if (partyLv < num)
+		int minPartyLv = (int)Singleton<Table.Manager>.Inst.Reader.CONST["Karma_Init_Party_Level"].Value;
+		if (partyLv < minPartyLv)
 		{
 			this.nodes["GOSpiritGrp"].GameObject.SetActive(false);
 			return;
 		}
-		bool flag = Global.Data.User.PC.ContainsKey(this.nowIdx);
-		bool flag2 = Global.Data.User.Helper != null && Global.Data.User.Helper.Idx == this.nowIdx;
+		bool isInParty = Global.Data.User.PC.ContainsKey(this.nowIdx);
+		bool isHelper = Global.Data.User.Helper != null && Global.Data.User.Helper.Idx == this.nowIdx;
 		// The current helper always shows the return group. A party member, or a grade-0 unit,
 		// hides it.
-		if (flag2)
+		if (isHelper)
 		{
 			this.nodes["GOSpiritGrp"].GameObject.SetActive(true);
 			return;
 		}
 		App.UI.Unit unit = Global.Manager.UI.Data.Unit[this.nowIdx];
-		if (flag || unit.Grade == 0)
+		if (isInParty || unit.Grade == 0)
 		{
 			this.nodes["GOSpiritGrp"].GameObject.SetActive(false);
 		}
@@ -313,15 +313,15 @@ public class CharInfo
 		UIEventListener.Get(this.nodes["GOPartyBtnGrp"].GameObject).onClick = new UIEventListener.VoidDelegate(this.ClickPartyBtn);
 		UIEventListener.Get(this.nodes["GOBuyChar"].GameObject).onClick = new UIEventListener.VoidDelegate(this.ClickCharBuyBtn);
 		UIEventListener.Get(this.nodes["GOActiveBtn"].GameObject).onClick = new UIEventListener.VoidDelegate(this.UpdateGrade);
-		UIButton component = this.nodes["GOSpiritBtnGrp"].GameObject.GetComponent<UIButton>();
-		if (component)
+		UIButton spiritButton = this.nodes["GOSpiritBtnGrp"].GameObject.GetComponent<UIButton>();
+		if (spiritButton)
 		{
-			EventDelegate.Add(component.onClick, new EventDelegate.Callback(this.ClickReturnKarmaBtn));
+			EventDelegate.Add(spiritButton.onClick, new EventDelegate.Callback(this.ClickReturnKarmaBtn));
 		}
-		UIButton component2 = this.nodes["GOFaceIconGrp"].GameObject.GetComponent<UIButton>();
-		if (component2)
+		UIButton faceIconButton = this.nodes["GOFaceIconGrp"].GameObject.GetComponent<UIButton>();
+		if (faceIconButton)
 		{
-			EventDelegate.Add(component2.onClick, new EventDelegate.Callback(this.ClickCharInfoBtn));
+			EventDelegate.Add(faceIconButton.onClick, new EventDelegate.Callback(this.ClickCharInfoBtn));
 		}
 		UIEventListener.Get(this.nodes["GOBuyTrems"].GameObject).onClick = new UIEventListener.VoidDelegate(this.ClickCharBuyBtn);
 	}
@@ -332,9 +332,9 @@ public class CharInfo
 	/// </summary>
 	private void ClickPartyBtn(GameObject go)
 	{
-		bool flag = Global.Data.User.PC.ContainsKey(this.nowIdx);
-		bool flag2 = Global.Data.User.Helper != null && Global.Data.User.Helper.Idx == this.nowIdx;
-		if (flag2)
+		bool isInParty = Global.Data.User.PC.ContainsKey(this.nowIdx);
+		bool isHelper = Global.Data.User.Helper != null && Global.Data.User.Helper.Idx == this.nowIdx;
+		if (isHelper)
 		{
 			return;
 		}
@@ -350,7 +350,7 @@ public class CharInfo
 		{
 			return;
 		}
-		if (flag || flag2)
+		if (isInParty || isHelper)
 		{
 			// Removing character 1015 while its time skill is active resets game speed, and
 			// refreshes the main panel's speed display if that panel is open.
@@ -408,13 +408,13 @@ public class CharInfo
 			return;
 		}
 		int partyLv = Global.Data.User.PartyLv;
-		int num = (int)Singleton<Table.Manager>.Inst.Reader.CONST["Karma_Init_Party_Level"].Value;
-		if (partyLv < num)
+		int minPartyLv = (int)Singleton<Table.Manager>.Inst.Reader.CONST["Karma_Init_Party_Level"].Value;
+		if (partyLv < minPartyLv)
 		{
 			return;
 		}
-		bool flag = Global.Data.User.PC.ContainsKey(this.nowIdx);
-		if (flag)
+		bool isInParty = Global.Data.User.PC.ContainsKey(this.nowIdx);
+		if (isInParty)
 		{
 			return;
 		}
