@@ -59,7 +59,7 @@ public class MonthlyVIPShowPanel : TSBasePanel
             EndPanel();
             return;
         }
-        int num = (int)data[0];
+        int billingIdx = (int)data[0];
         isBillingItem = (bool)data[1];
         closeAction = null;
         if (data.Length > 2)
@@ -69,7 +69,7 @@ public class MonthlyVIPShowPanel : TSBasePanel
         // When isBillingItem is false, no labels, icon or buy button are set.
         if (isBillingItem)
         {
-            nowBillingIdx = num;
+            nowBillingIdx = billingIdx;
             billingTableInfo = Singleton<Manager>.Inst.Reader.Billing[nowBillingIdx];
             SetBillingData();
         }
