@@ -66,17 +66,17 @@ public class PetAllReleasePanel : TSBasePanel
         // since index i also names grade i + 1.
         if (!toggleHandler.InitBool)
         {
-            List<ToggleButtonData> list = new List<ToggleButtonData>();
+            List<ToggleButtonData> toggleDataList = new List<ToggleButtonData>();
             for(int i = 0; i < toggleButtonObjectList.Length; ++i)
             {
-                ToggleButtonData update = new ToggleButtonData();
-                update.buttonScript = toggleButtonObjectList[i].GetComponent<UIButton>();
-                update.onObject = toggleButtonCheckObjectList[i];
-                update.onClickCallBack = GradeToggleButtonOnClick;
+                ToggleButtonData toggleData = new ToggleButtonData();
+                toggleData.buttonScript = toggleButtonObjectList[i].GetComponent<UIButton>();
+                toggleData.onObject = toggleButtonCheckObjectList[i];
+                toggleData.onClickCallBack = GradeToggleButtonOnClick;
 
-                list.Add(update);
+                toggleDataList.Add(toggleData);
             }
-            toggleHandler.ToggleHandlerInit(list, ToggleHandlerType.NOGROUP_ON_TYPE);
+            toggleHandler.ToggleHandlerInit(toggleDataList, ToggleHandlerType.NOGROUP_ON_TYPE);
         }
 
         for (int i = 0; i < toggleButtonCheckObjectList.Length; ++i)
@@ -168,17 +168,17 @@ public class PetAllReleasePanel : TSBasePanel
         PetListInfoRefresh(false);
     }
 
-    private void GradeToggleButtonOnClick(int num)
+    private void GradeToggleButtonOnClick(int gradeIndex)
     {
         // Reads the check state after the toggle handler has flipped it, so an active check means
         // the grade was just turned on.
-        if (toggleButtonCheckObjectList[num].activeSelf)
+        if (toggleButtonCheckObjectList[gradeIndex].activeSelf)
         {
-            settingData.selectGradeList.Add(num + 1);
+            settingData.selectGradeList.Add(gradeIndex + 1);
         }
         else
         {
-            settingData.selectGradeList.Remove(num + 1);
+            settingData.selectGradeList.Remove(gradeIndex + 1);
         }
         PetListInfoRefresh();
     }
