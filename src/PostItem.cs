@@ -62,7 +62,7 @@ public class PostItem : MonoBehaviour
             case 7:
                 // The body is read as a JSON string map, and the "league" and "ranking" keys are
                 // read without a presence check, so a body missing either throws.
-                var c = NJson.Decode<Dictionary<string, string>>(box.body);
+                var bodyData7 = NJson.Decode<Dictionary<string, string>>(box.body);
                 var league = Global.Data.User.PvP.league;
                 CAccountLv lv = new CAccountLv();
                 // The last AccountLv row whose PvPLeague text matches wins; with no match lv stays
@@ -70,23 +70,23 @@ public class PostItem : MonoBehaviour
                 foreach (var item in Table.Manager.Inst.Reader.AccountLv)
                 {
                     var it = item.Value;
-                    if (c["league"] == it.PvPLeague.ToString())
+                    if (bodyData7["league"] == it.PvPLeague.ToString())
                     {
                         lv = it;
                     }
                 }
                 nodes["LBTitle"].Label.text = Global.Manager.UI.Util.UIText("UI_ETC_189");
-                nodes["LBContents"].Label.text = string.Format(Global.Manager.UI.Util.UIText("UI_ETC_190"), lv.PvPLeagueName, c["ranking"]);
+                nodes["LBContents"].Label.text = string.Format(Global.Manager.UI.Util.UIText("UI_ETC_190"), lv.PvPLeagueName, bodyData7["ranking"]);
                 nodes["LBSender"].Label.text = Global.Manager.UI.Util.UIText("UI_ETC_126") + " " + Global.Manager.UI.Util.UIText("UI_PVP_001");
                 break;
             case 8:
-                var d8 = NJson.Decode<Dictionary<string, string>>(box.body);
+                var bodyData8 = NJson.Decode<Dictionary<string, string>>(box.body);
                 var nick = string.Empty;
-                if (d8.ContainsKey("opener") == true)
-                    nick = d8["opener"];
+                if (bodyData8.ContainsKey("opener") == true)
+                    nick = bodyData8["opener"];
                 var stage = string.Empty;
-                if (d8.ContainsKey("grade") == true)
-                    stage = d8["grade"];
+                if (bodyData8.ContainsKey("grade") == true)
+                    stage = bodyData8["grade"];
 
                 nodes["LBTitle"].Label.text = Global.Manager.UI.Util.UIText("UI_ETC_220");
                 nodes["LBContents"].Label.text = string.Format(Global.Manager.UI.Util.UIText("UI_ETC_221"), nick, stage);
@@ -94,24 +94,24 @@ public class PostItem : MonoBehaviour
                 break;
             case 9:
                 nodes["LBTitle"].Label.text = Global.Manager.UI.Util.UIText("UI_ETC_218");
-                var comeback9 = NJson.Decode<Dictionary<string, string>>(box.body);
+                var bodyData9 = NJson.Decode<Dictionary<string, string>>(box.body);
                 var guildRaidId9 = string.Empty;
-                if (comeback9.ContainsKey("idx") == true)
-                    guildRaidId9 = comeback9["idx"];
+                if (bodyData9.ContainsKey("idx") == true)
+                    guildRaidId9 = bodyData9["idx"];
                 var bossName9 = string.Empty;
                 var bossId = 0;
                 // A body without "idx" skips the raid lookup and leaves bossId at 0.
                 if (string.IsNullOrEmpty(guildRaidId9) == false && Table.Manager.Inst.Reader.Guild_Raid.ContainsKey(Convert.ToInt32(guildRaidId9)) == true)
                 {
-                    var d9 = Table.Manager.Inst.Reader.Guild_Raid[Convert.ToInt32(guildRaidId9)];
-                    bossId = d9.BossID;
+                    var raidRow = Table.Manager.Inst.Reader.Guild_Raid[Convert.ToInt32(guildRaidId9)];
+                    bossId = raidRow.BossID;
                 }
                 // bossId stays 0 when the raid row is missing, so the boss name is empty unless
                 // Monster has an entry for 0.
                 if (Table.Manager.Inst.Reader.Monster.ContainsKey(bossId) == true)
                 {
-                    var d9 = Table.Manager.Inst.Reader.Monster[bossId];
-                    bossName9 = d9.Name;
+                    var monsterRow = Table.Manager.Inst.Reader.Monster[bossId];
+                    bossName9 = monsterRow.Name;
                 }
 
                 nodes["LBContents"].Label.text = string.Format(Global.Manager.UI.Util.UIText("UI_ETC_219"), bossName9);
@@ -119,10 +119,10 @@ public class PostItem : MonoBehaviour
                 break;
             case 10:
                 nodes["LBTitle"].Label.text = Global.Manager.UI.Util.UIText("UI_ETC_275");
-                var rb = NJson.Decode<Dictionary<string, string>>(box.body);
+                var bodyData10 = NJson.Decode<Dictionary<string, string>>(box.body);
                 var nickname = string.Empty;
-                if (rb.ContainsKey("nick") == true)
-                    nickname = rb["nick"];
+                if (bodyData10.ContainsKey("nick") == true)
+                    nickname = bodyData10["nick"];
                 nodes["LBContents"].Label.text = string.Format(Global.Manager.UI.Util.UIText("UI_ETC_276"), nickname);
                 nodes["LBSender"].Label.text = box.name;
                 break;
@@ -130,11 +130,11 @@ public class PostItem : MonoBehaviour
                 nodes["LBTitle"].Label.text = Table.Manager.Inst.Reader.UIText["UI_ETC_299"].Text;
                 nodes["LBSender"].Label.text = Table.Manager.Inst.Reader.UIText["UI_ETC_300"].Text;
 
-                var s11 = NJson.Decode<Dictionary<string, string>>(box.body);
+                var bodyData11 = NJson.Decode<Dictionary<string, string>>(box.body);
                 var dealerName = string.Empty;
                 // Unlike categories 8 to 10, these keys are read directly, so any missing key in
                 // the body throws.
-                var dealerId = Convert.ToInt32(s11["dealer"]);
+                var dealerId = Convert.ToInt32(bodyData11["dealer"]);
                 // Owning the dealer id as a helper decides the lookup table; otherwise the id must
                 // exist in Character or the indexer throws.
                 if (Global.Data.User.HelperInven.ContainsKey(dealerId) == true)
@@ -147,25 +147,25 @@ public class PostItem : MonoBehaviour
                     CCharacter dealerData = Table.Manager.Inst.Reader.Character[dealerId];
                     dealerName = dealerData.Name;
                 }
-                string gradeName = PetUtil.ToLocalizedGradeName((App.Enum.PET_GRADE)Convert.ToInt32(s11["grade"]));
+                string gradeName = PetUtil.ToLocalizedGradeName((App.Enum.PET_GRADE)Convert.ToInt32(bodyData11["grade"]));
                 string petName;
-                CPets petData = Table.Manager.Inst.Reader.Pets[Convert.ToInt32(s11["petTableId"])];
+                CPets petData = Table.Manager.Inst.Reader.Pets[Convert.ToInt32(bodyData11["petTableId"])];
                 petName = petData.Name;
-                var petLevel = s11["level"];
-                var num1 = s11["change_drug_reward"];
-                var num2 = s11["pet_food_reward"];
+                var petLevel = bodyData11["level"];
+                var changeDrugReward = bodyData11["change_drug_reward"];
+                var petFoodReward = bodyData11["pet_food_reward"];
 
                 // The format string for this category takes six arguments, two reward counts;
                 // category 12 uses a five-argument string with only one reward count.
-                nodes["LBContents"].Label.text = string.Format(Global.Manager.UI.Util.UIText("UI_ETC_297"), dealerName, gradeName, petName, petLevel, num1, num2);
+                nodes["LBContents"].Label.text = string.Format(Global.Manager.UI.Util.UIText("UI_ETC_297"), dealerName, gradeName, petName, petLevel, changeDrugReward, petFoodReward);
                 break;
             case 12:
                 nodes["LBTitle"].Label.text = Table.Manager.Inst.Reader.UIText["UI_ETC_299"].Text;
                 nodes["LBSender"].Label.text = Table.Manager.Inst.Reader.UIText["UI_ETC_300"].Text;
 
-                var s12 = NJson.Decode<Dictionary<string, string>>(box.body);
+                var bodyData12 = NJson.Decode<Dictionary<string, string>>(box.body);
                 var dealerName12 = string.Empty;
-                var dealerId12 = Convert.ToInt32(s12["dealer"]);
+                var dealerId12 = Convert.ToInt32(bodyData12["dealer"]);
                 if (Global.Data.User.HelperInven.ContainsKey(dealerId12) == true)
                 {
                     CHelper dealerData = Table.Manager.Inst.Reader.Helper[dealerId12];
@@ -177,14 +177,14 @@ public class PostItem : MonoBehaviour
                     dealerName12 = dealerData.Name;
                 }
 
-                string gradeName2 = PetUtil.ToLocalizedGradeName((App.Enum.PET_GRADE)Convert.ToInt32(s12["grade"]));
+                string gradeName2 = PetUtil.ToLocalizedGradeName((App.Enum.PET_GRADE)Convert.ToInt32(bodyData12["grade"]));
                 string petName2;
-                CPets petData2 = Table.Manager.Inst.Reader.Pets[Convert.ToInt32(s12["petTableId"])];
+                CPets petData2 = Table.Manager.Inst.Reader.Pets[Convert.ToInt32(bodyData12["petTableId"])];
                 petName2 = petData2.Name;
-                var petLevel2 = s12["level"];
-                var num12 = s12["change_drug_reward"];
+                var petLevel2 = bodyData12["level"];
+                var changeDrugReward12 = bodyData12["change_drug_reward"];
 
-                nodes["LBContents"].Label.text = string.Format(Global.Manager.UI.Util.UIText("UI_ETC_298"), dealerName12, gradeName2, petName2, petLevel2, num12);
+                nodes["LBContents"].Label.text = string.Format(Global.Manager.UI.Util.UIText("UI_ETC_298"), dealerName12, gradeName2, petName2, petLevel2, changeDrugReward12);
                 break;
             case 13:
                 nodes["LBTitle"].Label.text = Global.Manager.UI.Util.UIText("UI_ArmsMyth_17");
@@ -250,8 +250,8 @@ public class PostItem : MonoBehaviour
     {
         if (box.items == null && box.state == 1)
         {
-            var ro = new InBoxAccept.Req(box.gid);
-            Singleton<ApiTrans>.Inst.Push(ro, InboxReq);
+            var acceptReq = new InBoxAccept.Req(box.gid);
+            Singleton<ApiTrans>.Inst.Push(acceptReq, InboxReq);
         }
     }
 
@@ -287,23 +287,23 @@ public class PostItem : MonoBehaviour
     {
         // A failed result throws here, so nothing below runs and the row stays claimable.
         Singleton<ApiTrans>.Inst.IfErrorThrowException(result);
-        var ao = NJson.Decode<InBoxAccept.Ack>(reply);
-        if (ao.rewardList != null)
+        var acceptAck = NJson.Decode<InBoxAccept.Ack>(reply);
+        if (acceptAck.rewardList != null)
         {
-            for (int i = 0; i < ao.rewardList.Count; i++)
+            for (int i = 0; i < acceptAck.rewardList.Count; i++)
             {
-                var reward = ao.rewardList[i];
+                var reward = acceptAck.rewardList[i];
                 // Each returned reward list is applied to local data before the summary panel
                 // opens.
                 Global.Box.Arms.ApplyRewardList(reward.items);
             }
         }
         var rewardList = new List<RewardList>();
-        if (ao.rewardList != null)
+        if (acceptAck.rewardList != null)
         {
-            for (int i = 0; i < ao.rewardList.Count; i++)
+            for (int i = 0; i < acceptAck.rewardList.Count; i++)
             {
-                rewardList.Add(ao.rewardList[i].items);
+                rewardList.Add(acceptAck.rewardList[i].items);
             }
         }
 
