@@ -187,7 +187,7 @@ public class WeaponList
 		curWeaponList.Clear ();
 		curMythWeaponList.Clear();
 
-		List<WeaponItemForSorting> list = new List<WeaponItemForSorting> ();
+		List<WeaponItemForSorting> sortingItems = new List<WeaponItemForSorting> ();
 
 		// The key only orders correctly while ID stays below typeOverFlag and Type times
 		// typeOverFlag stays below seasonOverFlag; larger values let one field spill into the
@@ -210,15 +210,15 @@ public class WeaponList
 				data = row.Value
 			};
 
-			list.Add (item);
+			sortingItems.Add (item);
 		}
 
-		list.Sort ((item1, item2) =>
+		sortingItems.Sort ((item1, item2) =>
 		{
 			return item1.flag.CompareTo(item2.flag);
 		});
 
-		foreach (var item in list)
+		foreach (var item in sortingItems)
 		{
 			// Unlike SetCurWeaponList, mythic rows here fall back into the normal list when
 			// useMythWeapon is off.
