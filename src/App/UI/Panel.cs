@@ -460,13 +460,13 @@ namespace App.UI
 
             // Every gathered object is released even when EndScene throws, because the release
             // sits in finally. The blackout panel is released without EndScene.
-            foreach (GameObject obj in removeList)
+            foreach (GameObject removedObject in removeList)
             {
                 try
                 {
-                    BasePanel tmp = obj.GetComponent<BasePanel>();
-                    if (tmp != null && !(tmp is App.UI.Common.BlackoutPanel))
-                        obj.GetComponent<BasePanel>().EndScene();
+                    BasePanel basePanel = removedObject.GetComponent<BasePanel>();
+                    if (basePanel != null && !(basePanel is App.UI.Common.BlackoutPanel))
+                        removedObject.GetComponent<BasePanel>().EndScene();
                 }
                 catch (Exception ex)
                 {
@@ -474,7 +474,7 @@ namespace App.UI
                 }
                 finally
                 {
-                    Global.Manager.Resource.Release(obj);
+                    Global.Manager.Resource.Release(removedObject);
                 }
             }
 
