@@ -187,7 +187,7 @@ namespace App.Game
                             // Everything else, including enemy summons, is gathered first and
                             // removed afterward, so ctrlList is not changed while it is being
                             // walked.
-                            var tmp = new List<BaseCtrl>();
+                            var removeList = new List<BaseCtrl>();
                             for(var i = 0; i < ctrlList.Count; i++)
                             {
                                 var unit = ctrlList[i];
@@ -200,13 +200,13 @@ namespace App.Game
                                 if(unit.GENERIC == UNIT_GENERIC.SUMMON_UNIT)
                                     if(((Summon) unit).Data.Group == UNIT_GROUP.PLAYER) continue;
 
-                                tmp.Add(unit);
+                                removeList.Add(unit);
                             }
-                            while (tmp.Count > 0)
+                            while (removeList.Count > 0)
                             {
-                                var ctrl = tmp[0];
+                                var ctrl = removeList[0];
                                 RemoveUnit(ctrl);
-                                tmp.RemoveAt(0);
+                                removeList.RemoveAt(0);
                             }
                             GameManager.Inst.StartCoroutine(pBoss.RunAway());
                             State = STAGE_STATE.END;
@@ -262,16 +262,16 @@ namespace App.Game
 
                 if(maxX < pc.Position.x) maxX = pc.Position.x;
 
-                var list = Global.Data.User.KingdomCharacters;
-                if(list != null)
+                var savedHpList = Global.Data.User.KingdomCharacters;
+                if(savedHpList != null)
                 {
-                    for(var j = 0; j < list.Count; j++)
+                    for(var j = 0; j < savedHpList.Count; j++)
                     {
                         // Restores the HP saved from an earlier fight. A ratio of 1.0 or more
                         // keeps full HP.
-                        if (list[j].idx == id && list[j].hpRatio < 1.0f)
+                        if (savedHpList[j].idx == id && savedHpList[j].hpRatio < 1.0f)
                         {
-                            BigInteger hp = pc.MaxHP * (BigInteger)list[j].hpRatio;
+                            BigInteger hp = pc.MaxHP * (BigInteger)savedHpList[j].hpRatio;
                             pc.SetHP(hp.ToNet());
                         }
                     }
@@ -595,15 +595,15 @@ namespace App.Game
             rage.time += diff;
             rage.last = now;
 
-            var t    = (int) Singleton<Table.Manager>.Inst.Reader.CONST["Kingdom_Rage_Recover"].Value;
+            var recoverSecs    = (int) Singleton<Table.Manager>.Inst.Reader.CONST["Kingdom_Rage_Recover"].Value;
             // Whole recovery periods earned. For example, with Kingdom_Rage_Recover = 30, a banked
             // time of 35000 ms gives 1, the count rises by one and 5000 ms carries over.
-            var recv = (int) Mathf.Floor((float) (rage.time / 1000 / t));
+            var recv = (int) Mathf.Floor((float) (rage.time / 1000 / recoverSecs));
             if(recv < 1) return rage.count;
             if(recv > 1) recv = 1;
 
             rage.count += recv;
-            rage.time  -= recv * t * 1000;
+            rage.time  -= recv * recoverSecs * 1000;
             if(rage.time < 0) rage.time = 0;
             // At the cap, the leftover progress is dropped so the gauge shows empty.
             if(rage.count >= maxRageCount)
@@ -619,10 +619,10 @@ namespace App.Game
         {
             if(rage.time == 0) return 0;
 
-            var t = (float) Singleton<Table.Manager>.Inst.Reader.CONST["Kingdom_Rage_Recover"].Value;
+            var recoverSecs = (float) Singleton<Table.Manager>.Inst.Reader.CONST["Kingdom_Rage_Recover"].Value;
             // Progress toward the next point in percent, counted in whole seconds. For example,
             // 15500 ms with a period of 30 gives 15 / 30 × 100 = 50.
-            return (int) (rage.time / 1000) / t * 100;
+            return (int) (rage.time / 1000) / recoverSecs * 100;
         }
 
         public override void BeginRageMode(GameUnit unit)
@@ -641,7 +641,7 @@ namespace App.Game
         /// </summary>
         private List<Character> GetCharactersHpInfo()
         {
-            List<Character> list = new List<Character>();
+            List<Character> hpInfoList = new List<Character>();
             var ids = Global.Data.User.KingdomInfo.joins;
 
             var units = GetUnitList(UNIT_GROUP.PLAYER);
@@ -649,23 +649,23 @@ namespace App.Game
             for(var i = 0; i < ids.Count; i++)
             {
                 var id = ids[i];
-                var set = 0f;
+                var ratio = 0f;
                 for(var j = 0; j < units.Count; j++)
                 {
                     if (units[j].Data.Idx == id)
                     {
-                        set = (units[j].NowHP / units[j].MaxHP).ToFloat();
+                        ratio = (units[j].NowHP / units[j].MaxHP).ToFloat();
                         break;
                     }
                 }
-                if(set < 0.99f)
+                if(ratio < 0.99f)
                 {
                     Character info = new Character()
                     {
                         idx = id,
-                        hpRatio = set
+                        hpRatio = ratio
                     };
-                    list.Add(info);
+                    hpInfoList.Add(info);
                 }
 
             }
@@ -677,21 +677,21 @@ namespace App.Game
             {
                 for(var i = 0; i < remainList.Count; i++)
                 {
-                    bool flag = false;
-                    for(var j = 0; j < list.Count; j++)
+                    bool isListed = false;
+                    for(var j = 0; j < hpInfoList.Count; j++)
                     {
-                        if(remainList[i].idx == list[j].idx)
+                        if(remainList[i].idx == hpInfoList[j].idx)
                         {
-                            flag = true;
+                            isListed = true;
                             break;
                         }
                     }
-                    if (!flag && !ids.Contains(remainList[i].idx))
-                        list.Add(remainList[i]);
+                    if (!isListed && !ids.Contains(remainList[i].idx))
+                        hpInfoList.Add(remainList[i]);
                 }
             }
 
-            return list;
+            return hpInfoList;
         }
     }
 }
