@@ -282,8 +282,8 @@ public class GuildRewardInfoPanel : TSBasePanel
 
             var skeleton = ani.GetComponent<SkeletonAnimation>();
             // Uses row 6 of the MimicBoxAni table for the animation key names and times.
-            var ay = Singleton<Table.Manager>.Inst.Reader.MimicBoxAni[6];
-            mimicAni = new App.UI.UIAnimationCtrl(skeleton, Global.Utils.ToKeyName(ay), Global.Utils.ToKeyTime(ay));
+            var aniRow = Singleton<Table.Manager>.Inst.Reader.MimicBoxAni[6];
+            mimicAni = new App.UI.UIAnimationCtrl(skeleton, Global.Utils.ToKeyName(aniRow), Global.Utils.ToKeyTime(aniRow));
             mimicAni.OnStart();
         }
     }
@@ -701,7 +701,7 @@ public class GuildRewardInfoPanel : TSBasePanel
         return (join.candy != null ? join.candy[(int)type] : 0) + join.accum[(int)type];
     }
 
-    private void AllcateIcon(Join item, int num)
+    private void AllcateIcon(Join item, int rank)
     {
         var icon = Global.Manager.Resource.LoadUiResource("UI/Guild/GuildRankStageItem");
         Global.Manager.UI.Util.SetChild(grid, icon);
@@ -709,7 +709,7 @@ public class GuildRewardInfoPanel : TSBasePanel
         if (item != null)
         {
             var stageItem = icon.GetComponent<GuildRankStageItem>();
-            stageItem.Init(item, GuildRankStageItem.CANDY_TYPE.ACCUM, num);
+            stageItem.Init(item, GuildRankStageItem.CANDY_TYPE.ACCUM, rank);
 
             icon.SetActive(true);
         }
