@@ -86,9 +86,9 @@ public class GoldenBellPanel : TSBasePanel
         return;
     }
 
-    private void SetInfoDesc(int num)
+    private void SetInfoDesc(int descIndex)
     {
-        this.nodes["LBInfo"].Label.text = Global.Manager.UI.Util.UIText(this.goldenBellDesc[num]);
+        this.nodes["LBInfo"].Label.text = Global.Manager.UI.Util.UIText(this.goldenBellDesc[descIndex]);
         return;
     }
 
