@@ -128,12 +128,12 @@ public class WeaponReforgeOptionSelectPanel : TSBasePanel {
 			statValueString = Global.Manager.UI.Data.GetStatsString(curStats.Target, curStats.Type, App.UI.Data.STATS_UNIT_TYPE.WEAPON, (BigInteger)statValue, false);
 		}
 
-		string str = string.Format("{0} {1}", Global.Manager.UI.Util.UIText(statName), statValueString);
+		string curStatText = string.Format("{0} {1}", Global.Manager.UI.Util.UIText(statName), statValueString);
 		if (this.applyType == WEAPON_APPLY.EQUIP) {
-			this.labelCurStat.text = string.Format("[{0}] {1}", Global.Manager.UI.Util.UIText("UI_Arm_03"), str);
+			this.labelCurStat.text = string.Format("[{0}] {1}", Global.Manager.UI.Util.UIText("UI_Arm_03"), curStatText);
 		}
 		else {
-			this.labelCurStat.text = string.Format("[{0}] {1}", Global.Manager.UI.Util.UIText("UI_Arm_04"), str);
+			this.labelCurStat.text = string.Format("[{0}] {1}", Global.Manager.UI.Util.UIText("UI_Arm_04"), curStatText);
 		}
 
 		this.SetOptionList();
@@ -234,8 +234,8 @@ public class WeaponReforgeOptionSelectPanel : TSBasePanel {
 		return item;
 	}
 
-	private void OnClickOptionListItem(int n) {
-		this.selectedGroupId = n;
+	private void OnClickOptionListItem(int groupId) {
+		this.selectedGroupId = groupId;
 
 		for (int i = 0; i < this.itemList.Count; ++i) {
 			this.itemList[i].SetSelected(this.selectedGroupId == this.itemList[i].GroupId);
