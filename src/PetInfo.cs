@@ -203,14 +203,14 @@ public class PetInfo : StateBehaviour<PetInfo>
             // Deck nodes are named SetGrp1, SetGrp2, ... in DECK_SLOT enum order, 1-based; a slot
             // with no matching node is skipped.
             int i = 1;
-            foreach(var e in (DECK_SLOT[])Enum.GetValues(typeof(DECK_SLOT)))
+            foreach(var deckSlot in (DECK_SLOT[])Enum.GetValues(typeof(DECK_SLOT)))
             {
-                bool equipped = PetUtil.IsEquippedDeck((int)e, StateBehaviour.petId);
+                bool equipped = PetUtil.IsEquippedDeck((int)deckSlot, StateBehaviour.petId);
 
-                var t = gridDeck.transform.Find("SetGrp" + i);
-                if(t != null)
+                var setGrp = gridDeck.transform.Find("SetGrp" + i);
+                if(setGrp != null)
                 {
-                    t.gameObject.SetActive(equipped);
+                    setGrp.gameObject.SetActive(equipped);
                 }
 
                 ++i;
