@@ -248,11 +248,11 @@ public class DonationDetailGrp : MonoBehaviour {
             return;
         }
 
-        float t = nodes["GODonationSlider"].GameObject.GetComponent<UISlider>().value;
+        float sliderValue = nodes["GODonationSlider"].GameObject.GetComponent<UISlider>().value;
 
-        // Truncates toward zero. With a max of 10, t = 0.99 gives 9, and only t = 1 reaches the
+        // Truncates toward zero. With a max of 10, sliderValue = 0.99 gives 9, and only sliderValue = 1 reaches the
         // max.
-        int donationValue = (int)(t * maxWeaponCount);
+        int donationValue = (int)(sliderValue * maxWeaponCount);
         SetDonationValue(donationValue, true);
     }
 
@@ -324,7 +324,7 @@ public class DonationDetailGrp : MonoBehaviour {
         // handle where the user holds it instead of snapping it to the integer step.
         if (!isChangeEvent)
         {
-            float t = 0;
+            float sliderValue = 0;
             // Avoids dividing by zero when there is nothing to donate.
             if (donationValue <= 0 && maxWeaponCount <= 0)
             {
@@ -332,8 +332,8 @@ public class DonationDetailGrp : MonoBehaviour {
             }
             else
             {
-                t = (float)donationValue / maxWeaponCount;
-                nodes["GODonationSlider"].GameObject.GetComponent<UISlider>().value = t;
+                sliderValue = (float)donationValue / maxWeaponCount;
+                nodes["GODonationSlider"].GameObject.GetComponent<UISlider>().value = sliderValue;
             }
         }
 
