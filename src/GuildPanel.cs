@@ -402,8 +402,8 @@ public class GuildPanel : TSBasePanel
 		{
 			// The connecting panel is closed before the result check so it never stays open after
 			// a failed request.
-			GameObject obj = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
-			obj.GetComponent<SubBasePanel>().EndPanel();
+			GameObject connectingPanel = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
+			connectingPanel.GetComponent<SubBasePanel>().EndPanel();
 
 			
 			if (result != "success")
