@@ -460,38 +460,38 @@ public class GameInfoPanel : TSBasePanel
 	/// </summary>
 	private void SetAsset()
 	{
-		Transform transform = panelSeleterGrp.transform.Find("AssetGrp");
-		Transform transform2 = transform.Find("KarmaCostGrp");
-		Transform transform3 = transform.Find("StoneCostGrp");
-		Transform transform4 = transform.Find("DiaCostGrp");
-		Transform transform5 = transform.Find("PetFoodCostGrp");
-		transform2.gameObject.SetActive(false);
-		transform3.gameObject.SetActive(false);
-		transform4.gameObject.SetActive(false);
-		transform5.gameObject.SetActive(false);
-		UILabel component = transform2.Find("LabelGrp").Find("Label").GetComponent<UILabel>();
-		component.text = Global.Data.User.Assets[ASSET.KARMA].Value.ToDisplay(false);
-		UILabel component2 = transform3.Find("LabelGrp").Find("Label").GetComponent<UILabel>();
-		component2.GetComponent<UILabel>().text = Global.Data.User.Assets[ASSET.STONE].Value.ToDisplay(false);
-		UILabel component3 = transform4.Find("LabelGrp/Label").GetComponent<UILabel>();
+		Transform assetGrp = panelSeleterGrp.transform.Find("AssetGrp");
+		Transform karmaCostGrp = assetGrp.Find("KarmaCostGrp");
+		Transform stoneCostGrp = assetGrp.Find("StoneCostGrp");
+		Transform diaCostGrp = assetGrp.Find("DiaCostGrp");
+		Transform petFoodCostGrp = assetGrp.Find("PetFoodCostGrp");
+		karmaCostGrp.gameObject.SetActive(false);
+		stoneCostGrp.gameObject.SetActive(false);
+		diaCostGrp.gameObject.SetActive(false);
+		petFoodCostGrp.gameObject.SetActive(false);
+		UILabel karmaLabel = karmaCostGrp.Find("LabelGrp").Find("Label").GetComponent<UILabel>();
+		karmaLabel.text = Global.Data.User.Assets[ASSET.KARMA].Value.ToDisplay(false);
+		UILabel stoneLabel = stoneCostGrp.Find("LabelGrp").Find("Label").GetComponent<UILabel>();
+		stoneLabel.GetComponent<UILabel>().text = Global.Data.User.Assets[ASSET.STONE].Value.ToDisplay(false);
+		UILabel diaLabel = diaCostGrp.Find("LabelGrp/Label").GetComponent<UILabel>();
 		// Diamonds use the "n0" number format, with digit grouping and no decimals, while the
 		// other currencies use ToDisplay.
-		component3.GetComponent<UILabel>().text = Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString("n0");
-		UILabel component4 = transform5.Find("LabelGrp").Find("Label").GetComponent<UILabel>();
-		component4.text = Global.Data.User.Assets[ASSET.PET_FOOD].Value.ToDisplay(false);
+		diaLabel.GetComponent<UILabel>().text = Global.Data.User.Assets[ASSET.DIAMOND].Value.ToString("n0");
+		UILabel petFoodLabel = petFoodCostGrp.Find("LabelGrp").Find("Label").GetComponent<UILabel>();
+		petFoodLabel.text = Global.Data.User.Assets[ASSET.PET_FOOD].Value.ToDisplay(false);
 		switch (curPanelType)
 		{
 		case CHAR_INFO_PANEL_TYPE.CHAR:
-			transform2.gameObject.SetActive(true);
+			karmaCostGrp.gameObject.SetActive(true);
 			break;
 		case CHAR_INFO_PANEL_TYPE.WEAPON:
-			transform3.gameObject.SetActive(true);
+			stoneCostGrp.gameObject.SetActive(true);
 			break;
 		case CHAR_INFO_PANEL_TYPE.COSTUME:
-			transform4.gameObject.SetActive(true);
+			diaCostGrp.gameObject.SetActive(true);
 			break;
 		case CHAR_INFO_PANEL_TYPE.PET:
-			transform5.gameObject.SetActive(true);
+			petFoodCostGrp.gameObject.SetActive(true);
 			break;
 		}
 	}
@@ -502,38 +502,38 @@ public class GameInfoPanel : TSBasePanel
 	/// </summary>
 	private void SetTitle()
 	{
-		Transform transform = panelSelecterGrp.transform.Find("InfoGrp");
-		Transform transform2 = transform.Find("Icon");
-		UILabel component = transform.Find("Info").Find("Label").GetComponent<UILabel>();
-		UISprite component2 = transform2.Find("Icon").GetComponent<UISprite>();
-		UISprite component3 = transform2.Find("Bg").GetComponent<UISprite>();
-		component2.SetDimensions(52, 58);
-		component3.SetDimensions(66, 66);
-		transform2.localPosition = new Vector3(-200f, 0f, 0f);
+		Transform infoGrp = panelSelecterGrp.transform.Find("InfoGrp");
+		Transform iconGrp = infoGrp.Find("Icon");
+		UILabel titleLabel = infoGrp.Find("Info").Find("Label").GetComponent<UILabel>();
+		UISprite iconSprite = iconGrp.Find("Icon").GetComponent<UISprite>();
+		UISprite iconBgSprite = iconGrp.Find("Bg").GetComponent<UISprite>();
+		iconSprite.SetDimensions(52, 58);
+		iconBgSprite.SetDimensions(66, 66);
+		iconGrp.localPosition = new Vector3(-200f, 0f, 0f);
 		switch (curPanelType)
 		{
 		case CHAR_INFO_PANEL_TYPE.CHAR:
-			component.text = Singleton<Table.Manager>.Inst.Reader.UIText["UI_Character_001"].Text;
-			component2.spriteName = "icon_go_skill01";
+			titleLabel.text = Singleton<Table.Manager>.Inst.Reader.UIText["UI_Character_001"].Text;
+			iconSprite.spriteName = "icon_go_skill01";
 			break;
 		case CHAR_INFO_PANEL_TYPE.WEAPON:
-			component.text = Singleton<Table.Manager>.Inst.Reader.UIText["UI_Arm_01"].Text;
-			component2.spriteName = "icon_go_weapon01";
+			titleLabel.text = Singleton<Table.Manager>.Inst.Reader.UIText["UI_Arm_01"].Text;
+			iconSprite.spriteName = "icon_go_weapon01";
 			break;
 		case CHAR_INFO_PANEL_TYPE.SHOP:
-			component2.SetDimensions(88, 64);
-			component3.SetDimensions(93, 66);
-			transform2.localPosition = new Vector3(-210f, 0f, 0f);
-			component.text = Singleton<Table.Manager>.Inst.Reader.UIText["UI_ArmShop_001"].Text;
-			component2.spriteName = "icon_w_market01";
+			iconSprite.SetDimensions(88, 64);
+			iconBgSprite.SetDimensions(93, 66);
+			iconGrp.localPosition = new Vector3(-210f, 0f, 0f);
+			titleLabel.text = Singleton<Table.Manager>.Inst.Reader.UIText["UI_ArmShop_001"].Text;
+			iconSprite.spriteName = "icon_w_market01";
 			break;
 		case CHAR_INFO_PANEL_TYPE.COSTUME:
-			component.text = Singleton<Table.Manager>.Inst.Reader.UIText["UI_Costume_01"].Text;
-			component2.spriteName = "icon_go_costume01";
+			titleLabel.text = Singleton<Table.Manager>.Inst.Reader.UIText["UI_Costume_01"].Text;
+			iconSprite.spriteName = "icon_go_costume01";
 			break;
 		case CHAR_INFO_PANEL_TYPE.PET:
-			component.text = Singleton<Table.Manager>.Inst.Reader.UIText["UI_Pet"].Text;
-			component2.spriteName = "icon_go_pet01";
+			titleLabel.text = Singleton<Table.Manager>.Inst.Reader.UIText["UI_Pet"].Text;
+			iconSprite.spriteName = "icon_go_pet01";
 			break;
 		}
 	}
@@ -546,13 +546,13 @@ public class GameInfoPanel : TSBasePanel
 	private void IsAbleScrollView(GameObject parent)
 	{
 		Transform child = parent.transform.GetChild(0);
-		UIGrid component = child.GetComponent<UIGrid>();
-		if (!(component == null))
+		UIGrid grid = child.GetComponent<UIGrid>();
+		if (!(grid == null))
 		{
-			float num = component.cellHeight;
-			num *= (float)child.childCount;
+			float contentHeight = grid.cellHeight;
+			contentHeight *= (float)child.childCount;
 			float y = parent.GetComponent<UIPanel>().GetWindowSize().y;
-			parent.GetComponent<UIScrollView>().enabled = !(y > num);
+			parent.GetComponent<UIScrollView>().enabled = !(y > contentHeight);
 		}
 	}
 
@@ -580,13 +580,13 @@ public class GameInfoPanel : TSBasePanel
 		else if (curPanelType == CHAR_INFO_PANEL_TYPE.WEAPON)
 		{
 			nowWeaponIdx = Global.Manager.UI.Data.Unit[nowIdx].Base.Weapon;
-			bool flag = Global.Manager.UI.Data.Unit[idx].isHelper;
-			if (flag)
+			bool isHelper = Global.Manager.UI.Data.Unit[idx].isHelper;
+			if (isHelper)
 			{
 				SetHolyItem();
 			}
-			weaponInfo.Init(idx, nowWeaponIdx, flag);
-			weaponList.Init(idx, flag);
+			weaponInfo.Init(idx, nowWeaponIdx, isHelper);
+			weaponList.Init(idx, isHelper);
 		}
 		else if (curPanelType == CHAR_INFO_PANEL_TYPE.COSTUME)
 		{
@@ -685,9 +685,9 @@ public class GameInfoPanel : TSBasePanel
 	{
 		UIEventListener.Get(panelSelecterGrp.transform.Find("Close").gameObject).onClick = ClickCloseBtn;
 		UIEventListener.Get(nodesTab["GOTabWPSelect"].GameObject).onClick = ClickOpenBtn;
-		Transform transform = panelSeleterGrp.transform.Find("AssetGrp");
-		GameObject gameObject = transform.Find("DiaCostGrp/PlusBtnGrp").gameObject;
-		UIEventListener.Get(gameObject).onClick = onClickDiaPlusBtn;
+		Transform assetGrp = panelSeleterGrp.transform.Find("AssetGrp");
+		GameObject diaPlusBtn = assetGrp.Find("DiaCostGrp/PlusBtnGrp").gameObject;
+		UIEventListener.Get(diaPlusBtn).onClick = onClickDiaPlusBtn;
 		UIEventListener.Get(nodesTab["GOTabCostume"].GameObject).onClick = OpenCostumeInfoPanel;
 		UIEventListener.Get(nodesTab["GOTabWeapon"].GameObject).onClick = OpenWeaponInfoPanel;
 		UIEventListener.Get(nodesTab["GOTabCharacter"].GameObject).onClick = OpenCharInfoPanel;
@@ -713,10 +713,10 @@ public class GameInfoPanel : TSBasePanel
 
 	private void OpenPetInfoPanel(GameObject go)
 	{
-		EFUISoundPlay component = go.GetComponent<EFUISoundPlay>();
-		if (component != null)
+		EFUISoundPlay soundPlay = go.GetComponent<EFUISoundPlay>();
+		if (soundPlay != null)
 		{
-			component.OnApply();
+			soundPlay.OnApply();
 		}
 		if (curPanelType != CHAR_INFO_PANEL_TYPE.PET)
 		{
@@ -726,10 +726,10 @@ public class GameInfoPanel : TSBasePanel
 
 	private void OpenCharInfoPanel(GameObject go)
 	{
-		EFUISoundPlay component = go.GetComponent<EFUISoundPlay>();
-		if (component != null)
+		EFUISoundPlay soundPlay = go.GetComponent<EFUISoundPlay>();
+		if (soundPlay != null)
 		{
-			component.OnApply();
+			soundPlay.OnApply();
 		}
 		if (curPanelType != CHAR_INFO_PANEL_TYPE.CHAR)
 		{
@@ -739,10 +739,10 @@ public class GameInfoPanel : TSBasePanel
 
 	private void OpenWeaponInfoPanel(GameObject go)
 	{
-		EFUISoundPlay component = go.GetComponent<EFUISoundPlay>();
-		if (component != null)
+		EFUISoundPlay soundPlay = go.GetComponent<EFUISoundPlay>();
+		if (soundPlay != null)
 		{
-			component.OnApply();
+			soundPlay.OnApply();
 		}
 		if (curPanelType != CHAR_INFO_PANEL_TYPE.WEAPON)
 		{
@@ -757,10 +757,10 @@ public class GameInfoPanel : TSBasePanel
 
 	private void OpenCostumeInfoPanel(GameObject go)
 	{
-		EFUISoundPlay component = go.GetComponent<EFUISoundPlay>();
-		if (component != null)
+		EFUISoundPlay soundPlay = go.GetComponent<EFUISoundPlay>();
+		if (soundPlay != null)
 		{
-			component.OnApply();
+			soundPlay.OnApply();
 		}
 		if (curPanelType != CHAR_INFO_PANEL_TYPE.COSTUME)
 		{
