@@ -237,7 +237,7 @@ public class RankInfoPanel : TSBasePanel
 	/// </summary>
 	private void ClickSwapBtn(GameObject go)
 	{
-		UITweener component = this.btnGrpNodes["GORankPoplist"].GameObject.GetComponent<UITweener>();
+		UITweener poplistTween = this.btnGrpNodes["GORankPoplist"].GameObject.GetComponent<UITweener>();
 		if (this.isOpenRankSelectList)
 		{
 			this.btnGrpNodes["GORankPoplist"].GameObject.SetActive(false);
@@ -248,8 +248,8 @@ public class RankInfoPanel : TSBasePanel
 			this.btnGrpNodes["GORankPoplist"].GameObject.SetActive(true);
 			this.RankSelectMark();
 			this.isOpenRankSelectList = true;
-			component.ResetToBeginning();
-			component.PlayForward();
+			poplistTween.ResetToBeginning();
+			poplistTween.PlayForward();
 		}
 	}
 
@@ -401,9 +401,9 @@ public class RankInfoPanel : TSBasePanel
 			return;
 		}
 		// The connecting panel is closed on both the error path and the success path.
-		GameObject gameObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
-		SubBasePanel component = gameObject.GetComponent<SubBasePanel>();
-		component.EndPanel();
+		GameObject connectingPanelObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
+		SubBasePanel connectingPanel = connectingPanelObject.GetComponent<SubBasePanel>();
+		connectingPanel.EndPanel();
 		this.userCandyNodes["GOItemGrid"].GameObject.SetActive(true);
 		CandyUserAck candyUserAck = (CandyUserAck)ack;
 		this.nowUserCandyList = candyUserAck.ranker;
@@ -450,19 +450,19 @@ public class RankInfoPanel : TSBasePanel
 	/// </summary>
 	private void UserCandyAllcateIcon(CandyUserAck.Summary item)
 	{
-		GameObject item2 = Global.Manager.Resource.LoadUiResource("UI/Rank/UserCandyRankItem", true);
-		Global.Manager.UI.Util.SetChild(this.userCandyNodes["GOItemGrid"].GameObject, item2, -1);
+		GameObject row = Global.Manager.Resource.LoadUiResource("UI/Rank/UserCandyRankItem", true);
+		Global.Manager.UI.Util.SetChild(this.userCandyNodes["GOItemGrid"].GameObject, row, -1);
 		if (item != null)
 		{
-			UserCandyRankItem component = item2.GetComponent<UserCandyRankItem>();
-			component.Init(item);
-			item2.SetActive(true);
+			UserCandyRankItem rankItem = row.GetComponent<UserCandyRankItem>();
+			rankItem.Init(item);
+			row.SetActive(true);
 		}
 		else
 		{
-			item2.SetActive(false);
+			row.SetActive(false);
 		}
-		this.userCandyPrefab.Add(item2);
+		this.userCandyPrefab.Add(row);
 	}
 
 	private void UserCandyOnInitializeItem(GameObject go, int wrapIndex, int realIndex)
@@ -471,8 +471,8 @@ public class RankInfoPanel : TSBasePanel
 		{
 			// Math.Abs turns a negative realIndex into a non-negative list index.
 			CandyUserAck.Summary item = this.nowUserCandyList[Math.Abs(realIndex)];
-			UserCandyRankItem component = go.GetComponent<UserCandyRankItem>();
-			component.Init(item);
+			UserCandyRankItem rankItem = go.GetComponent<UserCandyRankItem>();
+			rankItem.Init(item);
 			go.name = item.nick.ToString();
 			go.SetActive(true);
 		}
@@ -560,9 +560,9 @@ public class RankInfoPanel : TSBasePanel
 
 	private void OnReqGuildCandyList(Exception ex, object ack)
 	{
-		GameObject gameObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
-		SubBasePanel component = gameObject.GetComponent<SubBasePanel>();
-		component.EndPanel();
+		GameObject connectingPanelObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
+		SubBasePanel connectingPanel = connectingPanelObject.GetComponent<SubBasePanel>();
+		connectingPanel.EndPanel();
 		if (ex != null)
 		{
 			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.POPUP_PANEL, new object[]
@@ -619,26 +619,26 @@ public class RankInfoPanel : TSBasePanel
 	/// </summary>
 	private void GuildCandyAllcateIcon(CandyGuildAck.Summary item)
 	{
-		GameObject gameObject = Global.Manager.Resource.LoadUiResource("UI/Rank/GuildCandyRankItem", true);
-		Global.Manager.UI.Util.SetChild(this.guildCandyNode["GOItemGrid"].GameObject, gameObject, -1);
-		UIEventTrigger component = gameObject.GetComponent<UIEventTrigger>();
+		GameObject row = Global.Manager.Resource.LoadUiResource("UI/Rank/GuildCandyRankItem", true);
+		Global.Manager.UI.Util.SetChild(this.guildCandyNode["GOItemGrid"].GameObject, row, -1);
+		UIEventTrigger trigger = row.GetComponent<UIEventTrigger>();
 		if (item != null)
 		{
-			GuildCandyRankItem component2 = gameObject.GetComponent<GuildCandyRankItem>();
-			component2.Init(item);
-			gameObject.SetActive(true);
+			GuildCandyRankItem rankItem = row.GetComponent<GuildCandyRankItem>();
+			rankItem.Init(item);
+			row.SetActive(true);
 		}
 		else
 		{
-			gameObject.SetActive(false);
+			row.SetActive(false);
 		}
-		if (component != null)
+		if (trigger != null)
 		{
 			EventDelegate eventDelegate = new EventDelegate();
-			eventDelegate.Set(gameObject.GetComponent<GuildCandyRankItem>(), "CallDetailInfo");
-			component.onClick.Add(eventDelegate);
+			eventDelegate.Set(row.GetComponent<GuildCandyRankItem>(), "CallDetailInfo");
+			trigger.onClick.Add(eventDelegate);
 		}
-		this.guildCandyPrefab.Add(gameObject);
+		this.guildCandyPrefab.Add(row);
 	}
 
 	private void GuildCandyOnInitializeItem(GameObject go, int wrapIndex, int realIndex)
@@ -647,8 +647,8 @@ public class RankInfoPanel : TSBasePanel
 		{
 			// Math.Abs maps a negative realIndex to a non-negative index.
 			CandyGuildAck.Summary item = this.nowGuildCandyList[Math.Abs(realIndex)];
-			GuildCandyRankItem component = go.GetComponent<GuildCandyRankItem>();
-			component.Init(item);
+			GuildCandyRankItem rankItem = go.GetComponent<GuildCandyRankItem>();
+			rankItem.Init(item);
 			go.name = item.guildName.ToString();
 			go.SetActive(true);
 		}
@@ -672,12 +672,12 @@ public class RankInfoPanel : TSBasePanel
 		GuildIcon guildIcon = Singleton<Manager>.Inst.Reader.GuildIcon;
 		// Emblem indices below 1 fall back to entry 1 of the guild icon table, for background,
 		// colour and mark alike.
-		int num = (data.emblem.bg >= 1) ? data.emblem.bg : 1;
-		int num2 = (data.emblem.color >= 1) ? data.emblem.color : 1;
-		int num3 = (data.emblem.mark >= 1) ? data.emblem.mark : 1;
-		this.guildCandyNode["GOFlagBg"].Sprite.color = Global.Manager.UI.Util.ConvertColorHex(Singleton<Manager>.Inst.Reader.GuildIcon[num].BGColor);
-		this.guildCandyNode["GOMark"].Sprite.color = Global.Manager.UI.Util.ConvertColorHex(guildIcon[num2].IconColor);
-		this.guildCandyNode["GOMark"].Sprite.spriteName = guildIcon[num3].Icon;
+		int bgIndex = (data.emblem.bg >= 1) ? data.emblem.bg : 1;
+		int colorIndex = (data.emblem.color >= 1) ? data.emblem.color : 1;
+		int markIndex = (data.emblem.mark >= 1) ? data.emblem.mark : 1;
+		this.guildCandyNode["GOFlagBg"].Sprite.color = Global.Manager.UI.Util.ConvertColorHex(Singleton<Manager>.Inst.Reader.GuildIcon[bgIndex].BGColor);
+		this.guildCandyNode["GOMark"].Sprite.color = Global.Manager.UI.Util.ConvertColorHex(guildIcon[colorIndex].IconColor);
+		this.guildCandyNode["GOMark"].Sprite.spriteName = guildIcon[markIndex].Icon;
 		this.guildCandyNode["LBRanking"].Label.text = ((ack.ranking != 0) ? ack.ranking.ToString() : "-");
 		this.guildCandyNode["LBGuildName"].Label.text = data.name;
 		// Shows current members over the maximum from the constants table, for example "12/30".
@@ -722,9 +722,9 @@ public class RankInfoPanel : TSBasePanel
 			Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL).GetComponent<SubBasePanel>().EndPanel();
 			return;
 		}
-		GameObject gameObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
-		SubBasePanel component = gameObject.GetComponent<SubBasePanel>();
-		component.EndPanel();
+		GameObject connectingPanelObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
+		SubBasePanel connectingPanel = connectingPanelObject.GetComponent<SubBasePanel>();
+		connectingPanel.EndPanel();
 		this.SetUserStageRank();
 	}
 
@@ -771,19 +771,19 @@ public class RankInfoPanel : TSBasePanel
 
 	private void UserStageAllcateIcon(DailyStageAck.Summary item)
 	{
-		GameObject item2 = Global.Manager.Resource.LoadUiResource("UI/Rank/UserStageRankItem", true);
-		Global.Manager.UI.Util.SetChild(this.userStageNodes["GOItemGrid"].GameObject, item2, -1);
+		GameObject row = Global.Manager.Resource.LoadUiResource("UI/Rank/UserStageRankItem", true);
+		Global.Manager.UI.Util.SetChild(this.userStageNodes["GOItemGrid"].GameObject, row, -1);
 		if (item != null)
 		{
-			UserStageRankItem component = item2.GetComponent<UserStageRankItem>();
-			component.Init(item);
-			item2.SetActive(true);
+			UserStageRankItem rankItem = row.GetComponent<UserStageRankItem>();
+			rankItem.Init(item);
+			row.SetActive(true);
 		}
 		else
 		{
-			item2.SetActive(false);
+			row.SetActive(false);
 		}
-		this.userStagePrefab.Add(item2);
+		this.userStagePrefab.Add(row);
 	}
 
 	private void UserStageOnInitializeItem(GameObject go, int wrapIndex, int realIndex)
@@ -793,8 +793,8 @@ public class RankInfoPanel : TSBasePanel
 			// A negative realIndex passes the count check. Math.Abs maps it to a non-negative
 			// index for the cache lookup.
 			DailyStageAck.Summary stageRankInfo = Global.Data.Ranking.GetStageRankInfo(Math.Abs(realIndex), true);
-			UserStageRankItem component = go.GetComponent<UserStageRankItem>();
-			component.Init(stageRankInfo);
+			UserStageRankItem rankItem = go.GetComponent<UserStageRankItem>();
+			rankItem.Init(stageRankInfo);
 			go.name = stageRankInfo.nick.ToString();
 			go.SetActive(true);
 		}
@@ -871,9 +871,9 @@ public class RankInfoPanel : TSBasePanel
 			});
 			// On failure the connecting panel is closed here as well as on success, so it never
 			// stays open for this board.
-			GameObject gameObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
-			SubBasePanel component = gameObject.GetComponent<SubBasePanel>();
-			component.EndPanel();
+			GameObject connectingPanelObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
+			SubBasePanel connectingPanel = connectingPanelObject.GetComponent<SubBasePanel>();
+			connectingPanel.EndPanel();
 			return;
 		}
 		RankDataGet.KingdomAck kingdomAck = NJson.Decode<RankDataGet.KingdomAck>(reply);
@@ -890,14 +890,14 @@ public class RankInfoPanel : TSBasePanel
 				Global.Manager.UI.Util.UIText("UI_ETC_140"),
 				Global.Manager.UI.Util.UIText(ex.Message)
 			});
-			GameObject gameObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
-			SubBasePanel component = gameObject.GetComponent<SubBasePanel>();
-			component.EndPanel();
+			GameObject errorConnectingPanelObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
+			SubBasePanel errorConnectingPanel = errorConnectingPanelObject.GetComponent<SubBasePanel>();
+			errorConnectingPanel.EndPanel();
 			return;
 		}
-		GameObject gameObject2 = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
-		SubBasePanel component2 = gameObject2.GetComponent<SubBasePanel>();
-		component2.EndPanel();
+		GameObject connectingPanelObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.SMALL_CONNECTING_PANEL);
+		SubBasePanel connectingPanel = connectingPanelObject.GetComponent<SubBasePanel>();
+		connectingPanel.EndPanel();
 		this.userCKNodes["GOItemGrid"].GameObject.SetActive(true);
 		KingdomAck kingdomAck = (KingdomAck)ack;
 		this.nowUserCKList = kingdomAck.ranker;
@@ -944,19 +944,19 @@ public class RankInfoPanel : TSBasePanel
 
 	private void UserCKAllcateIcon(KingdomAck.Summary item)
 	{
-		GameObject item2 = Global.Manager.Resource.LoadUiResource("UI/Rank/UserCKRankItem", true);
-		Global.Manager.UI.Util.SetChild(this.userCKNodes["GOItemGrid"].GameObject, item2, -1);
+		GameObject row = Global.Manager.Resource.LoadUiResource("UI/Rank/UserCKRankItem", true);
+		Global.Manager.UI.Util.SetChild(this.userCKNodes["GOItemGrid"].GameObject, row, -1);
 		if (item != null)
 		{
-			UserCKRankItem component = item2.GetComponent<UserCKRankItem>();
-			component.Init(item);
-			item2.SetActive(true);
+			UserCKRankItem rankItem = row.GetComponent<UserCKRankItem>();
+			rankItem.Init(item);
+			row.SetActive(true);
 		}
 		else
 		{
-			item2.SetActive(false);
+			row.SetActive(false);
 		}
-		this.userCKPrefab.Add(item2);
+		this.userCKPrefab.Add(row);
 	}
 
 	private void UserCKOnInitializeItem(GameObject go, int wrapIndex, int realIndex)
@@ -965,8 +965,8 @@ public class RankInfoPanel : TSBasePanel
 		{
 			// Math.Abs maps a negative realIndex to a non-negative index.
 			KingdomAck.Summary item = this.nowUserCKList[Math.Abs(realIndex)];
-			UserCKRankItem component = go.GetComponent<UserCKRankItem>();
-			component.Init(item);
+			UserCKRankItem rankItem = go.GetComponent<UserCKRankItem>();
+			rankItem.Init(item);
 			go.name = item.nick.ToString();
 			go.SetActive(true);
 		}
@@ -1125,19 +1125,19 @@ public class RankInfoPanel : TSBasePanel
 
 	private void UserDefModAllcateIcon(MineRanking item)
 	{
-		GameObject item2 = Global.Manager.Resource.LoadUiResource("UI/DefenseBattle/DefenseBattleRankInfoItem", true);
-		Global.Manager.UI.Util.SetChild(this.userDefModNodes["GOItemGrid"].GameObject, item2, -1);
+		GameObject row = Global.Manager.Resource.LoadUiResource("UI/DefenseBattle/DefenseBattleRankInfoItem", true);
+		Global.Manager.UI.Util.SetChild(this.userDefModNodes["GOItemGrid"].GameObject, row, -1);
 		if (item != null)
 		{
-			DefenseBattleRankListItem component = item2.GetComponent<DefenseBattleRankListItem>();
-			component.Init(item);
-			item2.SetActive(true);
+			DefenseBattleRankListItem rankItem = row.GetComponent<DefenseBattleRankListItem>();
+			rankItem.Init(item);
+			row.SetActive(true);
 		}
 		else
 		{
-			item2.SetActive(false);
+			row.SetActive(false);
 		}
-		this.userDefModPrefab.Add(item2);
+		this.userDefModPrefab.Add(row);
 	}
 
 	private void UserDefModOnInitializeItem(GameObject go, int wrapIndex, int realIndex)
@@ -1147,8 +1147,8 @@ public class RankInfoPanel : TSBasePanel
 			// A negative realIndex passes the Count check. Mathf.Abs maps it to a non-negative
 			// index.
 			MineRanking item = this.prevRankingList[Mathf.Abs(realIndex)];
-			DefenseBattleRankListItem component = go.GetComponent<DefenseBattleRankListItem>();
-			component.Init(item);
+			DefenseBattleRankListItem rankItem = go.GetComponent<DefenseBattleRankListItem>();
+			rankItem.Init(item);
 			go.name = item.context.nick.ToString();
 			go.SetActive(true);
 		}
