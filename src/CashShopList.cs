@@ -114,7 +114,7 @@ public class CashShopList
 	/// </summary>
 	private List<BillingItem> GetNoneSerise()
 	{
-		List<BillingItem> list = new List<BillingItem>();
+		List<BillingItem> billingItems = new List<BillingItem>();
 		Dictionary<int, CBilling>.Enumerator enumerator = Singleton<Table.Manager>.Inst.Reader.Billing.GetEnumerator();
 		while (enumerator.MoveNext())
 		{
@@ -151,10 +151,10 @@ public class CashShopList
 			{
 				continue;
 			}
-			list.Add(new BillingItem(value));
+			billingItems.Add(new BillingItem(value));
 		}
 		enumerator.Dispose();
-		return list;
+		return billingItems;
 	}
 
 	/// <summary>
@@ -163,7 +163,7 @@ public class CashShopList
 	/// </summary>
 	private List<BillingItem> GetSerise()
 	{
-		List<BillingItem> list = new List<BillingItem>();
+		List<BillingItem> billingItems = new List<BillingItem>();
 		Dictionary<int, Table.Ganerate.BillingSeries>.Enumerator enumerator = Singleton<Table.Manager>.Inst.GenData.BillingSeries.GetEnumerator();
 		while (enumerator.MoveNext())
 		{
@@ -208,11 +208,11 @@ public class CashShopList
 				{
 					continue;
 				}
-				list.Add(new BillingItem(cBilling2));
+				billingItems.Add(new BillingItem(cBilling2));
 			}
 		}
 		enumerator.Dispose();
-		return list;
+		return billingItems;
 	}
 
 	/// <summary>
@@ -247,15 +247,15 @@ public class CashShopList
 
 	private void AllcateIcon(int realIndex)
 	{
-		GameObject gameObject = Global.Manager.Resource.LoadUiResource("UI/Shop/CashShopItem");
-		Global.Manager.UI.Util.SetChild(grid, gameObject);
-		CashShopItem component = gameObject.GetComponent<CashShopItem>();
-		component.getBillingItem = getBillingItem;
-		component.resetList = ResetCashShopList;
-		component.setShopList = SetShopList;
-		component.listInit = Init;
-		component.Init(realIndex);
-		prefabPool.Add(gameObject);
+		GameObject row = Global.Manager.Resource.LoadUiResource("UI/Shop/CashShopItem");
+		Global.Manager.UI.Util.SetChild(grid, row);
+		CashShopItem shopItem = row.GetComponent<CashShopItem>();
+		shopItem.getBillingItem = getBillingItem;
+		shopItem.resetList = ResetCashShopList;
+		shopItem.setShopList = SetShopList;
+		shopItem.listInit = Init;
+		shopItem.Init(realIndex);
+		prefabPool.Add(row);
 	}
 
 	public void OnInitializeItem(GameObject go, int wrapIndex, int realIndex)
@@ -263,8 +263,8 @@ public class CashShopList
 		// Rows past the end of the list hide the recycled object instead of binding it.
 		if (nowBillingList.Count > Mathf.Abs(realIndex))
 		{
-			CashShopItem component = go.GetComponent<CashShopItem>();
-			component.Init(Mathf.Abs(realIndex));
+			CashShopItem shopItem = go.GetComponent<CashShopItem>();
+			shopItem.Init(Mathf.Abs(realIndex));
 			go.SetActive(value: true);
 		}
 		else
@@ -372,63 +372,63 @@ public class CashShopList
 		soldOut.gameObject.SetActive(value: false);
 		CBilling cBilling = Singleton<Table.Manager>.Inst.Reader.Billing[idx];
 		CArmsBoxDesc cArmsBoxDesc = Singleton<Table.Manager>.Inst.GenData.ArmsBoxDesc[cBilling.ArmsBoxID];
-		UILabel component = specialBox.transform.Find("Title").GetComponent<UILabel>();
-		Transform transform = specialBox.transform.Find("ItemBoxGrp");
-		UISprite component2 = transform.Find("BoxIcon").GetComponent<UISprite>();
-		UILabel component3 = transform.Find("Label").GetComponent<UILabel>();
-		Transform transform2 = specialBox.transform.Find("GoodsGrp");
-		component3.text = cArmsBoxDesc.ItemDesc1(0);
-		component2.spriteName = cArmsBoxDesc.ItemIcon(0);
+		UILabel titleLabel = specialBox.transform.Find("Title").GetComponent<UILabel>();
+		Transform itemBoxGrp = specialBox.transform.Find("ItemBoxGrp");
+		UISprite boxIcon = itemBoxGrp.Find("BoxIcon").GetComponent<UISprite>();
+		UILabel boxLabel = itemBoxGrp.Find("Label").GetComponent<UILabel>();
+		Transform goodsGrp = specialBox.transform.Find("GoodsGrp");
+		boxLabel.text = cArmsBoxDesc.ItemDesc1(0);
+		boxIcon.spriteName = cArmsBoxDesc.ItemIcon(0);
 		int i = 0;
-		for (int childCount = transform2.childCount; i < childCount; i++)
+		for (int childCount = goodsGrp.childCount; i < childCount; i++)
 		{
-			Transform child = transform2.GetChild(i);
+			Transform child = goodsGrp.GetChild(i);
 			// Box item 0 is the main box shown above, so the goods children start from item 1.
 			child.Find("Icon").GetComponent<UISprite>().spriteName = cArmsBoxDesc.ItemIcon(i + 1);
 			child.Find("Label").GetComponent<UILabel>().text = cArmsBoxDesc.ItemDesc2(i + 1);
 		}
-		component.text = cBilling.ProductName;
+		titleLabel.text = cBilling.ProductName;
 	}
 
 	private void SetPackageBtn(int idx)
 	{
 		CBilling cBilling = Singleton<Table.Manager>.Inst.Reader.Billing[idx];
-		Transform transform = specialBox.transform.Find("BtnGrp");
-		Transform transform2 = transform.Find("BuyBtnGrp");
-		Transform transform3 = transform.Find("RewardBtnGrp");
-		Transform transform4 = transform.Find("Btn_Info");
+		Transform btnGrp = specialBox.transform.Find("BtnGrp");
+		Transform buyBtnGrp = btnGrp.Find("BuyBtnGrp");
+		Transform rewardBtnGrp = btnGrp.Find("RewardBtnGrp");
+		Transform infoBtn = btnGrp.Find("Btn_Info");
 		// State 2 shows the reward-claim button in place of the buy button; both go through the
 		// same purchase call.
 		if (Global.Manager.UI.Data.IAPInfo.ContainsKey(idx) && Global.Manager.UI.Data.IAPInfo[cBilling.ProductID].State == 2)
 		{
-			transform3.gameObject.SetActive(value: true);
-			transform2.gameObject.SetActive(value: false);
-			UIEventListener.Get(transform3.gameObject).onClick = BuyBtnClick;
+			rewardBtnGrp.gameObject.SetActive(value: true);
+			buyBtnGrp.gameObject.SetActive(value: false);
+			UIEventListener.Get(rewardBtnGrp.gameObject).onClick = BuyBtnClick;
 		}
 		else
 		{
-			transform3.gameObject.SetActive(value: false);
-			transform2.gameObject.SetActive(value: true);
-			UIEventListener.Get(transform2.gameObject).onClick = BuyBtnClick;
+			rewardBtnGrp.gameObject.SetActive(value: false);
+			buyBtnGrp.gameObject.SetActive(value: true);
+			UIEventListener.Get(buyBtnGrp.gameObject).onClick = BuyBtnClick;
 		}
-		UILabel component = transform2.Find("Label").GetComponent<UILabel>();
-		UISprite component2 = transform2.Find("Icon").GetComponent<UISprite>();
+		UILabel priceLabel = buyBtnGrp.Find("Label").GetComponent<UILabel>();
+		UISprite currencyIcon = buyBtnGrp.Find("Icon").GetComponent<UISprite>();
 		// The store's localized price and currency icon are used when known, otherwise the price
 		// from the game's own country price lookup.
 		if (Platform.IAPBase.Meta.ContainsKey(cBilling.ProductCode))
 		{
 			Platform.IAPBase.IAPDesc iAPDesc = Platform.IAPBase.Meta[cBilling.ProductCode];
-			component2.spriteName = "icon_money_" + iAPDesc.isoCurrencyCode;
-			component.text = iAPDesc.localizedPrice.ToString();
+			currencyIcon.spriteName = "icon_money_" + iAPDesc.isoCurrencyCode;
+			priceLabel.text = iAPDesc.localizedPrice.ToString();
 		}
 		else
 		{
-			component.text = Global.Manager.UI.Util.GetGoodsCountryPrice(cBilling.ProductID);
+			priceLabel.text = Global.Manager.UI.Util.GetGoodsCountryPrice(cBilling.ProductID);
 		}
 		// Cleared first because this runs on every refresh, and each Add would stack another
 		// handler.
-		transform4.GetComponent<UIButton>().onClick.Clear();
-		EventDelegate.Add(transform4.GetComponent<UIButton>().onClick, delegate
+		infoBtn.GetComponent<UIButton>().onClick.Clear();
+		EventDelegate.Add(infoBtn.GetComponent<UIButton>().onClick, delegate
 		{
 			Action onIapEnd = delegate
 			{
@@ -456,14 +456,14 @@ public class CashShopList
 		}
 		// ttl is midnight counted as if local time were UTC, so the time zone offset is subtracted
 		// to compare it with the real clock.
-		long num = ttl - Global.Utils.Secs() - Global.Utils.TzBySec;
-		if (num > 86400)
+		long secsLeft = ttl - Global.Utils.Secs() - Global.Utils.TzBySec;
+		if (secsLeft > 86400)
 		{
 			return;
 		}
-		UILabel component = soldOut.Find("TimerGrp").Find("Label").GetComponent<UILabel>();
-		component.text = Global.Manager.UI.Util.ConvertSecToTimeString(num, 1);
-		if (num <= 0)
+		UILabel timerLabel = soldOut.Find("TimerGrp").Find("Label").GetComponent<UILabel>();
+		timerLabel.text = Global.Manager.UI.Util.ConvertSecToTimeString(secsLeft, 1);
+		if (secsLeft <= 0)
 		{
 			ttl = 0L;
 			SetSpecialBox();
@@ -524,8 +524,8 @@ public class CashShopList
 		{
 			// Runs even after an error or the early return, so the connecting panel is always
 			// closed.
-			GameObject gameObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.CONNECTING_PANEL);
-			gameObject.GetComponent<SubBasePanel>().EndPanel();
+			GameObject connectingPanelObject = Global.Manager.UI.Panel.LoadPanel(UI_PANEL.CONNECTING_PANEL);
+			connectingPanelObject.GetComponent<SubBasePanel>().EndPanel();
 		}
 	}
 
