@@ -50,9 +50,9 @@ public class CharIcon
 		{
 			for (int i = 0; i < this.prefabPools.Count; i++)
 			{
-				GameObject gameObject = this.prefabPools[i];
-				CharSelectIcon component = gameObject.GetComponent<CharSelectIcon>();
-				component.SetSelectAction(action);
+				GameObject iconObject = this.prefabPools[i];
+				CharSelectIcon selectIcon = iconObject.GetComponent<CharSelectIcon>();
+				selectIcon.SetSelectAction(action);
 			}
 		}
 	}
@@ -86,20 +86,20 @@ public class CharIcon
 		}
 		else
 		{
-			Dictionary<int, CHelper>.Enumerator enumerator = Singleton<Table.Manager>.Inst.Reader.Helper.GetEnumerator();
-			while (enumerator.MoveNext())
+			Dictionary<int, CHelper>.Enumerator helperEnum = Singleton<Table.Manager>.Inst.Reader.Helper.GetEnumerator();
+			while (helperEnum.MoveNext())
 			{
-				KeyValuePair<int, CHelper> current = enumerator.Current;
-				CHelper value = current.Value;
-				this.nowList.Add(new CharIcon.Unit(value, true, false));
+				KeyValuePair<int, CHelper> helperEntry = helperEnum.Current;
+				CHelper helper = helperEntry.Value;
+				this.nowList.Add(new CharIcon.Unit(helper, true, false));
 			}
 		}
-		Dictionary<int, CCharacter>.Enumerator enumerator2 = Singleton<Table.Manager>.Inst.Reader.Character.GetEnumerator();
-		while (enumerator2.MoveNext())
+		Dictionary<int, CCharacter>.Enumerator characterEnum = Singleton<Table.Manager>.Inst.Reader.Character.GetEnumerator();
+		while (characterEnum.MoveNext())
 		{
-			KeyValuePair<int, CCharacter> current2 = enumerator2.Current;
-			CCharacter value2 = current2.Value;
-			this.nowList.Add(new CharIcon.Unit(value2, false, false));
+			KeyValuePair<int, CCharacter> characterEntry = characterEnum.Current;
+			CCharacter character = characterEntry.Value;
+			this.nowList.Add(new CharIcon.Unit(character, false, false));
 		}
 	}
 
@@ -138,42 +138,42 @@ public class CharIcon
 
 	private void AllcateIcon(int box)
 	{
-		GameObject gameObject = Global.Manager.Resource.LoadUiResource("UI/Character/CharSelectIcon", true);
-		Global.Manager.UI.Util.SetChild(this.nodes["GOItemGrid"].GameObject, gameObject, -1);
-		CharSelectIcon component = gameObject.GetComponent<CharSelectIcon>();
-		component.InitBox();
-		gameObject.name = 999.ToString();
-		this.prefabPools.Add(gameObject);
+		GameObject iconObject = Global.Manager.Resource.LoadUiResource("UI/Character/CharSelectIcon", true);
+		Global.Manager.UI.Util.SetChild(this.nodes["GOItemGrid"].GameObject, iconObject, -1);
+		CharSelectIcon selectIcon = iconObject.GetComponent<CharSelectIcon>();
+		selectIcon.InitBox();
+		iconObject.name = 999.ToString();
+		this.prefabPools.Add(iconObject);
 	}
 
 	private void AllcateIcon()
 	{
-		GameObject gameObject = Global.Manager.Resource.LoadUiResource("UI/Character/CharSelectIcon", true);
-		Global.Manager.UI.Util.SetChild(this.nodes["GOItemGrid"].GameObject, gameObject, -1);
-		CharSelectIcon component = gameObject.GetComponent<CharSelectIcon>();
-		component.init();
-		gameObject.name = 0.ToString();
-		this.prefabPools.Add(gameObject);
+		GameObject iconObject = Global.Manager.Resource.LoadUiResource("UI/Character/CharSelectIcon", true);
+		Global.Manager.UI.Util.SetChild(this.nodes["GOItemGrid"].GameObject, iconObject, -1);
+		CharSelectIcon selectIcon = iconObject.GetComponent<CharSelectIcon>();
+		selectIcon.init();
+		iconObject.name = 0.ToString();
+		this.prefabPools.Add(iconObject);
 	}
 
 	private void AllcateIcon(CCharacter item)
 	{
-		GameObject gameObject = Global.Manager.Resource.LoadUiResource("UI/Character/CharSelectIcon", true);
-		Global.Manager.UI.Util.SetChild(this.nodes["GOItemGrid"].GameObject, gameObject, -1);
-		CharSelectIcon component = gameObject.GetComponent<CharSelectIcon>();
-		component.init(item);
-		gameObject.name = item.ID.ToString();
-		this.prefabPools.Add(gameObject);
+		GameObject iconObject = Global.Manager.Resource.LoadUiResource("UI/Character/CharSelectIcon", true);
+		Global.Manager.UI.Util.SetChild(this.nodes["GOItemGrid"].GameObject, iconObject, -1);
+		CharSelectIcon selectIcon = iconObject.GetComponent<CharSelectIcon>();
+		selectIcon.init(item);
+		iconObject.name = item.ID.ToString();
+		this.prefabPools.Add(iconObject);
 	}
 
 	private void AllcateIcon(CHelper item)
 	{
-		GameObject gameObject = Global.Manager.Resource.LoadUiResource("UI/Character/CharSelectIcon", true);
-		Global.Manager.UI.Util.SetChild(this.nodes["GOItemGrid"].GameObject, gameObject, -1);
-		CharSelectIcon component = gameObject.GetComponent<CharSelectIcon>();
-		component.init(item);
-		gameObject.name = item.ID.ToString();
-		this.prefabPools.Add(gameObject);
+		GameObject iconObject = Global.Manager.Resource.LoadUiResource("UI/Character/CharSelectIcon", true);
+		Global.Manager.UI.Util.SetChild(this.nodes["GOItemGrid"].GameObject, iconObject, -1);
+		CharSelectIcon selectIcon = iconObject.GetComponent<CharSelectIcon>();
+		selectIcon.init(item);
+		iconObject.name = item.ID.ToString();
+		this.prefabPools.Add(iconObject);
 	}
 
 	/// <summary>
@@ -184,28 +184,28 @@ public class CharIcon
 	{
 		if (this.nowList.Count > Mathf.Abs(realIndex))
 		{
-			CharSelectIcon component = go.GetComponent<CharSelectIcon>();
+			CharSelectIcon selectIcon = go.GetComponent<CharSelectIcon>();
 			CharIcon.Unit unit = this.nowList[Mathf.Abs(realIndex)];
 			if (unit.isBox)
 			{
-				component.InitBox();
+				selectIcon.InitBox();
 				go.name = 999.ToString();
 			}
 			else if (!unit.isHepler)
 			{
 				CCharacter cCharacter = (CCharacter)unit.tag;
-				component.init(cCharacter);
+				selectIcon.init(cCharacter);
 				go.name = cCharacter.ID.ToString();
 			}
 			else
 			{
 				CHelper item = (CHelper)unit.tag;
-				component.init(item);
+				selectIcon.init(item);
 				go.name = item.ID.ToString();
 			}
 			// The select action is reapplied on every rebind, so a rebound icon always carries the
 			// latest action from SetListItemClickAction.
-			component.SetSelectAction(this.charAction);
+			selectIcon.SetSelectAction(this.charAction);
 			go.SetActive(true);
 			// The pet-leader and costume marks depend on which tab the info panel shows, and are
 			// checked each time an item is bound.
@@ -214,7 +214,7 @@ public class CharIcon
 				GameInfoPanel gameInfoPanel = (GameInfoPanel)Global.Manager.UI.Panel.Control[UI_PANEL.GAME_INFO_PANEL];
 				if (gameInfoPanel && gameInfoPanel.curPanelType == CHAR_INFO_PANEL_TYPE.PET)
 				{
-					component.SetPetLeader(Global.Data.User.GetLeaderPetPreferredDealer(), true);
+					selectIcon.SetPetLeader(Global.Data.User.GetLeaderPetPreferredDealer(), true);
 				}
 			}
 			if (Global.Manager.UI.Panel.Control.ContainsKey(UI_PANEL.GAME_INFO_PANEL))
@@ -222,14 +222,14 @@ public class CharIcon
 				GameInfoPanel gameInfoPanel2 = (GameInfoPanel)Global.Manager.UI.Panel.Control[UI_PANEL.GAME_INFO_PANEL];
 				if (gameInfoPanel2 && gameInfoPanel2.curPanelType == CHAR_INFO_PANEL_TYPE.COSTUME)
 				{
-					component.SetCosutmeAlarm(true);
+					selectIcon.SetCosutmeAlarm(true);
 				}
 			}
 		}
 		else if (realIndex <= Mathf.Abs(realIndex))
 		{
-			CharSelectIcon component2 = go.GetComponent<CharSelectIcon>();
-			component2.init();
+			CharSelectIcon selectIcon = go.GetComponent<CharSelectIcon>();
+			selectIcon.init();
 			go.name = 0.ToString();
 		}
 		else
