@@ -65,13 +65,13 @@ public class DgSelecterItem : MonoBehaviour
     /// </summary>
     private int GetNowDungeonLevel()
     {
-        int num = 1;
+        int dungeonLevel = 1;
         if (Global.Data.User.Dungeons.ContainsKey(this.item.DungeonID))
         {
-            num = Global.Data.User.Dungeons[this.item.DungeonID].NowLevel;
+            dungeonLevel = Global.Data.User.Dungeons[this.item.DungeonID].NowLevel;
         }
 
-        return num;
+        return dungeonLevel;
     }
 
     private void SetDungeonLevel()
@@ -126,9 +126,9 @@ public class DgSelecterItem : MonoBehaviour
     /// </summary>
     private void SetOpenDays()
     {
-        CEvent ievent = Global.Info.Events.GetEvent(SHOP_EVENT.DUNGEON, this.item.ID);
-        CEvent ievent2 = Global.Info.Events.GetEvent(SHOP_EVENT.DUNGEON, 0);
-        if (ievent.ByteBuffer != null || ievent2.ByteBuffer != null)
+        CEvent dungeonEvent = Global.Info.Events.GetEvent(SHOP_EVENT.DUNGEON, this.item.ID);
+        CEvent allDungeonEvent = Global.Info.Events.GetEvent(SHOP_EVENT.DUNGEON, 0);
+        if (dungeonEvent.ByteBuffer != null || allDungeonEvent.ByteBuffer != null)
         {
             this.nodes["LBDgInfoOpenWeek"].Label.text = Global.Manager.UI.Util.UIText("UI_ETC_120");
             this.nodes["LBCoverOpenWeek"].Label.text = Global.Manager.UI.Util.UIText("UI_ETC_120");
@@ -138,54 +138,54 @@ public class DgSelecterItem : MonoBehaviour
             this.SetEvent();
             return;
         }
-        var text = (string) null;
-        var b = false;
+        var openDayNames = (string) null;
+        var isOpenToday = false;
         // DayOfWeek counts Sunday as 0, so Openday index 0 must be Sunday for the today check to
         // line up.
-        var num = (int) Global.Utils.ToLocalTime().DayOfWeek;
-        var num2 = 0;
-        var num3 = 0;
+        var today = (int) Global.Utils.ToLocalTime().DayOfWeek;
+        var openDayCount = 0;
+        var dayIndex = 0;
         var openDaysLength = this.item.OpendayLength;
-        while (num3 < openDaysLength)
+        while (dayIndex < openDaysLength)
         {
-            var isActive = this.item.Openday(num3);
+            var isActive = this.item.Openday(dayIndex);
             if (isActive == 1)
             {
-                if (text != null)
+                if (openDayNames != null)
                 {
-                    text += ", ";
+                    openDayNames += ", ";
                 }
 
                 // The names of open days are joined with ", ", for example Openday set at 1 and 3
                 // gives "Mon, Wed" through WeekText.
-                text += Core.Utils.Singleton<Table.Manager>.Inst.Reader.UIText[Global.Manager.UI.Data.WeekText[num3]].Text;
-                num2++;
-                if (num3 == num)
+                openDayNames += Core.Utils.Singleton<Table.Manager>.Inst.Reader.UIText[Global.Manager.UI.Data.WeekText[dayIndex]].Text;
+                openDayCount++;
+                if (dayIndex == today)
                 {
-                    b = true;
+                    isOpenToday = true;
                 }
             }
-            num3++;
+            dayIndex++;
         }
         // When all seven days are open, a single always-open label replaces the list of names.
-        if (num2 == 7)
+        if (openDayCount == 7)
         {
-            text = Core.Utils.Singleton<Table.Manager>.Inst.Reader.UIText["UI_ETC_081"].Text;
+            openDayNames = Core.Utils.Singleton<Table.Manager>.Inst.Reader.UIText["UI_ETC_081"].Text;
         }
 
-        this.nodes["LBDgInfoOpenWeek"].Label.text = text;
-        this.nodes["LBCoverOpenWeek"].Label.text = text;
+        this.nodes["LBDgInfoOpenWeek"].Label.text = openDayNames;
+        this.nodes["LBCoverOpenWeek"].Label.text = openDayNames;
 
         // A closed day shows the cover and clears the click handlers, so the buttons do nothing
         // until SetData runs again.
-        if (b == true)
+        if (isOpenToday == true)
         {
             this.nodes["GOCoverGrp"].GameObject.SetActive(false);
             this.nodes["LBDgInfoOpen"].GameObject.SetActive(true);
             this.nodes["LBDgInfoOpenWeek"].GameObject.SetActive(true);
             this.SetEvent();
         }
-        else if (b == false)
+        else if (isOpenToday == false)
         {
             this.nodes["GOCoverGrp"].GameObject.SetActive(true);
             this.nodes["LBDgInfoOpen"].GameObject.SetActive(false);
@@ -199,16 +199,16 @@ public class DgSelecterItem : MonoBehaviour
     /// </summary>
     private void SetEventIcon()
     {
-        CEvent ievent = Global.Info.Events.GetEvent(SHOP_EVENT.DUNGEON, this.item.ID);
-        CEvent ievent2 = Global.Info.Events.GetEvent(SHOP_EVENT.DUNGEON, 0);
-        if (ievent.ByteBuffer != null || ievent2.ByteBuffer != null)
+        CEvent dungeonEvent = Global.Info.Events.GetEvent(SHOP_EVENT.DUNGEON, this.item.ID);
+        CEvent allDungeonEvent = Global.Info.Events.GetEvent(SHOP_EVENT.DUNGEON, 0);
+        if (dungeonEvent.ByteBuffer != null || allDungeonEvent.ByteBuffer != null)
         {
-            if (ievent.ByteBuffer != null)
+            if (dungeonEvent.ByteBuffer != null)
             {
                 this.eventEndTime = Global.Info.Events.GetEventEndTime(SHOP_EVENT.DUNGEON, this.item.ID);
             }
 
-            if (ievent2.ByteBuffer != null)
+            if (allDungeonEvent.ByteBuffer != null)
             {
                 this.eventEndTime = Global.Info.Events.GetEventEndTime(SHOP_EVENT.DUNGEON, 0);
             }
