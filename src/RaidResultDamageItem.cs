@@ -59,27 +59,27 @@ public class RaidResultDamageItem : MonoBehaviour
 
 	private void SetRank()
 	{
-		string text = string.Empty;
+		string rankText = string.Empty;
 		// Only ranks 1 to 3 get a label; any other rank leaves the label empty.
 		switch (rank)
 		{
 		case 1:
-			text = Global.Manager.UI.Util.UIText("UI_RAID_21");
+			rankText = Global.Manager.UI.Util.UIText("UI_RAID_21");
 			break;
 		case 2:
-			text = Global.Manager.UI.Util.UIText("UI_RAID_22");
+			rankText = Global.Manager.UI.Util.UIText("UI_RAID_22");
 			break;
 		case 3:
-			text = Global.Manager.UI.Util.UIText("UI_RAID_23");
+			rankText = Global.Manager.UI.Util.UIText("UI_RAID_23");
 			break;
 		}
-		nodes["LBRank"].Label.text = text;
+		nodes["LBRank"].Label.text = rankText;
 	}
 
 	private void SetDamage()
 	{
 		nodes["LBDealNum"].Label.text = charDamage.ToDisplay();
-		UISlider component = nodes["GOSlider"].GameObject.GetComponent<UISlider>();
+		UISlider damageSlider = nodes["GOSlider"].GameObject.GetComponent<UISlider>();
 		if (bossLevel > 0)
 		{
 			// Damage is clamped to the total before the HP-rate helper is called, so a single
@@ -89,16 +89,16 @@ public class RaidResultDamageItem : MonoBehaviour
 				charDamage = totalDamage;
 			}
 			double monsterHPRate = MonsterUtil.GetMonsterHPRate(charDamage, totalDamage, bossLevel);
-			component.value = (float)monsterHPRate;
+			damageSlider.value = (float)monsterHPRate;
 		}
 		else
 		{
 			// Without a boss level the bar is the plain share of total damage, e.g. 250 of 1000
 			// gives 0.25; a zero total gives NaN or infinity.
-			double num = Convert.ToDouble(charDamage.ToString());
-			double num2 = Convert.ToDouble(totalDamage.ToString());
-			double value = num / num2;
-			component.value = (float)value;
+			double charDamageValue = Convert.ToDouble(charDamage.ToString());
+			double totalDamageValue = Convert.ToDouble(totalDamage.ToString());
+			double value = charDamageValue / totalDamageValue;
+			damageSlider.value = (float)value;
 		}
 	}
 }
