@@ -96,23 +96,23 @@ public class EventListItem
     {
         // The remaining seconds are clamped at 0 so an expired event shows zero instead of a
         // negative time.
-        long num = this.endTime - Global.Utils.Secs();
-        if (num < 0L)
+        long secsLeft = this.endTime - Global.Utils.Secs();
+        if (secsLeft < 0L)
         {
-            num = 0L;
+            secsLeft = 0L;
         }
 
         // The cast to int comes before the division, so a remainder over about 24855 days
         // overflows. For example, 90000 s gives day 1, which uses the day-based format.
-        var day = (int)num / 24 / 3600;
+        var day = (int)secsLeft / 24 / 3600;
         var txt = string.Empty;
         if (day > 0)
         {
-            txt = Global.Manager.UI.Util.ConvertSecToTimeTypeString(num, 2);
+            txt = Global.Manager.UI.Util.ConvertSecToTimeTypeString(secsLeft, 2);
         }
         else
         {
-            txt = Global.Manager.UI.Util.ConvertSecToTimeString(num, 1);
+            txt = Global.Manager.UI.Util.ConvertSecToTimeString(secsLeft, 1);
         }
 
         this.nodes["LBTime"].Label.text = txt;
