@@ -552,7 +552,7 @@ public class MainPanel : BasePanel
 	public void ShowBotMenuBtn(bool sw, Action action)
 	{
 		TweenPosition rbtp = rbBtnGrp.GetComponent<TweenPosition>();
-		TweenPosition rbtp2 = pvpBtnGrp.GetComponent<TweenPosition>();
+		TweenPosition pvptp = pvpBtnGrp.GetComponent<TweenPosition>();
 		TweenPosition lbtp = lbBtnGrp.GetComponent<TweenPosition>();
 		TweenPosition mbtp = charInfoBtnGrp.GetComponent<TweenPosition>();
 		AssetPanel ap = (AssetPanel)Global.Manager.UI.Panel.Control[UI_PANEL.ASSET_PANEL];
@@ -568,7 +568,7 @@ public class MainPanel : BasePanel
 			});
 			lbtp.PlayForward();
 			rbtp.PlayForward();
-			rbtp2.PlayForward();
+			pvptp.PlayForward();
 			ap.SwtichHideUtilGrp(sw);
 		}
 		else
@@ -577,7 +577,7 @@ public class MainPanel : BasePanel
 			{
 				lbtp.PlayReverse();
 				rbtp.PlayReverse();
-				rbtp2.PlayReverse();
+				pvptp.PlayReverse();
 				ap.SwtichHideUtilGrp(sw);
 			});
 			mbtp.PlayReverse();
@@ -691,7 +691,7 @@ public class MainPanel : BasePanel
 	{
 		try
 		{
-			string text = string.Empty;
+			string timerText = string.Empty;
 			// The timer is shown only when time is left and the boost is in effect: either a time
 			// skill runs or IgnoreTimeBuff is off.
 			long time = (long)Global.Manager.UI.Data.GameSpeed.GetTime();
@@ -709,8 +709,8 @@ public class MainPanel : BasePanel
 			{
 				gameSpdNodes["LBGameSpdTimer"].GameObject.SetActive(value: false);
 			}
-			text = Global.Manager.UI.Util.ConvertSecToTimeUnitString(time);
-			gameSpdNodes["LBGameSpdTimer"].Label.text = text;
+			timerText = Global.Manager.UI.Util.ConvertSecToTimeUnitString(time);
+			gameSpdNodes["LBGameSpdTimer"].Label.text = timerText;
 		}
 		catch (Exception ex)
 		{
@@ -797,7 +797,7 @@ public class MainPanel : BasePanel
 	{
 		try
 		{
-			string text = string.Empty;
+			string timerText = string.Empty;
 			long time;
 			// BuffShop[15] and [19] are indexed directly. A missing key throws and is logged by
 			// the catch.
@@ -819,8 +819,8 @@ public class MainPanel : BasePanel
 				SetRunBuffData();
 				return;
 			}
-			text = Global.Manager.UI.Util.ConvertSecToTimeUnitString(time);
-			runBuffNodes["LBGameRunTimer"].Label.text = text;
+			timerText = Global.Manager.UI.Util.ConvertSecToTimeUnitString(time);
+			runBuffNodes["LBGameRunTimer"].Label.text = timerText;
 		}
 		catch (Exception ex)
 		{
@@ -1304,12 +1304,12 @@ public class MainPanel : BasePanel
 							continue;
 						}
 					}
-					List<GameObject> list = (from o in unitBtns.Values
+					List<GameObject> unitBtnList = (from o in unitBtns.Values
 						where o.GetComponent<BaseCharItem>().Idx != 3001 && o.activeInHierarchy
 						select o).ToList();
-					list.Sort((GameObject o, GameObject o1) => o.GetComponent<BaseCharItem>().Idx.CompareTo(o1.GetComponent<BaseCharItem>().Idx));
+					unitBtnList.Sort((GameObject o, GameObject o1) => o.GetComponent<BaseCharItem>().Idx.CompareTo(o1.GetComponent<BaseCharItem>().Idx));
 					isSuccessLevelUp = null;
-					foreach (GameObject go in list)
+					foreach (GameObject go in unitBtnList)
 					{
 						int idx = go.GetComponent<BaseCharItem>().Idx;
 						LevelUpJob levelUpJop = go.GetComponent<LevelUpJob>();
