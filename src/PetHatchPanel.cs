@@ -614,15 +614,15 @@ public class PetHatchPanel : TSBasePanel
         EndPanel();
     }
 
-    void OnClickToggleEggButton (int num)
+    void OnClickToggleEggButton (int boxId)
     {
-        if (settingData.selectEggList.Contains(num))
+        if (settingData.selectEggList.Contains(boxId))
         {
-            settingData.selectEggList.Remove(num);
+            settingData.selectEggList.Remove(boxId);
         }
         else
         {
-            settingData.selectEggList.Add(num);
+            settingData.selectEggList.Add(boxId);
         }
     }
 
