@@ -212,14 +212,14 @@ public class CharWeaponShopList
     {
         GameObject go = Global.Manager.Resource.LoadUiResource("UI/Shop/CharWeaponShopItem");
         Global.Manager.UI.Util.SetChild(nodes["GOShopItemGrid"].GameObject, go);
-        CharWeaponShopItem component = go.GetComponent<CharWeaponShopItem>();
+        CharWeaponShopItem shopItem = go.GetComponent<CharWeaponShopItem>();
 
         // Buying from an unlock list can change ownership, so the whole type is re-evaluated;
         // other lists just refresh rows while the panel is active.
         Action refreshAction = () => { if (listType == ListType.Char) SetData(); else RefrashItems(); };
-        component.SetRefreshAction(refreshAction);
+        shopItem.SetRefreshAction(refreshAction);
 
-        component.Init(itemInfo);
+        shopItem.Init(itemInfo);
         prefabPool.Add(go);
     }
 
