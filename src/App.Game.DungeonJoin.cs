@@ -83,11 +83,11 @@ public class DungeonJoin : GameBase
 
 		// Calculate Location
 		// 간격, 비율
-		int num = dungeon.Joins.Count + 1;
-		float increace = num * 2.5f;
+		int unitCount = dungeon.Joins.Count + 1;
+		float increace = unitCount * 2.5f;
 		float begin = increace/2f * -1;
 		float end = increace/2f;
-		float range = (end - begin)/num;
+		float range = (end - begin)/unitCount;
 		
 		// Load PC
 		this.WeaponSwap = new User.WeaponSwapDelegate(this.PCWeaponSwapEvent);
