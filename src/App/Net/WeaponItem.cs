@@ -205,10 +205,10 @@ namespace App.Net
                 statsMap[type].Add(stats);
             }
 
-            Table.Ganerate.ArmsPassiveList list = Singleton<Table.Manager>.Inst.GenData.ArmsPassive[Idx];
-            for (int i = 0; i < list.Count; ++i)
+            Table.Ganerate.ArmsPassiveList armsPassives = Singleton<Table.Manager>.Inst.GenData.ArmsPassive[Idx];
+            for (int i = 0; i < armsPassives.Count; ++i)
             {
-                CArmsPassive pas = list[i];
+                CArmsPassive pas = armsPassives[i];
                 // Weapon passives apply only once the weapon level reaches their OpenLevel.
                 if (Level < pas.OpenLevel)
                 {
