@@ -138,8 +138,8 @@ public class BuyPackageInfoPanel : TSBasePanel {
     void SetPenguinData() {
         nodes["LBTitle"].Label.text = desc.Name;
 
-        var text = string.Format(Global.Manager.UI.Util.UIText(desc.Total), billingTableInfo.GoodsOption(1));
-        nodes["LBPenguinDesc"].Label.text = text;
+        var descText = string.Format(Global.Manager.UI.Util.UIText(desc.Total), billingTableInfo.GoodsOption(1));
+        nodes["LBPenguinDesc"].Label.text = descText;
         nodes["LBPenguinLv"].Label.text = "Lv." + billingTableInfo.GoodsOption(1);
     }
 
@@ -150,8 +150,8 @@ public class BuyPackageInfoPanel : TSBasePanel {
         nodes["SPPeriodIcon"].Sprite.spriteName = desc.ItemIcon(0);
         nodes["SPPeriodIcon"].Sprite.MakePixelPerfect();
 
-        var text = string.Format(Global.Manager.UI.Util.UIText(desc.Total), billingTableInfo.GoodsOption(1));
-        nodes["LBPeriodDesc"].Label.text = text;
+        var descText = string.Format(Global.Manager.UI.Util.UIText(desc.Total), billingTableInfo.GoodsOption(1));
+        nodes["LBPeriodDesc"].Label.text = descText;
     }
 
     void SetBillingButton() {
@@ -248,13 +248,13 @@ public class BuyPackageInfoPanel : TSBasePanel {
             nodes[itemLabelNodeKey].GameObject.SetActive(true);
             nodes[itemSpriteNodeKey].Sprite.spriteName = desc.ItemIcon(i);
 
-            var text = desc.ItemDesc1(i);
+            var itemDesc = desc.ItemDesc1(i);
             // Descriptions with a format placeholder get the Holy_Season constant inserted. Text
             // without "{" is used as it is.
             if (desc.ItemDesc1(i).Contains("{")) {
-                text = string.Format(text, Utils.Singleton<Manager>.Inst.Reader.CONST["Holy_Season"].Value);
+                itemDesc = string.Format(itemDesc, Utils.Singleton<Manager>.Inst.Reader.CONST["Holy_Season"].Value);
             }
-            nodes[itemLabelNodeKey].Label.text = text + "\n" + desc.ItemDesc2(i);
+            nodes[itemLabelNodeKey].Label.text = itemDesc + "\n" + desc.ItemDesc2(i);
         }
 
         var partyLevel = Utils.Singleton<Manager>.Inst.GenData.AccountLv.PartyLv;
@@ -420,11 +420,11 @@ public class BuyPackageInfoPanel : TSBasePanel {
                 nodes[itemSpriteNodeKey].GameObject.SetActive(true);
                 nodes[itemLabelNodeKey].GameObject.SetActive(true);
                 nodes[itemSpriteNodeKey].Sprite.spriteName = desc.ItemIcon(i);
-                var text = desc.ItemDesc1(i);
+                var itemDesc = desc.ItemDesc1(i);
                 if (desc.ItemDesc1(i).Contains("{")) {
-                    text = string.Format(text, Utils.Singleton<Manager>.Inst.Reader.CONST["Holy_Season"].Value.ToString());
+                    itemDesc = string.Format(itemDesc, Utils.Singleton<Manager>.Inst.Reader.CONST["Holy_Season"].Value.ToString());
                 }
-                nodes[itemLabelNodeKey].Label.text = text + "\n" + desc.ItemDesc2(i);
+                nodes[itemLabelNodeKey].Label.text = itemDesc + "\n" + desc.ItemDesc2(i);
             }
 
             return;
@@ -453,11 +453,11 @@ public class BuyPackageInfoPanel : TSBasePanel {
             nodes[itemLabelNodeKey].GameObject.SetActive(true);
             nodes[itemSpriteNodeKey].Sprite.spriteName = desc.ItemIcon(i);
 
-            var text = desc.ItemDesc1(i);
+            var itemDesc = desc.ItemDesc1(i);
             if (desc.ItemDesc1(i).Contains("{")) {
-                text = string.Format(text, Utils.Singleton<Manager>.Inst.Reader.CONST["Holy_Season"].Value);
+                itemDesc = string.Format(itemDesc, Utils.Singleton<Manager>.Inst.Reader.CONST["Holy_Season"].Value);
             }
-            nodes[itemLabelNodeKey].Label.text = text + "\n" + desc.ItemDesc2(i);
+            nodes[itemLabelNodeKey].Label.text = itemDesc + "\n" + desc.ItemDesc2(i);
         }
     }
 
