@@ -530,11 +530,11 @@ public class CharacterInfoPanel : TSBasePanel {
                     bMax = true;
                 }
 
-                string str = current.ToString();
+                string valueText = current.ToString();
                 if(bMax) {
-                    str = str + "(" + Global.Manager.UI.Util.UIText("UI_ETC_067") + ")";
+                    valueText = valueText + "(" + Global.Manager.UI.Util.UIText("UI_ETC_067") + ")";
                 }
-                valueLabel.text = str;
+                valueLabel.text = valueText;
             }
             ++unitListObejctCount;
         }
