@@ -51,8 +51,8 @@ public static class DungeonUtil
 
 	public static int GetDungeonResetRewardsCostNow()
 	{
-		bool flag = IsGoldenDungeonNow();
-		if (flag)
+		bool isGoldenDungeon = IsGoldenDungeonNow();
+		if (isGoldenDungeon)
 		{
 			int level = Global.Manager.UI.Data.Dungeon.level;
 			// Reroll ranges are half-open: LevelMin is inclusive and LevelMax exclusive, so a
