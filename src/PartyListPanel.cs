@@ -126,12 +126,12 @@ public class PartyListPanel : TSBasePanel
 			partyItem.gameObject.SetActive(false);
 		}
 		int count = 0;
-		foreach (var item1 in Singleton<Manager>.Inst.Reader.Character)
+		foreach (var characterEntry in Singleton<Manager>.Inst.Reader.Character)
 		{
 			bool isBannedDealer = false;
 			for (int i = 0; i < uiData.banDealerIDs.Count; i++)
 			{
-				if (uiData.banDealerIDs[i] == item1.Value.ID)
+				if (uiData.banDealerIDs[i] == characterEntry.Value.ID)
 				{
 					isBannedDealer = true;
 					break;
@@ -142,7 +142,7 @@ public class PartyListPanel : TSBasePanel
 				continue;
 			}
 			
-			CCharacter chInfo = item1.Value;
+			CCharacter chInfo = characterEntry.Value;
 			// Reuses pooled list items and creates more only when this open needs more than
 			// earlier opens did; unused items stay hidden.
 			if (count >= invenCharObjList.Count)
@@ -154,7 +154,7 @@ public class PartyListPanel : TSBasePanel
 				partyItem.transform.localScale = Vector3.one;
 				DgPartyListItem partyListItem = partyItem.GetComponent<DgPartyListItem>();
 				
-				CCharacter ch = item1.Value;
+				CCharacter ch = characterEntry.Value;
 				partyListItem.isSelectItem = IsSelectItem;
 				partyListItem.AddPartyList = AddJoinList;
 				partyListItem.RemovePartyList = RemoveJoinList;
@@ -164,7 +164,7 @@ public class PartyListPanel : TSBasePanel
 			}
 			else
 			{
-				var ch = item1.Value;
+				var ch = characterEntry.Value;
 				invenCharObjList[count].gameObject.SetActive(true);
 				invenCharObjList[count].Init(ch.ID, false);
 			}
@@ -201,12 +201,12 @@ public class PartyListPanel : TSBasePanel
 		// Also hides nothing: any items already under the grid stay there, and only the tracking
 		// list is cleared.
 		invenCharObjList.Clear();
-		foreach (var item1 in Singleton<Manager>.Inst.Reader.Character)
+		foreach (var characterEntry in Singleton<Manager>.Inst.Reader.Character)
 		{
 			bool isBannedDealer = false;
 			for (int i = 0; i < uiData.banDealerIDs.Count; i++)
 			{
-				if (uiData.banDealerIDs[i] == item1.Value.ID)
+				if (uiData.banDealerIDs[i] == characterEntry.Value.ID)
 				{
 					isBannedDealer = true;
 					break;
@@ -226,7 +226,7 @@ public class PartyListPanel : TSBasePanel
 			
 			var partyListItem = partyItem.GetComponent<DgPartyListItem>();
 			
-			CCharacter ch = item1.Value;
+			CCharacter ch = characterEntry.Value;
 			partyListItem.isSelectItem = IsSelectItem;
 			partyListItem.AddPartyList = AddJoinList;
 			partyListItem.RemovePartyList = RemoveJoinList;
