@@ -98,11 +98,11 @@ public class RetrunedPanel : TSBasePanel
         SerRewardDesc(cost);
         SetBtn();
 
-        Transform go = mainPanel.transform.Find("GONomalGrp");
-        go.gameObject.SetActive(true);
+        Transform normalGrp = mainPanel.transform.Find("GONomalGrp");
+        normalGrp.gameObject.SetActive(true);
 
-        Transform go2 = mainPanel.transform.Find("GOGoodnightGrp");
-        go2.gameObject.SetActive(false);
+        Transform goodnightGrp = mainPanel.transform.Find("GOGoodnightGrp");
+        goodnightGrp.gameObject.SetActive(false);
     }
 
     /// <summary>
@@ -169,11 +169,11 @@ public class RetrunedPanel : TSBasePanel
         SetBox(box);
         SetCandy(candy);
 
-        Transform go = mainPanel.transform.Find("GONomalGrp");
-        go.gameObject.SetActive(false);
+        Transform normalGrp = mainPanel.transform.Find("GONomalGrp");
+        normalGrp.gameObject.SetActive(false);
 
-        Transform go2 = mainPanel.transform.Find("GOGoodnightGrp");
-        go2.gameObject.SetActive(true);
+        Transform goodnightGrp = mainPanel.transform.Find("GOGoodnightGrp");
+        goodnightGrp.gameObject.SetActive(true);
     }
 
     private void SetSleepTitle()
@@ -731,8 +731,8 @@ public class RetrunPanel : TSBasePanel
 
             // Cancelling also refreshes the main panel's return button so it no longer shows the
             // reserved stage.
-            GameObject obj = Global.Manager.UI.Panel.LoadPanel(App.Enum.UI_PANEL.MAIN_PANEL);
-            MainPanel mainPanel = obj.GetComponent<MainPanel>();
+            GameObject mainPanelObject = Global.Manager.UI.Panel.LoadPanel(App.Enum.UI_PANEL.MAIN_PANEL);
+            MainPanel mainPanel = mainPanelObject.GetComponent<MainPanel>();
             mainPanel.SetRetrunBtnDisplay(Global.Data.User.Stage);
         }
         else
