@@ -131,18 +131,18 @@ public class RewardInventoryPanel : TSBasePanel
 			labelEgg2.ForEach(item => { item.text = "x0"; });
 
 			int i = 0;
-			var list0 = Singleton<Manager>.Inst.Reader.Pet_EggUpgrade;
-			var ie2 = list0.GetEnumerator();
+			var eggUpgradeTable = Singleton<Manager>.Inst.Reader.Pet_EggUpgrade;
+			var ie2 = eggUpgradeTable.GetEnumerator();
 
 			while (ie2.MoveNext())
 			{
-				var row0 = ie2.Current;
+				var eggUpgradeRow = ie2.Current;
 
-				for (int j = 0, dt = row0.Value.BoxIDLength; j < dt; j++)
+				for (int j = 0, dt = eggUpgradeRow.Value.BoxIDLength; j < dt; j++)
 				{
 					for (int k = 0; k < boxes.Count; k++)
 					{
-						if (row0.Value.BoxID(j) == boxes[k].idx)
+						if (eggUpgradeRow.Value.BoxID(j) == boxes[k].idx)
 						{
 							var q = new BigInteger(boxes[k].amount);
 
@@ -1064,10 +1064,10 @@ public class RewardInventoryPanel : TSBasePanel
 				eggItem.amount = 0;
 
 				eggScrollView.Refresh2();
-				var itemObj2 = eggScrollView.GetItem(curItemIndex);
-				if (null != itemObj2 && itemObj2 && itemObj2.activeSelf)
+				var eggItemObj = eggScrollView.GetItem(curItemIndex);
+				if (null != eggItemObj && eggItemObj && eggItemObj.activeSelf)
 				{
-					var rii = itemObj2.GetComponent<RewardInventoryItem>();
+					var rii = eggItemObj.GetComponent<RewardInventoryItem>();
 					rii.SetData(-1, nowBoxIdx, 0);
 					var boxDesc = Singleton<Manager>.Inst.GenData.ArmsBoxDesc[nowBoxIdx];
 					rii.OpenItem();
@@ -1113,8 +1113,8 @@ public class RewardInventoryPanel : TSBasePanel
 
 			if (eggUpgradeInfoSet.activeSelf)
 			{
-				var obj = eggScrollView.GetItem(currentFocusedEggIndex);
-				var rewardInventoryItem = obj.GetComponent<RewardInventoryItem>();
+				var focusedItemObj = eggScrollView.GetItem(currentFocusedEggIndex);
+				var rewardInventoryItem = focusedItemObj.GetComponent<RewardInventoryItem>();
 				int boxID = rewardInventoryItem.Index;
 				var row = Singleton<Manager>.Inst.GenData.ArmBox.GetBox(boxID)[0];
 
@@ -1199,9 +1199,9 @@ public class RewardInventoryPanel : TSBasePanel
 		// For example, ratios 50,30,15,4,1 with max_grade 5 give S: 1.0% and A: 4.0%.
 		var eggInfoTexts = new List<string>();
 		var s = string.Empty;
-		int n = 0;
-		int n0 = 0;
-		int n1 = 0;
+		int ratioSum = 0;
+		int lowerGradeRatio = 0;
+		int higherGradeRatio = 0;
 		var ie = Singleton<Manager>.Inst.Reader.Pet_GradeRatio.GetEnumerator();
 
 		while (ie.MoveNext())
@@ -1212,15 +1212,15 @@ public class RewardInventoryPanel : TSBasePanel
 			{
 				if (max_grade == 5)
 				{
-					n0 = kv.Value.Ratio(3);
-					n1 = kv.Value.Ratio(4);
-					n = kv.Value.Ratio(0) + kv.Value.Ratio(1) + kv.Value.Ratio(2) + kv.Value.Ratio(3) + kv.Value.Ratio(4);
+					lowerGradeRatio = kv.Value.Ratio(3);
+					higherGradeRatio = kv.Value.Ratio(4);
+					ratioSum = kv.Value.Ratio(0) + kv.Value.Ratio(1) + kv.Value.Ratio(2) + kv.Value.Ratio(3) + kv.Value.Ratio(4);
 				}
 				else if (max_grade == 4)
 				{
-					n0 = kv.Value.Ratio(2);
-					n1 = kv.Value.Ratio(3);
-					n = kv.Value.Ratio(0) + kv.Value.Ratio(1) + kv.Value.Ratio(2) + kv.Value.Ratio(3) + kv.Value.Ratio(4);
+					lowerGradeRatio = kv.Value.Ratio(2);
+					higherGradeRatio = kv.Value.Ratio(3);
+					ratioSum = kv.Value.Ratio(0) + kv.Value.Ratio(1) + kv.Value.Ratio(2) + kv.Value.Ratio(3) + kv.Value.Ratio(4);
 				}
 			}
 		}
@@ -1229,13 +1229,13 @@ public class RewardInventoryPanel : TSBasePanel
 
 		if (max_grade == 5)
 		{
-			eggInfoTexts.Add(PetUtil.ToLocalizedGradeName(PET_GRADE.S) + ": " + ((float)n1 / n * 100f).ToString("n1") + "%");
-			eggInfoTexts.Add(PetUtil.ToLocalizedGradeName(PET_GRADE.A) + ": " + ((float)n0 / n * 100).ToString("n1") + "%");
+			eggInfoTexts.Add(PetUtil.ToLocalizedGradeName(PET_GRADE.S) + ": " + ((float)higherGradeRatio / ratioSum * 100f).ToString("n1") + "%");
+			eggInfoTexts.Add(PetUtil.ToLocalizedGradeName(PET_GRADE.A) + ": " + ((float)lowerGradeRatio / ratioSum * 100).ToString("n1") + "%");
 		}
 		else if (max_grade == 4)
 		{
-			eggInfoTexts.Add(PetUtil.ToLocalizedGradeName(PET_GRADE.A) + ": " + ((float)n1 / n * 100f).ToString("n1") + "%");
-			eggInfoTexts.Add(PetUtil.ToLocalizedGradeName(PET_GRADE.B) + ": " + ((float)n0 / n * 100).ToString("n1") + "%");
+			eggInfoTexts.Add(PetUtil.ToLocalizedGradeName(PET_GRADE.A) + ": " + ((float)higherGradeRatio / ratioSum * 100f).ToString("n1") + "%");
+			eggInfoTexts.Add(PetUtil.ToLocalizedGradeName(PET_GRADE.B) + ": " + ((float)lowerGradeRatio / ratioSum * 100).ToString("n1") + "%");
 		}
 
 		return eggInfoTexts;
@@ -1422,7 +1422,7 @@ public class RewardInventoryPanel : TSBasePanel
 		}
 
 		isUpgradingEgg = false;
-		var list = new List<int>();
+		var claimedSlots = new List<int>();
 
 		// Drains allUpgradeRequiredList one unit at a time: each pass claims the next unclaimed
 		// egg slot of the front entry's box id, then decrements its count. An entry whose count is
@@ -1439,23 +1439,23 @@ public class RewardInventoryPanel : TSBasePanel
 			{
 				// Passing the claimed list makes GetEggsListItemIndex skip slots already taken, so
 				// two units of the same box id map to two different slots.
-				int idx = GetEggsListItemIndex(allUpgradeRequiredList[0].eggArmBoxID, list);
+				int idx = GetEggsListItemIndex(allUpgradeRequiredList[0].eggArmBoxID, claimedSlots);
 
-				if (idx >= 0 && !list.Contains(idx))
+				if (idx >= 0 && !claimedSlots.Contains(idx))
 				{
-					list.Add(idx);
+					claimedSlots.Add(idx);
 				}
 
 				allUpgradeRequiredList[0].count--;
 			}
 		}
 
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < claimedSlots.Count; i++)
 		{
-			var invItem = inventoryEggs[list[i]];
+			var invItem = inventoryEggs[claimedSlots[i]];
 			// Every claimed slot gets the first reward's box id.
 			invItem.idx = ack.rewardList[0].value;
-			var itemObj = eggScrollView.GetItem(list[i]);
+			var itemObj = eggScrollView.GetItem(claimedSlots[i]);
 
 			if (null != itemObj && itemObj && itemObj.activeSelf)
 			{
@@ -1537,9 +1537,9 @@ public class RewardInventoryPanel : TSBasePanel
 		Global.Data.User.PetMileageMap = ack.petMileages;
 
 		var completeList = new List<long>();
-		var list = new List<long>();
-		var list2 = new List<EggOpenReleasedPetInfo>();
-		var list3 = new List<EggOpenReleasedPetInfo>();
+		var relicPetIds = new List<long>();
+		var eggReleasedPets = new List<EggOpenReleasedPetInfo>();
+		var relicReleasedPets = new List<EggOpenReleasedPetInfo>();
 		var boxIdList = new List<int>();
 
 		// Defaults to the first requested box id. It is overwritten by any non-normal-egg box id
@@ -1558,7 +1558,7 @@ public class RewardInventoryPanel : TSBasePanel
 				res_boxIdx = boxID;
 				for (int i = 0; i < kv.Value.petList.Count; i++)
 				{
-					list.Add(kv.Value.petList[i].petId);
+					relicPetIds.Add(kv.Value.petList[i].petId);
 					Global.Box.Arms.ApplyReward(kv.Value.petList[i]);
 					boxIdList.Add(boxID);
 				}
@@ -1568,7 +1568,7 @@ public class RewardInventoryPanel : TSBasePanel
 					var info = new EggOpenReleasedPetInfo();
 					info.tableId = kv.Value.releasedPetInfoList[i].tablePetId;
 					info.dealerId = kv.Value.releasedPetInfoList[i].preferredDealerId;
-					list3.Add(info);
+					relicReleasedPets.Add(info);
 					boxIdList.Add(boxID);
 				}
             }
@@ -1587,7 +1587,7 @@ public class RewardInventoryPanel : TSBasePanel
 					var info = new EggOpenReleasedPetInfo();
 					info.tableId = kv.Value.releasedPetInfoList[i].tablePetId;
 					info.dealerId = kv.Value.releasedPetInfoList[i].preferredDealerId;
-					list2.Add(info);
+					eggReleasedPets.Add(info);
 					boxIdList.Add(boxID);
 				}
             }
@@ -1601,7 +1601,7 @@ public class RewardInventoryPanel : TSBasePanel
 
 		// The four lists together hold every pet created or auto-released. Zero means nothing
 		// hatched, so the inventory is left untouched and a failure message is shown.
-		int totalHatchingCount = completeList.Count + list.Count + list2.Count + list3.Count;
+		int totalHatchingCount = completeList.Count + relicPetIds.Count + eggReleasedPets.Count + relicReleasedPets.Count;
 
 		if (totalHatchingCount > 0)
 		{
@@ -1615,7 +1615,7 @@ public class RewardInventoryPanel : TSBasePanel
 					Global.Data.User.BoxInven[boxId] = 0;
 			}
 
-            Global.Manager.UI.Panel.ShowPanel(App.Enum.UI_PANEL.EGG_OPEN_PANEL, res_boxIdx, completeList, list2, list, list3);
+            Global.Manager.UI.Panel.ShowPanel(App.Enum.UI_PANEL.EGG_OPEN_PANEL, res_boxIdx, completeList, eggReleasedPets, relicPetIds, relicReleasedPets);
 
             // UI 갱신
             SetBoxList();
@@ -1762,14 +1762,14 @@ public class RewardInventoryPanel : TSBasePanel
 
 	string BroadcastInfo(RewardItem reward, int pet_idx = 0)
 	{
-		string str = Global.Manager.UI.Util.GetRewardString(reward, pet_idx, false);
+		string rewardText = Global.Manager.UI.Util.GetRewardString(reward, pet_idx, false);
 
 		if (reward.type == (int)REWARD_TYPE.PET_EGG_POTION)
 		{
 			DisplayNumOfEggPotions();
 		}
 
-		return str;
+		return rewardText;
 	}
 
 	/// <summary>
