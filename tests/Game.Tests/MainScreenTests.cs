@@ -104,11 +104,25 @@ namespace Game.Tests
 			// tests before may not have let pass.
 			typeof(App.Game.Scenario).GetField("prevSyncTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Global.Manager.Battle.Scenario, 0L);
 
+			// Gold that comes in meanwhile (kills, the helper's quests: every gold action but the
+			// level-up's, 4) is counted apart.
+			var before = new System.Collections.Generic.HashSet<App.Net.AssetApplyGold.Req.Action>(App.Net.AssetApplyGold.Inst.actions);
+			var income = new System.Collections.Generic.HashSet<App.Net.AssetApplyGold.Req.Action>();
+			Func<bool> levelled = () =>
+			{
+				foreach (var a in App.Net.AssetApplyGold.Inst.actions)
+					if (a.type != 4 && !before.Contains(a)) income.Add(a);
+				return pc.Level > level;
+			};
+
 			GameHost.Click(HeroBtn);
-			Assert.True(GameHost.RunUntil(() => pc.Level > level, 5), "no level-up:\n" + GameHost.Dump(HeroBtn));
+			Assert.True(GameHost.RunUntil(levelled, 5), "no level-up:\n" + GameHost.Dump(HeroBtn));
 			Assert.Equal(level + 1, pc.Level);
 			Assert.Matches(new Regex("\n +LevGrp\n +Label \"" + (level + 1) + "\"\n"), GameHost.Dump(HeroBtn));
-			Assert.True(Gold() < new BigInteger(1000) - cost + new BigInteger(1), "the cost was not taken: " + Gold());
+			BigInteger earned = 0;
+			foreach (var a in income)
+				earned += new BigInteger(a.value);
+			Assert.True(Gold() - earned < new BigInteger(1000) - cost + new BigInteger(1), "the cost was not taken: " + Gold());
 
 			Assert.True(GameHost.RunUntil(() => J.Int(GameHost.Account.Map("characters")["1"], "level") == level + 1, 400), "the level did not reach the server");
 		}
