@@ -27,6 +27,26 @@ namespace Game.Tests
 			return Global.Data.User.Assets[ASSET.GOLD].Value;
 		}
 
+		/// <summary>
+		/// Runs frames until cond holds (as GameHost.RunUntil) and sums the gold of the gold actions
+		/// (AssetApplyGold) that pick takes, as they are queued meanwhile.
+		/// </summary>
+		static bool RunUntilQueued(Func<App.Net.AssetApplyGold.Req.Action, bool> pick, Func<bool> cond, float maxGameSeconds, out BigInteger gold)
+		{
+			var before = new System.Collections.Generic.HashSet<App.Net.AssetApplyGold.Req.Action>(App.Net.AssetApplyGold.Inst.actions);
+			var queued = new System.Collections.Generic.HashSet<App.Net.AssetApplyGold.Req.Action>();
+			bool held = GameHost.RunUntil(() =>
+			{
+				foreach (var a in App.Net.AssetApplyGold.Inst.actions)
+					if (pick(a) && !before.Contains(a)) queued.Add(a);
+				return cond();
+			}, maxGameSeconds);
+			gold = 0;
+			foreach (var a in queued)
+				gold += new BigInteger(a.value);
+			return held;
+		}
+
 		/// <summary>The same gold on the account and on the client (as after a sync).</summary>
 		static void SetGold(long value)
 		{
@@ -104,24 +124,13 @@ namespace Game.Tests
 			// tests before may not have let pass.
 			typeof(App.Game.Scenario).GetField("prevSyncTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Global.Manager.Battle.Scenario, 0L);
 
+			GameHost.Click(HeroBtn);
 			// Gold that comes in meanwhile (kills, the helper's quests: every gold action but the
 			// level-up's, 4) is counted apart.
-			var before = new System.Collections.Generic.HashSet<App.Net.AssetApplyGold.Req.Action>(App.Net.AssetApplyGold.Inst.actions);
-			var income = new System.Collections.Generic.HashSet<App.Net.AssetApplyGold.Req.Action>();
-			Func<bool> levelled = () =>
-			{
-				foreach (var a in App.Net.AssetApplyGold.Inst.actions)
-					if (a.type != 4 && !before.Contains(a)) income.Add(a);
-				return pc.Level > level;
-			};
-
-			GameHost.Click(HeroBtn);
-			Assert.True(GameHost.RunUntil(levelled, 5), "no level-up:\n" + GameHost.Dump(HeroBtn));
+			BigInteger earned;
+			Assert.True(RunUntilQueued(a => a.type != 4, () => pc.Level > level, 5, out earned), "no level-up:\n" + GameHost.Dump(HeroBtn));
 			Assert.Equal(level + 1, pc.Level);
 			Assert.Matches(new Regex("\n +LevGrp\n +Label \"" + (level + 1) + "\"\n"), GameHost.Dump(HeroBtn));
-			BigInteger earned = 0;
-			foreach (var a in income)
-				earned += new BigInteger(a.value);
 			Assert.True(Gold() - earned < new BigInteger(1000) - cost + new BigInteger(1), "the cost was not taken: " + Gold());
 
 			Assert.True(GameHost.RunUntil(() => J.Int(GameHost.Account.Map("characters")["1"], "level") == level + 1, 400), "the level did not reach the server");
@@ -496,17 +505,12 @@ namespace Game.Tests
 			Func<string, object> field = name => typeof(App.Unit.Helper).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(helper);
 			BigInteger gold = (BigInteger)field("goldRewards");
 			int taps = (int)field("maxCount");
-			var paid = new System.Collections.Generic.HashSet<App.Net.AssetApplyGold.Req.Action>();
-			Assert.True(GameHost.RunUntil(() =>
+			BigInteger sum;
+			Assert.True(RunUntilQueued(a => a.type == 3, () =>
 			{
-				foreach (var a in App.Net.AssetApplyGold.Inst.actions)
-					if (a.type == 3) paid.Add(a);
 				UnityEngine.Input.mouseButtonsDown.Add(0);
 				return (int)field("nowCount") == taps;
-			}, 10), "the taps were not counted");
-			BigInteger sum = 0;
-			foreach (var a in paid)
-				sum += new BigInteger(a.value);
+			}, 10, out sum), "the taps were not counted");
 			// Each payout is rounded, so the sum may miss the gold by half a unit a tap.
 			Assert.InRange((sum - gold).ToFloat(), -taps / 2f, taps / 2f);
 
