@@ -115,11 +115,11 @@ public class BoxOpenPanel : TSBasePanel
             if (rewardList[i].count < 1)
                 continue;
 
+            if (rewardList[i].type == 6)
+                Global.Manager.UI.Panel.PCUpdate(rewardList[i].value, Table.Manager.Inst.Reader.Character[rewardList[i].value].UnitType);
+
             for (int j = 0, jn = nowList.Count; j < jn; j++)
             {
-                if (rewardList[i].type == 6)
-                    Global.Manager.UI.Panel.PCUpdate(rewardList[i].value, Table.Manager.Inst.Reader.Character[rewardList[i].value].UnitType);
-
                 if (nowList[j].type == rewardList[i].type && nowList[j].value == rewardList[i].value)
                 {
                     nowList[j].count += rewardList[i].count;
