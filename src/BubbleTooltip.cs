@@ -73,9 +73,8 @@ public class BubbleTooltip : MonoBehaviour {
             pos += new Vector3(bgSize.x, bgSize.y, 0);
         }
 
-		// Positions above the panel's bottom-left y, which is usually the case, are always
-		// mirrored.
-		if (pos.y > corners[0].y) 
+		// If the bubble would cross the top edge, it is mirrored.
+		if (pos.y + bgSize.y > corners[1].y) 
 		{
 			rotation = new Quaternion (0, 180, 0, 0);
 		}
