@@ -350,6 +350,9 @@ namespace Game.Tests
 			GameHost.Wait(1);
 			Assert.Null(GameHost.Find("FackbookSharePanel"));
 			Assert.False(Global.Manager.UI.Panel.CheckFacebook(0, 0, 1000000));
+			// The choice is saved in the device folder, where the next start reads it.
+			string saved = System.IO.Path.Combine(GameHost.DataPath, Global.Data.User.Uid + ".localOption.dat");
+			Assert.Contains("\"FBShareEveryDeny\":true", System.IO.File.ReadAllText(saved));
 			Global.Info.LocalOption.FBShareEveryDeny = deny;
 		}
 

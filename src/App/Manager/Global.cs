@@ -555,9 +555,7 @@ public class Global
 			{
 				if (localOptionFile == null)
 				{
-					// There is no separator between persistentDataPath and Uid, so the Uid is
-					// joined straight onto the folder name.
-					localOptionFile = string.Format("{0}{1}.localOption.dat", Application.persistentDataPath, Data.User.Uid);
+					localOptionFile = string.Format("{0}{1}{2}.localOption.dat", Application.persistentDataPath, Path.DirectorySeparatorChar, Data.User.Uid);
 				}
 
 				if (localOption == null)
