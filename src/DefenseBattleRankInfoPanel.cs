@@ -52,12 +52,13 @@ public class DefenseBattleRankInfoPanel : TSBasePanel {
 	}
 	
 	/// <summary>
-	/// Requests the previous-season list first; its callback then asks for the current one, so the
-	/// two replies arrive in a fixed order.
+	/// Requests the player's own previous and current rankings first; its callback then asks for the
+	/// previous-season list, and that one's for the current one, so the replies arrive in a fixed order.
 	/// </summary>
 	private void ReqMineRankingGet () {
 		Global.Manager.UI.Panel.ShowSmallConnectingPanel();
-		Global.Data.Ranking.GetDefenseBattleTop(false, OnGetPreviousMineRankings);
+		MineRankingGet.Req req = new MineRankingGet.Req();
+		Core.Utils.Singleton<ApiTrans>.Inst.Push(req, new OnNetRecv(OnReqMineRankingGet));
 	}
 	
 	private void OnReqMineRankingGet (string result, string reply, ReqBase reqBase) {

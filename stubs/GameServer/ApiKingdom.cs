@@ -29,7 +29,7 @@ namespace GameServer
 			handlers["__mine_reward"] = MineReward;
 			handlers["__mine_reward_by_ticket"] = MineReward;
 			handlers["__mine_character_revival"] = MineRevival;
-			handlers["__mine_ranking_get"] = delegate(Call c) { c.Set("current", null); c.Set("previous", null); };
+			handlers["__mine_ranking_get"] = delegate(Call c) { c.Set("current", MineRanking(ClientDay(Call.Now()), c.Player)); c.Set("previous", MineRanking(ClientDay(Call.Now() - 86400), c.Player)); };
 			handlers["__mine_ranking_reward"] = delegate(Call c) { c.Set("rewardList", J.Arr()); };
 			handlers["_buy_ticket"] = TicketBuy;
 		}
@@ -224,8 +224,9 @@ namespace GameServer
 		/// <summary>
 		/// The board mine/mine.{day} (MineRankingAck): the entries of that day of the accounts with a
 		/// nickname, best wave first: ranking, score (the wave) and context (nick, party level, wave, time, lines).
+		/// With an account given, only that account's entry (MineRankingGet), or null when it has none.
 		/// </summary>
-		JsonData MineRanking(string day)
+		JsonData MineRanking(string day, Player mine = null)
 		{
 			List<Player> players = Ranked("partyLv").FindAll(p => J.Has(p.Account, "mineDay") && J.Str(p.Account["mineDay"]["day"]) == day);
 			players.Sort((a, b) => J.Int(b.Account["mineDay"], "idx").CompareTo(J.Int(a.Account["mineDay"], "idx")));
@@ -245,8 +246,10 @@ namespace GameServer
 				r["score"] = J.Int(d, "idx");
 				r["context"] = context;
 				ranker.Add(r);
+				if (p == mine)
+					return r;
 			}
-			return ranker;
+			return mine == null ? ranker : null;
 		}
 
 		/// <summary>A fallen hero back: one revival ticket taken.</summary>

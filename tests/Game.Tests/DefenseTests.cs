@@ -491,8 +491,8 @@ namespace Game.Tests
 
 		// DEFENSE_RANK_PANEL from the lobby: today's board (S3 mine/mine.{yyyy-MM-dd}) lists the
 		// account's entry of today (rank, nick, wave, time); yesterday's board is empty (the empty
-		// mark). The player's own line stays unranked ("-", its nick): the panel never sends
-		// MineRankingGet. The reward tab lists the MineRank tiers as rank ranges ("1", "2 ~ 10", "11 ~").
+		// mark). The player's own line (MineRankingGet) shows today's entry, and stays unranked ("-")
+		// on yesterday's tab. The reward tab lists the MineRank tiers as rank ranges ("1", "2 ~ 10", "11 ~").
 		[Fact]
 		public void DefenseRankShowsTodaysBoardAndRewardTiers()
 		{
@@ -511,7 +511,8 @@ namespace Game.Tests
 				GameHost.Click("DefenseBattlePanel/MainPanel/BtnRank");
 				const string set = "DefenseBattleRankInfoPanel/MainPanel/Container/";
 				Assert.True(GameHost.RunUntil(() => GameHost.Find(set + "RankSet/MyRank") != null, 10), GameHost.Dump(null));
-				Assert.Equal("-", Text(set + "RankSet/MyRank/LBRank"));
+				Assert.Equal("1", Text(set + "RankSet/MyRank/LBRank"));
+				Assert.Equal("7", Text(set + "RankSet/MyRank/LBWave"));
 				Assert.Equal("Hero", Text(set + "RankSet/MyRank/LBName"));
 				Assert.Null(GameHost.Find(set + "RankSet/Empty"));
 				UnityEngine.Transform row = GameHost.Find(set + "RankSet/WrapCurrent").transform.GetChild(0);
@@ -521,6 +522,7 @@ namespace Game.Tests
 				Assert.Equal(Global.Manager.UI.Util.ConvertSecToTimeString(65, 2), row.Find("LBTime").GetComponent<UILabel>().text);
 				GameHost.Click(set + "RankSet/BtnYesterday");
 				Assert.NotNull(GameHost.Find(set + "RankSet/Empty"));
+				Assert.Equal("-", Text(set + "RankSet/MyRank/LBRank"));
 				GameHost.Click(set + "BtnTabRewards");
 				Assert.Null(GameHost.Find(set + "RankSet"));
 				UnityEngine.Transform wrap = GameHost.Find(set + "RewardSet/Wrap").transform;
