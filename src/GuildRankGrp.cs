@@ -305,8 +305,8 @@ public class GuildRankGrp
 		{
 			var dif = secs - guildRefreshTime;
 
-			// Inside the 60-second window the disabled cover stays on. Outside it, the stored time
-			// is reset to now and the cover is hidden.
+			// Inside the 60-second window the disabled cover stays on. Outside it, the cover is
+			// hidden.
 			if (dif < 60)
 			{
 				nodes["GOCoverDesable"].GameObject.SetActive(true);
@@ -314,7 +314,6 @@ public class GuildRankGrp
 			}
 		}
 
-		Global.Data.Guild.guildRefreshBtnTime = Global.Utils.Secs();
 		nodes["GOCoverDesable"].GameObject.SetActive(false);
 	}
 

@@ -686,7 +686,8 @@ namespace Game.Tests
 
 		// The members: the rank tab asks for this and last week's contributions
 		// (GuildContribution) and lists the members by best stage; a row opens the member's card
-		// (UserSummary, GUILD_USER_INFO_PANEL); the picker shows the week's contribution rows.
+		// (UserSummary, GUILD_USER_INFO_PANEL); the picker shows the week's contribution rows, which
+		// the refresh button asks for again.
 		[Fact]
 		public void RankTabOpensAMembersCard()
 		{
@@ -723,6 +724,11 @@ namespace Game.Tests
 			GameHost.Click("GuildRankGrp/GORankDropDownList/LBWeekRank");
 			Assert.Equal(Global.Manager.UI.Util.UIText("UI_GUILD_151"), GameHost.Find("LBSelectRankName").GetComponent<UILabel>().text);
 			Assert.Equal("5", GameHost.Find("GOMemberItemGrid/" + Global.Data.User.Nick + "/LBTotal").GetComponent<UILabel>().text);
+			// Candies given meanwhile show up on the refresh button (GuildContribution again).
+			foreach (LitJson.JsonData m in ((LitJson.JsonData)typeof(Api).GetMethod("MyGuild", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(api, new object[] { Me() }))["joins"])
+				J.Child(m, "contribution")["1"] = J.Str(m["uuid"]) == Me().Uid ? 8 : 0;
+			GameHost.Click("GuildRankGrp/GORefreshBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GOMemberItemGrid/" + Global.Data.User.Nick + "/LBTotal").GetComponent<UILabel>().text == "8", 10), GameHost.Dump(null));
 			GameHost.Click("GuildRankGrp/GORankDropdownBtn");
 			GameHost.Click("GuildRankGrp/GORankDropDownList/LBStageRank");
 			CloseHome();
