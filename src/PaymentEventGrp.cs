@@ -101,9 +101,8 @@ public class PaymentEventGrp
     }
     events.Clear();
 
-    // Three passes set the order. Events joined with state 1 come first, then events with no join
-    // record, then events joined with state 2. A joined event with any other state appears in none
-    // of the passes.
+    // Three passes set the order. Events joined with state 0 or 1 (running, reward not yet
+    // received) come first, then events with no join record, then events joined with state 2.
     for (int i = 0; i < tempList.Count; i++)
     {
       for (int j = 0; j < eventJoinItems.Count; j++)
@@ -111,7 +110,7 @@ public class PaymentEventGrp
         // 진행중인 이벤트 추가 (값으로 종료일 기준 정렬 된 상태)
         if (tempList[i].idx == eventJoinItems[j].idx)
         {
-          if (eventJoinItems[j].state == 1)
+          if (eventJoinItems[j].state == 0 || eventJoinItems[j].state == 1)
           {
             events.Add(tempList[i]);
             break;

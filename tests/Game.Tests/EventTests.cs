@@ -153,6 +153,29 @@ namespace Game.Tests
 			GameHost.Wait(1);
 		}
 
+		// A payment event joined and still running (join state 0) is listed on its tab as in progress.
+		[Fact]
+		public void RunningPaymentEventIsListed()
+		{
+			GameHost.Start();
+			LitJson.JsonData join = J.Obj();
+			join["idx"] = 1;
+			join["value"] = 3000;
+			join["state"] = 0;
+			Me().Account["eventJoin"] = J.Arr();
+			Me().Account["eventJoin"].Add(join);
+			OpenEvents();
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("SmallConnectPanel") == null && GameHost.Find("OneDayEventGrp") != null, 10), GameHost.Dump(null));
+			UICamera.Click(GameHost.Find("EventPanel/MainPanel/GOEventBtnGrid").transform.GetChild((int)EventPanel.EventType.WeekendsPaymentEvent).gameObject);
+			const string row = "PaymentEventGrp/GORewardGrid/1/";
+			Assert.True(GameHost.RunUntil(() => GameHost.Find(row + "LBPaymentCnt") != null, 10), GameHost.Dump(null));
+			Assert.Equal(Global.Manager.UI.Util.UIText("UI_Event_7"), GameHost.Find(row + "LBPaymentCheck").GetComponent<UILabel>().text);
+
+			((System.Collections.IDictionary)Me().Account).Remove("eventJoin");
+			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.EVENT_PANEL)?.EndPanel();
+			GameHost.Wait(1);
+		}
+
 		// The alphabet collection (AlphabetEvent 1: A, B, C) with every letter held opens
 		// first, its info shows box 701's items; the claim trades one of each for the box (100
 		// diamonds) on the box panel, and the letters count down until the button is covered.
