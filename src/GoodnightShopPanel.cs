@@ -215,9 +215,12 @@ public class GoodnightShopPanel : TSBasePanel
             }
             else
             {
-                // The flag is cleared before the reset request, so the request is sent once and
-                // SetButton re-evaluates on the next frame.
+                // The used sleep time is cleared on the client before the reset request, as the
+                // buff shop list does, so the request is sent once and SetButton on the next frame
+                // shows the full time again.
                 isGoodnightTimer = false;
+                Global.Data.User.Sleep.resetDate = 0;
+                Global.Data.User.Sleep.usedTimeMinute = 0;
                 Core.Utils.Singleton<App.Net.ApiTrans>.Inst.Push(new App.Net.SleepReset.Req(), null);
             }
         }

@@ -239,6 +239,27 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// With the sleep time all used, GOODNIGHT_SHOP_PANEL counts down to the reset date; once it
+		/// has come, the reset (SleepReset) clears the used time and the button offers the full
+		/// sleep time again.
+		/// </summary>
+		[Fact]
+		public void SleepShopResetsTheUsedTimeAtTheResetDate()
+		{
+			GameHost.Start();
+			JsonData sleep = HeroTests.Me().Account["sleep"];
+			sleep["usedTimeMinute"] = 480;
+			Global.Data.User.Sleep.usedTimeMinute = 480;
+			Global.Data.User.Sleep.resetDate = Global.Utils.Secs();
+			Global.Manager.UI.Panel.ShowPanel(UI_PANEL.GOODNIGHT_SHOP_PANEL);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GoodnightShopPanel/MainPanel/GOsleepBtn/LBSleepBtnTimer") != null, 10), GameHost.Dump(null));
+			Assert.Equal("08:00:00", HeroTests.Text("GoodnightShopPanel/MainPanel/GOsleepBtn/LBSleepBtnTimer"));
+			Assert.True(GameHost.RunUntil(() => (int)sleep["usedTimeMinute"] == 0, 5), sleep.ToJson());
+			GameHost.Click("GoodnightShopPanel/MainPanel/GOCloseBtn");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("GoodnightShopPanel") == null, 5), GameHost.Dump(null));
+		}
+
+		/// <summary>
 		/// A login with the account asleep (the app started again: Logo with its tables still to
 		/// load) goes straight to the Goodnight scene and its GOODNIGHT_PANEL; waking up leads back
 		/// to the stage.
