@@ -324,7 +324,7 @@ public class GoodnightOutPanel : TSBasePanel
 				// panel.
 				Singleton<ApiTrans>.Inst.OnEventRecv -= ResetPanel;
 
-				Global.Manager.UI.Panel.ShowPanel(UI_PANEL.RETRUNED_PANEL, new BigInteger((BigInteger)ack.karma.cost), RetrunedPanel.ReturnedPanelType.SleepMode, box, candy);
+				Global.Manager.UI.Panel.ShowPanel(UI_PANEL.RETRUNED_PANEL, new BigInteger(ack.karma != null ? (BigInteger)ack.karma.cost : BigInteger.Zero), RetrunedPanel.ReturnedPanelType.SleepMode, box, candy);
 
 			}
 			catch (Exception e)
