@@ -72,6 +72,8 @@ public class GoldenBellPanel : TSBasePanel
                 UnityEngine.GameObject itemObject = Global.Manager.Resource.LoadUiResource("UI/Guild/GoldenBellItem", true);
                 Global.Manager.UI.Util.SetChild(this.grid, itemObject, -1);
                 this.prefabs.Add(itemObject);
+                GoldenBellItem bellItem = itemObject.GetComponent<GoldenBellItem>();
+                bellItem.Init(enumerator.Current.Value, null);
             }
         }
         else
