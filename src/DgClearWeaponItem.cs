@@ -32,9 +32,9 @@ public class DgClearWeaponItem
 
 	// Set Data
 	//===============================================================================================
-	private Dictionary<int, GradeColor> gradeColor = new Dictionary<int, GradeColor>() { { 1, new GradeColor(new Color32(202, 215, 50, 255), new Color32(0, 0, 0, 0), new Color32(255, 255, 255, 255)) }, { 2, new GradeColor(new Color32(62, 254, 98, 255), new Color32(0, 0, 0, 0), new Color32(0, 255, 12, 255)) }, { 3, new GradeColor(new Color32(19, 116, 236, 255), new Color32(0, 0, 0, 0), new Color32(0, 252, 255, 255)) }, { 4, new GradeColor(new Color32(172, 19, 236, 255), new Color32(176, 0, 255, 255), new Color32(228, 0, 255, 255)) }, { 5, new GradeColor(new Color32(210, 60, 20, 255), new Color32(255, 84, 0, 255), new Color32(255, 54, 0, 255)) },  };
+	private Dictionary<int, GradeColor> gradeColor = new Dictionary<int, GradeColor>() { { 1, new GradeColor(new Color32(202, 215, 50, 255), new Color32(0, 0, 0, 0), new Color32(255, 255, 255, 255)) }, { 2, new GradeColor(new Color32(62, 254, 98, 255), new Color32(0, 0, 0, 0), new Color32(0, 255, 12, 255)) }, { 3, new GradeColor(new Color32(19, 116, 236, 255), new Color32(0, 0, 0, 0), new Color32(0, 252, 255, 255)) }, { 4, new GradeColor(new Color32(172, 19, 236, 255), new Color32(176, 0, 255, 255), new Color32(228, 0, 255, 255)) }, { 5, new GradeColor(new Color32(210, 60, 20, 255), new Color32(255, 84, 0, 255), new Color32(255, 54, 0, 255)) }, { 6, new GradeColor(new Color32(255, 169, 106, 255), new Color32(255, 169, 106, 255), new Color32(255, 169, 106, 255)) },  };
 	/// <summary>
-	/// Grades 1 to 5 only; a weapon of any other grade makes SetData throw a KeyNotFoundException.
+	/// Grades 1 to 6 only; a weapon of any other grade makes SetData throw a KeyNotFoundException.
 	/// </summary>
 	private class GradeColor
 	{

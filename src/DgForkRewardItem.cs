@@ -28,10 +28,10 @@ public class DgForkRewardItem : DgForkNextItemBase
 		}
 	}
 	/// <summary>
-	/// Grade keys are 1-5, 7, 15 and 17; a weapon of any other grade throws when its colours are
+	/// Grade keys are 1-7, 15 and 17; a weapon of any other grade throws when its colours are
 	/// looked up.
 	/// </summary>
-	private Dictionary<int, GradeColor> gradeColor = new Dictionary<int, GradeColor>() { { 1, new GradeColor(new Color32(202, 215, 50, 255), new Color32(0, 0, 0, 0), new Color32(255, 255, 255, 255)) }, { 2, new GradeColor(new Color32(62, 254, 98, 255), new Color32(0, 0, 0, 0), new Color32(0, 255, 12, 255)) }, { 3, new GradeColor(new Color32(19, 116, 236, 255), new Color32(0, 0, 0, 0), new Color32(0, 252, 255, 255)) }, { 4, new GradeColor(new Color32(172, 19, 236, 255), new Color32(176, 0, 255, 255), new Color32(228, 0, 255, 255)) }, { 5, new GradeColor(new Color32(210, 60, 20, 255), new Color32(255, 84, 0, 255), new Color32(255, 54, 0, 255)) }, { 15, new GradeColor(new Color32(210, 60, 20, 255), new Color32(255, 84, 0, 255), new Color32(255, 54, 0, 255)) }, { 7, new GradeColor(new Color32(255, 121, 0, 255), new Color32(255, 174, 0, 255), new Color32(255, 232, 74, 255)) }, { 17, new GradeColor(new Color32(255, 121, 0, 255), new Color32(255, 174, 0, 255), new Color32(255, 232, 74, 255)) } };
+	private Dictionary<int, GradeColor> gradeColor = new Dictionary<int, GradeColor>() { { 1, new GradeColor(new Color32(202, 215, 50, 255), new Color32(0, 0, 0, 0), new Color32(255, 255, 255, 255)) }, { 2, new GradeColor(new Color32(62, 254, 98, 255), new Color32(0, 0, 0, 0), new Color32(0, 255, 12, 255)) }, { 3, new GradeColor(new Color32(19, 116, 236, 255), new Color32(0, 0, 0, 0), new Color32(0, 252, 255, 255)) }, { 4, new GradeColor(new Color32(172, 19, 236, 255), new Color32(176, 0, 255, 255), new Color32(228, 0, 255, 255)) }, { 5, new GradeColor(new Color32(210, 60, 20, 255), new Color32(255, 84, 0, 255), new Color32(255, 54, 0, 255)) }, { 6, new GradeColor(new Color32(255, 169, 106, 255), new Color32(255, 169, 106, 255), new Color32(255, 169, 106, 255)) }, { 15, new GradeColor(new Color32(210, 60, 20, 255), new Color32(255, 84, 0, 255), new Color32(255, 54, 0, 255)) }, { 7, new GradeColor(new Color32(255, 121, 0, 255), new Color32(255, 174, 0, 255), new Color32(255, 232, 74, 255)) }, { 17, new GradeColor(new Color32(255, 121, 0, 255), new Color32(255, 174, 0, 255), new Color32(255, 232, 74, 255)) } };
 	public void Init(int armIdx)
 	{
 		if (nodes == null)

@@ -310,6 +310,51 @@ namespace Game.Tests
 			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null, 10), GameHost.Dump(null));
 		}
 
+		// Chain-clear panel with grade 6 reward weapons (the server's dungeon rewards that grade
+		// here): each run's weapon gets its slot, and the panel goes on to the retry's cost.
+		[Fact]
+		public void DungeonChainPanelShowsGradeSixWeapons()
+		{
+			GameHost.Start();
+			object api = typeof(GameServer.Server).GetField("api", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameHost.Server);
+			var rows = (GameServer.Tables)api.GetType().GetField("tables", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(api);
+			LitJson.JsonData row = rows.Row("DungeonData", "ID", 1);
+			LitJson.JsonData grades = row["RewardArmInfo"];
+			row["RewardArmInfo"] = LitJson.JsonMapper.ToObject("[6]");
+			LitJson.JsonData d;
+			try
+			{
+				d = ChainRun();
+			}
+			finally
+			{
+				row["RewardArmInfo"] = grades;
+			}
+			string chain = "DgClearChainPanel/MainPanel/";
+			int slots = 0;
+			foreach (UnityEngine.Transform t in GameHost.Find(chain + "GOWeaponItemGrid").transform)
+			{
+				if (t.gameObject.activeSelf)
+				{
+					slots++;
+					Assert.Equal("Arm_611", t.Find("SPWeaponIcon").GetComponent<UISprite>().spriteName);
+				}
+			}
+			Assert.Equal(2, slots);
+			Assert.Equal("3/2", HeroTests.Text(chain + "GORetryBtnGrp/LBRetryCost"));
+
+			// The quit pays plain weapons, as the other chained runs do.
+			var arms = HeroTests.Me().Account["dungeons"]["1"]["continueRwd"]["arms"];
+			for (int i = 0; i < arms.Count; i++)
+				arms[i] = 101;
+			GameHost.Click(chain + "GOQuitBtnGrp");
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("DgPartyPanel/GOIsChainBtn") != null, 10), GameHost.Dump(null));
+			d["1"]["_l"] = 1;
+			Global.Data.User.Dungeons[1]._l = 1;
+			Global.Manager.UI.Panel.LoadStageScene(false);
+			Assert.True(GameHost.RunUntil(() => GameHost.Find("MainPanel") != null, 10), GameHost.Dump(null));
+		}
+
 		// The gold dungeon: its info shows the top four RewardArmGrade grades and their odds
 		// (RewardArmRatio, hundredths of a percent); its own enter and start take a gold key; the
 		// fork's re-roll costs the GoldDungeonReroll row of the level and counts against the day's
