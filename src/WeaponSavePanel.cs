@@ -420,9 +420,10 @@ public class WeaponSavePanel : TSBasePanel
             // 장착한 무기조합 중 대표 펫인 무기가 없는 경우
             if (!isSetLeader)
             {
-                // No owned saved pet was made leader. The fallback goes first to the unit
-                // remembered above, and otherwise to the first equipped pet in the inventory.
-                if (DaepyoKey != 0)
+                // No owned saved pet was made leader. The fallback goes first to the pet of the unit
+                // remembered above (when it has one), and otherwise to the first equipped pet in the
+                // inventory.
+                if (DaepyoKey != 0 && Global.Data.User.PetInven.ContainsKey(Global.Manager.UI.Data.Unit[DaepyoKey].Base.EquippedPetId))
                 {
                     // 대표펫 번호를 찾았으니 default로 셋팅
 

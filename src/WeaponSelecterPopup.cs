@@ -215,8 +215,8 @@ public class WeaponSelecterPopup : MonoBehaviour
             if (!isSetLeader)
             {
                 // Falls back to the current pet of the unit whose saved leader is no longer owned;
-                // if no such unit exists, the first equipped pet becomes leader.
-                if (DaepyoKey != 0)
+                // if no such unit (or pet) exists, the first equipped pet, if any, becomes leader.
+                if (DaepyoKey != 0 && Global.Data.User.PetInven.ContainsKey(Global.Manager.UI.Data.Unit[DaepyoKey].Base.EquippedPetId))
                 {
                     // 대표펫 번호를 찾았으니 default로 셋팅
 
@@ -235,7 +235,7 @@ public class WeaponSelecterPopup : MonoBehaviour
                     }
 
                     // Global.Data.User.Pets의 첫번째 값을 대표로 설정
-                    Global.Data.User.PetInven.Where(pair => pair.Value.petId != 0 && pair.Value.equip == true).FirstOrDefault().Value.SetLeader(true);
+                    Global.Data.User.PetInven.Where(pair => pair.Value.petId != 0 && pair.Value.equip == true).FirstOrDefault().Value?.SetLeader(true);
 
                     AppLogger.Debug("No LeaderPet", Global.Data.User.Uid, Global.Data.User.Nick + ",WeaponSelect");
                 }

@@ -167,7 +167,7 @@ public class WeaponSetSelecter : BasePanel
                 else if (Global.Data.User.Pets.ContainsKey(petid) == false)
                 {
                     // A saved leader pet the user no longer owns only records its position;
-                    // leadership falls back to whatever pet that unit now has.
+                    // leadership falls back to whatever pet that unit now has, if any.
                     if (item.Value._bLeader)
                     {
                         leaderPos = pos;
@@ -188,11 +188,11 @@ public class WeaponSetSelecter : BasePanel
                 }
             }
 
-            // Fallback order: pet on the remembered leader position, else the first equipped pet
-            // in the inventory.
+            // Fallback order: pet on the remembered leader position (when that unit has one), else
+            // the first equipped pet in the inventory.
             if (existLeaderPet == false)
             {
-                if (leaderPos != 0)
+                if (leaderPos != 0 && Global.Data.User.PetInven.ContainsKey(Global.Manager.UI.Data.Unit[leaderPos].Base.EquippedPetId))
                 {
                     long leaderpetid = Global.Manager.UI.Data.Unit[leaderPos].Base.EquippedPetId;
                     Global.Data.User.PetInven[leaderpetid].SetLeader(true);

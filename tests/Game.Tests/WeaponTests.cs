@@ -347,6 +347,47 @@ namespace Game.Tests
 			GameHost.RunUntil(() => GameHost.Find("ShortTimeMsgPanel") == null, 10);
 		}
 
+		// Quick switch of a deck whose leader pet has since gone (released), on a hero now without a
+		// pet: the deck still loads and names itself, and no pet is made leader.
+		[Fact]
+		public void QuickSwitchLoadsADeckWhoseLeaderPetIsGone()
+		{
+			GameHost.Start();
+			var decks = Global.Data.User.Decks.ToList();
+			var pets = Global.Data.User.PetInven.ToList();
+			var units = Global.Data.User.CharacterInven.Values.Concat<App.Net.Character>(Global.Data.User.HelperInven.Values).ToDictionary(c => c, c => c.equipPetId);
+			var deck = new App.Net.Deck { name = "" };
+			deck.items.Add(1, Global.Data.User.CharacterInven["1"].weapon);
+			deck._savedPets.Add(1, new App.Net.SavedPetInfo(9999, true));
+			Global.Data.User.AddDeck(1, deck);
+			if (!Global.Data.User.IsAbleUseDeck(1001))
+				Global.Data.User.AddDeck(1001, deck);
+			Global.Data.User.PetInven.Clear();
+			foreach (var c in units.Keys)
+				c.equipPetId = 0;
+			try
+			{
+				Global.Manager.UI.Panel.ShowPanel(UI_PANEL.WEAPON_SELECT_PANEL, 232f, -90f);
+				const string Sel = "WeaponSetSelecter/Container/WPSelect/";
+				GameHost.Click(Sel + "GOWPSelectOpenBtn");
+				GameHost.Click(Sel + "GOWPSelectGrp/GOSelect1Btn");
+				string msg = "ShortTimeMsgPanel/MainPanel/LBMsg";
+				Assert.True(GameHost.RunUntil(() => GameHost.Find(msg) != null && HeroTests.Text(msg) == "UI_SaveDeck_011", 5), GameHost.Dump(null));
+				Assert.Null(GameHost.Find(Sel + "GOWPSelectGrp"));
+			}
+			finally
+			{
+				foreach (var kv in pets)
+					Global.Data.User.PetInven[kv.Key] = kv.Value;
+				foreach (var kv in units)
+					kv.Key.equipPetId = kv.Value;
+				Global.Data.User.Decks.Clear();
+				foreach (var kv in decks)
+					Global.Data.User.Decks[kv.Key] = kv.Value;
+			}
+			GameHost.RunUntil(() => GameHost.Find("ShortTimeMsgPanel") == null, 10);
+		}
+
 		// Deck name: a name typed in slot 1's input goes out on its submit (the return key);
 		// the slot's label and the account then hold it. An empty name sends nothing.
 		[Fact]
