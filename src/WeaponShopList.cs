@@ -24,6 +24,7 @@ public class WeaponShopList {
         panel = parent.transform.Find("WeaponListGrp").Find("ItemGrp").Find("ItemList");
         grid = panel.Find("ItemGrid").gameObject;
         wrap = grid.GetComponent<EFUIWrapContent>();
+        goHotDeal = parent.transform.Find("HotDealGrp").gameObject;
 
         nowWpShopList = new List<CArmsShop>();
         prefabPool = new List<GameObject>();
