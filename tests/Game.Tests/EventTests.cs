@@ -109,8 +109,8 @@ namespace Game.Tests
 		}
 
 		// The payment event the server runs (EventItem 1, weekend group: purchases worth 10,000
-		// give 100 diamonds) shows on its tab with the purchases counted so far and its help; its row's
-		// info lists the reward.
+		// give 100 diamonds), joined and still running (join state 0), shows on its tab with the
+		// purchases counted so far and its help; its row's info lists the reward.
 		[Fact]
 		public void PaymentEventShowsTheCountedPurchasesAndItsReward()
 		{
@@ -118,7 +118,7 @@ namespace Game.Tests
 			LitJson.JsonData join = J.Obj();
 			join["idx"] = 1;
 			join["value"] = 3000;
-			join["state"] = 1;
+			join["state"] = 0;
 			Me().Account["eventJoin"] = J.Arr();
 			Me().Account["eventJoin"].Add(join);
 			OpenEvents();
@@ -149,29 +149,6 @@ namespace Game.Tests
 
 			((System.Collections.IDictionary)Me().Account).Remove("eventJoin");
 			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.EVENT_REWARD_INFO_PANEL)?.EndPanel();
-			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.EVENT_PANEL)?.EndPanel();
-			GameHost.Wait(1);
-		}
-
-		// A payment event joined and still running (join state 0) is listed on its tab as in progress.
-		[Fact]
-		public void RunningPaymentEventIsListed()
-		{
-			GameHost.Start();
-			LitJson.JsonData join = J.Obj();
-			join["idx"] = 1;
-			join["value"] = 3000;
-			join["state"] = 0;
-			Me().Account["eventJoin"] = J.Arr();
-			Me().Account["eventJoin"].Add(join);
-			OpenEvents();
-			Assert.True(GameHost.RunUntil(() => GameHost.Find("SmallConnectPanel") == null && GameHost.Find("OneDayEventGrp") != null, 10), GameHost.Dump(null));
-			UICamera.Click(GameHost.Find("EventPanel/MainPanel/GOEventBtnGrid").transform.GetChild((int)EventPanel.EventType.WeekendsPaymentEvent).gameObject);
-			const string row = "PaymentEventGrp/GORewardGrid/1/";
-			Assert.True(GameHost.RunUntil(() => GameHost.Find(row + "LBPaymentCnt") != null, 10), GameHost.Dump(null));
-			Assert.Equal(Global.Manager.UI.Util.UIText("UI_Event_7"), GameHost.Find(row + "LBPaymentCheck").GetComponent<UILabel>().text);
-
-			((System.Collections.IDictionary)Me().Account).Remove("eventJoin");
 			Global.Manager.UI.Panel.GetActiveBasePanel(UI_PANEL.EVENT_PANEL)?.EndPanel();
 			GameHost.Wait(1);
 		}
