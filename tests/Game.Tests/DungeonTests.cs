@@ -316,9 +316,7 @@ namespace Game.Tests
 		public void DungeonChainPanelShowsGradeSixWeapons()
 		{
 			GameHost.Start();
-			object api = typeof(GameServer.Server).GetField("api", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameHost.Server);
-			var rows = (GameServer.Tables)api.GetType().GetField("tables", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(api);
-			LitJson.JsonData row = rows.Row("DungeonData", "ID", 1);
+			LitJson.JsonData row = GameHost.ServerTables().Row("DungeonData", "ID", 1);
 			LitJson.JsonData grades = row["RewardArmInfo"];
 			row["RewardArmInfo"] = LitJson.JsonMapper.ToObject("[6]");
 			LitJson.JsonData d;

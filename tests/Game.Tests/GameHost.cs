@@ -95,10 +95,16 @@ namespace Game.Tests
 		/// </summary>
 		public static void SeasonSchedule(GUILD_SEASON_STATE state)
 		{
-			object api = typeof(GameServer.Server).GetField("api", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Server);
-			GameServer.Tables rows = (GameServer.Tables)api.GetType().GetField("tables", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(api);
+			GameServer.Tables rows = ServerTables();
 			rows.Row("CONST", "Const", "Guild_Season_Collect_Time")["Value"] = state == GUILD_SEASON_STATE.COLLECT ? 604800 : 0;
 			rows.Row("CONST", "Const", "Guild_Season_Calc_Time")["Value"] = state == GUILD_SEASON_STATE.CALCULATING ? 604800 : 0;
+		}
+
+		/// <summary>The server's design table rows, which a test may change for its run.</summary>
+		public static GameServer.Tables ServerTables()
+		{
+			object api = typeof(GameServer.Server).GetField("api", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Server);
+			return (GameServer.Tables)api.GetType().GetField("tables", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(api);
 		}
 
 		static bool MainScreen()
